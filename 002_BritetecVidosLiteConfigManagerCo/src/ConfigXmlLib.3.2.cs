@@ -1,0 +1,18 @@
+using System;
+using Britetec.DeviceConfig.Helpers;
+
+namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
+{
+    public partial class ConfigXmlLib : ConfigXmlLibBase
+    {
+        private void HK_33B21BB40A85BF83F3AAD020239FF0BDE350C680__OnGuiAction ()
+        {
+            bool bBroadcast = false;
+            SetChanged (bBroadcast, CID);
+            var val = Math.Round (GetDecimal (CID) * 100);
+            Set (val, "NightNearFocusLimit");
+            Save ("NightNearFocusLimit");
+            Reload (1000, "PAGE");
+        }
+    }
+}

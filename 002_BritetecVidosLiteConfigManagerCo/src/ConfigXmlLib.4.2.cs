@@ -1,0 +1,8 @@
+using Britetec.DeviceConfig.Helpers;
+
+namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
+{
+    public partial class ConfigXmlLib : ConfigXmlLibBase
+    {
+    }
+}

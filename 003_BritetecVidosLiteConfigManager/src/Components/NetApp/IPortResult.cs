@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Britetec.VidosLite.ConfigManager.Components.NetApp
+{
+    public interface IPortResult
+    {
+        int ControllerSlot { get; set; }
+        List<IManagementInterface> MgmtPort { get; set; }
+        List<IISCSIInterface> IscsiPort { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    delegate void BeforeAreasAdded();
+}

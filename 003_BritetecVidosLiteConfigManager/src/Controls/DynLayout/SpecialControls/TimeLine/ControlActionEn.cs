@@ -1,0 +1,11 @@
+namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TimeLine
+{
+    public enum ControlActionEn
+    {
+        Click,
+        MouseDown,
+        MouseUp,
+        Stop,
+        Change,
+    }
+}

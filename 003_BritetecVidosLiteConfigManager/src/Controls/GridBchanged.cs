@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    internal delegate void GridChangedByLogic();
+}

@@ -1,0 +1,8 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    internal interface ICollapseExpand
+    {
+        void Collapse();
+        void Expand();
+    }
+}

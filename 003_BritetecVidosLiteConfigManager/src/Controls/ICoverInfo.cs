@@ -1,0 +1,10 @@
+using System;
+
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public interface ICoverInfo
+    {
+        event Action unlockRequested;
+        bool CoverVisible { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public enum Position
+    {
+        Bottom,
+        Right
+    };
+}

@@ -1,0 +1,7 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public enum SheetModeEnum {
+        Weekdays,
+        Holidays
+    };
+}

@@ -1,0 +1,9 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public enum TargetMode
+    {
+        Devices,
+        VideoInputs,
+        Unknown,
+    }
+}

@@ -1,0 +1,4 @@
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public delegate void WebGridBoxChanged(WebGridBoxEditor grid);
+}

@@ -1,0 +1,7 @@
+using System.Security;
+
+namespace Britetec.VidosLite.ConfigManager.Net
+{
+    public delegate void AccessTokenResponseDelegate(string error,
+            SecureString accessToken);
+}

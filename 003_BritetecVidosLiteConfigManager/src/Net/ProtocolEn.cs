@@ -1,0 +1,11 @@
+namespace Britetec.VidosLite.ConfigManager.Net
+{
+    public enum ProtocolEn
+    {
+        None,
+        HTTP,
+        HTTPS,
+        Rcpp,
+        ONVIF
+    }
+}

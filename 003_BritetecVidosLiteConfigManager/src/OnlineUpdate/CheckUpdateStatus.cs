@@ -1,0 +1,12 @@
+namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
+{
+    /// <summary>
+    /// Result of an update check
+    /// </summary>
+    public enum CheckUpdateStatus
+    {
+        UpdateAvailable,
+        UpToDate,
+        Error
+    }
+}

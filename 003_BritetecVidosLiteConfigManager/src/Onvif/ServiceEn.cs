@@ -1,0 +1,30 @@
+namespace Britetec.VidosLite.ConfigManager.Onvif
+{
+    public enum ServiceEn
+    {
+        None,
+        AccessControl,
+        AccessRules,
+        ActionEngine,
+        AdvancedSecurity,
+        Analytics,
+        AnalyticsDevice,
+        AppMgmt,
+        Credential,
+        Device,
+        DeviceIO,
+        Display,
+        DoorControl,
+        Events,
+        Imaging,
+        Media,
+        Media2,
+        PTZ,
+        Receiver,
+        Recording,
+        Replay,
+        Schedule,
+        Search,
+        Uplink,
+    }
+}

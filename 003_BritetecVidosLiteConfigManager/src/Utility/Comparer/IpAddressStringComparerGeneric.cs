@@ -1,0 +1,98 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using System.Net;
+
+namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
+{
+    public class IpAddressStringComparerGeneric : System.Collections.Generic.IComparer<string>
+    {
+        private SortOrder m_sortOrder;
+
+        public IpAddressStringComparerGeneric(SortOrder sortOrder)
+        {
+            m_sortOrder = sortOrder;
+        }
+
+        public int Compare(string x, string y)
+        {
+            if (x == null || y == null)
+            {
+                return 0;
+            }
+            String s1 = "";
+            String s2 = "";
+            int pos = x.IndexOf(':');
+            if (pos > 0)
+            {
+                s1 = x.Substring(pos + 1);
+                x = x.Substring(0, pos);
+            }
+
+            pos = y.IndexOf(':');
+            if (pos > 0)
+            {
+                s2 = y.Substring(pos + 1);
+                y = y.Substring(0, pos);
+            }
+            IPAddress ipAddress1;
+            IPAddress ipAddress2;
+            try
+            {
+                if (m_sortOrder == SortOrder.Ascending)
+                {
+                    ipAddress1 = System.Net.IPAddress.Parse(x);
+                    ipAddress2 = System.Net.IPAddress.Parse(y);
+                }
+                else
+                {
+                    ipAddress1 = System.Net.IPAddress.Parse(y);
+                    ipAddress2 = System.Net.IPAddress.Parse(x);
+                }
+            }
+            catch
+            {
+                return 0; // They sorted cameo list contians invalid IP addresses
+            }
+
+            byte[] ip1 = ipAddress1.GetAddressBytes();
+            byte[] ip2 = ipAddress2.GetAddressBytes();
+
+
+            // Compare the bytes.
+            if (ip1.Length != ip2.Length)
+            {
+                if (ip1.Length > ip2.Length)
+                {
+                    return 1;
+                }
+                else
+                {
+                    return -1;
+                }
+            }
+            int result = 0;
+            for (int i = 0; i < ip1.Length; i++)
+            {
+                result = ip1[i].CompareTo(ip2[i]);
+                if (result != 0)
+                {
+                    break;
+                }
+            }
+            if (result < -1)
+            {
+                result = -1;
+            }
+            if (result > 1)
+            {
+                result = 1;
+            }
+            if (result == 0)
+            {
+                result = s1.CompareTo(s2);// compare the port
+            }
+            return result;
+        }
+    }
+}

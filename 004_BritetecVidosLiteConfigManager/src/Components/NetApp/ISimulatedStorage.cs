@@ -1,0 +1,11 @@
+/*
+ * Result of a simulated setup: capacity in MB and LUN count.
+ */
+namespace Britetec.VidosLite.ConfigManager.Components.NetApp
+{
+    public interface ISimulatedStorage
+    {
+        uint ResultingCapacityMB { get; set; }
+        uint ResultingNrLuns { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Parameterless internal callback signature for grid changes.
+ */
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    internal delegate void GridChangedByLogic();
+}

@@ -1,0 +1,18 @@
+/*
+ * Overlay for a disabled control: show it with or without a status, hide it, set progress and
+ * error mode, and request an unlock.
+ */
+using Britetec.VidosLite.ConfigManager.DynLayout;
+
+namespace Britetec.VidosLite.ConfigManager.Controls {
+    public interface ICover : ICoverInfo {
+        bool CoverVisible {get;}
+        void HideCover();
+        void Show();
+        void Show(StatusInfo status);
+        void Dispose();
+        void RequestUnlock();
+        void SetProgress(int value);
+        void SetMode(bool isError, DisabledControlCoverMode mode);
+    }
+}

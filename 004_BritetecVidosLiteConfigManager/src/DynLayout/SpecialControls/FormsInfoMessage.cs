@@ -1,0 +1,15 @@
+/*
+ * Desktop variant of the info-message element, wrapping a Windows Forms info-message control.
+ */
+using Britetec.VidosLite.ConfigManager.DynLayout.Form;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
+{
+    public class FormsInfoMessage : InfoMessageBase<FormsInfoMessageControl>
+    {
+        public FormsInfoMessage()
+        {
+            m_control = new FormsInfoMessageControl(this);
+        }
+    }
+}

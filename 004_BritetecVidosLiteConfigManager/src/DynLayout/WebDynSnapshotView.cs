@@ -1,0 +1,11 @@
+/*
+ * Web variant of the snapshot view layout element.
+ */
+using Britetec.VidosLite.ConfigManager.Controls;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+	public class WebDynSnapshotView : DynSnapshotViewBase<WebDynSnapshotViewControl>
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
+public enum ReloadObjectEn
+{
+    Me,
+    Page
+}

@@ -1,0 +1,6 @@
+namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
+public enum ByteOrder : int
+{
+    LittleEndian,
+    BigEndian
+};

@@ -1,0 +1,6 @@
+namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Certificates;
+
+public enum CertificateKeySpecType
+{
+    NCryptKey = -1
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Certificates;
+
+public enum CertificateListTagType : short
+{
+    ListEntry = 0,
+    EntryLabel = 1,
+    Type = 2,
+    SubjectCommonName = 3,
+    Protection = 4,
+    IssuerCommonName = 5,
+    NotAfter = 6,
+    None = 255
+}

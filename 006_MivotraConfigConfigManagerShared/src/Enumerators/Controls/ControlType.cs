@@ -1,0 +1,7 @@
+namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Controls;
+public enum ControlType
+{
+    None,
+    DataGridViewRow,
+    ListViewItem
+};

@@ -1,0 +1,9 @@
+namespace Mivotra.Config.ConfigManager.WebAppsHost.Abstractions
+{
+    public enum DeviceProviderType
+    {
+        NetworkScan = 0,
+
+        Database
+    }
+}

@@ -1,0 +1,7 @@
+namespace Mivotra.Config.ConfigManager.WebAppsHost.Abstractions
+{
+    public interface IHostBehavior
+    {
+        SelectionMode SelectionMode { get; }
+    }
+}
