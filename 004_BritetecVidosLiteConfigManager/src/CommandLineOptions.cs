@@ -11,21 +11,16 @@ using System.Linq;
 using Microsoft.SqlServer.Server;
 using CommandLine;
 using System.IO;
-using Data;
 using System.Windows.Forms;
 using System.Management;
 using System.Runtime.CompilerServices;
-using Britetec.VidosLite.ConfigManager.SystemInfo;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System.Net.Http;
 using System.Web;
 using System.Collections.Specialized;
-using Mivotra.Config.ConfigManager.Shared.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Models;
 using System.Security.Principal;
 using System.Security;
-using PcscWpf;
-using Britetec.VidosLite.ConfigManager.Logger;
 
 namespace Britetec.VidosLite.ConfigManager
 {
@@ -144,7 +139,7 @@ namespace Britetec.VidosLite.ConfigManager
             urlInfo.Suffix = path + (myQueryParams.Count > 0 ? "?" + myQueryParams.ToString() : String.Empty);
             // The callback given to UseUnsafe appends the string it receives to Devices, creating
             // a list when Devices is null.
-            urlInfo.UseUnsafe(u => Devices = Devices == null ? new List<string> { u } : Devices.Concat(u));
+            urlInfo.UseUnsafe(u => Devices = Devices == null ? new List<string> { u } : Devices.Append(u));
 
             DontCheckConcurrentApp = true;
         }

@@ -5,38 +5,23 @@
  */
 using System;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.SystemInfo;
 using System.Windows.Forms;
 using System.IO;
 using System.Windows;
-using Britetec.VidosLite.ConfigManager.SystemCheck;
 using Microsoft.SqlServer.Server;
 using PhotonFlowLib;
-using Data;
-using Britetec.VidosLite.ConfigManager.SystemConfiguration;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Drawing.Design;
 using System.Diagnostics.Eventing.Reader;
-using Britetec.VidosLite.ConfigManager.Logger;
-using DevComponents.DotNetBar.Keyboard;
-using IPCameraConfigLib;
-using Britetec.VidosLite.ConfigManager.IPCamera;
-using Britetec.VidosLite.ConfigManager.Components.AccessoryTesting;
-using Rcpp;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using System.Security.Policy;
 using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
 using System.Text.Json;
-using Mivotra.Config.ConfigManager.Shared.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Models;
-using Britetec.VidosLite.ConfigManager.Security.Certificates;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Britetec.VidosLite.ConfigManager.Design.ToolStrip;
-using PCSC;
-using PcscWpf.ViewModels;
-using PcscWpf;
 
 namespace Britetec.VidosLite.ConfigManager
 {

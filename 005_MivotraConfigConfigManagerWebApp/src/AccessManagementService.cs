@@ -109,7 +109,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
                 m_logger?.LogWarning($"Skip credentials update on non service user {userName} for cameraId: {cameraId}.");
                 return;
             }
-            if (m_deviceProvider.ConfigType == DeviceProviderType.MivotraDb && m_deviceProvider.IsDatabaseReadOnly)
+            if (m_deviceProvider.ConfigType == DeviceProviderType.Database && m_deviceProvider.IsDatabaseReadOnly)
             {
                 m_logger?.LogError($"Attempted to update camera credentials for cameraId: {cameraId} in read-only database mode.");
                 return;
@@ -129,7 +129,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
 
         public async Task<bool> UpdateCameraUrlAsync(Guid deviceID, string ipv4, string ipv6)
         {
-            if (m_deviceProvider.ConfigType == DeviceProviderType.MivotraDb && m_deviceProvider.IsDatabaseReadOnly)
+            if (m_deviceProvider.ConfigType == DeviceProviderType.Database && m_deviceProvider.IsDatabaseReadOnly)
             {
                 m_logger?.LogError($"Attempted to update device URL for deviceID: {deviceID} in read-only database mode.");
                 return false;

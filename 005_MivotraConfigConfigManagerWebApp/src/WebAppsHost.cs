@@ -35,7 +35,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
             
             Status = WebServerStatus.Starting;
             await m_webServer.InitializeAsync(ct).ConfigureAwait(false);
-            Status = Uris.Count > 0 ? WebServerStatus.Started : WebServerStatus.StartFailed;
+            Status = Uris.Count > 0 ? WebServerStatus.Ready : WebServerStatus.Error;
         }
 
         public bool TryGetWebAppCapability(string appName, string capabilityName, out object capability)

@@ -545,6 +545,30 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		}
 		#endregion
 
+		/// <summary>
+		/// The controller that Play, Step and Seek drive; its playback time and speed reports are
+		/// followed from here on.
+		/// </summary>
+		public IPlaybackController PlaybackController
+		{
+			get { return m_playbackController; }
+			set
+			{
+				if (m_playbackControllerEvents != null)
+				{
+					m_playbackControllerEvents.PlaybackTime -= PlaybackController_PlaybackTime;
+					m_playbackControllerEvents.PlaybackSpeed -= PlaybackController_PlaybackSpeed;
+				}
+				m_playbackController = value;
+				m_playbackControllerEvents = value as _IPlaybackControllerEvents_Event;
+				if (m_playbackControllerEvents != null)
+				{
+					m_playbackControllerEvents.PlaybackTime += PlaybackController_PlaybackTime;
+					m_playbackControllerEvents.PlaybackSpeed += PlaybackController_PlaybackSpeed;
+				}
+			}
+		}
+
 		#region get property TimelineScale
 		public TLScale TimelineScale
 		{

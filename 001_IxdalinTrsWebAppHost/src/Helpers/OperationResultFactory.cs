@@ -103,4 +103,19 @@ public static class OperationResultFactory
     {
         return CreateProblemDetails(500, title, detail, context);
     }
+
+    public static OperationResult Rcp(byte[] payload)
+    {
+        return CreateOctetStream(payload);
+    }
+
+    public static OperationResult CameraError(Guid cameraId, int errorClass, int errorCode, ErrorSubject subject, string message)
+    {
+        var problem = ProblemDetailsFactory.Create(503, $"Camera {cameraId} error", message);
+        problem.Extensions["cameraId"] = cameraId;
+        problem.Extensions["errorClass"] = errorClass;
+        problem.Extensions["errorCode"] = errorCode;
+        problem.Extensions["errorSubject"] = subject.ToString();
+        return Create(503, "application/problem+json", problem);
+    }
 }

@@ -7,6 +7,14 @@ using Ixdalin.Trs.WebApp.Host.Services;
 namespace Ixdalin.Trs.WebApp.Host.Models;
 public class OperationEventStruct<T>(string eventName) : EventStruct(eventName) where T : class
 {
+    /// <summary>
+    /// An "operation" event whose data maps the operation id to its payload.
+    /// </summary>
+    public OperationEventStruct(Guid operationId, T payload) : this("operation")
+    {
+        Results = new Dictionary<Guid, T> { [operationId] = payload };
+    }
+
     internal Dictionary<Guid, T>? Results { get; set; }
     protected override async Task SerializeContent(Stream stream, System.Text.Json.JsonSerializerOptions jsonOptions, CancellationToken cancellationToken = default)
     {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Net;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec
 {

@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             {
                 if (!m_logWriterByDest.TryGetValue(fileName, out logWriter))
                 {
-                    logWriter = new LogWriter(m_path + "\\" + fileName + ".log", m_withTimestamp);
+                    logWriter = new LogWriter(Path.Combine(m_path, fileName + ".log"), m_withTimestamp);
                     m_logWriterByDest.Add(fileName, logWriter);
                 }
             }

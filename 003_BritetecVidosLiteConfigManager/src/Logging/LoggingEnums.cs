@@ -14,18 +14,31 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         ContentRCPP     = 0x20
     }
 
+    // Members None to All come from the 004 copy of this enum (in 004 Logging/CmLog.cs, left out);
+    // they take bits of their own so they do not clash with the 003 members.
+    [Flags]
     public enum DiscoveryDetails
     {
+        None                = 0x00,
         DeviceDetails       = 0x02,
         IncrementZombieTTL  = 0x04,
         RemoveZombieDevice  = 0x08,
         DeviceExists        = 0x10,
-        NewDevice           = 0x20
+        NewDevice           = 0x20,
+        StatusChangesOnly   = 0x40,
+        Verbose             = 0x80,
+        ToFile              = 0x100,
+        Actives             = 0x200,
+        Responses           = 0x400,
+        Configrequests      = 0x800,
+        Status              = Actives | Responses | Configrequests,
+        All                 = StatusChangesOnly | Verbose | ToFile | Actives | Responses | Configrequests
     }
 
     [Flags]
     public enum FileLogger : uint
     {
+        None                    = 0x00,
         HTTPWriteToFile         = 0x01,
         ONVIFWriteToFile        = 0x02,
         DiscoveryWriteToFile    = 0x04
@@ -64,6 +77,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         ConfigService           = 0x80000UL,
         ConfigControl           = 0x100000UL,
         VCA                     = 0x200000UL,
+        Device                  = 0x800000UL,
         Divar                   = 0x2000000UL,
         TestProcessor           = 0x4000000UL,
         Telemetry               = 0x8000000UL,
@@ -82,10 +96,12 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         ONVIFEventsManager      = 0x100000000000UL,
         Oauth2                  = 0x1000000000000UL,
         SensitiveFirst          = 0x1000000000000UL,
+        ConfigManagerDeviceDiscovery = 0x1000000000000UL,
         ContentDatabase         = 0x2000000000000UL,
         ContentDiscoveryUDP     = 0x4000000000000UL,
         CBSLicensing            = 0x8000000000000UL,
         SensitiveLast           = 0x8000000000000UL,
+        ConfigManagerCloudUpdate = 0x8000000000000UL,
         Sensitive               = 0x0FFF000000000000UL,
         BeyondSensitiveFirst    = 0x1000000000000000UL,
         BeyondSensitiveLast     = 0x8000000000000000UL,

@@ -13,7 +13,6 @@ using System.Text;
 using System.Net.Http.Headers;
 using System.Net;
 using System.IO;
-using Britetec.VidosLite.ConfigManager.WebRequest;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Security.Authentication;

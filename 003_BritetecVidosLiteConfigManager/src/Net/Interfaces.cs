@@ -16,7 +16,6 @@ namespace Britetec.VidosLite.ConfigManager.Net
     using RcppTools;
     using Logging;
     using Utility;
-    using Utility.CMSecurity;
 
     internal interface ITimeoutProtection : IDisposable, ITimeoutReset
     {

@@ -1,4 +1,3 @@
-using Ixdalin.ContentManager.Http;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using System;
 using System.Collections.Generic;

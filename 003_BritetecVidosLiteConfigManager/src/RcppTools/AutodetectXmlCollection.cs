@@ -1,4 +1,3 @@
-using Mivotra.Config.ConfigManager.RcppNet;
 using System;
 using System.Collections.Generic;
 using System.Xml;

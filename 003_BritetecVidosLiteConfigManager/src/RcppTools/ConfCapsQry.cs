@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Britetec.VidosLite.ConfigManager.Shared;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools

@@ -1,19 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Britetec.VidosLite.ConfigManager.Common.Events;
-using Britetec.VidosLite.ConfigManager.Common.Graph.Boxes;
-using Britetec.VidosLite.ConfigManager.Common.Graph.Connectors;
-using Britetec.VidosLite.ConfigManager.Common.Graph.Connectors.DataPortCon.LiveConnector;
-using Britetec.VidosLite.ConfigManager.Common.Graph.Connectors.DataPortCon.RecordConnector;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Common;
-using Britetec.VidosLite.ConfigManager.Common.Graph;
-using Britetec.VidosLite.ConfigManager.Common.RuleEngine;
-using Britetec.VidosLite.ConfigManager.Common.Tree;
-using Britetec.VidosLite.ConfigManager.Common.Tree.NodeTypes.RootNodes.DecDescrRoot;
-using Britetec.VidosLite.ConfigManager.RcppTools.NodeIhandlers;
-using Britetec.VidosLite.ConfigManager.Shared;
-using Britetec.VidosLite.ConfigManager.Shared.ApplicationIds.Properties;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {

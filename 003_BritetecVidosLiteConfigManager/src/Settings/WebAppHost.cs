@@ -8,7 +8,6 @@
  * resource view leaves the server off.
  */
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
-using Mivotra.Config.ConfigManager.WebAppsHost.Builders;
 using Mivotra.Config.ConfigManager.WebAppsHost.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -314,7 +313,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             if (WebServerPort == 0 || resourceView == null)
             {
                 // Don't start the web server with port = 0.
-                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.information, "Web server is disabled or resourceView is null.");
+                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Info, "Web server is disabled or resourceView is null.");
                 return;
             }
 
@@ -328,7 +327,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             }
             catch (InvalidOperationException)
             {
-                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.information, "IUpdateService not registered");
+                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Info, "IUpdateService not registered");
             }
 
             IWebAppsHostRunnable webServer = null;
@@ -339,7 +338,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
                 var password = PasswordVault.Get("Temporary camera password");
                 if (password == null || password.Password == null || password.Password.Length == 0)
                 {
-                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.information, "Temporary camera password not found in password vault.");
+                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Info, "Temporary camera password not found in password vault.");
                     password = new NetworkCredential("service", PolicyInfo.GeneratePassword(12, true).ToSecureString());
                     PasswordVault.Set("Temporary camera password", password);
                 }
@@ -409,19 +408,19 @@ namespace Britetec.VidosLite.ConfigManager.Settings
                 await webServer.Start(ct);
                 foreach (var uri in webServer.Uris)
                 {
-                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.details, $"Web server listening on: {uri}");
+                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Debug, $"Web server listening on: {uri}");
                 }
 
                 foreach (var name in webServer.WebApps.Keys)
                 {
-                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.details, "Web app loaded: Name=" + name);
+                    CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Debug, "Web app loaded: Name=" + name);
                 }
             }
             catch (Exception ex)
             {
                 // Any exception from the vault, certificate, URI, build or start ends here: only
                 // the message is logged and the method returns before assigning WebServer.
-                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.error, "Error starting web server: " + ex.Message);
+                CmLog.LogWebServer("Mivotra.Settings", Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Error, "Error starting web server: " + ex.Message);
                 return;
             }
 

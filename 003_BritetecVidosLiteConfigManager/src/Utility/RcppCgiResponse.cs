@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
-using Mivotra.Config.ConfigManager.Shared.Converters.Array;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;

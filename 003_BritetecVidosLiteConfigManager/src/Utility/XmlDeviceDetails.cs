@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
-using Britetec.VidosLite.ConfigManager.DeviceLink;
 using Britetec.VidosLite.ConfigManager.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.Utility

@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
-using Britetec.VidosLite.ConfigManager.Design.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.Design;
 

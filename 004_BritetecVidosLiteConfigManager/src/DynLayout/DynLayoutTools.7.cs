@@ -26,7 +26,6 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using BishLib;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 
 #endregion

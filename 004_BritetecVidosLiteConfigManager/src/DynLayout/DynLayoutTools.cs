@@ -6,8 +6,6 @@
  */
 using DevComponents.DotNetBar.Controls;
 using DevComponents.DotNetBar;
-using DevComponents.Editors;
-using DevComponents.Editors.DateTimeAdv;
 using DevComponents.AdvTree;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using MivoTra.VideoSystems.RcppNet.Abstractions.Core;

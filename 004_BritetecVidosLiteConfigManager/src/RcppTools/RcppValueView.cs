@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Britetec.VidosLite.ConfigManager.Devices.Rcpp;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Reflection;

@@ -12,11 +12,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Britetec.VidosLite.ConfigManager.Devices.Rcpp;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools

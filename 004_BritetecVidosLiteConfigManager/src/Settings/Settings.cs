@@ -9,10 +9,6 @@
  */
 using CommandLine;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
-using Mivotra.ConfigurationManager.UserManagement.Shared;
-using Mivotra.ConfigurationManager.UserManagement.Shared.GUI;
-using MivoTra.VideoSystems.Shared.NetworkCamera;
-using MivoTra.VideoSystems.Shared.BRITETEC;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -31,95 +27,20 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Britetec.AdvHttpClient;
-using Britetec.CommonUtility.Components.Camera.Device;
-using Britetec.CommonUtility.Components.Net;
-using Britetec.CommonUtility.Components.Restriction;
-using Britetec.CommonUtility.Logging;
-using Britetec.CommonUtility.Logging.Audit;
-using Britetec.CommonUtility.Utility;
-using Britetec.ConfigurationManager.Administration.AppController.Dialogs;
-using Britetec.ConfigurationManager.Administration.Controls.Basic;
-using Britetec.ConfigurationManager.Administration.DynLayout;
-using Britetec.ConfigurationManager.Administration.DynLayout.DynDialogs;
-using Britetec.ConfigurationManager.Administration.DynLayout.SpecialControls;
-using Britetec.ConfigurationManager.Administration.Logging;
-using Britetec.ConfigurationManager.Administration.MyProject;
-using Britetec.ConfigurationManager.Administration.Net;
-using Britetec.ConfigurationManager.Administration.Resources.Devices;
-using Britetec.ConfigurationManager.Administration.RetriAv;
-using Britetec.ConfigurationManager.Administration.SystemConfig;
-using Britetec.ConfigurationManager.Administration.Utility;
-using Britetec.ConfigurationManager.FlowLib;
-using Britetec.ConfigurationManager.Generated.RCPPlus;
-using Britetec.ConfigurationManager.Generated.Rfi;
-using Britetec.ConfigurationManager.Generated.WebGenComponents.Controls;
-using Britetec.ConfigurationManager.Generated.WebGenComponents.Controls.ValueMaps;
-using Britetec.ConfigurationManager.Generated.WebGenComponents.Dialogs;
-using Britetec.ConfigurationManager.Generated.WebGenComponents.ValueMaps;
-using Britetec.ConfigurationManager.Shared.RIServiceHelper;
-using Britetec.ConfigurationManager.Shared.RIServiceHelper.Kestrel;
-using Britetec.ConfigurationManager.Shared.RIServiceHelper.ResultMsgs;
-using Britetec.LocalFile;
-using Britetec.Net;
-using Britetec.Program;
-using Britetec.Security.Licensing;
-using Britetec.ServiceProcess;
 using Britetec.SystemData;
 using Britetec.Util;
-using Britetec.Util.Enumerators.Logging;
-using Britetec.Util.Enumerators.SMProps;
-using Britetec.VidosLite.ConfigManager.AdvHttpClient;
-using Britetec.VidosLite.ConfigManager.Components.ConnectivityHealth;
-using Britetec.VidosLite.ConfigManager.Components.Hosts;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.CBS;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.Implementation;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.GarnerexId;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.SessionKeeper.OnvifDevice;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.SessionKeeper.RcpDevice;
-using Britetec.VidosLite.ConfigManager.Components.Hosts.SessionKeeper.Timers;
-using Britetec.VidosLite.ConfigManager.Components.Rcpp;
-using Britetec.VidosLite.ConfigManager.Components.Rcpp.Commands.Base;
-using Britetec.VidosLite.ConfigManager.Components.Rcpp.Commands.Enum.Enums;
-using Britetec.VidosLite.ConfigManager.Components.Rcpp.Requests.Network;
-using Britetec.VidosLite.ConfigManager.Components.Rcpp.Responses.Network;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
-using Britetec.VidosLite.ConfigManager.Controls.Basic;
-using Britetec.VidosLite.ConfigManager.DecodingTablesCodegen;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.InfoVisualization.Forms;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Net.PhotonFlow;
-using Britetec.VidosLite.ConfigManager.OAuth2.Forms;
-using Britetec.VidosLite.ConfigManager.ProcessManager;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Resources.Licensing;
-using Britetec.VidosLite.ConfigManager.Resources.System;
-using Britetec.VidosLite.ConfigManager.Shared.CloudUpdate;
-using Britetec.VidosLite.ConfigManager.Shared.CloudUpdate.Client;
-using Britetec.VidosLite.ConfigManager.Shared.CloudUpdate.Common;
-using Britetec.VidosLite.ConfigManager.Shared.CloudUpdate.Generated.CloudUpdate.Generated;
-using Britetec.VidosLite.ConfigManager.Shared.CloudUpdate.ProcessManager;
-using Britetec.VidosLite.ConfigManager.Shared.DownloadManager;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.FirmwareUpload;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.FirmwareUpload.Contracts;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.FirmwareUpload.Models;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.SoftwareUpdate;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.SoftwareUpdate.Contracts;
-using Britetec.VidosLite.ConfigManager.Shared.RIServices.SoftwareUpdate.Models;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.Monitoring;
-using Britetec.VidosLite.ConfigManager.Utility.Platform;
-using Britetec.VidosLite.ConfigManager.Utility.RegExp;
-using Britetec.VidosLite.ConfigManager.VideoSystems.Configuration;
-using Britetec.VidosLite.ConfigManager.VideoSystems.NetworkCamera.Interface;
-using IdleTimer = Britetec.SystemData.IdleTimer;
 
 namespace Britetec.VidosLite.ConfigManager.Settings
 {
@@ -844,22 +765,22 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             {
                 // Every WMI failure is logged and swallowed here, so the fallback below still runs
                 // and nothing propagates to the caller.
-                Logger.Log(LoggingType.ERROR, "Settings->MediaFeatureInstalled",
+                Logger.Log(LoggingType.Error, "Settings->MediaFeatureInstalled",
                     $"Access denied to WMI (Win32_OptionalFeature): {authEx.Message}");
             }
             catch (System.Management.ManagementException mgmtEx)
             {
-                Logger.Log(LoggingType.ERROR, "Settings->MediaFeatureInstalled",
+                Logger.Log(LoggingType.Error, "Settings->MediaFeatureInstalled",
                     $"WMI error checking Win32_OptionalFeature: ErrorCode={mgmtEx.ErrorCode}, {mgmtEx.Message}");
             }
             catch (COMException comEx)
             {
-                Logger.Log(LoggingType.ERROR, "Settings->MediaFeatureInstalled",
+                Logger.Log(LoggingType.Error, "Settings->MediaFeatureInstalled",
                     $"COM error accessing WMI: HRESULT=0x{comEx.HResult:X8}, {comEx.Message}");
             }
             catch (Exception ex)
             {
-                Logger.Log(LoggingType.ERROR, "Settings->MediaFeatureInstalled",
+                Logger.Log(LoggingType.Error, "Settings->MediaFeatureInstalled",
                     $"Unexpected error checking media feature: {ex.GetType().Name}: {ex.Message}");
             }
             

@@ -14,7 +14,6 @@ using Britetec.VidosLite.ConfigManager.OnlineUpdate;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Windows;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {

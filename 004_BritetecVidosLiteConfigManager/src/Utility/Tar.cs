@@ -96,9 +96,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     // When GetPath yields a non-empty value, the entry is written only if
                     // CreateDirectory for that subpath returns true; otherwise it is skipped
                     // without a log entry.
-                    if( filePath.Length <= 0 || PathFileTools.CreateDirectory((destPath + @"\" + filePath), true))
+                    if( filePath.Length <= 0 || PathFileTools.CreateDirectory(Path.Combine(destPath, filePath), true))
                     {
-                        using (FileStream file = File.Create((destPath + @"\" + fileName)))
+                        using (FileStream file = File.Create(Path.Combine(destPath, fileName)))
                         {
                             //Byte-Daten aus dem ActTarHeader-Objekt holen und schreiben
                             var fileData = header.getFileData();
@@ -108,10 +108,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                         }
 
                         //index.html ggfs. exporiteren
-                        if (!File.Exists(destPath + @"\index.html"))
+                        if (!File.Exists(Path.Combine(destPath, "index.html")))
                         {
                             // Written once per destination and never over an existing index.html.
-                            using (StreamWriter indexFile = new StreamWriter(destPath + @"\index.html"))
+                            using (StreamWriter indexFile = new StreamWriter(Path.Combine(destPath, "index.html")))
                             {
 
                                 indexFile.Write(@"<meta http-equiv=""refresh"" content=""0; URL=dbg"">");
@@ -134,8 +134,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         /// </summary>
         private static bool IsInsideFolder(string destPath, string relativePath)
         {
-            var basePath = Path.GetFullPath(destPath + @"\");
-            var targetPath = Path.GetFullPath(destPath + @"\" + relativePath);
+            var basePath = Path.GetFullPath(destPath + Path.DirectorySeparatorChar);
+            var targetPath = Path.GetFullPath(Path.Combine(destPath, relativePath));
             return targetPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 

@@ -57,24 +57,20 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Converters
 
         public Camera.StateEnum ToApiState(DeviceState deviceState)
         {
+            // The device states as 011's DeviceState names them; it has no values for
+            // WrongTPTKSpecified and BadCert.
             switch (deviceState)
             {
-                case DeviceState.Undefined:
+                case DeviceState.Unknown:
                     return Camera.StateEnum.Undefined;
 
-                case DeviceState.CouldNotConnect:
+                case DeviceState.Offline:
                     return Camera.StateEnum.CouldNotConnect;
 
-                case DeviceState.IncorrectAuthLevel:
+                case DeviceState.Unauthenticated:
                     return Camera.StateEnum.IncorrectAuthLevel;
 
-                case DeviceState.WrongTPTKSpecified:
-                    return Camera.StateEnum.WrongTPTKSpecified;
-
-                case DeviceState.BadCert:
-                    return Camera.StateEnum.BadCert;
-
-                case DeviceState.Error:
+                case DeviceState.ConnectionError:
                     return Camera.StateEnum.Error;
 
                 case DeviceState.Busy:

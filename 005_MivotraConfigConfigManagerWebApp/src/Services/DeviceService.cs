@@ -53,6 +53,12 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
 
         private async Task HandleCameraStateChangedAsync(Guid guid, DeviceState state)
         {
+            // A device the cache does not hold (added since the list was read, or no list read yet) is looked up in the list read again.
+            if (m_cache == null || !m_cache.ContainsKey(guid))
+            {
+                m_cache = null;
+                await DevicesDict();
+            }
             try
             {
                 await m_cacheLock.WaitAsync();
@@ -85,7 +91,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
                 }
 
                 IGroup? cameraGroup = null;
-                if (HostBehavior.SelectionMode == SelectionMode.Select && !forceAll)
+                if (HostBehavior.SelectionMode == SelectionMode.SelectedCameras && !forceAll)
                 {
                     //Is in Select Cameras mode
                     cameraGroup = m_selectedCameras;
@@ -150,13 +156,13 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
             var groups = new List<Group>();
             switch (HostBehavior.SelectionMode)
             {
-                case SelectionMode.Layouts:
+                case SelectionMode.AllCameras:
                     {
                         var group = await DeviceProvider.GetDeviceTreeAsync();
                         groups.Add(m_converter.ToGroup(group));
                         break;
                     }
-                case SelectionMode.Select:
+                case SelectionMode.SelectedCameras:
                     {
                         if (m_selectedCameras != null)
                         {

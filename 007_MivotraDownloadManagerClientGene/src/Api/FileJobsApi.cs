@@ -25,11 +25,10 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Retrieve a single file transfer job by its unique identifier.   Returns job details including current status, timing, source URL, and destination path.   Allows to check download progress and completion status.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="jobId" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="jobId">The unique identifier of the file-transfer job. Also provided as the SSE event id.</param>
+        /// <param name="fileId">The unique identifier of the file-transfer job.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse&lt;FileJobDto&gt;</returns>
-        Task<IGetFileJobApiResponse?> GetFileJobOrDefaultAsync(FileJob jobId, CancellationToken cancellationToken = default);
+        Task<IGetFileJobApiResponse?> GetFileJobOrDefaultAsync(Guid fileId, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Get file-download job status
@@ -38,11 +37,10 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Retrieve a single file transfer job by its unique identifier.   Returns job details including current status, timing, source URL, and destination path.   Allows to check download progress and completion status.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="jobId" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="jobId">The unique identifier of the file-transfer job. Also provided as the SSE event id.</param>
+        /// <param name="fileId">The unique identifier of the file-transfer job.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse&lt;FileJobDto&gt;</returns>
-        Task<IGetFileJobApiResponse> GetFileJobAsync(FileJob jobId, CancellationToken cancellationToken = default);
+        Task<IGetFileJobApiResponse> GetFileJobAsync(Guid fileId, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// List file-download jobs
@@ -51,15 +49,9 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Returns a time-ordered list of all file transfer jobs with optional filtering.   Useful for monitoring download progress, audit trails, and general job management.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="offset" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="limit" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="status">Filter jobs by their current status (optional)</param>
-        /// <param name="sortTime">Sorting time mode (optional)</param>
-        /// <param name="offset">Zero-based offset into the time-ordered result set.</param>
-        /// <param name="limit">Maximum number of jobs to return per page.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse&lt;FileJobListDto&gt;</returns>
-        Task<IListFileJobsApiResponse?> ListFileJobsOrDefaultAsync(Option<FileJobStatus?> status = default, Option<FileJobTime?> sortTime = default, Option<int> offset = default, Option<int> limit = default, CancellationToken cancellationToken = default);
+        Task<IListFileJobsApiResponse?> ListFileJobsOrDefaultAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// List file-download jobs
@@ -68,15 +60,9 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Returns a time-ordered list of all file transfer jobs with optional filtering.   Useful for monitoring download progress, audit trails, and general job management.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="offset" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="limit" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="status">Filter jobs by their current status (optional)</param>
-        /// <param name="sortTime">Sorting time mode (optional)</param>
-        /// <param name="offset">Zero-based offset into the time-ordered result set.</param>
-        /// <param name="limit">Maximum number of jobs to return per page.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse&lt;FileJobListDto&gt;</returns>
-        Task<IListFileJobsApiResponse> ListFileJobsAsync(Option<FileJobStatus?> status = default, Option<FileJobTime?> sortTime = default, Option<int> offset = default, Option<int> limit = default, CancellationToken cancellationToken = default);
+        Task<IListFileJobsApiResponse> ListFileJobsAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Retry a failed file-download job
@@ -85,11 +71,10 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Resets a job to &#x60;Pending&#x60; status, clears the failure reason and cancellation metadata,  and re-queues it for transfer.  Only jobs in the &#x60;Failed&#x60; state can be retried.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="jobId" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="jobId"></param>
+        /// <param name="fileId">The unique identifier of the file-transfer job.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse</returns>
-        Task<IRetryFileJobApiResponse?> RetryFileJobOrDefaultAsync(string jobId, CancellationToken cancellationToken = default);
+        Task<IRetryFileJobApiResponse?> RetryFileJobOrDefaultAsync(Guid fileId, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Retry a failed file-download job
@@ -98,11 +83,10 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
         /// Resets a job to &#x60;Pending&#x60; status, clears the failure reason and cancellation metadata,  and re-queues it for transfer.  Only jobs in the &#x60;Failed&#x60; state can be retried.
         /// </remarks>
         /// <exception cref="ApiException">Thrown when fails to make API call</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="jobId" /> is <see langword="null" /> (Nothing in Visual Basic).</exception>
-        /// <param name="jobId"></param>
+        /// <param name="fileId">The unique identifier of the file-transfer job.</param>
         /// <param name="cancellationToken">Cancellation Token to cancel the request.</param>
         /// <returns>Task of ApiResponse</returns>
-        Task<IRetryFileJobApiResponse> RetryFileJobAsync(string jobId, CancellationToken cancellationToken = default);
+        Task<IRetryFileJobApiResponse> RetryFileJobAsync(Guid fileId, CancellationToken cancellationToken = default);
 
     }
 

@@ -239,7 +239,7 @@ namespace Ixdalin.Trs.WebApp.Host.Services.DownloadManager
 			}
 		}
 
-		public async Task<(DownloadManagerResult result, DownloadStatus? status)> CancelDownloadJobAsync(Guid downloadId)
+		public async Task<(DownloadManagerResult, DownloadStatus? DownloadStatus)> CancelDownloadJobAsync(Guid downloadId)
 		{
 			logger.LogDebug("Received request to cancel download job {DownloadId}.", downloadId);
 
@@ -273,7 +273,7 @@ namespace Ixdalin.Trs.WebApp.Host.Services.DownloadManager
 			return (DownloadManagerResult.Accepted, downloadJob.Status);
 		}
 
-		public async Task<(Guid downloadId, DownloadStatus status)> CreateDownloadJobAsync(CreateDownloadRequest createDownloadRequest)
+		public async Task<(Guid DownloadId, DownloadStatus DownloadStatus)> CreateDownloadJobAsync(CreateDownloadRequest createDownloadRequest)
 		{
 			var downloadId = Guid.NewGuid();
 			var now = DateTime.UtcNow;
@@ -381,7 +381,7 @@ namespace Ixdalin.Trs.WebApp.Host.Services.DownloadManager
 				.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 		}
 
-		public async Task<(DownloadManagerResult result, DownloadStatus? status)> RetryFileJobAsync(Guid fileId, CancellationToken cancellationToken)
+		public async Task<(DownloadManagerResult, DownloadStatus? DownloadStatus)> RetryFileJobAsync(Guid fileId, CancellationToken cancellationToken)
 		{
 			logger.LogDebug("Received request to retry file job {FileId}.", fileId);
 

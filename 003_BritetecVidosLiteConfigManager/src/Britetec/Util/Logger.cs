@@ -7,6 +7,7 @@ using System.Threading;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Ixdalin.StoreManagerUI;
+using Britetec.VidosLite.ConfigManager;
 using System.Diagnostics;
 using System.Collections.Generic;
 

@@ -18,7 +18,6 @@ using OpenTelemetry.Resources;
 using OpenTelemetry.Trace;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.DevicePortManager;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Telemetry;
 

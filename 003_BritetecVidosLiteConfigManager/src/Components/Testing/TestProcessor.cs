@@ -5,7 +5,6 @@ using System.Xml;
 using Britetec.VidosLite.ConfigManager.Onvif;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Common;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Testing
 {
@@ -80,7 +79,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Testing
             strBld.AppendLine("</testsuites>");
 
             string error;
-            FileTools.WriteFile(Config.GetLogPath(Config.App.ConfigManager) + "\\" + "TestProcessor.xml", strBld.ToString(), out error);
+            FileTools.WriteFile(System.IO.Path.Combine(Config.GetLogPath(Config.App.ConfigManager), "TestProcessor.xml"), strBld.ToString(), out error);
         }
 
         public static void Begin(TPTestEn test)
@@ -135,7 +134,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Testing
 
         private void LoadConfig()
         {
-            string path = Config.GetConfPathAppRoot() + "\\" + "tpconfig.xml";
+            string path = System.IO.Path.Combine(Config.GetConfPathAppRoot(), "tpconfig.xml");
 
             if (string.IsNullOrEmpty(path))
                 return;

@@ -1,4 +1,3 @@
-using Ixdalin.VideoSDK;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;

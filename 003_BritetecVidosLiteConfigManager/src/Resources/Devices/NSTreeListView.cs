@@ -1,16 +1,6 @@
-using Ixdalin.VideoSDK.AxCameoLib;
-using Ixdalin.VideoSDK.CameoLib;
-using Cameo;
-using Cameo.ContextMenu;
-using Cameo.NetworkscanList;
-using Cameo.Securitymodule;
 using Controls.Trees.NSTreeView;
 using DevComponents.AdvTree;
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.SuperGrid;
-using DevComponents.Editors;
-using DevComponents.Instrumentation;
-using DevComponents.Schedule.Model;
 using Formulas;
 using Helpers.MessageBox;
 using Mivotra.Config.ConfigManager.WebAppsHost;

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Xml;
-using Ixdalin.VideoSDK.Live;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Logging;

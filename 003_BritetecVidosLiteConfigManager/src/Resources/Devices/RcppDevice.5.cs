@@ -1,6 +1,5 @@
 using Ixdalin.VideoSDK.AxCameoLib;
 using Ixdalin.VideoSDK.CameoLib;
-using Cyotek.Windows.Forms;
 using DevComponents.DotNetBar;
 using Rennerio.Logging;
 using Mivotra.CloudUpdate.Dlm;

@@ -16,15 +16,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.EncodingSettings;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.Util.Encryption;
-using Britetec.VidosLite.ConfigManager.Filter;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Archive.StreamService;
-using Britetec.VidosLite.ConfigManager.Resources.Devices.Archive;
-using Base = Britetec.VidosLite.ConfigManager.SystemConfig.Base;
-using Britetec.VidosLite.ConfigManager.Services.CloudUpdate;
-using MivoTra.CloudUpdate.Generated;
 using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 
 

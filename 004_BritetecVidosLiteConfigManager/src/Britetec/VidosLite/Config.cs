@@ -28,7 +28,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Britetec.SystemData;
-using Britetec.SystemData.SystemDataXML;
 using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
@@ -109,53 +108,53 @@ namespace Britetec.VidosLite
         /// The folder segments from here on carry a leading backslash so they can be concatenated
         /// onto a path without adding a separator.
         /// </summary>
-        private static string m_certificates = "\\certificates";
+        private static string m_certificates = Path.DirectorySeparatorChar + "certificates";
 
-        private static string m_firmwareFiles = "\\firmwares";
+        private static string m_firmwareFiles = Path.DirectorySeparatorChar + "firmwares";
 
-        private static string m_bitmaps = "\\images";
+        private static string m_bitmaps = Path.DirectorySeparatorChar + "images";
 
-        private static string m_vcasamples = "\\vca";
+        private static string m_vcasamples = Path.DirectorySeparatorChar + "vca";
 
-        private static string m_confDir = "\\conf";
+        private static string m_confDir = Path.DirectorySeparatorChar + "conf";
 
-        private static string m_trDir = "\\tr";
+        private static string m_trDir = Path.DirectorySeparatorChar + "tr";
 
-        private static string m_deviceConfigDir = "\\DeviceConfig";
+        private static string m_deviceConfigDir = Path.DirectorySeparatorChar + "DeviceConfig";
 
-        private static string m_systemConfigDir = "\\SystemConfig";
+        private static string m_systemConfigDir = Path.DirectorySeparatorChar + "SystemConfig";
 
-        private static string m_storageConfigDir = "\\StorageConfig";
+        private static string m_storageConfigDir = Path.DirectorySeparatorChar + "StorageConfig";
 
-        private static string m_logDir = "\\Log";
+        private static string m_logDir = Path.DirectorySeparatorChar + "Log";
 
-        private static string m_archivePlayerDir = "\\ArchivePlayer";
+        private static string m_archivePlayerDir = Path.DirectorySeparatorChar + "ArchivePlayer";
 
-        private static string m_configManagerDir = "\\ConfigManager";
+        private static string m_configManagerDir = Path.DirectorySeparatorChar + "ConfigManager";
 
-        private static string m_viewerDir = "\\Viewer";
+        private static string m_viewerDir = Path.DirectorySeparatorChar + "Viewer";
 
-        private static string m_rcppDir = "\\rcpp";
+        private static string m_rcppDir = Path.DirectorySeparatorChar + "rcpp";
 
-        private static string m_dumpDir = "\\Dump";
+        private static string m_dumpDir = Path.DirectorySeparatorChar + "Dump";
 
-        private static string m_configurationRepositoryDir = "\\ConfigurationRepository";
+        private static string m_configurationRepositoryDir = Path.DirectorySeparatorChar + "ConfigurationRepository";
 
-        private static string m_snapshotsDir = "\\Snapshots";
+        private static string m_snapshotsDir = Path.DirectorySeparatorChar + "Snapshots";
 
-        private static string m_recordingsDir = "\\Recordings";
+        private static string m_recordingsDir = Path.DirectorySeparatorChar + "Recordings";
 
-        private static string m_webAppsDir = "\\WebApps";
+        private static string m_webAppsDir = Path.DirectorySeparatorChar + "WebApps";
 
-        private static string m_exportDir = "\\Export";
+        private static string m_exportDir = Path.DirectorySeparatorChar + "Export";
 
-        private static string m_tmpDir = "\\tmp";
+        private static string m_tmpDir = Path.DirectorySeparatorChar + "tmp";
 
-        private static string m_customViewsDir = "\\Custom views";
+        private static string m_customViewsDir = Path.DirectorySeparatorChar + "Custom views";
 
-        private static string m_telemetryDir = "\\Telemetry";
+        private static string m_telemetryDir = Path.DirectorySeparatorChar + "Telemetry";
 
-        private static string m_firmwareFilesDir = "\\FirmwareFiles";
+        private static string m_firmwareFilesDir = Path.DirectorySeparatorChar + "FirmwareFiles";
 
         /// <summary>
         /// Redirect set by RedirectConfPath; empty means not redirected. When it is non-empty,
@@ -513,7 +512,7 @@ namespace Britetec.VidosLite
             // decides whether a failure shows a message box.
             bool blExists = false;
             // AppConfig.xml
-            blExists = CheckCreateFile(GetConfPathAppRoot() + @"\" + m_appConfigFile, GetConfPathAppData() + @"\" + m_appConfigFile, m_abortIfSdAppConfigNotFound);
+            blExists = CheckCreateFile(Path.Combine(GetConfPathAppRoot(), m_appConfigFile), Path.Combine(GetConfPathAppData(), m_appConfigFile), m_abortIfSdAppConfigNotFound);
             if (!blExists)
             {
                 if (m_abortIfSdAppConfigNotFound)
@@ -522,7 +521,7 @@ namespace Britetec.VidosLite
                 }
             }
             // crypto.xml
-            CheckCreateFile(Path.Combine(GetConfPathAppRoot(), m_cryptoConfigFile), GetConfPathAppData() + @"\" + m_cryptoConfigFile, false);
+            CheckCreateFile(Path.Combine(GetConfPathAppRoot(), m_cryptoConfigFile), Path.Combine(GetConfPathAppData(), m_cryptoConfigFile), false);
             // crypto.xml is seeded without a message and its result is ignored. The certificates
             // folder is created whatever that result is.
             CheckCreateDir(GetCertificatesPath(), false);
@@ -534,7 +533,7 @@ namespace Britetec.VidosLite
             // the copy nor the skeleton runs.
             if (!m_runningFromRegisteredPath)
             {
-                blExists = CheckCreateFile(GetConfPathAppRoot() + @"\" + m_systemConfigFile, GetConfPathAppData() + @"\" + m_systemConfigFile, m_abortIfSdSystemNotFound);
+                blExists = CheckCreateFile(Path.Combine(GetConfPathAppRoot(), m_systemConfigFile), Path.Combine(GetConfPathAppData(), m_systemConfigFile), m_abortIfSdSystemNotFound);
                 if (!blExists)
                 {
                     //create a dummy xml if vdb.xml doesnt exist
@@ -556,11 +555,11 @@ namespace Britetec.VidosLite
                 // install path is non-empty.
                 if(!blExists && IsInstalledMonitorWall)
                 {
-                    blExists = CheckCreateFile(m_instPathMonitorWall + m_confDir + @"\" + m_systemConfigFile, GetConfPathAppData() + @"\" + m_systemConfigFile, m_abortIfSdSystemNotFound);
+                    blExists = CheckCreateFile(Path.Combine(m_instPathMonitorWall + m_confDir, m_systemConfigFile), Path.Combine(GetConfPathAppData(), m_systemConfigFile), m_abortIfSdSystemNotFound);
                 }
                 if (!blExists && IsInstalledConfigManager)
                 {
-                    blExists = CheckCreateFile( m_instPathConfigManager + m_confDir + @"\" + m_systemConfigFile, GetConfPathAppData() + @"\" + m_systemConfigFile, m_abortIfSdSystemNotFound);
+                    blExists = CheckCreateFile( Path.Combine(m_instPathConfigManager + m_confDir, m_systemConfigFile), Path.Combine(GetConfPathAppData(), m_systemConfigFile), m_abortIfSdSystemNotFound);
                 }
                 if (!blExists)
                 {
@@ -579,7 +578,7 @@ namespace Britetec.VidosLite
             // registered install; an existing copy is kept.
             if (!m_runningFromRegisteredPath)
             {
-                CheckCreateFile(GetConfPathAppRoot() + @"\" + m_exportFileDB, GetPersonalPath() + m_exportDir + @"\" + m_exportFileDB, false);
+                CheckCreateFile(Path.Combine(GetConfPathAppRoot(), m_exportFileDB), Path.Combine(GetPersonalPath() + m_exportDir, m_exportFileDB), false);
             }
 
             // Clears file attributes on every XML file in the per-user conf folder, so copies
@@ -668,13 +667,13 @@ namespace Britetec.VidosLite
                     case ConfigFile.AppConfig:
                         if (m_sdAppConfig == null)
                         {
-                            m_sdAppConfig = new SystemDataFileClient(GetConfPathAppData() + @"\" + m_appConfigFile, m_sync, true, null);
+                            m_sdAppConfig = new SystemDataFileClient(Path.Combine(GetConfPathAppData(), m_appConfigFile), m_sync, true, null);
                             // Stored paths are rebased only when the conf folder has not been
                             // redirected, so a redirected configuration keeps its paths as stored.
                             if (m_rConfPath.Length == 0)
                             {
                                 LegacyDataMigration.RebaseSavedPaths(
-                                    queryPath: path =>
+                                    path =>
                                     {
                                         // Adapts the client's GetElement, which reports presence
                                         // through a ref flag, to the lookup shape the migration
@@ -683,8 +682,8 @@ namespace Britetec.VidosLite
                                         string value = m_sdAppConfig.GetElement(path, ref valueExists);
                                         return valueExists ? value : null;
                                     },
-                                    writePath: (path, value) => m_sdAppConfig.SetElement(path, value),
-                                    persist: m_sdAppConfig.TryWriteSync);
+                                    (path, value) => m_sdAppConfig.SetElement(path, value),
+                                    m_sdAppConfig.TryWriteSync);
                             }
                             // Handlers are attached after the migration has run, so writes made by
                             // the migration are not passed through these handlers.
@@ -701,7 +700,7 @@ namespace Britetec.VidosLite
                         {
                             // vdb.xml is always opened from the per-user conf folder here, not
                             // from the custom location GetConfigFileFullName may report.
-                            m_sdSystemLocal = new SystemDataFileClient(GetConfPathAppData() + @"\" + m_systemConfigFile, m_sync, false, null);
+                            m_sdSystemLocal = new SystemDataFileClient(Path.Combine(GetConfPathAppData(), m_systemConfigFile), m_sync, false, null);
                             m_sdSystemLocal.DatabaseChanged += new DatabaseChangedEvent(Config.OnDBChanged);
                             m_sdSystemLocal.ExternalDatabaseChanged += new Britetec.SystemData.DBChangedByExternalEvent(Config.OnSystemChangedByExternal);
                             if (dbOpened != null)
@@ -2208,7 +2207,7 @@ namespace Britetec.VidosLite
         public static String GetKnwonHostsPath()
         {
             // Lives in the conf folder, so it follows RedirectConfPath.
-            return GetConfPathAppData() + @"\" + m_knownHosts;
+            return Path.Combine(GetConfPathAppData(), m_knownHosts);
         }
 
         public static String GetConfigFileFullName(ConfigFile cf)
@@ -2216,7 +2215,7 @@ namespace Britetec.VidosLite
             switch ( cf)
             {
                 case ConfigFile.AppConfig:
-                    return GetConfPathAppData() + @"\" + m_appConfigFile;
+                    return Path.Combine(GetConfPathAppData(), m_appConfigFile);
                 case ConfigFile.System:
                     {
                         // CustomSystemConfig holds the same XPath as DBDir, a key in m_defaults.
@@ -2232,17 +2231,17 @@ namespace Britetec.VidosLite
                             if( retval.EndsWith( m_systemConfigFile ))
                                 return retval;
                             else
-                                return retval + @"\" + m_systemConfigFile;
+                                return Path.Combine(retval, m_systemConfigFile);
                         }
                         else
                         {
-                            return GetConfPathAppData() + @"\" + m_systemConfigFile;
+                            return Path.Combine(GetConfPathAppData(), m_systemConfigFile);
                         }
                     }
                 case ConfigFile.ExportLimit:
-                    return GetConfPathAppData() + @"\" + m_exportLimitFile;
+                    return Path.Combine(GetConfPathAppData(), m_exportLimitFile);
                 case ConfigFile.Crypto:
-                    return GetConfPathAppData() + @"\" + m_cryptoConfigFile;
+                    return Path.Combine(GetConfPathAppData(), m_cryptoConfigFile);
             }
             return "";
         }
@@ -2280,11 +2279,11 @@ namespace Britetec.VidosLite
             switch (cf)
             {
                 case ConfigFile.AppConfig:
-                    sConfigFile = GetConfPathAppData() + @"\" + m_appConfigFile;
+                    sConfigFile = Path.Combine(GetConfPathAppData(), m_appConfigFile);
                     break;
 
                 case ConfigFile.System:
-                    sConfigFile = GetConfPathAppData() + @"\" + m_systemConfigFile;
+                    sConfigFile = Path.Combine(GetConfPathAppData(), m_systemConfigFile);
                     break;
 
                 default:
@@ -2369,11 +2368,11 @@ namespace Britetec.VidosLite
             switch (cf)
             {
                 case ConfigFile.AppConfig:
-                    sConfigFile = GetConfPathAppData() + @"\" + m_appConfigFile;
+                    sConfigFile = Path.Combine(GetConfPathAppData(), m_appConfigFile);
                     break;
 
                 case ConfigFile.System:
-                    sConfigFile = GetConfPathAppData() + @"\" + m_systemConfigFile;
+                    sConfigFile = Path.Combine(GetConfPathAppData(), m_systemConfigFile);
                     break;
 
                 default:
@@ -2439,14 +2438,14 @@ namespace Britetec.VidosLite
             switch (cf)
             {
                 case ConfigFile.AppConfig:
-                    if (File.Exists(Config.GetConfPathAppData() + @"\" + m_appConfigFile))
+                    if (File.Exists(Path.Combine(Config.GetConfPathAppData(), m_appConfigFile)))
                     {
                         return true;
                     }
                     break;
 
                 case ConfigFile.System:
-                    if (File.Exists(Config.GetConfPathAppData() + @"\" + m_systemConfigFile))
+                    if (File.Exists(Path.Combine(Config.GetConfPathAppData(), m_systemConfigFile)))
                     {
                         return true;
                     }
@@ -2465,7 +2464,7 @@ namespace Britetec.VidosLite
         {
             // Never overwrites: if vdb.xml already exists, this returns true and leaves the file
             // untouched.
-            return CreateFile(GetConfPathAppData() + @"\" + m_systemConfigFile, m_vdbXML);
+            return CreateFile(Path.Combine(GetConfPathAppData(), m_systemConfigFile), m_vdbXML);
         }
 
         #region private Methoden
@@ -2563,7 +2562,7 @@ namespace Britetec.VidosLite
                 DirectoryInfo diSources = new DirectoryInfo(srcPath);
                 foreach (FileInfo fi1 in diSources.GetFiles(ext))
                 {
-                    FileInfo fi2 = new FileInfo(destPath + @"\" + fi1.Name);
+                    FileInfo fi2 = new FileInfo(Path.Combine(destPath, fi1.Name));
                     if (!fi2.Exists)
                     {
                         File.Copy(fi1.FullName, fi2.FullName);

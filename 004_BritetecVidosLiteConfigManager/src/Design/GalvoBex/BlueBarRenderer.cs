@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using DevComponents.Editors;
 using Britetec.VidosLite.ConfigManager.Controls;
 using System.Linq;
 

@@ -11,8 +11,12 @@ public enum LoggingType : int
     Info                    =   0x0001,
     Debug                   =   0x0002,
     Diagnostics             =   0x0004,
+    Warning                 =   0x0008,
     Error                   =   0x0010,
     InternalError           =   0x0020,
+    Trace                   =   0x0040,
+    Fatal                   =   0x4000,
+    Undefined               =   0x10000,
 
     //Communication
     Request                 =   0x0080, 

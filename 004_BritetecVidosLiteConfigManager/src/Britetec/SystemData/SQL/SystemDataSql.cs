@@ -23,14 +23,12 @@ using System.Windows.Forms;
 using System.Xml;
 using Dapper;
 using Britetec.SystemData.SQL.DAO;
-using Britetec.SystemData.SQL.DAO.Metadata;
 using Britetec.SystemData.SQL.MsSql;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCDevice;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 
 namespace Britetec.SystemData.SQL

@@ -1,0 +1,17 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the OEM values of the program's
+ * look. OemHomeDir is the folder below the user's (or the machine's) application-data folder that
+ * holds the program's data (conf, logs, ...), written with this system's separator; OemName is the
+ * OEM brand name, empty for the standard product.
+ */
+using System.IO;
+
+namespace Britetec.VidosLite.ConfigManager.Design.ToolStrip
+{
+    public class IxdalinToolStripColorTable
+    {
+        public static readonly string OemHomeDir = Path.DirectorySeparatorChar + "ConfigManager";
+
+        public static readonly string OemName = string.Empty;
+    }
+}

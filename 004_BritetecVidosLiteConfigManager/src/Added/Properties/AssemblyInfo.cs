@@ -1,0 +1,9 @@
+// Written for this build: the assembly's title and version (VersionInfo reads them) and access for
+// the test project to the program's internal classes.
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: AssemblyTitle("ConfigManager")]
+[assembly: AssemblyFileVersion("1.0.0.0")]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Tests")]

@@ -1,0 +1,154 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): reads and writes numbers and
+ * strings in the byte arrays of RCP+ payloads. Numbers are big-endian (network order), as RCP+
+ * sends them; strings are single-byte (Latin-1) or UTF-8, optionally zero-terminated.
+ */
+using System;
+using System.Text;
+
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    public static class ConvertArray
+    {
+        private static readonly Encoding s_latin1 = Encoding.GetEncoding(28591);
+
+        public static uint ToUInt32(byte[] arr, int index)
+        {
+            return (uint)(arr[index] << 24 | arr[index + 1] << 16 | arr[index + 2] << 8 | arr[index + 3]);
+        }
+
+        public static int ToInt32(byte[] arr, int index)
+        {
+            return unchecked((int)ToUInt32(arr, index));
+        }
+
+        public static ushort ToUInt16(byte[] arr, int index)
+        {
+            return (ushort)(arr[index] << 8 | arr[index + 1]);
+        }
+
+        public static ushort ToUInt16(byte[] arr)
+        {
+            return ToUInt16(arr, 0);
+        }
+
+        public static short ToInt16(byte[] arr, int index)
+        {
+            return unchecked((short)ToUInt16(arr, index));
+        }
+
+        public static ulong ToUInt64(byte[] arr, int index)
+        {
+            return (ulong)ToUInt32(arr, index) << 32 | ToUInt32(arr, index + 4);
+        }
+
+        public static bool ToBool(byte[] arr, int index)
+        {
+            return arr[index] != 0;
+        }
+
+        public static byte[] ToUInt32Arr(uint value)
+        {
+            return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+        }
+
+        public static byte[] ToInt32Arr(int value)
+        {
+            return ToUInt32Arr(unchecked((uint)value));
+        }
+
+        public static byte[] ToUInt16Arr(ushort value)
+        {
+            return new byte[] { (byte)(value >> 8), (byte)value };
+        }
+
+        public static byte[] ToInt16Arr(short value)
+        {
+            return ToUInt16Arr(unchecked((ushort)value));
+        }
+
+        public static byte[] ToUInt64Arr(ulong value)
+        {
+            return Concat(ToUInt32Arr((uint)(value >> 32)), ToUInt32Arr((uint)value));
+        }
+
+        public static byte[] FromUInt16(ushort value)
+        {
+            return ToUInt16Arr(value);
+        }
+
+        /// <summary>Writes value big-endian at index into arr.</summary>
+        public static void FromUInt32(ref byte[] arr, int index, uint value)
+        {
+            Copy(ref arr, index, 4, ToUInt32Arr(value));
+        }
+
+        /// <summary>Copies len bytes of src (from srcIndex) to dest at destIndex.</summary>
+        public static void Copy(ref byte[] dest, int destIndex, int len, byte[] src, int srcIndex = 0)
+        {
+            Array.Copy(src, srcIndex, dest, destIndex, len);
+        }
+
+        public static byte[] Concat(byte[] a, byte[] b)
+        {
+            byte[] r = new byte[(a?.Length ?? 0) + (b?.Length ?? 0)];
+            if (a != null) Array.Copy(a, 0, r, 0, a.Length);
+            if (b != null) Array.Copy(b, 0, r, a?.Length ?? 0, b.Length);
+            return r;
+        }
+
+        public static byte[] GetSub(byte[] arr, int index, int len)
+        {
+            byte[] r = new byte[len];
+            Array.Copy(arr, index, r, 0, len);
+            return r;
+        }
+
+        /// <summary>Single-byte text; zeroTerminated appends a 0 byte.</summary>
+        public static byte[] FromString(string s, bool zeroTerminated)
+        {
+            byte[] b = s_latin1.GetBytes(s ?? "");
+            return zeroTerminated ? Concat(b, new byte[1]) : b;
+        }
+
+        public static byte[] FromStringUTF8(string s)
+        {
+            return Encoding.UTF8.GetBytes(s ?? "");
+        }
+
+        /// <summary>Single-byte text up to the first 0 byte.</summary>
+        public static string ToString(byte[] arr)
+        {
+            return arr == null ? "" : ToString(arr, 0, arr.Length);
+        }
+
+        public static string ToString(object arr)
+        {
+            return ToString(arr as byte[]);
+        }
+
+        public static string ToString(byte[] arr, int index, int len)
+        {
+            len = Math.Min(len, arr.Length - index);
+            int end = Array.IndexOf(arr, (byte)0, index, len);
+            return s_latin1.GetString(arr, index, (end < 0 ? index + len : end) - index);
+        }
+
+        public static string ToStringFromUTF8(byte[] arr, int index, int len)
+        {
+            len = Math.Min(len, arr.Length - index);
+            int end = Array.IndexOf(arr, (byte)0, index, len);
+            return Encoding.UTF8.GetString(arr, index, (end < 0 ? index + len : end) - index);
+        }
+
+        /// <summary>Bytes as upper-case hexadecimal text, two digits a byte.</summary>
+        public static string ToBinAscii(byte[] arr)
+        {
+            if (arr == null) return "";
+            StringBuilder sb = new StringBuilder(arr.Length * 2);
+            foreach (byte b in arr)
+                sb.Append(b.ToString("X2"));
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,155 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): file and folder helpers of the
+ * program. Each returns false on failure instead of throwing; where a caller passes
+ * showError = true the failure is also shown in a message box. The program calls the same
+ * helpers under two names, FileTools and PathFileTools (the global alias below).
+ */
+global using PathFileTools = Britetec.VidosLite.ConfigManager.Utility.FileTools;
+
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    public static class FileTools
+    {
+        private static bool Fail(string what, string path, Exception ex, bool showError)
+        {
+            if (showError)
+                TopMostMessageBox.Show(what + " \"" + path + "\"\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return false;
+        }
+
+        /// <summary>Creates the folder (and its parents) unless it exists.</summary>
+        public static bool CreateDirectory(string path, bool showError = false)
+        {
+            try
+            {
+                Directory.CreateDirectory(path);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return Fail("Error creating directory", path, ex, showError);
+            }
+        }
+
+        /// <summary>Deletes the folder with all its content; a missing folder counts as deleted.</summary>
+        public static bool DeleteDirectory(string path, bool showError)
+        {
+            try
+            {
+                if (Directory.Exists(path))
+                    Directory.Delete(path, true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return Fail("Error deleting directory", path, ex, showError);
+            }
+        }
+
+        /// <summary>Deletes everything inside the folder and keeps the folder.</summary>
+        public static bool ClearDirectory(string path, bool showError)
+        {
+            try
+            {
+                DirectoryInfo dir = new DirectoryInfo(path);
+                if (!dir.Exists)
+                    return true;
+                foreach (FileInfo f in dir.GetFiles())
+                    f.Delete();
+                foreach (DirectoryInfo d in dir.GetDirectories())
+                    d.Delete(true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return Fail("Error clearing directory", path, ex, showError);
+            }
+        }
+
+        public static bool DeleteFile(string path, bool showError)
+        {
+            try
+            {
+                if (File.Exists(path))
+                    File.Delete(path);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return Fail("Error deleting file", path, ex, showError);
+            }
+        }
+
+        public static bool CopyFile(string source, string destination, bool showError)
+        {
+            try
+            {
+                File.Copy(source, destination, true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return Fail("Error copying file", source, ex, showError);
+            }
+        }
+
+        /// <summary>
+        /// Folder part of a file path ('\' and '/' both separate), empty when there is none. With
+        /// endSeparator it ends in a separator, with fullPath it is made absolute.
+        /// </summary>
+        public static string GetPath(string path, bool endSeparator, bool fullPath)
+        {
+            if (string.IsNullOrEmpty(path))
+                return string.Empty;
+            int idx = path.LastIndexOfAny(new[] { '\\', '/' });
+            if (idx < 0)
+                return string.Empty;
+            string dir = path.Substring(0, idx);
+            if (fullPath && dir.Length > 0)
+                dir = Path.GetFullPath(dir);
+            if (endSeparator)
+                dir += Path.DirectorySeparatorChar;
+            return dir;
+        }
+
+        /// <summary>File name part of a path ('\' and '/' both separate), with or without extension.</summary>
+        public static string GetFileName(string path, bool withExtension)
+        {
+            if (string.IsNullOrEmpty(path))
+                return string.Empty;
+            string name = path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            if (!withExtension)
+            {
+                int dot = name.LastIndexOf('.');
+                if (dot > 0)
+                    name = name.Substring(0, dot);
+            }
+            return name;
+        }
+
+        /// <summary>Writes text (UTF-8) to the file, creating its folder; error holds the reason on failure.</summary>
+        public static bool WriteFile(string path, string text, out string error)
+        {
+            error = string.Empty;
+            try
+            {
+                string dir = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(dir))
+                    Directory.CreateDirectory(dir);
+                File.WriteAllText(path, text ?? string.Empty, new UTF8Encoding(false));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the parts of the video library
+ * whose install folder Settings.GetPhotonFlowPath looks up: the core library and the device
+ * (BVIP) plug-ins.
+ */
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    public enum PhotonFlowComponent
+    {
+        Core,
+        BVIP
+    }
+}

@@ -1,0 +1,53 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): helpers for passwords held in
+ * SecureString. Use hands the clear text to an action and overwrites it afterwards; SecureString
+ * builds one from text (overwriting the text when asked). Both are the shared library's
+ * SecureStringExtensions (part 006), which this class forwards to.
+ */
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+using Mivotra.Config.ConfigManager.Shared.Extensions;
+
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    public static class SecureStringTools
+    {
+        public static void Use(SecureString value, Action<string> action)
+        {
+            SecureStringExtensions.Use(value ?? new SecureString(), action);
+        }
+
+        /// <summary>Like Use, but the clear text is not overwritten afterwards (the action may keep it).</summary>
+        public static void UseUnsafe(SecureString value, Action<string> action)
+        {
+            IntPtr ptr = IntPtr.Zero;
+            try
+            {
+                ptr = Marshal.SecureStringToGlobalAllocUnicode(value ?? new SecureString());
+                action(Marshal.PtrToStringUni(ptr));
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(ptr);
+            }
+        }
+
+        public static SecureString SecureString(string value, bool overwrite)
+        {
+            return SecureStringExtensions.SecureString(value ?? string.Empty, overwrite);
+        }
+
+        /// <summary>True when both hold the same text (two nulls are equal).</summary>
+        public static bool IsEqual(SecureString a, SecureString b)
+        {
+            if (a == null || b == null)
+                return a == null && b == null;
+            if (a.Length != b.Length)
+                return false;
+            bool equal = false;
+            Use(a, x => Use(b, y => equal = string.Equals(x, y, StringComparison.Ordinal)));
+            return equal;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Mivotra.Config.ConfigManager.Shared.Disposable
+{
+  public interface ISafeDisposable : System.IDisposable
+  {
+  }
+}

@@ -1,0 +1,264 @@
+// Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
+// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, /upload.htm and /upload_ext.htm (multipart; upload
+// progress is pushed to the RCP+ sessions as messages, then the device reboots).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+
+namespace RcppDeviceStandIn
+{
+    internal sealed class HttpFront
+    {
+        private static readonly Dictionary<string, uint> TypeCodes = new Dictionary<string, uint>
+        {
+            ["F_FLAG"] = 0x00, ["T_OCTET"] = 0x01, ["T_WORD"] = 0x02, ["T_INT"] = 0x04, ["T_DWORD"] = 0x08,
+            ["P_OCTET"] = 0x0C, ["P_STRING"] = 0x10, ["P_UNICODE"] = 0x14
+        };
+
+        private readonly StandInDevice m_device;
+        private readonly HttpListener m_listener = new HttpListener();
+
+        internal HttpFront(StandInDevice device)
+        {
+            m_device = device;
+            m_listener.Prefixes.Add("http://127.0.0.1:" + device.HttpPort + "/");
+        }
+
+        internal void Start()
+        {
+            m_listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var ctx = m_listener.GetContext();
+                    ThreadPool.QueueUserWorkItem(_ => Handle(ctx));
+                }
+            }) { IsBackground = true, Name = "http " + m_device.HttpPort }.Start();
+        }
+
+        private void Handle(HttpListenerContext ctx)
+        {
+            var resp = ctx.Response;
+            try
+            {
+                if (m_device.Rebooting)
+                {
+                    resp.StatusCode = 503;
+                    return;
+                }
+                int level = Level(ctx.Request);
+                string path = ctx.Request.Url.AbsolutePath.ToLowerInvariant();
+                if (path == "/rcp.xml")
+                {
+                    Send(resp, "text/xml", Encoding.UTF8.GetBytes(Cgi(ctx.Request, level)));
+                    return;
+                }
+                if (level == 0)
+                {
+                    resp.StatusCode = 401;
+                    resp.AddHeader("WWW-Authenticate", "Basic realm=\"device\"");
+                    return;
+                }
+                switch (path)
+                {
+                    case "/autodetect.xml":
+                        Send(resp, "text/xml", Encoding.UTF8.GetBytes(Autodetect()));
+                        break;
+                    case "/snap.jpg":
+                    case "/snap_any.jpg":
+                        Send(resp, "image/jpeg", Snapshot(ctx.Request.QueryString["JpegCam"] ?? "1"));
+                        break;
+                    case "/upload.htm":
+                    case "/upload_ext.htm":
+                        bool ok = Upload(ctx.Request);
+                        Send(resp, "text/html", Encoding.UTF8.GetBytes(ok ? "<html><body>Upload complete</body></html>" : "<html><body>Upload failed</body></html>"));
+                        if (ok && m_device.Setting("rebootAfterUpload", "true") == "true") m_device.Reboot();
+                        break;
+                    default:
+                        resp.StatusCode = 404;
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("http: " + ex.Message);
+                resp.StatusCode = 500;
+            }
+            finally
+            {
+                try { resp.Close(); } catch { }
+            }
+        }
+
+        private int Level(HttpListenerRequest req)
+        {
+            string auth = req.Headers["Authorization"];
+            if (auth == null || !auth.StartsWith("Basic ")) return m_device.Login("", "");
+            string cred = Encoding.UTF8.GetString(Convert.FromBase64String(auth.Substring(6)));
+            int colon = cred.IndexOf(':');
+            return m_device.Login(colon < 0 ? cred : cred.Substring(0, colon), colon < 0 ? "" : cred.Substring(colon + 1));
+        }
+
+        private static void Send(HttpListenerResponse resp, string type, byte[] body)
+        {
+            resp.ContentType = type;
+            resp.ContentLength64 = body.Length;
+            resp.OutputStream.Write(body, 0, body.Length);
+        }
+
+        /// <summary>rcp.xml?command=0xTTTT&amp;type=T_DWORD&amp;direction=READ|WRITE&amp;num=N&amp;payload=0x..&amp;sessionid=..</summary>
+        private string Cgi(HttpListenerRequest req, int level)
+        {
+            var q = req.QueryString;
+            string command = q["command"] ?? "0", typeName = (q["type"] ?? "P_OCTET").ToUpperInvariant();
+            string direction = (q["direction"] ?? "READ").ToUpperInvariant();
+            uint tag = command.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? Convert.ToUInt32(command.Substring(2), 16) : uint.Parse(command);
+            uint type = TypeCodes.TryGetValue(typeName, out var t) ? t : 0x0C;
+            uint op = (tag << 16) | (type << 8) | (direction == "WRITE" ? 0x31u : 0x30u);
+            ushort num = ushort.Parse(q["num"] ?? "0");
+            byte[] payload = string.IsNullOrEmpty(q["payload"]) ? new byte[0] : StandInDevice.ParseHex(q["payload"]);
+            ushort status = m_device.Execute(op, num, payload, level, out var reply);
+            var sb = new StringBuilder("<rcp>");
+            sb.AppendFormat("<command><hex>0x{0:x4}</hex><dec>{0}</dec></command>", tag);
+            sb.AppendFormat("<type>{0}</type><direction>{1}</direction><num>{2}</num>", typeName, direction, num);
+            sb.AppendFormat("<sessionid>{0}</sessionid><auth>{1}</auth><protocol>TCP</protocol><result>", q["sessionid"] ?? "0", level);
+            if (status != 0)
+            {
+                sb.AppendFormat("<err>0x{0:X2}</err>", status);
+            }
+            else if (direction == "READ")
+            {
+                switch (type)
+                {
+                    case 0x10:
+                        sb.Append("<str>").Append(StandInDevice.SecurityElementEscape(Encoding.UTF8.GetString(reply).TrimEnd('\0'))).Append("</str>");
+                        break;
+                    case 0x14:
+                        sb.Append("<str>").Append(StandInDevice.SecurityElementEscape(Encoding.BigEndianUnicode.GetString(reply).TrimEnd('\0'))).Append("</str>");
+                        break;
+                    case 0x0C:
+                        sb.Append("<str>").Append(BitConverter.ToString(reply).Replace("-", " ").ToLowerInvariant()).Append("</str>");
+                        break;
+                    default:
+                        ulong v = 0;
+                        foreach (var b in reply) v = (v << 8) | b;
+                        if (type == 0x04) v = (ulong)(long)(int)(uint)v;
+                        sb.AppendFormat("<hex>0x{0:x}</hex><dec>{1}</dec>", v, type == 0x04 ? ((int)(uint)v).ToString() : v.ToString());
+                        break;
+                }
+            }
+            return sb.Append("</result></rcp>").ToString();
+        }
+
+        private string Autodetect()
+        {
+            string mac = m_device.Setting("mac", "00-07-5F-00-00-01");
+            return "<AutoDetect><Result><mac>" + mac + "</mac><ip>127.0.0.1</ip><link>http://127.0.0.1:" + m_device.HttpPort + "</link><name>" +
+                StandInDevice.SecurityElementEscape(m_device.Name) + "</name><unitname>" + StandInDevice.SecurityElementEscape(m_device.Name) +
+                "</unitname><httpport>" + m_device.HttpPort + "</httpport><httpsport>0</httpsport><serialnumber>" +
+                m_device.Setting("serial") + "</serialnumber><lines>" + m_device.Setting("lines", "1") + "</lines></Result></AutoDetect>";
+        }
+
+        private byte[] Snapshot(string camera)
+        {
+            using (var bmp = new Bitmap(320, 240))
+            using (var g = Graphics.FromImage(bmp))
+            using (var ms = new MemoryStream())
+            {
+                g.Clear(Color.DarkSlateGray);
+                using (var font = new Font(FontFamily.GenericSansSerif, 12))
+                {
+                    g.DrawString(m_device.Name + " / camera " + camera, font, Brushes.White, 10, 10);
+                    g.DrawString(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), font, Brushes.White, 10, 30);
+                }
+                bmp.Save(ms, ImageFormat.Jpeg);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>Reads the multipart body and pushes progress messages (percent) while it arrives.</summary>
+        private bool Upload(HttpListenerRequest req)
+        {
+            m_device.Publish((uint)RcppCommands.FirmwareUploadConnected, 0, null);
+            long total = req.ContentLength64;
+            var body = new MemoryStream();
+            var buffer = new byte[16 * 1024];
+            int lastPercent = -1, n;
+            while ((n = req.InputStream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                body.Write(buffer, 0, n);
+                int percent = total > 0 ? (int)(body.Length * 99 / total) : 0;
+                if (percent / 10 != lastPercent / 10)
+                {
+                    lastPercent = percent;
+                    Progress(percent);
+                }
+            }
+            byte[] file = FilePart(body.ToArray(), req.ContentType);
+            if (file == null || file.Length == 0)
+            {
+                Progress(101);
+                m_device.Publish((uint)RcppCommands.FirmwareUploadFailed, 0, null);
+                return false;
+            }
+            // a file that starts with "VERSION=xxxxxxxx" gives the software version the device reports after the reboot
+            string head = Encoding.ASCII.GetString(file, 0, Math.Min(file.Length, 16));
+            if (head.StartsWith("VERSION=") && head.Length == 16)
+                m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes(head.Substring(8) + "\0"));
+            Progress(100);
+            m_device.Publish((uint)RcppCommands.FirmwareUploadSucceeded, 0, null);
+            Console.WriteLine("{0}: upload of {1} bytes", m_device.Name, file.Length);
+            return true;
+        }
+
+        private void Progress(int percent)
+        {
+            m_device.Publish((uint)RcppCommands.ConfUploadProgressUpdate, 0, StandInDevice.BigEndian((ulong)percent, 4));
+        }
+
+        /// <summary>The content of the part named "file" of a multipart/form-data body.</summary>
+        private static byte[] FilePart(byte[] body, string contentType)
+        {
+            int bi = contentType?.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase) ?? -1;
+            if (bi < 0) return null;
+            var boundary = Encoding.ASCII.GetBytes("--" + contentType.Substring(bi + 9).Trim('"'));
+            int pos = 0;
+            while ((pos = IndexOf(body, boundary, pos)) >= 0)
+            {
+                int headerStart = pos + boundary.Length + 2;
+                int headerEnd = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), headerStart);
+                if (headerEnd < 0) return null;
+                string headers = Encoding.UTF8.GetString(body, headerStart, headerEnd - headerStart);
+                int dataStart = headerEnd + 4;
+                int next = IndexOf(body, boundary, dataStart);
+                if (next < 0) return null;
+                if (headers.IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    var data = new byte[Math.Max(0, next - 2 - dataStart)];
+                    Array.Copy(body, dataStart, data, 0, data.Length);
+                    return data;
+                }
+                pos = next;
+            }
+            return null;
+        }
+
+        private static int IndexOf(byte[] hay, byte[] needle, int start)
+        {
+            for (int i = Math.Max(0, start); i <= hay.Length - needle.Length; i++)
+            {
+                int j = 0;
+                while (j < needle.Length && hay[i + j] == needle[j]) j++;
+                if (j == needle.Length) return i;
+            }
+            return -1;
+        }
+    }
+}

@@ -1,0 +1,340 @@
+// Stand-in for networked RCP+ video devices: one device. Its values (keyed by tag, data type and num) are
+// seeded from a data file; reads answer stored values, writes are stored and pushed to every session as a
+// value-change message; unknown values answer status 0x40; without a valid login only the public values
+// (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
+// the device is away for a while.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
+
+namespace RcppDeviceStandIn
+{
+    internal sealed class StandInDevice
+    {
+        internal const ushort StatusOk = 0, StatusNotRegistered = 0x20, StatusUnknownCommand = 0x40, StatusAuthLevel = 0xA0;
+        private static readonly uint[] RebootOpCodes = { 0x08110031, 0x08110131 };
+        private static readonly uint[] DefaultsOpCodes = { 0x093D0031, 0x09A00031, 0xE2500031 };
+        private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
+
+        private readonly string m_file;
+        private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> m_xml = new Dictionary<string, string>();
+        private Dictionary<ulong, byte[]> m_seed = new Dictionary<ulong, byte[]>();
+        private ConcurrentDictionary<ulong, byte[]> m_values = new ConcurrentDictionary<ulong, byte[]>();
+        private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
+        private TcpListener m_listener;
+        private HttpFront m_http;
+
+        internal int RcpPort { get; }
+        internal int HttpPort { get; }
+        internal bool Rebooting { get; private set; }
+        internal string Name => GetString((uint)OpCode.DeviceName) ?? Path.GetFileNameWithoutExtension(m_file);
+
+        private sealed class Session
+        {
+            internal TcpClient Tcp;
+            internal NetworkStream Stream;
+            internal int Level;
+        }
+
+        internal StandInDevice(string file, int rcpPort, int httpPort)
+        {
+            m_file = file;
+            RcpPort = rcpPort;
+            HttpPort = httpPort;
+            Load();
+        }
+
+        #region data file
+
+        private void Load()
+        {
+            int lineNo = 0;
+            foreach (var raw in File.ReadAllLines(m_file))
+            {
+                lineNo++;
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                int eq = line.IndexOf('=');
+                if (eq < 0) throw new FormatException(m_file + ":" + lineNo + ": missing '='");
+                string key = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
+                if (key.StartsWith("@xml.")) m_xml[key.Substring(5)] = value;
+                else if (key.StartsWith("@")) m_settings[key.Substring(1)] = value;
+                else
+                {
+                    ushort num = 0;
+                    int slash = key.IndexOf('/');
+                    if (slash >= 0)
+                    {
+                        num = ushort.Parse(key.Substring(slash + 1));
+                        key = key.Substring(0, slash).Trim();
+                    }
+                    uint op = ParseOpCode(key);
+                    m_seed[Key(op, num)] = Encode(op, value);
+                }
+            }
+            // the device's own HTTP port is one of its values (the client finds upload.htm by it)
+            m_seed[Key((uint)OpCodes.CFG_HTTP_PORT, 0)] = BigEndian((ulong)HttpPort, 2);
+            m_values = new ConcurrentDictionary<ulong, byte[]>(m_seed);
+        }
+
+        internal static uint ParseOpCode(string name)
+        {
+            if (name.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return Convert.ToUInt32(name.Substring(2), 16);
+            int dot = name.LastIndexOf('.');
+            if (dot < 0) return (uint)(OpCode)Enum.Parse(typeof(OpCode), name);
+            // a constant of a holder class, e.g. RcppCommands.ConfUploadProgressUpdate
+            var field = typeof(RcppCommands).Assembly.GetTypes().Where(t => t.Name == name.Substring(0, dot))
+                .Select(t => t.GetField(name.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy))
+                .First(f => f != null);
+            return Convert.ToUInt32(field.GetValue(null));
+        }
+
+        private static ulong Key(uint op, ushort num)
+        {
+            // tag and data type; read and write opcodes of one value share the key
+            return ((ulong)(op >> 8) << 16) | num;
+        }
+
+        internal static byte[] Encode(uint op, string text)
+        {
+            switch ((op >> 8) & 0xFF)
+            {
+                case 0x00: return new[] { (byte)(text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0) };
+                case 0x01: return BigEndian(ParseNumber(text), 1);
+                case 0x02: return BigEndian(ParseNumber(text), 2);
+                case 0x04:
+                case 0x08: return BigEndian(ParseNumber(text), 4);
+                case 0x10: return Encoding.UTF8.GetBytes(text + "\0");
+                case 0x14: return Encoding.BigEndianUnicode.GetBytes(text + "\0");
+                default: return ParseHex(text);
+            }
+        }
+
+        internal static byte[] ParseHex(string text)
+        {
+            text = text.Replace(" ", "").Replace("-", "").Replace(":", "");
+            if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) text = text.Substring(2);
+            var b = new byte[text.Length / 2];
+            for (int i = 0; i < b.Length; i++) b[i] = Convert.ToByte(text.Substring(2 * i, 2), 16);
+            return b;
+        }
+
+        private static ulong ParseNumber(string text)
+        {
+            return text.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? Convert.ToUInt64(text.Substring(2), 16) : (ulong)long.Parse(text);
+        }
+
+        internal static byte[] BigEndian(ulong v, int size)
+        {
+            var b = new byte[size];
+            for (int i = size - 1; i >= 0; i--, v >>= 8) b[i] = (byte)v;
+            return b;
+        }
+
+        internal string Setting(string name, string fallback = "")
+        {
+            return m_settings.TryGetValue(name, out var v) ? v : fallback;
+        }
+
+        private string GetString(uint op)
+        {
+            if (!m_values.TryGetValue(Key(op, 0), out var b)) return null;
+            return ((op >> 8) & 0xFF) == 0x14 ? Encoding.BigEndianUnicode.GetString(b).TrimEnd('\0') : Encoding.UTF8.GetString(b).TrimEnd('\0');
+        }
+
+        internal string DiscoveryXml()
+        {
+            var fields = new Dictionary<string, string>(m_xml)
+            {
+                ["unitIPAddress"] = "127.0.0.1",
+                ["RCPPort"] = RcpPort.ToString(),
+                ["unitName"] = Name
+            };
+            if (!fields.ContainsKey("HTTPPort")) fields["HTTPPort"] = "0";
+            else if (fields["HTTPPort"] == "auto") fields["HTTPPort"] = HttpPort.ToString();
+            var sb = new StringBuilder("<root><device>");
+            foreach (var f in fields) sb.Append('<').Append(f.Key).Append('>').Append(SecurityElementEscape(f.Value)).Append("</").Append(f.Key).Append('>');
+            return sb.Append("</device></root>").ToString();
+        }
+
+        internal static string SecurityElementEscape(string s)
+        {
+            return System.Security.SecurityElement.Escape(s);
+        }
+
+        #endregion
+
+        #region value rules
+
+        internal int Login(string user, string password)
+        {
+            string pw = Setting("password");
+            if (pw.Length == 0) return 2;
+            return user == Setting("user", "service") && password == pw ? 2 : 0;
+        }
+
+        /// <summary>Runs one request; returns the status and sets the reply payload.</summary>
+        internal ushort Execute(uint op, ushort num, byte[] payload, int level, out byte[] reply)
+        {
+            reply = new byte[0];
+            bool write = (op & 1) == 1;
+            if (level == 0 && (write || !PublicTags.Contains(op >> 16))) return StatusAuthLevel;
+            if (write)
+            {
+                if (RebootOpCodes.Contains(op))
+                {
+                    Reboot();
+                    return StatusOk;
+                }
+                if (DefaultsOpCodes.Contains(op))
+                {
+                    m_values = new ConcurrentDictionary<ulong, byte[]>(m_seed);
+                    Reboot();
+                    return StatusOk;
+                }
+                ulong key = Key(op, num);
+                if (!m_values.ContainsKey(key) && !m_values.Keys.Any(k => (k >> 16) == (key >> 16)) && op != 0x013D0031)
+                    return StatusUnknownCommand;
+                m_values[key] = payload ?? new byte[0];
+                Publish((op & 0xFFFFFF00) | 0x30, num, payload);
+                return StatusOk;
+            }
+            if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))
+            {
+                reply = value;
+                return StatusOk;
+            }
+            return StatusUnknownCommand;
+        }
+
+        /// <summary>Pushes a message to every RCP+ session.</summary>
+        internal void Publish(uint op, ushort num, byte[] payload)
+        {
+            foreach (var s in m_sessions.Keys)
+            {
+                try
+                {
+                    new RcpFrame { OpCode = op, Num = num, Action = RcpFrame.ActionMessage, Payload = payload ?? new byte[0] }.WriteTo(s.Stream);
+                }
+                catch (Exception)
+                {
+                    Drop(s);
+                }
+            }
+        }
+
+        internal void StoreValue(uint op, byte[] value)
+        {
+            m_values[Key(op, 0)] = value;
+        }
+
+        internal void Reboot()
+        {
+            if (Rebooting) return;
+            Rebooting = true;
+            int seconds = int.Parse(Setting("rebootSeconds", "5"));
+            Console.WriteLine("{0}: rebooting for {1} s", Name, seconds);
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                Thread.Sleep(300);
+                m_listener.Stop();
+                foreach (var s in m_sessions.Keys) Drop(s);
+                Thread.Sleep(seconds * 1000);
+                StartListener();
+                Rebooting = false;
+                Console.WriteLine("{0}: back", Name);
+            });
+        }
+
+        #endregion
+
+        #region RCP+ server
+
+        internal void Start()
+        {
+            StartListener();
+            m_http = new HttpFront(this);
+            m_http.Start();
+        }
+
+        private void StartListener()
+        {
+            m_listener = new TcpListener(IPAddress.Loopback, RcpPort);
+            m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            m_listener.Start();
+            var listener = m_listener;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var tcp = listener.AcceptTcpClient();
+                        var s = new Session { Tcp = tcp, Stream = tcp.GetStream() };
+                        new Thread(() => Serve(s)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException)
+                {
+                    // listener stopped (reboot)
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }) { IsBackground = true, Name = "rcp " + RcpPort }.Start();
+        }
+
+        private void Serve(Session s)
+        {
+            try
+            {
+                RcpFrame f;
+                while ((f = RcpFrame.ReadFrom(s.Stream)) != null)
+                {
+                    var reply = new RcpFrame { OpCode = f.OpCode, Num = f.Num, SessionId = f.SessionId, Action = RcpFrame.ActionReply, RequestId = f.RequestId };
+                    switch (f.Action)
+                    {
+                        case RcpFrame.ActionLogin:
+                            string cred = Encoding.UTF8.GetString(f.Payload);
+                            int colon = cred.IndexOf(':');
+                            s.Level = Login(colon < 0 ? cred : cred.Substring(0, colon), colon < 0 ? "" : cred.Substring(colon + 1));
+                            reply.Status = s.Level == 0 ? StatusNotRegistered : StatusOk;
+                            reply.Payload = new[] { (byte)s.Level };
+                            m_sessions[s] = true;
+                            break;
+                        case RcpFrame.ActionKeepAlive:
+                            reply.Action = RcpFrame.ActionKeepAlive;
+                            break;
+                        default:
+                            reply.Status = Execute(f.OpCode, f.Num, f.Payload, s.Level, out var payload);
+                            reply.Payload = payload;
+                            break;
+                    }
+                    reply.WriteTo(s.Stream);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Drop(s);
+        }
+
+        private void Drop(Session s)
+        {
+            m_sessions.TryRemove(s, out _);
+            try { s.Tcp.Close(); } catch { }
+        }
+
+        #endregion
+    }
+}

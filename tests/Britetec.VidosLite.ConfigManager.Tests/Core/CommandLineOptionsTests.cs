@@ -1,0 +1,33 @@
+using System.Linq;
+using CommandLine;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Tests
+{
+    public class CommandLineOptionsTests
+    {
+        private static CommandLineOptions Parse(params string[] args)
+        {
+            CommandLineOptions options = null;
+            Parser.Default.ParseArguments<CommandLineOptions>(CommandLineOptions.PreprocessCommandLineArgs(args))
+                .WithParsed(o => options = o);
+            return options;
+        }
+
+        [Fact]
+        public void SlashStyleAndRepeatedDevicesAreParsed()
+        {
+            CommandLineOptions o = Parse("/lang:de", "/device:rcpp://10.0.0.1", "--device", "rcpp://10.0.0.2", "--wait", "3");
+            Assert.NotNull(o);
+            Assert.Equal("de", o.Language);
+            Assert.Equal(3, o.Wait);
+            Assert.Equal(new[] { "rcpp://10.0.0.1", "rcpp://10.0.0.2" }, o.Devices.ToArray());
+        }
+
+        [Fact]
+        public void UnknownOptionGivesNoOptions()
+        {
+            Assert.Null(Parse("--no-such-option"));
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Britetec.VidosLite;
+
+namespace Britetec.VidosLite.ConfigManager.Tests
+{
+    /// <summary>
+    /// Points the program's folders at a fresh temporary tree: the per-user application data and
+    /// documents folders (XDG variables, read by Mono on each call), the binaries folder with a conf
+    /// folder beside it holding the AppConfig.xml template. Shared by the tests of one process.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "cmtests_" + Guid.NewGuid().ToString("N"));
+        private static bool s_done;
+
+        public static void Ensure()
+        {
+            lock (Root)
+            {
+                if (s_done)
+                    return;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
+                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(Root, "documents"));
+                Directory.CreateDirectory(Path.Combine(Root, "app", "bin"));
+                Directory.CreateDirectory(Path.Combine(Root, "app", "conf"));
+                File.WriteAllText(Path.Combine(Root, "app", "conf", "AppConfig.xml"),
+                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test></ConfigManager></config>");
+                Config.BinPath = Path.Combine(Root, "app", "bin", "ConfigManager.exe");
+                s_done = true;
+            }
+        }
+    }
+}
