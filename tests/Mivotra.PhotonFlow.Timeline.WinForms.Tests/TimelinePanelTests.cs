@@ -84,6 +84,9 @@ public class TimelinePanelTests
 		Assert.True(condition(), "condition not reached");
 	}
 
+	/// <summary>The stand-in answers a search at the next turns of the message loop.</summary>
+	static void Pump(int ms = 500) => Assert.Throws<Xunit.Sdk.TrueException>(() => PumpUntil(() => false, ms));
+
 	static Control Area(TimelinePanel panel) => panel.Controls[0];
 	static Control Scale(TimelinePanel panel) => Area(panel).Controls[1];
 
@@ -178,7 +181,9 @@ public class TimelinePanelTests
 			Assert.Equal(T0.AddMinutes(2), PlaybackTime(pc)); // a range over 5 minutes seeks whole seconds
 			Assert.Equal(T0.AddMinutes(2), seeked.UTC);
 
-			// A click on the rows seeks to the time under the pointer.
+			// A click on the rows seeks to the time under the pointer (presses within 100 ms of
+			// the previous one, or of the start, do not seek).
+			Pump(150);
 			int x = X(panel, T0.AddMinutes(15), T0.AddMinutes(-30), 60);
 			DateTime clicked = T0.AddMinutes(-30).AddTicks((long)(x * TimeSpan.FromMinutes(60).Ticks / (double)Area(panel).Width));
 			Mouse(Area(panel), "OnMouseDown", MouseButtons.Left, x, ScaleHeight + 10);
@@ -199,12 +204,11 @@ public class TimelinePanelTests
 		{
 			var pc = new PlaybackControllerClass();
 			panel.PlaybackControler = pc;
-			TLLine line = AddLine(panel, db, 1);
-			TLDatabaseReader reader = ((TLTrack)line.Tracks[0]).DatabaseReader;
-			PumpUntil(() => reader.MarksMotion.Count > 0);
+			AddLine(panel, db, 1);
+			PumpUntil(() => Pixel(panel, X(panel, T0.AddMinutes(6), T0.AddMinutes(-30), 60), ScaleHeight + 17) == Motion);
 
-			panel.Seek(T0.AddMinutes(-10));
-			PumpUntil(() => reader.HopBuffer.Count > 0 && reader.HopBufferSorted.ContainsKey(MarkTypes.MotionRecording));
+			panel.Seek(T0.AddMinutes(-10)); // the hop search fills its buffer around the new position
+			Pump(2100); // a jump within 2 s of the last one (or of the start) continues from that one
 			panel.SeekNextMark(MarkTypes.MotionRecording);
 			Assert.Equal(T0.AddMinutes(5), PlaybackTime(pc));
 		});
@@ -218,9 +222,8 @@ public class TimelinePanelTests
 			db.AddRecording(1, EventTypeEnum.eteVideoRecorded, T0.AddMinutes(-60), T0.AddMinutes(-30));
 			var pc = new PlaybackControllerClass();
 			panel.PlaybackControler = pc;
-			TLLine line = AddLine(panel, db, 1);
-			TLDatabaseReader reader = ((TLTrack)line.Tracks[0]).DatabaseReader;
-			PumpUntil(() => reader.MarksVideoRecordedPrecise.Count == 2);
+			AddLine(panel, db, 1);
+			Pump(); // the recording search reads the exact recording periods
 
 			panel.HopFilter = MarkTypes.NormalRecording;
 			panel.Seek(T0.AddMinutes(-15));

@@ -60,7 +60,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
 
             // Remove non-released services from list.
             services = services
-                .Where(s => s.Stage == Stage.Released)
+                .Where(s => s.Stage == Stage.Prod)
                 .ToList();
 
             if (serviceId is not null)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Trs.WebApp.Host.Helpers;
+using Kaitai;
 using Ixdalin.Trs.WebApp.Host.Interfaces;
 using Ixdalin.Trs.WebApp.Host.Models;
 using Mivotra.Config.Openface.Generated.Models;
@@ -300,7 +301,7 @@ internal static partial class ControllerBaseExtensions
         int numDesc,
         bool? sync,
         Action<Guid, OperationResult>? callback)
-        where TResult : class
+        where TResult : KaitaiStruct
         where TOpCode : struct, Enum
         => await controllerBase.SendRcpCommandAsync<TResult, TOpCode>(cameraService, logger, cameraId, (TOpCode)Enum.ToObject(typeof(TOpCode), (uint)(object)opCode & 0xFFFFFFFE), numDesc, sync, null, callback).ConfigureAwait(false);
 
@@ -314,7 +315,7 @@ internal static partial class ControllerBaseExtensions
        byte[]? requestData,
        bool? sync,
        Action<Guid, OperationResult>? callback)
-       where TResult : class
+       where TResult : KaitaiStruct
        where TOpCode : struct, Enum
        => await controllerBase.SendRcpCommandAsync<TResult, TOpCode>(cameraService, logger, cameraId, (TOpCode)Enum.ToObject(typeof(TOpCode), (uint)(object)opCode | 0x00000001), numDesc, sync, requestData, callback).ConfigureAwait(false);
 
@@ -328,7 +329,7 @@ internal static partial class ControllerBaseExtensions
         bool? sync,
         byte[]? requestData,
         Action<Guid, OperationResult>? callback = null)
-        where TResult : class
+        where TResult : KaitaiStruct
         where TOpCode : struct, Enum
     {
         using var cts = controllerBase.GetTimeoutCts(sync);

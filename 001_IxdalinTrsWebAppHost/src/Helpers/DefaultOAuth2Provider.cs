@@ -13,10 +13,10 @@ public class DefaultOAuth2Provider : IOAuth2Provider
     public OAuth2Provider GetOAuth2Provider(ICallbackBrowser browser)
     {
         return new OAuth2Provider(
-        id: "GarnerexId",
-        authority: "https://account.example/realms/realm-01",
-        clientId: "<client-id>",
-        scope: "openid profile email offline_access",
+        ProviderId: "GarnerexId",
+        Authority: "https://account.example/realms/realm-01",
+        ClientId: "<client-id>",
+        Scope: "openid profile email offline_access",
         browser, 
         null);
     }

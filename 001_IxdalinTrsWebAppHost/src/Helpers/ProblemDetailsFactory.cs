@@ -12,9 +12,9 @@ namespace Ixdalin.Trs.WebApp.Host.Helpers;
 /// </summary>
 internal static class ProblemDetailsFactory
 {
-    public static ObjectResult CreateResult(int status, string title, string? detail = null, HttpContext? context = null)
+    public static ObjectResult CreateResult(int status, string title, string? detail = null, HttpContext? httpContext = null)
     {
-        var problem = Create(status, title, detail, context);
+        var problem = Create(status, title, detail, httpContext);
         return CreateResult(problem, status);
     }
 

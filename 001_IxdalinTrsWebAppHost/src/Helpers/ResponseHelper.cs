@@ -23,7 +23,7 @@ internal class ResponseHelper
             .ToDictionary(x => x.id, x => x.Item2);
     }
 
-    internal static (T?, OperationResult?) ConvertResult<T>(Guid cameraId, OperationResult response, ILogger logger, string operationName) where T : KaitaiStruct
+    internal static (T? Value, OperationResult? Error) ConvertResult<T>(Guid cameraId, OperationResult response, ILogger logger, string operationName) where T : KaitaiStruct
     {
         if (!response.IsSuccess())
         {

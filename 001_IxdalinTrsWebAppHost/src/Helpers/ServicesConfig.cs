@@ -46,8 +46,8 @@ internal sealed class ServicesConfig
                 stage,
                 ServicesBasePath,
                 CustomAiServiceUrls[stage],
-                Oauth2: garnerexIdOAuth2Provider,
-                RequiresLocalNetworkAccess: false);
+                OAuth2Provider: garnerexIdOAuth2Provider,
+                IsLocal: false);
             });
         serviceDefinitions = serviceDefinitions.Concat(customAiServices);
         serviceDefinitions = serviceDefinitions.Concat(

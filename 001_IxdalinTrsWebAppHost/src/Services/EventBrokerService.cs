@@ -1,4 +1,3 @@
-#define DEBUG_PUBLISH_EVENT
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -17,6 +17,8 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 

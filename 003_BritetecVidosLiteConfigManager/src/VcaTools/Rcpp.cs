@@ -1,4 +1,6 @@
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 
 namespace Britetec.VidosLite.ConfigManager.VcaTools
 {

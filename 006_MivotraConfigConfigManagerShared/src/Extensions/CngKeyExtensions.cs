@@ -2,8 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Ixdalin.Obvaria.ConfigManager.MicroCA.Certificates.Csr;
 using Mivotra.Config.ConfigManager.Shared.Certificates.Asn1;
+using Mivotra.Config.ConfigManager.Shared.Models;
 using Mivotra.Config.ConfigManager.Shared.NativeInterop;
 
 namespace Mivotra.Config.ConfigManager.Shared.Extensions

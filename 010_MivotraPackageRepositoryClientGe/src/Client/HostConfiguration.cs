@@ -35,6 +35,7 @@ namespace Mivotra.PackageRepository.Client.Generated.Client
             _jsonOptions.Converters.Add(new InlineObject1JsonConverter());
             _jsonOptions.Converters.Add(new PackageArtifactJsonConverter());
             _jsonOptions.Converters.Add(new PackageDetailsJsonConverter());
+            _jsonOptions.Converters.Add(new PackageSummaryJsonConverter());
 
             _services.AddSingleton(new JsonSerializerOptionsProvider(_jsonOptions));
             _services.AddSingleton<PackageApiEvents>();

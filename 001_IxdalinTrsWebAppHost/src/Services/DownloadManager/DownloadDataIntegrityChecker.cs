@@ -70,6 +70,7 @@ namespace Ixdalin.Trs.WebApp.Host.Services.DownloadManager
             {
                 using (var algorithm = hashAlgorithm switch
                 {
+                    HashAlg.MD5 => (HashAlgorithm)MD5.Create(),
                     HashAlg.SHA1 => SHA1.Create(),
                     HashAlg.SHA256 => SHA256.Create(),
                     _ => throw new ArgumentOutOfRangeException(nameof(hashAlgorithm), hashAlgorithm, default),

@@ -7,6 +7,8 @@ using Ixdalin;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.DBControls;

@@ -18,6 +18,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
@@ -1014,7 +1016,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			get { return null; }
 		}
 
-		public virtual Britetec.RcpPlus.RcpClient Client
+		public virtual MivoTra.VideoSystems.RcppNet.Wrapper.RcpClient Client
 		{
 			get { return null; }
 		}

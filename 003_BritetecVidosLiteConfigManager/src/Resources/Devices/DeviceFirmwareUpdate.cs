@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 using Britetec.VidosLite.ConfigManager.DynLayout;

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;

@@ -51,21 +51,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     public partial class RcppDevice : Device
     {
         /// <summary>
-        /// Delegate types for the events declared further down. The first carries a raw byte buffer
-        /// and a length; the others pass the device together with the index, name, address or
-        /// password that changed.
-        /// </summary>
-        public delegate void RcpPlusMessageReceivedEvent(byte[] buffer, int length);
-        public delegate void SendValueChangedEvent(Device device, ushort index);
-        public delegate void SendcmUnitNameChangedEvent(Device device, string name);
-        public delegate void SendCmUnitIPAddressChangedEvent(Device device, string ipAddress);
-        public delegate void SendcmUnitPasswordChangedEvent(Device device, string password);
-        public delegate void SendCmMonitorNameChangedEvent(Device device, ushort monitorNumber, string name);
-        public delegate void SendCmCameraNameChangedEvent(Device device, ushort cameraNumber, string name);
-        public delegate void RecordingManagerStatusChangedEvent(RMAction action, int streamIndex, bool status, IDeviceBase device);
-        public delegate void LoadAutodetectXmlResponseEvent(bool result, IDevice device, AutodetectXmlItem item);
-
-        /// <summary>
         /// Starting values for m_readTimeout and m_writeTimeout. ReadTimeout and WriteTimeout
         /// expose those fields and can overwrite them for each device.
         /// </summary>

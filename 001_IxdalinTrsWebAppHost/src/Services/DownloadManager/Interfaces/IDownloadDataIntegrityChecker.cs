@@ -27,6 +27,7 @@ internal interface IDownloadDataIntegrityChecker
 
 internal enum HashAlg
 {
+    MD5,
     SHA1,
     SHA256
 }
