@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -163,10 +164,29 @@ namespace Ixdalin.Trs.WebApp.Host
             }
         }
 
+        private static IPAddress GetListenAddress(Uri uri) => IPAddress.TryParse(uri.Host, out var address) ? address : IPAddress.Loopback;
+
         internal IWebHostBuilder CreateWebHostBuilder(string webRoot)
         {
             return new WebHostBuilder()
-              .UseKestrel((context, kestrelOptions) => { })
+              .UseKestrel((context, kestrelOptions) =>
+              {
+                  // Listen where the Kestrel settings say, else on a free port of the host's range.
+                  var httpUri = options.Value.KestrelConfig?.GetHttpUri();
+                  var httpsUri = options.Value.KestrelConfig?.GetHttpsUri();
+                  if (httpUri is null && httpsUri is null)
+                  {
+                      kestrelOptions.Listen(IPAddress.Loopback, PortHelper.GetFreePortInRange());
+                  }
+                  if (httpUri is not null)
+                  {
+                      kestrelOptions.Listen(GetListenAddress(httpUri), httpUri.Port);
+                  }
+                  if (httpsUri is not null)
+                  {
+                      kestrelOptions.Listen(GetListenAddress(httpsUri), httpsUri.Port, ConfigureTLS);
+                  }
+              })
               .UseWebRoot(webRoot)
               .UseContentRoot(options.Value.ContentRootPath)
               .ConfigureServices(ConfigureServices)

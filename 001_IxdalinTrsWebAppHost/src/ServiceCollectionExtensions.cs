@@ -13,6 +13,7 @@ using System.Net.Security;
 using System.Text.Json;
 using Ixdalin.Trs.WebApp.Host;
 using Ixdalin.Trs.WebApp.Host.Authentication;
+using Ixdalin.Trs.WebApp.Host.Extensions;
 using Ixdalin.Trs.WebApp.Host.Helpers;
 using Ixdalin.Trs.WebApp.Host.Interfaces;
 using Ixdalin.Trs.WebApp.Host.Models;
@@ -140,5 +141,82 @@ public static class ServiceCollectionExtensions
         services.AddSingleton<IDownloadManagerService, DownloadManagerService>();
 
         return services;
+    }
+
+    /// <summary>
+    /// Registers the reverse proxy: the service definitions, and per service its keyed definition, proxy,
+    /// WebSocket client and a named HTTP client aimed at the service (with a bearer token when the service
+    /// signs in through an OAuth2 provider); the OAuth2 providers are keyed by their id for the sign-in callback.
+    /// </summary>
+    internal static IServiceCollection AddReverseProxy(
+        this IServiceCollection services,
+        IEnumerable<ServiceDefinition> serviceDefinitions,
+        IWebSocketWrapper? webSocketWrapper,
+        Action<IHttpClientBuilder>? configureHttpClientBuilder,
+        Action<HttpClient>? configureHttpClient,
+        RemoteCertificateValidationCallback? remoteCertificateValidationCallback)
+    {
+        var definitions = serviceDefinitions.ToList();
+        services.AddSingleton<IEnumerable<ServiceDefinition>>(definitions);
+        services.AddSingleton<HttpRequestForwarder>();
+        services.AddSingleton<CameraServiceProxy>();
+
+        var oAuth2Services = new Dictionary<string, IOAuth2Service>();
+        foreach (var definition in definitions)
+        {
+            services.AddKeyedSingleton(definition.Id, definition);
+            services.AddKeyedSingleton<ExternalServiceProxy>(definition.Id);
+            services.AddKeyedTransient<IWebSocketWrapper>(definition.Id, (_, _) => webSocketWrapper ?? new WebSocketWrapper());
+
+            var builder = services.AddHttpClient(definition.Id, client =>
+            {
+                if (definition.Uri.IsAbsoluteUri)
+                {
+                    client.BaseAddress = definition.Uri;
+                }
+
+                configureHttpClient?.Invoke(client);
+            });
+
+            if (configureHttpClientBuilder is not null)
+            {
+                configureHttpClientBuilder(builder);
+            }
+            else if (remoteCertificateValidationCallback is not null)
+            {
+                builder.ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
+                {
+                    ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => remoteCertificateValidationCallback(request, certificate, chain, errors),
+                });
+            }
+
+            var provider = definition.OAuth2Provider;
+            if (provider is not null)
+            {
+                if (!oAuth2Services.TryGetValue(provider.ProviderId, out var oAuth2Service))
+                {
+                    oAuth2Service = new OAuth2Service(provider);
+                    oAuth2Services.Add(provider.ProviderId, oAuth2Service);
+                    services.AddKeyedSingleton(provider.ProviderId, provider);
+                }
+
+                builder.AddHttpMessageHandler(() => new BearerTokenHandler(oAuth2Service));
+            }
+        }
+
+        return services;
+    }
+
+    /// <summary>
+    /// Adds the access token of the service's OAuth2 provider to each forwarded request.
+    /// </summary>
+    private sealed class BearerTokenHandler(IOAuth2Service oAuth2Service) : DelegatingHandler
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var token = await oAuth2Service.GetAccessTokenAsync(cancellationToken).ConfigureAwait(false);
+            token.Use(value => request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", value));
+            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
+        }
     }
 }

@@ -1,4 +1,3 @@
-using Britetec.DeviceConfig.Helpers;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

@@ -1,5 +1,4 @@
 using System;
-using Britetec.DeviceConfig.Helpers;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager;
-using Britetec.VidosLite.ConfigManager.IqDbConfigLib;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

@@ -12,8 +12,6 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 	using System.Runtime.Remoting;
 	using System.Windows.Forms;
 	using System.Xml.Serialization;
-	using Iqs.ConfigManager;
-	using Iqs.ConfigManager.MetaData;
 	public partial class ConfigXmlLib:ConfigXmlLibBase {
 		#region Handler functions
 

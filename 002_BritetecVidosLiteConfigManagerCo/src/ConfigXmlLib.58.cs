@@ -18,7 +18,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 	/// Every handler reads and writes controls only through inherited calls (Get, Set, Enable,
 	/// SetValueMap and so on), so nothing here holds state of its own between events.
 	/// </summary>
-	public class ConfigXmlLib : ConfigXmlLibBase {
+	public partial class ConfigXmlLib : ConfigXmlLibBase {
 		/// <summary>
 		/// Camera slot 25, on received values: nothing is forwarded while the selected devices
 		/// disagree (MultipleValue is true), so a mixed selection never rewrites the slot with one

@@ -9,10 +9,6 @@
  */
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 	using System.Windows.Forms;
-	using Britetec.VidosLite.ConfigManager.ConfigXmlLib.ConfigManager;
-	using Britetec.VidosLite.ConfigManager.ConfigXmlLib.ConfigManager.HttpServer;
-	using Britetec.VidosLite.ConfigManager.ConfigXmlLib.ConfigManager.PropertyUtil;
-	using Britetec.VidosLite.ConfigManager.ConfigXmlLib.ConfigManager.Configuration;
 	
 	public partial class ConfigXmlLib : ConfigXmlLibBase {
 		private void HK_58821A5BD82A09BD1D836FBCC5D72D9E9D04F5DB__OnSave() {

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Britetec.DeviceConfig.Helpers;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

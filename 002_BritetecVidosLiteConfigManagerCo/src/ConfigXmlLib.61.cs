@@ -1,5 +1,4 @@
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
-	using Mivotra.Config.ConfigManager.Xml;
     using System.Windows.Forms;
 
     public partial class ConfigXmlLib : ConfigXmlLibBase {

@@ -1,6 +1,5 @@
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {
-    using Britetec.Mivotra.Config.ConfigManagerPlugin;
     using System.Windows.Forms;
 
     #region DesignerImports

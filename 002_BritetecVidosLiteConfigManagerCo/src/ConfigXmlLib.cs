@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Britetec.Mivotra.Config.ConfigManager;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 {

@@ -128,7 +128,7 @@ internal class MainStartup
   public static bool m_concurrentAppRunning = false;
 
   /// <summary>
-  /// SetDefaultDllDirectories is called only when the OS version is at least 6.2.
+  /// SetDefaultDllDirectories is called only on Windows with an OS version of at least 6.2.
   /// </summary>
   private static readonly Version Windows8 = new Version(6, 2);
 
@@ -225,7 +225,7 @@ internal class MainStartup
     try
     {
       // Limits DLL search to the application directory and System32.
-      if (Environment.OSVersion.Version >= Windows8)
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= Windows8)
       {
         SetDefaultDllDirectories(2048u | 0x200u);
       }
@@ -319,13 +319,22 @@ internal class MainStartup
       // Registered only at this point, so exceptions raised earlier reach the catch block below
       // without producing a dump.
       AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+      Application.ThreadException += Application_ThreadException;
       Application.EnableVisualStyles();
       Application.DoEvents();
       if (!m_library)
       {
-        SplashScreenDlg = new SplashScreen();
-        SplashScreenDlg.Show();
-        SplashScreenDlg.Update();
+        // The splash hosts a WPF view; where WPF cannot run (Mono) the start goes on without it.
+        try
+        {
+          SplashScreenDlg = new SplashScreen();
+          SplashScreenDlg.Show();
+          SplashScreenDlg.Update();
+        }
+        catch (Exception)
+        {
+          SplashScreenDlg = null;
+        }
       }
       string processName = ProcessName;
       Process[] processesByName = Process.GetProcessesByName(processName);
@@ -477,6 +486,11 @@ internal class MainStartup
 
   private static void CreateMiniDump(DateTime time)
   {
+    // dbghelp exists on Windows only
+    if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+    {
+      return;
+    }
     if (!Directory.Exists(DumpFilePath))
     {
       Directory.CreateDirectory(DumpFilePath);

@@ -140,7 +140,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
                 string line;
                 do
                 {
-                    line = await reader.ReadLineAsync().ConfigureAwait(false);
+                    line = await reader.ReadLineAsync();
                 }
                 while (line != null && !(line.StartsWith("data:") && line.Contains(added.Id.ToString())));
                 Assert.NotNull(line);

@@ -71,7 +71,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
 
         public override async Task<IActionResult> GetCamerasNetwork([FromQuery (Name="cameraIds")][System.ComponentModel.DataAnnotations.Required]List<System.Guid> cameraIds, [FromQuery (Name="sync")]bool? sync)
         {
-            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = PrepareAsyncOperation(EventBroker, sync);
+            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = this.PrepareAsyncOperation(EventBroker, sync);
 
             Task getConfigurationTask = Task.Run(async () =>
             {
@@ -317,7 +317,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
                 }
             }
 
-            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = PrepareAsyncOperation(EventBroker, sync);
+            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = this.PrepareAsyncOperation(EventBroker, sync);
 
             var (ipv4EnabledRequest, ipv6EnabledRequest) = GetEnabledPayloads(commonNetworkConfiguration.Protocol);
             var applyRequest = new byte[4];
@@ -393,7 +393,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
                 cameraConfiguration.Add(Guid.Parse(kvp.Key), kvp.Value);
             }
 
-            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = PrepareAsyncOperation(EventBroker, sync);
+            (Guid operationId, ConcurrentDictionary<Guid, OperationResult> results, Action<Guid, OperationResult> callback) = this.PrepareAsyncOperation(EventBroker, sync);
             var applyRequest = new byte[4];
             BinaryPrimitives.WriteUInt32BigEndian(applyRequest, 1);
 
@@ -708,7 +708,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
                 NetworkProtocol.IPv4 => IpMode.IPv4,
                 NetworkProtocol.IPv6 => IpMode.IPv6,
                 NetworkProtocol.IPv4IPv6 => IpMode.IPv4 | IpMode.IPv6,
-                _ => 0
+                _ => (IpMode)0
             };
             var ipv4EnabledData = new byte[4];
             BinaryPrimitives.WriteUInt32BigEndian(ipv4EnabledData, (uint)(mode.HasFlag(IpMode.IPv4) ? 1 : 0));

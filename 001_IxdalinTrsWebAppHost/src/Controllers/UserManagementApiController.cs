@@ -176,7 +176,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                                           }
                                       }
 
-                                      if (_Host.AccessManagementService.IsCurrentClientAuthenticatedAsUser(cameraId: cameraId, username: username))
+                                      if (_Host.AccessManagementService.IsCurrentClientAuthenticatedAsUser(cameraId: cameraId, userName: username))
                                       {
                                           callback?.Invoke(arg1: cameraId, arg2: OperationResultFactory.CreateNotAllowed(title: "Operation Not Allowed", detail: $"User '{username}' is currently authenticated on camera {cameraId} and cannot be deleted."));
                                           return;
@@ -446,7 +446,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
         {
 
             var request = new ConfAdvUserSettingsRequest
-                (userName: ServiceUsername
+                (username: ServiceUsername
                 , password: pwd
                 , userGroup: ConfAdvUserSettingsResponse.UserGroupEnum.Administrator
                 , userType: ConfAdvUserSettingsResponse.UserTypeEnum.Password);

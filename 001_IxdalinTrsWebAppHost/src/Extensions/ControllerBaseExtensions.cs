@@ -300,7 +300,7 @@ internal static partial class ControllerBaseExtensions
         TOpCode opCode,
         int numDesc,
         bool? sync,
-        Action<Guid, OperationResult>? callback)
+        Action<Guid, OperationResult>? callback = null)
         where TResult : KaitaiStruct
         where TOpCode : struct, Enum
         => await controllerBase.SendRcpCommandAsync<TResult, TOpCode>(cameraService, logger, cameraId, (TOpCode)Enum.ToObject(typeof(TOpCode), (uint)(object)opCode & 0xFFFFFFFE), numDesc, sync, null, callback).ConfigureAwait(false);
@@ -314,7 +314,7 @@ internal static partial class ControllerBaseExtensions
        int numDesc,
        byte[]? requestData,
        bool? sync,
-       Action<Guid, OperationResult>? callback)
+       Action<Guid, OperationResult>? callback = null)
        where TResult : KaitaiStruct
        where TOpCode : struct, Enum
        => await controllerBase.SendRcpCommandAsync<TResult, TOpCode>(cameraService, logger, cameraId, (TOpCode)Enum.ToObject(typeof(TOpCode), (uint)(object)opCode | 0x00000001), numDesc, sync, requestData, callback).ConfigureAwait(false);

@@ -28,9 +28,9 @@ public static class OperationResultFactory
         return Create(200, contentType, body);
     }
 
-    public static OperationResult CreateJson(object body)
+    public static OperationResult CreateJson(object value)
     {
-        return CreateOk("application/json", body);
+        return CreateOk("application/json", value);
     }
 
     public static OperationResult CreateImage(byte[] image)
@@ -47,10 +47,10 @@ public static class OperationResultFactory
         return Create(204);
     }
 
-    public static OperationResult CreateProblemDetails(int status, string title, string? detail = null, HttpContext? context = null)
+    public static OperationResult CreateProblemDetails(int statusCode, string title, string? detail = null, HttpContext? context = null)
     {
-        var problem = ProblemDetailsFactory.Create(status, title, detail, context);
-        return Create(status, "application/problem+json", problem);
+        var problem = ProblemDetailsFactory.Create(statusCode, title, detail, context);
+        return Create(statusCode, "application/problem+json", problem);
     }
 
     public static OperationResult CreateProblemDetails(Exception exception, HttpContext? context = null)

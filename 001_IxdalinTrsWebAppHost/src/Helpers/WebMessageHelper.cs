@@ -157,6 +157,7 @@ namespace Ixdalin.Trs.WebApp.Host.Helpers
         {
             Ok,
             Cancel,
+            CancelShutdown = Cancel,
             Timeout,
             Error
         }

@@ -33,10 +33,10 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
             switch (array[0])
             {
                 case "me":
-                    RObject = ReloadObjectEn.ror_me;
+                    RObject = ReloadObjectEn.Me;
                     break;
                 case "page":
-                    RObject = ReloadObjectEn.ror_Page;
+                    RObject = ReloadObjectEn.Page;
                     break;
             }
 

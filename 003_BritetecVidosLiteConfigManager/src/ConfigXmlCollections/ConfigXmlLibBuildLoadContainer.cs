@@ -1,4 +1,5 @@
 using System.CodeDom.Compiler;
+using System.IO;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections {
@@ -32,7 +33,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections {
 		}
 
 		public string ConfigXmlLibPathFileName {
-			get { return m_configXmlLibPath + @"\" + m_configXmlLibFileName; }
+			get { return Path.Combine(m_configXmlLibPath, m_configXmlLibFileName); }
 		}
 
 		private IConfigXmlLib m_configXmlLib;

@@ -48,7 +48,7 @@ using System.Runtime.InteropServices;
             CodeDomProvider cs = CodeDomProvider.CreateProvider("CSharp");
 
             // Prepare compiler parameters:
-            string assembly = pathOutput + @"\" + libFileNameNoExtension + ".dll";
+            string assembly = Path.Combine(pathOutput, libFileNameNoExtension + ".dll");
             CompilerParameters parameters = new CompilerParameters();
             parameters.OutputAssembly = assembly;
             parameters.IncludeDebugInformation = true;

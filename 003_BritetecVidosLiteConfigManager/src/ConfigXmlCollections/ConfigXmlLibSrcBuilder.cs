@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             if (!Directory.Exists(m_pathOutput)) {
                 Directory.CreateDirectory(m_pathOutput);
             }
-            StreamWriter outfile = new StreamWriter(m_pathOutput+@"\"+m_libFileNameNoExtension+".cs");
+            StreamWriter outfile = new StreamWriter(Path.Combine(m_pathOutput, m_libFileNameNoExtension + ".cs"));
             try {
                 outfile.Write(sb.ToString());
                 outfile.Close();

@@ -47,4 +47,22 @@ public class ProgressManager
 			progressChanged(type, num, message);
 		}
 	}
+
+	/// <summary>
+	/// Reports a status text without moving the progress: StartApp keeps its current value and
+	/// remembers the text for later events without one.
+	/// </summary>
+	public static void SendStatusMessage(ProgressManagerEventType type, string message)
+	{
+		int num = 0;
+		if (type == ProgressManagerEventType.StartApp)
+		{
+			num = m_startAppProgress;
+			m_lastMessage = message;
+		}
+		if (progressChanged != null)
+		{
+			progressChanged(type, num, message);
+		}
+	}
 }

@@ -20,7 +20,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     /// Cache entry for one opcode; the index into m_values is the number descriptor, and null means
     /// no value has been received.
     /// </summary>
-    public class RcpPlusValue
+    public partial class RcpPlusValue
     {
         private uint m_opCode;
         public ushort TagCode
@@ -141,7 +141,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return 0;
         }
 
-        public uint GetUInt32(ushort numDescr)
+        public uint GetUInt32(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
 
@@ -199,7 +199,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// Encodes the stored value with this entry's own data type from the opcode bits; see
         /// GetValueAsByteArray.
         /// </summary>
-        public byte[] GetByteArray(ushort numDescr)
+        public byte[] GetByteArray(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
 

@@ -27,6 +27,8 @@ namespace Britetec.VidosLite.ConfigManager.Tests
                 File.WriteAllText(Path.Combine(Root, "app", "conf", "AppConfig.xml"),
                     "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test></ConfigManager></config>");
                 Config.BinPath = Path.Combine(Root, "app", "bin", "ConfigManager.exe");
+                // as MainStartup does: no vdb.xml template needed, a skeleton is written instead
+                Config.AbortIfSdSystemNotFound = false;
                 s_done = true;
             }
         }

@@ -298,7 +298,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
             m_windowUpdateLocked--;
             if (m_windowUpdateLocked < 0) m_windowUpdateLocked = 0;
             if (stopLocking) {
-                LockWindowUpdate(IntPtr.Zero);
+                try {
+                    LockWindowUpdate(IntPtr.Zero);
+                } catch {
+                    Logger.Log("Info", "UnLockWindowUpdate Failed");
+                }
             }
         }
 

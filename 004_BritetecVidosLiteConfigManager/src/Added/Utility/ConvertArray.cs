@@ -5,6 +5,7 @@
  */
 using System;
 using System.Text;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {
@@ -149,6 +150,51 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             foreach (byte b in arr)
                 sb.Append(b.ToString("X2"));
             return sb.ToString();
+        }
+
+        private static byte[] Order(byte[] bigEndian, ByteOrder order)
+        {
+            if (order == ByteOrder.LittleEndian)
+                Array.Reverse(bigEndian);
+            return bigEndian;
+        }
+
+        public static byte[] ToUInt16Arr(ushort value, ByteOrder order) => Order(ToUInt16Arr(value), order);
+
+        public static byte[] ToInt16Arr(short value, ByteOrder order) => Order(ToInt16Arr(value), order);
+
+        public static byte[] ToInt32Arr(int value, ByteOrder order) => Order(ToInt32Arr(value), order);
+
+        public static byte[] ToUInt32Arr(uint value, ByteOrder order) => Order(ToUInt32Arr(value), order);
+
+        /// <summary>Unicode (UTF-16) text in the given byte order.</summary>
+        public static byte[] ToUnicodeArr(string s, ByteOrder order)
+        {
+            return (order == ByteOrder.LittleEndian ? Encoding.Unicode : Encoding.BigEndianUnicode).GetBytes(s ?? "");
+        }
+
+        /// <summary>Unicode (UTF-16 big-endian) text; zeroTerminated appends a 0 character.</summary>
+        public static byte[] FromUnicodeString(string s, bool zeroTerminated)
+        {
+            byte[] b = Encoding.BigEndianUnicode.GetBytes(s ?? "");
+            return zeroTerminated ? Concat(b, new byte[2]) : b;
+        }
+
+        /// <summary>Unicode (UTF-16 big-endian) text up to the first 0 character.</summary>
+        public static string ToStringFromUnicode(byte[] arr)
+        {
+            if (arr == null)
+                return "";
+            int len = arr.Length & ~1;
+            for (int i = 0; i + 1 < arr.Length; i += 2)
+            {
+                if (arr[i] == 0 && arr[i + 1] == 0)
+                {
+                    len = i;
+                    break;
+                }
+            }
+            return Encoding.BigEndianUnicode.GetString(arr, 0, len);
         }
     }
 }

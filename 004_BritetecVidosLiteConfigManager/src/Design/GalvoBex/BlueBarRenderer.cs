@@ -126,7 +126,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
          }
       }
 
-      private IEnumerable<Rectangle> GetActiveRect(ToolStrip ts)
+      private IEnumerable<Rectangle> GetActiveRect(System.Windows.Forms.ToolStrip ts)
       {
          Rectangle activeRect = Rectangle.Empty;
          int left = ts.Padding.Left;

@@ -74,7 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
       /// Yields the span of every checked button, not only the first, because each yield happens
       /// inside the loop. Spans start at Padding.Left and advance by each item's width.
       /// </summary>
-      private IEnumerable<Rectangle> GetActiveRect(ToolStrip ts)
+      private IEnumerable<Rectangle> GetActiveRect(System.Windows.Forms.ToolStrip ts)
       {
          Rectangle activeRect = Rectangle.Empty;
          int left = ts.Padding.Left;

@@ -62,7 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
       /// where the second is checked, the result is (64, 0, 80, strip height). Only ToolStripButton
       /// items can match, but every item's width moves the edge forward.
       /// </summary>
-      private Rectangle GetActiveRect(ToolStrip ts)
+      private Rectangle GetActiveRect(System.Windows.Forms.ToolStrip ts)
       {
          Rectangle activeRect = Rectangle.Empty;
          int left = ts.Padding.Left;

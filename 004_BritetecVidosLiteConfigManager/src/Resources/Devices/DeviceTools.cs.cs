@@ -1757,9 +1757,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 string text = "";
                 // Pings the domain name when the URL has a valid one, otherwise the IP address.
-                // The -n option sends ten echo requests in a separate console window.
+                // Ten echo requests: ping.exe -n 10 on Windows, ping -c 10 elsewhere (Mono on Linux).
                 text = (device.URL.IsValidDomainName ? device.URL.DomainName : device.URL.IpAddress);
-                Process.Start("ping.exe", "-n 10 \"" + text + "\"");
+                bool unix = Environment.OSVersion.Platform == PlatformID.Unix;
+                Process.Start(unix ? "ping" : "ping.exe", (unix ? "-c 10 \"" : "-n 10 \"") + text + "\"");
             }
             catch (Exception ex)
             {

@@ -40,7 +40,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 try
                 {
-                    var xmlDevDet = Britetec.VidosLite.ConfigManager.RcppTools.XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(item).TrimEnd('\0'));
+                    var xmlDevDet = Britetec.VidosLite.ConfigManager.Utility.XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(item).TrimEnd('\0'));
                     NsDevice newDevice = new NsDevice();
                     newDevice.DeviceType = DeviceType.Vidos2;
                     newDevice.DeviceClassType = DeviceClassType.Rcpp;

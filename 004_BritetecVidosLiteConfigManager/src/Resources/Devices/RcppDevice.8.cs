@@ -237,6 +237,121 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			}
 		}
 
+		#region INITIAL_VALUES
+
+		// Level 0 of the RCP+ initial values (ported from the 003 snapshot): reads the new-cam code,
+		// the software version and the 12-byte type IDs; ProcessReceivedInitialValues goes on to level 1.
+		public override async void LoadInitialValues(LoadInitialValuesMode mode = LoadInitialValuesMode.All, System.ComponentModel.ISynchronizeInvoke sync = null)
+		{
+			if (m_shutdown)
+			{
+				return;
+			}
+
+			if (FirmwareUpdate.State >= FirmwareUpdateState.DeviceUpdating && FirmwareUpdate.State <= FirmwareUpdateState.RollingBack)
+			{
+				//Disregard any initial value requests if we started the Firmware Update
+				this.SendInitialValuesReceivedEvent();
+				return;
+			}
+
+			if (m_initialValuesState == InitialValuesState.Loading)
+			{
+				// Already loading - only begin again when the running load is stale.
+				if ((DateTime.UtcNow - m_lastInitialValuesStarted).TotalSeconds <= 5)
+				{
+					return;
+				}
+			}
+			else if ((DateTime.UtcNow - m_lastInitialValuesLoaded).TotalMilliseconds < 1000)
+			{
+				this.SendInitialValuesReceivedEvent();
+				return;
+			}
+
+			// Initial values, new connection needed.
+			if (m_lastInitialValuesLoaded.Ticks > 0 && Status != DeviceStatus.Authenticated && m_rcpClient != null)
+			{
+				m_reconnect = true;
+				CheckCreateRcppClient(10);
+			}
+
+			if (URL.IpAddress == DefaultIP || !EncryptionPassed())
+			{
+				this.SendInitialValuesReceivedEvent(InitialValuesState.LoadFailed);
+				return;
+			}
+
+			LoadInitialValuesMode loadMode = LoadInitialValuesMode.All;
+			if (mode == LoadInitialValuesMode.MissingValuesOnly
+				&& XmlDeviceDetails != null
+				&& XmlDeviceDetails.HWVersion != null && XmlDeviceDetails.HWVersion == HWVersion
+				&& XmlDeviceDetails.SWVersion != null && XmlDeviceDetails.SWVersion == SWVersion)
+			{
+				loadMode = LoadInitialValuesMode.MissingValuesOnly;
+			}
+
+			m_sid = new object();
+			m_waitForAllInitialValuesSend = true;
+			m_initialValuesState = InitialValuesState.Loading;
+			m_initialValuesReceiveSucceeded = 0;
+			m_initialValuesReceiveFailed = 0;
+			m_loadInitialValuesLevel = 0;
+			m_initialValuesRequested = 0;
+			m_loadInitialValuesOld = false;
+			m_checkAccessOption = false;
+			m_lastInitialValuesStarted = DateTime.UtcNow;
+			m_loadInitialValuesMode = loadMode;
+
+			if (m_onvifDevice != null)
+			{
+				m_onvifDevice.LoadInitialValues(mode);
+			}
+
+			bool loadAllData = true;
+			bool loadRcpPlusData = false;
+			if (loadMode == LoadInitialValuesMode.MissingValuesOnly)
+			{
+				RcpPlusValue hwType = GetDeviceValue(OpCode.VariantID);
+				if (hwType != null)
+				{
+					byte[] t = hwType.GetByteArray(0);
+					loadAllData = (t == null || (t.Length < 12));
+				}
+			}
+			else
+			{
+				if (m_rcpPlusValues != null)
+				{
+					lock (m_rcpPlusValues)
+					{
+						m_rcpPlusValues.Clear();
+					}
+				}
+				ReadDeviceValue(RCP_Commands.RCP_NEWCAMCODE_REQ, 0, GetValueOption());
+				ReadDeviceValue(RCP_Commands.RCP_SW_VERSION_REQ, 0, GetValueOption());
+				loadRcpPlusData = true;
+			}
+
+			if (loadAllData)
+			{
+				ReadDeviceValue(OpCode.VariantID, 0, GetValueOption());
+			}
+
+			if (!loadAllData && !loadRcpPlusData)
+			{
+				// All RCP+ and BiCom initial values are already loaded, proceed to layer1.
+				LoadInitialValuesL1();
+			}
+			else
+			{
+				// Requests are pending; the answers call ProcessReceivedInitialValues again.
+				m_waitForAllInitialValuesSend = false;
+				ProcessReceivedInitialValues();
+			}
+		}
+		#endregion INITIAL_VALUES
+
 		public override void Dispose()
 		{
 			base.Dispose();

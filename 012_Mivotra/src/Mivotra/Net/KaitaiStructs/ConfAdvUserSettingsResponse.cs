@@ -23,6 +23,9 @@ namespace Mivotra.Net.KaitaiStructs
             Certificate = 2,
             TemporaryWithPassword = 3,
             Cloud = 4,
+            // names the web host's user API maps to: a remote (cloud) user, and a type the device does not report
+            Remote = Cloud,
+            Unknown = -1,
         }
 
         public enum UserGroupEnum
@@ -32,6 +35,10 @@ namespace Mivotra.Net.KaitaiStructs
             User = 2,
             Service = 3,
             Iva = 6,
+            // names the web host's user API maps to: service, user and live level
+            Administrator = Service,
+            Operator = User,
+            Viewer = Live,
         }
 
         private enum TagTypes

@@ -1,0 +1,32 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the attribute bag of a layout node
+ * (every XML attribute of the node, name -> text) and its concrete class. Controls read it with
+ * TryGetValue/ContainsKey/indexer; Get returns null for a missing name.
+ */
+using System.Collections.Generic;
+
+namespace Britetec.VidosLite.ConfigManager.Controls
+{
+    public interface Attributes : IDictionary<string, string>
+    {
+        string Get(string name);
+    }
+
+    public class AttributesClass : Dictionary<string, string>, Attributes
+    {
+        public AttributesClass()
+        {
+        }
+
+        public AttributesClass(IDictionary<string, string> attributes)
+            : base(attributes ?? new Dictionary<string, string>())
+        {
+        }
+
+        public string Get(string name)
+        {
+            string val;
+            return TryGetValue(name, out val) ? val : null;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+/*
+ * Written for this build (the first commit uses them and lacks them): how a layout name
+ * (attribute "control") becomes a control. Each control class hands a ClassInfo with its name and
+ * factories; DynControlCollection holds them by name for DynControlFactory. AttributeInfo names a
+ * slave control and the attribute it was registered under in a control manager.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    [Flags]
+    public enum DCProperties
+    {
+        None = 0,
+        ValueString = 1,
+        UserPrivileges = 2,
+        CoverGroupOnError = 4,
+        SelfManagedAudit = 8
+    }
+
+    public class ClassInfo
+    {
+        public delegate IDynControl CreateDynControlDelegate(Attributes attributes);
+
+        public CreateDynControlDelegate createControl;
+        public CreateDynControlDelegate createWebControl;
+
+        public ClassInfo() { }
+
+        public ClassInfo(string name, CreateDynControlDelegate factory)
+        {
+            Name = name;
+            createControl = factory;
+            createWebControl = factory;
+        }
+
+        public string Name { get; private set; }
+        public DCProperties Properties { get; private set; }
+
+        public void SetName(string name) { Name = name; }
+        public void SetProperties(DCProperties properties) { Properties = properties; }
+
+        public IDynControl CreateControl(Attributes attributes)
+        {
+            return createControl?.Invoke(attributes);
+        }
+
+        public IDynControl CreateWebControl(Attributes attributes)
+        {
+            return (createWebControl ?? createControl)?.Invoke(attributes);
+        }
+    }
+
+    /// <summary>
+    /// The registry of layout control names. It is filled once from every class of this assembly
+    /// that implements IDynControl and offers a static GetClassInfo() (or a ClassInfo property on
+    /// a parameterless instance).
+    /// </summary>
+    public static class DynControlCollection
+    {
+        private static Dictionary<string, ClassInfo> m_control;
+
+        public static Dictionary<string, ClassInfo> Control
+        {
+            get
+            {
+                if (m_control == null) m_control = Collect();
+                return m_control;
+            }
+        }
+
+        public static void Register(ClassInfo classInfo)
+        {
+            if (classInfo != null && !string.IsNullOrEmpty(classInfo.Name))
+                Control[classInfo.Name] = classInfo;
+        }
+
+        private static Dictionary<string, ClassInfo> Collect()
+        {
+            var res = new Dictionary<string, ClassInfo>();
+            foreach (var t in typeof(DynControlCollection).Assembly.GetTypes())
+            {
+                if (t.IsAbstract || t.IsGenericTypeDefinition || !typeof(IDynControl).IsAssignableFrom(t)) continue;
+                ClassInfo ci = null;
+                try
+                {
+                    var m = t.GetMethod("GetClassInfo", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+                    if (m != null && m.ReturnType == typeof(ClassInfo))
+                        ci = (ClassInfo)m.Invoke(null, null);
+                }
+                catch (Exception)
+                {
+                    ci = null;
+                }
+                if (ci != null && !string.IsNullOrEmpty(ci.Name) && !res.ContainsKey(ci.Name))
+                    res.Add(ci.Name, ci);
+            }
+            return res;
+        }
+    }
+
+    public class AttributeInfo
+    {
+        public AttributeInfo(string attributeName, IDynControl targetIDynControl)
+        {
+            AttributeName = attributeName;
+            TargetIDynControl = targetIDynControl;
+        }
+
+        public string AttributeName { get; private set; }
+        public IDynControl TargetIDynControl { get; private set; }
+    }
+}

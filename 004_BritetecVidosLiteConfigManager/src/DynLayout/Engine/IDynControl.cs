@@ -1,0 +1,114 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): what every control of a
+ * configuration page offers to its page, its manager, the protocol managers and the grid view.
+ * ControlState is the load/save state a control is in.
+ */
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    public enum ControlState
+    {
+        Loading,
+        Loaded,
+        Saving,
+        Changed,
+        Error,
+        Freeze
+    }
+
+    public interface IDynControl : IDisposable
+    {
+        event DynLayoutDefs.ValueChangedDelegate valueChanged;
+        event EventHandler changed;
+
+        DynControlInstanceInfo Info { get; }
+        IDynControlGroup ParentControl { get; set; }
+        Control Control { get; }
+        object ControlObject { get; }
+        ClassInfo ClassInfo { get; }
+        ControlState State { get; }
+        ControlStatus Status { get; }
+        List<string> StatusMessages { get; }
+        string ValueString { get; set; }
+        object GuiValue { get; set; }
+        string CsvValue { get; set; }
+        bool AlwaysDisabled { get; set; }
+        bool Visible { get; set; }
+        bool ReadOnly { get; set; }
+        bool IsValueChanged { get; set; }
+        bool MultipleValue { get; }
+        bool ReadWriteError { get; }
+        int RequestCount { get; }
+        TargetMode TargetMode { get; set; }
+        string ToolTipText { get; set; }
+        Padding DefaultMargin { get; }
+        IDynControl IndexCtrl { get; set; }
+
+        void SetAttribute(string name, string value);
+        void SetAttributes(IDictionary<string, string> attributes);
+        object Get(string key);
+        void Set(string key, object value);
+        void AddValue(string id, object value, ValueOptions vo);
+        void ValueWritten(string id, ValueOptions vo);
+        void RWError(string id, ValueOptions vo);
+        void ValueResponse(string id, object value, ValueOptions vo);
+        void AddErrorMessage(string message);
+        void Reset();
+        void LoadValues();
+        void SaveValues();
+        void Freeze(bool freeze);
+        void FinishControlCreation();
+        bool IsValidData();
+        void LockControl(string message);
+        void SetStatus(ControlStatus status, string message = null);
+        void SendEventValueReceived();
+        void SendEventValueSaved();
+        void ExecuteScript(Methods method);
+        IDynControl Clone(ConfigType type, Attributes attributes);
+        ValueOptions GetValueOptions(object tag = null);
+        bool CheckReceiveStatus();
+    }
+}
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    /// <summary>A control that holds other controls of the page (group box, manager).</summary>
+    public interface IDynControlGroup : IDynControl
+    {
+        void AddControl(IDynControl control);
+    }
+
+    public static class DynLayoutDefs
+    {
+        public delegate void ValueChangedDelegate(IDynControl sender);
+        public delegate void IndexValueChangedDelegate(IDynControl sender, string value);
+    }
+
+    public enum ConfigType
+    {
+        Forms,
+        Web
+    }
+
+    [Flags]
+    public enum ControlFlags
+    {
+        None = 0,
+        Highlight = 1,
+        BackgroundSaving = 2
+    }
+
+    /// <summary>A page control that may keep the user on the page before another one is selected.</summary>
+    public interface IDynBeforeUnload
+    {
+        bool IsBeforeUnloadSupported { get; }
+        void OnBeforeUnload(System.ComponentModel.CancelEventArgs e, Action continueWith);
+    }
+}

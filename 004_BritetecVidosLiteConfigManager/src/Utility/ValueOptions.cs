@@ -1,0 +1,122 @@
+using System;
+using System.ComponentModel;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using ValueResponseEvent = Britetec.VidosLite.ConfigManager.Resources.Devices.Device.ValueResponseEvent;
+
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    /// <summary>
+    /// Options and answer path of one value read or write: the device fills Device, CommandID,
+    /// Status and Value and calls SendResponse or SendError, which hand the answer to the callback
+    /// (on the thread of Sync when one is given).
+    /// </summary>
+    public class ValueOptions
+    {
+        /// <summary>Status values set by the device layer besides the RCP+ status codes.</summary>
+        public static class DataStatus
+        {
+            public const int bcTimeout = 257;
+        }
+
+        public ValueResponseEvent Callback { get; set; }
+        public ISynchronizeInvoke Sync { get; set; }
+        public object Tag { get; set; }
+        public object ProtocolManagerTag { get; set; }
+        public IDevice Device { get; set; }
+        public string CommandID { get; set; }
+        public object Value { get; set; }
+        public int Status { get; set; }
+        public bool Error { get; set; }
+        public string ErrorMessage { get; set; }
+        public bool IsReadOperation { get; set; }
+        public int ReadTimeout { get; set; }
+        public int WriteTimeout { get; set; }
+        public uint SessionID { get; set; }
+        public int StreamID { get; set; }
+        public ushort ConfBicomCommandNumDescr { get; set; }
+
+        public ValueOptions()
+        {
+        }
+
+        public ValueOptions(ValueResponseEvent callback, object tag = null)
+        {
+            Callback = callback;
+            Tag = tag;
+        }
+
+        /// <summary>The answer goes to the thread of sync when it is an ISynchronizeInvoke (a control).</summary>
+        public ValueOptions(object sync, object tag = null)
+        {
+            Sync = sync as ISynchronizeInvoke;
+            Tag = tag;
+        }
+
+        public ValueOptions(object sync, ValueResponseEvent callback, object tag)
+            : this(callback, tag)
+        {
+            Sync = sync as ISynchronizeInvoke;
+        }
+
+        /// <summary>Copy of the callback, thread, tags and timeouts of another request, without its answer.</summary>
+        public ValueOptions(ValueOptions vo)
+        {
+            if (vo != null)
+            {
+                Callback = vo.Callback;
+                Sync = vo.Sync;
+                Tag = vo.Tag;
+                ProtocolManagerTag = vo.ProtocolManagerTag;
+                Device = vo.Device;
+                IsReadOperation = vo.IsReadOperation;
+                ReadTimeout = vo.ReadTimeout;
+                WriteTimeout = vo.WriteTimeout;
+                SessionID = vo.SessionID;
+                StreamID = vo.StreamID;
+                ConfBicomCommandNumDescr = vo.ConfBicomCommandNumDescr;
+            }
+        }
+
+        public static ValueOptions ReadValueOptions()
+        {
+            return new ValueOptions { IsReadOperation = true };
+        }
+
+        /// <summary>Hands the value to the callback. Returns false when there is no callback.</summary>
+        public bool SendResponse(object val = null, string commandID = null)
+        {
+            Value = val;
+            if (commandID != null)
+            {
+                CommandID = commandID;
+            }
+            return Send();
+        }
+
+        public bool SendError(int status = -1, string message = "")
+        {
+            Error = true;
+            Status = status;
+            ErrorMessage = message;
+            return Send();
+        }
+
+        private bool Send()
+        {
+            ValueResponseEvent callback = Callback;
+            if (callback == null)
+            {
+                return false;
+            }
+            if (Sync != null && Sync.InvokeRequired)
+            {
+                Sync.BeginInvoke(callback, new object[] { CommandID, Value, this });
+            }
+            else
+            {
+                callback(CommandID, Value, this);
+            }
+            return true;
+        }
+    }
+}
