@@ -12,7 +12,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Core.DevToolsProtocolExtension;
 using Microsoft.Web.WebView2.WinForms;
 using Britetec.RcpPlus;
-using Britetec.VidosLite.ConfigManager.Components.HtmlPages;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
@@ -251,7 +250,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (waitForServerStateChange)
             {
                 // wait until the web server reaches the running state
-                if (m_webAppsHost == null || m_webAppsHost.Status != Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Running)
+                if (m_webAppsHost == null || m_webAppsHost.Status != Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Ready)
                 {
                     IDynParentControl dynParent = Info.IDynParentControl;
                     dynParent.SetLoadingAnimation(true);
@@ -260,7 +259,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     // wait for a while the web server becomes available.
                     for (int elapsedTimeMs = 0; elapsedTimeMs < msTimeout; elapsedTimeMs += 500)
                     {
-                        if (MainStartup.Options.WebAppHost.WebServer != null && MainStartup.Options.WebAppHost.WebServer.Status == Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Running)
+                        if (MainStartup.Options.WebAppHost.WebServer != null && MainStartup.Options.WebAppHost.WebServer.Status == Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Ready)
                         {
                             break;
                         }
@@ -277,7 +276,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 AddErrorMessage(tr("The web server is disabled"));
                 return;
             }
-            else if (m_webAppsHost == null || m_webAppsHost.Status != Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Running)
+            else if (m_webAppsHost == null || m_webAppsHost.Status != Mivotra.Config.ConfigManager.WebAppsHost.Abstractions.WebServerStatus.Ready)
             {
                 AddErrorMessage(tr("The web server is either not started or not bound to the configured address."));
                 return;

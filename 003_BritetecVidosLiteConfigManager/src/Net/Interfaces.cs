@@ -9,6 +9,9 @@ using System.Security.Cryptography;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Britetec.VidosLite.ConfigManager.Collections;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 
 namespace Britetec.VidosLite.ConfigManager.Net
 {

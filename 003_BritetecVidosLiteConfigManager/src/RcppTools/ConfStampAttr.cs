@@ -5,7 +5,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
 
-    public class ConfStampAttr : ConfBase, Britetec.VidosLite.ConfigManager.Utility.IValueView, IReflectionAware
+    public class ConfStampAttr : ConfBase, IValueView, IReflectionAware
     {
         public string[,] VVItems
         {

@@ -5,7 +5,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
-    public class ConfStreamingGatewayDevices : ConfBase, Britetec.VidosLite.ConfigManager.Utility.IValueView, IReflectionAware
+    public class ConfStreamingGatewayDevices : ConfBase, IValueView, IReflectionAware
     {
         private VSGConfigurationModeEn m_configurationMode;
 

@@ -186,7 +186,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         LedBar = 1
     }
 
-    public delegate List<ValueViewItem> GetValueViewItemsDelegate(Byte[] value);
+    // GetValueViewItemsDelegate: the copy built is 004 RcppTools/RcppValueView.cs
 
     public enum HDPartitionPropAudioType
     {

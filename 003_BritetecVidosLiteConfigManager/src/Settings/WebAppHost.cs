@@ -28,6 +28,7 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using System.ComponentModel;
+using Mivotra.Config.ConfigManager.WebAppsHost.Builders;
 
 namespace Britetec.VidosLite.ConfigManager.Settings 
 {

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SystemConfigCBS;
+using static Britetec.VidosLite.ConfigManager.SystemConfig.SystemConfigCBS;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -8,25 +8,18 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     using System.Security;
     using System.Threading;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
-    using Mivotra.Config.ConfigManager.Shared.Logging.Entries;
     using Net;
     using Resources.Devices;
     using Utility;
     using Britetec.SystemData;
-    using Xml;
-    using Windows.Forms;
-    using Utility.Log;
-    using Ip;
-    using Xml.Fetch;
+    using System.Windows.Forms;
     using Dialogs;
-    using Upload;
     using Logging;
     using System.Xml;
     using System.Threading.Tasks;
     using System.Timers;
     using Resources;
     using SCElements;
-    using Britetec.VidosLite.ConfigManager.SystemConfig.Serialization;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 
     public abstract class SystemConfig : CloudConfig, ISystemConfig, ICloudConfig
@@ -1405,7 +1398,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             DBOpenReload();
         }
 
-        protected void OnDBClosed(DbStatus type = DbStatus.Closed, string message = null)
+        protected void OnDBClosed(Config.DbStatus type = Config.DbStatus.Closed, string message = null)
         {
             if (m_connectionStatus == SCDBConnectionStatus.Disconnected)
             {
@@ -1421,7 +1414,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             if (CmLog.Active.HasFlag(LoggingCategory.Database))
             {
                 String sMessage = "SystemConfig.OnDBClosed: '" + ID + " ', Runtime ID: " + (RuntimeID).ToString();
-                if (type != DbStatus.Closed)
+                if (type != Config.DbStatus.Closed)
                 {
                     sMessage += ", Error type: " + type.ToString() + ", msg: " + message;
                 }
@@ -1477,12 +1470,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             SendDBChangedEvent(xpath);
         }
 
-        protected void SendConnectionStateChangedEvent(DbStatus status = DbStatus.Closed, string message = "")
+        protected void SendConnectionStateChangedEvent(Config.DbStatus status = Config.DbStatus.Closed, string message = "")
         {
             if (CmLog.Active.HasFlag(LoggingCategory.Database))
                 CmLog.Log(LoggingCategory.Database, "SystemConfig.SendConnectionStateChangedEvent: '" + ID + "', Runtime ID: " + (RuntimeID).ToString() + ", status: " + status.ToString());
 
-            if (status == DbStatus.Opened)
+            if (status == Config.DbStatus.Opened)
             {
                 m_isDBInitialized = true;
             }
@@ -1974,7 +1967,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             private Stopwatch m_sw;
 
             public SemaphoreSlim Semaphore => m_semaphore;
-            public DbStatus Status { get; internal set; }
+            public Config.DbStatus Status { get; internal set; }
             public AsyncConnection(SystemConfig config)
              {
                 m_sw = new Stopwatch();
@@ -1983,7 +1976,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 Config = config;
                 m_semaphore = new SemaphoreSlim(0, 1);
 
-                Status = DbStatus.Closed;
+                Status = Config.DbStatus.Closed;
                 config.connectionStateChanged += OnConnectionStateChanged;
                 config.scDBChanged += OnDBChanged;
             }
@@ -1991,7 +1984,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             private void OnDBChanged(string srvID, SCDBChangedEventArgs e)
             {
                 // At least get the final config when the database is connected.
-                if (Status != DbStatus.Opened)
+                if (Status != Config.DbStatus.Opened)
                 {
                     return;
                 }
@@ -2022,7 +2015,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 Config.connectionStateChanged -= OnConnectionStateChanged;
 
                 Status = e.Status;
-                if (Status != DbStatus.Opened)
+                if (Status != Config.DbStatus.Opened)
                 {
                     Config.scDBChanged -= OnDBChanged;
                     if (Semaphore.CurrentCount == 0)

@@ -255,9 +255,16 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
         /// <summary>
         /// Reads the layouts of the collection and builds its library into outPath (command line
         /// --buildConfigLibs). False when a layout cannot be read or the library does not compile.
+        /// referencedAssemblyPath names the program file (or its folder; empty: this program).
         /// </summary>
         public static bool BuildConfigLibs(CollectionType collectionType, string outPath, string referencedAssemblyPath)
         {
+            // Without a given path (or given a folder), the library references this program.
+            string program = typeof(ConfigXmlCollection).Assembly.Location;
+            if (string.IsNullOrEmpty(referencedAssemblyPath) || Directory.Exists(referencedAssemblyPath))
+            {
+                referencedAssemblyPath = Path.Combine(string.IsNullOrEmpty(referencedAssemblyPath) ? Path.GetDirectoryName(program) : referencedAssemblyPath, Path.GetFileName(program));
+            }
             var collection = new ConfigXmlCollection(collectionType, GetConfigXmlPath(collectionType));
             collection.Load();
             bool ok = collection.Errors.Count == 0 && collection.BuildLib(outPath, referencedAssemblyPath);

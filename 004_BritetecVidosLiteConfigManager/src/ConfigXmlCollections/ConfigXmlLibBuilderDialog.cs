@@ -139,6 +139,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             if (m_instance == null)
             {
                 m_instance = new ConfigXmlLibBuilderDialog();
+                ConfigXmlLibLoader.StatusChanged = m_instance.CreateLoadLibStatus;
             }
 
             m_instance.Show();
@@ -177,6 +178,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             m_instance.Close();
             m_instance.Dispose();
             m_instance = null;
+            ConfigXmlLibLoader.StatusChanged = null;
             m_closeDialogRunning = false;
         }
 

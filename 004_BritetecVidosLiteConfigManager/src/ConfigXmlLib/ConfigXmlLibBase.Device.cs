@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         /// <summary>Placeholder value "$name" of the page's devices ("0" when unknown).</summary>
         protected string GetSysVal(string name)
         {
-            return Facts.EvaluateConstant(name.TrimStart('$').ToLowerInvariant());
+            return Facts.EvaluateConstant(FastExpression.PlaceholderKey(name.TrimStart('$')));
         }
 
         /// <summary>Placeholder "$name" as a flag; defaultValue when it has no value.</summary>
@@ -64,7 +64,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
             {
                 return "";
             }
-            return new DynLayoutTools.FastExpressionProvider(new ArrayList { device }, Page?.IResourceView, null).EvaluateConstant(key.ToLowerInvariant());
+            return new DynLayoutTools.FastExpressionProvider(new ArrayList { device }, Page?.IResourceView, null).EvaluateConstant(FastExpression.PlaceholderKey(key));
         }
 
         /// <summary>Value map of a capability ("BiComDeviceCapabilities.X") or of the control at path.</summary>
@@ -74,7 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
             {
                 return Facts.EvaluateFunction("getCaps", path);
             }
-            return GetControl(path)?.Get("valuemap") ?? "";
+            return Get(path, "valuemap");
         }
 
         protected string GetValueMap(string[] paths)
@@ -263,10 +263,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         protected void SelectPage(string id)
         {
-            if (Page?.DynTabControl != null)
-            {
-                Page.DynTabControl.SelectedPageAbsoluteCID = "/" + id;
-            }
+            (Page?.DynTabControl as LogicDynTabControl)?.ActivatePage("/" + id);
         }
 
         protected void ShowPage(string id)

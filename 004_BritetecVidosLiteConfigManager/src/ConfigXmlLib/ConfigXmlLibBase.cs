@@ -193,7 +193,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         /// <summary>The value column (a named part) of the control at path.</summary>
         protected string Get(string path, string column)
         {
-            return GetControl(path)?.Get(column) ?? "";
+            return Convert.ToString(GetControl(path)?.Get(column), CultureInfo.InvariantCulture) ?? "";
         }
 
         protected int GetInt(string path)
@@ -264,7 +264,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         /// <summary>The value last read from the devices for path (before any change on the page).</summary>
         protected string GetResponse(string path)
         {
-            return GetControl(path)?.ValueResponse ?? "";
+            return Get(path, "response");
         }
 
         protected bool IsLoaded(string path)
@@ -344,7 +344,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         {
             foreach (IDynControl ctrl in GetControls(paths))
             {
-                ctrl.Set(key, ToText(value));
+                ctrl.Set(key, value);
             }
         }
 
@@ -399,9 +399,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         protected void Enable(object enable, params string[] paths)
         {
             bool enabled = ConvertToBool(enable);
-            if (paths != null && paths.Contains(ButtonSet))
+            if (paths != null && paths.Contains(ButtonSet) && Page != null)
             {
-                Page?.ButtonSetEnabled(enabled);
+                Page.ButtonSetEnabled = enabled;
             }
             SetAttribute(enabled ? "true" : "false", "enabled", paths?.Where(p => p != ButtonSet).ToArray());
         }

@@ -186,7 +186,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             IWebAppsHost webAppsHost = MainStartup.Options.WebAppHost.WebServer;
             // A missing web server or one not in READY state means no web app is offered.
-            bool vWebAppsHostConfigsPresent = (webAppsHost != null && webAppsHost.Status == WebServerStatus.READY);
+            bool vWebAppsHostConfigsPresent = (webAppsHost != null && webAppsHost.Status == WebServerStatus.Ready);
             if (!vWebAppsHostConfigsPresent) { return false; }
 
             // The app must be registered in the server's WebApps table; every registered app other

@@ -1,7 +1,8 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the evaluator of the layout
  * expressions in showif, hideif and visibleif. An expression combines
- *   $name            a placeholder, asked from the provider as EvaluateConstant("name") (lower case),
+ *   $name            a placeholder, asked from the provider as EvaluateConstant("name") (lower case,
+ *                    a dotted path such as $DevCap.X as written),
  *   cm::cid::prop    a value of a sibling control, asked as EvaluateConstant("cm::cid::prop"),
  *   name(text)       a function, asked as EvaluateFunction("name", "text"),
  *   numbers, "text", true/false,
@@ -210,7 +211,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (c == '$')
             {
                 m_pos++;
-                return m_provider.EvaluateConstant(ReadName().ToLowerInvariant());
+                return m_provider.EvaluateConstant(PlaceholderKey(ReadName()));
             }
             if (char.IsDigit(c) || c == '.')
             {
@@ -242,6 +243,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return m_provider.EvaluateFunction(name, ReadBody());
             }
             return m_provider.EvaluateConstant(name);
+        }
+
+        /// <summary>Placeholder names are looked up in lower case; a dotted path (DevCap.X.Y) keeps its case.</summary>
+        public static string PlaceholderKey(string name)
+        {
+            return name.Contains(".") ? name : name.ToLowerInvariant();
         }
 
         private string ReadName()

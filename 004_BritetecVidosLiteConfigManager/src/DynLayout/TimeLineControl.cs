@@ -21,8 +21,6 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Codec;
-using Britetec.VidosLite.ConfigManager.Network;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Utility;
 using AxPhotonFlowLib;

@@ -40,7 +40,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public event CredentialChangedEvent credentialChanged;
 
         private string m_protocol = string.Empty;
-        private string m_host = string.Empty;
+        private string m_domain = string.Empty;
+        private string m_ipV4 = string.Empty;
+        private string m_ipV6 = string.Empty;
         private ushort m_port;
         private string m_suffix = string.Empty;
         private string m_username = string.Empty;
@@ -68,10 +70,19 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             set { Change(() => m_protocol = value ?? string.Empty); }
         }
 
+        /// <summary>The host the URL names: the address of the IP version in use, else the domain name.</summary>
         public string Host
         {
-            get { return m_host; }
-            set { Change(() => { m_host = value ?? string.Empty; IPVersion = GetIPVersion(m_host); }); }
+            get
+            {
+                switch (IPVersion)
+                {
+                    case IPVersionEn.IPv4 when m_ipV4.Length > 0: return m_ipV4;
+                    case IPVersionEn.IPv6 when m_ipV6.Length > 0: return m_ipV6;
+                    default: return m_domain;
+                }
+            }
+            set { Change(() => SetHost(value)); }
         }
 
         public ushort Port
@@ -123,7 +134,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         public NetworkCredential Credential => new NetworkCredential(m_username, m_password.Copy());
 
-        public IPVersionEn IPVersion { get; set; }
+        /// <summary>Which address Host, IpAddress and URL use; a device with both addresses can be switched.</summary>
+        public IPVersionEn IPVersion
+        {
+            get { return m_ipVersion; }
+            set { Change(() => m_ipVersion = value); }
+        }
+
+        private IPVersionEn m_ipVersion;
 
         /// <summary>Identity of the device: the address without credentials.</summary>
         public string ID => URL;
@@ -134,17 +152,26 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         public string IpAddress => IPVersion == IPVersionEn.IPv6 ? IpAddressV6 : IpAddressV4;
 
-        public string IpAddressV4 => Resolve(AddressFamily.InterNetwork);
+        /// <summary>The IPv4 address: the one set or parsed, else the domain name resolved.</summary>
+        public string IpAddressV4
+        {
+            get { return m_ipV4.Length > 0 ? m_ipV4 : Resolve(AddressFamily.InterNetwork); }
+            set { Change(() => { m_ipV4 = value ?? string.Empty; if (m_ipVersion == IPVersionEn.Unknown && m_ipV4.Length > 0) m_ipVersion = IPVersionEn.IPv4; }); }
+        }
 
-        public string IpAddressV6 => Resolve(AddressFamily.InterNetworkV6);
+        public string IpAddressV6
+        {
+            get { return m_ipV6.Length > 0 ? m_ipV6 : Resolve(AddressFamily.InterNetworkV6); }
+            set { Change(() => { m_ipV6 = value ?? string.Empty; if (m_ipVersion == IPVersionEn.Unknown && m_ipV6.Length > 0) m_ipVersion = IPVersionEn.IPv6; }); }
+        }
 
-        public string DomainName => IsValidDomainName ? m_host : string.Empty;
+        public string DomainName => m_domain;
 
-        public bool IsValidIpAddressV4 => IPAddress.TryParse(m_host, out IPAddress a) && a.AddressFamily == AddressFamily.InterNetwork;
+        public bool IsValidIpAddressV4 => GetIPVersion(m_ipV4) == IPVersionEn.IPv4;
 
-        public bool IsValidIpAddressV6 => IPAddress.TryParse(m_host, out IPAddress a) && a.AddressFamily == AddressFamily.InterNetworkV6;
+        public bool IsValidIpAddressV6 => GetIPVersion(m_ipV6) == IPVersionEn.IPv6;
 
-        public bool IsValidDomainName => !IsValidIpAddressV4 && !IsValidIpAddressV6 && Uri.CheckHostName(m_host) == UriHostNameType.Dns;
+        public bool IsValidDomainName => GetIPVersion(m_domain) == IPVersionEn.DomainName;
 
         public bool IsValidHost => IsValidIpAddressV4 || IsValidIpAddressV6;
 
@@ -203,10 +230,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
             string old = URL;
             m_protocol = protocol;
-            m_host = host;
+            SetHost(host);
             m_port = port;
             m_suffix = suffix ? path.TrimEnd('/') : string.Empty;
-            IPVersion = GetIPVersion(host);
             if (user != null)
             {
                 m_username = user;
@@ -275,11 +301,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         private string Format(bool withCredentials)
         {
-            if (m_host.Length == 0)
+            string host = Host;
+            if (host.Length == 0)
             {
                 return string.Empty;
             }
-            string host = IsValidIpAddressV6 ? "[" + m_host + "]" : m_host;
+            host = host == m_ipV6 ? "[" + host + "]" : host;
             string cred = string.Empty;
             if (withCredentials && m_username.Length > 0)
             {
@@ -290,15 +317,27 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return protocol + cred + host + port + m_suffix;
         }
 
+        private void SetHost(string host)
+        {
+            host = host ?? string.Empty;
+            m_ipVersion = GetIPVersion(host);
+            switch (m_ipVersion)
+            {
+                case IPVersionEn.IPv4: m_ipV4 = host; break;
+                case IPVersionEn.IPv6: m_ipV6 = host; break;
+                default: m_domain = host; m_ipV4 = m_ipV6 = string.Empty; break;
+            }
+        }
+
         private string Resolve(AddressFamily family)
         {
-            if (IPAddress.TryParse(m_host, out IPAddress addr))
+            if (!IsValidDomainName)
             {
-                return addr.AddressFamily == family ? addr.ToString() : string.Empty;
+                return string.Empty;
             }
             try
             {
-                foreach (IPAddress a in Dns.GetHostAddresses(m_host))
+                foreach (IPAddress a in Dns.GetHostAddresses(m_domain))
                 {
                     if (a.AddressFamily == family)
                     {

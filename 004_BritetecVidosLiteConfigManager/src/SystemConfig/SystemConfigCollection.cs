@@ -471,7 +471,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         /// Config.DatabaseType selects a file database at Config.SCPath or an SQL Server database
         /// using the configured connection string.
         /// </summary>
-        internal static ISystemConfig CreateInstanceOfDefaultDatabase(bool rootConfig)
+        internal static ISystemConfig CreateInstanceOfDefaultDatabase(bool rootConfig = true)
         {
             if(MainStartup.ExternalDevicesMode && rootConfig)
             {
@@ -486,11 +486,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 case Britetec.SystemData.Database.File:
                     return new SystemConfigFile(Config.SCPath, true);
                 case Britetec.SystemData.Database.MsSql:
+                case Britetec.SystemData.Database.MySql:
                     return new SystemConfigSQLServer(dbType,
                                                     Settings.Settings.DatabaseConnectString,
                                                     true);
 
-                // Any database type other than File or MsSql throws NotSupportedException, which
+                // Any database type other than File, MsSql or MySql throws NotSupportedException, which
                 // propagates to callers such as LastNonCbsConfig.
                 default:
                     throw new NotSupportedException();

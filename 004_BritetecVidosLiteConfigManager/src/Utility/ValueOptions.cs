@@ -45,11 +45,18 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             Tag = tag;
         }
 
-        /// <summary>The answer goes to the thread of sync when it is an ISynchronizeInvoke (a control).</summary>
+        /// <summary>
+        /// The answer goes to the thread of sync when it is an ISynchronizeInvoke (a control), and
+        /// to the control's ValueResponse when it is a layout control.
+        /// </summary>
         public ValueOptions(object sync, object tag = null)
         {
             Sync = sync as ISynchronizeInvoke;
             Tag = tag;
+            if (sync is DynLayout.IDynControl control)
+            {
+                Callback = control.ValueResponse;
+            }
         }
 
         public ValueOptions(object sync, ValueResponseEvent callback, object tag)

@@ -21,7 +21,7 @@ namespace Britetec.SystemData
             {
                 if (cipher == Encryption.CipherMode.None)
                 {
-                    using (AesCng aes = new AesCng())
+                    using (Aes aes = Aes.Create())
                     {
                         switch (aes.LegalBlockSizes.Select(l => l.MaxSize).Max())
                         {

@@ -103,7 +103,7 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
 
     internal static DeviceState GetDeviceState(IDevice device)
     {
-        DeviceState state = DeviceState.Undefined;
+        DeviceState state = DeviceState.Unknown;
         if (device is null)
             return state;
         var isValidDevice = !device.IsCBSDevice && device is RcppDevice { m_rcpClient: { } };
@@ -112,7 +112,7 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
         switch (device.Status)
         {
             case DeviceStatus.Unreachable:
-                state = device.ZombieTTL < 3 ? DeviceState.Unstable : DeviceState.Unreachable;
+                state = device.ZombieTTL < 3 ? DeviceState.ConnectionError : DeviceState.Offline;
                 break;
 
             case DeviceStatus.Online:
@@ -120,23 +120,23 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
                 break;
 
             case DeviceStatus.Authenticated:
-                state = DeviceState.Connected;
+                state = DeviceState.Authenticated;
                 break;
         }
 
         if (device.HasError)
         {
-            state = DeviceState.Error;
+            state = DeviceState.ConnectionError;
         }
 
         if (CMSecurity.EncryptConnection == CMSecurity.EncryptionEn.Required && CMSecurity.CertificateVerificationLevel != 0 && (device.TrustLevel == CMSecurity.TrustLevel.NotTrusted || device.TrustLevel == CMSecurity.TrustLevel.NoCertificate))
         {
-            state = DeviceState.Error;
+            state = DeviceState.ConnectionError;
         }
 
         if (device.FirmwareUpdate is { State: > UpdateState.Undefined and < UpdateState.User_needs_to_retry })
         {
-            state = DeviceState.Updating;
+            state = DeviceState.Busy;
         }
 
         return state;
@@ -187,8 +187,8 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
         {
             var activeResourceView = m_resourceViews.FirstOrDefault(v => v.Value.ActiveView);
             if (activeResourceView.Key == CM_Resource.Devices || activeResourceView.Value is null)
-                return DeviceProviderType.Native;
-            return DeviceProviderType.SystemConfig;
+                return DeviceProviderType.NetworkScan;
+            return DeviceProviderType.Database;
         }
     }
 

@@ -12,11 +12,11 @@ namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
             {
                 if (m_resource.CameraSelectionPossible)
                 {
-                    return SelectionMode.Multi;
+                    return SelectionMode.SelectedCameras;
                 }
                 else
                 {
-                    return SelectionMode.Single;
+                    return SelectionMode.AllCameras;
                 }
             }
         }

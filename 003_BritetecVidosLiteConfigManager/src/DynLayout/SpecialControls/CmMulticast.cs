@@ -9,7 +9,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.GuiElements;
 using System.Runtime.CompilerServices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -10,7 +10,6 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Design.ToolStrip;
-using Britetec.VidosLite.ConfigManager.DynUtilities.Entities;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;

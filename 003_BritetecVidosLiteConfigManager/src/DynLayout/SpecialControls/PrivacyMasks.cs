@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Mivotra.Config.ConfigManager.Shared.Constants.BiCom;
 using Mivotra.Config.ConfigManager.Shared.Converters;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
@@ -14,7 +13,6 @@ using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Privac
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.StringTable;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

@@ -1,4 +1,3 @@
-using Britetec.VidosLite.ConfigManager.Managers;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

@@ -1,7 +1,7 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the colour scheme the program's
- * controls and dialogs paint with. Classic is the flat look; ReactPrime the newer one with rounded
- * borders and a focus ring. ActiveScheme is read on every paint, so switching it repaints in the
+ * controls and dialogs paint with (its enums are 003 LayoutManagement/ColorSchemeEnums.cs). CM is
+ * the flat look; ReactPrime the newer one with rounded borders and a focus ring. ActiveScheme is read on every paint, so switching it repaints in the
  * other scheme.
  */
 using System.Drawing;
@@ -10,22 +10,9 @@ using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 namespace Britetec.VidosLite.ConfigManager.LayoutManagement
 {
-    public enum ColorSchemeEn
-    {
-        Classic,
-        ReactPrime
-    }
-
-    public enum CSButtonType
-    {
-        Primary,
-        Secondary,
-        Tertiary
-    }
-
     public static class ColorScheme
     {
-        public static ColorSchemeEn ActiveScheme { get; set; } = ColorSchemeEn.Classic;
+        public static ColorSchemeEn ActiveScheme { get; set; } = ColorSchemeEn.CM;
 
         private static bool Prime => ActiveScheme == ColorSchemeEn.ReactPrime;
 

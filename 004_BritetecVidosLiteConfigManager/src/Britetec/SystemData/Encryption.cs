@@ -197,7 +197,7 @@ namespace Britetec.SystemData
 				case CipherMode.AES_128_CBC:
 				case CipherMode.AES_192_CBC:
 				case CipherMode.AES_256_CBC:
-					var aes = new AesCng();
+					var aes = new AesManaged();
 					aes.Mode = System.Security.Cryptography.CipherMode.CBC;
 					using (var reader = new BinaryReader(new MemoryStream(data)))
 					{
@@ -246,7 +246,7 @@ namespace Britetec.SystemData
 				case CipherMode.AES_128_CBC:
 				case CipherMode.AES_192_CBC:
 				case CipherMode.AES_256_CBC:
-					var aes = new AesCng()
+					var aes = new AesManaged()
 					{
 						Mode = System.Security.Cryptography.CipherMode.CBC,
 						BlockSize = this.KeySize[this.Cipher] * 8,

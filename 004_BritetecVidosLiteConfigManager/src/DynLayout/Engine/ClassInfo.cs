@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

@@ -15,6 +15,7 @@ using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
@@ -58,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public IDynControlGroup ParentControl { get; set; }
         public virtual Control Control { get { return m_control as Control; } }
         public virtual object ControlObject { get { return m_control; } }
-        public abstract ClassInfo ClassInfo { get; }
+        public virtual ClassInfo ClassInfo { get { return null; } }
         public ControlState State { get { return m_state; } }
         public ControlStatus Status { get { return m_status; } }
         public List<string> StatusMessages { get { return m_statusMessages; } }
@@ -70,15 +71,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public int SavedCount { get { return m_savedCount; } set { m_savedCount = value; } }
         public int RequestCount { get { return m_requestCount; } set { m_requestCount = value; } }
         public bool ReadWriteError { get { return m_state == ControlState.Error; } }
-        public virtual bool MultipleValue { get { return m_multipleValue; } }
+        public virtual bool MultipleValue { get { return m_multipleValue; } set { m_multipleValue = value; } }
         public virtual Padding DefaultMargin { get { return new Padding(3); } }
 
         public virtual string ValueString { get; set; }
 
-        public virtual object GuiValue
+        /// <summary>The value as sent to the device.</summary>
+        public virtual string GuiValue
         {
             get { return ValueString; }
-            set { ValueString = value?.ToString(); }
+            set { ValueString = value; }
         }
 
         public virtual string CsvValue
@@ -282,6 +284,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public virtual IDynControl Clone(ConfigType type, Attributes attributes)
         {
+            if (ClassInfo == null) return null;
             var res = type == ConfigType.Forms ? ClassInfo.CreateControl(attributes) : ClassInfo.CreateWebControl(attributes);
             if (res == null) return null;
             res.Info.ID = Info.ID;
@@ -304,9 +307,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         #endregion
 
         #region Value I/O
+        /// <summary>Options whose answer comes back to this control (AddValue, ValueWritten, RWError).</summary>
         public virtual ValueOptions GetValueOptions(object tag = null)
         {
-            return new ValueOptions(this, tag);
+            return new ValueOptions(Info.Sync, ValueResponse, tag);
         }
 
         public ValueOptions GetValueOptions(Device.ValueResponseEvent callback, object tag = null)
@@ -408,9 +412,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return true;
         }
 
-        public virtual bool CheckSaveStatus()
+        protected virtual void CheckSaveStatus()
         {
-            if (m_saveOpen || m_savedCount < m_requestCount) return false;
+            if (m_saveOpen || m_savedCount < m_requestCount) return;
             if (m_state == ControlState.Saving)
             {
                 m_isValueChanged = false;
@@ -419,7 +423,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             OnValuesSaved();
             SendEventValueSaved();
-            return true;
         }
 
         public virtual void AddValue(string id, object val, ValueOptions vo)
@@ -440,7 +443,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public virtual void RWError(string id, ValueOptions vo)
         {
             AddErrorMessage(vo?.ErrorMessage);
-            if (vo == null || vo.IsReadOperation)
+            if (m_state != ControlState.Saving && !m_saveOpen)
             {
                 ReceivedCount++;
                 CheckReceiveStatus();
@@ -454,8 +457,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public virtual void ValueResponse(string id, object val, ValueOptions vo)
         {
-            if (vo != null && vo.Error != 0) RWError(id, vo);
-            else if (vo != null && !vo.IsReadOperation) ValueWritten(id, vo);
+            if (vo != null && vo.Error) RWError(id, vo);
+            else if (State == ControlState.Saving) ValueWritten(id, vo);
             else AddValue(id, val, vo);
         }
 

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -53,15 +54,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
 
         /// <summary>
-        /// Joins a CID to a base CID: a CID starting with '/' is absolute, each leading "../"
+        /// Joins a CID to a base CID: a CID starting with '/' is absolute, each "../"
         /// steps one segment up.
         /// </summary>
         public static string ToAbsoluteCID(string baseCID, string relativeCID)
         {
             if (string.IsNullOrEmpty(relativeCID)) return baseCID;
-            if (relativeCID[0] == CidSeparator) return relativeCID.Substring(1);
-            var parts = new List<string>(string.IsNullOrEmpty(baseCID)
-                ? new string[0] : baseCID.Split(CidSeparator));
+            if (relativeCID[0] == CidSeparator) return relativeCID;
+            bool rooted = baseCID != null && baseCID.Length > 0 && baseCID[0] == CidSeparator;
+            var parts = (baseCID ?? string.Empty).Split(CidSeparator).Where(p => p.Length > 0).ToList();
             foreach (var seg in relativeCID.Split(CidSeparator))
             {
                 if (seg == "..")
@@ -71,7 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 else if (seg != "." && seg.Length > 0)
                     parts.Add(seg);
             }
-            return string.Join(CidSeparator.ToString(), parts);
+            return (rooted ? CidSeparator.ToString() : string.Empty) + string.Join(CidSeparator.ToString(), parts);
         }
     }
 }

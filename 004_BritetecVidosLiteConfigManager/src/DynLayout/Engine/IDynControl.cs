@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
@@ -27,6 +28,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         event DynLayoutDefs.ValueChangedDelegate valueChanged;
         event EventHandler changed;
+        event DynLayoutDefs.ValueChangedDelegate valueReceived;
+        event DynLayoutDefs.ValueChangedDelegate valueSaved;
 
         DynControlInstanceInfo Info { get; }
         IDynControlGroup ParentControl { get; set; }
@@ -37,13 +40,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         ControlStatus Status { get; }
         List<string> StatusMessages { get; }
         string ValueString { get; set; }
-        object GuiValue { get; set; }
+        string GuiValue { get; set; }
         string CsvValue { get; set; }
         bool AlwaysDisabled { get; set; }
         bool Visible { get; set; }
         bool ReadOnly { get; set; }
         bool IsValueChanged { get; set; }
-        bool MultipleValue { get; }
+        bool MultipleValue { get; set; }
         bool ReadWriteError { get; }
         int RequestCount { get; }
         TargetMode TargetMode { get; set; }

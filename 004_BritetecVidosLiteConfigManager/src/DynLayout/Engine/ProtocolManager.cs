@@ -2,7 +2,8 @@
  * Written for this build (the first commit uses them and lacks them): a protocol manager reads
  * and writes the values of page controls for one id prefix ("rcpp:", "xpath:", "bicom:" ...).
  * ProtocolManagerCollection holds one of each kind for a resource view; it takes every
- * ProtocolManager class of this assembly that has a constructor (IResourceView).
+ * ProtocolManager class with a constructor (IResourceView), the program's own first, then those
+ * of the other loaded assemblies.
  */
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.Linq;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
@@ -87,7 +89,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
         public ProtocolManagerCollection(IResourceView resourceView)
         {
-            foreach (var t in typeof(ProtocolManager).Assembly.GetTypes()
+            var assemblies = new[] { typeof(ProtocolManager).Assembly }
+                .Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(ProtocolManager).Assembly && !a.IsDynamic));
+            foreach (var t in assemblies.SelectMany(GetTypes)
                 .Where(t => !t.IsAbstract && typeof(ProtocolManager).IsAssignableFrom(t)))
             {
                 var ctor = t.GetConstructor(new[] { typeof(IResourceView) });
@@ -96,6 +100,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 if (!string.IsNullOrEmpty(pm.Protocol) && !m_managers.ContainsKey(pm.Protocol))
                     m_managers.Add(pm.Protocol, pm);
             }
+        }
+
+        private static Type[] GetTypes(System.Reflection.Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
 
         public IEnumerable<ProtocolManager> Managers

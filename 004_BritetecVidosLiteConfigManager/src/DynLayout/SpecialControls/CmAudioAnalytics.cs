@@ -11,11 +11,9 @@ using System.Windows.Forms;
 
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Models.VidosLiteLSM;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.UI.DevComponents.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

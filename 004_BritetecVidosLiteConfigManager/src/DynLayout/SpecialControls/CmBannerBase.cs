@@ -6,7 +6,6 @@
  * through a single reused task and a queue of IDs. Completion events are run on the synchronizing
  * object's thread and are ignored while the control is frozen.
  */
-using Ixdalin.IPPCDevices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using System;
 using System.Collections.Generic;

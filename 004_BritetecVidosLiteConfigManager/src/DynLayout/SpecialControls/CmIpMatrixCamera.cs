@@ -22,18 +22,14 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.Info;
-using Britetec.VidosLite.ConfigManager.DynLayout.Parsing;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
-using static Britetec.VidosLite.ConfigManager.DynLayout.Parsing.ValueMap;
 using System.Timers;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls

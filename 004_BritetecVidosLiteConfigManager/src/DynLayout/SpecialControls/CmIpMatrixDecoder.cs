@@ -14,11 +14,8 @@ using System.Text.Json;
 
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 
-using Britetec.VidosLite.ConfigManager.DynLayout.ValueContainer;
-using Britetec.VidosLite.ConfigManager.Resources.Connectivity;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.UserDialogs;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {

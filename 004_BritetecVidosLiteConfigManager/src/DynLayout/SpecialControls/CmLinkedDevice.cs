@@ -26,7 +26,6 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.WebClient;
 using static Britetec.VidosLite.ConfigManager.DynLayout.Attributes;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using MivoTra.VideoSystems.RcppNet.Abstractions;

@@ -5,7 +5,6 @@ using System.Text;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.ExtCollections;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -1,7 +1,6 @@
 /*
  * Desktop variant of the info-message element, wrapping a Windows Forms info-message control.
  */
-using Britetec.VidosLite.ConfigManager.DynLayout.Form;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

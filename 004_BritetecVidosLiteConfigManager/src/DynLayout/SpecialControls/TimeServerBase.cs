@@ -13,18 +13,15 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
 
-using Britetec.VidosLite.ConfigManager.ClientData;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.DeviceDataAccess;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.Util;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Service.Layout.Datastructure;
 using Britetec.VidosLite.ConfigManager.Utility;
 using OpCode = MivoTra.VideoSystems.RcppNet.Abstractions.OpCode;
 

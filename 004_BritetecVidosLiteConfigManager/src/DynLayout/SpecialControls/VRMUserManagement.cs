@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Frames;
 using Britetec.VidosLite.ConfigManager.Logging;
 using System.Threading;
 

@@ -1,6 +1,5 @@
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
-using Mivotra.Config.ConfigManager.Shared.Models.Hardware;
 using System;
 using System.Collections;
 using System.Collections.Generic;

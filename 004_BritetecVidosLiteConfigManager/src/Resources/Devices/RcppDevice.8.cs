@@ -248,7 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				return;
 			}
 
-			if (FirmwareUpdate.State >= FirmwareUpdateState.DeviceUpdating && FirmwareUpdate.State <= FirmwareUpdateState.RollingBack)
+			// The update is running or the device is booting into the new firmware.
+			if (FirmwareUpdate.State >= FirmwareUpdateState.Running && FirmwareUpdate.State <= FirmwareUpdateState.Booting)
 			{
 				//Disregard any initial value requests if we started the Firmware Update
 				this.SendInitialValuesReceivedEvent();

@@ -74,7 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
     /// <summary>Path of one element, with the IDs of it and of the elements it sits in.</summary>
     public static string XPath(SCNodeType type, XmlElement element, XmlElement parent)
     {
-      string parentPath;
+      string parentPath = string.Empty;
       SCNodeType parentType;
       if (parent != null && ParentTypes.TryGetValue(type, out parentType) && IDAttributes.ContainsKey(parentType))
         parentPath = XPath(parentType, parent, parent.ParentNode as XmlElement);

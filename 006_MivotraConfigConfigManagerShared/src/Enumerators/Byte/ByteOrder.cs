@@ -2,5 +2,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 public enum ByteOrder : int
 {
     LittleEndian,
-    BigEndian
+    BigEndian,
+    LSB = LittleEndian,
+    Network = BigEndian
 };

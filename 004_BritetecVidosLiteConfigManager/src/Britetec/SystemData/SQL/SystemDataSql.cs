@@ -23,6 +23,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Dapper;
 using Britetec.SystemData.SQL.DAO;
+using static Britetec.SystemData.SQL.DAO.Metadata;
 using Britetec.SystemData.SQL.MsSql;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Dialogs;
@@ -67,7 +68,7 @@ namespace Britetec.SystemData.SQL
         private CancellationTokenSource m_cts = new CancellationTokenSource();
 
         /// <summary>
-        /// Selects the provider in DB() and GetID; only MsSql produces a connection.
+        /// Selects the provider in DB() and GetID; MsSql and MySql produce a connection.
         /// </summary>
         private Database m_database;
         /// <summary>
@@ -316,8 +317,9 @@ namespace Britetec.SystemData.SQL
                 // table existed and no upgrade script ran.
                 if (m_properties == null) throw new InvalidOperationException("Database properties must be known");
                 // Must follow the schema step, because it writes to the metadata table and fills
-                // the crypto values that Key() needs during the load below.
-                UpdateMetadata();
+                // the crypto values that Key() needs during the load below. A user without write
+                // rights cannot write it and reads the database as it is.
+                if (m_properties.Permissions == SCDBPermissions.ReadWrite) UpdateMetadata();
                 // Import is offered only when the database has no devices, a local document was
                 // given, and the user answers Yes. The load that follows rebuilds XmlDocument from
                 // what the database now holds.
@@ -626,9 +628,9 @@ namespace Britetec.SystemData.SQL
         /// Builds a new key from the configured column password and the current metadata on each
         /// call; callers dispose it with using.
         /// </summary>
-        private Britetec.SystemData.SQL.Encryption Key()
+        private Encryption Key()
         {
-            return new Britetec.SystemData.SQL.Encryption(Settings.DatabaseColumnPassword, m_properties);
+            return new Encryption(Settings.DatabaseColumnPassword, m_properties);
         }
 
         /// <summary>
@@ -641,6 +643,10 @@ namespace Britetec.SystemData.SQL
             if (m_database == Database.MsSql)
             {
                 dbContext = ConnectionFactory.Connection(m_connectionString);
+            }
+            else if (m_database == Database.MySql)
+            {
+                dbContext = MySql.ConnectionFactory.Connection(m_connectionString);
             }
             else
             {
@@ -737,7 +743,7 @@ namespace Britetec.SystemData.SQL
         /// Builds device elements the same way as cameras, then appends the device's camera
         /// elements as children.
         /// </summary>
-        private IEnumerable<XmlElement> GetDevices(XmlDocument doc, IEnumerable<Device> devices, Britetec.SystemData.SQL.Encryption key)
+        private IEnumerable<XmlElement> GetDevices(XmlDocument doc, IEnumerable<Device> devices, Encryption key)
         {
             List<XmlElement> res = new List<XmlElement>();
             foreach (Device device in devices)
@@ -765,6 +771,7 @@ namespace Britetec.SystemData.SQL
                     tagElement.AppendChild(doc.CreateTextNode(tag.value));
                     tags.AppendChild(tagElement);
                 }
+                deviceElement.AppendChild(tags);
                 res.Add(deviceElement);
             }
             return res;
@@ -982,7 +989,7 @@ namespace Britetec.SystemData.SQL
             device.folder = GetOrCreateFolder(db, transaction, parent.id, parentFolders, addedFolders);
         }
 
-        private void UpdateOrCreateCameras(DbAccess db, DbTransaction transaction, XmlElement device, string deviceID, Britetec.SystemData.SQL.Encryption key)
+        private void UpdateOrCreateCameras(DbAccess db, DbTransaction transaction, XmlElement device, string deviceID, Encryption key)
         {
             DbConnection connection = db.Connection;
             Queries q = db.Queries;
@@ -1317,9 +1324,8 @@ namespace Britetec.SystemData.SQL
                 XmlElement deviceElement = null;
                 if (device != null)
                 {
-                    // The element looked up is named after the last path node type, found by
-                    // walking up from the node the XML update touched.
-                    deviceElement = GetElementByName(appliedNode, SCUtils.NodeNamesByTypes[last.Node]);
+                    // The device element, found by walking up from the node the XML update touched.
+                    deviceElement = GetElementByName(appliedNode, SCUtils.NodeNamesByTypes[SCNodeType.device]);
                     if (deviceElement == null) throw new Exception("Device " + device.ID + " can not be retrieved from XML tree");
                 }
                 // Node types not listed here write nothing to the database, but UpdateVersion

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
-using Britetec.VidosLite.ConfigManager.Discovery;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DeviceRating

@@ -1,4 +1,3 @@
-using Ixdalin.VideoSDK.Live;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -8,9 +8,7 @@
  * drives the control state and the main window's save button from them.
  */
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using MivoTra.VideoSystems.RcppNet.ErrorHandling;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
-using Mivotra.ConfigurationManager.WebAppsHost.Abstractions;
 using JetBrains.Annotations;
 using System;
 using System.Drawing;

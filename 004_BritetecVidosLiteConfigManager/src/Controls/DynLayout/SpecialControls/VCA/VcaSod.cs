@@ -19,12 +19,10 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.TimeLine;
 using static Britetec.VidosLite.ConfigManager.Design.IxdalinColors2;
-using Britetec.VidosLite.ConfigManager.DynLayout.Val;
 using PhotonFlowLib;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 #if !NEWSNAP
-using Mivotra.ConfigurationManager.Resources.Devices.IpVideoCapture;
 #endif
 using TextBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.TextBox;
 

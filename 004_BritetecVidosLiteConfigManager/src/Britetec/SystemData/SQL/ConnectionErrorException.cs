@@ -1,0 +1,19 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): a failure to open the SQL store
+ * that carries the status SystemDataSql.Create reports to its caller.
+ */
+using System;
+
+namespace Britetec.SystemData.SQL
+{
+    internal class ConnectionErrorException : Exception
+    {
+        public SystemDataSql.ConnectionStatus Status { get; private set; }
+
+        public ConnectionErrorException(SystemDataSql.ConnectionStatus status, string message)
+            : base(message)
+        {
+            Status = status;
+        }
+    }
+}

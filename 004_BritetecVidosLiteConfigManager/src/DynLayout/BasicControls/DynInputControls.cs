@@ -1,0 +1,280 @@
+/*
+ * Written for this build (the first commit uses them and lacks them): the basic input controls of
+ * the layouts: "textbox" (attributes maxlength, password), "label", "checkbox", "combobox"
+ * (attribute valuemap "value=text|value=text"), "numeric" (minval, maxval, decimalplaces). A value
+ * set by the program does not count as a change; a value the user enters does.
+ */
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    /// <summary>Base of the controls that show one value in a WinForms control.</summary>
+    public abstract class DynValueControl<T> : DynControl<T> where T : Control
+    {
+        protected bool m_settingValue;
+
+        protected DynValueControl(T control) : base(control) { }
+
+        /// <summary>Shows the value without marking it as changed.</summary>
+        protected void SetShown(Action show)
+        {
+            m_settingValue = true;
+            try { show(); }
+            finally { m_settingValue = false; }
+        }
+
+        protected void OnUserChanged(object sender, EventArgs e)
+        {
+            if (m_settingValue || State == ControlState.Loading || State == ControlState.Freeze) return;
+            SetValueChanged();
+        }
+
+        public override string ToolTipText
+        {
+            get { return base.ToolTipText; }
+            set
+            {
+                base.ToolTipText = value;
+                if (DControl != null) new ToolTip().SetToolTip(DControl, value);
+            }
+        }
+    }
+
+    public class DynTextBox : DynValueControl<TextBox>
+    {
+        private static ClassInfo m_classInfo;
+
+        public static IDynControl CreateDynControl(Attributes a) { return new DynTextBox(); }
+
+        public static ClassInfo GetClassInfo()
+        {
+            if (m_classInfo == null)
+            {
+                m_classInfo = new ClassInfo("textbox", CreateDynControl);
+                m_classInfo.SetProperties(DCProperties.ValueString);
+            }
+            return m_classInfo;
+        }
+
+        public DynTextBox() : base(new TextBox { Width = 200 })
+        {
+            DControl.TextChanged += OnUserChanged;
+        }
+
+        public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        public override string ValueString
+        {
+            get { return DControl.Text; }
+            set { SetShown(() => DControl.Text = value ?? string.Empty); }
+        }
+
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            int n;
+            if (key == "maxlength" && int.TryParse(val, out n)) DControl.MaxLength = n;
+            if (key == "password" && IsTrue(val)) DControl.UseSystemPasswordChar = true;
+        }
+
+        protected override void SetControlEnabled(bool enabled)
+        {
+            DControl.ReadOnly = !enabled;
+        }
+    }
+
+    public class DynLabel : DynValueControl<Label>
+    {
+        private static ClassInfo m_classInfo;
+
+        public static IDynControl CreateDynControl(Attributes a) { return new DynLabel(); }
+
+        public static ClassInfo GetClassInfo()
+        {
+            if (m_classInfo == null)
+            {
+                m_classInfo = new ClassInfo("label", CreateDynControl);
+                m_classInfo.SetProperties(DCProperties.ValueString);
+            }
+            return m_classInfo;
+        }
+
+        public DynLabel() : base(new Label { AutoSize = true, Margin = new Padding(3, 6, 3, 3) }) { }
+
+        public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        public override string ValueString
+        {
+            get { return DControl.Text; }
+            set { DControl.Text = value ?? string.Empty; }
+        }
+
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            if (key == "text") DControl.Text = DynLayoutTools.tr(Info.TranslationContext, val);
+        }
+
+        public override void SaveValues() { }
+    }
+
+    public class DynCheckBox : DynValueControl<CheckBox>
+    {
+        private static ClassInfo m_classInfo;
+        private bool m_numeric = true;
+
+        public static IDynControl CreateDynControl(Attributes a) { return new DynCheckBox(); }
+
+        public static ClassInfo GetClassInfo()
+        {
+            if (m_classInfo == null)
+            {
+                m_classInfo = new ClassInfo("checkbox", CreateDynControl);
+            }
+            return m_classInfo;
+        }
+
+        public DynCheckBox() : base(new CheckBox { AutoSize = true })
+        {
+            DControl.CheckedChanged += OnUserChanged;
+        }
+
+        public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        /// <summary>"1"/"0", or "true"/"false" when the value read was given so.</summary>
+        public override string ValueString
+        {
+            get { return m_numeric ? (DControl.Checked ? "1" : "0") : (DControl.Checked ? "true" : "false"); }
+            set
+            {
+                bool b;
+                m_numeric = !bool.TryParse(value, out b);
+                if (m_numeric) b = value != null && value.Trim() != "0" && value.Trim().Length > 0;
+                SetShown(() => DControl.Checked = b);
+            }
+        }
+
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            if (key == "text") DControl.Text = DynLayoutTools.tr(Info.TranslationContext, val);
+        }
+    }
+
+    public class DynComboBox : DynValueControl<ComboBox>
+    {
+        private static ClassInfo m_classInfo;
+        private ValueMap m_valueMap = new ValueMap(string.Empty);
+        private string m_value;
+
+        public static IDynControl CreateDynControl(Attributes a) { return new DynComboBox(); }
+
+        public static ClassInfo GetClassInfo()
+        {
+            if (m_classInfo == null)
+            {
+                m_classInfo = new ClassInfo("combobox", CreateDynControl);
+            }
+            return m_classInfo;
+        }
+
+        public DynComboBox() : base(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 })
+        {
+            DControl.SelectedIndexChanged += OnUserChanged;
+        }
+
+        public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        public ComboBox.ObjectCollection Items { get { return DControl.Items; } }
+
+        public ValueMap ValueMap { get { return m_valueMap; } }
+
+        public void SetValueMap(string valueMap)
+        {
+            m_valueMap = new ValueMap(valueMap ?? string.Empty);
+            SetShown(() =>
+            {
+                DControl.Items.Clear();
+                foreach (var item in m_valueMap) DControl.Items.Add(DynLayoutTools.tr(Info.TranslationContext, item.DisplayString));
+            });
+            SetSelectedItem(m_value);
+        }
+
+        public void SetSelectedItem(string value)
+        {
+            m_value = value;
+            int index = m_valueMap.FindIndex(i => i.Value == value);
+            SetShown(() => DControl.SelectedIndex = index);
+        }
+
+        /// <summary>The value (key of the value map) of the selected entry.</summary>
+        public override string ValueString
+        {
+            get
+            {
+                int i = DControl.SelectedIndex;
+                return i >= 0 && i < m_valueMap.Count ? m_valueMap[i].Value : m_value;
+            }
+            set { SetSelectedItem(value); }
+        }
+
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            if (key == "valuemap") SetValueMap(val);
+        }
+    }
+
+    public class DynNumeric : DynValueControl<NumericUpDown>
+    {
+        private static ClassInfo m_classInfo;
+
+        public static IDynControl CreateDynControl(Attributes a) { return new DynNumeric(); }
+
+        public static ClassInfo GetClassInfo()
+        {
+            if (m_classInfo == null)
+            {
+                m_classInfo = new ClassInfo("numeric", CreateDynControl);
+            }
+            return m_classInfo;
+        }
+
+        public DynNumeric() : base(new NumericUpDown { Minimum = int.MinValue, Maximum = int.MaxValue, Width = 120 })
+        {
+            DControl.ValueChanged += OnUserChanged;
+        }
+
+        public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        public override string ValueString
+        {
+            get { return DControl.Value.ToString(CultureInfo.InvariantCulture); }
+            set
+            {
+                decimal d;
+                if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out d))
+                    SetShown(() => DControl.Value = Math.Min(DControl.Maximum, Math.Max(DControl.Minimum, d)));
+            }
+        }
+
+        public override bool IsValidData()
+        {
+            return DControl.Value >= DControl.Minimum && DControl.Value <= DControl.Maximum;
+        }
+
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            decimal d;
+            int n;
+            if (key == "minval" && decimal.TryParse(val, NumberStyles.Number, CultureInfo.InvariantCulture, out d)) DControl.Minimum = d;
+            if (key == "maxval" && decimal.TryParse(val, NumberStyles.Number, CultureInfo.InvariantCulture, out d)) DControl.Maximum = d;
+            if (key == "decimalplaces" && int.TryParse(val, out n)) DControl.DecimalPlaces = n;
+        }
+    }
+}

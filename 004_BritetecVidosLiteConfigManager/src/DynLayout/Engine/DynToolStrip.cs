@@ -1,0 +1,74 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the page-group navigation of a
+ * configuration view: one checkable button per page group. ButtonSelecting may cancel a click;
+ * ButtonChecked tells the id of the group chosen.
+ */
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    public delegate void ButtonCheckedEvent(string id);
+
+    public class DynToolStrip : ToolStrip
+    {
+        public event ButtonCheckedEvent ButtonChecked;
+        public event CancelEventHandler ButtonSelecting;
+
+        public DynToolStrip()
+        {
+            GripStyle = ToolStripGripStyle.Hidden;
+        }
+
+        public int ButtonsCount
+        {
+            get { return Items.OfType<ToolStripButton>().Count(b => b.Visible); }
+        }
+
+        public string SelectedID
+        {
+            get { return Items.OfType<ToolStripButton>().FirstOrDefault(b => b.Checked)?.Name; }
+        }
+
+        public void AddButtons(IEnumerable<string> ids)
+        {
+            foreach (var id in ids)
+            {
+                var b = new ToolStripButton(LogicDynTabPage.tr("PageGroups", id)) { Name = id, CheckOnClick = false };
+                b.Click += OnButtonClick;
+                Items.Add(b);
+            }
+            if (SelectedID == null) CheckButton(ids.FirstOrDefault());
+        }
+
+        private void OnButtonClick(object sender, System.EventArgs e)
+        {
+            var b = (ToolStripButton)sender;
+            if (b.Checked) return;
+            var args = new CancelEventArgs();
+            ButtonSelecting?.Invoke(b, args);
+            if (args.Cancel) return;
+            CheckButton(b.Name);
+            ButtonChecked?.Invoke(b.Name);
+        }
+
+        public void CheckButton(string id)
+        {
+            foreach (var b in Items.OfType<ToolStripButton>()) b.Checked = b.Name == id;
+        }
+
+        public void SetVisibleButtons(IEnumerable<string> ids)
+        {
+            var set = new HashSet<string>(ids);
+            foreach (var b in Items.OfType<ToolStripButton>()) b.Visible = set.Contains(b.Name);
+        }
+
+        public void Clear()
+        {
+            foreach (var b in Items.OfType<ToolStripButton>()) b.Click -= OnButtonClick;
+            Items.Clear();
+        }
+    }
+}

@@ -1,0 +1,77 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): a configuration page shown as a
+ * tab: the TabPage (its Tag is this page) holds a scrolling flow of the page's group boxes.
+ * ActivePage is the page shown last. IoErrors are painted by FormsDynTabControl.
+ */
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    public class FormsDynTabPage : LogicDynTabPage
+    {
+        private readonly TabPage m_tabPage;
+        private readonly FlowLayoutPanel m_panel;
+        private readonly Label m_loading;
+
+        public static FormsDynTabPage ActivePage { get; private set; }
+
+        public FormsDynTabPage(FormsDynTabControl tabControl, ConfigXmlPage configXmlPage, List<string> pageGroups, Size tabRectSize)
+            : base(tabControl, configXmlPage)
+        {
+            m_tabPage = new TabPage(LogicDynTabPage.tr("DynTabPage", configXmlPage.Name))
+            {
+                Tag = this,
+                Name = configXmlPage.AbsoluteCID,
+                AutoScroll = true,
+                UseVisualStyleBackColor = true
+            };
+            m_panel = new FlowLayoutPanel
+            {
+                Dock = DockStyle.Fill,
+                AutoScroll = true,
+                FlowDirection = FlowDirection.TopDown,
+                WrapContents = false
+            };
+            m_loading = new Label { Text = LogicDynTabPage.tr("DynTabPage", "Loading..."), AutoSize = true, Visible = false };
+            m_panel.Controls.Add(m_loading);
+            m_tabPage.Controls.Add(m_panel);
+        }
+
+        public TabPage TabPage { get { return m_tabPage; } }
+
+        public override ISynchronizeInvoke Sync { get { return m_tabPage; } }
+
+        protected override IDynControlGroup CreateGroupDynControl(ConfigXmlNode node, out bool created)
+        {
+            var group = base.CreateGroupDynControl(node, out created);
+            if (group?.Control != null && group.Control.Parent == null) m_panel.Controls.Add(group.Control);
+            return group;
+        }
+
+        public override void LoadValues(System.Action<LogicDynTabPage> done = null)
+        {
+            ActivePage = this;
+            base.LoadValues(done);
+        }
+
+        public override void SetLoadingAnimation(bool on)
+        {
+            m_loading.Visible = on;
+        }
+
+        public override void SuspendDrawing()
+        {
+            m_panel.SuspendLayout();
+        }
+
+        public override void ResumeDrawing()
+        {
+            m_panel.ResumeLayout(true);
+        }
+    }
+}

@@ -1,0 +1,442 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): one configuration page without
+ * its GUI. It builds the page's controls from the layout (groups first, then their elements;
+ * nodes that DynLayoutTools.Permitted refuses are left out, nodes that DynLayoutTools.Visible
+ * refuses are created hidden), registers the slaves of control managers, runs the hook scripts
+ * of the page's library, loads the values of all controls and saves the changed ones.
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.BaseComponents;
+using Britetec.VidosLite.ConfigManager.Resources;
+
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    public class LogicDynTabPage
+    {
+        public enum Create
+        {
+            Allowed,
+            NotAllowed
+        }
+
+        protected readonly IDynTabControl m_dynTabControl;
+        protected ConfigXmlPage m_configXmlPage;
+        protected readonly List<IDynControl> m_dynControls = new List<IDynControl>();
+        protected readonly Dictionary<IDynControl, Attributes> m_controlAttributes = new Dictionary<IDynControl, Attributes>();
+        protected readonly object m_lock = new object();
+        protected bool m_freeze;
+        protected bool m_initialized;
+        protected bool m_shutdown;
+        public bool m_alwaysDisabled;
+        private int m_pendingLoads;
+        private int m_pendingSaves;
+        private Action<LogicDynTabPage> m_loadDone;
+        private bool m_saveSuccess;
+
+        public LogicDynTabPage(IDynTabControl dynTabControl, ConfigXmlPage configXmlPage)
+        {
+            m_dynTabControl = dynTabControl;
+            m_configXmlPage = configXmlPage;
+        }
+
+        public static string tr(string context, string text)
+        {
+            return DynLayoutTools.tr(context, text);
+        }
+
+        #region Properties
+        public IDynTabControl DynTabControl { get { return m_dynTabControl; } }
+        public virtual IResourceView IResourceView { get { return m_dynTabControl?.ResourceView; } }
+        public ConfigXmlPage ConfigXmlPage { get { return m_configXmlPage; } }
+        public virtual ConfigType ConfigType { get { return ConfigType.Forms; } }
+        public virtual ISynchronizeInvoke Sync { get { return m_dynTabControl?.Sync; } }
+        public List<IDynControl> DynControls { get { return m_dynControls; } }
+        public List<string> IoErrors { get; } = new List<string>();
+        public string InfoText { get; set; }
+        public ControlState State { get; protected set; } = ControlState.Loaded;
+        public uint SessionID { get; set; }
+        public bool ButtonSetEnabled { get; set; }
+
+        public bool ValuesChanged
+        {
+            get { return m_dynControls.Any(c => c.IsValueChanged); }
+        }
+
+        public bool ValuesValid
+        {
+            get { return m_dynControls.All(c => !c.IsValueChanged || c.IsValidData()); }
+        }
+        #endregion
+
+        #region Build
+        /// <summary>Builds all groups (and their controls) of the page and runs its OnLoad scripts.</summary>
+        public virtual void CreatePage()
+        {
+            m_initialized = false;
+            foreach (ConfigXmlGroup group in m_configXmlPage.ConfigXmlGroups)
+                CreateGroup(group, true);
+            FinishControlInit();
+        }
+
+        public virtual IDynControlGroup CreateGroup(ConfigXmlNode node, bool withControls)
+        {
+            if (CheckIfCanCreateControl(node, null) == Create.NotAllowed) return null;
+            bool created;
+            var group = CreateGroupDynControl(node, out created);
+            if (group != null && withControls) CreateControls(group, node);
+            return group;
+        }
+
+        protected virtual IDynControlGroup CreateGroupDynControl(ConfigXmlNode node, out bool created)
+        {
+            var ctrl = DynControlFactory.Create(node, this, null, ConfigType) as IDynControlGroup;
+            created = ctrl != null;
+            if (created) AddControl(ctrl, node);
+            return ctrl;
+        }
+
+        protected virtual void CreateControls(IDynControlGroup group, ConfigXmlNode node)
+        {
+            foreach (ConfigXmlNode child in node.ConfigXmlChildNodes)
+            {
+                bool created = false;
+                CreateControl(child, group, ref created, true);
+            }
+        }
+
+        public virtual IDynControl CreateControl(ConfigXmlNode node, IDynControlGroup group, ref bool created, bool withChildren)
+        {
+            created = false;
+            if (CheckIfCanCreateControl(node, group) == Create.NotAllowed) return null;
+            var ctrl = DynControlFactory.Create(node, this, group, ConfigType);
+            if (ctrl == null) return null;
+            created = true;
+            AddControl(ctrl, node);
+            if (withChildren && ctrl is IDynControlGroup childGroup && node.ConfigXmlChildNodes.Count > 0)
+                CreateControls(childGroup, node);
+            return ctrl;
+        }
+
+        public virtual Create CheckIfCanCreateControl(ConfigXmlNode node, IDynControlGroup parent)
+        {
+            var rv = IResourceView;
+            if (rv == null) return Create.Allowed;
+            var devices = new System.Collections.ArrayList((rv.Targets?.Devices ?? Enumerable.Empty<Resources.Devices.IDevice>()).ToList());
+            return DynLayoutTools.Permitted(node.Attributes, devices, rv, DynLayoutTools.PermmitedLevels.Other, parent)
+                ? Create.Allowed : Create.NotAllowed;
+        }
+
+        private void AddControl(IDynControl ctrl, ConfigXmlNode node)
+        {
+            lock (m_lock)
+            {
+                m_dynControls.Add(ctrl);
+                m_controlAttributes[ctrl] = node.Attributes;
+            }
+            if (IResourceView != null && !DynLayoutTools.Visible(node.Attributes, IResourceView))
+                ctrl.Visible = false;
+            if (m_alwaysDisabled) ctrl.AlwaysDisabled = true;
+        }
+
+        /// <summary>Registers every "cm:" id and "cm:" attribute with the nearest control manager above.</summary>
+        public virtual void ResolveControlReferences()
+        {
+            foreach (var ctrl in m_dynControls.ToList())
+            {
+                var manager = GetManager(ctrl);
+                if (manager == null) continue;
+                if (ControlManagerTools.IsCmID(ctrl.Info.ID))
+                    manager.RegisterControl(ctrl, null, ControlManagerTools.GetTarget(ctrl.Info.ID));
+                Attributes attributes;
+                if (!m_controlAttributes.TryGetValue(ctrl, out attributes)) continue;
+                foreach (var a in attributes)
+                {
+                    if (a.Key != "id" && ControlManagerTools.IsCmID(a.Value) && !a.Value.StartsWith("cm::"))
+                        manager.RegisterControl(ctrl, a.Key, ControlManagerTools.GetTarget(a.Value));
+                }
+            }
+        }
+
+        private static IDynControlManager GetManager(IDynControl ctrl)
+        {
+            for (var p = ctrl.ParentControl; p != null; p = p.ParentControl)
+                if (p is IDynControlManager m) return m;
+            return null;
+        }
+
+        public virtual void DeregisterControl(IDynControl ctrl)
+        {
+            var manager = GetManager(ctrl);
+            if (manager != null && ControlManagerTools.IsCmID(ctrl.Info.ID))
+                manager.DeregisterControl(ctrl, null, ControlManagerTools.GetTarget(ctrl.Info.ID));
+        }
+
+        protected virtual void FinishControlInit()
+        {
+            ResolveControlReferences();
+            ConnectEvents();
+            m_initialized = true;
+            ExecuteScripts(Methods.OnLoad);
+        }
+
+        public virtual void ConnectEvents()
+        {
+            foreach (var c in m_dynControls)
+            {
+                c.valueChanged -= OnControlValueChanged;
+                c.valueChanged += OnControlValueChanged;
+                c.valueReceived -= OnControlValueReceived;
+                c.valueReceived += OnControlValueReceived;
+                c.valueSaved -= OnControlValueSaved;
+                c.valueSaved += OnControlValueSaved;
+            }
+        }
+
+        public virtual void DisconnectEvents()
+        {
+            foreach (var c in m_dynControls)
+            {
+                c.valueChanged -= OnControlValueChanged;
+                c.valueReceived -= OnControlValueReceived;
+                c.valueSaved -= OnControlValueSaved;
+            }
+        }
+
+        public virtual void RecreatePage()
+        {
+            DisposeControls();
+            CreatePage();
+            LoadValues();
+        }
+        #endregion
+
+        #region Controls
+        public IDynControl GetControlByCID(string cid)
+        {
+            return GetControlByCID(cid, false);
+        }
+
+        /// <summary>The control of the page with the given absolute CID (or CID relative to the page).</summary>
+        protected virtual IDynControl GetControlByCID(string cid, bool resolved = false)
+        {
+            if (string.IsNullOrEmpty(cid)) return null;
+            string abs = cid[0] == DynControlInstanceInfo.CidSeparator
+                ? cid : DynControlInstanceInfo.ToAbsoluteCID(m_configXmlPage.AbsoluteCID, cid);
+            return m_dynControls.FirstOrDefault(c => c.Info.AbsoluteCID == abs)
+                ?? m_dynControls.FirstOrDefault(c => c.Info.ControlID == cid);
+        }
+
+        public void SetAlwaysDisabled(bool disabled)
+        {
+            m_alwaysDisabled = disabled;
+            foreach (var c in m_dynControls) c.AlwaysDisabled = disabled;
+        }
+
+        public virtual void Freeze(bool freeze)
+        {
+            m_freeze = freeze;
+            foreach (var c in m_dynControls) c.Freeze(freeze);
+        }
+
+        public void ClearValuesChanged()
+        {
+            foreach (var c in m_dynControls) c.IsValueChanged = false;
+            ButtonSetEnabled = false;
+            m_dynTabControl?.SaveButtonEnabled(false);
+        }
+
+        /// <summary>True when values are changed; with ask the user is asked whether to save them.</summary>
+        public virtual bool CheckChangedValues(bool ask)
+        {
+            if (!ValuesChanged) return false;
+            if (!ask) return true;
+            var res = System.Windows.Forms.MessageBox.Show(
+                tr("LogicDynTabPage", "Do you want to save the changes?"), ConfigXmlPage.Name,
+                System.Windows.Forms.MessageBoxButtons.YesNo);
+            if (res == System.Windows.Forms.DialogResult.Yes) return true;
+            ClearValuesChanged();
+            return false;
+        }
+
+        public virtual void Deactivate()
+        {
+            Freeze(true);
+        }
+
+        public void OnDeselecting()
+        {
+            foreach (var c in m_dynControls.OfType<IDynBeforeUnload>()) { }
+        }
+
+        public virtual void SetLoadingAnimation(bool on) { }
+        public virtual void SuspendDrawing() { }
+        public virtual void ResumeDrawing() { }
+
+        internal virtual bool RestartOfDevicesRequired()
+        {
+            return false;
+        }
+
+        public void ShowResetDevicesMessage()
+        {
+            InfoText = tr("LogicDynTabPage", "The devices restart to apply the changes.");
+        }
+
+        public void DisposeControls()
+        {
+            DisconnectEvents();
+            foreach (var c in m_dynControls)
+            {
+                DeregisterControl(c);
+                c.Dispose();
+            }
+            m_dynControls.Clear();
+            m_controlAttributes.Clear();
+        }
+
+        public virtual void Cleanup()
+        {
+            m_shutdown = true;
+            DisposeControls();
+        }
+        #endregion
+
+        #region Load and save
+        public virtual void LoadValues(Action<LogicDynTabPage> done = null)
+        {
+            m_loadDone = done;
+            IoErrors.Clear();
+            State = ControlState.Loading;
+            var controls = m_dynControls.Where(c => !ControlManagerTools.IsCmID(c.Info.ID)).ToList();
+            m_pendingLoads = controls.Count + 1;
+            foreach (var c in controls)
+            {
+                c.Freeze(false);
+                c.Reset();
+                c.LoadValues();
+            }
+            LoadFinished(null);
+        }
+
+        private void OnControlValueReceived(IDynControl ctrl)
+        {
+            if (State != ControlState.Loading || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
+            if (ctrl.ReadWriteError) IoErrors.AddRange(ctrl.StatusMessages);
+            LoadFinished(ctrl);
+        }
+
+        private void LoadFinished(IDynControl ctrl)
+        {
+            if (--m_pendingLoads > 0) return;
+            State = IoErrors.Count > 0 ? ControlState.Error : ControlState.Loaded;
+            ExecuteScripts(Methods.OnValuesReceived);
+            var done = m_loadDone;
+            m_loadDone = null;
+            done?.Invoke(this);
+        }
+
+        public virtual void SaveValues()
+        {
+            var changed = m_dynControls.Where(c => c.IsValueChanged && !ControlManagerTools.IsCmID(c.Info.ID)).ToList();
+            if (changed.Any(c => !c.IsValidData()))
+            {
+                m_dynTabControl?.IConfigView?.SendPageValuesSaved(this, false, tr("LogicDynTabPage", "Invalid values."));
+                return;
+            }
+            ExecuteScripts(Methods.OnSave);
+            IoErrors.Clear();
+            m_saveSuccess = true;
+            State = ControlState.Saving;
+            m_pendingSaves = changed.Count + 1;
+            foreach (var c in changed) c.SaveValues();
+            SaveFinished(null);
+        }
+
+        public bool HasWriteTask()
+        {
+            return State == ControlState.Saving;
+        }
+
+        public void RemoveIoTaks()
+        {
+            if (State == ControlState.Saving) State = ControlState.Loaded;
+            m_pendingSaves = 0;
+        }
+
+        private void OnControlValueSaved(IDynControl ctrl)
+        {
+            if (State != ControlState.Saving || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
+            if (ctrl.ReadWriteError)
+            {
+                m_saveSuccess = false;
+                IoErrors.AddRange(ctrl.StatusMessages);
+            }
+            SaveFinished(ctrl);
+        }
+
+        private void SaveFinished(IDynControl ctrl)
+        {
+            if (--m_pendingSaves > 0) return;
+            State = m_saveSuccess ? ControlState.Loaded : ControlState.Error;
+            ExecuteScripts(Methods.OnValuesSaved);
+            if (m_saveSuccess) ButtonSetEnabled = false;
+            m_dynTabControl?.SaveButtonEnabled(ValuesChanged);
+            m_dynTabControl?.IConfigView?.SendPageValuesSaved(this, m_saveSuccess, string.Join(Environment.NewLine, IoErrors));
+        }
+
+        private void OnControlValueChanged(IDynControl ctrl)
+        {
+            if (m_freeze || !m_initialized) return;
+            ButtonSetEnabled = true;
+            m_dynTabControl?.SaveButtonEnabled(true);
+            ExecuteScript(ctrl, Methods.OnGuiAction);
+        }
+
+        protected virtual void TaskStateChanged(IIoTask task, TaskState state) { }
+        #endregion
+
+        #region Scripts
+        /// <summary>The hook library of the layout collection this page comes from.</summary>
+        protected virtual IConfigXmlLib ConfigXmlLib
+        {
+            get
+            {
+                var collection = IResourceView != null && IResourceView.Resource == CM_Resource.Preferences
+                    ? ConfigXmlCollectionFactory.ConfigXmlCollectionPreferences
+                    : ConfigXmlCollectionFactory.ConfigXmlCollection;
+                return collection?.LibBuildLoadContainer?.ConfigXmlLib;
+            }
+        }
+
+        /// <summary>Runs the control's hook for the event, if its layout node has one.</summary>
+        public virtual ExecuteGeneratedMethodResult ExecuteScript(IDynControl ctrl, Methods method)
+        {
+            ConfigXmlCsSrc src;
+            if (ctrl?.Info.CsSrc == null || !ctrl.Info.CsSrc.TryGetValue(method, out src)) return null;
+            var lib = ConfigXmlLib;
+            if (lib == null) return null;
+            return lib.ExecuteGeneratedMethod(this, src.GeneratedName, new object[0],
+                new ExecParams(ctrl.Info.AbsoluteCID, ctrl.ValueString));
+        }
+
+        public void ExecuteScripts(Methods method)
+        {
+            foreach (var c in m_dynControls.ToList()) ExecuteScript(c, method);
+        }
+        #endregion
+    }
+
+    /// <summary>An IO job of a page (a value forwarder task, a file transfer ...).</summary>
+    public interface IIoTask
+    {
+        TaskState State { get; }
+        event TaskStateChangedDelegate stateChanged;
+        void Cancel();
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Britetec.VidosLite.ConfigManager.Devices.Tests
+{
+    /// <summary>Two device stand-ins (stubs/RcppDeviceStandIn) on free ports of 127.0.0.1, started once for the tests.</summary>
+    public sealed class StandIns : IDisposable
+    {
+        public const string User = "service";
+        public const string Password = "service1";
+
+        private readonly Process m_process;
+
+        public int UdpPort { get; }
+        public int RcpPort1 { get; }
+        public int RcpPort2 { get; }
+
+        public StandIns()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ConfigManager.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            string dir = Path.Combine(root, "stubs", "RcppDeviceStandIn");
+            UdpPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+            RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+            RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+            string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +
+                $"\"{Path.Combine(dir, "devices", "camera1.txt")}\" {RcpPort1} {FreePort(SocketType.Stream, ProtocolType.Tcp)} " +
+                $"\"{Path.Combine(dir, "devices", "camera2.txt")}\" {RcpPort2} {FreePort(SocketType.Stream, ProtocolType.Tcp)}";
+            m_process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
+            string line;
+            while ((line = m_process.StandardOutput.ReadLine()) != null && !line.StartsWith("running"))
+            {
+            }
+        }
+
+        private static int FreePort(SocketType type, ProtocolType protocol)
+        {
+            using (Socket s = new Socket(AddressFamily.InterNetwork, type, protocol))
+            {
+                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                return ((IPEndPoint)s.LocalEndPoint).Port;
+            }
+        }
+
+        public void Dispose()
+        {
+            m_process.Kill();
+            m_process.Dispose();
+        }
+    }
+}

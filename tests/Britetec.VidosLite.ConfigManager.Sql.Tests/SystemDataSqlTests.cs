@@ -1,0 +1,185 @@
+// The jobs of the system database in SQL mode, each through SystemDataSql on MariaDB (issue 19).
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using Britetec.SystemData;
+using Britetec.SystemData.SQL;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Dapper;
+using Xunit;
+using ProgramSettings = Britetec.VidosLite.ConfigManager.Settings.Settings;
+
+namespace Britetec.VidosLite.ConfigManager.Sql.Tests
+{
+    // One class: the tests share the program's static settings (column password, poll interval).
+    public class SystemDataSqlTests
+    {
+        private const string Device1 = "/system/devices/device[@id='d1']";
+        private const string Device1Xml = "<url>http://user:secret@127.0.0.1:8080</url><name>Entrance</name><group>Site|Floor 1</group>"
+            + "<camera id=\"1\"><name>Door</name></camera><camera id=\"2\"><name>Hall</name></camera><tags><room>12</room></tags>";
+
+        public SystemDataSqlTests()
+        {
+            ProgramSettings.DatabaseChangesCheckInterval = 0;
+            ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("");
+        }
+
+        private static string Get(SystemDataSql sql, string path)
+        {
+            bool ok = true;
+            string value = sql.GetElement(path, ref ok);
+            return ok ? value : null;
+        }
+
+        [Fact]
+        public void CreatesTheSchemaOnAnEmptyDatabase()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                SystemDataSql sql = db.Connect();
+                Assert.NotNull(sql.XmlDocument);
+                Assert.Equal(SCDBPermissions.ReadWrite, sql.XmlPermissions);
+                Assert.Equal(SCDBEncryption.AES, sql.EncryptionMethod);
+                using (var c = db.Open())
+                {
+                    Assert.Equal("257", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'version'"));
+                    Assert.StartsWith("ConfigManager", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'clientapp'"));
+                }
+                sql.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void UpgradesAnOlderSchema()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                using (var c = db.Open())
+                    foreach (string script in new Britetec.SystemData.SQL.MySql.MySqlQueries(db.Name).CreateQueries()[256]) c.Execute(script);
+
+                SystemDataSql sql = db.Connect();
+                sql.SetElement(Device1, "<name>Entrance</name><clusterid>7</clusterid>");
+                using (var c = db.Open())
+                {
+                    Assert.Equal("257", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'version'"));
+                    Assert.Equal("7", c.QuerySingle<string>("SELECT clusterid FROM devices WHERE id = 'd1'"));
+                }
+                sql.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AddsChangesAndRemovesADeviceWithCamerasTagsAndFolder()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                SystemDataSql sql = db.Connect();
+                sql.SetElement(Device1, Device1Xml);
+                sql.SetElement(Device1 + "/camera[@id='2']/name", "Stairs");
+
+                SystemDataSql other = db.Connect();
+                Assert.Equal("Entrance", Get(other, Device1 + "/name"));
+                Assert.Equal("Site|Floor 1", Get(other, Device1 + "/group"));
+                Assert.Equal("Door", Get(other, Device1 + "/camera[@id='1']/name"));
+                Assert.Equal("Stairs", Get(other, Device1 + "/camera[@id='2']/name"));
+                Assert.Equal("12", Get(other, Device1 + "/tags/room"));
+
+                sql.RemoveElement(Device1);
+                using (var c = db.Open())
+                {
+                    Assert.Equal(0, c.QuerySingle<int>("SELECT COUNT(*) FROM devices"));
+                    Assert.Equal(0, c.QuerySingle<int>("SELECT COUNT(*) FROM cameras"));
+                    Assert.Equal(0, c.QuerySingle<int>("SELECT COUNT(*) FROM tags"));
+                    Assert.Equal(2, c.QuerySingle<int>("SELECT COUNT(*) FROM folders"));
+                }
+                sql.Disconnect();
+                other.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void PollingDetectsAChangeMadeByAnotherConnection()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                SystemDataSql writer = db.Connect();
+                ProgramSettings.DatabaseChangesCheckInterval = 1;
+                SystemDataSql reader = db.Connect();
+                ManualResetEventSlim changed = new ManualResetEventSlim();
+                reader.ExternalDatabaseChanged += by => changed.Set();
+
+                writer.SetElement(Device1, Device1Xml);
+
+                Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal("Entrance", Get(reader, Device1 + "/name"));
+                reader.Disconnect();
+                writer.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void StoresTheUrlEncryptedAndReencryptsItWithANewKey()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("first");
+                SystemDataSql sql = db.Connect();
+                sql.SetElement(Device1, Device1Xml);
+                string stored;
+                using (var c = db.Open()) stored = c.QuerySingle<string>("SELECT url FROM devices");
+                Assert.DoesNotContain("secret", stored);
+
+                string error = "not reported";
+                sql.Reencrypt(SqlTestDatabase.Secure("first"), SqlTestDatabase.Secure("second"), (percent, e) => { if (percent == 100) error = e; }, CancellationToken.None);
+                Assert.Null(error);
+                using (var c = db.Open()) Assert.NotEqual(stored, c.QuerySingle<string>("SELECT url FROM devices"));
+
+                ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("second");
+                SystemDataSql reopened = db.Connect();
+                Assert.Equal("http://user:secret@127.0.0.1:8080", Get(reopened, Device1 + "/url"));
+                sql.Disconnect();
+                reopened.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ExportsToTheFileStoreAndImportsItBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            using (var source = new SqlTestDatabase())
+            using (var target = new SqlTestDatabase())
+            {
+                SystemDataSql sql = source.Connect();
+                sql.SetElement(Device1, Device1Xml);
+                sql.Export(file, SqlTestDatabase.Secure("filepass"));
+
+                SystemDataFileClient.Password = SqlTestDatabase.Secure("filepass");
+                SystemDataFileClient exported = new SystemDataFileClient(file, new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion), false, null);
+                Assert.True(exported.IsEncrypted);
+
+                SystemDataSql imported = target.Connect(exported.XmlDocument);
+                Assert.Equal("Entrance", Get(imported, Device1 + "/name"));
+                Assert.Equal("Hall", Get(imported, Device1 + "/camera[@id='2']/name"));
+                Assert.Equal("Site|Floor 1", Get(imported, Device1 + "/group"));
+                exported.Disconnect();
+                sql.Disconnect();
+                imported.Disconnect();
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void AUserWithoutWriteRightsIsReadOnly()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                db.Connect().Disconnect();
+                SystemDataSql sql = db.Connect(connectionString: db.ConnectionStringAs(SqlTestDatabase.ReadOnlyUser, SqlTestDatabase.ReadOnlyPassword));
+                Assert.Equal(SCDBPermissions.ReadOnly, sql.XmlPermissions);
+                sql.Disconnect();
+            }
+        }
+    }
+}
