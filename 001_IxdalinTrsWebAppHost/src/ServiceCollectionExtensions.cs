@@ -215,7 +215,8 @@ public static class ServiceCollectionExtensions
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var token = await oAuth2Service.GetAccessTokenAsync(cancellationToken).ConfigureAwait(false);
-            token.Use(value => request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", value));
+            // Use overwrites the string it hands out afterwards, so the header gets a copy
+            token.Use(value => request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", string.Copy(value)));
             return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }

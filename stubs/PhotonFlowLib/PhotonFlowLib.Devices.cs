@@ -23,7 +23,41 @@ namespace PhotonFlowLib
 
 	public enum VcaConfigStateEnum
 	{
-		HasActiveConfig
+		HasActiveConfig,
+		unknown,
+		connecting,
+		connectingConfig,
+		connected,
+		configSet,
+		configError,
+		Disconnected,
+		Uninitialized,
+		Error,
+		ConfigOk,
+		AuthenticationError,
+		CryptErr,
+		XMLErr,
+		PluginConfigFailed,
+		VCA_CONFIG_NOT_STARTED,
+		VCA_RUNNING,
+		VcaConfigStateConnectionOK,
+		VcaConfigStateInitPluginContext,
+		VcaConfigStatePluginAttached,
+		VcaConfigStateSetupState,
+		VcaConfigurationRdy,
+		VcaConfigurationUpload,
+		BRITETEC_STATE_UNINITIALIZED,
+		BRITETEC_STATE_PREPARING,
+		BRITETEC_STATE_INITIALIZED,
+		BRITETEC_STATE_READY,
+		BRITETEC_STATE_BUSY,
+		BRITETEC_STATE_ERROR,
+		britetecIdle,
+		britetecOnline,
+		britetecOffline,
+		britetecNoConnection,
+		britetecMirrorConnected,
+		britetecError
 	}
 
 	public interface ICameoInformation
@@ -35,6 +69,14 @@ namespace PhotonFlowLib
 	public interface ICameo
 	{
 		ICameoInformation CameoInformation { get; }
+		int VideoResolutionWidth { get; }
+		int VideoResolutionHeight { get; }
+		OverlayModeEnum OverlayMode { get; set; }
+		bool EnableInWinPTZ { get; set; }
+		ImageFormatEnum CaptureFormat { get; set; }
+		object VcaConfig { get; }
+		void SetVideoStream(IDataStream stream);
+		bool CaptureSingleFrame(string path);
 	}
 
 	public interface IDataStream

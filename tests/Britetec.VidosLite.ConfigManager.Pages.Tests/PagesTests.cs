@@ -21,6 +21,8 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         public override void LoadValue(string id, ValueOptions vo, IIoTarget t, IDynControl c = null)
         {
             string v;
+            int index = GetIdIndex(c);
+            if (index >= 0) id += "#" + index;
             if (Store.TryGetValue(id, out v)) vo.SendResponse(v, id); else vo.SendError(-1, "unknown " + id);
         }
         public override void SaveValue(object val, string id, ValueOptions vo, IIoTarget t, IDynControl c = null)
@@ -94,6 +96,11 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 El("refused", "textbox", "test:missing");
                 El("hidden", "textbox", "test:name", "visibleif", "0");
                 El("ro", "textbox", "test:readonly");
+                El("users", "indextab", "", "valuemap", "1=User 1|2=User 2|3=User 3");
+                var user = new ConfigXmlElement { ID = "test:user", CID = "user", Label = "user", AbsoluteCID = g.AbsoluteCID + "/users/user" };
+                user.Attributes["control"] = "textbox"; user.Attributes["id"] = "test:user";
+                user.Parent = g.ConfigXmlChildNodes.Last();
+                g.ConfigXmlChildNodes.Last().ConfigXmlChildNodes.Add(user);
                 page.ConfigXmlGroups.Add(g);
                 cfg.ConfigXmlPages.Add(page);
                 cfg.ConfigXmlPageGroups.Add("General");
@@ -105,6 +112,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         {
             TestProtocolManager.Store["test:name"] = "Cam1";
             TestProtocolManager.Store["test:readonly"] = "x";
+            for (int i = 1; i <= 3; i++) TestProtocolManager.Store["test:user#" + i] = "user" + i;
             var rv = new TestResourceView();
             rv.ProtocolManagerCollection = new ProtocolManagerCollection(rv);
             var view = new TestView();
@@ -156,6 +164,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             page.SaveValues();
             Assert.True(ro.ReadWriteError);
             Assert.Equal(new[] { false }, view.Saved);
+        }
+
+        [Fact]
+        public void IndexTabShowsOneTabPerIndex()
+        {
+            var (rv, view, tc) = Setup();
+            tc.CreateActivateLastSelectedTabPage();
+            var tabs = (DynIndexTab)tc.SelectedPage.GetControlByCID("/Identity/g/users");
+            Assert.Equal(3, tabs.DControl.Tabs.TabPages.Count);
+            var user = tc.SelectedPage.GetControlByCID("/Identity/g/users/user");
+            Assert.Equal("user1", user.ValueString);
+            Assert.NotEqual(System.IntPtr.Zero, tabs.DControl.Tabs.Handle);
+            tabs.DControl.SelectedIndex = 1;
+            Assert.Equal(2, tabs.IdIndex);
+            Assert.Equal("user2", user.ValueString);
         }
 
         [Fact]

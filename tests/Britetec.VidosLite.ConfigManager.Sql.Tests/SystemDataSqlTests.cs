@@ -16,14 +16,17 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
     // One class: the tests share the program's static settings (column password, poll interval).
     public class SystemDataSqlTests
     {
+        // The AppConfig settings the store reads (Settings.DatabaseChangesCheckInterval, DatabaseColumnPassword)
+        private const string DetectChanges = "/config/directories/dbDetectChanges";
+        private const string ColumnPassword = "/config/directories/dbColumnPassword";
         private const string Device1 = "/system/devices/device[@id='d1']";
         private const string Device1Xml = "<url>http://user:secret@127.0.0.1:8080</url><name>Entrance</name><group>Site|Floor 1</group>"
             + "<camera id=\"1\"><name>Door</name></camera><camera id=\"2\"><name>Hall</name></camera><tags><room>12</room></tags>";
 
         public SystemDataSqlTests()
         {
-            ProgramSettings.DatabaseChangesCheckInterval = 0;
-            ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("");
+            ProgramSettings.SetInt(DetectChanges, 0);
+            ProgramSettings.SetString(ColumnPassword, "");
         }
 
         private static string Get(SystemDataSql sql, string path)
@@ -71,6 +74,25 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void AnUpgradeKeepsTheColumnKeyOfTheEncryptedUrls()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                ProgramSettings.SetString(ColumnPassword, "first");
+                db.Connect().Disconnect();
+                // the salt a client of another run chose
+                using (var c = db.Open()) c.Execute("UPDATE metadata SET value = 'AAECAwQFBgcICQoLDA0ODw==' WHERE name = 'crypto_salt'");
+                db.Connect().SetElement(Device1, Device1Xml);
+                using (var c = db.Open())
+                    c.Execute("ALTER TABLE devices DROP COLUMN clusterid; UPDATE metadata SET value = '256' WHERE name = 'version'");
+
+                SystemDataSql upgraded = db.Connect();
+                Assert.Equal("http://user:secret@127.0.0.1:8080", Get(upgraded, Device1 + "/url"));
+                upgraded.Disconnect();
+            }
+        }
+
+        [Fact]
         public void AddsChangesAndRemovesADeviceWithCamerasTagsAndFolder()
         {
             using (var db = new SqlTestDatabase())
@@ -100,12 +122,29 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void WritingTheWholeDeviceListDropsTheDevicesAndFoldersLeftOut()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                SystemDataSql sql = db.Connect();
+                sql.SetElement("/system/devices", "<device id=\"d1\"><name>A</name><group>Old</group></device><device id=\"d2\"><name>B</name><group>Kept</group></device>");
+                sql.SetElement("/system/devices", "<device id=\"d2\"><name>B</name><group>Kept</group></device>");
+                using (var c = db.Open())
+                {
+                    Assert.Equal(new[] { "d2" }, c.Query<string>("SELECT id FROM devices").ToArray());
+                    Assert.Equal(new[] { "Kept" }, c.Query<string>("SELECT name FROM folders").ToArray());
+                }
+                sql.Disconnect();
+            }
+        }
+
+        [Fact]
         public void PollingDetectsAChangeMadeByAnotherConnection()
         {
             using (var db = new SqlTestDatabase())
             {
                 SystemDataSql writer = db.Connect();
-                ProgramSettings.DatabaseChangesCheckInterval = 1;
+                ProgramSettings.SetInt(DetectChanges, 1);
                 SystemDataSql reader = db.Connect();
                 ManualResetEventSlim changed = new ManualResetEventSlim();
                 reader.ExternalDatabaseChanged += by => changed.Set();
@@ -124,7 +163,7 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         {
             using (var db = new SqlTestDatabase())
             {
-                ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("first");
+                ProgramSettings.SetString(ColumnPassword, "first");
                 SystemDataSql sql = db.Connect();
                 sql.SetElement(Device1, Device1Xml);
                 string stored;
@@ -136,7 +175,7 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 Assert.Null(error);
                 using (var c = db.Open()) Assert.NotEqual(stored, c.QuerySingle<string>("SELECT url FROM devices"));
 
-                ProgramSettings.DatabaseColumnPassword = SqlTestDatabase.Secure("second");
+                ProgramSettings.SetString(ColumnPassword, "second");
                 SystemDataSql reopened = db.Connect();
                 Assert.Equal("http://user:secret@127.0.0.1:8080", Get(reopened, Device1 + "/url"));
                 sql.Disconnect();

@@ -8,6 +8,9 @@ using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Xunit;
 
+// The store password is one static of SystemDataFileClient: tests that set it must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
 {
     /// <summary>The system database in the file vdb.xml: add, save, reopen, outside changes.</summary>
@@ -85,6 +88,25 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
+        public void StoreDevicesAreListedUnderTheirGroups()
+        {
+            File.WriteAllText(m_file, "<system><deviceGroups><group id='s' name='Site'><group id='f' name='Floor' /></group></deviceGroups>"
+                + "<devices><device id='1'><name>A</name><group>f</group></device><device id='2'><name>B</name><group>s</group></device><device id='3'><name>C</name><group>f</group></device></devices></system>");
+            var store = Open();
+            var devices = new SCDeviceCollection();
+            devices.Create(store.GetElementAsNode("/system/devices"), null, false);
+            var groups = new SCDeviceGroupCollection();
+            groups.Create(store.GetElementAsNode("/system/deviceGroups"), null, false);
+
+            var site = groups.GetGroupsAsCNodes().Single();
+            Assert.Equal("Site", site.Name);
+            Assert.Equal("Floor", site.ChildNodes.Single().Name);
+            Assert.Equal(new[] { "A", "C" }, devices.Elements.Where(d => d.Group == site.ChildNodes[0].ID).Select(d => d.Name));
+            Assert.Equal(new[] { "B" }, devices.Elements.Where(d => d.Group == site.ID).Select(d => d.Name));
+            store.Disconnect();
+        }
+
+        [Fact]
         public void WrongPasswordDoesNotOpenEncryptedStore()
         {
             SecureString password = new SecureString();
@@ -100,6 +122,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         {
             File.WriteAllText(m_file, Skeleton);
             var store = Open();
+            var devices = new SCDeviceCollection();
+            devices.Create(store.GetElementAsNode("/system/devices"), null, false);
             using (var changed = new ManualResetEventSlim())
             {
                 store.ExternalDatabaseChanged += _ => changed.Set();
@@ -111,6 +135,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             bool ok = false;
             Assert.Equal("Outside", store.GetElement("devices/device[@id='x']/name", ref ok));
             Assert.True(ok);
+            Assert.True(devices.Update(store.GetElementAsNode("/system/devices"), true));
+            Assert.Equal("Outside", devices["x"].Name);
             store.Disconnect();
         }
     }

@@ -16,6 +16,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Mivotra.Config.Openface.Generated.Models;
 using RemoteServiceStandIns;
+using Microsoft.Extensions.Logging;
 using Xunit;
 
 namespace Ixdalin.Trs.WebApp.Host.Tests
@@ -38,7 +39,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
                 .Build();
 
             var services = new ServiceCollection();
-            services.AddLogging();
+            services.AddLogging(b => b.AddProvider(new FileLogProvider()));
             services.AddSingleton<FakeCameraService>();
             services.AddSingleton(new ServiceDefinition("echo", "Echo", "Echo service", Stage.Prod, "/api/v1/services", Remote.BaseUri, null));
             services.Configure<HostOptions>(o =>
@@ -49,6 +50,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
                 o.WebAppAutoUpdateDownloadPath = Path.Combine(root, "updates");
                 o.KestrelConfig = kestrel;
                 o.Browser = Browser;
+                o.ConfigureLogging = b => b.AddProvider(new FileLogProvider());
             });
             services.AddWebAppHost<FakeHostService>(HostType.FromString("configurationManager"));
             services.AddHttpClient();

@@ -17,6 +17,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
     public class WebHostTests(WebHostFixture host)
     {
         private static readonly string Cam = FakeCameraService.CameraId.ToString();
+        private const string NavigationType = "application/vnd.mivotra.host-actions-navigation+json";
 
         private async Task<(int Status, string Body)> SendAsync(HttpMethod method, string url, string json = null, string contentType = "application/json", HttpClient client = null)
         {
@@ -79,7 +80,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
         public async Task NetworkSettingsAreReadAndWritten()
         {
             var replies = host.Cameras.Replies;
-            replies[(0x07C0C00 & ~1u, 0)] = new byte[] { 0 };
+            replies[(11469104, 0)] = new byte[] { 0 };                // CONF_DHCP_VAL
             var ascii = (Func<string, byte[]>)(s => Encoding.ASCII.GetBytes(s + "\0"));
             replies[(217057328, 0)] = new byte[] { 0, 0, 0, 1 };       // CONF_IPV4_ENABLE
             replies[(219678768, 0)] = new byte[] { 0, 0, 0, 0 };       // CONF_IPV6_ENABLE
@@ -87,7 +88,6 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
             replies[(8196144, -1)] = ascii("255.255.255.0");          // CONF_SUBNET_STR
             replies[(8327216, -1)] = ascii("192.168.0.1");            // CONF_GATEWAY_IP_STR
             replies[(189337648, -1)] = ascii("192.168.0.2");          // CONF_DNS_SERVER_IP_STRING
-            var dhcpOpcode = host.Cameras.Replies.Keys.First().Opcode;
 
             var read = await GetAsync($"/api/v1/cameras/network?cameraIds={Cam}&sync=true");
             Assert.Equal(200, read.Status);
@@ -121,12 +121,12 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
         {
             Assert.Equal(200, (await GetAsync("/api/v1/host")).Status);
 
-            var navigate = await SendAsync(HttpMethod.Post, $"/api/v1/host/actions/navigate?cameraIds={Cam}&sync=true", "{\"target\":\"page://network\"}");
+            var navigate = await SendAsync(HttpMethod.Post, $"/api/v1/host/actions/navigate?cameraIds={Cam}&sync=true", "{\"target\":\"page://network\"}", NavigationType);
             Assert.Equal(200, navigate.Status);
             Assert.True((bool)JObject.Parse(navigate.Body)["success"]);
             Assert.Contains(new Uri("page://network"), host.Host.Navigations);
 
-            Assert.Equal(400, (await SendAsync(HttpMethod.Post, "/api/v1/host/actions/navigate?sync=true", "{\"target\":\"no url\"}")).Status);
+            Assert.Equal(400, (await SendAsync(HttpMethod.Post, "/api/v1/host/actions/navigate?sync=true", "{\"target\":\"no url\"}", NavigationType)).Status);
         }
 
         [Fact]
@@ -249,8 +249,8 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
             Assert.Equal("1.1.0", manifest.WebAppVersion.ToString());
 
             string path = null;
-            Extensions.StringExtensions.Use(host.Server.WebApps["sample"], value => path = value);
-            Assert.StartsWith("/apps/sample/?", path);
+            Extensions.StringExtensions.Use(host.Server.WebApps["sample"], value => path = string.Copy(value));
+            Assert.True(path.StartsWith("/apps/sample/?"), path);
             Assert.Contains("apiKey=" + host.ApiKey, path);
             Assert.Contains("theme=dark", path);
 

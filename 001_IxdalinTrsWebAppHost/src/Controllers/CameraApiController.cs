@@ -46,7 +46,17 @@ public class CameraApiController : Mivotra.Config.Openface.Generated.Controllers
     [Route("/api/v1/cameras/{cameraId:guid}", Order = 1)]
     public override async Task<IActionResult> GetCamera([FromRoute(Name = "cameraId")] [Required] Guid cameraId)
     {
-        var camera = await _host.CameraService.GetCameraAsync(cameraId, HttpContext.RequestAborted).ConfigureAwait(false);
+        Camera? camera;
+        try
+        {
+            camera = await _host.CameraService.GetCameraAsync(cameraId, HttpContext.RequestAborted).ConfigureAwait(false);
+        }
+        catch (Exceptions.CameraNotFoundException)
+        {
+            // the camera service reports an unknown camera by this exception
+            camera = null;
+        }
+
         if (camera == null)
         {
             return this.CameraNotFoundProblem(cameraId);

@@ -11,12 +11,9 @@ using Britetec.Util;
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
-using Britetec.VidosLite.ConfigManager.GlobalState;
-using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Scripting.Configuration;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
 using DBTreeListViewNode = Britetec.VidosLite.ConfigManager.DBControls.DBTreeListViewNode;
 

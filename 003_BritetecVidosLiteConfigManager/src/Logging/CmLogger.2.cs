@@ -7,7 +7,7 @@ public class CmLogger<T> : ILogger<T>
 {
     private readonly CmLogger m_innerLogger;
 
-    public CmLogger(string categoryName, Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingCategory category)
+    public CmLogger(string categoryName, LoggingCategory category)
     {
         m_innerLogger = new CmLogger(categoryName, category);
     }

@@ -1,18 +1,13 @@
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
-    using CMIndicatorPresenter;
-    using Configuration;
     using DynLayout;
     using Logging;
     using Resources;
     using Net;
-    using RCPP = Britetec.VidosLite.ConfigManager.Rcpp;
     using Resources.Devices;
 
     using System.Windows.Forms;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
-    using Mivotra.Config.ConfigManager.Shared.Shared.DeviceConfigData;
-    using Mivotra.Config.ConfigManager.Shared.Shared.Enumerators.StorageConfigData;
 
     /// <summary>
     /// Interface for pan/tilt/zoom controller

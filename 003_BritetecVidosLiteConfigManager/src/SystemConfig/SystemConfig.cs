@@ -1967,7 +1967,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             private Stopwatch m_sw;
 
             public SemaphoreSlim Semaphore => m_semaphore;
-            public Config.DbStatus Status { get; internal set; }
+            public Britetec.VidosLite.Config.DbStatus Status { get; internal set; }
             public AsyncConnection(SystemConfig config)
              {
                 m_sw = new Stopwatch();
@@ -1976,7 +1976,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 Config = config;
                 m_semaphore = new SemaphoreSlim(0, 1);
 
-                Status = Config.DbStatus.Closed;
+                Status = Britetec.VidosLite.Config.DbStatus.Closed;
                 config.connectionStateChanged += OnConnectionStateChanged;
                 config.scDBChanged += OnDBChanged;
             }
@@ -1984,7 +1984,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             private void OnDBChanged(string srvID, SCDBChangedEventArgs e)
             {
                 // At least get the final config when the database is connected.
-                if (Status != Config.DbStatus.Opened)
+                if (Status != Britetec.VidosLite.Config.DbStatus.Opened)
                 {
                     return;
                 }
@@ -2015,7 +2015,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 Config.connectionStateChanged -= OnConnectionStateChanged;
 
                 Status = e.Status;
-                if (Status != Config.DbStatus.Opened)
+                if (Status != Britetec.VidosLite.Config.DbStatus.Opened)
                 {
                     Config.scDBChanged -= OnDBChanged;
                     if (Semaphore.CurrentCount == 0)

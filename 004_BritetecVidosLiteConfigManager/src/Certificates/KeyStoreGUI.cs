@@ -12,7 +12,6 @@
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Certificates;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.Licensing.Expiration;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using System;

@@ -750,7 +750,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             // Only in Live mode does the forward button report a step event here; the backward
             // button never does.
-            if (m_mode == TLModeEn.Live)
+            if (m_mode == TLModeEn.LiveVideo)
             {
                 OnControlEvent(new TLControlEventArgs(ControlEn.Step, ControlActionEn.MouseDown, GetStatus()), true);
             }
@@ -763,7 +763,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m_speed == 0)
             {
                 m_steptimer.Stop();
-                if (m_mode == TLModeEn.Live)
+                if (m_mode == TLModeEn.LiveVideo)
                 {
                     OnControlEvent(new TLControlEventArgs(ControlEn.Step, ControlActionEn.MouseUp, GetStatus()), true);
                 }

@@ -21,7 +21,6 @@ using System.Windows.Forms;
 using Britetec.Util;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Settings;
-using static Britetec.VidosLite.ConfigManager.Dialogs.ExceptionDlg;
 using static Britetec.VidosLite.ConfigManager.Logging.MultiLogWriter;
 
 namespace Britetec.VidosLite.ConfigManager.Logging

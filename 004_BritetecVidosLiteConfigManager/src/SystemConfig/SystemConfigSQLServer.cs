@@ -27,8 +27,6 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         /// <summary>Offered for import when the database is still empty (switch from the file store).</summary>
         public XmlDocument ImportFrom { get; set; }
 
-        internal SystemDataSql SystemDataSql => m_sql;
-
         public SystemConfigSQLServer(Database database, string connectionString, bool isRootConfig)
             : base(null)
         {

@@ -1,4 +1,3 @@
-using Dapper;
 using Mivotra.DownloadManager.Client.Generated.Api;
 using Mivotra.DownloadManager.Client.Generated.Model;
 using Mivotra.PackageRepository.Client.Generated.Api;

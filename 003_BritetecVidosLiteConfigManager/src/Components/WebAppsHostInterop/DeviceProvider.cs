@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.DBHelper;
-using Britetec.VidosLite.ConfigManager.DBHelper.Data;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using System.Collections.Concurrent;
 using Britetec.VidosLite.ConfigManager.Resources;

@@ -38,7 +38,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
             m_resourceViewFunc = resourceView;
         }
 
-        public bool TryNavigate(IEnumerable<(Uri url, int line)> cameras, Uri target)
+        public bool TryNavigate(IEnumerable<(Uri, int)> cameras, Uri target)
         {
             if (m_sync.InvokeRequired)
                 return (bool)m_sync.Invoke(new Func<IEnumerable<(Uri url, int line)>, Uri, bool>(this.TryNavigate), new object[] { cameras, target });

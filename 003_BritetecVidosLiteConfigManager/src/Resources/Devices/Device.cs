@@ -28,17 +28,13 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
-using Britetec.VidosLite.ConfigManager.Net.Extensions;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.Logging;
-using Britetec.VidosLite.ConfigManager.WebServices;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Timer = System.Timers.Timer;
-using Britetec.VidosLite.ConfigManager.Components.DeviceManager;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
@@ -1654,6 +1650,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		public virtual Task<Image> GetDeviceImage(CancellationToken cancellationToken)
 		{
 			return Task.FromResult(s_noVideo);
+		}
+
+		/// <summary>RTSP over WebSocket to a video line (IDeviceInterop); devices that stream override it.</summary>
+		public virtual Task<System.Net.WebSockets.WebSocket> GetRtspWebSocket(int line, CancellationToken cancellationToken)
+		{
+			throw new NotSupportedException();
+		}
+
+		/// <summary>Frames of a video stream (IDeviceInterop); devices that stream override it.</summary>
+		public virtual Task<IDisposable> Stream(int line, int stream, Action<byte[]> receiveFrame, CancellationToken cancellationToken)
+		{
+			throw new NotSupportedException();
 		}
 
 		public async Task<bool> TryUpdateCredentials(System.Net.NetworkCredential networkCredential)

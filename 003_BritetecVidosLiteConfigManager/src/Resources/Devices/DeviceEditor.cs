@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Britetec.Controls;
-using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using System.Linq;

@@ -4,11 +4,8 @@ using System.IO;
 using System.Linq;
 
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Common;
-using Britetec.VidosLite.ConfigManager.Common.Resources;
 using Mivotra.Config.ConfigManager.Shared.Converters;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;

@@ -2,8 +2,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 	using ConfigManager;
 	using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 	using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
-	using Mivotra.Config.ConfigManager.Shared.Enumerators.RCP;
-	using ConfigManager.Licensing;
 	using ConfigManager.Utility;
 	using System;
 	using System.Collections.Generic;
@@ -11,10 +9,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 	using System.Linq;
 	using System.Net;
 	using System.Text;
-	using Britetec.VidosLite.ConfigManager.CgiDomain.Common;
-	using Britetec.VidosLite.ConfigManager.CgiDomain.Dahua;
-	using Britetec.VidosLite.ConfigManager.CgiDomain.Divar;
-	using Britetec.VidosLite.ConfigManager.Controls.HelpText;
 	using Britetec.VidosLite.ConfigManager.DBControls;
 	using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 	using Britetec.VidosLite.ConfigManager.FirmwareUpload;

@@ -106,6 +106,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// Upload was manually aborted.
         /// </summary>
         Aborted,
+
+        // Other names the program uses for the same states (FirmwareUpdateQueue, FirmwareUploadDialog, Device,
+        // NetworkScanRcpPlusDevices); the order of the states above is what their comparisons rely on.
+        Idle = None,
+        Init = Inited,
+        Waiting = Inited,
+        Preparing = Running,
+        Upgrading = Booting,
+        Success = Done,
     }
 
     [Flags]
@@ -133,6 +142,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     public enum DeviceFeature
     {
         //Note: the VideoSettings still support RCP Commands, do NOT use this enum for decission making !!
+        None = 0,
         Transcoder = 1,
         Thermal = 2,
         Encoder = 4, //Encoder and decoder can be distinguished using PlatformTypeEn

@@ -5,22 +5,15 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
-using Britetec.VidosLite.ConfigManager.Components.BiosUpdate;
 using Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate;
-using Britetec.VidosLite.ConfigManager.Connection;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.DBContext;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
-using Britetec.VidosLite.ConfigManager.Controls.CorePassInitialization;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.WebRcp;
 using Timer = System.Timers.Timer;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
-using Mivotra.PackageRepository.Client.Generated.ClientApp;
 using Mivotra.PackageRepository.Client.Generated.Api;
 using Mivotra.DownloadManager.Client.Generated.Api;
 using AnchorStyles = System.Windows.Forms.AnchorStyles;
@@ -33,7 +26,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.DownloadManager.Client.Generated;
 using DevComponents.DotNetBar;
-using WebAPI = Britetec.VidosLite.ConfigManager.Controls.StreamControl.WebAPI;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

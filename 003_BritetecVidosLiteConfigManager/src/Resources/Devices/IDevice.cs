@@ -15,7 +15,7 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 using System.ComponentModel;
 using System.Security.Cryptography.X509Certificates;

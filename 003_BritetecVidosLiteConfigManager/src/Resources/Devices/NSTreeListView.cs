@@ -1,8 +1,5 @@
-using Controls.Trees.NSTreeView;
 using DevComponents.AdvTree;
 using DevComponents.DotNetBar;
-using Formulas;
-using Helpers.MessageBox;
 using Mivotra.Config.ConfigManager.WebAppsHost;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using System;
@@ -15,7 +12,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
-using Britetec.VidosLite.ConfigManager.VdnAppearance;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
     public class NSTreeListView : DBTreeListView {

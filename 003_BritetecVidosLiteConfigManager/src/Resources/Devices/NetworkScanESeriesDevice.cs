@@ -1,11 +1,9 @@
-using Ixdalin.StorageSDKs.ESeries;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Shared.Attributes.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

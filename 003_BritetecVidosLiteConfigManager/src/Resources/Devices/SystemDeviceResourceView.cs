@@ -5,10 +5,8 @@ using System.Timers;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Resources.ViewDescription;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.ConfigManager.TreeView;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 

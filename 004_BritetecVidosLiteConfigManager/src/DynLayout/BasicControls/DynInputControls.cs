@@ -44,7 +44,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
     }
 
-    public class DynTextBox : DynValueControl<TextBox>
+    /// <summary>The WinForms text box of DynTextBox.</summary>
+    public class DynTextBoxControl : TextBox
+    {
+    }
+
+    public class DynTextBox : DynValueControl<DynTextBoxControl>
     {
         private static ClassInfo m_classInfo;
 
@@ -60,7 +65,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return m_classInfo;
         }
 
-        public DynTextBox() : base(new TextBox { Width = 200 })
+        public DynTextBox() : base(new DynTextBoxControl { Width = 200 })
         {
             DControl.TextChanged += OnUserChanged;
         }
@@ -122,7 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public override void SaveValues() { }
     }
 
-    public class DynCheckBox : DynValueControl<CheckBox>
+    public class DynCheckBox : DynValueControl<CheckBox>, IDynCheckBox
     {
         private static ClassInfo m_classInfo;
         private bool m_numeric = true;
@@ -144,6 +149,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
 
         public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
+
+        public bool Checked
+        {
+            get { return DControl.Checked; }
+            set { DControl.Checked = value; }
+        }
 
         /// <summary>"1"/"0", or "true"/"false" when the value read was given so.</summary>
         public override string ValueString
@@ -229,7 +240,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
     }
 
-    public class DynNumeric : DynValueControl<NumericUpDown>
+    public class DynNumeric : DynValueControl<NumericUpDown>, IDynNumeric
     {
         private static ClassInfo m_classInfo;
 
@@ -260,6 +271,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out d))
                     SetShown(() => DControl.Value = Math.Min(DControl.Maximum, Math.Max(DControl.Minimum, d)));
             }
+        }
+
+        public decimal Value
+        {
+            get { return DControl.Value; }
+            set { DControl.Value = value; }
         }
 
         public override bool IsValidData()

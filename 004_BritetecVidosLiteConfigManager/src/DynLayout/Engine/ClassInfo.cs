@@ -58,8 +58,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
     /// <summary>
     /// The registry of layout control names. It is filled once from every class of this assembly
-    /// that implements IDynControl and offers a static GetClassInfo() (or a ClassInfo property on
-    /// a parameterless instance).
+    /// that implements IDynControl and declares a static GetClassInfo(), or else a static
+    /// CreateDynControl(Attributes) whose control tells its ClassInfo.
     /// </summary>
     public static class DynControlCollection
     {
@@ -74,12 +74,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
         }
 
-        public static void Register(ClassInfo classInfo)
-        {
-            if (classInfo != null && !string.IsNullOrEmpty(classInfo.Name))
-                Control[classInfo.Name] = classInfo;
-        }
-
         private static Dictionary<string, ClassInfo> Collect()
         {
             var res = new Dictionary<string, ClassInfo>();
@@ -87,11 +81,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 if (t.IsAbstract || t.IsGenericTypeDefinition || !typeof(IDynControl).IsAssignableFrom(t)) continue;
                 ClassInfo ci = null;
+                const BindingFlags flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly;
                 try
                 {
-                    var m = t.GetMethod("GetClassInfo", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+                    var m = t.GetMethod("GetClassInfo", flags, null, Type.EmptyTypes, null);
                     if (m != null && m.ReturnType == typeof(ClassInfo))
                         ci = (ClassInfo)m.Invoke(null, null);
+                    else
+                    {
+                        // Classes that name themselves only in their ClassInfo property: ask one instance.
+                        var create = t.GetMethod("CreateDynControl", flags, null, new[] { typeof(Attributes) }, null);
+                        if (create != null && typeof(IDynControl).IsAssignableFrom(create.ReturnType))
+                        {
+                            using (var instance = (IDynControl)create.Invoke(null, new object[] { null }))
+                                ci = instance?.ClassInfo;
+                        }
+                    }
                 }
                 catch (Exception)
                 {

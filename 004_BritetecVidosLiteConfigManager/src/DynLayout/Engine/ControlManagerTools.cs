@@ -10,7 +10,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public class CmTarget
     {
         public string Key { get; set; }
-        public string Index { get; set; }
+        /// <summary>The row index of the key, -1 when it has none.</summary>
+        public int Index { get; set; } = -1;
         public string Name { get; set; }
     }
 
@@ -44,11 +45,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public static CmTarget Parse(string id)
         {
             var key = GetTarget(id) ?? string.Empty;
-            var res = new CmTarget { Key = key, Name = key, Index = string.Empty };
-            int pos = key.LastIndexOf(IndexSeparator);
-            if (pos > 0)
+            var res = new CmTarget { Key = key, Name = key };
+            int pos = key.IndexOf(IndexSeparator);
+            int index;
+            if (pos > 0 && int.TryParse(key.Substring(0, pos), out index))
             {
-                res.Index = key.Substring(0, pos);
+                res.Index = index;
                 res.Name = key.Substring(pos + 1);
             }
             return res;

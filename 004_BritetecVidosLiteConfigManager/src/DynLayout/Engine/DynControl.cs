@@ -66,11 +66,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public DisableConditionEnum DisableCondition { get; set; } = DisableConditionEnum.MultipleDevices;
         public bool SupportAutoSave { get; set; } = true;
         public TargetMode TargetMode { get; set; } = TargetMode.Devices;
-        public IDynControl IndexCtrl { get; set; }
+        public IDynIndexControl IndexCtrl { get; set; }
         public int ReceivedCount { get; set; }
         public int SavedCount { get { return m_savedCount; } set { m_savedCount = value; } }
         public int RequestCount { get { return m_requestCount; } set { m_requestCount = value; } }
-        public bool ReadWriteError { get { return m_state == ControlState.Error; } }
+        /// <summary>A read or write failed; setting it puts the control into (or out of) the error state.</summary>
+        public bool ReadWriteError
+        {
+            get { return m_state == ControlState.Error; }
+            set
+            {
+                if (value) SetState(ControlState.Error);
+                else if (m_state == ControlState.Error) SetState(ControlState.Loaded);
+            }
+        }
+
+        /// <summary>How the control fills its place in the page's layout.</summary>
+        public DynAlignStyles AlignStyle { get; set; }
         public virtual bool MultipleValue { get { return m_multipleValue; } set { m_multipleValue = value; } }
         public virtual Padding DefaultMargin { get { return new Padding(3); } }
 
@@ -150,10 +162,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
         }
 
-        public virtual void SetStatus(ControlStatus status, string message = null)
+        /// <summary>Shows a status; message is its tooltip, text the line shown with it (when the control has one).</summary>
+        public virtual void SetStatus(ControlStatus status, string message = null, string text = null)
         {
             m_status = status;
-            if (Control is IStatus st) st.SetDisplayStatus(status, message);
+            if (Control is IStatus st) st.SetDisplayStatus(status, text ?? message);
         }
 
         public void SetStatus()

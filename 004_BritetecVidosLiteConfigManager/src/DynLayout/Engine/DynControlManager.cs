@@ -98,6 +98,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return res;
         }
 
+        public TC GetSlave<TC>(string key) where TC : class, IDynControl
+        {
+            return GetSlave(key) as TC;
+        }
+
         public bool SlaveExists(string key)
         {
             return key != null && m_registeredControlsByKey.ContainsKey(key);

@@ -47,12 +47,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         bool ReadOnly { get; set; }
         bool IsValueChanged { get; set; }
         bool MultipleValue { get; set; }
-        bool ReadWriteError { get; }
+        bool ReadWriteError { get; set; }
         int RequestCount { get; }
         TargetMode TargetMode { get; set; }
         string ToolTipText { get; set; }
         Padding DefaultMargin { get; }
-        IDynControl IndexCtrl { get; set; }
+        IDynIndexControl IndexCtrl { get; set; }
 
         void SetAttribute(string name, string value);
         void SetAttributes(IDictionary<string, string> attributes);
@@ -70,7 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         void FinishControlCreation();
         bool IsValidData();
         void LockControl(string message);
-        void SetStatus(ControlStatus status, string message = null);
+        void SetStatus(ControlStatus status, string message = null, string text = null);
         void SendEventValueReceived();
         void SendEventValueSaved();
         void ExecuteScript(Methods method);
@@ -98,6 +98,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         Forms,
         Web
+    }
+
+    public enum DynAlignStyles
+    {
+        None,
+        HFill
     }
 
     [Flags]

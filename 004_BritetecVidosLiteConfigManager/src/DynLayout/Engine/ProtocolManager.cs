@@ -3,7 +3,7 @@
  * and writes the values of page controls for one id prefix ("rcpp:", "xpath:", "bicom:" ...).
  * ProtocolManagerCollection holds one of each kind for a resource view; it takes every
  * ProtocolManager class with a constructor (IResourceView), the program's own first, then those
- * of the other loaded assemblies.
+ * of the other loaded assemblies. ProtocolManagerTools rewrites value ids.
  */
 using System;
 using System.Collections.Generic;
@@ -74,10 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         /// <summary>The index a control's index control (index tab) selects, or -1.</summary>
         public int GetIdIndex(IDynControl dynControl)
         {
-            int index;
-            if (dynControl?.IndexCtrl != null && int.TryParse(dynControl.IndexCtrl.ValueString, out index))
-                return index;
-            return -1;
+            return dynControl?.IndexCtrl != null ? dynControl.IndexCtrl.IdIndex : -1;
         }
 
         public virtual void Shutdown() { }
@@ -127,6 +124,23 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         public void Shutdown()
         {
             foreach (var pm in m_managers.Values) pm.Shutdown();
+        }
+    }
+
+    public static class ProtocolManagerTools
+    {
+        /// <summary>
+        /// The value id with another number descriptor: "rcpp:00241430n0" with 3 gives
+        /// "rcpp:00241430n3"; parameters after 'p' are kept.
+        /// </summary>
+        public static string ConvertValueID(string id, ushort numDescr)
+        {
+            if (string.IsNullOrEmpty(id)) return id;
+            int start = id.IndexOf(':') + 1;
+            int n = id.IndexOf('n', start);
+            if (n < 0) return id;
+            int end = id.IndexOf('p', n + 1);
+            return id.Substring(0, n + 1) + numDescr + (end < 0 ? string.Empty : id.Substring(end));
         }
     }
 }

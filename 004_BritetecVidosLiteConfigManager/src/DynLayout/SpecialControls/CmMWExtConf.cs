@@ -17,7 +17,6 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
-using static Britetec.VidosLite.ConfigManager.DynLayout.DynControlManager;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {

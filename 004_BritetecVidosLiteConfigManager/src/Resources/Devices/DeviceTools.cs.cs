@@ -46,7 +46,6 @@ using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.ExtensionMethods;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

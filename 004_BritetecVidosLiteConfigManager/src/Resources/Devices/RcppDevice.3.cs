@@ -9,10 +9,6 @@
  * timers so they arrive after the call returns. GetRtspWebSocket separately opens an authenticated
  * WebSocket tunnel.
  */
-using Mivotra.Config.ConfigManager.Shared.Enumerators.Citytech;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.Objects;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.SecurityModule;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.Sites;
 using Mivotra.Config.ConfigManager.WebAppsHost.Exceptions;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.BiComTools;
@@ -21,14 +17,10 @@ using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.SiteMap;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.RtspSystems;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.SecureElementModule;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Extensions;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using System.Timers;
 using Britetec.VidosLite.ConfigManager.Logging;
@@ -36,7 +28,6 @@ using System.Threading;
 using System.Net;
 using System.Net.WebSockets;
 using System.Net.Security;
-using Britetec.VidosLite.ConfigManager.Networking.RTP;
 using System.Text;
 
 #pragma warning disable SA1600 // Elements should be documented

@@ -17,20 +17,17 @@ using System.Linq;
 using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
-using Britetec.VidosLite.ConfigManager.Components.Repository.SoftwareSeal;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Resources.DataProperties;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
-using Britetec.VidosLite.SettingsAndLogging;
 
 using ValueOptions = Britetec.VidosLite.ConfigManager.Utility.ValueOptions;
 using RcpPlusValue = Britetec.VidosLite.ConfigManager.RcppTools.RcpPlusValue;
-using SystemConfig_SCDevice = Britetec.VidosLite.ConfigManager.SystemConfig.SCDevice;
+using SystemConfig_SCDevice = Britetec.VidosLite.ConfigManager.SystemConfig.SCElements.SCDevice;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

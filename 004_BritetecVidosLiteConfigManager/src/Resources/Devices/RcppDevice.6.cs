@@ -22,26 +22,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     using BiComTools;
     using DBControls;
     using DynLayout.SpecialControls;
-    using Enumerators;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
-    using MivoTra.VideoSystems.NetworkingEnums;
     using MivoTra.VideoSystems.RcppNet;
     using MivoTra.VideoSystems.RcppNet.Abstractions;
-    using MivoTra.VideoSystems.RcppNet.RcppClient;
     using Logging;
     using Microsoft.Win32;
     using RcppTools;
-    using Remote.Config.WCF;
     using Resources;
-    using SymbolSDKHost.CustomLicensing;
     using SystemConfig;
     using Utility;
-    using WebAppsHost;
-    using WebMessages;
-    using WebMessages.RcppMessage;
-    using XmlTools;
     using RcpCommands = RcppTools.RcpPlusValue.RcpCommands;
     using RcpErrors = RcppTools.RcpPlusValue.RcpErrors;
 

@@ -15,20 +15,17 @@ using System.Linq;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
-using MivoTra.VideoSystems.Rcpp.ConfigManager.RcppLite;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using MivoTra.VideoSystems.RcppNet.Logic;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DateTime2;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.VersionTools;
+using static Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using Timer = System.Timers.Timer;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices

@@ -12,7 +12,6 @@
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
-using Mivotra.Config.ConfigManager.Shared.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Microsoft.Extensions.DependencyInjection;
@@ -27,19 +26,11 @@ using System.Timers;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.CrashReporter;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using Britetec.VidosLite.ConfigManager.DynLayout.RuntimeControls;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.General;
 using Britetec.VidosLite.ConfigManager.Logging;
-using Britetec.VidosLite.ConfigManager.OperatingSystemTools;
-using Britetec.VidosLite.ConfigManager.PhotonFlowTools;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.ConfigManagerXML;
-using Britetec.VidosLite.ConfigManager.Resources.Iscsi;
-using Britetec.VidosLite.ConfigManager.SecurityTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 

@@ -52,6 +52,11 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
     {
       m_nodeType = SCNodeType.storage;
     }
+
+    public System.Collections.Generic.List<SCiSCSI> GetISCSIListByPoolID(int poolID)
+    {
+      return Elements.Where(i => i.PoolID == poolID).ToList();
+    }
   }
 
   public class SCPool : SCElementBase

@@ -476,7 +476,7 @@ namespace Britetec.SystemData.SQL
                     }
 
                     // Each pass applies every script of the lowest remaining version, then
-                    // replaces properties with an object built from that version number.
+                    // replaces properties with the metadata as it stands after that version.
                     while (order.Count() > 0)
                     {
                         int version = order.First();
@@ -505,9 +505,10 @@ namespace Britetec.SystemData.SQL
                             if (transactionCommited) transaction = connection.BeginTransaction();
                         }
                         // Drops the version just applied; the remaining keys stay in ascending
-                        // order.
+                        // order. The metadata is read again (the scripts record their version), so
+                        // the crypto settings of an upgraded database are kept.
                         order = order.Skip(1).OrderBy(v => v);
-                        properties = new KnownProperties(version);
+                        properties = new KnownProperties(connection.Query<Metadata>(q.selectMetadata, transaction: transaction));
                     }
 
                     // detect permissions

@@ -6,6 +6,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ti
         Stop,
         LiveVideo,
         Recording,
-        Timeline
+        Timeline,
+        PlayPause
     }
 }

@@ -1,5 +1,7 @@
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using PhotonFlowLib;
 
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA
 {
@@ -23,8 +25,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         bool IsValidData(ref string message);
 
         // VCA Events
-        void MessageReceived(IDevice device, Britetec.RcpPlus.OpCode opcode, ushort num, object val);
-        void VcaStateChanged(VcaConfigStates state);
+        void MessageReceived(IDevice device, OpCode opcode, ushort num, object val);
+        void VcaStateChanged(VcaConfigStateEnum state);
 
         // Function
         void Kill();

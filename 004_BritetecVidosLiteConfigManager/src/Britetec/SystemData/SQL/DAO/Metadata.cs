@@ -40,11 +40,6 @@ namespace Britetec.SystemData.SQL.DAO
                 foreach (Metadata item in items) Set(item);
             }
 
-            public KnownProperties(int version)
-            {
-                Version = version;
-            }
-
             public void Set(Metadata item)
             {
                 switch (item.name)

@@ -790,7 +790,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             {
                 m_video.Vca.VcaDisplayModes = VcaDisplayModesEnum.Interactive | VcaDisplayModesEnum.TopLayer;
             }
-            else if (m_timeline?.GetStatus().Mode == TLPlayMode.Normal)
+            else if (m_timeline?.GetStatus().Mode == TLModeEn.Recording)
             {
                 m_video.Vca.VcaDisplayModes = VcaDisplayModesEnum.All ^ VcaDisplayModesEnum.ProfilingResults;
             }
@@ -1057,7 +1057,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_video.Vca.VcaDisplayModes = VcaDisplayModesEnum.Interactive | VcaDisplayModesEnum.TopLayer;
             }
             // play-control pressed
-            else if (status.Mode == TLPlayMode.Normal && controlEventArgs.Control == ControlEn.Play)
+            else if (status.Mode == TLModeEn.Recording && controlEventArgs.Control == ControlEn.Play)
             {
                 m_video.Vca.VcaDisplayModes = VcaDisplayModesEnum.All ^ VcaDisplayModesEnum.ProfilingResults;
             }

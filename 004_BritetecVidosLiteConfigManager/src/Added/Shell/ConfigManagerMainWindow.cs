@@ -1,0 +1,221 @@
+/*
+ * Written for this build (issue 4; the first commit uses it and lacks it): the program's main
+ * window. The constructor opens the configuration stores, starts the logs and the database layer
+ * and lays out the resource views (left) and their pages (right) with a tool bar (Save, firmware
+ * update queue, busy indicator) and a status line. On first show it connects the database root,
+ * adds the --device devices and opens the --page page, starts the network scan, the web host,
+ * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
+ */
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
+using Britetec.VidosLite.ConfigManager.Components.Telemetry;
+using Microsoft.Extensions.DependencyInjection;
+using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
+using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.OnlineUpdate;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
+
+namespace Britetec.VidosLite.ConfigManager
+{
+    public class ConfigManagerMainWindow : Form
+    {
+        /// <summary>Prefix of launch links and sign-in callbacks handed to the program (--url).</summary>
+        public const string paramUrl = "configmanager://";
+
+        private readonly MainViewConfig m_config;
+        private readonly MainViewResource m_resource;
+        private readonly ToolStripButton m_save;
+        private readonly ToolStripButton m_firmwareUpdate;
+        private readonly ToolStripProgressBar m_busy;
+        private readonly ToolStripStatusLabel m_status;
+        private bool m_closing;
+
+        public bool KilledInConstructor { get; private set; }
+
+        public ConfigManagerMainWindow(string[] args)
+        {
+            // Parts created below call back through GlobalState.Instance.MainWindow.
+            GlobalState.Instance.MainWindow = this;
+            if (!Config.OpenConfigFile(Config.ConfigFile.AppConfig)
+                && !(Settings.Settings.RepairAppConfig() && Config.OpenConfigFile(Config.ConfigFile.AppConfig)))
+            {
+                KilledInConstructor = true;
+                return;
+            }
+            Config.OpenConfigFile(Config.ConfigFile.System);
+            CmLog.Init();
+            CommonDefs.Init();
+            Settings.Settings.GuiThreadSynchronizingObject = this;
+            SystemConfigCollection.Init(this);
+
+            Text = Translator.Translate("ConfigManagerMainWindow", "Configuration Manager") + " " + Application.ProductVersion;
+            Width = 1280;
+            Height = 800;
+            StartPosition = FormStartPosition.CenterScreen;
+
+            ToolStrip toolStrip = new ToolStrip { Dock = DockStyle.Top };
+            m_save = new ToolStripButton(tr("Save")) { Enabled = false };
+            m_save.Click += (s, e) => Save();
+            m_firmwareUpdate = new ToolStripButton(tr("Firmware update")) { Visible = false };
+            m_firmwareUpdate.Click += (s, e) => AbortFirmwareUpdates();
+            m_busy = new ToolStripProgressBar { Style = ProgressBarStyle.Marquee, Visible = false };
+            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, m_firmwareUpdate, m_busy });
+
+            StatusStrip statusStrip = new StatusStrip { Dock = DockStyle.Bottom };
+            m_status = new ToolStripStatusLabel();
+            statusStrip.Items.Add(m_status);
+
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 380 };
+            GlobalState.Instance.MainViewConfig = m_config = new MainViewConfig { Dock = DockStyle.Fill };
+            GlobalState.Instance.MainViewResource = m_resource = new MainViewResource(m_config) { Dock = DockStyle.Fill };
+            split.Panel1.Controls.Add(m_resource);
+            split.Panel2.Controls.Add(m_config);
+            Controls.Add(split);
+            Controls.Add(toolStrip);
+            Controls.Add(statusStrip);
+
+            m_resource.SendStatusMsg += (i, msg) => UI(() => m_status.Text = msg);
+            m_resource.LoadResource();
+            MainStartup.Options.ConfigureWebAppHost();
+        }
+
+        private static string tr(string text)
+        {
+            return Translator.Translate("ConfigManagerMainWindow", text);
+        }
+
+        protected override async void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            SystemConfigCollection.ReplaceRootServerAndConnect();
+            AddCommandLineDevices();
+            NetworkScanRcpPlusDevices.Init();
+            if (Settings.Settings.ContinuousNetworkScan)
+            {
+                NetworkScanRcpPlusDevices.Scan();
+            }
+            m_resource.SetActiveView(CM_Resource.Devices, true);
+            if (!string.IsNullOrEmpty(MainStartup.Options.Page))
+            {
+                m_config.SelectedConfigView?.TryNavigateToPage(MainStartup.Options.Page);
+            }
+            if (Settings.Settings.TelemetryEnabled)
+            {
+                TelemetryLogger.Instance.Open();
+            }
+            if (Settings.Settings.CheckAppUpdate)
+            {
+                CheckUpdate.Check(CheckUpdate.CheckTimeEn.DependOnSettings, CheckUpdate.ShowDialogEn.OnNewVersion);
+            }
+            await MainStartup.Options.WebAppHost.StartWebserver(m_config, m_config, m_resource, TelemetryLogger.Instance);
+        }
+
+        // --device / --url: only these devices are shown (the database root is fixed then).
+        private void AddCommandLineDevices()
+        {
+            foreach (string url in MainStartup.Options.Devices.Where(NetUtil.IsValidURL))
+            {
+                IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+                device.KeepDeviceInDeviceManagerWhileUnreachable = true;
+                DeviceManager.Add(device);
+                device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            }
+        }
+
+        // The button is shown while the firmware update queue runs (FirmwareUpdateQueue).
+        private void AbortFirmwareUpdates()
+        {
+            if (TopMostMessageBox.Show(tr("Abort the running firmware updates?"), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            {
+                GlobalState.Instance.ServiceProvider.GetService<IFirmwareUpdateQueue>()?.Abort();
+            }
+        }
+
+        private void Save()
+        {
+            if (TryGetGridView(out GridView gridView))
+            {
+                gridView.Save();
+                return;
+            }
+            m_resource.GetSelectedIResourceView()?.Save(false);
+        }
+
+        public void SetSaveButtonState(bool enabled)
+        {
+            UI(() => m_save.Enabled = enabled);
+        }
+
+        public void SetSaveButtonActive(bool active)
+        {
+            UI(() => m_busy.Visible = active);
+        }
+
+        public void ShowFWUpdateButton(bool show)
+        {
+            UI(() => m_firmwareUpdate.Visible = show);
+        }
+
+        /// <summary>The table view of the devices; this window opens none, so there is none.</summary>
+        public bool TryGetGridView(out GridView gridView)
+        {
+            gridView = null;
+            return false;
+        }
+
+        private void UI(Action action)
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            if (InvokeRequired)
+            {
+                BeginInvoke(action);
+            }
+            else
+            {
+                action();
+            }
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (m_closing || KilledInConstructor)
+            {
+                return;
+            }
+            if (m_config.SelectedConfigView != null && m_config.SelectedConfigView.CheckChangedValues()
+                && TopMostMessageBox.Show(tr("There are unsaved changes. Close anyway?"), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+            {
+                e.Cancel = true;
+                return;
+            }
+            m_closing = true;
+            GlobalState.Instance.IsShutdown = true;
+            GlobalState.Instance.SendShutdownEvent(this, EventArgs.Empty);
+            SnapshotListDialog.CloseSnapshotListDialog();
+            LogViewer.Close();
+            ConfigXmlLibBuilderDialog.CloseConfigXmlLibBuilderDialog();
+            m_resource.SaveSettings();
+            m_resource.Shutdown();
+            NetworkScanRcpPlusDevices.Shutdown();
+            (MainStartup.Options.WebAppHost?.WebServer as IDisposable)?.Dispose();
+            SystemConfigCollection.Shutdown(null);
+            CmLog.Shutdown();
+            Config.Shutdown();
+            GlobalState.Instance.Dispose();
+        }
+    }
+}

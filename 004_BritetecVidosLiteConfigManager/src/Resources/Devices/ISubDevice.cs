@@ -1,0 +1,18 @@
+namespace Britetec.VidosLite.ConfigManager.Resources.Devices
+{
+    /// <summary>
+    /// Written for this build (the first commit uses it and lacks it): one video line of a device
+    /// (Camera), kept in the device's camera list by its line number.
+    /// </summary>
+    public interface ISubDevice : IDeviceBase
+    {
+        /// <summary>video line number (1-based)</summary>
+        int ID { get; }
+
+        /// <summary>the device the line belongs to</summary>
+        IDevice Device { get; }
+
+        /// <summary>true when the line is a virtual line (no physical input)</summary>
+        bool VirtualLine { get; set; }
+    }
+}
