@@ -387,7 +387,7 @@ internal class MainStartup
       }
       // Translations load only here, after language resolution. tr calls made before this point
       // run before any Translator has been constructed.
-      new Translator(Config.GetBinDirectory() + "\\ConfigManager_", Options.Language);
+      new Translator(Path.Combine(Config.GetBinDirectory(), "ConfigManager_"), Options.Language);
       // Retry runs the migration again. Ignore marks it done and continues. Any other answer,
       // including Abort, throws and cancels startup.
       while (!LegacyDataMigration.Run(delegate (string message)

@@ -79,8 +79,16 @@ namespace PhotonFlowLib
 		bool CaptureSingleFrame(string path);
 	}
 
+	public enum StreamingProtocolEnum
+	{
+		StreamingProtocol_Default,
+		StreamingProtocol_HTTP
+	}
+
 	public interface IDataStream
 	{
+		StreamingProtocolEnum Protocol { get; set; }
+		int Volume { get; set; }
 	}
 
 	public delegate void _IDataStreamEvents_ConnectionStateChangedEventHandler(IDataStream pDataStream, ConnectResultEnum State);
@@ -90,8 +98,27 @@ namespace PhotonFlowLib
 		event _IDataStreamEvents_ConnectionStateChangedEventHandler ConnectionStateChanged;
 	}
 
+	public interface IVideoInput
+	{
+		ICameraController CameraController { get; }
+	}
+
+	public interface IAudioInput
+	{
+		IDataStream Stream { get; }
+	}
+
+	/// <summary>Inputs of a connected device; the indexer counts from 1, as the COM collections do.</summary>
+	public interface IInputs<T>
+	{
+		int Count { get; }
+		T this[int index] { get; }
+	}
+
 	public interface IDeviceProxy
 	{
+		IInputs<IVideoInput> VideoInputs { get; }
+		IInputs<IAudioInput> AudioInputs { get; }
 		void Disconnect();
 	}
 

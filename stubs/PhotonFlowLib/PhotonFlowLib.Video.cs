@@ -113,4 +113,55 @@ namespace PhotonFlowLib
 	{
 		public DateTime Time { get; set; }
 	}
+
+	public interface IAudioReceiver
+	{
+		void AddStream(IDataStream stream);
+		void RemoveStream(IDataStream stream);
+	}
+
+	public interface IMediaFileWriter
+	{
+		void StopRecording();
+	}
+
+	public interface _IMediaFileWriterEvents_Event
+	{
+	}
+
+	/// <summary>Live stream; its timing receiver leads to the latency (smoothness) settings.</summary>
+	public interface ILiveDataStream : IDataStream
+	{
+		IMediaItemTimingReceiver TimingReceiver { get; }
+	}
+
+	public interface IMediaItemTimingReceiver
+	{
+	}
+
+	public interface IBasicLatencyStatisticsEstimator
+	{
+		IBasicLatencyStatisticsConfig Config { get; }
+		ILatencyStatisticsReceiver LatencyStatisticsReceiver { get; }
+	}
+
+	public interface IBasicLatencyStatisticsConfig
+	{
+		int OutlierThreshold { get; set; }
+	}
+
+	public interface ILatencyStatisticsReceiver
+	{
+	}
+
+	public interface IBasicLatencyController
+	{
+		IBasicLatencyConfig Config { get; }
+	}
+
+	public interface IBasicLatencyConfig
+	{
+		int DebounceThresholdInMs { get; set; }
+		int CorrectionWindowInMs { get; set; }
+	}
 }

@@ -16,7 +16,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Mivotra.Config.Openface.Generated.Models;
 using RemoteServiceStandIns;
-using Microsoft.Extensions.Logging;
 using Xunit;
 
 namespace Ixdalin.Trs.WebApp.Host.Tests
@@ -39,7 +38,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
                 .Build();
 
             var services = new ServiceCollection();
-            services.AddLogging(b => b.AddProvider(new FileLogProvider()));
+            services.AddLogging();
             services.AddSingleton<FakeCameraService>();
             services.AddSingleton(new ServiceDefinition("echo", "Echo", "Echo service", Stage.Prod, "/api/v1/services", Remote.BaseUri, null));
             services.Configure<HostOptions>(o =>
@@ -50,7 +49,6 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
                 o.WebAppAutoUpdateDownloadPath = Path.Combine(root, "updates");
                 o.KestrelConfig = kestrel;
                 o.Browser = Browser;
-                o.ConfigureLogging = b => b.AddProvider(new FileLogProvider());
             });
             services.AddWebAppHost<FakeHostService>(HostType.FromString("configurationManager"));
             services.AddHttpClient();

@@ -57,15 +57,15 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         public abstract Task<IActionResult> GetCamerasUserConfigOptions([FromQuery(Name = "cameraIds")][Required] List<Guid> cameraIds, [FromQuery(Name = "sync")] bool? sync);
 
         protected (Guid OperationId, ConcurrentDictionary<Guid, OperationResult> Results, Action<Guid, OperationResult> Callback) PrepareAsyncOperation(IEventBrokerService eventBrokerService, bool? sync)
-            => this.PrepareAsyncOperation(eventBrokerService, sync);
+            => ControllerBaseExtensions.PrepareAsyncOperation(this, eventBrokerService, sync);
 
         protected CancellationTokenSource GetTimeoutCts(bool? sync, int timeoutMilliseconds)
-            => this.GetTimeoutCts(sync, timeoutMs: timeoutMilliseconds);
+            => ControllerBaseExtensions.GetTimeoutCts(this, sync, timeoutMilliseconds);
 
         protected Task<OperationResult> SendRcpCommandResultAsync(ICameraService cameraService, Guid cameraId, uint command, int operation, byte[] dataStore, CancellationToken cancellationToken)
             => cameraService.SendRcpCommandResultAsync(cameraId, command, operation, dataStore, cancellationToken);
 
         protected Task<IActionResult> ExecuteOperationAsync(Task work, Guid operationId, IDictionary<Guid, OperationResult> results, List<Guid> cameraIds, IEventBrokerService eventBrokerService, string contentType, bool? sync)
-            => this.ExecuteOperationAsync(work, operationId, results, cameraIds, eventBrokerService, contentType, sync);
+            => ControllerBaseExtensions.ExecuteOperationAsync(this, work, operationId, results, cameraIds, eventBrokerService, contentType, sync);
     }
 }

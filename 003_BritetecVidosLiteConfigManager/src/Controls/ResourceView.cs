@@ -1,9 +1,7 @@
-using Mivotra.Config.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Services;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using System;
 using System.Collections.Generic;
@@ -13,9 +11,6 @@ using System.Runtime.InteropServices;
 using System.Timers;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.DBControls;
-using Britetec.VidosLite.ConfigManager.Exceptions;
-using Britetec.VidosLite.ConfigManager.Generators;
-using Britetec.VidosLite.ConfigManager.Messaging;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Controls

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
+using Britetec.RcpPlus;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.Dialogs;

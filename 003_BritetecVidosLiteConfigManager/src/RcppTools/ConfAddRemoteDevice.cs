@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using Britetec.VidosLite.ConfigManager.Collections;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools  

@@ -9,7 +9,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
     /// <summary>
     /// Class to verify authenticode signatures. It tries to verify the signature of the given file and checks, if the signer is MIVOTRA B.V.
     /// </summary>
-    internal sealed class SignatureTool
+    internal sealed partial class SignatureTool
     {
         // WinVerifyTrust Signature Provider, v2 Action: Verify
         private static readonly Guid Verify2 = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {

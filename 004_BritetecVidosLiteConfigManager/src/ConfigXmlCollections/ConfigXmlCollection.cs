@@ -22,6 +22,7 @@ using System.Linq;
 using System.Xml;
 using Britetec.VidosLite.ConfigManager.ConfigXmlLib;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 {

@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 
 namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
 {

@@ -5,7 +5,7 @@
  */
 using System.Collections.Generic;
 
-namespace Britetec.VidosLite.ConfigManager.Controls
+namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     public interface Attributes : IDictionary<string, string>
     {

@@ -16,7 +16,6 @@ using Britetec.VidosLite.ConfigManager.Controls.Web;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
-using Britetec.VidosLite.ConfigManager.Localization;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.VdnAppearance;

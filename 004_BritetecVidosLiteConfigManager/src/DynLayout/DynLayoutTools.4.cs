@@ -13,14 +13,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout {
     using Collections.ValueContainer;
     using Controls;
     using Controls.DynLayout;
-    using Controls.DynLayout.TreeView;
     using DynLayout.GridView;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
     using MivoTra.VideoSystems.RcppNet.Abstractions;
     using RcppTools;
     using Resources;
     using Resources.Devices;
-    using Security;
     using Settings;
     using System;
     using System.Collections;
@@ -216,7 +214,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout {
                 return bool.FalseString;
             }
             foreach (IDevice device in devices) {
-                if ((device.HdRecordingActive & Util.DisableConditionEnum.HdRecordingActive) != 0) {
+                if ((device.HdRecordingActive & Controls.DynLayout.Util.DisableConditionEnum.HdRecordingActive) != 0) {
                     return bool.TrueString;
                 }
             }

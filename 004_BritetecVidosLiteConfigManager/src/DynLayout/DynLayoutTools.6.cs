@@ -12,12 +12,10 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
-using Britetec.Basis.Tools;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Resources.AMGTS;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -29,7 +27,6 @@ using MivoTra.VideoSystems.RcppNet.Protocol.Defs.OpCodes;
 using MivoTra.VideoSystems.RcppNet.RTSP.Interface;
 using Mivotra.Config.ConfigManager.Shared.Enumerators;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
-using Britetec.VidosLite.ConfigManager.Components.Resources;
 using System.Linq;
 using System.Text;
 using MivoTra.VideoSystems.RcppNet.Protocol.Defs;
@@ -41,11 +38,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     /// </summary>
     public partial class DynLayoutTools
     {
-        /// <summary>
-        /// Upper bound for the stream search in GetStreams, and also its sentinel: if the running
-        /// minimum is still 255 after the loop, no device lowered it and the fallback of 2 is used.
-        /// </summary>
-        private const int maxStreams = 255;
 
 
         /// <summary>

@@ -19,7 +19,6 @@ using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.GlobalWindows;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -34,12 +33,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     public partial class DynLayoutTools
     {
-        /// <summary>
-        /// Configuration path that GPV_UnrestrictedQuickConfig reads from the application config
-        /// file.
-        /// </summary>
-        internal const string UnrestrictedQuickConfig = "/config/ConfigManager/Advanced/webapphost/unrestrictedquickconfig";
-        private const int maxStreams = 255;
         #region Static members
 
         /// <summary>

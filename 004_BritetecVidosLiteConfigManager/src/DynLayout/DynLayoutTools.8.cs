@@ -15,6 +15,7 @@ using System.Text;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.VidosLite.ConfigManager.Collections;
+using ValueContainer = Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
@@ -578,7 +579,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     break;
             }
 
-            return string.Join("|", text.Split('|').Reverse());
+            return string.Join("|", Enumerable.Reverse(text.Split('|')));
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 string val2 = null;
                 // Both a successful lookup and a non-null value are required; otherwise evaluation
                 // falls through to "0".
-                if (GetPlaceholderValueByReflection(this.m_devices, this.m_resourceView, name, out val2) && val2 != null)
+                if (GetPlaceholderValueByReflection(this.m_devices, this.m_resourceView, name, ref val2) && val2 != null)
                 {
                     if (val2.ToString() == "false" || val2.ToString() == "False")
                         return "0";

@@ -20,16 +20,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public partial class DynLayoutTools
     {
         #region Constants
-        internal const string UnrestrictedQuickConfig = "/config/ConfigManager/Advanced/webapphost/unrestrictedquickconfig";
-
-        internal const string WebAppSimpleconfiguration = "vs-webapp-simple-configuration";
-
         /// <summary>
         /// The command code is a raw number cast to OpCode rather than a named enum member.
         /// </summary>
         public const OpCode CONF_PTZ_CONTROLLER_AVAILABLE = (OpCode)173080624u;
-
-        private const int maxStreams = 255;
 
         private const int defStreams = 2;
 

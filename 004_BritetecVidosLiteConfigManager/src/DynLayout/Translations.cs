@@ -8,7 +8,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         private static string tr(string text)
         {
-            return Britetec.Translator.Translate(nameof(DynControl), text);
+            return Britetec.Translator.Translate(nameof(DynControl<object>), text);
         }
 
         internal static readonly string Multiple = tr("<multiple>");

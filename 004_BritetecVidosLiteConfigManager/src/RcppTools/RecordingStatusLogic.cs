@@ -23,7 +23,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement;
 using Britetec.VidosLite.ConfigManager.Utility;
-using MivoTra.VideoSystems.RcppNet.Wrapper.DataTypes.Rcpp.Recording;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {

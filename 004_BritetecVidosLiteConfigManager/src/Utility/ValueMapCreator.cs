@@ -34,6 +34,15 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
+        /// <summary>Adds count entries numbered from first, each showing its number.</summary>
+        public void AddRange(int count, int first)
+        {
+            for (int i = first; i < first + count; i++)
+            {
+                Add(i.ToString(), i.ToString());
+            }
+        }
+
         public bool KeyExists(string key)
         {
             return m_order.Any(k => k.StartsWith(key + "="));

@@ -8,6 +8,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using System.Runtime.CompilerServices;
 

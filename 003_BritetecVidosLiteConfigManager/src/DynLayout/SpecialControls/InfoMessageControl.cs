@@ -1,8 +1,6 @@
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
-    using Configuration;
     using Controls.DynLayout.SpecialControls;
-    using Controls.Forms.SpecialControls;
     using DynLayout;
     using Logging;
     using Resources;

@@ -7,6 +7,7 @@ using Mivotra.Config.ConfigManager.Shared.Converters;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.PrivacyMasks;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -220,7 +221,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             RecordingRunning[(int)RecordingProfiles3.Mode.NormalQuality] = false;
             RecordingRunning[(int)RecordingProfiles3.Mode.HighQuality] = false;
         }
-        internal void SetValueForwarder(IDynControl ctrl, IDevice device, Britetec.RcpPlus.OpCode opcode, ushort numDesc, byte[] values)
+        internal void SetValueForwarder(IDynControl ctrl, IDevice device, OpCode opcode, ushort numDesc, byte[] values)
         {
             ValueForwarderSet = true;
             RcpPlusValue value = device.GetDeviceValue(opcode);

@@ -4,7 +4,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices;
 
-public class DiBosDevice : VsdkDevice
+public class DiBosDevice : PhotonFlowDevice
 {
 
 

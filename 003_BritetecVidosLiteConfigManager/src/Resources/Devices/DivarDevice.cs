@@ -6,7 +6,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices;
 
-public class DivarDevice : VsdkDevice
+public class DivarDevice : PhotonFlowDevice
 {
     public override DeviceClassType DeviceClassType => DeviceClassType.Divar;
 

@@ -33,6 +33,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
+        /// <summary>The clear text (for a header or a request that needs it as a string).</summary>
+        public static string GetString(this SecureString value)
+        {
+            string text = string.Empty;
+            UseUnsafe(value, x => text = x);
+            return text;
+        }
+
         public static SecureString SecureString(string value, bool overwrite)
         {
             return SecureStringExtensions.SecureString(value ?? string.Empty, overwrite);

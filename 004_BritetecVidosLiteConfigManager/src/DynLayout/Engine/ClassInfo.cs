@@ -23,16 +23,28 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         SelfManagedAudit = 8
     }
 
+    /// <summary>
+    /// What a user may do on a control (DynLayoutTools.DefaultControlUserPrivileges).
+    /// </summary>
+    [Flags]
+    public enum DCUserPrivileges
+    {
+        None = 0,
+        ReadSettings = 1,
+        EditSettings = 2,
+        LiveVideo = 4
+    }
+
     public class ClassInfo
     {
-        public delegate IDynControl CreateDynControlDelegate(Attributes attributes);
+        public delegate IDynControl CreateControlDelegate(Attributes attributes);
 
-        public CreateDynControlDelegate createControl;
-        public CreateDynControlDelegate createWebControl;
+        public CreateControlDelegate createControl;
+        public CreateControlDelegate createWebControl;
 
         public ClassInfo() { }
 
-        public ClassInfo(string name, CreateDynControlDelegate factory)
+        public ClassInfo(string name, CreateControlDelegate factory)
         {
             Name = name;
             createControl = factory;

@@ -182,6 +182,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             SetState(ControlState.Error);
         }
 
+        /// <summary>Adds the error message of every value of a value forwarder answer that failed.</summary>
+        public void AddErrorMessages(ValueForwarderEventArgs args)
+        {
+            foreach (ForwarderValue value in args.Values.Values)
+            {
+                if (value.RcpPlusValueStatus.ReceiveError > 0 || value.RcpPlusValueStatus.TransmitError > 0)
+                    AddErrorMessage(value.RcpPlusValueStatus.ErrorMessage);
+            }
+        }
+
         public virtual void LockControl(string message)
         {
             if (!string.IsNullOrEmpty(message) && !m_statusMessages.Contains(message))
@@ -360,6 +370,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             EndLoad();
         }
 
+        /// <summary>Reads one value through the protocol manager of its id (all targets of the page when target is null).</summary>
+        public void LoadValue(string id, ValueOptions vo, IIoTarget target = null)
+        {
+            var pm = Info.IDynParentControl?.IResourceView?.ProtocolManagerCollection?.Get(id);
+            if (pm == null)
+            {
+                AddErrorMessage(DynLayoutTools.tr("DynControl", "No protocol for") + " " + id);
+                return;
+            }
+            pm.LoadValue(id, vo, target, this);
+        }
+
         public virtual void SaveValues()
         {
             if (!IsValueChanged) return;
@@ -374,8 +396,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             SaveValue(id, val, null);
         }
 
-        public void SaveValue(string id, object val, IIoTarget target)
+        /// <summary>Writes one value to invalidTarget (the page's targets when null).</summary>
+        public void SaveValue(string id, object val, IIoTarget invalidTarget)
         {
+            IIoTarget target = invalidTarget;
             var pm = Info.IDynParentControl?.IResourceView?.ProtocolManagerCollection?.Get(id);
             if (pm == null)
             {
@@ -438,7 +462,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             SendEventValueSaved();
         }
 
-        public virtual void AddValue(string id, object val, ValueOptions vo)
+        public virtual void AddValue(string id, object val, ValueOptions vo = null)
         {
             string s = val as string ?? (val is byte[] arr ? BitConverter.ToString(arr).Replace("-", "") : val?.ToString());
             if (ReceivedCount > 0 && ValueString != s) m_multipleValue = true;

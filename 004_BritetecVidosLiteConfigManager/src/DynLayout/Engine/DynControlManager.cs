@@ -127,6 +127,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 && (className == null || (c.ClassInfo != null && c.ClassInfo.Name == className)));
         }
 
+        public TC GetControl<TC>(string cid) where TC : class, IDynControl
+        {
+            return Info.IDynParentControl?.DynControls.OfType<TC>().FirstOrDefault(c => c.Info.ControlID == cid);
+        }
+
         public void SetControlVisibleByKey(string key, bool visible)
         {
             var c = GetSlave(key);

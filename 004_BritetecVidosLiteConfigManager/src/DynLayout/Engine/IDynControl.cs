@@ -58,7 +58,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         void SetAttributes(IDictionary<string, string> attributes);
         object Get(string key);
         void Set(string key, object value);
-        void AddValue(string id, object value, ValueOptions vo);
+        void AddValue(string id, object value, ValueOptions vo = null);
         void ValueWritten(string id, ValueOptions vo);
         void RWError(string id, ValueOptions vo);
         void ValueResponse(string id, object value, ValueOptions vo);

@@ -22,7 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         IResourceView ResourceView { get; }
         IConfigView IConfigView { get; }
         ISynchronizeInvoke Sync { get; }
-        void SaveDeviceSettings(bool nopAfterSave);
+        void SaveDeviceSettings(bool nopAfterSave, Action<LogicDynTabPage> done = null);
         bool CheckChangedValues();
         void SaveButtonEnabled(bool enabled);
         void RecreateTabPage(string[] pages, Action continueWith = null);
@@ -264,9 +264,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         #endregion
 
         #region Save
-        public void SaveDeviceSettings(bool nopAfterSave)
+        /// <summary>Saves the shown page; done gets the page when its values are saved (null without a page).</summary>
+        public void SaveDeviceSettings(bool nopAfterSave, Action<LogicDynTabPage> done = null)
         {
-            m_selectedPage?.SaveValues();
+            if (m_selectedPage == null)
+                done?.Invoke(null);
+            else
+                m_selectedPage.SaveValues(done);
         }
 
         public bool CheckChangedValues()

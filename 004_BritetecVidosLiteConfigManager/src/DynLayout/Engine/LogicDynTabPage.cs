@@ -341,12 +341,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             done?.Invoke(this);
         }
 
+        private Action<LogicDynTabPage> m_saveDone;
+
+        /// <summary>Saves the changed values; done runs when all are saved.</summary>
+        public void SaveValues(Action<LogicDynTabPage> done)
+        {
+            m_saveDone = done;
+            SaveValues();
+        }
+
         public virtual void SaveValues()
         {
             var changed = m_dynControls.Where(c => c.IsValueChanged && !ControlManagerTools.IsCmID(c.Info.ID)).ToList();
             if (changed.Any(c => !c.IsValidData()))
             {
                 m_dynTabControl?.IConfigView?.SendPageValuesSaved(this, false, tr("LogicDynTabPage", "Invalid values."));
+                m_saveDone = null;
                 return;
             }
             ExecuteScripts(Methods.OnSave);
@@ -388,6 +398,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m_saveSuccess) ButtonSetEnabled = false;
             m_dynTabControl?.SaveButtonEnabled(ValuesChanged);
             m_dynTabControl?.IConfigView?.SendPageValuesSaved(this, m_saveSuccess, string.Join(Environment.NewLine, IoErrors));
+            Action<LogicDynTabPage> done = m_saveDone;
+            m_saveDone = null;
+            done?.Invoke(this);
         }
 
         private void OnControlValueChanged(IDynControl ctrl)

@@ -427,7 +427,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // The folder is read from the app config only while no path has been chosen yet in
             // this process.
             if (String.IsNullOrEmpty(m_imagePath))
-                m_imagePath = ConfigManager.Configuration.Config.GetValue(ConfigManager.Configuration.Config.ConfigFile.AppConfig, "/config/ConfigManager/Paths/CmBanner", "");
+                m_imagePath = Britetec.VidosLite.Config.GetValue(Britetec.VidosLite.Config.ConfigFile.AppConfig, "/config/ConfigManager/Paths/CmBanner", "");
 
             var leftParams = new InitialParams(ControlCapabilitiesEn.EditableAndMoveable);
             leftParams.Buttons = new List<DlgButton>();
@@ -653,7 +653,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (result == DialogResult.OK)
             {
                 m_imagePath = fbd.SelectedPath;
-                ConfigManager.Configuration.Config.SetValue(ConfigManager.Configuration.Config.ConfigFile.AppConfig, "/config/ConfigManager/Paths/CmBanner", m_imagePath);
+                Britetec.VidosLite.Config.SetValue(Britetec.VidosLite.Config.ConfigFile.AppConfig, "/config/ConfigManager/Paths/CmBanner", m_imagePath);
                 LoadImages(m_imagePath, tree);
             }
         }

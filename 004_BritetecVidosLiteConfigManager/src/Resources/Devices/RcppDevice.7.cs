@@ -25,6 +25,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DateTime2;
 using static Britetec.VidosLite.ConfigManager.Utility.VersionTools;
 using Timer = System.Timers.Timer;
 

@@ -695,9 +695,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         internal BiComDeviceProperties BiComDeviceProperties => m_biComDeviceProperties;
 
         /// <inheritdoc />
-        public override Controls.DynLayout.Util.DisableConditionEnum HdRecordingActive =>
-            (m_recordingManager.RecordingRunning(0) ? Controls.DynLayout.Util.DisableConditionEnum.HdRecordingActive1 : 0) |
-            (m_recordingManager.RecordingRunning(1) ? Controls.DynLayout.Util.DisableConditionEnum.HdRecordingActive2 : 0);
+        public override ConfigManager.Controls.DynLayout.Util.DisableConditionEnum HdRecordingActive =>
+            (m_recordingManager.RecordingRunning(0) ? ConfigManager.Controls.DynLayout.Util.DisableConditionEnum.HdRecordingActive1 : 0) |
+            (m_recordingManager.RecordingRunning(1) ? ConfigManager.Controls.DynLayout.Util.DisableConditionEnum.HdRecordingActive2 : 0);
 
         /// <inheritdoc />
         public override RecordingSettingsDump RecordingSettingsDump => m_recordingSettingsDump;

@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 
-using GlobalVariables = Britetec.VidosLite.ConfigManager.GlobalVariables;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using PhotonFlowLib;
@@ -21,7 +20,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.MediaDevices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Utility;
 

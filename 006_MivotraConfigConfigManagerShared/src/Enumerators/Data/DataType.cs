@@ -33,5 +33,6 @@ public enum DataType : int
     IpAddress = 24,
     RGB = 25,
     Parser = 26,
-    Custom = 27
+    Custom = 27,
+    SecureString = 28
 };

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.Forms;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA;
 using Britetec.VidosLite.ConfigManager.DynLayout;
