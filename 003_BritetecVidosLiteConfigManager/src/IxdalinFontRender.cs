@@ -9,6 +9,7 @@ namespace Britetec.VidosLite.ConfigManager {
     using System.Windows.Forms;
 
     using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+    using TextBox = System.Windows.Forms.TextBox;
 
     public class IxdalinFontRender : Form {
         private Bitmap bm;

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace PhotonFlowLib
@@ -15,9 +16,12 @@ namespace PhotonFlowLib
 	public interface IVcaConfigData
 	{
 		byte[] Buffer { get; set; }
+		int BufferSize { get; }
 		uint ID { get; }
 	}
 
+	/// <summary>As in the COM interop assembly, "new VcaConfigData()" creates a VcaConfigDataClass.</summary>
+	[ComImport, Guid("6E3A1C52-4B7D-4F0A-9C61-2D8E5B7A9F10"), CoClass(typeof(VcaConfigDataClass))]
 	public interface VcaConfigData : IVcaConfigData
 	{
 	}
@@ -25,6 +29,8 @@ namespace PhotonFlowLib
 	public class VcaConfigDataClass : VcaConfigData
 	{
 		public byte[] Buffer { get; set; }
+
+		public int BufferSize => Buffer?.Length ?? 0;
 
 		public uint ID
 		{

@@ -157,7 +157,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             var page = tc.SelectedPage;
             var refused = page.GetControlByCID("/Identity/g/refused");
             Assert.True(refused.ReadWriteError);
-            Assert.Equal(Britetec.VidosLite.ConfigManager.Design.GalvoBex.ControlStatus.Error, refused.Status);
+            Assert.Equal(Britetec.VidosLite.ConfigManager.Design.GalvoBex.ControlStatus.Error, refused.Status.Category);
             Assert.Contains("unknown test:missing", page.IoErrors);
             var ro = page.GetControlByCID("/Identity/g/ro");
             ((TextBox)ro.Control).Text = "y";

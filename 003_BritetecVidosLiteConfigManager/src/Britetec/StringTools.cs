@@ -8,11 +8,8 @@ using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec
 {
-    public class StringTools
+    public static class StringTools
     {
-        public StringTools()
-        {
-        }
 
         /// <summary>
         /// Removes given characters from the given string
@@ -807,7 +804,7 @@ namespace Britetec
             return true;
         }
 
-        public static string[] SplitAndTrim(string val, char[] separator)
+        public static string[] SplitAndTrim(this string val, char[] separator)
         {
             if (val == null) { return null; }
             string[] result = val.Split(separator);
@@ -818,7 +815,7 @@ namespace Britetec
             return result;
         }
 
-        public static int[] SplitAndTrimInt(string val, char[] separator)
+        public static int[] SplitAndTrimInt(this string val, char[] separator)
         {
             if (val == null) { return null; }
             string[] result = val.Split(separator);

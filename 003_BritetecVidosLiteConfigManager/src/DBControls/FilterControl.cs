@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.DynLayout;
-using PropertySolver;
 
 namespace Britetec.VidosLite.ConfigManager.DBControls
 {

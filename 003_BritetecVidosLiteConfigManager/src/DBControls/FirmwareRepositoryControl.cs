@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
+using Label = Britetec.VidosLite.ConfigManager.Design.GalvoBex.Label;
 
 namespace Britetec.VidosLite.ConfigManager.DBControls
 {

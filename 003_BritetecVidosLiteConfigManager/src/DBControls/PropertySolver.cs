@@ -5,7 +5,6 @@ using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Britetec.VidosLite.ConfigManager.Onvif;
-using Britetec.VidosLite.ConfigManager.Resources.Connections;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 
@@ -278,8 +277,8 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                 IsIpRange = OnvifDiscoveryUnicast.TryGetIpRange(text, out startIp, out endIp);
                 if (IsIpRange)
                 {
-                    IpRangeStart = BitConverter.ToUInt32(startIp.GetAddressBytes().Reverse().ToArray(), 0);
-                    IpRangeEND = BitConverter.ToUInt32(endIp.GetAddressBytes().Reverse().ToArray(), 0);
+                    IpRangeStart = BitConverter.ToUInt32(Enumerable.Reverse(startIp.GetAddressBytes()).ToArray(), 0);
+                    IpRangeEND = BitConverter.ToUInt32(Enumerable.Reverse(endIp.GetAddressBytes()).ToArray(), 0);
                 }
 
                 var textToSearch = text;

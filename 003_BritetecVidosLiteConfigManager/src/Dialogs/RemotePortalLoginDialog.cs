@@ -5,6 +5,7 @@ using System.Net;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Net;

@@ -692,7 +692,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			}
 		}
 
-		private void BrowseClicked(TextBox.ButtonInfo obj)
+		private void BrowseClicked(Britetec.VidosLite.ConfigManager.Controls.ButtonInfo obj)
 		{
 			var selAcc = SelectedAccount;
 			if (MultipleLogInData())

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using CheckBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.CheckBox;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;

@@ -164,7 +164,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         public void SetDefaultCommissioningCompany(string remoteID, Action<string> response)
         {
-            HttpClient.SendAsync(CbsUrlServer + CBSUrlSetCompany + remoteID, method: HttpMethod.Put, content: null, action: (r) =>
+            HttpClient.SendAsync(CbsUrlServer + CBSUrlSetCompany + remoteID, httpMethod: HttpMethod.Put, httpContent: null, callback: (r) =>
             {
                 if (string.IsNullOrEmpty(r.ErrorMessage))
                 {

@@ -19,6 +19,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     using System.Threading.Tasks;
     using System.Timers;
     using Resources;
+    using RcppTools;
     using SCElements;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 

@@ -18,8 +18,8 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
-using Config = Mivotra.Config.ConfigManager.Shared.Enumerators.Config;
+using static Britetec.VidosLite.ConfigManager.Utility.CMSecurity;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {
@@ -418,7 +418,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             deviceInfo.Device.Name = deviceInfo.FriendlyName;
             deviceInfo.Device.Status = DeviceStatus.Unreachable;
             deviceInfo.Device.IconSet = deviceInfo.DeviceType == CbsDeviceTypeEn.CAMERA ?
-                Device.GetIconSet(deviceInfo.SubType) : Device.IconIndexSet.Intelligent_Config_GUI_Client;
+                Resources.Devices.Device.GetIconSet(deviceInfo.SubType) : Resources.Devices.Device.IconIndexSet.Intelligent_Config_GUI_Client;
 
             if (deviceInfo.RemoteConnectStatus == CbsRemoteConnectStatusEn.ACCEPTED)
                 deviceInfo.Device.PreConnect = UpdateDeviceUrl;
@@ -617,17 +617,17 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 AdvHttpClientResponse result = await task.ConfigureAwait(false);
                 if (result == null)
                 {
-                    device.SetMessage(Device.MessageType.Error, tr("Failed to get device URL"));
+                    device.SetMessage(Resources.Devices.Device.MessageType.Error, tr("Failed to get device URL"));
                     return;
                 }
                 if (result.Error)
                 {
-                    device.SetMessage(Device.MessageType.Error, result.ErrorMessage ?? tr("Error retrieving device URL"));
+                    device.SetMessage(Resources.Devices.Device.MessageType.Error, result.ErrorMessage ?? tr("Error retrieving device URL"));
                     return;
                 }
                 if (string.IsNullOrEmpty(result.StringContent) || !result.StringContent.Contains("cloudAccessUri"))
                 {
-                    device.SetMessage(Device.MessageType.Error, tr("Invalid response from server"));
+                    device.SetMessage(Resources.Devices.Device.MessageType.Error, tr("Invalid response from server"));
                     return;
                 }
 
@@ -640,7 +640,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 }
                 if(ixId == -1 || ixEnd == -1)
                 {
-                    device.SetMessage(Device.MessageType.Error, tr("Invalid URL"));
+                    device.SetMessage(Resources.Devices.Device.MessageType.Error, tr("Invalid URL"));
                     return;
                 }
 

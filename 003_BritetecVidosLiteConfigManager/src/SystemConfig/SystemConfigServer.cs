@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Britetec.RcpPlus;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
@@ -528,7 +529,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			connectionFeedback = status;
 			switch (status)
 			{
-				case SystemDataServerClient.ServerConnectionFeedbackEnum.OK:
+				case SystemDataServerClient.ServerConnectionFeedbackEnum.Connected:
 					break;
 				case SystemDataServerClient.ServerConnectionFeedbackEnum.Failed:
 					OnDBClosed(Config.DbStatus.VServer, "");

@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
 
 namespace Britetec.VidosLite.ConfigManager.Collections
@@ -74,6 +75,23 @@ namespace Britetec.VidosLite.ConfigManager.Collections
                 return ok;
             }
             return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+        }
+
+        public bool ContainsFamilyID(int familyID)
+        {
+            return GetComponent(familyID) != null;
+        }
+
+        /// <summary>true when one of the families is among the subcomponents</summary>
+        public bool ContainsFamilyID_OR(int[] familyIDs)
+        {
+            return familyIDs.Any(ContainsFamilyID);
+        }
+
+        /// <summary>true when all the families are among the subcomponents</summary>
+        public bool ContainsFamilyID_AND(int[] familyIDs)
+        {
+            return familyIDs.All(ContainsFamilyID);
         }
 
         public BiComSubcomponent GetComponent(int familyID)

@@ -1,6 +1,7 @@
 /*
  * Written for this build (the first commit uses them and lacks them): a named node of a tree (the
- * device group tree), and CNodeTools, which gives each node of a tree that has none a new GUID as ID.
+ * device group tree, the tree editors' rows with their column texts), and CNodeTools, which gives
+ * each node of a tree that has none a new GUID as ID.
  */
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,9 @@ namespace Britetec.VidosLite.ConfigManager.Collections
     public int ImageIndex { get; set; } = -1;
     public string ToolTipTextHeader { get; set; }
     public object ToolTipBodyImage { get; set; }
+
+    /// <summary>Texts of the node's columns by column index (for the tree editors' column views).</summary>
+    public SortedList<int, string> ColText { get; set; }
 
     public CNode()
     {

@@ -13,7 +13,6 @@ using System.Collections;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Resources.SystemConfig;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

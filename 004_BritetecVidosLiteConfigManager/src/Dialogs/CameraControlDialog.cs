@@ -18,6 +18,7 @@ using Britetec.Controls;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Icons;
 using Button = Britetec.VidosLite.ConfigManager.Design.GalvoBex.Button;
+using Label = System.Windows.Forms.Label;
 
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Onvif;

@@ -363,6 +363,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return Permitted(attributes, devices, iResourceView, PermmitedLevels.Other);
         }
 
+        public static bool Permitted(Attributes attributes, IEnumerable<IDevice> devices, IResourceView iResourceView, PermmitedLevels level, IDynControl parentControl)
+        {
+            return Permitted(attributes, new ArrayList((devices ?? Enumerable.Empty<IDevice>()).ToList()), iResourceView, level, parentControl);
+        }
+
         /// <summary>
         /// Applies the gates in order. First, a showif of "expert" outside expert mode, or of
         /// "debug", hides at once. Then the showif expression must not evaluate to "0", and a

@@ -305,7 +305,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     IDevice device = null;
                     Camera camera = null;
-                    if (!GetDeviceAndCamera(kvp.Key, out device, out camera))
+                    if (!GetDeviceAndCamera(kvp.Key, ref device, ref camera))
                         return;
 
                     var val = kvp.Value;
@@ -325,7 +325,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             continue;
                         var si = m_structInfoByKey[subId];
                         var oldVal = "";
-                        if (GetValue(val, si, 0, out oldVal))
+                        if (GetValue(val, si, 0, ref oldVal))
                         {
                             var newVal = kvpCtl.Value.ValueString;
                             if (oldVal != newVal)
@@ -391,7 +391,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             uint opCode = 0;
             ushort channel = 0;
-            if (!RcpPlusValue.ParseControlId(id, out opCode, out channel))
+            if (!RcpPlusValue.ParseControlId(id, ref opCode, ref channel))
             {
                 return;
             }
@@ -405,7 +405,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case ProfileStartOpCode:
                     uint opCodeCmd = 0;
                     ushort channelCmd = 0;
-                    if (!RcpPlusValue.ParseControlId(m_cmd, out opCodeCmd, out channelCmd))
+                    if (!RcpPlusValue.ParseControlId(m_cmd, ref opCodeCmd, ref channelCmd))
                     {
                         return;
                     }

@@ -163,6 +163,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
         }
 
+        /// <summary>Replaces the holidays (at most MaxEntries are kept).</summary>
+        public void Set(List<HDRecordHoliday> holidays)
+        {
+            List<HDRecordHoliday> copy = holidays.Take(MaxEntries).ToList();
+            HolidaySchedule.Clear();
+            HolidaySchedule.AddRange(copy);
+        }
+
         /// <summary>The whole table: MaxEntries entries, unused ones zero.</summary>
         public byte[] Get()
         {

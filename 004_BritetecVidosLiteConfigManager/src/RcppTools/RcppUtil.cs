@@ -15,7 +15,7 @@ using MivoTra.VideoSystems.RcppNet.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
-    public static class RcppUtil
+    public static partial class RcppUtil
     {
         private const string Prefix = "rcpp:";
 

@@ -15,6 +15,7 @@ using System.Text;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.RcppTools

@@ -150,7 +150,28 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         public SecureString SecureURL => ToSecureString(Format(true));
 
-        public string IpAddress => IPVersion == IPVersionEn.IPv6 ? IpAddressV6 : IpAddressV4;
+        /// <summary>
+        /// The address in use; setting an IPv6 address (with or without brackets) sets IpAddressV6
+        /// and switches to IPv6, any other value sets IpAddressV4 and switches to IPv4.
+        /// </summary>
+        public string IpAddress
+        {
+            get { return IPVersion == IPVersionEn.IPv6 ? IpAddressV6 : IpAddressV4; }
+            set
+            {
+                string v = (value ?? string.Empty).Trim().TrimStart('[').TrimEnd(']');
+                if (IPAddress.TryParse(v, out IPAddress ip) && ip.AddressFamily == AddressFamily.InterNetworkV6)
+                {
+                    IpAddressV6 = v;
+                    IPVersion = IPVersionEn.IPv6;
+                }
+                else
+                {
+                    IpAddressV4 = v;
+                    IPVersion = IPVersionEn.IPv4;
+                }
+            }
+        }
 
         /// <summary>The IPv4 address: the one set or parsed, else the domain name resolved.</summary>
         public string IpAddressV4

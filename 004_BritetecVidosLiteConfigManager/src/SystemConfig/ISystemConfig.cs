@@ -84,7 +84,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     void Disconnect(bool silent);
     void Dispose();
     void Flush(bool force = false);
-    void FetchConfig(bool checkChildServer = false);
+    void FetchConfig(bool fetchSubConfigs = false);
     void CheckDatabase(IEnumerable<IDevice> devices = null);
     void CheckOpenChildServer();
     void DisconnectChildServer();

@@ -20,17 +20,10 @@ using System.Linq;
 using System.ComponentModel;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCDump;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
-using Britetec.VidosLite.ConfigManager.SystemConfig.SCTest;
-using Britetec.VidosLite.ConfigManager.SystemConfigDump;
-using Britetec.VidosLite.ConfigManager.Resources.DbProcess;
 using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.DeviceScanCu;
-using Britetec.VidosLite.ConfigManager.DeviceScanCu.Scanner;
 using System.Windows.Forms;
-using Britetec.VidosLite.Log;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

@@ -21,6 +21,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public ValueResponseEvent Callback { get; set; }
         public ISynchronizeInvoke Sync { get; set; }
         public object Tag { get; set; }
+
+        /// <summary>Tag as text (null without a tag).</summary>
+        public string sTag => Tag?.ToString();
         public object ProtocolManagerTag { get; set; }
         public IDevice Device { get; set; }
         public string CommandID { get; set; }

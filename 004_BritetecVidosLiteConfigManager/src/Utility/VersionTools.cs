@@ -32,6 +32,12 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             NBC,
         }
 
+        /// <summary>true for the VIP family of device types (type names "VIP ...")</summary>
+        public static bool IsVipXFamily(DeviceTypeInfo typeInfo)
+        {
+            return typeInfo != null && (typeInfo.Name ?? string.Empty).StartsWith("VIP", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>the version as a number (hex digits of the 8-digit form); 0 when it is not one</summary>
         public static int ConvertToInt(string version)
         {

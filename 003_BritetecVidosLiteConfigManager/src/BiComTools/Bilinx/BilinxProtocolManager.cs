@@ -9,6 +9,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
     using API;
     using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
     using Collections;
+    using ValueContainer = Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
     using Resources.Devices;
     using DynLayout;
     using RcppTools;

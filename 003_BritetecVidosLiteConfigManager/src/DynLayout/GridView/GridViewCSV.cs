@@ -10,7 +10,7 @@ using System.Xml;
 using DevComponents.AdvTree;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView.ExportSettingsDialog;
+using static Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView.ExportSettingsDialog;
 using Britetec.VidosLite.ConfigManager.DBControls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
@@ -23,6 +23,7 @@ using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using ColumnHeader = DevComponents.AdvTree.ColumnHeader;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 {

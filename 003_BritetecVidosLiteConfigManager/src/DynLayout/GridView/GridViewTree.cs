@@ -23,6 +23,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
 using ColumnHeader = DevComponents.AdvTree.ColumnHeader;
+using TextBox = System.Windows.Forms.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 {

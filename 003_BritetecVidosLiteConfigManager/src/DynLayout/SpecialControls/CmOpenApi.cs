@@ -287,7 +287,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public override ClassInfo? ClassInfo { get { return GetClassInfo(); } }
 
-        public void ParseAttributes(IAttributesGetter attributes)
+        public void ParseAttributes(Attributes attributes)
         {
             foreach (KeyValuePair<string, string> kvp in attributes)
             {

@@ -83,7 +83,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         /// <param name="mode">typ planovace tyden/svatky</param>
         public TabPageRecScheduler(SheetModeEnum mode)
-            : base(mode == SheetModeEnum.Weekday ? 7 : 25, mode, 769, 10, true, false, 
+            : base(mode == SheetModeEnum.Weekdays ? 7 : 25, mode, 769, 10, true, false, 
                 mode == SheetModeEnum.Holidays,
                 mode == SheetModeEnum.Holidays)
         {
@@ -158,11 +158,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_profilesList.RecordingProfileNames = settings.RecordingProfiles;
             if (settings.IsVCASupported)
                 m_profilesList.VCAProfileNames = settings.VcaProfiles;
-            if (SheetMode == SheetModeEnum.Weekday && settings.IsSceneModeSupported)
+            if (SheetMode == SheetModeEnum.Weekdays && settings.IsSceneModeSupported)
                 m_profilesList.SceneModeNames = settings.SceneModesList;
             m_sharedSettigns = settings;
 
-            bool ret = SheetMode == SheetModeEnum.Weekday ? SetValuesWeekDays() : SetValuesHolidays();
+            bool ret = SheetMode == SheetModeEnum.Weekdays ? SetValuesWeekDays() : SetValuesHolidays();
             CheckButtons();
             
             return ret;
@@ -476,7 +476,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             bool ok = true;
             //tadu delat kontroly 
-            if (SheetMode == SheetModeEnum.Weekday && settings.IsSceneModeSupported)
+            if (SheetMode == SheetModeEnum.Weekdays && settings.IsSceneModeSupported)
             {
                 var units = m_weekTimeEdit.GetDayTimeUnits();
                 foreach (IDevice dev in settings.Target.Devices)
@@ -501,7 +501,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public void Save(IDynControl ctrl, SharedSettingsRS settings)
         {
             var timeEditUnits = m_weekTimeEdit.GetDayTimeUnits();
-            if (SheetMode == SheetModeEnum.Weekday)
+            if (SheetMode == SheetModeEnum.Weekdays)
             {
                 SchedulerSaveValues.SaveWorkDays(ctrl, settings, timeEditUnits, m_profilesList.VcaDisabled || m_sharedSettigns.IsDome,
                         VcaProfiles);
@@ -557,7 +557,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 ret = distincts.Distinct().ToList();
             }
 
-            if (SheetMode == SheetModeEnum.Weekday)
+            if (SheetMode == SheetModeEnum.Weekdays)
             {
                 val = camera.Device.GetDeviceValue((ushort)2662);
                 HDRecordSchedule schedules = new HDRecordSchedule(val?.GetByteArray(columnindex));
@@ -591,7 +591,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if (m_sharedSettigns == null)
                 return;
-            if (SheetMode == SheetModeEnum.Weekday)
+            if (SheetMode == SheetModeEnum.Weekdays)
                 DefaultWeekdays();
             if (SheetMode == SheetModeEnum.Holidays)
                 DefaultHolidays();

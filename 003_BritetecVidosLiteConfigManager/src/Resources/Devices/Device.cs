@@ -364,7 +364,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 						BiComDeviceProperties prop;
 						if (Capabilities.TryGetBiCom(out prop))
 						{
-							if (prop.Type != DeviceType.Unknown)
+							if (prop.Type != BiComDeviceType.Unknown)
 							{
 								return prop.GetDeviceTypeString();
 							}
@@ -2216,6 +2216,37 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		public virtual uint GetVariantIdOrSubmodelType()
 		{
 			return 0;
+		}
+
+		/// <summary>
+		/// The firmware platform of the device type: the CPP platforms one to one, CPP13 fixed or
+		/// moving (PTZ), CPP14 by its sub-type (CPP14.1/.2/.3, CPP14M); Unknown for the others.
+		/// </summary>
+		public virtual FirmwareUpload.FirmwarePlatform GetFirmwarePlatform()
+		{
+			switch (TypeInfo?.Platform ?? DTPlatform.Unknown)
+			{
+				case DTPlatform.CPP3: return FirmwareUpload.FirmwarePlatform.CPP3;
+				case DTPlatform.CPP4: return FirmwareUpload.FirmwarePlatform.CPP4;
+				case DTPlatform.CPP5: return FirmwareUpload.FirmwarePlatform.CPP5;
+				case DTPlatform.CPP6: return FirmwareUpload.FirmwarePlatform.CPP6;
+				case DTPlatform.CPP7: return FirmwareUpload.FirmwarePlatform.CPP7;
+				case DTPlatform.CPP7_3: return FirmwareUpload.FirmwarePlatform.CPP7_3;
+				case DTPlatform.CPP_ENC: return FirmwareUpload.FirmwarePlatform.CPP_ENC;
+				case DTPlatform.CPP13: return IsPTZCamera ? FirmwareUpload.FirmwarePlatform.CPP13_moving : FirmwareUpload.FirmwarePlatform.CPP13_fixed;
+				case DTPlatform.CPP15: return FirmwareUpload.FirmwarePlatform.CPP15;
+				case DTPlatform.CPP16: return FirmwareUpload.FirmwarePlatform.CPP16;
+				case DTPlatform.CPP14:
+					switch (TypeInfo.PlatformSubType?.Replace(".SMARC", ""))
+					{
+						case DeviceTypeInfo.Cpp14SubTypes.CPP14_1: return FirmwareUpload.FirmwarePlatform.CPP14_1;
+						case DeviceTypeInfo.Cpp14SubTypes.CPP14_2: return FirmwareUpload.FirmwarePlatform.CPP14_2;
+						case DeviceTypeInfo.Cpp14SubTypes.CPP14_3: return FirmwareUpload.FirmwarePlatform.CPP14_3;
+						case DeviceTypeInfo.Cpp14SubTypes.CPP14_M: return FirmwareUpload.FirmwarePlatform.CPP14_M;
+					}
+					break;
+			}
+			return FirmwareUpload.FirmwarePlatform.Unknown;
 		}
 
 		#region Connect

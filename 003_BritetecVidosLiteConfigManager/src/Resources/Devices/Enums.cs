@@ -17,6 +17,22 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         CPP14 = 10,
         CPP15 = 17,
         CPP16 = 16, //VIP X1xGA
+        AUTODOME = 18, // Linux camera platforms (DeviceTypes.IsLinuxDevice)
+        FLEXIDOME = 19,
+        // platforms the layout rules name (values are this build's choice; RAM_I..ISRJABA_21xx is a range)
+        VIPX1_ENC_XF = 20,
+        STREAM_DECODER = 21,
+        CPP = 22,
+        CPP9 = 23,
+        CPP9extended = 24,
+        CPP16extended = 25,
+        MAYA = 26,
+        MAYA10W = 27,
+        Apollo = 28,
+        RAM_I = 30,
+        RAM_II = 31,
+        RAM_III = 32,
+        ISRJABA_21xx = 33,
         Other = 255,
         VideoJet = 256,
         VideoJetDecoder = 257,
@@ -36,6 +52,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         VRM = 2007,
         DEC = 2008,
 
+    }
+
+    /// <summary>
+    /// The seal byte of the device's SoftwareSealStatus value (RcppDevice.CheckSeal); written for
+    /// this build, the byte values are this build's choice.
+    /// </summary>
+    public enum SealStatus : byte
+    {
+        Unknown = 0,
+        Disabled = 1,
+        Enabled = 2,
+        Broken = 3,
     }
 
     public enum DeviceClassEn
@@ -62,6 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
     public enum DeviceStatus
     {
+        Invalid = -1, // not yet known; Device.Status reads it as Unreachable
         Unknown = 0,
         Unreachable = 1,
         Online = 2,
@@ -120,6 +149,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     [Flags]
     public enum DTProtocol : uint
     {
+        Unknown = 0,
+
         /// <summary>
         /// Protocol used by CPP4 like devices, DIVAR DVR and DiBos.
         /// </summary>

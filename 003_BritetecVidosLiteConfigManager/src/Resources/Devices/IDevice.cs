@@ -359,6 +359,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         uint GetVariantIdOrSubmodelType();
 
+        /// <summary>The platform whose firmware files fit the device (FirmwareHelper).</summary>
+        FirmwareUpload.FirmwarePlatform GetFirmwarePlatform();
+
 
         void LoadInitialValues(LoadInitialValuesMode mode = LoadInitialValuesMode.All, ISynchronizeInvoke sync = null);
 

@@ -125,7 +125,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     device.MacAddress = sMac;
             }
             device.Name = discoveredStorage.userlabel;
-            device.IscsiDeviceType = Ixdalin.StoreManagerUI.ISCSIDeviceType.NetApp_UnknownESeries;
+            device.IscsiDeviceType = Mivotra.StoreManagerUI.ISCSIDeviceType.NetApp_UnknownESeries;
             device.SerialNumber = discoveredStorage.serialNumber;
             if (Logging.CmLog.Active.HasFlag(Logging.LoggingCategory.DiscoveryESeries))
                 Logging.CmLog.Log(Logging.LoggingCategory.DiscoveryESeries,

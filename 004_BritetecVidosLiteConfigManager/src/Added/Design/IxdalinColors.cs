@@ -10,6 +10,7 @@ namespace Britetec.VidosLite.ConfigManager.Design
     public static class IxdalinColors
     {
         public static readonly Color IxdalinWhite = Color.FromArgb(255, 255, 255);
+        public static readonly Color IxdalinGray25 = Color.FromArgb(191, 192, 194);
     }
 
     public static class IxdalinColors2
@@ -23,6 +24,12 @@ namespace Britetec.VidosLite.ConfigManager.Design
         public static readonly Color IxdalinLightGrayW25 = Color.FromArgb(207, 208, 209);
         public static readonly Color IxdalinLightGrayW50 = Color.FromArgb(223, 224, 225);
         public static readonly Color IxdalinLightGrayW75 = Color.FromArgb(239, 239, 240);
+        public static readonly Color IxdalinDarkBlueW75 = Color.FromArgb(191, 207, 216);
+        public static readonly Color IxdalinDarkGray = Color.FromArgb(82, 95, 107);
+        public static readonly Color IxdalinRed = Color.FromArgb(234, 0, 22);
+        public static readonly Color IxdalinRedW75 = Color.FromArgb(250, 191, 197);
+        public static readonly Color IxdalinRed_Error = IxdalinRed;
+        public static readonly Color IxdalinLightGreen_OK = Color.FromArgb(120, 190, 32);
     }
 
     public static class IxdalinFonts

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using Label = Britetec.VidosLite.ConfigManager.Design.GalvoBex.Label;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs
 {

@@ -26,6 +26,17 @@ namespace Britetec.VidosLite.ConfigManager.LayoutManagement
         public static int BorderRadius => Prime ? 4 : 0;
 
         /// <summary>Colour that shows a control's status; baseColor when the status shows none.</summary>
+        public static Color IconColorDefault => IxdalinColors2.IxdalinDarkGray;
+        public static Color IconColorBlue => IxdalinColors2.IxdalinLightBlue;
+        public static Color IconColorRed => IxdalinColors2.IxdalinRed;
+        public static Color DeviceConfigViewTabBackground => TabPageBackgroundColor;
+
+        /// <summary>A colour of a control in that state.</summary>
+        public static Color GetControlColor(IxdalinStyle.ControlState state, IxdalinStyle.ControlColors color)
+        {
+            return color == IxdalinStyle.ControlColors.Font ? IxdalinColors2.IxdalinBlack : BackGroundColor;
+        }
+
         public static Color GetControlStatusColor(ControlStatus status, Color baseColor)
         {
             status &= ~ControlStatus.ChangedFromDefault;

@@ -6,6 +6,8 @@
  * adds the --device devices and opens the --page page, starts the network scan, the web host,
  * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
  */
+// The table (grid) view the callers of TryGetGridView reload is GridViewTree.
+global using GridView = Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridViewTree;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -39,6 +41,7 @@ namespace Britetec.VidosLite.ConfigManager
         private readonly ToolStripProgressBar m_busy;
         private readonly ToolStripStatusLabel m_status;
         private bool m_closing;
+        private bool m_closed;
 
         public bool KilledInConstructor { get; private set; }
 
@@ -192,14 +195,19 @@ namespace Britetec.VidosLite.ConfigManager
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
-            if (m_closing || KilledInConstructor)
+            if (m_closed || KilledInConstructor)
+            {
+                return;
+            }
+            // The databases close asynchronously: the window closes when they are done.
+            e.Cancel = true;
+            if (m_closing)
             {
                 return;
             }
             if (m_config.SelectedConfigView != null && m_config.SelectedConfigView.CheckChangedValues()
                 && TopMostMessageBox.Show(tr("There are unsaved changes. Close anyway?"), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             {
-                e.Cancel = true;
                 return;
             }
             m_closing = true;
@@ -212,10 +220,16 @@ namespace Britetec.VidosLite.ConfigManager
             m_resource.Shutdown();
             NetworkScanRcpPlusDevices.Shutdown();
             (MainStartup.Options.WebAppHost?.WebServer as IDisposable)?.Dispose();
-            SystemConfigCollection.Shutdown(null);
+            SystemConfigCollection.Shutdown(() => BeginInvoke(new Action(FinishClosing)));
+        }
+
+        private void FinishClosing()
+        {
             CmLog.Shutdown();
             Config.Shutdown();
             GlobalState.Instance.Dispose();
+            m_closed = true;
+            Close();
         }
     }
 }

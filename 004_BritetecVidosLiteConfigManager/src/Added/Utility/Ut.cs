@@ -93,5 +93,36 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             if (c >= 'A' && c <= 'F') return c - 'A' + 10;
             return -1;
         }
+
+        /// <summary>True when s is not empty and holds hex digits only.</summary>
+        public static bool IsAsciiHex(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+                return false;
+            foreach (char c in s)
+                if (HexDigit(c) < 0)
+                    return false;
+            return true;
+        }
+
+        /// <summary>The lowest value from min to max that inUse does not hold; false when all are taken.</summary>
+        public static bool GetFirstFreeValue(ref ushort value, ICollection<ushort> inUse, int min, int max)
+        {
+            for (int v = min; v <= max; v++)
+            {
+                if (!inUse.Contains((ushort)v))
+                {
+                    value = (ushort)v;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>File-name start of the help of the analytics plugin pages ("VCA_" + language + ".chm").</summary>
+        public static string GetPluginHelpBase(object resourceView)
+        {
+            return "VCA_";
+        }
     }
 }

@@ -132,7 +132,7 @@ public partial class NetworkDataTransferDialog : Form
     /// Used by both the dialog and the tasks. The dialog treats Done, Error and Canceled as final,
     /// and None marks a task that is still waiting for a free slot.
     /// </summary>
-    public enum StateEn { None, Started, Transfering, Done, Error, Canceled }
+    public enum StateEn { None, Started, Transfering, Done, Error, Canceled, Abort, NotAuthenticated }
     #endregion
 
     #region Properties, Indexers

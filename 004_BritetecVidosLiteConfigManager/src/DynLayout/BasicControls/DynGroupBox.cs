@@ -146,7 +146,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     }
 
     /// <summary>A table layout of a page (layout name "tablelayout", attributes columns and rows).</summary>
-    public class DynTableLayoutPanel : DynControl<TableLayoutPanel>, IDynControlGroup
+    /// <summary>The WinForms table of DynTableLayoutPanel.</summary>
+    public class DynTableLayoutPanelControl : TableLayoutPanel
+    {
+        /// <summary>The columns that hold row labels (attribute collabels "0,2"), and how many there are.</summary>
+        public static int GetColLabelsCount(string colLabels, out List<int> columns)
+        {
+            columns = new List<int>();
+            foreach (string part in (colLabels ?? string.Empty).Split(new[] { ',', ';', '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (int.TryParse(part.Trim(), out int column) && !columns.Contains(column)) columns.Add(column);
+            }
+            return columns.Count;
+        }
+    }
+
+    public class DynTableLayoutPanel : DynControl<DynTableLayoutPanelControl>, IDynControlGroup
     {
         private static ClassInfo m_classInfo;
 
@@ -161,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return m_classInfo;
         }
 
-        public DynTableLayoutPanel() : base(new TableLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink }) { }
+        public DynTableLayoutPanel() : base(new DynTableLayoutPanelControl { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink }) { }
 
         public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
 

@@ -63,6 +63,70 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (index >= 0 && index < Tabs.TabPages.Count) Tabs.TabPages[index].Enabled = enabled;
         }
+
+        /// <summary>A small coloured badge with a text drawn before a tab's title.</summary>
+        public class TabIcon
+        {
+            public TabIcon(System.Drawing.Color backColor, string text)
+                : this(System.Drawing.Color.White, backColor, text)
+            {
+            }
+
+            public TabIcon(System.Drawing.Color foreColor, System.Drawing.Color backColor, string text)
+            {
+                ForeColor = foreColor;
+                BackColor = backColor;
+                Text = text;
+            }
+
+            public System.Drawing.Color ForeColor { get; private set; }
+            public System.Drawing.Color BackColor { get; private set; }
+            public string Text { get; private set; }
+        }
+
+        public delegate TabIcon GetTabIconDelegate(int index, string key, string displayValue);
+
+        /// <summary>Badge colours for numbered tabs (number n takes colour n-1).</summary>
+        public static readonly System.Drawing.Color[] IxdalinIconColors =
+        {
+            System.Drawing.Color.FromArgb(0, 98, 155), System.Drawing.Color.FromArgb(0, 136, 74), System.Drawing.Color.FromArgb(190, 40, 40),
+            System.Drawing.Color.FromArgb(145, 60, 150), System.Drawing.Color.FromArgb(215, 120, 0), System.Drawing.Color.FromArgb(0, 140, 150),
+            System.Drawing.Color.FromArgb(120, 90, 60), System.Drawing.Color.FromArgb(90, 90, 90)
+        };
+
+        private GetTabIconDelegate m_getTabIcon;
+
+        /// <summary>Gives the badge of a tab (null: none); set, the tabs are drawn with their badges.</summary>
+        public GetTabIconDelegate GetTabIcon
+        {
+            get { return m_getTabIcon; }
+            set
+            {
+                m_getTabIcon = value;
+                Tabs.DrawMode = value == null ? TabDrawMode.Normal : TabDrawMode.OwnerDrawFixed;
+                Tabs.DrawItem -= OnDrawTab;
+                if (value != null) Tabs.DrawItem += OnDrawTab;
+                Tabs.Invalidate();
+            }
+        }
+
+        private void OnDrawTab(object sender, DrawItemEventArgs e)
+        {
+            TabPage page = Tabs.TabPages[e.Index];
+            System.Drawing.Rectangle r = e.Bounds;
+            TabIcon icon = m_getTabIcon?.Invoke(e.Index, page.Name, page.Text);
+            if (icon != null)
+            {
+                var badge = new System.Drawing.Rectangle(r.X + 3, r.Y + 3, r.Height - 6, r.Height - 6);
+                if (icon.Text != null && icon.Text.Length > 2) badge.Width = System.Math.Min(r.Width - 6, TextRenderer.MeasureText(icon.Text, e.Font).Width + 4);
+                using (var brush = new System.Drawing.SolidBrush(icon.BackColor)) e.Graphics.FillRectangle(brush, badge);
+                TextRenderer.DrawText(e.Graphics, icon.Text, e.Font, badge, icon.ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+                if (icon.Text == page.Text) return;
+                r = new System.Drawing.Rectangle(badge.Right + 2, r.Y, r.Right - badge.Right - 2, r.Height);
+            }
+            TextRenderer.DrawText(e.Graphics, page.Text, e.Font, r, page.Enabled ? e.ForeColor : System.Drawing.SystemColors.GrayText,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+        }
     }
 
     public class DynIndexTab : DynControl<DynIndexTabControl>, IDynIndexControl, IDynControlGroup
@@ -82,7 +146,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (m_classInfo == null)
             {
-                m_classInfo = new ClassInfo("indextab", CreateDynControl);
+                m_classInfo = new ClassInfo("indextab", CreateDynControl) { createWebControl = WebDynIndexTab.CreateDynControl };
             }
             return m_classInfo;
         }

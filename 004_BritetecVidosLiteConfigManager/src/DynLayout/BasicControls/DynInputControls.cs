@@ -5,10 +5,12 @@
  * set by the program does not count as a change; a value the user enters does.
  */
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
@@ -44,12 +46,35 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
     }
 
-    /// <summary>The WinForms text box of DynTextBox.</summary>
+    /// <summary>The WinForms text box of DynTextBox; AddButton puts a button at its right end.</summary>
     public class DynTextBoxControl : TextBox
+    {
+        public event Action<ButtonInfo> ButtonClicked;
+
+        public void AddButton(ButtonInfo info)
+        {
+            var button = new Button { Text = info.Icon, Dock = DockStyle.Right, Width = Height, FlatStyle = FlatStyle.Flat, Cursor = Cursors.Default };
+            button.FlatAppearance.BorderSize = 0;
+            if (!string.IsNullOrEmpty(info.ToolTip)) new ToolTip().SetToolTip(button, info.ToolTip);
+            button.Click += (s, e) => ButtonClicked?.Invoke(info);
+            Controls.Add(button);
+        }
+    }
+
+    /// <summary>The text box of the grid view (web) variant.</summary>
+    public class WebDynTextBoxControl : DynTextBoxControl
     {
     }
 
-    public class DynTextBox : DynValueControl<DynTextBoxControl>
+    /// <summary>What text boxes of every variant share.</summary>
+    public abstract class DynTextBoxBase<T> : DynValueControl<T> where T : TextBox
+    {
+        public static readonly string InvalidIP = DynLayoutTools.tr("DynTextBox", "Invalid IP address");
+
+        protected DynTextBoxBase(T control) : base(control) { }
+    }
+
+    public class DynTextBox : DynTextBoxBase<DynTextBoxControl>
     {
         private static ClassInfo m_classInfo;
 
@@ -102,7 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (m_classInfo == null)
             {
-                m_classInfo = new ClassInfo("label", CreateDynControl);
+                m_classInfo = new ClassInfo("label", CreateDynControl) { createWebControl = WebDynLabel.CreateDynControl };
                 m_classInfo.SetProperties(DCProperties.ValueString);
             }
             return m_classInfo;
@@ -193,9 +218,62 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return m_classInfo;
         }
 
-        public DynComboBox() : base(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 })
+        private HashSet<string> m_disabled = new HashSet<string>();
+        private Dictionary<string, string> m_tooltips = new Dictionary<string, string>();
+        private readonly ToolTip m_toolTip = new ToolTip();
+
+        public DynComboBox() : base(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, DrawMode = DrawMode.OwnerDrawFixed })
         {
-            DControl.SelectedIndexChanged += OnUserChanged;
+            DControl.SelectedIndexChanged += OnSelectedIndexChanged;
+            DControl.DrawItem += OnDrawItem;
+        }
+
+        /// <summary>The entries with these values ("2|3|5") are shown grey and cannot be chosen.</summary>
+        public void SetDisabledMap(string values)
+        {
+            m_disabled = new HashSet<string>((values ?? string.Empty).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
+            DControl.Invalidate();
+        }
+
+        /// <summary>Tooltips by shown text ("text=tooltip|..."); the combo box shows the one of its entry.</summary>
+        public void SetTooltipMap(string map)
+        {
+            m_tooltips = ValueMapCreator.ParseValueMap(map);
+            ShowToolTip();
+        }
+
+        private bool IsDisabled(int index)
+        {
+            return index >= 0 && index < m_valueMap.Count && m_disabled.Contains(m_valueMap[index].Value);
+        }
+
+        private void OnSelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (!m_settingValue && IsDisabled(DControl.SelectedIndex))
+            {
+                SetSelectedItem(m_value);
+                return;
+            }
+            ShowToolTip();
+            OnUserChanged(sender, e);
+        }
+
+        private void ShowToolTip()
+        {
+            string tip = null;
+            if (DControl.SelectedItem != null) m_tooltips.TryGetValue(DControl.SelectedItem.ToString(), out tip);
+            m_toolTip.SetToolTip(DControl, tip);
+        }
+
+        private void OnDrawItem(object sender, DrawItemEventArgs e)
+        {
+            e.DrawBackground();
+            if (e.Index >= 0)
+            {
+                System.Drawing.Color color = IsDisabled(e.Index) ? System.Drawing.SystemColors.GrayText : e.ForeColor;
+                TextRenderer.DrawText(e.Graphics, DControl.Items[e.Index].ToString(), e.Font, e.Bounds, color, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+            }
+            e.DrawFocusRectangle();
         }
 
         public override ClassInfo ClassInfo { get { return GetClassInfo(); } }

@@ -21,7 +21,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (m_classInfo == null)
             {
-                m_classInfo = new ClassInfo("slider", CreateDynControl);
+                m_classInfo = new ClassInfo("slider", CreateDynControl) { createWebControl = WebDynSlider.CreateDynControl };
             }
             return m_classInfo;
         }
@@ -69,6 +69,26 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_classInfo = new ClassInfo("datetime", CreateDynControl);
             }
             return m_classInfo;
+        }
+
+        /// <summary>A text that a check of the time tells.</summary>
+        public class TimeMessage
+        {
+            public TimeMessage(string message) { Message = message; }
+            public string Message { get; private set; }
+        }
+
+        /// <summary>How far a device's clock may differ from this computer's before it is shown as inconsistent.</summary>
+        public static readonly TimeSpan MaxTimeOffset = TimeSpan.FromMinutes(5);
+
+        public static readonly TimeMessage s_inconstentTime =
+            new TimeMessage(DynLayoutTools.tr("DynDateTime", "The time of the device differs from the time of this computer."));
+
+        /// <summary>True when time (UTC when utc is set, else local) is more than MaxTimeOffset away from now.</summary>
+        public static bool CheckTimeOffset(DateTime time, bool utc)
+        {
+            DateTime now = utc ? DateTime.UtcNow : DateTime.Now;
+            return (time - now).Duration() > MaxTimeOffset;
         }
 
         public DynDateTime() : base(new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = Format, Width = 200 })

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Mivotra.Config.ConfigManager.Shared.DataHelpers;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.StoreManagerUI;

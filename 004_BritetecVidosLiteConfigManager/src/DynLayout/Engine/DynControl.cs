@@ -33,12 +33,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private bool m_visible = true;
         private bool m_isValueChanged;
         private ControlState m_state = ControlState.Loaded;
-        private ControlStatus m_status = ControlStatus.None;
-        private readonly List<string> m_statusMessages = new List<string>();
+        private StatusInfo m_status = new StatusInfo(ControlStatus.None);
+        private readonly List<StatusInfo> m_statusMessages = new List<StatusInfo>();
         private readonly DynControlInstanceInfo m_info = new DynControlInstanceInfo();
 
         public event DynLayoutDefs.ValueChangedDelegate valueChanged;
-        public event EventHandler changed;
+        public event DynLayoutDefs.ControlChangedDelegate changed;
         public event DynLayoutDefs.ValueChangedDelegate valueReceived;
         public event DynLayoutDefs.ValueChangedDelegate valueSaved;
 
@@ -61,8 +61,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public virtual object ControlObject { get { return m_control; } }
         public virtual ClassInfo ClassInfo { get { return null; } }
         public ControlState State { get { return m_state; } }
-        public ControlStatus Status { get { return m_status; } }
-        public List<string> StatusMessages { get { return m_statusMessages; } }
+        public StatusInfo Status { get { return m_status; } }
+        public List<StatusInfo> StatusMessages { get { return m_statusMessages; } }
         public DisableConditionEnum DisableCondition { get; set; } = DisableConditionEnum.MultipleDevices;
         public bool SupportAutoSave { get; set; } = true;
         public TargetMode TargetMode { get; set; } = TargetMode.Devices;
@@ -148,11 +148,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         #region State
         public virtual void SetState(ControlState state)
         {
+            var oldState = m_state;
             m_state = state;
             switch (state)
             {
                 case ControlState.Error:
-                    SetStatus(ControlStatus.Error, m_statusMessages.LastOrDefault());
+                    SetStatus(ControlStatus.Error, m_statusMessages.LastOrDefault()?.Message);
                     break;
                 case ControlState.Loading:
                 case ControlState.Saving:
@@ -160,25 +161,43 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     SetStatus(ControlStatus.None);
                     break;
             }
+            if (oldState != state) changed?.Invoke(this, oldState);
         }
 
         /// <summary>Shows a status; message is its tooltip, text the line shown with it (when the control has one).</summary>
         public virtual void SetStatus(ControlStatus status, string message = null, string text = null)
         {
-            m_status = status;
+            m_status = new StatusInfo(status, message, text);
             if (Control is IStatus st) st.SetDisplayStatus(status, text ?? message);
+        }
+
+        /// <summary>Shows a prepared status; lockControl also disables the control (a locked status).</summary>
+        public void SetStatus(StatusInfo status, bool lockControl)
+        {
+            if (lockControl) AlwaysDisabled = true;
+            SetStatus(status.Category, status.Message, status.Details);
+        }
+
+        /// <summary>Takes over the given messages and shows the most severe of them.</summary>
+        public void SetStatus(List<StatusInfo> messages)
+        {
+            m_statusMessages.Clear();
+            if (messages != null) m_statusMessages.AddRange(messages);
+            var category = ControlStatus.None;
+            foreach (var m in m_statusMessages) category |= m.Category;
+            SetStatus(category, string.Join(Environment.NewLine, m_statusMessages.Select(m => m.Message)));
         }
 
         public void SetStatus()
         {
-            if (ReadWriteError) SetStatus(ControlStatus.Error, string.Join(Environment.NewLine, m_statusMessages));
+            if (ReadWriteError) SetStatus(ControlStatus.Error, string.Join(Environment.NewLine, m_statusMessages.Select(m => m.Message)));
             else SetStatus(m_isValueChanged ? ControlStatus.ChangedFromDefault : ControlStatus.None);
         }
 
         public virtual void AddErrorMessage(string message)
         {
-            if (!string.IsNullOrEmpty(message) && !m_statusMessages.Contains(message))
-                m_statusMessages.Add(message);
+            if (!string.IsNullOrEmpty(message) && !m_statusMessages.Any(m => m.Message == message))
+                m_statusMessages.Add(new StatusInfo(ControlStatus.Error, message));
             SetState(ControlState.Error);
         }
 
@@ -194,8 +213,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public virtual void LockControl(string message)
         {
-            if (!string.IsNullOrEmpty(message) && !m_statusMessages.Contains(message))
-                m_statusMessages.Add(message);
+            if (!string.IsNullOrEmpty(message) && !m_statusMessages.Any(m => m.Message == message))
+                m_statusMessages.Add(new StatusInfo(ControlStatus.Locked, message));
             AlwaysDisabled = true;
             SetStatus(ControlStatus.Locked, message);
         }
@@ -266,8 +285,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case "height":
                     if (Control != null && int.TryParse(val, out int h)) Control.Height = h;
                     break;
+                case "cmd":
+                    CmCMD = val;
+                    break;
             }
         }
+
+        /// <summary>The device command (attribute cmd) a control manager reads and writes for this slave itself.</summary>
+        public string CmCMD { get; protected set; }
 
         protected static bool IsTrue(string val)
         {
@@ -508,7 +533,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (m_freeze) return;
             valueChanged?.Invoke(this);
-            changed?.Invoke(this, EventArgs.Empty);
+            changed?.Invoke(this, m_state);
         }
 
         public void SendEventValueReceived()

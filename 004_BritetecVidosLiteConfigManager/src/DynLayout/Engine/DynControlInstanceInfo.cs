@@ -26,7 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public ConfigXmlNode ConfigXmlNode { get; set; }
         public LogicDynTabPage IDynParentControl { get; set; }
         public Dictionary<Methods, ConfigXmlCsSrc> CsSrc { get; set; } = new Dictionary<Methods, ConfigXmlCsSrc>();
-        public object Cell { get; set; }
+        public DBControls.CellInfo Cell { get; set; }
         public ControlFlags Flags { get; set; }
         public int StreamID { get; set; }
         public Dictionary<string, string> RuntimeAttributes { get; } = new Dictionary<string, string>();

@@ -156,7 +156,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public void SetErrorMessageInGroup(IDynControlGroup group = null, HashSet<string> messages = null)
         {
             var target = (IDynControl)group ?? ParentControl ?? this;
-            var list = messages != null ? messages.ToList() : StatusMessages.ToList();
+            var list = messages != null ? messages.ToList() : StatusMessages.Select(m => m.Message).ToList();
             foreach (var m in list) target.AddErrorMessage(m);
             if (list.Count == 0) target.SetStatus(ControlStatus.None);
         }

@@ -14,6 +14,46 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     public class FormsDynTabPage : LogicDynTabPage
     {
+        /// <summary>The "loading" indicator: a row of dots running while Active.</summary>
+        public class Loading : Control
+        {
+            private readonly Timer m_timer = new Timer { Interval = 150 };
+            private int m_step;
+
+            public Loading(System.Drawing.Color backColor)
+            {
+                BackColor = backColor;
+                Height = 24;
+                SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+                m_timer.Tick += (s, e) => { m_step = (m_step + 1) % 5; Invalidate(); };
+            }
+
+            public bool Active
+            {
+                get { return m_timer.Enabled; }
+                set { m_timer.Enabled = value; Invalidate(); }
+            }
+
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                base.OnPaint(e);
+                if (!Active) return;
+                int d = Height / 3;
+                int x = (Width - 9 * d) / 2;
+                for (int i = 0; i < 5; i++)
+                {
+                    using (var brush = new System.Drawing.SolidBrush(i == m_step ? System.Drawing.SystemColors.Highlight : System.Drawing.SystemColors.ControlDark))
+                        e.Graphics.FillEllipse(brush, x + i * 2 * d, (Height - d) / 2, d, d);
+                }
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing) m_timer.Dispose();
+                base.Dispose(disposing);
+            }
+        }
+
         private readonly TabPage m_tabPage;
         private readonly FlowLayoutPanel m_panel;
         private readonly Label m_loading;

@@ -27,7 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public interface IDynControl : IDisposable
     {
         event DynLayoutDefs.ValueChangedDelegate valueChanged;
-        event EventHandler changed;
+        event DynLayoutDefs.ControlChangedDelegate changed;
         event DynLayoutDefs.ValueChangedDelegate valueReceived;
         event DynLayoutDefs.ValueChangedDelegate valueSaved;
 
@@ -37,8 +37,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         object ControlObject { get; }
         ClassInfo ClassInfo { get; }
         ControlState State { get; }
-        ControlStatus Status { get; }
-        List<string> StatusMessages { get; }
+        StatusInfo Status { get; }
+        List<StatusInfo> StatusMessages { get; }
         string ValueString { get; set; }
         string GuiValue { get; set; }
         string CsvValue { get; set; }
@@ -59,6 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         object Get(string key);
         void Set(string key, object value);
         void AddValue(string id, object value, ValueOptions vo = null);
+        string CmCMD { get; }
         void ValueWritten(string id, ValueOptions vo);
         void RWError(string id, ValueOptions vo);
         void ValueResponse(string id, object value, ValueOptions vo);
@@ -71,6 +72,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         bool IsValidData();
         void LockControl(string message);
         void SetStatus(ControlStatus status, string message = null, string text = null);
+        void SetStatus(StatusInfo status, bool lockControl);
+        void SetStatus(List<StatusInfo> messages);
         void SendEventValueReceived();
         void SendEventValueSaved();
         void ExecuteScript(Methods method);
@@ -92,6 +95,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         public delegate void ValueChangedDelegate(IDynControl sender);
         public delegate void IndexValueChangedDelegate(IDynControl sender, string value);
+        /// <summary>The value or the state of a control changed (oldState: the state before).</summary>
+        public delegate void ControlChangedDelegate(IDynControl sender, ControlState oldState);
     }
 
     public enum ConfigType

@@ -2,6 +2,8 @@
  * Written for this build (the first commit uses them and lacks them): the devices and video
  * inputs (cameras) that a page reads from and writes to. Unless cameras are given, the cameras
  * of a target are those of its devices. Parents is the target a sub-device selection came from.
+ * Pools are the storage pools of a system configuration selected as target (xpath ids with a
+ * pool id placeholder are read and written once per pool).
  */
 using System;
 using System.Collections.Generic;
@@ -15,11 +17,24 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         IEnumerable<IDevice> Devices { get; }
         IEnumerable<ISubDevice> Cameras { get; }
-        List<object> Pools { get; }
+        List<Pool> Pools { get; }
         IIoTarget Parents { get; }
         TargetMode SelectionMode { get; set; }
         void Set(IEnumerable<IDevice> devices, IEnumerable<ISubDevice> cameras, TargetMode mode);
         void Update();
+        /// <summary>The first camera of the target, or null.</summary>
+        ISubDevice FirstCamera();
+    }
+
+    /// <summary>A storage pool of a system configuration, by its id.</summary>
+    public class Pool
+    {
+        public Pool(string id)
+        {
+            ID = id;
+        }
+
+        public string ID { get; private set; }
     }
 
     public class IoTarget : IIoTarget
@@ -36,7 +51,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_devices = target.Devices?.ToList() ?? new List<IDevice>();
             m_cameras = target.Cameras?.ToList() ?? new List<ISubDevice>();
             m_camerasGiven = true;
-            Pools.AddRange(target.Pools ?? new List<object>());
+            Pools.AddRange(target.Pools ?? new List<Pool>());
             Parents = target.Parents;
             SelectionMode = target.SelectionMode;
         }
@@ -59,13 +74,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             set { m_devices = value?.ToList() ?? new List<IDevice>(); if (!m_camerasGiven) Update(); }
         }
 
+        public ISubDevice FirstCamera()
+        {
+            return Cameras?.FirstOrDefault();
+        }
+
         public IEnumerable<ISubDevice> Cameras
         {
             get { return m_cameras; }
             set { m_cameras = value?.ToList() ?? new List<ISubDevice>(); m_camerasGiven = value != null; }
         }
 
-        public List<object> Pools { get; } = new List<object>();
+        public List<Pool> Pools { get; } = new List<Pool>();
         public IIoTarget Parents { get; set; }
         public TargetMode SelectionMode { get; set; } = TargetMode.Devices;
 

@@ -27,8 +27,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         protected readonly IDynTabControl m_dynTabControl;
         protected ConfigXmlPage m_configXmlPage;
-        protected readonly List<IDynControl> m_dynControls = new List<IDynControl>();
+        protected readonly DynControlList m_dynControls = new DynControlList();
         protected readonly Dictionary<IDynControl, Attributes> m_controlAttributes = new Dictionary<IDynControl, Attributes>();
+        /// <summary>The "cm:" references of the page's controls, by the control manager key they name.</summary>
+        protected readonly Dictionary<ReferenceInfo, List<Reference>> m_controlsReferences = new Dictionary<ReferenceInfo, List<Reference>>();
         protected readonly object m_lock = new object();
         protected bool m_freeze;
         protected bool m_initialized;
@@ -50,22 +52,31 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return DynLayoutTools.tr(context, text);
         }
 
+        /// <summary>The texts of the page's questions and messages.</summary>
+        public static class InfoText
+        {
+            public static string NeedReboot { get { return tr("LogicDynTabPage", "The devices restart to apply the changes."); } }
+            public static string Information { get { return tr("LogicDynTabPage", "Information"); } }
+            public static string Warning { get { return tr("LogicDynTabPage", "Warning"); } }
+            public static string UnsavedChanges { get { return tr("LogicDynTabPage", "There are unsaved changes."); } }
+            public static string DoYouWantToSave { get { return tr("LogicDynTabPage", "Do you want to save the changes?"); } }
+        }
+
         #region Properties
         public IDynTabControl DynTabControl { get { return m_dynTabControl; } }
         public virtual IResourceView IResourceView { get { return m_dynTabControl?.ResourceView; } }
         public ConfigXmlPage ConfigXmlPage { get { return m_configXmlPage; } }
         public virtual ConfigType ConfigType { get { return ConfigType.Forms; } }
         public virtual ISynchronizeInvoke Sync { get { return m_dynTabControl?.Sync; } }
-        public List<IDynControl> DynControls { get { return m_dynControls; } }
+        public DynControlList DynControls { get { return m_dynControls; } }
         public List<string> IoErrors { get; } = new List<string>();
-        public string InfoText { get; set; }
         public ControlState State { get; protected set; } = ControlState.Loaded;
         public uint SessionID { get; set; }
         public bool ButtonSetEnabled { get; set; }
 
-        public bool ValuesChanged
+        public bool ValuesChanged()
         {
-            get { return m_dynControls.Any(c => c.IsValueChanged); }
+            return m_dynControls.Any(c => c.IsValueChanged);
         }
 
         public bool ValuesValid
@@ -97,7 +108,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             var ctrl = DynControlFactory.Create(node, this, null, ConfigType) as IDynControlGroup;
             created = ctrl != null;
-            if (created) AddControl(ctrl, node);
+            bool dragDropEnabled = false;
+            if (created) FinishControlInit(node, ctrl, null, ref dragDropEnabled, Create.Allowed);
             return ctrl;
         }
 
@@ -117,7 +129,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             var ctrl = DynControlFactory.Create(node, this, group, ConfigType);
             if (ctrl == null) return null;
             created = true;
-            AddControl(ctrl, node);
+            bool dragDropEnabled = false;
+            FinishControlInit(node, ctrl, group, ref dragDropEnabled, Create.Allowed);
             if (withChildren && ctrl is IDynControlGroup childGroup && node.ConfigXmlChildNodes.Count > 0)
                 CreateControls(childGroup, node);
             return ctrl;
@@ -132,34 +145,51 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 ? Create.Allowed : Create.NotAllowed;
         }
 
-        private void AddControl(IDynControl ctrl, ConfigXmlNode node)
+        /// <summary>
+        /// Takes a created control into the page: its attributes, its "cm:" references (its id and
+        /// attributes naming a control manager key), visibility and lock. addToPage Allowed also
+        /// adds it to DynControls (the grid view's line adds its controls itself).
+        /// </summary>
+        protected virtual void FinishControlInit(ConfigXmlNode element, IDynControl ctrl, IDynControlGroup group, ref bool dragDropEnabled, Create addToPage)
         {
             lock (m_lock)
             {
-                m_dynControls.Add(ctrl);
-                m_controlAttributes[ctrl] = node.Attributes;
+                if (addToPage == Create.Allowed) m_dynControls.Add(ctrl);
+                m_controlAttributes[ctrl] = element.Attributes;
+                if (ControlManagerTools.IsCmID(ctrl.Info.ID))
+                    AddReference(ControlManagerTools.GetTarget(ctrl.Info.ID), ctrl, null);
+                foreach (var a in element.Attributes)
+                {
+                    if (a.Key != "id" && ControlManagerTools.IsCmID(a.Value) && !a.Value.StartsWith("cm::"))
+                        AddReference(ControlManagerTools.GetTarget(a.Value), ctrl, a.Key);
+                }
             }
-            if (IResourceView != null && !DynLayoutTools.Visible(node.Attributes, IResourceView))
+            if (IResourceView != null && !DynLayoutTools.Visible(element.Attributes, IResourceView))
                 ctrl.Visible = false;
             if (m_alwaysDisabled) ctrl.AlwaysDisabled = true;
+        }
+
+        private void AddReference(string key, IDynControl ctrl, string attributeName)
+        {
+            var info = new ReferenceInfo(key);
+            List<Reference> list;
+            if (!m_controlsReferences.TryGetValue(info, out list))
+                m_controlsReferences[info] = list = new List<Reference>();
+            list.Add(new Reference(ctrl, attributeName));
         }
 
         /// <summary>Registers every "cm:" id and "cm:" attribute with the nearest control manager above.</summary>
         public virtual void ResolveControlReferences()
         {
-            foreach (var ctrl in m_dynControls.ToList())
+            ResolveControlReferences(m_controlsReferences);
+        }
+
+        public virtual void ResolveControlReferences(Dictionary<ReferenceInfo, List<Reference>> references)
+        {
+            foreach (var r in references)
             {
-                var manager = GetManager(ctrl);
-                if (manager == null) continue;
-                if (ControlManagerTools.IsCmID(ctrl.Info.ID))
-                    manager.RegisterControl(ctrl, null, ControlManagerTools.GetTarget(ctrl.Info.ID));
-                Attributes attributes;
-                if (!m_controlAttributes.TryGetValue(ctrl, out attributes)) continue;
-                foreach (var a in attributes)
-                {
-                    if (a.Key != "id" && ControlManagerTools.IsCmID(a.Value) && !a.Value.StartsWith("cm::"))
-                        manager.RegisterControl(ctrl, a.Key, ControlManagerTools.GetTarget(a.Value));
-                }
+                foreach (var reference in r.Value)
+                    GetManager(reference.Control)?.RegisterControl(reference.Control, reference.AttributeName, r.Key.Name);
             }
         }
 
@@ -172,9 +202,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public virtual void DeregisterControl(IDynControl ctrl)
         {
+            foreach (var r in m_controlsReferences)
+                DeregisterControl(r.Key.Name, r.Value, ctrl);
+        }
+
+        /// <summary>Takes the control's references of the list (key name) back from its control manager.</summary>
+        public virtual void DeregisterControl(string name, List<Reference> references, IDynControl ctrl)
+        {
             var manager = GetManager(ctrl);
-            if (manager != null && ControlManagerTools.IsCmID(ctrl.Info.ID))
-                manager.DeregisterControl(ctrl, null, ControlManagerTools.GetTarget(ctrl.Info.ID));
+            if (manager == null) return;
+            foreach (var reference in references.Where(r => r.Control == ctrl))
+                manager.DeregisterControl(ctrl, reference.AttributeName, name);
         }
 
         protected virtual void FinishControlInit()
@@ -187,25 +225,27 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public virtual void ConnectEvents()
         {
-            foreach (var c in m_dynControls)
-            {
-                c.valueChanged -= OnControlValueChanged;
-                c.valueChanged += OnControlValueChanged;
-                c.valueReceived -= OnControlValueReceived;
-                c.valueReceived += OnControlValueReceived;
-                c.valueSaved -= OnControlValueSaved;
-                c.valueSaved += OnControlValueSaved;
-            }
+            foreach (var c in m_dynControls) ConnectEvents(c);
+        }
+
+        public virtual void ConnectEvents(IDynControl c)
+        {
+            DisconnectEvents(c);
+            c.valueChanged += OnControlValueChanged;
+            c.valueReceived += OnControlValueReceived;
+            c.valueSaved += OnControlValueSaved;
         }
 
         public virtual void DisconnectEvents()
         {
-            foreach (var c in m_dynControls)
-            {
-                c.valueChanged -= OnControlValueChanged;
-                c.valueReceived -= OnControlValueReceived;
-                c.valueSaved -= OnControlValueSaved;
-            }
+            foreach (var c in m_dynControls) DisconnectEvents(c);
+        }
+
+        public virtual void DisconnectEvents(IDynControl c)
+        {
+            c.valueChanged -= OnControlValueChanged;
+            c.valueReceived -= OnControlValueReceived;
+            c.valueSaved -= OnControlValueSaved;
         }
 
         public virtual void RecreatePage()
@@ -254,10 +294,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// <summary>True when values are changed; with ask the user is asked whether to save them.</summary>
         public virtual bool CheckChangedValues(bool ask)
         {
-            if (!ValuesChanged) return false;
+            if (!ValuesChanged()) return false;
             if (!ask) return true;
             var res = System.Windows.Forms.MessageBox.Show(
-                tr("LogicDynTabPage", "Do you want to save the changes?"), ConfigXmlPage.Name,
+                InfoText.DoYouWantToSave, ConfigXmlPage.Name,
                 System.Windows.Forms.MessageBoxButtons.YesNo);
             if (res == System.Windows.Forms.DialogResult.Yes) return true;
             ClearValuesChanged();
@@ -285,7 +325,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public void ShowResetDevicesMessage()
         {
-            InfoText = tr("LogicDynTabPage", "The devices restart to apply the changes.");
+            Dialogs.TopMostMessageBox.Show(InfoText.NeedReboot, InfoText.Information,
+                System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
         }
 
         public void DisposeControls()
@@ -298,6 +339,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             m_dynControls.Clear();
             m_controlAttributes.Clear();
+            m_controlsReferences.Clear();
         }
 
         public virtual void Cleanup()
@@ -327,7 +369,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void OnControlValueReceived(IDynControl ctrl)
         {
             if (State != ControlState.Loading || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
-            if (ctrl.ReadWriteError) IoErrors.AddRange(ctrl.StatusMessages);
+            if (ctrl.ReadWriteError) IoErrors.AddRange(ctrl.StatusMessages.Select(m => m.Message));
             LoadFinished(ctrl);
         }
 
@@ -385,7 +427,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (ctrl.ReadWriteError)
             {
                 m_saveSuccess = false;
-                IoErrors.AddRange(ctrl.StatusMessages);
+                IoErrors.AddRange(ctrl.StatusMessages.Select(m => m.Message));
             }
             SaveFinished(ctrl);
         }
@@ -396,7 +438,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             State = m_saveSuccess ? ControlState.Loaded : ControlState.Error;
             ExecuteScripts(Methods.OnValuesSaved);
             if (m_saveSuccess) ButtonSetEnabled = false;
-            m_dynTabControl?.SaveButtonEnabled(ValuesChanged);
+            m_dynTabControl?.SaveButtonEnabled(ValuesChanged());
             m_dynTabControl?.IConfigView?.SendPageValuesSaved(this, m_saveSuccess, string.Join(Environment.NewLine, IoErrors));
             Action<LogicDynTabPage> done = m_saveDone;
             m_saveDone = null;
@@ -443,6 +485,61 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach (var c in m_dynControls.ToList()) ExecuteScript(c, method);
         }
         #endregion
+    }
+
+    /// <summary>The controls of a page (groups included), found by absolute CID.</summary>
+    public class DynControlList : List<IDynControl>
+    {
+        public IEnumerable<IDynControl> Controls { get { return this; } }
+
+        public IDynControl GetByAbsoluteCID(string absoluteCID)
+        {
+            return this.FirstOrDefault(c => c.Info.AbsoluteCID == absoluteCID);
+        }
+
+        public IDynControlGroup GetControlGroup(string absoluteCID)
+        {
+            return this.OfType<IDynControlGroup>().FirstOrDefault(c => c.Info.AbsoluteCID == absoluteCID);
+        }
+
+        public bool Contains(string absoluteCID)
+        {
+            return GetByAbsoluteCID(absoluteCID) != null;
+        }
+    }
+
+    /// <summary>A control manager key that controls of a page refer to ("cm:key" as id or attribute value).</summary>
+    public class ReferenceInfo
+    {
+        public ReferenceInfo(string name)
+        {
+            Name = name ?? string.Empty;
+        }
+
+        public string Name { get; private set; }
+
+        public override bool Equals(object obj)
+        {
+            return obj is ReferenceInfo other && other.Name == Name;
+        }
+
+        public override int GetHashCode()
+        {
+            return Name.GetHashCode();
+        }
+    }
+
+    /// <summary>One reference: the control and its attribute (null when the control's id is the reference).</summary>
+    public class Reference
+    {
+        public Reference(IDynControl control, string attributeName)
+        {
+            Control = control;
+            AttributeName = attributeName;
+        }
+
+        public IDynControl Control { get; set; }
+        public string AttributeName { get; private set; }
     }
 
     /// <summary>An IO job of a page (a value forwarder task, a file transfer ...).</summary>

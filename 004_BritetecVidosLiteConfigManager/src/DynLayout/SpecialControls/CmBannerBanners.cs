@@ -16,6 +16,8 @@ using System.Linq;
 using System.Windows.Forms;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.Collections;
+using Britetec.VidosLite.ConfigManager.Controls;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer;
 using Britetec.VidosLite.ConfigManager.Icons;

@@ -24,6 +24,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Controls;
+using static Britetec.VidosLite.ConfigManager.Controls.DoubleTreeEditor;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 

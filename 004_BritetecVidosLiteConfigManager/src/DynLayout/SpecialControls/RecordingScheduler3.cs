@@ -90,7 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		public RecordingScheduler3(Func<IDynControl, ISchedulerControl> creator)
 		{
 			//Schedule three has IScheduleControl Instance not just UserControl Instance
-			m_control = creator(this);
+			m_control = (T)creator(this);
 			SupportAutoSave = false;
 			DControl.valueChanged += OnDControlValueChanged;
 			DControl.toggleRecording += OnDControlToggleRecording;

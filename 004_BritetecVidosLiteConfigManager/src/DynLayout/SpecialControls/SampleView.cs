@@ -19,6 +19,7 @@ using System.Windows.Forms;
 
 
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using Label = System.Windows.Forms.Label;
 using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Settings;

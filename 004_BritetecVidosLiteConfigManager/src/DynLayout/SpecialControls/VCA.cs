@@ -38,7 +38,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             // Releases any lock this instance holds in the shared LockManager before base
             // disposal.
-            DynControlManager<object>.LockManager.UnLock(this);
+            Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VCA.LockManager.UnLock(this);
             base.Dispose();
         }
         #region properties
@@ -145,7 +145,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public override void LoadValues()
         {
             if (State == ControlState.Freeze) { return; }
-            Restrictions rest = Settings.Settings.Restrictions;
+            Settings.Settings.RestrictionFlags rest = Settings.Settings.Restrictions;
 
             // Only Cameras is checked after Update, so a selection with cameras but no listed
             // devices goes on.

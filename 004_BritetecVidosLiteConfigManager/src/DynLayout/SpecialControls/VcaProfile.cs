@@ -899,7 +899,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							// QueryXml.
 							if (camera.RuleEngine == null)
 							{
-								camera.RuleEngine = Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.Ixdalin.VCAConfiguration.CreateVcaConfiguration(Config.GetBinDirectory() + @"\vca_plugins");
+								camera.RuleEngine = Ixdalin.VCAConfiguration.CreateVcaConfiguration(Config.GetBinDirectory() + @"\vca_plugins");
 							}
 
 							// Configuration id 0 carries no profile, so the rule description is
@@ -927,7 +927,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							VcaLog("SetValue", "CONF_VIPROC_CUSTOM_PARAMETERS");
 							if (camera.RuleEngine == null)
 							{
-								camera.RuleEngine = Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.Ixdalin.VCAConfiguration.CreateVcaConfiguration(Config.GetBinDirectory() + @"\vca_plugins");
+								camera.RuleEngine = Ixdalin.VCAConfiguration.CreateVcaConfiguration(Config.GetBinDirectory() + @"\vca_plugins");
 							}
 
 

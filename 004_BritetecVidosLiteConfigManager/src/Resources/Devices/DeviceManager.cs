@@ -287,6 +287,73 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             return p == rcpPort || p == httpPort || p == httpsPort || (p == port && device.URL.Protocol == protocol);
         }
 
+        private static readonly List<IDevice> s_devicesToCheck = new List<IDevice>();
+        private static System.Threading.Timer s_checkDatabaseTimer;
+
+        /// <summary>
+        /// Queues a device whose type became known for SystemConfigCollection.CheckDatabase; the
+        /// queue is checked in one call 1 s after the last device was added.
+        /// </summary>
+        public static void AddDeviceToCheckDatabase(IDevice device)
+        {
+            lock (s_devicesToCheck)
+            {
+                if (device == null || s_devicesToCheck.Contains(device))
+                    return;
+                s_devicesToCheck.Add(device);
+                if (s_checkDatabaseTimer == null)
+                    s_checkDatabaseTimer = new System.Threading.Timer(_ => CheckQueuedDevices());
+                s_checkDatabaseTimer.Change(1000, System.Threading.Timeout.Infinite);
+            }
+        }
+
+        private static void CheckQueuedDevices()
+        {
+            IDevice[] devices;
+            lock (s_devicesToCheck)
+            {
+                devices = s_devicesToCheck.ToArray();
+                s_devicesToCheck.Clear();
+            }
+            if (devices.Length > 0)
+                SystemConfig.SystemConfigCollection.CheckDatabase(devices);
+        }
+
+        /// <summary>
+        /// After a scan pass: where several devices stand at one address (URL ID) and one of them was
+        /// seen in the pass (ZombieTTL &lt;= 0), the others that were not seen are removed, unless they
+        /// are kept while unreachable or used in a configuration.
+        /// </summary>
+        public static void CheckDuplicateAddresses()
+        {
+            var obsolete = new List<IDevice>();
+            foreach (var group in GetDevicesArr().Where(d => d.URL != null && !string.IsNullOrEmpty(d.URL.ID)).GroupBy(d => d.URL.ID))
+            {
+                if (group.Count() < 2 || !group.Any(d => d.ZombieTTL <= 0))
+                    continue;
+                obsolete.AddRange(group.Where(d => d.ZombieTTL > 0 && !d.KeepDeviceInDeviceManagerWhileUnreachable
+                    && !SystemConfig.SystemConfigCollection.DeviceIncludedInAnyConfig(d)));
+            }
+            if (obsolete.Count > 0)
+                Remove(obsolete);
+        }
+
+        /// <summary>
+        /// The change reply of a store that sends none itself (files): confirms the write to the
+        /// requester as a server's ChangeReplyO does.
+        /// </summary>
+        public static void DBChangeReply(string srvID, string xpath, bool success, Utility.ValueOptions vo)
+        {
+            if (vo == null)
+                return;
+            vo = new Utility.ValueOptions(vo);
+            vo.IsReadOperation = false;
+            if (success)
+                vo.SendResponse(null, null);
+            else
+                vo.SendError(-1, "");
+        }
+
         private static void OnStatusChanged(IDevice device, DeviceStatus status)
         {
             statusChanged?.Invoke(device, status);

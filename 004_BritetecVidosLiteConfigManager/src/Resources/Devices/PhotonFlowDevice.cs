@@ -247,12 +247,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public override CMMethodReturnValue PrepareToFirmwareUpload(StartFirmwareUploadArgs args)
         {
-            return new CMMethodReturnValue(success: false, tr("Firmware update is not supported for this device type."));
+            return new CMMethodReturnValue(true, tr("Firmware update is not supported for this device type."));
         }
 
         public override CMMethodReturnValue StartFirmwareUpload(StartFirmwareUploadArgs args)
         {
-            return new CMMethodReturnValue(success: false, tr("Firmware update is not supported for this device type."));
+            return new CMMethodReturnValue(true, tr("Firmware update is not supported for this device type."));
         }
 
         public override void TerminateFirmwareUpload(IFirmwareUpload firmwareUpload)

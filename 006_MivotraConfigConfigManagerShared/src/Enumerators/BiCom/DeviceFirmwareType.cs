@@ -2,5 +2,8 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
 public enum DeviceFirmwareType
 {
     VIPX,
-    Ambarella
+    Ambarella,
+    BiCom,
+    RCPP,
+    RCP_PLUS
 }

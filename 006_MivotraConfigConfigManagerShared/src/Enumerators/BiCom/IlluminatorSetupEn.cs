@@ -6,5 +6,9 @@ public enum IlluminatorSetupEn
     IRAvailable,
     VisibleWhiteLightAvailable,
     IRandVisibleWhiteLightAvailable,
-    ILx300lluminator
+    ILx300lluminator,
+    Internal,
+    External,
+    InternalIfPresentElseExternalFollowingCam,
+    VisibleIfPresentElseNothing
 }

@@ -34,5 +34,20 @@ public enum DataType : int
     RGB = 25,
     Parser = 26,
     Custom = 27,
-    SecureString = 28
+    SecureString = 28,
+
+    // Names the struct controls of the program use (003 DynStructControl, 004 DynProfileStructControl)
+    BOOL = Bool, TypeBoolean = Bool,
+    INT8 = Int8, TypeInt8 = Int8,
+    UINT8 = UInt8, TypeUInt8 = UInt8,
+    INT16 = Int16, TypeInt16 = Int16,
+    UINT16 = UInt16, TypeUInt16 = UInt16,
+    INT32 = Int32, TypeInt32 = Int32,
+    UINT32 = UInt32, TypeUInt32 = UInt32,
+    DEG32 = Deg32, TypeDegree32 = Deg32,
+    UINT64 = UInt64, TypeUInt64 = UInt64,
+    ASCII = Ascii, TypeAscii = Ascii,
+    UNICODE = UTF16BE, TypeUnicode = UTF16BE,
+    IP = IpAddress, TypeIPv4 = IpAddress,
+    CFTPARAMLIST_2BBB = Parser, TypeUVarInt = Parser
 };

@@ -29,5 +29,9 @@ public enum LoggingType : int
     WriteError              =   0x2000,
 
     //MAnual com
-    Message                 =   0x8000
+    Message                 =   0x8000,
+
+    //Areas
+    DevConfigEvent          =   0x20000,
+    Logging_Main            =   0x40000
 }

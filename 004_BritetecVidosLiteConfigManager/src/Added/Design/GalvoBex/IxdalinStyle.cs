@@ -31,6 +31,33 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             ReadOnly = 8
         }
 
+        public enum ControlState
+        {
+            Normal
+        }
+
+        public enum ControlColors
+        {
+            BackgroundColor,
+            Font
+        }
+
+        /// <summary>Size of a button glyph inside a control, and the space on either side of it.</summary>
+        public static int IconSize => WinUtil.REM_1;
+        public static int IconOffset => WinUtil.REM_0_25;
+
+        /// <summary>The content font of that size class.</summary>
+        public static FontInfo GetFontContent(Size size)
+        {
+            return new IxdalinStyle(null, size).FontContent;
+        }
+
+        /// <summary>The width a control takes in a layout when the layout gives none.</summary>
+        public static int GetControlWidth(Control control)
+        {
+            return control?.Width ?? 0;
+        }
+
         public class FontInfo
         {
             public Font Font { get; }

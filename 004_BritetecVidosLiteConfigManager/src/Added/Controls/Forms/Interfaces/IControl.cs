@@ -1,6 +1,6 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the part of a control that code
- * working with controls of several kinds needs: position, size, name, enabled state, text changes
+ * working with controls of several kinds needs: position, size, name, text, enabled state, text changes
  * and clicks.
  */
 using System;
@@ -15,6 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.Forms.Interfaces
         int Height { get; set; }
         int Left { get; set; }
         string Name { get; set; }
+        string Text { get; set; }
         int Top { get; set; }
         int Width { get; set; }
     }

@@ -250,7 +250,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
             catch (Exception e)
             {
-                CmLog.Log("VCA", "Failed to get Option " + e.Source + ": " + e.Message);
+                CmLog.Log(LoggingCategory.Error, "VCA: Failed to get Option " + e.Source + ": " + e.Message);
             }
             return "";
 		}
@@ -266,7 +266,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
             catch (Exception e)
             {
-                CmLog.Log("VCA", "Failed to set Option " + e.Source + ": " + e.Message);
+                CmLog.Log(LoggingCategory.Error, "VCA: Failed to set Option " + e.Source + ": " + e.Message);
             }
 		}
 

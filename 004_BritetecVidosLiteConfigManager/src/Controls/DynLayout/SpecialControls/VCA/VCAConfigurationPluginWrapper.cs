@@ -330,7 +330,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         catch (System.Runtime.InteropServices.COMException exc)
         {
           string err = "VCAConfigurationPluginWrapper.Upload: " + exc.Message;
-          CmLog.Log(LoggingType.Application, err);
+          CmLog.Log(LoggingType.Error, err);
           m_parentDynControl.AddErrorMessage(err);
           resp("VCAconfig", null, new ValueOptions { ErrorMessage = err });
         }
@@ -357,7 +357,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         catch (System.Runtime.InteropServices.COMException exc)
         {
           string err = "VCAConfigurationPluginWrapper.Download: " + exc.Message;
-          CmLog.Log(LoggingType.Application, err);
+          CmLog.Log(LoggingType.Error, err);
           m_parentDynControl.AddErrorMessage(err);
         }
       }
@@ -421,7 +421,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
       }
       catch (Exception exc)
       {
-        CmLog.Log(LoggingType.Application, "Exception caught while disconnecting: " + exc.ToString());
+        CmLog.Log(LoggingType.Error, "Exception caught while disconnecting: " + exc.ToString());
       }
     }
 

@@ -827,7 +827,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
         }
 
-        private void DeleteDetectorClicked(TextBox.ButtonInfo obj)
+        private void DeleteDetectorClicked(Britetec.VidosLite.ConfigManager.Controls.ButtonInfo obj)
         {
             m_tasks[m_detectorid] = new PreSaveTask(PreSaveTask.ActionType.Delete, m_detectorid, "");
             SetOption("deleteTab", m_detectorid.ToString());
@@ -977,7 +977,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                                 }
                                 catch (Exception e)
                                 {
-                                    Util.Logger.LogError("Save SOD configuration: " + e.Message);
+                                    global::Britetec.Util.Logger.LogError("Save SOD configuration: " + e.Message);
                                 }
                             }
                         }
@@ -1008,7 +1008,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                         {
                             TopMostMessageBox.Show(tr("Loading of the SOD configuration file failed.") + "\n" + e.Message + "\n" + tr("Click 'OK' to continue."), tr("SOD Configuration File Cannot Be Loaded"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                             data = null;
-                            Util.Logger.LogError("Load SOD configuration: " + e.Message);
+                            global::Britetec.Util.Logger.LogError("Load SOD configuration: " + e.Message);
                         }
 
                         if (data != null)
@@ -1034,7 +1034,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                             }
                             catch (Exception e)
                             {
-                                Util.Logger.LogError("Load SOD configuration: " + e.Message);
+                                global::Britetec.Util.Logger.LogError("Load SOD configuration: " + e.Message);
                             }
                         }
                     }

@@ -1162,7 +1162,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         /// Each of these helpers keeps one lazily created dummy control under a fixed path and
         /// label. Handler can then raise a saved event for a value that has no visible row. This
         /// one shows the value in decimal; the byte-array helpers below show theirs as hex through
-        /// HexBinary.
+        /// ConvertArray.ToBinAscii.
         /// </summary>
         private IDynControl MotionDebounceTime(byte value)
         {
@@ -1186,7 +1186,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_alarmMaskCtrl.Info.AbsoluteCID = "/Analytics/AlarmMask";
                 m_alarmMaskCtrl.Info.Label = "Alarm Mask";
             }
-            m_alarmMaskCtrl.ValueString = HexBinary.ToString(value);
+            m_alarmMaskCtrl.ValueString = ConvertArray.ToBinAscii(value);
             return m_alarmMaskCtrl;
         }
         private IDynControl m_alarmMaskCtrl;
@@ -1199,7 +1199,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_detectorParamsCtrl.Info.AbsoluteCID = "/Analytics/DetectorParams";
                 m_detectorParamsCtrl.Info.Label = "Detector Params";
             }
-            m_detectorParamsCtrl.ValueString = HexBinary.ToString(value);
+            m_detectorParamsCtrl.ValueString = ConvertArray.ToBinAscii(value);
             return m_detectorParamsCtrl;
         }
         private IDynControl m_detectorParamsCtrl;
@@ -1212,7 +1212,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_operatorParamsCtrl.Info.AbsoluteCID = "/Analytics/OperatorParams";
                 m_operatorParamsCtrl.Info.Label = "Operator Params";
             }
-            m_operatorParamsCtrl.ValueString = HexBinary.ToString(value);
+            m_operatorParamsCtrl.ValueString = ConvertArray.ToBinAscii(value);
             return m_operatorParamsCtrl;
         }
         private IDynControl m_operatorParamsCtrl;
@@ -1226,7 +1226,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_viprocParamsCtrl.Info.AbsoluteCID = "/Analytics/ViprocParams";
                 m_viprocParamsCtrl.Info.Label = "Viproc Params";
             }
-            m_viprocParamsCtrl.ValueString = HexBinary.ToString(value);
+            m_viprocParamsCtrl.ValueString = ConvertArray.ToBinAscii(value);
             return m_viprocParamsCtrl;
         }
         private IDynControl m_viprocParamsCtrl;
@@ -2938,7 +2938,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
             catch (Exception ex)
             {
-                Util.Logger.LogDebug("Warning DeleteSamplePath: " + camPath + ":" + ex.Message);
+                global::Britetec.Util.Logger.LogDebug("Warning DeleteSamplePath: " + camPath + ":" + ex.Message);
             }
         }
 
@@ -2974,7 +2974,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             catch (Exception ex)
             {
                 Dialogs.TopMostMessageBox.Show(tr("Loading of VCA configuration failed.") + "\n" + ex.Message + "\n" + tr("Click 'OK' to continue."), tr("VCA Configuration Cannot Be Loaded"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
+                global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
             }
             if (vcaconfig == null || vcaconfig.Length == 0)
             {
@@ -3073,7 +3073,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 }
                 catch (Exception ex)
                 {
-                    Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
+                    global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
                     config = null;
                 }
 
@@ -3088,7 +3088,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 }
                 catch (Exception ex)
                 {
-                    Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
+                    global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonLoadSettings_Click: " + ex.Message);
                     return;
                 }
                 try
@@ -3306,7 +3306,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
             catch (Exception ex)
             {
-                Util.Logger.LogError("ViprocModeControlManual.m_buttonSaveSettings_Click: " + ex.Message);
+                global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonSaveSettings_Click: " + ex.Message);
                 return;
             }
 
@@ -3336,7 +3336,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                         fs.Close();
                     } catch(Exception ex)
                     {
-                        Util.Logger.LogError("ViprocModeControlManual.m_buttonSaveSettings_Click: " + ex.Message);
+                        global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonSaveSettings_Click: " + ex.Message);
                     }
                 }
             

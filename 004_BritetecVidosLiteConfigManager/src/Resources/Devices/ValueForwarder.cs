@@ -11,12 +11,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
-using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 
-namespace Britetec.VidosLite.ConfigManager.DynLayout
+namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     public delegate void ValueForwarderDoneEvent(IDevice device, ValueForwarderEventArgs args);
 
@@ -44,14 +44,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public ForwarderValue(OpCode opCode, IEnumerable<int> numDescriptors, int timeout = DefaultTimeout, int retries = 0)
         {
             OpCode = opCode;
-            NumDescriptors = numDescriptors.ToList();
+            NumDesciptors = numDescriptors.ToList();
             Timeout = timeout;
             Retries = retries;
             RcpPlusValueStatus = new RcpPlusValueStatus(opCode);
         }
 
         private ForwarderValue(ForwarderValue source)
-            : this(source.OpCode, source.NumDescriptors, source.Timeout, source.Retries)
+            : this(source.OpCode, source.NumDesciptors, source.Timeout, source.Retries)
         {
             Payload = source.Payload;
             PayloadDataType = source.PayloadDataType;
@@ -59,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public OpCode OpCode { get; private set; }
         public ushort ID { get { return RcpPlusValue.GetRcppTagCode(OpCode); } }
-        public List<int> NumDescriptors { get; private set; }
+        public List<int> NumDesciptors { get; private set; }
         public int Timeout { get; private set; }
         public int Retries { get; private set; }
         public Dictionary<int, object> Payload { get; set; }
@@ -172,7 +172,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             List<ForwarderValue> values = Values.Values.ToList();
             BeginRequest();
             foreach (ForwarderValue value in values)
-                foreach (int numDescr in value.NumDescriptors)
+                foreach (int numDescr in value.NumDesciptors)
                     Read(value, numDescr, 0);
             EndRequest();
         }
@@ -238,7 +238,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             foreach (var item in m_items)
             {
                 RcpPlusValue cached = Device.GetDeviceValue(item.Key.OpCode);
-                foreach (int numDescr in item.Key.NumDescriptors)
+                foreach (int numDescr in item.Key.NumDesciptors)
                 {
                     BeginRequest();
                     ForwarderValue status = Values[item.Key.ID];

@@ -1,0 +1,134 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the program's text box. Besides
+ * the Windows Forms text box it carries a label, a watermark shown while it is empty, buttons at its
+ * right end (AddButton; a click raises ButtonClicked), a minimum length (shorter text shows the
+ * error status), optional trimming when the user leaves it, and a status (error/warning colour;
+ * TextStyle.WarningRect reserves the area for it).
+ */
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Icons;
+using ButtonInfo = Britetec.VidosLite.ConfigManager.Controls.ButtonInfo;
+
+namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
+{
+    public class TextBox : System.Windows.Forms.TextBox, IIxdalinControl, IStatus
+    {
+        public enum TextStyle
+        {
+            Standard,
+            WarningRect
+        }
+
+        private const int EM_SETCUEBANNER = 0x1501;
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
+
+        private readonly IxdalinStyle m_style;
+        private readonly TextStyle m_textStyle;
+        private readonly ToolTip m_toolTip = new ToolTip();
+        private ControlStatus m_status = ControlStatus.Default;
+        private string m_watermark;
+
+        public event Action<ButtonInfo> ButtonClicked;
+
+        public IxdalinStyle Style => m_style;
+
+        public string Label { get; set; }
+
+        public bool HasStatusArea => m_textStyle == TextStyle.WarningRect;
+
+        public ControlStatus Status => m_status;
+
+        public int MinLength { get; set; }
+
+        /// <summary>Removes leading and trailing blanks when the user leaves the box.</summary>
+        public bool Trim { get; set; }
+
+        public string Watermark
+        {
+            get { return m_watermark; }
+            set
+            {
+                m_watermark = value;
+                if (IsHandleCreated && Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    SendMessage(Handle, EM_SETCUEBANNER, IntPtr.Zero, value ?? string.Empty);
+                }
+            }
+        }
+
+        public TextBox() : this(TextStyle.Standard)
+        {
+        }
+
+        public TextBox(TextStyle textStyle)
+        {
+            m_textStyle = textStyle;
+            m_style = new IxdalinStyle(this, IxdalinStyle.Size.Tiny);
+        }
+
+        public void AddButton(ButtonInfo info)
+        {
+            System.Windows.Forms.Button button = new System.Windows.Forms.Button
+            {
+                Image = IconManager.GetImageFromIxdalinFont(info.Icon, Math.Max(8, ClientSize.Height - 2)),
+                Dock = DockStyle.Right,
+                Width = ClientSize.Height,
+                FlatStyle = FlatStyle.Flat,
+                Cursor = Cursors.Default
+            };
+            button.FlatAppearance.BorderSize = 0;
+            if (!string.IsNullOrEmpty(info.ToolTip))
+            {
+                m_toolTip.SetToolTip(button, info.ToolTip);
+            }
+            button.Click += (s, e) => ButtonClicked?.Invoke(info);
+            Controls.Add(button);
+        }
+
+        public void SetDisplayStatus(ControlStatus state, string message)
+        {
+            m_status = state;
+            m_toolTip.SetToolTip(this, message);
+            BackColor = (state & ControlStatus.Error) != 0 ? Color.MistyRose
+                : (state & ControlStatus.Warning) != 0 ? Color.LightYellow
+                : SystemColors.Window;
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (m_watermark != null)
+            {
+                Watermark = m_watermark;
+            }
+        }
+
+        protected override void OnLeave(EventArgs e)
+        {
+            if (Trim && Text != Text.Trim())
+            {
+                Text = Text.Trim();
+            }
+            base.OnLeave(e);
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            if (MinLength > 0)
+            {
+                bool tooShort = Text.Length < MinLength;
+                if (tooShort || (m_status & ControlStatus.Error) != 0)
+                {
+                    SetDisplayStatus(tooShort ? ControlStatus.Error : ControlStatus.Default,
+                        tooShort ? string.Format(Translator.Translate("TextBox", "At least {0} characters"), MinLength) : null);
+                }
+            }
+            base.OnTextChanged(e);
+        }
+    }
+}

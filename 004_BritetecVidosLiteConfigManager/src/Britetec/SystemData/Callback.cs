@@ -1,0 +1,8 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): a handler of a local change of a
+ * system-data value (path, new value or null when removed, the store that changed).
+ */
+namespace Britetec.SystemData
+{
+    public delegate void Callback(string path, string value, ISystemData sender);
+}

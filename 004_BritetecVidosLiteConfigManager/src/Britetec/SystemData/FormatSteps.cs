@@ -1,0 +1,14 @@
+/*
+ * Written for this build (the first commit uses them and lacks them): the step and the status of a
+ * disk-format progress message (FormatStatus), kept as the numbers the recorder sends.
+ */
+namespace Britetec.SystemData
+{
+    public enum Format_Step : ushort
+    {
+    }
+
+    public enum Format_Status : ushort
+    {
+    }
+}
