@@ -69,14 +69,15 @@ namespace PhotonFlowLib
 	public interface ICameo
 	{
 		ICameoInformation CameoInformation { get; }
-		int VideoResolutionWidth { get; }
-		int VideoResolutionHeight { get; }
+		short VideoResolutionWidth { get; }
+		short VideoResolutionHeight { get; }
 		OverlayModeEnum OverlayMode { get; set; }
 		bool EnableInWinPTZ { get; set; }
 		ImageFormatEnum CaptureFormat { get; set; }
 		object VcaConfig { get; }
 		void SetVideoStream(IDataStream stream);
 		bool CaptureSingleFrame(string path);
+		void FreezeFrame(bool freeze, bool freezeVca);
 	}
 
 	public enum StreamingProtocolEnum
@@ -128,6 +129,7 @@ namespace PhotonFlowLib
 
 	public interface IDeviceConnector
 	{
+		void ConnectAsync(string url, string progID);
 	}
 
 	public delegate void _IDeviceConnectorEvents_ConnectResultEventHandler(ConnectResultEnum ConnectResult, string URL, IDeviceProxy pDeviceProxy);

@@ -90,8 +90,8 @@ namespace PhotonFlowLib
 	public class CameoClass : ICameo
 	{
 		public ICameoInformation CameoInformation { get; } = new CameoInformationClass();
-		public int VideoResolutionWidth { get; set; }
-		public int VideoResolutionHeight { get; set; }
+		public short VideoResolutionWidth { get; set; }
+		public short VideoResolutionHeight { get; set; }
 		public OverlayModeEnum OverlayMode { get; set; }
 		public bool EnableInWinPTZ { get; set; }
 		public ImageFormatEnum CaptureFormat { get; set; }
@@ -106,6 +106,11 @@ namespace PhotonFlowLib
 		public bool CaptureSingleFrame(string path)
 		{
 			return false;
+		}
+
+		/// <summary>No video is shown, so there is no frame to hold.</summary>
+		public void FreezeFrame(bool freeze, bool freezeVca)
+		{
 		}
 	}
 

@@ -74,6 +74,7 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
         public HttpClient Client { get; }
         public HttpClient Anonymous { get; }
         public FakeCameraService Cameras => provider.GetRequiredService<FakeCameraService>();
+        public Interfaces.IEventBrokerService EventBroker => provider.GetRequiredService<Interfaces.IEventBrokerService>();
         public FakeHostService Host => (FakeHostService)provider.GetRequiredService<Interfaces.IHostService>();
 
         private static HttpClient NewClient(Uri baseUri)

@@ -136,14 +136,21 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
             using var events = await host.Client.GetAsync("/api/v1/events", HttpCompletionOption.ResponseHeadersRead, cts.Token);
             Assert.Equal("text/event-stream", events.Content.Headers.ContentType.MediaType);
             using var reader = new StreamReader(await events.Content.ReadAsStreamAsync());
+            while (host.EventBroker.ActiveSubscriberCount == 0)
+            {
+                await Task.Delay(20, cts.Token);
+            }
 
             var accepted = await GetAsync($"/api/v1/cameras/ping?cameraIds={Cam}");
             Assert.Equal(202, accepted.Status);
             var operationId = (string)JObject.Parse(accepted.Body)["operationId"];
 
             string line;
-            while ((line = await reader.ReadLineAsync()) != null && !(line.StartsWith("data:") && line.Contains(operationId)))
+            using (cts.Token.Register(() => events.Dispose()))
             {
+                while ((line = await reader.ReadLineAsync()) != null && !(line.StartsWith("data:") && line.Contains(operationId)))
+                {
+                }
             }
             Assert.NotNull(line);
             Assert.Contains(Cam, line);

@@ -13,6 +13,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Label = Britetec.VidosLite.ConfigManager.Controls.Forms.Label;
+using GalvoBex = Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs
 {

@@ -25,6 +25,7 @@ using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Ixdalin.Trs.WebApp.Host.Helpers;
 using Ixdalin.Trs.WebApp.Host.Interfaces;
 using MicrosoftEdgeWebView2 = Microsoft.Web.WebView2.WinForms.WebView2;
+using GalvoBex = Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 // Implementation of DynWebView2 control. WebView2's real name is
 // Microsoft.Web.WebView2.WinForms.WebView2 - it is aliased as MicrosoftEdgeWebView2

@@ -19,6 +19,8 @@ using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageAccounts;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using Mivotra.Config.ConfigManager.Shared.Tools;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using TextBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -498,7 +498,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 device.DeviceClassType == DeviceClassType.Rcpp)
             {
                 // Send dummy request, to grant access to device during upgrade.
-                device.ReadDeviceValue((RcpPlus.OpCode)0x09540230, 0, ValueOptions.ReadValueOptions());
+                device.ReadDeviceValue((MivoTra.VideoSystems.RcppNet.Abstractions.OpCode)0x09540230, 0, ValueOptions.ReadValueOptions());
             }
             else
             {

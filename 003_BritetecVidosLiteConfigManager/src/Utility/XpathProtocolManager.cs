@@ -8,6 +8,7 @@ using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 
 
@@ -94,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             vo.CommandID = id;
             switch (this.ResourceType)
             {
-                case CM_Resource.SystemDevice:
+                case CM_Resource.SystemDevices:
                 case CM_Resource.Devices:
                     {
                         LoadValueSystemDevices(id, vo, ioTarget, dynControl);
@@ -237,7 +238,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
             switch (this.ResourceType)
             {
-                case CM_Resource.SystemDevice:
+                case CM_Resource.SystemDevices:
                 case CM_Resource.Devices:
                     {
                         this.SaveValueSystemDevices(id, val, vo, ioTarget, dynControl);

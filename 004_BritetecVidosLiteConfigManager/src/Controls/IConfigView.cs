@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
+using Britetec.VidosLite.ConfigManager.Resources.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

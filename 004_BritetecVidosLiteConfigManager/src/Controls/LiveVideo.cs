@@ -31,6 +31,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
+using GalvoBex = Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

@@ -266,6 +266,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
         public void Clear()
         {
             Clear(1);
+            m_cellInfos.Clear();
         }
 
         /// <summary>Removes the contents of the cells from column fixedColumnsCount on (the grid's line columns).</summary>

@@ -29,12 +29,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             ClientSize = new System.Drawing.Size(320, 300);
             m_label = new System.Windows.Forms.Label { AutoSize = true, Location = new System.Drawing.Point(8, 8) };
             m_listBox = new ListBox { Location = new System.Drawing.Point(8, 30), Size = new System.Drawing.Size(304, 220), DisplayMember = "Value" };
-            Button ok = new Button { Text = tr("OK"), DialogResult = DialogResult.OK, Size = new System.Drawing.Size(100, 30), Location = new System.Drawing.Point(106, 260) };
-            Button cancel = new Button { Text = tr("Cancel"), DialogResult = DialogResult.Cancel, Size = new System.Drawing.Size(100, 30), Location = new System.Drawing.Point(212, 260) };
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.AddRange(new Control[] { m_label, m_listBox, ok, cancel });
+            ButtonOK = new Button { Text = tr("OK"), DialogResult = DialogResult.OK, Size = new System.Drawing.Size(100, 30), Location = new System.Drawing.Point(106, 260) };
+            ButtonCancel = new Button { Text = tr("Cancel"), DialogResult = DialogResult.Cancel, Size = new System.Drawing.Size(100, 30), Location = new System.Drawing.Point(212, 260) };
+            AcceptButton = ButtonOK;
+            CancelButton = ButtonCancel;
+            Controls.AddRange(new Control[] { m_label, m_listBox, ButtonOK, ButtonCancel });
         }
+
+        public Button ButtonOK { get; }
+
+        public Button ButtonCancel { get; }
 
         public string LabelText
         {
@@ -53,9 +57,15 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_listBox.Items.Add(new KeyValuePair<int, string>(key, text));
         }
 
+        /// <summary>Adds an entry keyed by text (shown only; SelectedItems holds the entries with number keys).</summary>
+        public void Add(string key, string text)
+        {
+            m_listBox.Items.Add(new KeyValuePair<string, string>(key, text));
+        }
+
         public Dictionary<int, string> SelectedItems
         {
-            get { return m_listBox.SelectedItems.Cast<KeyValuePair<int, string>>().ToDictionary(item => item.Key, item => item.Value); }
+            get { return m_listBox.SelectedItems.OfType<KeyValuePair<int, string>>().ToDictionary(item => item.Key, item => item.Value); }
         }
     }
 }

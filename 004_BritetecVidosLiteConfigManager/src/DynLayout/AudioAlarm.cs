@@ -17,7 +17,6 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Resources;
-using Britetec.VidosLite.ConfigManager.Rcpp;
 using Britetec.VidosLite.ConfigManager.Utility;      // For GuardedConvert
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;      
 using Britetec.VidosLite.ConfigManager.Collections;      

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using MivoTra.VideoSystems.RcppNet.Compatibility.Constant.IqNetConstants.Enums;
 using Britetec.VidosLite.ConfigManager.BiComTools;
 using Britetec.VidosLite.ConfigManager.Collections.ValueContainer;
 using Britetec.VidosLite.ConfigManager.Controls;

@@ -21,15 +21,10 @@ using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using MivoTra.VideoSystems.RcppNet.Protocol.CPP.CPP13.Defs.OpCodes;
-using MivoTra.VideoSystems.RcppNet.Protocol.CPP.CPP16.Defs.OpCodes;
-using MivoTra.VideoSystems.RcppNet.Protocol.Defs.OpCodes;
-using MivoTra.VideoSystems.RcppNet.RTSP.Interface;
 using Mivotra.Config.ConfigManager.Shared.Enumerators;
 using Britetec.VidosLite.ConfigManager.Components.NetApp;
 using System.Linq;
 using System.Text;
-using MivoTra.VideoSystems.RcppNet.Protocol.Defs;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

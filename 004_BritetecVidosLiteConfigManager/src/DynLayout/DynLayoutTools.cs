@@ -8,7 +8,6 @@ using DevComponents.DotNetBar.Controls;
 using DevComponents.DotNetBar;
 using DevComponents.AdvTree;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
-using MivoTra.VideoSystems.RcppNet.Abstractions.Core;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Microsoft.Win32;
 using System.Drawing.Design;

@@ -11,7 +11,6 @@ using System.Text;
 
 using PhotonFlowLib;
 using Britetec.VidosLite.ConfigManager.Controls;
-using Britetec.VidosLite.ConfigManager.Controls.CameranetVideo;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Settings;

@@ -27,7 +27,6 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
-using Britetec.VidosLite.ConfigManager.Settings.Server;
 using Britetec.VidosLite.ConfigManager.Utility;
 using System.Collections.Generic;
 
@@ -1467,7 +1466,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
                                                         SupportVcaConfig = false,
                                                         OverlayMode = OverlayModeEnum.OVERLAY_MODE_MASK,
-                                                        DetectorModes = DetectorModes.AnalyticsDefault,
+                                                        DetectorModes = VcaConfig.DetectorModes.AnalyticsDefault,
                                                         VcaDisplayModes = VcaDisplayModesEnum.None,
                                                         ContextMenuEnabled = true,
                                                         ByteConfig = null,

@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 	public interface IDynSnapshotViewControl
 	{
 		IDynControl ParentDynControl { get; set; }
-		int MaxWidth { get; set; }
+		int MaxWidth { set; }
 		int MaxHeight { get; set; }
 		int HeightOffset { get; set; }
 		int Stream { get; set; }

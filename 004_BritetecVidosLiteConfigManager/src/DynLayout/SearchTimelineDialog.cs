@@ -15,6 +15,7 @@ using PhotonFlowLib;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
+using Label = System.Windows.Forms.Label;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {

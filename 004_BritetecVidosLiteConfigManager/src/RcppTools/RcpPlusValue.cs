@@ -153,7 +153,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         }
 
 
-        public string GetString(ushort numDescr)
+        public string GetString(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
 

@@ -57,6 +57,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
         }
 
+        /// <summary>compares the lowest firmware version of the devices with version (as above): "&gt;=" holds when
+        /// every device has the version, "&lt;" when any device is older; false for no devices</summary>
+        public static bool IsDeviceFirmwareVersion(IEnumerable devices, string op, uint version)
+        {
+            IDevice oldest = Devices(devices).OrderBy(d => d.SWVersionInt).FirstOrDefault();
+            return IsDeviceFirmwareVersion(oldest, op, version);
+        }
+
         /// <summary>true when there are devices and each has at least this firmware version</summary>
         public static bool FwVersionBE(uint version, IEnumerable devices)
         {

@@ -64,7 +64,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 m_connectRunning = false;
                 if (status != SystemDataSql.ConnectionStatus.ConnectionSuccess || sql == null || sql.XmlDocument == null)
                 {
-                    m_connectionStatus = SCDBConnectionStatus.Disconnected;
+                    // OnDBClosed sets Disconnected itself and sends the failure only while still pending
                     CmLog.Log(LoggingCategory.Database, "SystemConfigSQLServer.Connect: " + status + " " + message);
                     OnDBClosed(Config.DbStatus.OpenError, message);
                     return;

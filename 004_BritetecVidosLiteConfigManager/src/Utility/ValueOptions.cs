@@ -92,6 +92,20 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return new ValueOptions { IsReadOperation = true };
         }
 
+        /// <summary>The answer is handed on the thread that receives it (no Sync). Returns this.</summary>
+        public ValueOptions NoSync()
+        {
+            Sync = null;
+            return this;
+        }
+
+        /// <summary>Sets the BiCom command's number descriptor (ConfBicomCommandNumDescr). Returns this.</summary>
+        public ValueOptions BicomNumDescr(ushort numDescr)
+        {
+            ConfBicomCommandNumDescr = numDescr;
+            return this;
+        }
+
         /// <summary>Hands the value to the callback. Returns false when there is no callback.</summary>
         public bool SendResponse(object val = null, string commandID = null)
         {

@@ -3,6 +3,7 @@
  * is written as tag (16 bit), length (16 bit), both big-endian, then the payload.
  */
 using System;
+using System.Linq;
 
 namespace Britetec.VidosLite.ConfigManager
 {
@@ -32,6 +33,18 @@ namespace Britetec.VidosLite.ConfigManager
             buffer[offset + 3] = (byte)Length;
             Array.Copy(Data, 0, buffer, offset + HeaderSize, Length);
             return HeaderSize + Length;
+        }
+
+        /// <summary>Same tag number and payload.</summary>
+        public override bool Equals(object obj)
+        {
+            VcaConfigTag other = obj as VcaConfigTag;
+            return other != null && other.ID == ID && other.Data.SequenceEqual(Data);
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)ID ^ Length;
         }
 
         public override string ToString()

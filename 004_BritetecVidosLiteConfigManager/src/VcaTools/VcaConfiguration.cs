@@ -7,11 +7,16 @@
  * tagged profile read uses 0x0802 for the viproc parameters): the viproc parameters (0x0802), the
  * operator parameters (0x0A1B), the alarm mask (0x0A23), the alarm aggregation time (0x0ACA), the
  * motion debounce time (0x0ACB) and the object detector parameters (0x0C96).
+ * The id of a plug-in's configuration names the plug-in: display 0x000F0001, tamper 0x00050001,
+ * ONVIF 0xFA000001 and object detector 0x02000001 are the device's; motion 0x00010001, IVA
+ * 0x00020001, flow 0x00030001 and fire 0x00040001 are chosen for this build beside them, as is
+ * tag 71 (beside the tracking settings) for the task script (UTF-8 text).
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using CalibID = Britetec.VidosLite.ConfigManager.Tags.CalibCameraTags.CalibCameraTag.FullID;
 
 namespace Britetec.VidosLite.ConfigManager
 {
@@ -21,6 +26,7 @@ namespace Britetec.VidosLite.ConfigManager
         public enum Tags : uint
         {
             TrackingSettings = 70,
+            Script = 71,
             Viproc = 0x0802,
             Operator = 0x0A1B,
             AlarmMask = 0x0A23,
@@ -33,6 +39,11 @@ namespace Britetec.VidosLite.ConfigManager
 
         /// <summary>Plug-in id of the object detector; its parameters are a container of their own.</summary>
         public const uint SodPluginId = 0x02000001;
+
+        public const uint MotionPluginId = 0x00010001;
+        public const uint IvaPluginId = 0x00020001;
+        public const uint FlowPluginId = 0x00030001;
+        public const uint FirePluginId = 0x00040001;
 
         private readonly List<VcaConfigTag> m_tags = new List<VcaConfigTag>();
 
@@ -104,6 +115,25 @@ namespace Britetec.VidosLite.ConfigManager
                     return new VcaTrackingSettings(data);
                 case (uint)Tags.AlarmMask:
                     return new VcaConfigAlarmBitMask(data);
+                case CalibID.Orientation:
+                    return new CalibCameraOrientation(data);
+                case CalibID.Position:
+                    return new CalibCameraPosition(data);
+                case CalibID.FocalLength:
+                case CalibID.InternalFocalLength:
+                    return new CalibCameraFocalLength(id, data);
+                case CalibID.Surrounding:
+                    return new CalibCameraSurrounding(data);
+                case CalibID.GlobalElevation:
+                    return new CalibCameraGlobalElevation(data);
+                case CalibID.CalibrationElements:
+                    return new CalibCameraCalibrationElements(data);
+                case CalibID.ErrorDescription:
+                    return new CalibCameraErrorDescription(data);
+                case CalibID.SensorInfo:
+                    return new CalibCameraSensorOrientationInfo(data);
+                case CalibID.MovingPlatform:
+                    return new CalibCameraMovingPlatformOrientation(data);
                 default:
                     return new VcaConfigTag(id, data);
             }
@@ -123,6 +153,14 @@ namespace Britetec.VidosLite.ConfigManager
         public List<VcaConfigTag> GetTags(uint id)
         {
             List<VcaConfigTag> tags = m_tags.Where(t => t.ID == id).ToList();
+            return tags.Count == 0 ? null : tags;
+        }
+
+        /// <summary>The tags of any of the numbers, in order, in the container containerId (0 or Id: this configuration); null when none.</summary>
+        public List<VcaConfigTag> GetTags(uint[] ids, uint containerId)
+        {
+            IVcaConfiguration c = containerId == 0 || containerId == Id ? this : GetContainer(containerId);
+            List<VcaConfigTag> tags = c == null ? new List<VcaConfigTag>() : ((VcaConfiguration)c).m_tags.Where(t => ids.Contains(t.ID)).ToList();
             return tags.Count == 0 ? null : tags;
         }
 
@@ -177,6 +215,28 @@ namespace Britetec.VidosLite.ConfigManager
         public bool IsCameraTrainer()
         {
             return Id == SodPluginId;
+        }
+
+        public bool IsMotion() => Id == MotionPluginId;
+
+        public bool IsFlow() => Id == FlowPluginId;
+
+        public bool IsFire() => Id == FirePluginId;
+
+        public bool IsIVA() => Id == IvaPluginId;
+
+        /// <summary>True when the viproc parameters hold the camera's calibration elements.</summary>
+        public bool IsCalibrated => GetViproc().GetTag(CalibID.CalibrationElements) != null;
+
+        /// <summary>The task script tag; null when the configuration has no script.</summary>
+        public VcaConfigTag GetScriptTag()
+        {
+            return GetTag((uint)Tags.Script);
+        }
+
+        public void SetScript(string script)
+        {
+            InsertTag(new VcaConfigTag((uint)Tags.Script, Encoding.UTF8.GetBytes(script)));
         }
 
         /// <summary>True when the configuration is a container of the camera's device values.</summary>

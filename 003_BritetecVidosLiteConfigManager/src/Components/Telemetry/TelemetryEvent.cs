@@ -134,7 +134,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
         {
             runtime = runtimeID;
             service = OpenTelemetryWrapper.SoftName();
-            version = Components.VersionInfo.ShortVersion;
+            version = VersionInfo.ShortVersion;
 
             foreach (IAuditTrailTarget target in args.Targets)
             {

@@ -307,7 +307,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 		private static Dictionary<string /*InternalType*/, DeviceType> m_deviceTypeByInternalType = new Dictionary<string, DeviceType> ();
 		private DahuaRpc2 m_dahuaRpcClient = null;
 		private bool m_sendFUEventIfOnline = false;
-		private NetworkDataTransferDialog.StateEn m_fuState = NetworkDataTransferDialog.StateEn.Nothing;
+		private NetworkDataTransferDialog.StateEn m_fuState = NetworkDataTransferDialog.StateEn.None;
 		List<string> InitValuesV1 = new List<string> {
 								"magicBox.cgi?action=getFirmwareVersion",
 								"magicBox.cgi?action=getMachineName",

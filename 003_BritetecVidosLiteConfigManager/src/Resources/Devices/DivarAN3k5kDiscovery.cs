@@ -61,7 +61,7 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
             return;
         }
 
-        byte[] sub = data.GetSub(num, num2 - num + 1);
+        byte[] sub = ConvertArray.GetSub(data, num, num2 - num + 1);
         XmlDocument xmlDocument = new XmlDocument();
         string text = string.Empty;
         try

@@ -85,7 +85,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         DiBos = 4,
         Bvms = 5,
         Onvif = 6,
-        Iscsi = 7
+        Iscsi = 7,
+        // names 004 NetworkScanRcpPlusDevices uses for the same classes (003 copy: Unknown, Iscsi, Onvif)
+        None = Unknown,
+        Ipas_Storage = Iscsi,
+        Ipas_Network = Onvif
     }
 
     public enum DeviceStatus
@@ -94,7 +98,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         Unknown = 0,
         Unreachable = 1,
         Online = 2,
-        Authenticated = 3
+        Authenticated = 3,
+        // names 004 RcppDevice uses: the status before any answer (003 copy: Unknown), and the outcome of the
+        // privilege-level check (003 copy: Authenticated, or reachable without the rights)
+        Timeout = Unknown,
+        AuthorizationOk = Authenticated,
+        AuthorizationFailed = Online
     }
 
     public enum FirmwareUpdateState

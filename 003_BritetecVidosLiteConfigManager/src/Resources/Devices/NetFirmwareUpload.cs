@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             var file = args.File;
             var transferOptions = new Dialogs.NetworkDataTransfer.NetworkDataTransferOptions(
-                timeout: TimeSpan.FromMinutes(15))
+                TimeSpan.FromMinutes(15))
             {
                 Mode = Dialogs.NetworkDataTransfer.NetworkDataTransferOptions.ModeEn.Upload,
                 UseNetClient = true,

@@ -1785,7 +1785,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     if(!IsNullOrEmpty(tmp2))
                     {
-                        string[] idUri = tmp2.SplitFirst('=');
+                        string[] idUri = StringTools.SplitFirst(tmp2, '=');
                         if(idUri != null && idUri.Length == 2)
                         {
                             idUri[1] = idUri[1].Trim(new char[] { '"' });
@@ -2541,7 +2541,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             }
             m_pingTimer.Enabled = false;
-            Ping(Device.PingProtocolEn.Default, GetValueOptions(OnPing));
+            Ping(PingProtocolEn.Default, GetValueOptions(OnPing));
         }
         private void OnPing(string id, object val, ValueOptions vo)
         {

@@ -38,6 +38,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         protected System.Timers.Timer m_firstNetworkScanDoneTimer;
 
         protected bool m_firstNetworkScan = true;
+        private bool m_updateIsShuttingDown;
 
         #endregion// protected
 
@@ -98,7 +99,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         void OnSystemConfigCollectionConnectionStateChanged(string srvID, SCConnectEventArgs e)
 
         {
-            if (!e.RootSystemConfig)
+            if (!e.IsRootConfig)
             { return; }
 
             if (e.Status == Config.DbStatus.Opened)

@@ -125,6 +125,13 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             Array.Copy(b, 0, m_valArr, index, Math.Min(b.Length, len));
         }
 
+        /// <summary>One tag item: total length (2 bytes, with this 4-byte head), tag (2 bytes), data.</summary>
+        protected static byte[] CreateTagItem(ushort tag, byte[] data)
+        {
+            data = data ?? new byte[0];
+            return ConvertArray.Concat(ConvertArray.Concat(ConvertArray.ToUInt16Arr((ushort)(data.Length + 4)), ConvertArray.ToUInt16Arr(tag)), data);
+        }
+
         // Tag-length-value readers: read at pos and move pos past what was read.
         protected static ushort GetUInt16(byte[] arr, ref int pos)
         {

@@ -53,9 +53,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             ConnectEvents();
         }
 
-        private void OnFilter(object sender, EventArgs e)
+        private void OnFilter(FilterControl sender, string text, bool scroll, DBTreeListView.FilterEventSource eventSource)
         {
-            Filter();
+            m_treeListView.Filter(sender, text, scroll, eventSource);
         }
 
         public void UpdateTreeHeaders()

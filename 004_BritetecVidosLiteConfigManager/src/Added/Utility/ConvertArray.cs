@@ -2,7 +2,9 @@
  * Written for this build (the first commit uses it and lacks it): reads and writes numbers and
  * strings in the byte arrays of RCP+ payloads. Numbers are big-endian (network order), as RCP+
  * sends them; strings are single-byte (Latin-1) or UTF-8, optionally zero-terminated.
+ * ArrayConverters is the name some files use for the same class.
  */
+global using ArrayConverters = Britetec.VidosLite.ConfigManager.Utility.ConvertArray;
 using System;
 using System.Text;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
@@ -78,16 +80,41 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return ToUInt16Arr(value);
         }
 
-        /// <summary>Writes value big-endian at index into arr.</summary>
-        public static void FromUInt32(ref byte[] arr, int index, uint value)
+        /// <summary>Writes value big-endian at index into arr; gives the number of bytes written.</summary>
+        public static int FromUInt16(ref byte[] arr, int index, ushort value)
         {
-            Copy(ref arr, index, 4, ToUInt32Arr(value));
+            return Copy(ref arr, index, 2, ToUInt16Arr(value));
         }
 
-        /// <summary>Copies len bytes of src (from srcIndex) to dest at destIndex.</summary>
-        public static void Copy(ref byte[] dest, int destIndex, int len, byte[] src, int srcIndex = 0)
+        /// <summary>Writes len single-byte characters of s at index into arr.</summary>
+        public static void FromString(ref byte[] arr, int index, int len, string s)
+        {
+            Copy(ref arr, index, len, FromString(s, false));
+        }
+
+        /// <summary>The byte that two hexadecimal digits give ('0','A' = 0x0A).</summary>
+        public static byte CharsToByte(char ch1, char ch2)
+        {
+            return (byte)Ut.ParseAsciiHex(new string(new[] { ch1, ch2 }));
+        }
+
+        /// <summary>The bytes that a text of hexadecimal digits gives, two digits a byte.</summary>
+        public static byte[] StringToByteArray(string hex)
+        {
+            return Ut.ParseAsciiHexToByteArr(hex);
+        }
+
+        /// <summary>Writes value big-endian at index into arr; gives the number of bytes written.</summary>
+        public static int FromUInt32(ref byte[] arr, int index, uint value)
+        {
+            return Copy(ref arr, index, 4, ToUInt32Arr(value));
+        }
+
+        /// <summary>Copies len bytes of src (from srcIndex) to dest at destIndex; gives len.</summary>
+        public static int Copy(ref byte[] dest, int destIndex, int len, byte[] src, int srcIndex = 0)
         {
             Array.Copy(src, srcIndex, dest, destIndex, len);
+            return len;
         }
 
         public static byte[] Concat(byte[] a, byte[] b)
@@ -96,6 +123,41 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             if (a != null) Array.Copy(a, 0, r, 0, a.Length);
             if (b != null) Array.Copy(b, 0, r, a?.Length ?? 0, b.Length);
             return r;
+        }
+
+        public static byte[] Concat(params byte[][] parts)
+        {
+            byte[] r = new byte[0];
+            foreach (byte[] part in parts)
+                r = Concat(r, part);
+            return r;
+        }
+
+        /// <summary>Up to len bytes of arr from index (fewer at its end).</summary>
+        public static byte[] Read(byte[] arr, int index, int len)
+        {
+            return GetSub(arr, index, Math.Max(0, Math.Min(len, arr.Length - index)));
+        }
+
+        /// <summary>The big-endian 32-bit numbers of arr from index on.</summary>
+        public static System.Collections.Generic.List<int> ToInt32List(byte[] arr, int index)
+        {
+            var list = new System.Collections.Generic.List<int>();
+            for (int i = index; arr != null && i + 4 <= arr.Length; i += 4)
+                list.Add(ToInt32(arr, i));
+            return list;
+        }
+
+        /// <summary>Single-byte text from index up to the first 0 byte.</summary>
+        public static string GetStringSub(byte[] arr, int index)
+        {
+            return arr == null || index >= arr.Length ? "" : ToString(arr, index, arr.Length - index);
+        }
+
+        /// <summary>A serial number sent as octets: its text up to the first 0 byte.</summary>
+        public static string GetDeviceSerialNumber(byte[] arr)
+        {
+            return ToString(arr).Trim();
         }
 
         public static byte[] GetSub(byte[] arr, int index, int len)
@@ -110,6 +172,15 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
             byte[] b = s_latin1.GetBytes(s ?? "");
             return zeroTerminated ? Concat(b, new byte[1]) : b;
+        }
+
+        /// <summary>The first len characters of s as single bytes (zero-padded when s is shorter).</summary>
+        public static byte[] FromString(string s, int len)
+        {
+            byte[] r = new byte[len];
+            byte[] b = FromString(s, false);
+            Array.Copy(b, 0, r, 0, Math.Min(len, b.Length));
+            return r;
         }
 
         public static byte[] FromStringUTF8(string s)
@@ -143,13 +214,35 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
 
         /// <summary>Bytes as upper-case hexadecimal text, two digits a byte.</summary>
-        public static string ToBinAscii(byte[] arr)
+        public static string ToBinAscii(this byte[] arr)
         {
-            if (arr == null) return "";
-            StringBuilder sb = new StringBuilder(arr.Length * 2);
-            foreach (byte b in arr)
-                sb.Append(b.ToString("X2"));
+            return arr == null ? "" : ToBinAscii(arr, 0, arr.Length);
+        }
+
+        public static string ToBinAscii(byte[] arr, bool upperCase)
+        {
+            string hex = ToBinAscii(arr);
+            return upperCase ? hex : hex.ToLowerInvariant();
+        }
+
+        /// <summary>The bytes from index to the end.</summary>
+        public static string ToBinAscii(byte[] arr, int index)
+        {
+            return ToBinAscii(arr, index, arr.Length - index);
+        }
+
+        public static string ToBinAscii(byte[] arr, int index, int len)
+        {
+            StringBuilder sb = new StringBuilder(len * 2);
+            for (int i = index; i < index + len && i < arr.Length; i++)
+                sb.Append(arr[i].ToString("X2"));
             return sb.ToString();
+        }
+
+        /// <summary>A number as eight hexadecimal digits (big-endian bytes).</summary>
+        public static string ToBinAscii(this uint value)
+        {
+            return ToBinAscii(ToUInt32Arr(value));
         }
 
         private static byte[] Order(byte[] bigEndian, ByteOrder order)

@@ -14,6 +14,13 @@ using Britetec.VidosLite.ConfigManager.Dialogs;
 
 namespace Britetec.VidosLite.ConfigManager.Utility
 {
+    /// <summary>What FileTools.Read gives: the file's text, or the reason it could not be read.</summary>
+    public class ReadResult
+    {
+        public string ContentString = string.Empty;
+        public string Error = string.Empty;
+    }
+
     public static class FileTools
     {
         private static bool Fail(string what, string path, Exception ex, bool showError)
@@ -150,6 +157,62 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 error = ex.Message;
                 return false;
             }
+        }
+
+        /// <summary>Reads the whole file as text.</summary>
+        public static ReadResult Read(string path)
+        {
+            ReadResult result = new ReadResult();
+            try
+            {
+                result.ContentString = File.ReadAllText(path);
+            }
+            catch (Exception ex)
+            {
+                result.Error = ex.Message;
+            }
+            return result;
+        }
+
+        /// <summary>name with every character a file name may not hold replaced by '_'.</summary>
+        public static string ReplaceInvalidFileNameChars(string name)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+                name = name.Replace(c, '_');
+            return name;
+        }
+
+        /// <summary>name with each character a file name may not hold (and '%') written as %XX, so DecodeIllegalChars gives it back.</summary>
+        public static string EncodeIllegalChars(string name)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in name ?? string.Empty)
+            {
+                if (c == '%' || Array.IndexOf(Path.GetInvalidFileNameChars(), c) >= 0 || c == '\\' || c == '/' || c == ':')
+                    sb.Append('%').Append(((int)c).ToString("X2"));
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        public static string DecodeIllegalChars(string name)
+        {
+            return Uri.UnescapeDataString(name ?? string.Empty);
+        }
+
+        /// <summary>Asks for a file to open; null when the user cancels.</summary>
+        public static string ShowOpenFileDialog(IWin32Window owner, string title, string filter, string fileName = null, string initialDirectory = null)
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog { Title = title, Filter = filter, FileName = fileName ?? string.Empty, InitialDirectory = initialDirectory ?? string.Empty })
+                return dlg.ShowDialog(owner) == DialogResult.OK ? dlg.FileName : null;
+        }
+
+        /// <summary>Asks where to save a file; null when the user cancels.</summary>
+        public static string ShowSaveFileDialog(IWin32Window owner, string title, string fileName, string filter)
+        {
+            using (SaveFileDialog dlg = new SaveFileDialog { Title = title, Filter = filter, FileName = fileName ?? string.Empty })
+                return dlg.ShowDialog(owner) == DialogResult.OK ? dlg.FileName : null;
         }
     }
 }

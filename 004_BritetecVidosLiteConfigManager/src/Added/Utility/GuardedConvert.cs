@@ -59,6 +59,19 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return TryLong(value, out l) ? unchecked((ushort)l) : (ushort)0;
         }
 
+        /// <summary>The number a text gives in that base (2, 8, 10 or 16); 0 when it is none.</summary>
+        public static uint ToUInt32(object value, int fromBase)
+        {
+            try { return System.Convert.ToUInt32(value?.ToString().Trim() ?? "", fromBase); }
+            catch (Exception) { return 0u; }
+        }
+
+        public static ushort ToUInt16(object value, int fromBase)
+        {
+            try { return System.Convert.ToUInt16(value?.ToString().Trim() ?? "", fromBase); }
+            catch (Exception) { return 0; }
+        }
+
         public static uint ToUInt32(object value)
         {
             long l;

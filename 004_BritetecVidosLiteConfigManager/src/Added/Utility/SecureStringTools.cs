@@ -2,7 +2,8 @@
  * Written for this build (the first commit uses it and lacks it): helpers for passwords held in
  * SecureString. Use hands the clear text to an action and overwrites it afterwards; SecureString
  * builds one from text (overwriting the text when asked). Both are the shared library's
- * SecureStringExtensions (part 006), which this class forwards to.
+ * SecureStringExtensions (part 006), which this class forwards to. Overwrite fills a clear-text
+ * string in place with that library's overwrite pattern; IsOverwriten tells such a string.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -44,6 +45,34 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public static SecureString SecureString(string value, bool overwrite)
         {
             return SecureStringExtensions.SecureString(value ?? string.Empty, overwrite);
+        }
+
+        public static void Overwrite(string text)
+        {
+            if (!string.IsNullOrEmpty(text))
+                SecureStringExtensions.SecureString(text, true).Dispose();
+        }
+
+        public static bool IsOverwriten(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return false;
+            string probe = new string('\0', text.Length);
+            Overwrite(probe);
+            return string.Equals(probe, text, StringComparison.Ordinal);
+        }
+
+        /// <summary>Writes len characters of text as single bytes at index into arr.</summary>
+        public static void FillASCIArray(string text, ref byte[] arr, int index, int len)
+        {
+            for (int i = 0; i < len && i < text.Length; i++)
+                arr[index + i] = (byte)text[i];
+        }
+
+        public static void FillASCIArray(SecureString text, ref byte[] arr, int index, int len)
+        {
+            byte[] target = arr;
+            Use(text, x => FillASCIArray(x, ref target, index, len));
         }
 
         /// <summary>True when both hold the same text (two nulls are equal).</summary>

@@ -1,8 +1,8 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the tree of CNode items shown by
  * the double tree editor of the IP-matrix and banner pages. Each CNode becomes a node showing its
- * name (children below it) and keeps the CNode as its tag; nodes are found, replaced and removed by
- * their CNode.
+ * name (children below it) and keeps the CNode as its tag; nodes are found, inserted, replaced and
+ * removed by their CNode. Two flags tell the editor which drops the tree refuses.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -29,9 +29,35 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             EndUpdate();
         }
 
+        /// <summary>The double tree editor accepts no drop from this tree into itself.</summary>
+        public bool NoDropToOwnTree { get; set; }
+
+        /// <summary>The double tree editor accepts no drop onto a child node of this tree.</summary>
+        public bool NoDropToChildNodes { get; set; }
+
         public void RemoveNodes()
         {
             Nodes.Clear();
+        }
+
+        public void RemoveNode(CNode cnode)
+        {
+            Node node = Find(Nodes, cnode);
+            if (node != null)
+                (node.Parent == null ? Nodes : node.Parent.Nodes).Remove(node);
+        }
+
+        /// <summary>Puts newNode in front of the node of before (at the end when before is null or not found).</summary>
+        public void InsertNode(CNode before, CNode newNode)
+        {
+            Node node = before == null ? null : Find(Nodes, before);
+            if (node == null)
+            {
+                Nodes.Add(CreateNode(newNode));
+                return;
+            }
+            NodeCollection owner = node.Parent == null ? Nodes : node.Parent.Nodes;
+            owner.Insert(owner.IndexOf(node), CreateNode(newNode));
         }
 
         public List<CNode> GetSelectedNodes()

@@ -283,11 +283,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             });
         }
 
-        public bool Save()
-        {
-            return m_treeView.Save();
-        }
-
         private void UI(Action action)
         {
             if (IsDisposed)

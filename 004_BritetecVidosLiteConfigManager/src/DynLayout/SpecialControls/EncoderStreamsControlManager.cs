@@ -641,15 +641,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private Dictionary<RcppTools.ConfDeviceCapabilities.VcaOverlayEn, int> m_vcaOverlayToVMMD = new Dictionary<RcppTools.ConfDeviceCapabilities.VcaOverlayEn, int>
         {
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.Off, 0 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.VcaMetadataOverlay, 1 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PermanentMetadataOverlay, 2 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PermanentMetadataFull, 3 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PermanentMetadataFaceproc, 4 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PermanentMetadataVehicleproc, 5 },
-            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PermanentMetadataPeopleproc, 6 },
+            { VcaOverlayModeOff, 0 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.On, 1 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.PrivacyMode, 2 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.BlurredCPP13, 3 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.BlurredCPP14, 4 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.Vehicles, 5 },
+            { RcppTools.ConfDeviceCapabilities.VcaOverlayEn.Persons, 6 },
         };
-        private const RcppTools.ConfDeviceCapabilities.VcaOverlayEn VcaOverlayModeOff = RcppTools.ConfDeviceCapabilities.VcaOverlayEn.Off;
+        private const RcppTools.ConfDeviceCapabilities.VcaOverlayEn VcaOverlayModeOff = 0;
 
         Dictionary<int, string> m_valuemapPermanentMetadataDisplay = new Dictionary<int, string>
         {
@@ -962,7 +962,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return false;
             }
 
-            profileDescriptor = (ushort)Utils.ToUInt32(ep, EncoderProfileOffset[streamId]);
+            profileDescriptor = (ushort)ConvertArray.ToUInt32(ep, EncoderProfileOffset[streamId]);
 
             bool perCoder = false;
             if (m_profilePerCoder.TryGetValue(v.Device, out perCoder) && perCoder)
@@ -2367,7 +2367,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             while (streams >= S1)
             {
-                uint v = Utils.ToUInt32(encoderModes, (streams - 1) * 4);
+                uint v = ConvertArray.ToUInt32(encoderModes, (streams - 1) * 4);
                 SetStreamValue(streams, v);
                 var controlsToset = new List<IDynControl>(m_streamControls[streams].EncoderProfileControls);
                 controlsToset.Add(m_streamControls[streams].Profile);
@@ -2761,7 +2761,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 if ((offset + 4) <= c.Value.Length)
                 {
-                    container.Value = Utils.ToUInt32(c.Value, offset);
+                    container.Value = ConvertArray.ToUInt32(c.Value, offset);
                 }
             }
 
@@ -2835,7 +2835,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     int val = -1;
                     if ( ((kvp.Value.Length / 4) > offset))
                     {
-                        val = (int) Utils.ToUInt32(kvp.Value, offset*4);
+                        val = (int) ConvertArray.ToUInt32(kvp.Value, offset*4);
                     }
 
                     var mlist = caps.GetModes(S1, stream, val);
@@ -2893,7 +2893,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     //save all modes for specific encodermode-association
                     for (int b = 0; b < caps.StreamCount; b++)
                     {
-                        uint res = Utils.ToUInt32(caps.ByteConfig, a + (b * 4));
+                        uint res = ConvertArray.ToUInt32(caps.ByteConfig, a + (b * 4));
 
                         values.Add(res);
                         Array.Copy(caps.ByteConfig, a + (b * 4), encoderModes, b * 4, 4);
@@ -3447,7 +3447,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if(m_baseOperationMode.TryGetValue(camera, out bmo)){
                 if (offset + 4 <= bmo.Length)
                 {
-                    baseMetaload = Utils.ToUInt32(bmo, offset);
+                    baseMetaload = ConvertArray.ToUInt32(bmo, offset);
                 }
             }
 
@@ -3478,7 +3478,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Int32ValueContainer container = new Int32ValueContainer();
             foreach (var kvp in m_encoderProfile)
             {
-                int p = Utils.ToInt32(kvp.Value, EncoderProfileOffset[stream]);
+                int p = ConvertArray.ToInt32(kvp.Value, EncoderProfileOffset[stream]);
                 container.Value = p;
             }
 
@@ -3612,11 +3612,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     int offset;
                     if (bomo.TryGetValue(stream, out offset) && offset + 4 <= bomdata.Length)
                     {
-                        uint baseOpMode = Utils.ToUInt32(bomdata, offset) & 0xFFFFFF;
+                        uint baseOpMode = ConvertArray.ToUInt32(bomdata, offset) & 0xFFFFFF;
 
                         if (IsCopyStream(baseOpMode, modeDesc))
                         {
-                            baseOpMode = Utils.ToUInt32(bomdata, bomo[S1]) & 0xFFFFFF;
+                            baseOpMode = ConvertArray.ToUInt32(bomdata, bomo[S1]) & 0xFFFFFF;
                         }
 
                         if (!modes.Contains(baseOpMode))
@@ -3746,7 +3746,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             foreach (var kvp in m_encoderProfile)
             {
-                int profile = Utils.ToInt32(kvp.Value, offset);
+                int profile = ConvertArray.ToInt32(kvp.Value, offset);
 
                 if (profile == 0)
                 {
@@ -3878,7 +3878,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 byte[] baseMetaload = bos.Value;
                                 if (bomo.TryGetValue(stream, out offset) && offset + 4 <= baseMetaload.Length)
                                 {
-                                    uint baseOperationMode_ = Utils.ToUInt32(baseMetaload, offset) & 0xFFFFFF;
+                                    uint baseOperationMode_ = ConvertArray.ToUInt32(baseMetaload, offset) & 0xFFFFFF;
                                     if (modes.TryGetValue(baseOperationMode_, out modeDesc))
                                     {
                                         break;

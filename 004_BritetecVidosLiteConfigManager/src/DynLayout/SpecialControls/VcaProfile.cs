@@ -96,7 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		static string s_valueMap = "valuemap";
 
 		/// <summary>
-		/// For controls registered under these attribute names, RegisterControl only hooks btq's
+		/// For controls registered under these attribute names, RegisterControl only hooks IndexCtrl's
 		/// valueChanged instead of calling the base registration.
 		/// </summary>
 		private static string[] s_tabControlAttributes = new string[] { s_valueMap, s_algorithmMap, s_ProfileName
@@ -119,7 +119,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		}
 
 		/// <summary>
-		/// For btq, the change is dropped when it carries no value map; a non-ValueMap value is
+		/// For IndexCtrl, the change is dropped when it carries no value map; a non-ValueMap value is
 		/// converted through its string form. The set-reference control is forced to changed so the
 		/// next save sends its request.
 		/// </summary>
@@ -128,11 +128,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			base.OnValueChanged(iDynControl);
 
 
-			if (iDynControl == btq)
+			if (iDynControl == IndexCtrl)
 			{
 
 				ValueMap valueMap = null;
-				object vobj = btq.Get(s_valueMap);
+				object vobj = IndexCtrl.Get(s_valueMap);
 				if (vobj != null)
 				{
 					if ((object)vobj is ValueMap)
@@ -145,7 +145,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					}
 				}
 
-				// Returning here skips SetValueChanged, so a btq change without a value map leaves
+				// Returning here skips SetValueChanged, so a IndexCtrl change without a value map leaves
 				// the profile unchanged.
 				if (valueMap == null) { return; }
 			}
@@ -226,7 +226,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		/// <summary>
 		/// Controls without an ID are ignored, and a missing key falls back to GetKey. The control
 		/// registered as "VcaProfiles" becomes m_base. The "Master" control is stored under its
-		/// index and receives this object as its "Control" value. Tab attributes only hook btq's
+		/// index and receives this object as its "Control" value. Tab attributes only hook IndexCtrl's
 		/// event, and everything else goes to the base registration.
 		/// </summary>
 		public override void RegisterControl(IDynControl iDynControl, string attibuteName, string key)
@@ -254,14 +254,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 				// Removing the handler before adding it keeps a single subscription when the same
 				// control is registered more than once.
-				btq.valueChanged -= OnValueChanged;
-				btq.valueChanged += OnValueChanged;
+				IndexCtrl.valueChanged -= OnValueChanged;
+				IndexCtrl.valueChanged += OnValueChanged;
 
 			}
 			else if (s_tabControlAttributes.Contains(attibuteName))
 			{
-				btq.valueChanged -= OnValueChanged;
-				btq.valueChanged += OnValueChanged;
+				IndexCtrl.valueChanged -= OnValueChanged;
+				IndexCtrl.valueChanged += OnValueChanged;
 			}
 			else
 			{
@@ -290,16 +290,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			else if (key == "Master")
 			{
 				m_registeredControlsByKey[iDynControl.IndexCtrl.IdIndex.ToString()] = null;
-				if (btq != null)
+				if (IndexCtrl != null)
 				{
-					btq.valueChanged -= OnValueChanged;
+					IndexCtrl.valueChanged -= OnValueChanged;
 				}
 			}
 			else if (s_tabControlAttributes.Contains(attibuteName))
 			{
-				if (btq != null)
+				if (IndexCtrl != null)
 				{
-					btq.valueChanged -= OnValueChanged;
+					IndexCtrl.valueChanged -= OnValueChanged;
 				}
 			}
 		}

@@ -35,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             set { m_activeView = value; }
         }
 
-        public virtual DevSysMonitorControl DevSysMonitorControl { get { return null; } }
+        public virtual Controls.DevSysMonitorControl DevSysMonitorControl { get { return null; } }
         public IDynTabControl DynTabControl { get { return m_dynTabControl; } }
         public LogicDynTabPage SelectedPage { get { return m_dynTabControl?.SelectedPage; } }
 

@@ -16,6 +16,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {

@@ -34,7 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public string Path { get; }
 
-        public ValueOptions ValueOptions { get; }
+        public ValueOptions ValueOptions { get; set; }
 
         /// <summary>value to send, null for none</summary>
         public string Value { get; }

@@ -12,6 +12,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// <summary>the device the line belongs to</summary>
         IDevice Device { get; }
 
+        /// <summary>the line's name (settable: the devices rename their lines from the names they read)</summary>
+        new string Name { get; set; }
+
         /// <summary>true when the line is a virtual line (no physical input)</summary>
         bool VirtualLine { get; set; }
     }

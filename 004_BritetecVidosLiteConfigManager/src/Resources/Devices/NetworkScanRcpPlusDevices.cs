@@ -1277,7 +1277,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			// Maps each scheme to its port; HTTPS is left out when useHttps is false and RCP+ when
 			// useRcppPort is false.
 			Dictionary<string, ushort> d = new Dictionary<string, ushort>();
-			if (CMSecurity.DefaultProtocol == CMSecurity.HTTPS)
+			if (CMSecurity.DefaultProtocol == Url.SCHEME_HTTPS)
 			{   // set in client in priority order
 				if (useHttps)
 					d.Add(Url.SCHEME_HTTPS, httpsPort);
@@ -1417,10 +1417,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					SetPort(ref device, xmlDevDet.RcpPort, xmlDevDet.HttpPort, xmlDevDet.HttpsPort);
 					break;
 				case DeviceClassType.Onvif:
-					// ONVIF devices that require TLS take the ports; otherwise the details are
+					// ONVIF devices that offer no TLS take the ports; otherwise the details are
 					// marked HTTPS-enabled on the standard port, which changes the details object
 					// passed in.
-					if (device.OnvifDeviceClass!.OnvifDeviceInfo.TLS == Onvif.OnvifDevice.RequiredTlsEn.REQUIRED)
+					if (device.OnvifDeviceClass!.OnvifDeviceInfo.TLS == Onvif.OnvifDeviceInfo.TLSEn.None)
 					{
 						SetPort(ref device, xmlDevDet.RcpPort, xmlDevDet.HttpPort, xmlDevDet.HttpsPort);
 					}
@@ -1516,8 +1516,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			}
 			if (xmlDevDet.DeviceTypeIDs != null && xmlDevDet.DeviceTypeIDs.Length > 0)
 			{
-				// The ASCII-hex type IDs are converted to bytes and stored without caching.
-				td.AddRcppValue((OpCode)0x0B070C30, 0, Ut.ParseAsciiHexToByteArr(xmlDevDet.DeviceTypeIDs), cached: false);
+				// The ASCII-hex type IDs are converted to bytes and stored.
+				td.AddRcppValue((OpCode)0x0B070C30, 0, Ut.ParseAsciiHexToByteArr(xmlDevDet.DeviceTypeIDs));
 			}
 
 			// if we have a device which has no cameras from discovery but apparently has cameras from the XML, then we create those cameras now even it's unnecessary (e.g. chameleon encoders)

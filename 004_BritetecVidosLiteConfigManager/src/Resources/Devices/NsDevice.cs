@@ -95,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return false;
             }
 
-            if (!XmlDevDet.HWVersion.IsHexNumber())
+            if (!StringTools.IsHexNumber(XmlDevDet.HWVersion))
             {
                 return false;
             }
@@ -109,8 +109,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 this.XmlDevDet.ProductID,
                 this.XmlDevDet.VariantID,
                 this.XmlDevDet.DeviceTypeGUI,
-                Mivotra.Config.ConfigManager.Shared.Enumerators.Devices.DTPlatform.Unknown,
-                Mivotra.Config.ConfigManager.Shared.Enumerators.Devices.DeviceFeature.Unknown);
+                DTPlatform.Unknown,
+                DeviceFeature.None);
             // IP camera, dome and mini-dome results become DTBhaViD on the "bvms" protocol, with
             // "Admin" as the user when none is set and the URL ID as the name when none is set.
             switch (this.DeviceType)

@@ -148,7 +148,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (!item.IsIpRange || item.IpRangeEND < item.IpRangeStart || item.IpRangeEND - item.IpRangeStart > MaxRange)
                     continue;
                 for (uint ip = item.IpRangeStart; ip <= item.IpRangeEND && ip >= item.IpRangeStart; ip++)
-                    targets.Add(new IPAddress(BitConverter.GetBytes(ip).Reverse().ToArray()));
+                    targets.Add(new IPAddress(Enumerable.Reverse(BitConverter.GetBytes(ip)).ToArray()));
             }
             s_targets = targets;
         }

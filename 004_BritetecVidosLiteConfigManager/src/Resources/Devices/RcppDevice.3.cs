@@ -343,7 +343,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // The payload form comes from the opcode's data type. Without a registered,
                 // non-null converter the stream stays null and the request is sent with no
                 // payload.
-                var dataType = this.GetDataType(opCode);
+                var dataType = GetDataType(opCode);
                 RcpOutputStream rcpOutputStream = null;
                 if (Converters.TryGetValue(dataType, out var converter) && converter != null)
                 {

@@ -538,12 +538,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		}
 
 		/// <summary>
-		/// Both Unknown and Integral clear the seal warning. Any other result shows the message
+		/// Both CanNotCheck and Integral clear the seal warning. Any other result shows the message
 		/// supplied with it.
 		/// </summary>
 		private void OnSealIntegrityChecked(CMSecurity.SealIntegrity seal, string message)
 		{
-			if (seal == CMSecurity.SealIntegrity.Unknown || seal == CMSecurity.SealIntegrity.Integral)
+			if (seal == CMSecurity.SealIntegrity.CanNotCheck || seal == CMSecurity.SealIntegrity.Integral)
 			{
 				SetMessage(MessageType.WarningSeal, null);
 			}

@@ -322,7 +322,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (TypeInfo.DeviceType == DeviceType.ISCSIAdapter)
                     IconSet = IconIndexSet.iSCSI;
                 else if (Capabilities.DeviceCategory == CommonDeviceCapabilities.DeviceCategoryEn.Camera)
-                    IconSet = IsPTZCamera ? IconIndexSet.PTZCamera : IconIndexSet.Camera;
+                    IconSet = IsPTZCamera ? IconIndexSet.DomeCamera : IconIndexSet.Camera;
                 else
                     IconSet = IconIndexSet.Device;
             }

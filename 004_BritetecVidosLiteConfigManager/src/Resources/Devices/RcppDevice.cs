@@ -196,9 +196,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                     if (beforeSendHooks != null) {
                         foreach (var beforeSend in beforeSendHooks) {
-                            // The hooks list their codes as uint, and each one is cast to OpCode
+                            // A hook names its code as uint, which is cast to OpCode
                             // to form the key.
-                            foreach (uint code in beforeSend.OpCodes) {
+                            foreach (uint code in new[] { beforeSend.OpCode }) {
                                 var opCode = (OpCode)code;
                                 if (!newDic.ContainsKey(opCode)) {
                                     newDic.Add(opCode, beforeSend);
@@ -287,7 +287,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // A camera feature picks the PTZ or the plain camera icons; otherwise the storage
             // manager family gets the VRM icons. Any other type keeps the IconSet it already had.
             if (TypeInfo.FeatureSet.HasFlag(DeviceFeature.Camera)) {
-                IconSet = TypeInfo.FeatureSet.HasFlag(DeviceFeature.PTZ) ? IconIndexSet.CameraPTZ : IconIndexSet.Camera;
+                IconSet = TypeInfo.FeatureSet.HasFlag(DeviceFeature.PTZ) ? IconIndexSet.DomeCamera : IconIndexSet.Camera;
             }
             else if (IsStorageManagerFamily) {
                 IconSet = IconIndexSet.VRM;

@@ -17,6 +17,7 @@ using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;

@@ -25,5 +25,23 @@ public enum BiComOperation : int
     SpecOp81 = 0x81,
     SpecOp82 = 0x82,
     SpecOp83 = 0x83,
-    SpecOp84 = 0x84
+    SpecOp84 = 0x84,
+
+    // Names the program's BiCom reply handler (004 RcppDevice.3) uses. The 003 copy of that switch answers
+    // 5 operations with an acknowledgement only and 9 with data, as the operations above do (a write alone
+    // vs. a write or read that returns the value); the names are joined to them by those groups.
+    CMDO_SENDMSG = Set,
+    CMDO_SETMSG = Inc,
+    CMDO_GETMSG = Dec,
+    CMDO_GETGROUP = SetDefault,
+    CMDO_GETINFO = Nop,
+    CMDO_GET = Get,
+    CMDO_SET = SetGet,
+    CMDO_RELEASE = IncGet,
+    CMDO_CLOSE = DecGet,
+    CMDO_STORE = SetGetDefault,
+    CMDO_RECALL = GetMax,
+    CMDO_GETSTATUS = GetMin,
+    CMDO_LOCK = GetAllowedValues,
+    CMDO_RESPONSE = Event
 };

@@ -4,5 +4,6 @@ public enum ByteOrder : int
     LittleEndian,
     BigEndian,
     LSB = LittleEndian,
-    Network = BigEndian
+    Network = BigEndian,
+    MostSignificantByteFirst = BigEndian
 };

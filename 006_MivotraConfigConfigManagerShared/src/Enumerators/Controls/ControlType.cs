@@ -3,5 +3,8 @@ public enum ControlType
 {
     None,
     DataGridViewRow,
-    ListViewItem
+    ListViewItem,
+    // names the program's comparers use for the same two kinds of row
+    GridView = DataGridViewRow,
+    ListView = ListViewItem
 };

@@ -35,6 +35,8 @@ public enum DataType : int
     Parser = 26,
     Custom = 27,
     SecureString = 28,
+    AlphaNumeric = 29,
+    IPAddress = IpAddress,
 
     // Names the struct controls of the program use (003 DynStructControl, 004 DynProfileStructControl)
     BOOL = Bool, TypeBoolean = Bool,

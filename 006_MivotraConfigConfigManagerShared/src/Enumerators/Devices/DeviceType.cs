@@ -363,7 +363,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Devices
         CPPX = 0x0200103E,
         CPTMediaNodeB = 0x0200103F,
         CameoStation_Xplus = 0x02001040,
-        CameraDevice = 0x02001041,
+        CameraDevice = 0x02001218, // not a superset of AO4C0R4S: DeviceEditor switches on CameraDevice and CameraDevice|AO4C0R4S
         CameraOnvif = 0x02001042,
         Class_Onvif = 0x02001043,
         CoreIP = 0x02001044,
@@ -847,5 +847,10 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Devices
         VidosDataPlane = 0x02001214,
         rcppDevice = 0x02001215,
         vRecordingManagment_3020 = 0x02001216,
+        BVMS = 0x03001012,
+        iSCSI = 0x05001001,
+        IscsiE_UnknownSeries = 0x05001002,
+        // Family base of iSCSI targets: Device.GetDeviceClassType compares (type & 0x0F000000) with it
+        Target = ISCSI,
     }
 }

@@ -1,0 +1,10 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): a relay (switched output) control
+ * whose on/off state StateChangedEvent reports. No member of it is called.
+ */
+namespace Britetec.VidosLite.ConfigManager.DynLayout
+{
+    public interface IRelay
+    {
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Written for this build (the first commit uses it and lacks it): the error of reading an ONVIF
+ * answer into its objects (Deserializer); OnvifDevice logs it when a value's receiver raises it.
+ */
+using System;
+
+namespace Britetec.VidosLite.ConfigManager.Onvif
+{
+    public class DeserializerException : Exception
+    {
+        public DeserializerException(string message, Exception innerException = null)
+            : base(message, innerException)
+        {
+        }
+    }
+}
