@@ -44,7 +44,6 @@ namespace PhotonFlowLib
 		VcaConfigStateInitPluginContext,
 		VcaConfigStatePluginAttached,
 		VcaConfigStateSetupState,
-		VcaConfigurationRdy,
 		VcaConfigurationUpload,
 		BRITETEC_STATE_UNINITIALIZED,
 		BRITETEC_STATE_PREPARING,
@@ -57,7 +56,10 @@ namespace PhotonFlowLib
 		britetecOffline,
 		britetecNoConnection,
 		britetecMirrorConnected,
-		britetecError
+		britetecError,
+		// The program's VCA panel waits for VcaConfigurationRdy where the program itself raises configSet
+		// (configuration handed to the plug-in): one state under two names.
+		VcaConfigurationRdy = configSet
 	}
 
 	public interface ICameoInformation
@@ -102,6 +104,7 @@ namespace PhotonFlowLib
 	public interface IVideoInput
 	{
 		ICameraController CameraController { get; }
+		IDataStream Stream { get; }
 	}
 
 	public interface IAudioInput
@@ -120,6 +123,10 @@ namespace PhotonFlowLib
 	{
 		IInputs<IVideoInput> VideoInputs { get; }
 		IInputs<IAudioInput> AudioInputs { get; }
+		/// <summary>The device's recording store (replay and file connections).</summary>
+		IMediaDatabase MediaDatabase { get; }
+		/// <summary>Playback of the recording store's tracks.</summary>
+		IMediaSession MediaSession { get; }
 		void Disconnect();
 	}
 
@@ -141,5 +148,67 @@ namespace PhotonFlowLib
 
 	public interface IMediaSession
 	{
+		IPlaybackController PlaybackController { get; }
+		IDataStream VideoStream { get; }
+	}
+
+	/// <summary>
+	/// Connects to no device: a proxy handed to Register for a URL prefix answers a connect to a
+	/// URL starting with it (ConnectResult_Succeeded, later through the caller's message loop);
+	/// any other URL answers CommunicationAbort.
+	/// </summary>
+	public class DeviceConnectorClass : IDeviceConnector, _IDeviceConnectorEvents_Event
+	{
+		private static readonly System.Collections.Generic.Dictionary<string, IDeviceProxy> s_proxies = new System.Collections.Generic.Dictionary<string, IDeviceProxy>();
+
+		public event _IDeviceConnectorEvents_ConnectResultEventHandler ConnectResult;
+
+		public static void Register(string urlPrefix, IDeviceProxy proxy)
+		{
+			lock (s_proxies)
+				s_proxies[urlPrefix] = proxy;
+		}
+
+		public void ConnectAsync(string url, string progID)
+		{
+			IDeviceProxy proxy = null;
+			lock (s_proxies)
+				foreach (var entry in s_proxies)
+					if (url != null && url.StartsWith(entry.Key, StringComparison.OrdinalIgnoreCase))
+						proxy = entry.Value;
+			ConnectResultEnum result = proxy != null ? ConnectResultEnum.ConnectResult_Succeeded : ConnectResultEnum.CommunicationAbort;
+			System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+			if (context != null)
+				context.Post(_ => ConnectResult?.Invoke(result, url, proxy), null);
+			else
+				System.Threading.ThreadPool.QueueUserWorkItem(_ => ConnectResult?.Invoke(result, url, proxy));
+		}
+	}
+
+	/// <summary>A connected device with a recording store and its playback; no video inputs.</summary>
+	public class DeviceProxyClass : IDeviceProxy, _IDeviceProxyEvents_Event
+	{
+		public DeviceProxyClass(IMediaDatabase mediaDatabase)
+		{
+			MediaDatabase = mediaDatabase;
+			MediaSession = new MediaSessionClass();
+		}
+
+		public IInputs<IVideoInput> VideoInputs => null;
+		public IInputs<IAudioInput> AudioInputs => null;
+		public IMediaDatabase MediaDatabase { get; }
+		public IMediaSession MediaSession { get; }
+		public bool Connected { get; private set; } = true;
+
+		public void Disconnect()
+		{
+			Connected = false;
+		}
+	}
+
+	public class MediaSessionClass : IMediaSession
+	{
+		public IPlaybackController PlaybackController { get; } = new PlaybackControllerClass();
+		public IDataStream VideoStream => null;
 	}
 }

@@ -63,6 +63,8 @@ namespace PhotonFlowLib
 		Time64 EndTime { get; }
 		EventTypeEnum EventType { get; }
 		string Text { get; }
+		/// <summary>The track the result belongs to.</summary>
+		int TrackID { get; }
 	}
 
 	public interface ITimelineRowInfo
@@ -155,6 +157,7 @@ namespace PhotonFlowLib
 		}
 
 		public int Track { get; }
+		public int TrackID => Track;
 		public EventTypeEnum EventType { get; }
 		public Time64 StartTime { get; }
 		public Time64 EndTime { get; }

@@ -185,7 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                                 {
                                     if (cam.Device.URL.ID == device.URL.ID && cam.ID == camid)
                                     {
-                                        camera = cam;
+                                        camera = (Camera)cam;
                                         break;
                                     }
                                 }
@@ -1035,7 +1035,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     if (cam.Device.URL.ID == id && cam.ID == videoInput)
                     {
                         device = cam.Device;
-                        camera = cam;
+                        camera = (Camera)cam;
                         return true;
                     }
                 }

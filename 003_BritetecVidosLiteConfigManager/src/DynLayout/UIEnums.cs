@@ -140,7 +140,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// There could be no remote entities.
         /// Page may remain in this state if there were no remote entities until a valid remote entity exists.
         /// </summary>
-        Saving = 4
+        Saving = 4,
+
+        /// <summary>
+        /// Page has not started to load its values yet.
+        /// </summary>
+        NotLoaded = 5
     };
 
     /// <summary>

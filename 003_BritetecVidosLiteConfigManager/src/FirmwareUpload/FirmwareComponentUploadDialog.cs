@@ -18,6 +18,8 @@ using Britetec.RcpPlus;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using Britetec.Forms;
+using Britetec.VidosLite.ConfigManager.Icons;
 
 
 namespace Britetec.VidosLite.ConfigManager.FirmwareUpload

@@ -22,6 +22,7 @@ using DevComponents.DotNetBar.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
+using Britetec.VidosLite.ConfigManager.Icons;
 
 namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 {

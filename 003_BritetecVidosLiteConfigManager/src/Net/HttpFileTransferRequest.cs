@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
 		public virtual void Send(CancellationToken ct, int timeout, AdvHttpClient.Response continueWith, Stream stream)
 		{
-			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, useRcpp: false);
+			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, forceNetClient: true);
 			advHttpClient.Timeout = timeout;
 			advHttpClient.SendAsync(RequestUri(), (HttpContent)null, continueWith, this, stream, ct);
 		}
@@ -72,7 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
 		public override void Send(CancellationToken ct, int timeout, AdvHttpClient.Response continueWith, Stream stream)
 		{
-			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, useRcpp: false);
+			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, forceNetClient: true);
 			advHttpClient.Timeout = timeout;
 			advHttpClient.SendAsync(RequestUri(), new AdvStreamContent(m_uploadData.Item2, m_uploadData.Item1), continueWith, this, stream, ct);
 		}
@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
 		public override void Send(CancellationToken ct, int timeout, AdvHttpClient.Response continueWith, Stream stream)
 		{
-			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, useRcpp: false);
+			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, forceNetClient: true);
 			advHttpClient.Timeout = timeout;
 			advHttpClient.SendAsync(RequestUri(), new AdvStreamContent(m_multipartContent, (System.Collections.Generic.List<StringPairObject>)null), continueWith, this, stream, ct);
 		}
@@ -106,7 +106,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
 		public override void Send(CancellationToken ct, int timeout, AdvHttpClient.Response continueWith, Stream stream)
 		{
-			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, useRcpp: false);
+			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, forceNetClient: true);
 			advHttpClient.Timeout = timeout;
 			advHttpClient.SendAsync(RequestUri(), m_streamContent, continueWith, this, stream, ct);
 		}

@@ -364,7 +364,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             SetConfigEventHandler();
             // With RenderVCD on and VcaConfig support off, the mode is forced to unknown_VCD;
             // otherwise a leftover unknown_VCD falls back to displayBoth.
-            if (Settings.RenderVCD && !SupportVcaConfig)
+            if (Settings.Settings.RenderVCD && !SupportVcaConfig)
             {
                 VcaDisplayModes = VcaDisplayModesEnum.unknown_VCD;
             }
@@ -372,6 +372,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             {
                 VcaDisplayModes = VcaDisplayModesEnum.displayBoth;
             }
+        }
+
+        /// <summary>Listens to the state changes of the plugin that Config holds.</summary>
+        private void SetConfigEventHandler()
+        {
+            if (ConfigEvents != null)
+                ConfigEvents.StateChanged -= OnVcaStateChanged;
+            ConfigEvents = Config as _IVcaConfigEvents_Event;
+            if (ConfigEvents != null)
+                ConfigEvents.StateChanged += OnVcaStateChanged;
         }
 
         internal void OnParentDisconnect()

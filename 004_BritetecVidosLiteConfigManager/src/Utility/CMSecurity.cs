@@ -249,6 +249,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public static EncryptionEn EncryptConnection
         {
             get { return m_connectionEncryption; }
+            set { m_connectionEncryption = value; }
         }
 
         private static bool m_sealIntegrity = false;
@@ -1342,6 +1343,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
             Unknown,
             Failed,
+            AllowedBySpecificExceptions,
             Success,
             Warning
         }

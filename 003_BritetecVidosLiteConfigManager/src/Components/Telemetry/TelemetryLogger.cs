@@ -19,6 +19,7 @@ using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 {

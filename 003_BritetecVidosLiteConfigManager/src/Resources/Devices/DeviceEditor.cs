@@ -14,6 +14,8 @@ using System.Media;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using System.ComponentModel;
+using Britetec.Controls;
+using Britetec.VidosLite.ConfigManager.Icons;
 using Button = Britetec.VidosLite.ConfigManager.Design.GalvoBex.Button;
 using TextBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.TextBox;
 using CheckBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.CheckBox;
@@ -569,7 +571,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
       DeviceType deviceType = (DeviceType)typeItem.Tag;
       m_textBoxURL.Text = m_textBoxURL.Text.Trim();
 
-      if (!m_url.ParseUrl(m_textBoxURL.Text, true) || (m_url.IPVersion == IPVersion.IpVersion4 && IPv4OutOfRange()))
+      if (!m_url.ParseUrl(m_textBoxURL.Text, true) || (m_url.IPVersion == Url.IPVersionEn.IPv4 && IPv4OutOfRange()))
       {
         TopMostMessageBox.Show(tr("Invalid URL."), tr("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
           return;

@@ -26,6 +26,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
 using Mivotra.DownloadManager.Client.Generated;
 using DevComponents.DotNetBar;
+using GalvoBex = Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {

@@ -12,6 +12,8 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility.Comparer;
+using Britetec.VidosLite.ConfigManager.VdnAppearance;
+using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
     public class NSTreeListView : DBTreeListView {

@@ -27,6 +27,7 @@ using static System.String;
 using System.Text.RegularExpressions;
 using static Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.OnvifSettingsDeviceSystemDateAndTime;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.DateTime2;
 using Timer = System.Timers.Timer;
 
 

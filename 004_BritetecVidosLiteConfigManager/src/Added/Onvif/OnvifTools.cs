@@ -7,12 +7,11 @@
  */
 using System;
 using System.Xml;
-using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
-    public static class OnvifTools
+    public static partial class OnvifTools
     {
         public static XmlNode GetNode(XmlNodeList nodes, string path)
         {
@@ -80,6 +79,13 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
             return name.StartsWith("Set") ? serviceOperationString.Substring(0, slash + 1) + "Get" + name.Substring(3) : serviceOperationString;
         }
 
+        /// <summary>The Min and Max texts of the range element of that name among nodes as "min,max"; "" when there is none.</summary>
+        public static string ParseMinMaxStr(XmlNodeList nodes, string name)
+        {
+            XmlNode range = GetNode(nodes, name);
+            return range == null ? "" : GetValue(range, "Min") + "," + GetValue(range, "Max");
+        }
+
         public static string GetNodeNameExcludedNamespace(string name)
         {
             return name == null ? null : name.Substring(name.IndexOf(':') + 1);
@@ -110,11 +116,6 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
                 return "";
             string reason = GetValue(fault, "Reason/Text");
             return reason.Length > 0 ? reason : fault.InnerText.Trim();
-        }
-
-        public static string TryGetErrorMessage(OnvifDevice.OnvifOperation operation)
-        {
-            return TryGetErrorMessage(GetNode(operation?.XmlDocResponse?.ChildNodes, "Envelope/Body/Fault"));
         }
     }
 }

@@ -13,13 +13,12 @@ using Britetec.VidosLite.ConfigManager.Controls;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public delegate void IndexValueChangedEvent(IDynControl sender, ValueChangedAction action, CancelEventArgs args);
     public delegate void ValueMapChangedEvent(ValueMap oldMap, ValueMap newMap);
 
     /// <summary>A control that chooses the index (number descriptor) its controls address.</summary>
     public interface IDynIndexControl : IDynControl
     {
-        event IndexValueChangedEvent indexValueChanged;
+        event DynLayoutDefs.IndexValueChangedDelegate indexValueChanged;
         int IdIndex { get; }
         ValueMap ValueMap { get; }
     }
@@ -137,7 +136,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private int m_lastIndex = -1;
         private bool m_settingTabs;
 
-        public event IndexValueChangedEvent indexValueChanged;
+        public event DynLayoutDefs.IndexValueChangedDelegate indexValueChanged;
         public event ValueMapChangedEvent ValueMapChanged;
 
         public static IDynControl CreateDynControl(Attributes a) { return new DynIndexTab(); }

@@ -184,7 +184,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// <summary>"1"/"0", or "true"/"false" when the value read was given so.</summary>
         public override string ValueString
         {
-            get { return m_numeric ? (DControl.Checked ? "1" : "0") : (DControl.Checked ? "true" : "false"); }
+            get { return DynCheckBoxMap.map[DControl.Checked][m_numeric ? 0 : 1]; }
             set
             {
                 bool b;

@@ -48,7 +48,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         bool IsValueChanged { get; set; }
         bool MultipleValue { get; set; }
         bool ReadWriteError { get; set; }
-        int RequestCount { get; }
+        int RequestCount { get; set; }
         TargetMode TargetMode { get; set; }
         string ToolTipText { get; set; }
         Padding DefaultMargin { get; }
@@ -94,7 +94,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public static class DynLayoutDefs
     {
         public delegate void ValueChangedDelegate(IDynControl sender);
-        public delegate void IndexValueChangedDelegate(IDynControl sender, string value);
+        /// <summary>The index control chose another index (a handler may cancel the change).</summary>
+        public delegate void IndexValueChangedDelegate(IDynControl sender, ValueChangedAction action, System.ComponentModel.CancelEventArgs args);
         /// <summary>The value or the state of a control changed (oldState: the state before).</summary>
         public delegate void ControlChangedDelegate(IDynControl sender, ControlState oldState);
     }

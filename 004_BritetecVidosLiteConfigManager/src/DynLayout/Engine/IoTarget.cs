@@ -15,8 +15,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
     public interface IIoTarget : IDisposable
     {
-        IEnumerable<IDevice> Devices { get; }
-        IEnumerable<ISubDevice> Cameras { get; }
+        IEnumerable<IDevice> Devices { get; set; }
+        IEnumerable<ISubDevice> Cameras { get; set; }
         List<Pool> Pools { get; }
         IIoTarget Parents { get; }
         TargetMode SelectionMode { get; set; }

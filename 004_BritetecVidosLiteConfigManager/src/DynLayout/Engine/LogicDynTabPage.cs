@@ -17,7 +17,7 @@ using Britetec.VidosLite.ConfigManager.Resources;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public class LogicDynTabPage
+    public class LogicDynTabPage : IDynParentControl
     {
         public enum Create
         {
@@ -70,7 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public virtual ISynchronizeInvoke Sync { get { return m_dynTabControl?.Sync; } }
         public DynControlList DynControls { get { return m_dynControls; } }
         public List<string> IoErrors { get; } = new List<string>();
-        public ControlState State { get; protected set; } = ControlState.Loaded;
+        public PageState State { get; protected set; } = PageState.NotLoaded;
         public uint SessionID { get; set; }
         public bool ButtonSetEnabled { get; set; }
 
@@ -79,9 +79,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return m_dynControls.Any(c => c.IsValueChanged);
         }
 
-        public bool ValuesValid
+        /// <summary>True when every changed value is valid; else err names the controls holding invalid values.</summary>
+        public bool ValuesValid(out string err)
         {
-            get { return m_dynControls.All(c => !c.IsValueChanged || c.IsValidData()); }
+            var invalid = m_dynControls.Where(c => c.IsValueChanged && !c.IsValidData()).ToList();
+            err = invalid.Count == 0 ? null
+                : tr("LogicDynTabPage", "Invalid values:") + " " + string.Join(", ", invalid.Select(c => string.IsNullOrEmpty(c.Info.Label) ? c.Info.ID : c.Info.Label));
+            return invalid.Count == 0;
         }
         #endregion
 
@@ -354,7 +358,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             m_loadDone = done;
             IoErrors.Clear();
-            State = ControlState.Loading;
+            State = PageState.Loading;
             var controls = m_dynControls.Where(c => !ControlManagerTools.IsCmID(c.Info.ID)).ToList();
             m_pendingLoads = controls.Count + 1;
             foreach (var c in controls)
@@ -368,7 +372,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         private void OnControlValueReceived(IDynControl ctrl)
         {
-            if (State != ControlState.Loading || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
+            if (State != PageState.Loading || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
             if (ctrl.ReadWriteError) IoErrors.AddRange(ctrl.StatusMessages.Select(m => m.Message));
             LoadFinished(ctrl);
         }
@@ -376,7 +380,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void LoadFinished(IDynControl ctrl)
         {
             if (--m_pendingLoads > 0) return;
-            State = IoErrors.Count > 0 ? ControlState.Error : ControlState.Loaded;
+            State = IoErrors.Count > 0 ? PageState.Error : PageState.Loaded;
             ExecuteScripts(Methods.OnValuesReceived);
             var done = m_loadDone;
             m_loadDone = null;
@@ -404,7 +408,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ExecuteScripts(Methods.OnSave);
             IoErrors.Clear();
             m_saveSuccess = true;
-            State = ControlState.Saving;
+            State = PageState.Saving;
             m_pendingSaves = changed.Count + 1;
             foreach (var c in changed) c.SaveValues();
             SaveFinished(null);
@@ -412,18 +416,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public bool HasWriteTask()
         {
-            return State == ControlState.Saving;
+            return State == PageState.Saving;
         }
 
         public void RemoveIoTaks()
         {
-            if (State == ControlState.Saving) State = ControlState.Loaded;
+            if (State == PageState.Saving) State = PageState.Loaded;
             m_pendingSaves = 0;
         }
 
         private void OnControlValueSaved(IDynControl ctrl)
         {
-            if (State != ControlState.Saving || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
+            if (State != PageState.Saving || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
             if (ctrl.ReadWriteError)
             {
                 m_saveSuccess = false;
@@ -435,7 +439,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void SaveFinished(IDynControl ctrl)
         {
             if (--m_pendingSaves > 0) return;
-            State = m_saveSuccess ? ControlState.Loaded : ControlState.Error;
+            State = m_saveSuccess ? PageState.Loaded : PageState.Error;
             ExecuteScripts(Methods.OnValuesSaved);
             if (m_saveSuccess) ButtonSetEnabled = false;
             m_dynTabControl?.SaveButtonEnabled(ValuesChanged());

@@ -4,15 +4,16 @@
  * it keeps the device address and line it was given and plays nothing.
  */
 using System;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface
 {
     public class AudioReceiver : IDisposable
     {
-        private string m_url;
+        private Url m_url;
         private ushort m_line;
 
-        public void Connect(string url, ushort line)
+        public void Connect(Url url, ushort line)
         {
             m_url = url;
             m_line = line;

@@ -850,6 +850,11 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Devices
         BVMS = 0x03001012,
         iSCSI = 0x05001001,
         IscsiE_UnknownSeries = 0x05001002,
+        CPP4_Camera = 0x02001220,
+        CPP4_E_Camera = 0x02001221,
+        CPP_ENC = 0x02001222,
+        ZN_1080p_Camera = 0x02001223,
+        ZN_4K_Camera = 0x02001224,
         // Family base of iSCSI targets: Device.GetDeviceClassType compares (type & 0x0F000000) with it
         Target = ISCSI,
     }
