@@ -39,7 +39,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
             m_pm.CheckReceiveStatus(this);
         }
 
-        public IAsyncResult BeginInvoke(Delegate method, object[] args)
+        public IAsyncResult BeginInvoke(Delegate method, params object[] args)
         {
             if (Control != null && Control.Info.IDynParentControl != null && Control.Info.IDynParentControl.Sync != null)
             {

@@ -22,6 +22,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
+using Mivotra.Config.ConfigManager.Shared.Extensions;
 using Ixdalin.Trs.WebApp.Host.Helpers;
 using Ixdalin.Trs.WebApp.Host.Interfaces;
 using MicrosoftEdgeWebView2 = Microsoft.Web.WebView2.WinForms.WebView2;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Data;
+using Mivotra.Config.ConfigManager.Shared.Tools;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using CM = Britetec.VidosLite.ConfigManager;

@@ -27,6 +27,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
         }
 
+        public byte[] ValueArray
+        {
+            get
+            {
+                return m_valArr;
+            }
+        }
+
         public int PayloadLength
         {
             get

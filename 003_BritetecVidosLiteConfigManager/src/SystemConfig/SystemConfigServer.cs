@@ -185,7 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			if (m_connectionStatus == SCDBConnectionStatus.ConnectPending) return;
 			if (m_connectionStatus != SCDBConnectionStatus.Disconnected) Disconnect();
 
-			if (m_device.InitialValuesState == LoadInitialValuesState.NotLought)
+			if (m_device.InitialValuesState <= InitialValuesState.NotLoaded) // None, Off or NotLoaded: not loaded yet
 				m_device.LoadInitialValues(LoadInitialValuesMode.All);
 
 			m_connectionStatus = SCDBConnectionStatus.ConnectPending;

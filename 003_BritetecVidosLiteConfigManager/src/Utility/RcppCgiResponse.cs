@@ -309,7 +309,7 @@ public static class RcppCgiExtensions
         RcppResult result = null;
         try
         {
-            byte[] reply = await dev.DoRcppRequest(rcppCommand, num, payloadBytes);
+            byte[] reply = await dev.DoRcppRequest(rcppCommand, num, payloadBytes, System.Threading.CancellationToken.None);
 
             result = new RcppResult();
 

@@ -29,7 +29,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private const string device_id = "$device_id";
         private const string camera_id = "$camera_id";
         private const string pool_id = "$pool_id";
-        private string ReplaceDeviceCameraPlaceholder(string path, IDevice device, Camera camera, Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig systemConfig)
+        private string ReplaceDeviceCameraPlaceholder(string path, IDevice device, ISubDevice camera, Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig systemConfig)
         {
             if (systemConfig is null)
             {

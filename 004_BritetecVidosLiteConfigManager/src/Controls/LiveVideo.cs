@@ -1203,6 +1203,34 @@ namespace Britetec.VidosLite.ConfigManager.Controls
     }
 
     /// <summary>
+    /// Sets up a connected proxy: the display shows the stream of the video input (for Rcpp its
+    /// protocol follows the URL, as for audio), audio follows it, the camera control item is
+    /// offered when the input has a camera controller, and Initialized finishes the VCA set-up.
+    /// </summary>
+    void OnConnectResultFinish(ConnectResultEnum result, string url, IDeviceProxy deviceProxy)
+    {
+      try
+      {
+        m_ds = deviceProxy.VideoInputs[m_videoInput].Stream;
+        if (m_ds != null && m_deviceClassType == DeviceClassType.Rcpp)
+        {
+          string protocol = m_url.Protocol;
+          m_ds.Protocol = (protocol == "http" || protocol == "https") ? StreamingProtocolEnum.StreamingProtocol_HTTP : StreamingProtocolEnum.StreamingProtocol_Default;
+        }
+        Cameo?.SetVideoStream(m_ds);
+        ConnectAudioStream();
+        SetPtz(CurrentCameraController != null);
+        playbackChanged?.Invoke(!m_freezeFrame);
+        Initialized(result);
+      }
+      catch (COMException x)
+      {
+        Log("LiveVideo.OnConnectResultFinish failed: " + x.Message);
+        SetPictureAsError(x.Message);
+      }
+    }
+
+    /// <summary>
     /// Maps smoothness onto three linear ranges around a midpoint of 50. Below 50 the outlier
     /// threshold falls from 50 to 3 while debounce rises from 0 to 20 ms and the correction window
     /// from 500 to 1000 ms; above 50 they go from 3 to 0, 20 to 1000 ms and 1000 to 10000 ms.

@@ -839,9 +839,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			if ((m_liveVideo == null) || m_liveVideo.Control.IsDisposed)
 			{
-				// H264 gets a LiveVideo, every other encoder a SnapshotView. Initialize forces
+				// MPEG (the H.264 stream) gets a LiveVideo, every other encoder a SnapshotView. Initialize forces
 				// JPEG when the media feature is missing.
-				if (m_monitorEncoder == MonitorEncoder.H264)
+				if (m_monitorEncoder == MonitorEncoder.MPEG)
 					m_liveVideo = new LiveVideo(m_parent.Info.Sync,
 						m_parent.Info.IDynParentControl.IResourceView.Targets.FirstCamera(), m_parent.Info.IDynParentControl.IResourceView.CurrentISystemConfig);
 				else

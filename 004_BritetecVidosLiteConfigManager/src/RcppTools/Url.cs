@@ -146,7 +146,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <summary>Identity of the device: the address without credentials.</summary>
         public string ID => URL;
 
-        public string URL => Format(false);
+        public string URL
+        {
+            get { return Format(false); }
+            set { ParseUrl(value, true); }
+        }
 
         public SecureString SecureURL => ToSecureString(Format(true));
 
@@ -195,6 +199,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public bool IsValidDomainName => GetIPVersion(m_domain) == IPVersionEn.DomainName;
 
         public bool IsValidHost => IsValidIpAddressV4 || IsValidIpAddressV6;
+
+        /// <summary>The bytes of the address in use; null when the host is no IP address.</summary>
+        public byte[] GetAddressBytes() => IPAddress.TryParse(IpAddress, out IPAddress a) ? a.GetAddressBytes() : null;
 
         public Uri Uri => new Uri(URL);
 

@@ -315,7 +315,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     // Action 0 on /system/users counts as completion of this write. The handler
                     // unsubscribes, and the CurrentCount check stops a second Release from going
                     // over the maximum of 1, which would throw.
-                    if (args.Action == 0 && args.Xpath == "/system/users")
+                    if (args.Action == 0 && args.XPath == "/system/users")
                     {
                         systemConfig.scDBChanged -= onChanged;
                         if (changedSem.CurrentCount == 0)

@@ -96,6 +96,18 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         EHDRSequence = 1
     }
 
+    /// <summary>Numbers of TrsOpAuxRecordingState (RecordingManager reads the EHDR state of an XF40).</summary>
+    public enum TrsAuxRecordingState : ushort
+    {
+        Ehdr0State = 1
+    }
+
+    /// <summary>First byte of the HDRecordType value: the HD record type of an XF40 that can record EHDR.</summary>
+    public enum RcppRecordHDRType : byte
+    {
+        HDRecordSupportXF40 = 1
+    }
+
     public static class RcpProtocolDefinitions
     {
         public enum VIPRC_CONFIG_TAG : ushort

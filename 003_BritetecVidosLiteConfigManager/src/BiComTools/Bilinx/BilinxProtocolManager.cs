@@ -55,7 +55,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
             // Feature is ImagePipe dependent -> Add to request
             foreach (IDevice dev in ioTarget.Devices)
             {
-                if (dev.HasImagePipeFeatures())
+                if (DeviceTools.HasImagePipeFeatures(dev))
                 {
                     foreach (var cam in dev.Camera)
                     {
@@ -493,7 +493,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
             foreach (var dev in control.Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 // Feature exist only in ImagePipe -> IMX
-                if (dev.HasImagePipeFeatures())
+                if (DeviceTools.HasImagePipeFeatures(dev))
                 {
                     if (control.TargetMode == TargetMode.VideoInputs)
                     {

@@ -116,7 +116,7 @@ internal class OfflineFirmwareStore : IOfflineFirmwareStore, IDisposable
                         // try to reconstruct the package details from file jobs
                         foreach (var fileJob in job.FileJobs)
                         {
-                            if (fileJob.Value.Status == DownloadStatus.Finished)
+                            if (fileJob.Value.Status == DownloadStatus.COMPLETED)
                             {
                                 m_downloadedPackageDetails[fileJob.Key] =
                                     new PackageDetails(

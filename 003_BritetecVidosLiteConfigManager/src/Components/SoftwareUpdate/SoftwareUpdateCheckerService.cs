@@ -357,17 +357,17 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                 }
 
                 // Check status
-                if (downloadJob.Status == DownloadStatus.Completed)
+                if (downloadJob.Status == DownloadStatus.COMPLETED)
                 {
                     m_ui.SetStateReadyToInstall();
                     break;
                 }
-                else if (downloadJob.Status == DownloadStatus.Failed)
+                else if (downloadJob.Status == DownloadStatus.FAILED)
                 {
                     m_ui.SetStateError(tr("Download failed"));
                     break;
                 }
-                else if (downloadJob.Status == DownloadStatus.Canceled)
+                else if (downloadJob.Status == DownloadStatus.CANCELLED)
                 {
                     m_ui.SetStateError(tr("Download cancelled"));
                     break;
@@ -379,7 +379,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                 foreach (var kvp in downloadJob.FileJobs)
                 {
                     if (uniquePackages.TryGetValue(kvp.Key, out PackageDetails? package) &&
-                        kvp.Value.Status == DownloadStatus.Completed)
+                        kvp.Value.Status == DownloadStatus.COMPLETED)
                     {
                         // Package downloaded successfully
                         onPackageDownloaded?.Invoke(this, (kvp.Key, package));

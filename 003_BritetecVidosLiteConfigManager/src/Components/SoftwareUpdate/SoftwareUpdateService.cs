@@ -423,7 +423,7 @@ public string tr(string text)
             {
                 foreach (var fileJob in job.FileJobs.Values)
                 {
-                    if (fileJob.Status != DownloadStatus.Done)
+                    if (fileJob.Status != DownloadStatus.COMPLETED)
                     {
                         continue;
                     }
@@ -631,7 +631,7 @@ public string tr(string text)
 
             files.Add(new DownloadFileRequest(
                 fileId: Guid.Parse(kvp.Key),
-                remoteUrl: artifact.Url,
+                sourceUrl: artifact.Url,
                 hash: artifact.Sha256 ?? artifact.Sha1 ?? string.Empty,
                 hashAlgorithm: artifact.Sha256 is not null ? DownloadFileRequest.HashAlgorithmEnum.Sha256 : DownloadFileRequest.HashAlgorithmEnum.Sha1
             ));
@@ -668,12 +668,12 @@ public string tr(string text)
                 return false;
             }
 
-            if (job.Status == DownloadStatus.Done)
+            if (job.Status == DownloadStatus.COMPLETED)
             {
                 return true;
             }
 
-            if (job.Status == DownloadStatus.Error || job.Status == DownloadStatus.Aborted)
+            if (job.Status == DownloadStatus.FAILED || job.Status == DownloadStatus.CANCELLED)
             {
                 return false;
             }
@@ -708,7 +708,7 @@ public string tr(string text)
             {
                 foreach (var fileJobKvp in kvp.Value.FileJobs)
                 {
-                    if (fileJobKvp.Value.Status == DownloadStatus.Done)
+                    if (fileJobKvp.Value.Status == DownloadStatus.COMPLETED)
                     {
                         string filePath = Path.Combine(DownloadRepositoryFolder, fileJobKvp.Value.DestinationPath);
                         if (File.Exists(filePath))

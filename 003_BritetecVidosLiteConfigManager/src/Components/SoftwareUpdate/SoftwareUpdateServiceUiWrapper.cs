@@ -218,7 +218,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                     cameras.Add(
                         dev.URL.ID,
                         new PrModel.CameraFingerprint(
-                            online: SWVersion,
+                            currentVersion: SWVersion,
                             platform: Platform,
                             productId: (int?)ProductID,
                             variantId: (int?)VariantID

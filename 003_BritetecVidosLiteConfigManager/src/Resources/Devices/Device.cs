@@ -2877,7 +2877,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			Pool,
 			Site,
 			Locked,
-			Error
+			Error,
+			Intelligent_Config_GUI_Client
 		};
 
 		#region Error & Warning enum

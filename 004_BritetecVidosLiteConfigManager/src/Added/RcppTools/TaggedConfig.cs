@@ -34,7 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         }
     }
 
-    public abstract class TaggedConfig
+    public abstract partial class TaggedConfig
     {
         private readonly List<Tag> m_tags = new List<Tag>();
         private readonly byte[] m_data;

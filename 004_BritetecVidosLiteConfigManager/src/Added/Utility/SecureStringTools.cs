@@ -20,7 +20,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
 
         /// <summary>Like Use, but the clear text is not overwritten afterwards (the action may keep it).</summary>
-        public static void UseUnsafe(SecureString value, Action<string> action)
+        public static void UseUnsafe(this SecureString value, Action<string> action)
         {
             IntPtr ptr = IntPtr.Zero;
             try

@@ -37,21 +37,21 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
 		internal static readonly Dictionary<DTPlatform, Mivotra.PackageRepository.Client.Generated.Model.CameraPlatform> PlatformMapping =
 			new Dictionary<DTPlatform, Mivotra.PackageRepository.Client.Generated.Model.CameraPlatform>
 			{
-				{ DTPlatform.CPP3, CameraPlatform.Cpp3},
-				{ DTPlatform.CPP4, CameraPlatform.Cpp4},
-				{ DTPlatform.CPP5, CameraPlatform.Cpp5},
-				{ DTPlatform.CPP6, CameraPlatform.Cpp6},
-				{ DTPlatform.CPP7, CameraPlatform.Cpp7},
-				{ DTPlatform.CPP7_3, CameraPlatform.Cpp7_3},
-				{ DTPlatform.CPP_ENC, CameraPlatform.CppEnc},
-				{ DTPlatform.CPP13, CameraPlatform.Cpp13},
-				{ DTPlatform.CPP15, CameraPlatform.Cpp15},
-				{ DTPlatform.CPP16, CameraPlatform.Cpp16},
+				{ DTPlatform.CPP3, CameraPlatform.CPP3},
+				{ DTPlatform.CPP4, CameraPlatform.CPP4},
+				{ DTPlatform.CPP5, CameraPlatform.CPP5},
+				{ DTPlatform.CPP6, CameraPlatform.CPP6},
+				{ DTPlatform.CPP7, CameraPlatform.CPP7},
+				{ DTPlatform.CPP7_3, CameraPlatform.CPP73},
+				{ DTPlatform.CPP_ENC, CameraPlatform.CPPENC},
+				{ DTPlatform.CPP13, CameraPlatform.CPP13},
+				{ DTPlatform.CPP15, CameraPlatform.CPP15},
+				{ DTPlatform.CPP16, CameraPlatform.CPP16},
 			};
 
 		/// <summary>
 		/// Matches the subtype by case-sensitive prefix, so "CPP14.2" followed by anything gives
-		/// Cpp14Standard, while CPP14M must match exactly; null, empty or any other subtype gives
+		/// CPP142, while CPP14M must match exactly; null, empty or any other subtype gives
 		/// Unknown.
 		/// </summary>
 		static CameraPlatform GetCpp14SubPlatform(string subtype)
@@ -60,13 +60,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
 				return CameraPlatform.Unknown;
 
 			if (subtype.StartsWith("CPP14.1"))
-				return CameraPlatform.Cpp14Snap;
+				return CameraPlatform.CPP141;
 			if (subtype.StartsWith("CPP14.2"))
-				return CameraPlatform.Cpp14Standard;
+				return CameraPlatform.CPP142;
 			if (subtype.StartsWith("CPP14.3"))
-				return CameraPlatform.Cpp14Delta;
+				return CameraPlatform.CPP143;
 			if (subtype.Equals("CPP14M"))
-				return CameraPlatform.Cpp14M;
+				return CameraPlatform.CPP14M;
 
 			return CameraPlatform.Unknown;
 		}

@@ -56,6 +56,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
 
         public DynControlInstanceInfo Info { get { return m_info; } }
+        /// <summary>The page that holds the control (Info.IDynParentControl).</summary>
+        public LogicDynTabPage IDynParentControl { get { return m_info?.IDynParentControl; } }
         public IDynControlGroup ParentControl { get; set; }
         public virtual Control Control { get { return m_control as Control; } }
         public virtual object ControlObject { get { return m_control; } }

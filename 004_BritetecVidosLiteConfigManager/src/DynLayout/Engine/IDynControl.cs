@@ -79,6 +79,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         void ExecuteScript(Methods method);
         IDynControl Clone(ConfigType type, Attributes attributes);
         ValueOptions GetValueOptions(object tag = null);
+        ValueOptions GetValueOptions(Resources.Devices.Device.ValueResponseEvent callback, object tag = null);
         bool CheckReceiveStatus();
     }
 }

@@ -327,9 +327,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return false;
         }
 
-        public void ShowResetDevicesMessage()
+        /// <summary>Tells the user that the devices restart (text: another message than the default one).</summary>
+        public void ShowResetDevicesMessage(string text = null)
         {
-            Dialogs.TopMostMessageBox.Show(InfoText.NeedReboot, InfoText.Information,
+            Dialogs.TopMostMessageBox.Show(text ?? InfoText.NeedReboot, InfoText.Information,
                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
         }
 

@@ -225,6 +225,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             return Find(d => MatchesIp(d, ipAddress)).FirstOrDefault();
         }
 
+        /// <summary>The first device at the IP address that is reached on one of the given ports.</summary>
+        public static IDevice GetDeviceByIpAddress(string ipAddress, ushort rcpPort, ushort httpPort, ushort httpsPort)
+        {
+            return GetDeviceListByIpAddress(ipAddress, rcpPort, httpPort, httpsPort, 0, null).FirstOrDefault();
+        }
+
         /// <summary>Devices at the IP address that are reached on one of the given ports.</summary>
         public static IEnumerable<IDevice> GetDeviceListByIpAddress(string ipAddress, ushort rcpPort, ushort httpPort, ushort httpsPort, ushort port, string protocol)
         {

@@ -14,6 +14,7 @@ using MivoTra.VideoSystems.RcppNet.Wrapper;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Byte;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Logging;
+using Mivotra.Config.ConfigManager.WebAppsHost.Exceptions;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Web.WebView2.Core;
 using PhotonFlowLib;

@@ -84,6 +84,27 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Photonflow
             }
         }
 
+        /// <summary>
+        /// Lets the event handlers take detected devices again (the scan starts it each pass). The
+        /// finder is the SDK's COM device finder; while none is set (the SDK is not installed),
+        /// nothing is detected and the scan goes on with its other sources.
+        /// </summary>
+        public static void Start()
+        {
+            lock (NetworkScanPhotonFlow.m_lock)
+            {
+                if (NetworkScanPhotonFlow.m_shutdown)
+                {
+                    return;
+                }
+                NetworkScanPhotonFlow.m_freeze = false;
+                if (NetworkScanPhotonFlow.m_deviceFinder == null)
+                {
+                    CmLog.Log(LoggingType.Info, "NetworkScanPhotonFlow.Start: no device finder available");
+                }
+            }
+        }
+
         public static void Stop()
         {
             lock (NetworkScanPhotonFlow.m_lock)

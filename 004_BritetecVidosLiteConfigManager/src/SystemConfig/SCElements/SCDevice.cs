@@ -1,7 +1,7 @@
 /*
  * Written for this build (the first commit uses them and lacks them): a device of the system
  * configuration (/system/devices/device[@id] with url, mac, name, type, typeids, firmware, ctn,
- * group, pool, clusterid, tags and its cameras camera[@id]/name), its cameras, and the collection
+ * group, pool, clusterid, tags and its cameras camera[@id]/name, trackid), its cameras, and the collection
  * of all devices with the look-ups by URL ID and MAC address.
  */
 using System;
@@ -33,6 +33,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
     public string Name
     {
       get { return GetChildValue("name") ?? string.Empty; }
+    }
+
+    /// <summary>Recording track of the camera on a storage manager (child "trackid"); 0 when none is configured.</summary>
+    public uint TrackID
+    {
+      get
+      {
+        uint.TryParse(GetChildValue("trackid"), out uint track);
+        return track;
+      }
     }
   }
 

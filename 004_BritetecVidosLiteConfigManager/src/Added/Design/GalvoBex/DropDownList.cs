@@ -82,6 +82,15 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             DropDownStyle = ComboBoxStyle.DropDownList;
         }
 
+        /// <summary>
+        /// The form of the layout engine's controls. The one caller (ExportSettingsDialog) passes no
+        /// attributes, so none are read; defaultAutoSize becomes AutoSize.
+        /// </summary>
+        public DropDownList(DynLayout.Attributes attributes, bool defaultAutoSize) : this()
+        {
+            AutoSize = defaultAutoSize;
+        }
+
         public void SetDisplayStatus(ControlStatus state, string message)
         {
             Status = state;

@@ -1,0 +1,22 @@
+/*
+ * Written for this build (the first commit uses it and lacks it; members from SystemConfig): writes
+ * warnings and caught exceptions to the .NET trace listeners.
+ */
+using System;
+using System.Diagnostics;
+
+namespace Britetec.VidosLite.ConfigManager.Utility
+{
+    public static class TraceUtil
+    {
+        public static void TraceWarning(string message)
+        {
+            Trace.TraceWarning(message);
+        }
+
+        public static void TraceException(Exception e)
+        {
+            Trace.TraceError(e?.ToString());
+        }
+    }
+}
