@@ -9,6 +9,9 @@ namespace Mivotra.SoftwareUpdate.Server.Generated.Models
     public class SystemFingerprint
     {
         public virtual string FingerprintType { get; set; }
+
+        /// <summary>The firmware version the system runs (the program fills it in from the device when absent).</summary>
+        public string CurrentVersion { get; set; }
     }
 
     /// <summary>A system identified by its id.</summary>

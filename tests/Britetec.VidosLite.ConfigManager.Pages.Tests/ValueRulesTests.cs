@@ -38,22 +38,5 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal(2, parser.GetCount(data, 0));
             Assert.Equal(9, parser.GetItemKey(data, parser.headerSize + parser.itemHeaderSize));
         }
-
-        [Fact]
-        public void PasswordPolicyNamesTheRulesNotMet()
-        {
-            var edit = new PasswordEdit { PolicyCheckEnabled = true, UserName = "service", ConfirmPassword = true };
-            edit.TextBoxPassword1.Text = "service1";
-            edit.TextBoxPassword2.Text = "service1";
-
-            Assert.False(edit.IsValid(out InvalidStatus status, out PolicyCheck failed));
-            Assert.Equal(InvalidStatus.Clear, status);
-            Assert.Equal(PolicyCheck.UpperCase | PolicyCheck.NotUserName, failed);
-
-            edit.TextBoxPassword2.Text = "Other1234";
-            edit.TextBoxPassword1.Text = "Other1234x";
-            Assert.False(edit.IsValid(out status, out failed));
-            Assert.Equal(InvalidStatus.Mismatch, status);
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace Britetec
         /// <param name="val">source string</param>
         /// <param name="chars">Characters to remove</param>
         /// <returns>string val with removed all characters</returns>
-        public static String KillChars(String val, String chars)
+        public static String KillChars(this String val, String chars)
         {
             if (val == null || val.Length == 0 || chars == null || chars.Length == 0) { return val; }
             char[] charArr = chars.ToCharArray();
@@ -620,7 +620,7 @@ namespace Britetec
         /// </summary>
         /// <param name="val"></param>
         /// <returns>true if val is a number, false otherwise</returns>
-        public static bool IsNumber(string val)
+        public static bool IsNumber(this string val)
         {
             if (val == null || val.Length == 0) { return false; }
             int valIndex = 0;

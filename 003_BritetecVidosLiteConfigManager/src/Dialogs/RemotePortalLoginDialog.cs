@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
 using Label = Britetec.VidosLite.ConfigManager.Controls.Forms.Label;
 using GalvoBex = Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 

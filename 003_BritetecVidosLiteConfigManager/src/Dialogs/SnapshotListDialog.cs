@@ -13,6 +13,7 @@ using Britetec.VidosLite.ConfigManager.LayoutManagement;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs
@@ -367,7 +368,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             GlobalState gs = GlobalState.Instance;
 
             CM_Resource selected = gs.MainViewResource.GetSelectedResource();
-            if ((selected == CM_Resource.ScanResultDevice) ||
+            if ((selected == CM_Resource.Devices) ||
                 (selected == CM_Resource.SystemDevices))
             {
                 m_lastSelectedResource = selected;

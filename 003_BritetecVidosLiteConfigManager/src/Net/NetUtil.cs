@@ -661,4 +661,12 @@ namespace Britetec.VidosLite.ConfigManager.Net {
       return string.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}", mac[0], mac[1], mac[2], mac[3], mac[4], mac[5]);
     }
   }
+
+  // NetUtil.BelongToMyNet called on an address text (uri.Host.BelongToMyNet()): checks the
+  // networks of all interfaces, as NsDevice does.
+  public static class NetUtilExtensions {
+    public static bool BelongToMyNet(this string ipAddr) {
+      return NetUtil.BelongToMyNet(ipAddr, false);
+    }
+  }
 }

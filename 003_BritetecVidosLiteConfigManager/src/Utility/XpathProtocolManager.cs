@@ -145,7 +145,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
             if (cpRemoteServerDb != -1)
             {// server
-                if (ioTarget.SelectionMode != TargetSelectionMode.System
+                if (ioTarget.SelectionMode != TargetMode.Devices
                     || ioTarget.Devices.Count() > 1
                     || !ioTarget.Devices.First().IsStorageManagerFamily)
                 {

@@ -17,7 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.Collections
     public object Tag { get; set; }
     public int ImageIndex { get; set; } = -1;
     public string ToolTipTextHeader { get; set; }
-    public object ToolTipBodyImage { get; set; }
+    public System.Drawing.Image ToolTipBodyImage { get; set; }
 
     /// <summary>Texts of the node's columns by column index (for the tree editors' column views).</summary>
     public SortedList<int, string> ColText { get; set; }

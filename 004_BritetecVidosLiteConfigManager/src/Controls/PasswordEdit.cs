@@ -9,6 +9,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using TextBox = Britetec.VidosLite.ConfigManager.Design.GalvoBex.TextBox;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {

@@ -578,6 +578,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// True only when every device has VCA; an empty list gives false, so an empty selection
         /// never counts as VCA-capable.
         /// </summary>
+        public static bool IsVCAAvailable(ArrayList devices)
+        {
+            return IsVCAAvailable(devices, null, null);
+        }
+
         public static bool IsVCAAvailable(ArrayList devices, IResourceView iResourceView, string key)
         {
             if (devices.Count == 0) return false;

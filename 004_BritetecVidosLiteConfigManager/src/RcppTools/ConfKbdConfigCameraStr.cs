@@ -106,9 +106,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return new Url(URL ?? string.Empty);
         }
 
-        public void SetUrl(Url url, string urlOptions)
+        public void SetUrl(string url, string urlOptions)
         {
-            URL = url == null ? string.Empty : url.URL;
+            URL = url ?? string.Empty;
             if (urlOptions != null)
             {
                 bool onvif = IsONVIF;

@@ -117,7 +117,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             return 0;
         }
 
-        public UInt16 GetUInt16(ushort numDescr)
+        public UInt16 GetUInt16(ushort numDescr = 0)
         {
             object o = GetValue(numDescr);
 

@@ -1,6 +1,6 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the second part of RcppUtil:
- * the device family tests, the ID matchers of the layout conditions (DynLayoutTools) and the
+ * the device family tests, the ID and licence matchers of the layout conditions (DynLayoutTools) and the
  * opcodes the camera-line pages use.
  * Families: "vipx" = VIP family types (VersionTools.IsVipXFamily), "vipx_v4" = those with firmware
  * 4.00 (0x400) or later, "nbc" = NBC types, "vrm_proxy" = platform VRM_Proxy, "cppxcamera" =
@@ -171,6 +171,18 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             var ids = HexSet(submodelTypeIDs);
             return AllMatch(devices, d => ids.Contains(d.GetVariantIdOrSubmodelType()));
+        }
+
+        /// <summary>
+        /// Every device holds the licence named (a CBSLicenseType name) in its licence bytes
+        /// (DynLayoutTools.HasLicense); a name not known is a licence not installed.
+        /// </summary>
+        public static bool LicenseInstalled(IEnumerable devices, string licenseName)
+        {
+            Components.CBSLicensing.CBSLicensing.CBSLicenseType license;
+            if (!Enum.TryParse((licenseName ?? string.Empty).Trim(), true, out license))
+                return false;
+            return AllMatch(devices, d => DynLayout.DynLayoutTools.HasLicense(d, license));
         }
 
         /// <summary>a device's hardware version (as the device reports it, e.g. "F0050B00") is in the list</summary>

@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         }
 
         /// <summary>compares the device's firmware version with version; op is one of &lt; &lt;= &gt; &gt;= == !=</summary>
-        public static bool IsDeviceFirmwareVersion(IDevice device, string op, uint version)
+        public static bool IsDeviceFirmwareVersion(this IDevice device, string op, uint version)
         {
             if (device == null)
             {
@@ -151,6 +151,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public static bool ContainsDevicePlatform(IEnumerable devices, string platform)
         {
             return Devices(devices).Any(d => d.TypeInfo != null && string.Equals(d.TypeInfo.Platform.ToString(), (platform ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>true when a device runs on one of the named platforms</summary>
+        public static bool ContainsDevicePlatform(IEnumerable devices, IEnumerable<string> platforms)
+        {
+            return (platforms ?? Enumerable.Empty<string>()).Any(p => ContainsDevicePlatform(devices, p));
         }
     }
 }

@@ -1363,6 +1363,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             /// certificate is not trusted by device
             /// </summary>
             NotTrusted,
+            Untrusted = NotTrusted,
             /// <summary>
             /// The device is verified.
             /// </summary>

@@ -15,9 +15,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private readonly List<string> m_order = new List<string>();
 
         /// <summary>Entries "value=display" with the number of times each was added, in order.</summary>
-        public IEnumerable<KeyValuePair<string, int>> Items
+        public List<KeyValuePair<string, int>> Items
         {
-            get { return m_order.Select(k => new KeyValuePair<string, int>(k, m_items[k])); }
+            get { return m_order.Select(k => new KeyValuePair<string, int>(k, m_items[k])).ToList(); }
         }
 
         public void Add(string display, string key)
@@ -32,6 +32,12 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 m_items.Add(item, 1);
                 m_order.Add(item);
             }
+        }
+
+        /// <summary>Adds an entry whose value is also its display.</summary>
+        public void Add(string key)
+        {
+            Add(key, key);
         }
 
         /// <summary>Adds count entries numbered from first, each showing its number.</summary>
@@ -51,6 +57,12 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public int GetMaxCount()
         {
             return m_items.Count == 0 ? 0 : m_items.Values.Max();
+        }
+
+        /// <summary>All entries added.</summary>
+        public string Create()
+        {
+            return Create(1);
         }
 
         public string Create(int minCount)

@@ -37,6 +37,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public uint SessionID { get; set; }
         public int StreamID { get; set; }
         public ushort ConfBicomCommandNumDescr { get; set; }
+        /// <summary>A number the caller hands along with the request (set with IntTag).</summary>
+        public int iTag { get; set; }
 
         public ValueOptions()
         {
@@ -84,6 +86,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 SessionID = vo.SessionID;
                 StreamID = vo.StreamID;
                 ConfBicomCommandNumDescr = vo.ConfBicomCommandNumDescr;
+                iTag = vo.iTag;
             }
         }
 
@@ -96,6 +99,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public ValueOptions NoSync()
         {
             Sync = null;
+            return this;
+        }
+
+        /// <summary>Sets iTag. Returns this.</summary>
+        public ValueOptions IntTag(int tag)
+        {
+            iTag = tag;
             return this;
         }
 

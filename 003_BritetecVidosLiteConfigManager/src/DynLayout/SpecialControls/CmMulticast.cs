@@ -787,12 +787,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public class DeviceValueCollection : DeviceValueCollectionBase<ValueCollection>
         {
-            public ValueCollection CreateAddValueCollection(IDevice device)
+            public CmMulticast.ValueCollection CreateAddValueCollection(IDevice device)
             {
-                ValueCollection valueCollection = null;
+                CmMulticast.ValueCollection valueCollection = null;
                 if (!TryGetValue(device, out valueCollection))
                 {
-                    valueCollection = new ValueCollection(device);
+                    valueCollection = new CmMulticast.ValueCollection(device);
                     Add(device, valueCollection);
                 }
                 return valueCollection;

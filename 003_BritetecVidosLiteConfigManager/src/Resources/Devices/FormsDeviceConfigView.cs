@@ -9,6 +9,7 @@ using Britetec.VidosLite.ConfigManager.Design;
 using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.LayoutManagement;
+using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Settings;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
@@ -525,7 +526,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				}
 			}
 
-			Controls.Highlight.Set(mode, groups.Distinct().ToArray(), tabs.Distinct().ToArray(), controls.ToArray(), m_navMenu, dynTabControl.FormsControl, dynTabControl.SelectedPage as FormsDynTabPage);
+			ConfigManager.Controls.Highlight.Set(mode, groups.Distinct().ToArray(), tabs.Distinct().ToArray(), controls.ToArray(), m_navMenu, dynTabControl.FormsControl, dynTabControl.SelectedPage as FormsDynTabPage);
 		}
 
 		internal void LayoutPanel()

@@ -17,6 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         private readonly CancellationTokenSource m_cts;
         private readonly AdvHttpClientResponse m_response;
         private readonly Timer m_timer;
+        private bool m_disposed;
 
         public TimeoutProtection(TimeSpan timeout, CancellationToken token, AdvHttpClient.Response callback, AdvHttpClientResponse response)
         {
@@ -34,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         {
             lock (m_cts)
             {
-                if (!m_cts.IsCancellationRequested)
+                if (!m_disposed && !m_cts.IsCancellationRequested)
                 {
                     m_timer.Change(m_timeout, Timeout.InfiniteTimeSpan);
                 }
@@ -45,7 +46,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         {
             lock (m_cts)
             {
-                if (m_cts.IsCancellationRequested)
+                if (m_disposed || m_cts.IsCancellationRequested)
                 {
                     return;
                 }
@@ -61,9 +62,10 @@ namespace Britetec.VidosLite.ConfigManager.Net
         {
             lock (m_cts)
             {
+                m_disposed = true;
                 m_timer.Dispose();
+                m_cts.Dispose();
             }
-            m_cts.Dispose();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// <summary>The payload read with the tag's parser; the raw bytes if the tag has none.</summary>
         public object GetValue()
         {
-            return m_parser == null ? Data : m_parser(Data);
+            return m_parser == null ? Data : m_parser(new ArraySegment<byte>(Data));
         }
     }
 

@@ -1,7 +1,7 @@
 /*
  * Written for this build (the first commit uses it and lacks it): turns the payload of one tag of
- * an RCP+ tagged record into a value and back, per data type. Numbers are in network order;
- * strings (also passwords, DataType.SecureString) are UTF-8. A SecureString value is written
+ * an RCP+ tagged record (or a part of a reply) into a value and back, per data type. Numbers are
+ * in network order; strings (also passwords, DataType.SecureString) are UTF-8. A SecureString value is written
  * without being kept as a string.
  */
 using System;
@@ -15,14 +15,16 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 {
     public static class BinUtil
     {
-        public delegate object ParseDelegate(byte[] data);
+        public delegate object ParseDelegate(ArraySegment<byte> data);
 
         public delegate void ToArrayDelegate(object value, Stream stream);
 
         public static readonly Dictionary<DataType, ParseDelegate> Parsers = new Dictionary<DataType, ParseDelegate>
         {
-            { DataType.UInt32, data => data.Length >= 4 ? ConvertArray.ToUInt32(data, 0) : 0u },
-            { DataType.SecureString, data => Encoding.UTF8.GetString(data).TrimEnd('\0') },
+            { DataType.UInt16, data => data.Count >= 2 ? ConvertArray.ToUInt16(data.Array, data.Offset) : (ushort)0 },
+            { DataType.UInt32, data => data.Count >= 4 ? ConvertArray.ToUInt32(data.Array, data.Offset) : 0u },
+            { DataType.String, data => Encoding.UTF8.GetString(data.Array, data.Offset, data.Count).TrimEnd('\0') },
+            { DataType.SecureString, data => Encoding.UTF8.GetString(data.Array, data.Offset, data.Count).TrimEnd('\0') },
         };
 
         public static readonly Dictionary<DataType, ToArrayDelegate> Converters = new Dictionary<DataType, ToArrayDelegate>

@@ -148,10 +148,15 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return list;
         }
 
-        /// <summary>Single-byte text from index up to the first 0 byte.</summary>
-        public static string GetStringSub(byte[] arr, int index)
+        /// <summary>The bytes of a zero-ended single-byte text from index up to (without) the first 0 byte.</summary>
+        public static byte[] GetStringSub(byte[] arr, int index)
         {
-            return arr == null || index >= arr.Length ? "" : ToString(arr, index, arr.Length - index);
+            if (arr == null || index >= arr.Length)
+            {
+                return new byte[0];
+            }
+            int end = Array.IndexOf(arr, (byte)0, index);
+            return GetSub(arr, index, (end < 0 ? arr.Length : end) - index);
         }
 
         /// <summary>A serial number sent as octets: its text up to the first 0 byte.</summary>
@@ -165,6 +170,57 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             byte[] r = new byte[len];
             Array.Copy(arr, index, r, 0, len);
             return r;
+        }
+
+        /// <summary>
+        /// len bytes of arr from index; with lbit above 0 only the bit field of lbit bits from bit ibit on
+        /// (bit 0 the lowest of the big-endian number), moved down to bit 0.
+        /// </summary>
+        public static byte[] GetSub(byte[] arr, int index, int len, int ibit, int lbit)
+        {
+            byte[] r = GetSub(arr, index, len);
+            if (lbit > 0)
+            {
+                SetNumber(r, 0, len, GetNumber(r, 0, len) >> ibit & BitMask(lbit));
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// Writes srcLen bytes of src (from srcIndex) to arr at index; with lbit above 0 only the lowest lbit bits
+        /// of the big-endian number in src, into the bit field from bit ibit on of the len-byte number at index.
+        /// </summary>
+        public static void SetSub(ref byte[] arr, byte[] src, int index, int len, int ibit, int lbit, int srcIndex, int srcLen)
+        {
+            srcLen = Math.Min(srcLen, src.Length - srcIndex);
+            if (lbit <= 0)
+            {
+                Array.Copy(src, srcIndex, arr, index, Math.Min(srcLen, arr.Length - index));
+                return;
+            }
+            ulong mask = BitMask(lbit) << ibit;
+            ulong field = (GetNumber(src, srcIndex, srcLen) << ibit) & mask;
+            SetNumber(arr, index, len, GetNumber(arr, index, len) & ~mask | field);
+        }
+
+        private static ulong BitMask(int bits) => bits >= 64 ? ulong.MaxValue : (1UL << bits) - 1;
+
+        private static ulong GetNumber(byte[] arr, int index, int len)
+        {
+            ulong v = 0;
+            for (int i = 0; i < len; i++)
+            {
+                v = v << 8 | arr[index + i];
+            }
+            return v;
+        }
+
+        private static void SetNumber(byte[] arr, int index, int len, ulong v)
+        {
+            for (int i = len - 1; i >= 0; i--, v >>= 8)
+            {
+                arr[index + i] = (byte)v;
+            }
         }
 
         /// <summary>Single-byte text; zeroTerminated appends a 0 byte.</summary>

@@ -53,7 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return TryLong(value, out l) ? l : 0;
         }
 
-        public static ushort ToUInt16(object value)
+        public static ushort ToUInt16(this object value)
         {
             long l;
             return TryLong(value, out l) ? unchecked((ushort)l) : (ushort)0;
@@ -66,7 +66,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             catch (Exception) { return 0u; }
         }
 
-        public static ushort ToUInt16(object value, int fromBase)
+        public static ushort ToUInt16(this object value, int fromBase)
         {
             try { return System.Convert.ToUInt16(value?.ToString().Trim() ?? "", fromBase); }
             catch (Exception) { return 0; }
@@ -78,7 +78,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return TryLong(value, out l) ? unchecked((uint)l) : 0u;
         }
 
-        public static byte ToByte(object value)
+        public static byte ToByte(this object value)
         {
             long l;
             return TryLong(value, out l) ? unchecked((byte)l) : (byte)0;

@@ -1,7 +1,7 @@
 /*
  * Written for this build (the first commit uses it and lacks it): helpers for passwords held in
- * SecureString. Use hands the clear text to an action and overwrites it afterwards; SecureString
- * builds one from text (overwriting the text when asked). Both are the shared library's
+ * SecureString. Use hands the clear text to an action (or a function, returning its result) and
+ * overwrites it afterwards; SecureString builds one from text (overwriting the text when asked). Both are the shared library's
  * SecureStringExtensions (part 006), which this class forwards to. Overwrite fills a clear-text
  * string in place with that library's overwrite pattern; IsOverwriten tells such a string.
  */
@@ -17,6 +17,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public static void Use(SecureString value, Action<string> action)
         {
             SecureStringExtensions.Use(value ?? new SecureString(), action);
+        }
+
+        /// <summary>Like Use, for a callback that gives a result (the result is returned).</summary>
+        public static T Use<T>(SecureString value, Func<string, T> func)
+        {
+            T result = default(T);
+            Use(value, x => { result = func(x); });
+            return result;
         }
 
         /// <summary>Like Use, but the clear text is not overwritten afterwards (the action may keep it).</summary>
@@ -42,7 +50,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             return text;
         }
 
-        public static SecureString SecureString(string value, bool overwrite)
+        public static SecureString SecureString(this string value, bool overwrite)
         {
             return SecureStringExtensions.SecureString(value ?? string.Empty, overwrite);
         }

@@ -123,7 +123,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
     public class AttributeInfo
     {
-        public AttributeInfo(string attributeName, IDynControl targetIDynControl)
+        public AttributeInfo(IDynControl targetIDynControl, string attributeName)
         {
             AttributeName = attributeName;
             TargetIDynControl = targetIDynControl;

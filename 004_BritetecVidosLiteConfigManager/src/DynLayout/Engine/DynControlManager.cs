@@ -55,7 +55,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 List<AttributeInfo> list;
                 if (!m_registredAttibutesByKey.TryGetValue(key, out list))
                     m_registredAttibutesByKey[key] = list = new List<AttributeInfo>();
-                list.Add(new AttributeInfo(attributeName, iDynControl));
+                list.Add(new AttributeInfo(iDynControl, attributeName));
             }
         }
 
@@ -138,6 +138,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (c != null) SetControlRowVisible(c, visible);
         }
 
+        public void SetControlVisibleByKey(string[] keys, bool visible)
+        {
+            foreach (var key in keys) SetControlVisibleByKey(key, visible);
+        }
+
         /// <summary>Shows or hides a slave; in a table layout the label beside it goes with it.</summary>
         public void SetControlRowVisible(IDynControl control, bool visible)
         {
@@ -155,7 +160,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// <summary>Shows the control's error messages in the given group (or the manager's own group).</summary>
         public void SetErrorMessageInGroup(IDynControlGroup group = null, HashSet<string> messages = null)
         {
-            var target = (IDynControl)group ?? ParentControl ?? this;
+            ShowErrorMessages(group, messages);
+        }
+
+        public void SetErrorMessageInGroup(IDynControl group)
+        {
+            ShowErrorMessages(group, null);
+        }
+
+        private void ShowErrorMessages(IDynControl group, HashSet<string> messages)
+        {
+            var target = group ?? ParentControl ?? this;
             var list = messages != null ? messages.ToList() : StatusMessages.Select(m => m.Message).ToList();
             foreach (var m in list) target.AddErrorMessage(m);
             if (list.Count == 0) target.SetStatus(ControlStatus.None);

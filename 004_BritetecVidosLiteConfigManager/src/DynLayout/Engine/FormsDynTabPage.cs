@@ -54,7 +54,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
         }
 
-        private readonly TabPage m_tabPage;
+        /// <summary>The tab's page; PreventScrollToControl keeps its scroll position while set.</summary>
+        public class DynTabPage : TabPage
+        {
+            public DynTabPage(string text) : base(text) { }
+
+            public bool PreventScrollToControl { get; set; }
+
+            protected override Point ScrollToControl(Control activeControl)
+            {
+                return PreventScrollToControl ? DisplayRectangle.Location : base.ScrollToControl(activeControl);
+            }
+        }
+
+        private readonly DynTabPage m_tabPage;
         private readonly FlowLayoutPanel m_panel;
         private readonly Label m_loading;
 
@@ -63,7 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public FormsDynTabPage(FormsDynTabControl tabControl, ConfigXmlPage configXmlPage, List<string> pageGroups, Size tabRectSize)
             : base(tabControl, configXmlPage)
         {
-            m_tabPage = new TabPage(LogicDynTabPage.tr("DynTabPage", configXmlPage.Name))
+            m_tabPage = new DynTabPage(LogicDynTabPage.tr("DynTabPage", configXmlPage.Name))
             {
                 Tag = this,
                 Name = configXmlPage.AbsoluteCID,
@@ -82,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_tabPage.Controls.Add(m_panel);
         }
 
-        public TabPage TabPage { get { return m_tabPage; } }
+        public DynTabPage TabPage { get { return m_tabPage; } }
 
         public override ISynchronizeInvoke Sync { get { return m_tabPage; } }
 

@@ -69,7 +69,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (!m_guiInitialized)
                 return;
             base.OnValueChanged(iDynControl);
-            ControlManagerTools.ControlPath path = ControlManagerTools.Parse(iDynControl);
+            CmTarget path = ControlManagerTools.Parse(iDynControl);
             if (path.Name == "Edit")
             {
                 // Clears the flag on the Edit control itself; the real change is recorded by

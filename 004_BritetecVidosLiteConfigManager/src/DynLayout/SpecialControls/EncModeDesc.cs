@@ -30,6 +30,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public bool Copy { get; }
         public bool Crop { get; }
 
+        /// <summary>Standard definition: fewer lines than the 720 of the smallest HD mode (EncoderStreamsControlManager.HDModes).</summary>
+        public bool SD => Height < 720;
+
         private static uint ReadUInt32(ArraySegment<byte> data, int index)
         {
             int i = data.Offset + index;

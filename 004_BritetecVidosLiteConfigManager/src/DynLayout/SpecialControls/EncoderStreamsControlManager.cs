@@ -11,6 +11,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Mivotra.Config.ConfigManager.Shared.Converters.Unicode;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using IComboBox = System.Windows.Forms.ComboBox;
 
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
@@ -2775,7 +2776,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             foreach (var c in m_baseOperationMode)
             {
-                Buffer.BlockCopy(BitConverter.GetBytes(value).Reverse().ToArray(), 0, c.Value, bomo[stream], 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(value).AsEnumerable().Reverse().ToArray(), 0, c.Value, bomo[stream], 4);
             }
         }
 
@@ -3492,7 +3493,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             foreach (var c in m_encoderProfile)
             {
-                Buffer.BlockCopy(BitConverter.GetBytes(profile).Reverse().ToArray(), 0, c.Value, EncoderProfileOffset[stream], 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(profile).AsEnumerable().Reverse().ToArray(), 0, c.Value, EncoderProfileOffset[stream], 4);
             }
         }
 

@@ -123,19 +123,19 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     switch (BiComValue.ParseDataType(id))
                     {
                         case BiComDataType.XmlTypeUint16:
-                            value = ((byte[])val).ToInt16().ToString();
+                            value = ConvertArray.ToUInt16((byte[])val, 0).ToString();
                             break;
 
                         case BiComDataType.XmlTypeInt16:
-                            value = ((byte[])val).ToUInt16().ToString();
+                            value = ConvertArray.ToInt16((byte[])val, 0).ToString();
                             break;
 
                         case BiComDataType.XmlTypeUint32:
-                            value = ((byte[])val).ToInt32().ToString();
+                            value = ConvertArray.ToUInt32((byte[])val, 0).ToString();
                             break;
 
                         case BiComDataType.XmlTypeInt32:
-                            value = ((byte[])val).ToUInt32().ToString();
+                            value = ConvertArray.ToInt32((byte[])val, 0).ToString();
                             break;
 
                         default:
@@ -666,7 +666,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                             byte[] objectIDData;
                             // The array must hold at least 12 bytes so the 32-bit word at offset 8
                             // can be read; a zero there raises the frontend warning.
-                            if ((objectIDData = deviceValue.GetByteArray(0)) != null && objectIDData.Length >= 12 && objectIDData.ToUInt32(8) == 0)
+                            if ((objectIDData = deviceValue.GetByteArray(0)) != null && objectIDData.Length >= 12 && ConvertArray.ToUInt32(objectIDData, 8) == 0)
                                 SetMessage(MessageType.Warning, MSG_CameraFrontendNotAvailable);
                         }
                     }

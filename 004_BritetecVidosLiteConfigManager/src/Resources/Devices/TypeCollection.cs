@@ -1,7 +1,7 @@
 /*
  * Written for this build (the first commit uses it and lacks it): the iSCSI storage types
  * (DeviceTypes.Init calls Init). get finds a type by the program's device type or by the iSCSI
- * device type; a type not listed gives the unknown iSCSI type.
+ * device type or iSCSI type name; a type not listed gives the unknown iSCSI type.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +37,22 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             lock (s_types)
                 return s_types.FirstOrDefault(t => t.IscsiDeviceType == type) ?? s_unknown;
+        }
+
+        /// <summary>Finds a type by its iSCSI type name; a name not listed gives the unknown iSCSI type.</summary>
+        public static TypeInfo get(string iscsiTypeName)
+        {
+            ISCSIDeviceType type;
+            return System.Enum.TryParse(iscsiTypeName, out type) ? get(type) : s_unknown;
+        }
+
+        /// <summary>
+        /// The iSCSI type name of an E-Series array from its submodel, controller count and multipath
+        /// support. No submodel is listed here, so every array is the unknown E-Series type.
+        /// </summary>
+        public static string GetESeriesISCSIDeviceType(int submodelId, bool dualController, bool supportsMultipathing)
+        {
+            return ISCSIDeviceType.NetApp_UnknownESeries.ToString();
         }
     }
 }

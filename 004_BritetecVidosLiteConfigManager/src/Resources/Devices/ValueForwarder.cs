@@ -41,6 +41,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
         }
 
+        public ForwarderValue(OpCode opCode, IEnumerable<ushort> numDescriptors, int timeout = DefaultTimeout, int retries = 0)
+            : this(opCode, numDescriptors.Select(n => (int)n), timeout, retries)
+        {
+        }
+
         public ForwarderValue(OpCode opCode, IEnumerable<int> numDescriptors, int timeout = DefaultTimeout, int retries = 0)
         {
             OpCode = opCode;
@@ -94,10 +99,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private bool m_finished;
 
         protected ValueForwarderTaskBase(IDynControl ctrl, IDevice device, ValueForwarderDoneEvent done)
+            : this(ctrl?.Control, device, done)
+        {
+        }
+
+        protected ValueForwarderTaskBase(ISynchronizeInvoke sync, IDevice device, ValueForwarderDoneEvent done)
         {
             Device = device;
             m_done = done;
-            m_sync = ctrl?.Control;
+            m_sync = sync;
         }
 
         public IDevice Device { get; private set; }
@@ -154,7 +164,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         }
 
         public ValueForwarderLoadTask(IDynControl ctrl, IDevice device, IEnumerable<ForwarderValue> values, ValueForwarderDoneEvent done)
-            : base(ctrl, device, done)
+            : this(device, values, done, ctrl?.Control)
+        {
+        }
+
+        /// <summary>Calls done back on the thread of sync (when given).</summary>
+        public ValueForwarderLoadTask(IDevice device, IEnumerable<ForwarderValue> values, ValueForwarderDoneEvent done, ISynchronizeInvoke sync)
+            : base(sync, device, done)
         {
             foreach (ForwarderValue value in values)
                 Add(value);
@@ -274,7 +290,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     {
         private readonly Dictionary<IDevice, ValueForwarderSaveTask> m_tasks = new Dictionary<IDevice, ValueForwarderSaveTask>();
 
-        public ValueForwarderSaveTasks(IDynControl ctrl, IEnumerable<IDevice> devices, ValueForwarderDoneEvent done)
+        public ValueForwarderSaveTasks(IDynControl ctrl, IEnumerable devices, ValueForwarderDoneEvent done)
         {
             foreach (IDevice device in devices ?? Enumerable.Empty<IDevice>())
                 if (!m_tasks.ContainsKey(device))

@@ -51,5 +51,8 @@ public enum DataType : int
     ASCII = Ascii, TypeAscii = Ascii,
     UNICODE = UTF16BE, TypeUnicode = UTF16BE,
     IP = IpAddress, TypeIPv4 = IpAddress,
-    CFTPARAMLIST_2BBB = Parser, TypeUVarInt = Parser
+    CFTPARAMLIST_2BBB = Parser, TypeUVarInt = Parser,
+
+    // Names of the program's binary parsers (004 EncoderStreamsControlManager)
+    DATATYPE_UNSIGNED_WORD = UInt16, DATATYPE_UNSIGNED_DWORD = UInt32, DATATYPE_STRING = String
 };

@@ -15,6 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
     {
         public enum Size
         {
+            XS = -1,
             Tiny,
             Small,
             Standard,
@@ -52,6 +53,12 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             return new IxdalinStyle(null, size).FontContent;
         }
 
+        /// <summary>The program's font in that style and size (layout units, like the content fonts).</summary>
+        public static FontInfo GetFontInfo(FontStyle style, float size)
+        {
+            return new FontInfo(new Font(FontFamily.GenericSansSerif, WinUtil.LU(size), style, GraphicsUnit.Pixel));
+        }
+
         /// <summary>The width a control takes in a layout when the layout gives none.</summary>
         public static int GetControlWidth(Control control)
         {
@@ -84,6 +91,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             {
                 switch (m_size)
                 {
+                    case Size.XS: return WinUtil.REM(1.75);
                     case Size.Tiny: return WinUtil.REM(2);
                     case Size.Small: return WinUtil.REM(2.25);
                     case Size.Large: return WinUtil.REM(3);

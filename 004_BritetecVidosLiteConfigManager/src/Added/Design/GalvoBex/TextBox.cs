@@ -3,7 +3,8 @@
  * the Windows Forms text box it carries a label, a watermark shown while it is empty, buttons at its
  * right end (AddButton; a click raises ButtonClicked), a minimum length (shorter text shows the
  * error status), optional trimming when the user leaves it, and a status (error/warning colour;
- * TextStyle.WarningRect reserves the area for it).
+ * TextStyle.WarningRect reserves the area for it), a border that can be hidden and a back colour
+ * that can be forced.
  */
 using System;
 using System.Drawing;
@@ -32,6 +33,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
         private readonly ToolTip m_toolTip = new ToolTip();
         private ControlStatus m_status = ControlStatus.Default;
         private string m_watermark;
+        private Color m_forcedBackColor = Color.Empty;
 
         public event Action<ButtonInfo> ButtonClicked;
 
@@ -44,6 +46,20 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
         public ControlStatus Status => m_status;
 
         public int MinLength { get; set; }
+
+        /// <summary>Shows or hides the box's border.</summary>
+        public bool BorderVisible
+        {
+            get { return BorderStyle != BorderStyle.None; }
+            set { BorderStyle = value ? BorderStyle.Fixed3D : BorderStyle.None; }
+        }
+
+        /// <summary>A back colour kept also when read-only or without status (Color.Empty: the usual one).</summary>
+        public Color ForcedBackColor
+        {
+            get { return m_forcedBackColor; }
+            set { m_forcedBackColor = value; BackColor = value.IsEmpty ? SystemColors.Window : value; }
+        }
 
         /// <summary>Removes leading and trailing blanks when the user leaves the box.</summary>
         public bool Trim { get; set; }
@@ -96,7 +112,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             m_toolTip.SetToolTip(this, message);
             BackColor = (state & ControlStatus.Error) != 0 ? Color.MistyRose
                 : (state & ControlStatus.Warning) != 0 ? Color.LightYellow
-                : SystemColors.Window;
+                : m_forcedBackColor.IsEmpty ? SystemColors.Window : m_forcedBackColor;
         }
 
         protected override void OnHandleCreated(EventArgs e)

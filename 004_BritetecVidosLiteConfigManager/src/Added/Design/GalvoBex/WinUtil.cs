@@ -3,7 +3,7 @@
  * layout. One rem is 16 layout units and one layout unit (LU) is one pixel at 96 PPI times
  * Scale.ScaleFactor (the screen's PPI against 96, times the application scale). TryGetSize reads
  * sizes written as "2rem", "10px"/"10lu", "12chars" (average character width = half a rem) or a
- * plain number of layout units.
+ * plain number of layout units; with a unit apart, a text's length in that unit.
  */
 using System;
 using System.Drawing;
@@ -70,6 +70,12 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
                 return false;
             size = v * factor * Scale.ScaleFactor;
             return true;
+        }
+
+        /// <summary>The size of a text as long as its characters count in the given unit ("chars": the width it takes).</summary>
+        public static bool TryGetSizeDouble(string text, string unit, out double size)
+        {
+            return TryGetSizeDouble((text ?? string.Empty).Length.ToString(CultureInfo.InvariantCulture) + unit, out size);
         }
 
         public static bool TryGetSizeFloat(string text, out float size)
