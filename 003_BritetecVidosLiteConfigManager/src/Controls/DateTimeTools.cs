@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): date texts of the scheduler's
+ * Date texts of the scheduler's
  * holiday rows. ToStringDMY gives the day (short date of the current culture) or "first - last"
  * day of a range; with endExclusive the range ends just before 'to' (so one whole day from
  * midnight to midnight gives one date).

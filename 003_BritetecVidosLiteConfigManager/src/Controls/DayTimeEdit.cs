@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one day row of the schedule
+ * One day row of the schedule
  * editor (WeekTimeEdit): a profile value per quarter hour (96), where the selected cameras differ
  * (multiple), the row's check state and, for holiday rows, the holiday period.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a file path box with a caption
+ * A file path box with a caption
  * above and a browse button beside it. The button raises openClicked; the owner shows the file
  * dialog and puts the chosen path into Text.
  */

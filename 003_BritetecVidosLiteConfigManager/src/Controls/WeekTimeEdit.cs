@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the schedule editor of the
+ * The schedule editor of the
  * recording scheduler. One row (DayTimeEdit) per weekday (Monday first) or per holiday, 96 quarter
  * hours per row, each holding a profile value. Dragging the mouse over a row paints the current
  * profile (SetCurrentUnitColorId); quarter hours where the selected cameras differ are hatched.

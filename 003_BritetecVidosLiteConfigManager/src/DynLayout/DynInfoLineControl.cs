@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a one-line message with an icon in
+ * A one-line message with an icon in
  * front (InfoLineIcon) on a coloured background, as the Remote Portal login dialog shows its errors
  * and notes. A clickable line shows the hand cursor.
  */

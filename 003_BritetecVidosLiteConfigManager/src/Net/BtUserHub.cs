@@ -1,5 +1,5 @@
 /*
- * Stand-in (written for this build; the first commit uses it and lacks it): the single sign-on
+ * Stand-in: the single sign-on
  * client (OAuth2) of the Remote Portal. The sign-in service is another party's server that this
  * build does not reach, so Connect answers at once with an error and no access token; callers
  * (RemotePortalLoginDialog, SystemConfigCBS) then report that the sign-in failed.

@@ -1,7 +1,7 @@
 namespace Britetec.VidosLite.ConfigManager.BiComTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the error byte of a BiCom
+    /// The error byte of a BiCom
     /// reply (RcppDevice.LogNetBiComError). The two snapshots name the codes differently; both
     /// names stand for the same value. 0xF0 is the code the program itself logs when the RCP+
     /// write of a BiCom command fails.

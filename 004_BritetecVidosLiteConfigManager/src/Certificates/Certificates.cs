@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the certificate values of the
+ * The certificate values of the
  * selected devices, one collection per device, as the certificate upload
  * (DeviceTools.ShowUploadCertificatesDialog) reads them: a device whose collection holds
  * certificate options gets its uploaded certificate marked for HTTPS use (certUsageHttps).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the certificate operations of
+ * The certificate operations of
  * the key stores: self-signed and CA certificates made in a KeyStore, signing a PKCS#10 request
  * with the MicroCA certificate, and the signature helpers CSR uses. RSA keys are made with the
  * platform's RSA; CNG keys (smart cards, CNG key pairs) only work where Windows CNG is there.

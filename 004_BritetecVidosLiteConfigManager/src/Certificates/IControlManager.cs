@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what KeyStoreGUI needs of the
+ * What KeyStoreGUI needs of the
  * control manager of its subject form: its controls (slaves) by key. DynControlManager<T> has
  * this member (GetSlave).
  */

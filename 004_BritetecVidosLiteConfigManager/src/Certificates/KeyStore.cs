@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the key stores the web
+ * The key stores the web
  * server certificate (WebServerCertificate) and the certificate tools (KeyStoreGUI, CSR) work on,
  * with only the members they call.
  * - Store: the stores by location. SoftKeyStore targets are "<StoreLocation>/<StoreName>" (an

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the BiCom subcomponents of a
+ * The BiCom subcomponents of a
  * device (system controller, FPGA, VCA, ...), filled from the RCP+ value
  * CONF_BICOM_SUBCOMPONENTS_LIST (0x0AA50C30) or from the "gen4comp" lines of the device's config.js.
  *

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): a named node of a tree (the
+ * A named node of a tree (the
  * device group tree, the tree editors' rows with their column texts), and CNodeTools, which gives
  * each node of a tree that has none a new GUID as ID.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an integer range, as the
+ * An integer range, as the
  * configuration scripts get it from GetMinMax and pass it to SetByKey.
  */
 namespace Britetec.VidosLite.ConfigManager.Collections

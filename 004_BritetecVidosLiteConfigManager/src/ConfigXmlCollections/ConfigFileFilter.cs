@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): restricts a layout collection
+ * Restricts a layout collection
  * to one layout file (GroupXml, a file name); an empty GroupXml lets every file through.
  */
 using System;

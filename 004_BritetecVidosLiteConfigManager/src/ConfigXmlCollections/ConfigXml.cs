@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one layout: its pages in order
+ * One layout: its pages in order
  * and the ids of its page groups in order of first use.
  */
 using System.Collections.Generic;

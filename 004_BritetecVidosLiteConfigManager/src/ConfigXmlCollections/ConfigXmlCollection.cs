@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the layouts of one collection
+ * The layouts of one collection
  * (Devices: conf/DeviceConfig, Preferences: conf/SystemConfig), read from the *.xml files of its
  * folder, and its hook library. A layout file reads
  *   <configxml name="Devices">

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): holds the two layout
+ * Holds the two layout
  * collections of the program (device pages, preferences) and loads them with their hook library:
  * the library beside the layouts is loaded when it is there; it is built first when it is missing
  * or a reload is forced.

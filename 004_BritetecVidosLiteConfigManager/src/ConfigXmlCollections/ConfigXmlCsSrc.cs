@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one hook method of a layout
+ * One hook method of a layout
  * node. SourceCode is the method as written in the layout, renamed to HK_<HK>__<name>; HK is the
  * SHA1 (hex) of the node's AbsoluteCID and the method name, "<AbsoluteCID>::<name>".
  */

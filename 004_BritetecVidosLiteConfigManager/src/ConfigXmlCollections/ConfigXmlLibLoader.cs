@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): loads a compiled hook library
+ * Loads a compiled hook library
  * (a ConfigXmlLib class built from the layout scripts, or a precompiled one) by reflection and
  * reports each step of building and loading to StatusChanged (the library builder dialog's
  * CreateLoadLibStatus has this shape).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a node of the layout tree read
+ * A node of the layout tree read
  * from the layout XML. A group holds further groups and elements; an element is one control.
  * Every XML attribute of the node is in Attributes; ID comes from "id" (else "cid"), CID from "cid"
  * (else "id"), Label from "label". AbsoluteCID is the path of CIDs from the page down,

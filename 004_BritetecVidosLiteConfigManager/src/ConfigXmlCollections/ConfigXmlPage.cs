@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one page of a layout, shown as
+ * One page of a layout, shown as
  * one tab. PageGroup is the id of the page group (navigation button) it belongs to, Name its
  * label; AbsoluteCID is "/" + ID. Parent is the ConfigXml the page belongs to.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an entry of a list box: the text
+ * An entry of a list box: the text
  * it shows and a number it stands for (ID; the layout builder's error list keeps the source line
  * there, 0 for none).
  */

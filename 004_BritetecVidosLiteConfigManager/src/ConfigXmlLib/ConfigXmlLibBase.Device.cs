@@ -1,5 +1,5 @@
 /*
- * Written for this build: the device side of the hook base class (see ConfigXmlLibBase.cs). System
+ * The device side of the hook base class (see ConfigXmlLibBase.cs). System
  * values ("$name") and device facts are the placeholders and functions of the layout expressions
  * (DynLayoutTools.FastExpressionProvider) for the devices the page shows; commands go to those
  * devices with IDevice.WriteDeviceValue.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the base of every hook library
+ * The base of every hook library
  * (ConfigXmlLib, generated from the layout scripts or precompiled). ExecuteGeneratedMethod runs one
  * hook, HK_<hk>__<event>, for a control of a page: CID and Value are that control's AbsoluteCID and
  * value while it runs. The protected members are what the hooks call; a path names a control of the

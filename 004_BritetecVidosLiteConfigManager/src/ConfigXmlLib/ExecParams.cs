@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what a hook call gets besides its
+ * What a hook call gets besides its
  * own arguments (the control that triggers it and that control's value), and what it gives back.
  */
 using System;

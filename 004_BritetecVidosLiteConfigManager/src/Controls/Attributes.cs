@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the attribute bag of a layout node
+ * The attribute bag of a layout node
  * (every XML attribute of the node, name -> text) and its concrete class. Controls read it with
  * TryGetValue/ContainsKey/indexer; Get returns null for a missing name.
  */

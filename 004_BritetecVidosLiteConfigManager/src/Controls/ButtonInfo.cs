@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a button shown inside a text
+ * A button shown inside a text
  * box (DynTextBoxControl.AddButton): its glyph and tooltip.
  */
 namespace Britetec.VidosLite.ConfigManager.Controls

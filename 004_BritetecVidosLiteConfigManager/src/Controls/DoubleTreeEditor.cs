@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): two trees of CNode items side by side
+ * Two trees of CNode items side by side
  * (TreeControlLeft, TreeControlRight) with a label above each, used by the IP-matrix and banner pages
  * to move entries from a list of available items into slots. Nodes are dragged from one tree onto the
  * other (or within a tree); the page decides through dragDropHandleNodes what each drop does, and the

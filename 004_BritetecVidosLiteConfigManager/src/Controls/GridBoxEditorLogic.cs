@@ -1,6 +1,5 @@
 /*
- * Written for this build (IGridBox and the privacy masks page use it and the first commit lacks
- * it): the data shown in a grid box editor: the mask areas (in grid units) and the settings that
+ * The data shown in a grid box editor: the mask areas (in grid units) and the settings that
  * place the grid (its origin and size in pixels, and the grid's width and height in units).
  */
 namespace Britetec.VidosLite.ConfigManager.Controls

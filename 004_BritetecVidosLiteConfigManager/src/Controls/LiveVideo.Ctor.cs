@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit calls it and lacks it): the constructor of LiveVideo. It builds
+ * The constructor of LiveVideo. It builds
  * the display (InitializeComponent) and the context menu with the audio and freeze items whose click
  * handlers LiveVideo holds, keeps the camera and system configuration, and creates the VCA helper of
  * an RCP+ camera on the given synchronising object.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit subscribes it and lacks it): LiveVideo's handler of the
+ * LiveVideo's handler of the
  * display's video status. The first playing frame marks m_firstFrameWasSet and applies a freeze that
  * was asked for before it (m_setFreezeFrame); every status is handed on to videoStatusChanged.
  */

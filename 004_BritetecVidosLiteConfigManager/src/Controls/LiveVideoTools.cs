@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): helpers of the video views. FitSize
+ * Helpers of the video views. FitSize
  * gives a video control the largest size with the picture's aspect ratio (16:9 before the first
  * frame) inside the width it has, its maximum width and its maximum height (values <= 0: no limit).
  * LiveVideoDevice names the device whose video is shown for a selected device; nothing in the code

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the password field of the
+ * The password field of the
  * dialogs and of the layouts' "password" control: a labelled password box, optionally a second
  * box to confirm it, and the password policy check (at least 8 characters with a lower-case and an
  * upper-case letter and a digit, only CharsAllowed when given, none of CharsDenied, not the user

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the folder of one camera under
+ * The folder of one camera under
  * the application data folder, where the analytics keep the camera's snapshot and the detector
  * samples, and the snapshot itself: GetSnapshotAsync saves the current frame of the live video
  * there, DeleteSnapshot removes it again when the video disconnects.

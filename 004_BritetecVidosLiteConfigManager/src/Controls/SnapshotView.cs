@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the video view of a snapshot-view page
+ * The video view of a snapshot-view page
  * in JPEG mode (and where no media decoder is installed). Instead of a stream it fetches the camera's
  * snapshot picture over HTTP and shows it, again every RefreshInterval milliseconds (0: once), turned
  * by RotateImageAngle degrees. It carries no VCA and no audio; a frozen view stops fetching.

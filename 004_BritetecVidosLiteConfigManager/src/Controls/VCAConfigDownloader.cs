@@ -1,5 +1,5 @@
 /*
- * Written for this build (ConfigHelper uses it and the first commit lacks it): downloads a
+ * Downloads a
  * camera's VCA configuration (the viproc buffer, read 0x08020C30, the counterpart of the upload
  * 0x08020C31 in ConfigHelper.UploadConfig). The answer is handed to the callback on the thread
  * of the sync object, with the viproc ID (the buffer's first 4 bytes, big-endian), which is also

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a column header of the device
+ * A column header of the device
  * tree-grid; DBTreeListView.AddColumnHead fills it (text, width, known property).
  */
 using DevComponents.AdvTree;

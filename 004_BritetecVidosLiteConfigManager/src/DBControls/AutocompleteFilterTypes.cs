@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 16; the first commit uses them and lacks them): the types whose
+ * The types whose
  * public properties the filter's property search (PropertySolver, ReflectionAutocomplete) offers and
  * matches: devices, iSCSI target nodes and iSCSI nodes. The tree names no member of them and nothing
  * in it implements them or calls PropertySolver.Evaluate, so they declare no property: the search

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the grid cell a layout control
+ * The grid cell a layout control
  * is shown in (row node and column index), as Line hands it to the control's info.
  */
 namespace Britetec.VidosLite.ConfigManager.DBControls

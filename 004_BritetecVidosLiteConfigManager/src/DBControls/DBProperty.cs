@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device properties the device
+ * The device properties the device
  * tree-grid shows in its columns and filters and sorts by.
  */
 namespace Britetec.VidosLite.ConfigManager.DBControls

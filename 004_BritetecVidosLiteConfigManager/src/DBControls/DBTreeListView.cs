@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the tree-grid of devices and other
+ * The tree-grid of devices and other
  * rows (DBTreeListViewNode) over the AdvTree control. It adds what its users call: columns that show
  * a known device property, nested update brackets, filtering by the filter control's text, sorting by
  * a column, the selection handed on as targets (devices and video inputs), node lookup and counts,

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the device tree-grid
+ * One row of the device tree-grid
  * (DBTreeListView). It shows a data source (a device, a video input or a sub-device: DBSourceObject)
  * or plain texts (AddCell). Cells are reached through CellInfo, which adds what the grid keeps per
  * cell beside the text (tool tip, message status, changed mark). Type/GroupID/SelectGroupID are the

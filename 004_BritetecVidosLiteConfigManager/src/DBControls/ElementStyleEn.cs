@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): style marks of a tree-grid row
+ * Style marks of a tree-grid row
  * (DBTreeListViewNode.ModifyStyleItem); Bold marks devices new in the scan list.
  */
 namespace Britetec.VidosLite.ConfigManager.DBControls

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the text box of the filter control.
+ * The text box of the filter control.
  * Its list holds the filter texts kept under FilterItemPath in AppConfig.xml (one value, one text a
  * line); with bookmarks enabled, Enter keeps the current text at the top of the list (changed is
  * raised), and SaveFilteritems writes the list back. SetDisplayStatus colours the box and shows the

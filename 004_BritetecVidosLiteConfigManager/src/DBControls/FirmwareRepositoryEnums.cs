@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the states of the firmware
+ * The states of the firmware
  * repository widget, the actions a user can ask of it, and the surface through which the software
  * update service drives it (FirmwareRepositoryControl implements it).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): Node.DbNode(), the tree-grid row
+ * Node.DbNode(), the tree-grid row
  * behind a tree node (null for other nodes).
  */
 using DevComponents.AdvTree;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): completion of property names in
+ * Completion of property names in
  * the filter box. While a word is typed, a list below the box (shown in the parent control given
  * by SetParent) offers the filter properties (PropertySolver.ReflectionList) whose names start
  * with it; Enter, Tab or a click puts the chosen name in place of the word.

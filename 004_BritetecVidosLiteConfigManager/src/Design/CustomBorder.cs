@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the base panel of the design
+ * The base panel of the design
  * system's framed controls; it keeps the border style it was created with (the callers use None:
  * no border).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one device read from a row of a
+ * One device read from a row of a
  * CSV import file. The columns named by the header give its name, type, address (a whole
  * ConnectionString, or Protocol, IpAddress, User and Password), its folder path from the Site and
  * Level columns ("Site|Level 1|Level 2", the group path CsvDeviceGroupConverter turns into a group

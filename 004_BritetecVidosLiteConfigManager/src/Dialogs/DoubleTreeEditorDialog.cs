@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a dialog around the DoubleTreeEditor
+ * A dialog around the DoubleTreeEditor
  * with OK and Cancel buttons; the IP-matrix and banner pages read the right tree after OK.
  */
 using System.Drawing;

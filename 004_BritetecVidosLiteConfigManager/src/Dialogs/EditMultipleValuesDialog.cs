@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (KeyStoreGUI, the key pair form): CreateGenericAutoSizeDialog
+ * CreateGenericAutoSizeDialog
  * shows a layout control in a modal dialog sized to it, under a caption, in front of the owner. A
  * click on the ok control closes it with OK, on the cancel control with Cancel. The content, and
  * the ok and cancel controls when they sit in no other control, are placed in the dialog and

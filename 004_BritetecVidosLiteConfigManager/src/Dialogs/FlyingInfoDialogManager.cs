@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (CmBannerSalvo): small info windows kept by key. Add
+ * Small info windows kept by key. Add
  * shows one (title, text) without blocking; with a timeout of -1 it stays until Remove closes it
  * by the same key, with a positive timeout it closes itself after that many milliseconds. Adding
  * under a key that is shown replaces that window.

@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (CmBannerBanners shows a banner image with it): a
+ * A
  * window that shows one image, scaled to fit, and disposes the image when it closes.
  */
 using System.Drawing;

@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (FirmwareUploadManager): shows a message under a caption,
+ * Shows a message under a caption,
  * with an OK button. When rtf is true the message is rich text (RTF), else plain text. The caller
  * sets the size and shows it modally.
  */

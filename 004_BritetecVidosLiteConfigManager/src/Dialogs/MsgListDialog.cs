@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a message box that shows a list:
+ * A message box that shows a list:
  * a text above, a list of lines (or a table with column headers) and a text below, with the buttons
  * asked for.
  */

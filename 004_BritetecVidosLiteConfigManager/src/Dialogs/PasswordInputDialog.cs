@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): asks for a user name and a
+ * Asks for a user name and a
  * password (DeviceTools.SetSessionAuthentication: credentials for the selected devices), with an
  * optional check box under them. With checkChars, OK is refused while the user name or password
  * holds one of CharsDenied. Account is one stored account a sign-in dialog offers

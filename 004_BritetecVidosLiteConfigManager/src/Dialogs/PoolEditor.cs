@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (DeviceTools, adding a storage pool): lets the user edit
+ * Lets the user edit
  * the name of a new pool, with OK and Cancel buttons. PoolName is the name shown first and, after
  * OK, the name entered.
  */

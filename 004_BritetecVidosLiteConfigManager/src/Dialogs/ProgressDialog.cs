@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a small window with a text, a
+ * A small window with a text, a
  * progress bar and a Cancel button (its result is Cancel). Callers own their instance (CSV export),
  * or share the one Instance, which KillDialog closes.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the floating window a snapshot-view
+ * The floating window a snapshot-view
  * page moves its video into (button or double click). It borrows the video control and the video
  * buttons bar from the page and gives the video control back to the page when it closes; the page
  * docks the bar back itself. SetSize switches between full screen and the standard size, and a

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a window with a text in a
+ * A window with a text in a
  * fixed-width font: the converted device log (LogConverter, shown as it is) or a list the user
  * edits (the salvo editors: ShowDialog, then Value on OK). Tabs are shown as tabWidth spaces.
  */

@@ -1,6 +1,5 @@
 /*
- * Written for this build (the audio alarm page creates it for an "audioalarm" tag with
- * master="true" and the first commit lacks it): the audio alarm tag's master entry, a control
+ * The audio alarm tag's master entry, a control
  * without a GUI of its own that reads and saves its value like any other control of the page.
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the analytics values a video tab
+ * The analytics values a video tab
  * page holds for one camera (see DeviceValueKey). ViprocDllName is the algorithm, TemplateScenario
  * the scenario template (255: none chosen), ViprocMode the analytics profile the camera runs and
  * ViprocId the id of its plug-in configuration. Pre-position names come either as a ready map

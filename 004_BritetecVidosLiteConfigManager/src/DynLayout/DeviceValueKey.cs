@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the key under which a video tab
+ * The key under which a video tab
  * page keeps the values of one camera: the device and the camera's line (video input number).
  * Two keys are equal when both name the same device object and the same line.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the Windows Forms bit mask
+ * The Windows Forms bit mask
  * editor that DynBitMaskEditorBase registers as "bitmaskeditor". It fills the base's hooks: one
  * check box per bit, titled with its bit number, laid out in "cols" columns; a changed box marks
  * the editor as changed.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): names of layout attributes that the
+ * Names of layout attributes that the
  * snapshot view reads in SetAttribute (lower case, like the attribute names DynControl reads).
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

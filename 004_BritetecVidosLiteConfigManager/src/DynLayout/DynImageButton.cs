@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the layout button that shows an
+ * The layout button that shows an
  * icon glyph instead of a caption (layout name "imagebutton"; attribute "icon" sets the glyph).
  * Icon pairs a glyph with its colours, as VideoButtons keeps them per action.
  */

@@ -1,6 +1,5 @@
 /*
- * Written for this build (the first commit declares the table m_getPlaceholderValue and fills it
- * nowhere): registers every GPV_<name> method of DynLayoutTools as the placeholder "<name>" (lower
+ * Registers every GPV_<name> method of DynLayoutTools as the placeholder "<name>" (lower
  * case, as layout expressions write "$name"). The port families GPV_<port>x answer "<port>1" ..
  * "<port>16" (they read the number after the prefix); GPV_bdt_Name answers "bdt_<type>" for each
  * BiCom device type.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the layout attributes of the
+ * The layout attributes of the
  * "snapshotview" element beyond the common ones in DynControls.
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

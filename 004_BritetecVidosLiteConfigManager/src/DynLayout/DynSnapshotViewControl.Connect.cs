@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit calls it and lacks it): DynSnapshotViewControl.Connect, the
+ * DynSnapshotViewControl.Connect, the
  * "connect" setter, autoconnect and the reconnects after a VCA change. It builds or reuses the video
  * object, then connects it: to the URL set from the page when there is one, in JPEG mode to the
  * snapshot URL of the selected video input, else to the selected camera with the chosen stream.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the keys the snapshot view answers
+ * The keys the snapshot view answers
  * in Get (capitalised like DynControl's own keys "Value", "Visible").
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the keys the snapshot view takes in
+ * The keys the snapshot view takes in
  * Set (capitalised like DynControl's own keys).
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the evaluator of the layout
+ * The evaluator of the layout
  * expressions in showif, hideif and visibleif. An expression combines
  *   $name            a placeholder, asked from the provider as EvaluateConstant("name") (lower case,
  *                    a dotted path such as $DevCap.X as written),

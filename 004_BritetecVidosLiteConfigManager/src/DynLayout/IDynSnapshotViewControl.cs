@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what DynSnapshotViewBase<T> drives on
+ * What DynSnapshotViewBase<T> drives on
  * its video control, for the desktop (DynSnapshotViewControl) and the web (WebDynSnapshotViewControl)
  * variant: setup from the layout attributes, connect/disconnect, the VCA configuration and the
  * page life cycle (reset, freeze, cleanup).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a relay (switched output) control
+ * A relay (switched output) control
  * whose on/off state StateChangedEvent reports. No member of it is called.
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

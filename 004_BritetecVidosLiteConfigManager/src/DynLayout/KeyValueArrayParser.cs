@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads and writes the key list of
+ * Reads and writes the key list of
  * a structure item of type "list..." (struct controls). The list is a count followed by items of
  * fixed size whose first field is the key; numbers are big-endian as everywhere in RCP+. The type
  * name after "list" gives the field sizes in bytes, count first, then the fields of one item: a

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): keeps the video object of a
+ * Keeps the video object of a
  * snapshot-view page while the page is frozen (another page shown), so that the page gets the same,
  * still connected video back when it is shown again, as long as device, video input and stream are
  * unchanged. A page that is disposed lets its cached video go.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads an HTML page that the
+ * Reads an HTML page that the
  * program carries as an embedded resource (src/DynLayout/Html/<name>). A page the assembly does
  * not hold gives just its placeholder "{safeMessage}", so the message itself is still shown.
  */

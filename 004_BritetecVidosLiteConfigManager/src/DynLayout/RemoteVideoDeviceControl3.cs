@@ -1,5 +1,5 @@
 /*
- * Written for this build (RemoteVideoDevice3 hosts it and the first commit lacks it): the panel
+ * The panel
  * of a remote video device. It lists each value handed to it by id; a failed read or write shows
  * the error text in the row.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit calls these and lacks them): the search session of
+ * The search session of
  * SearchTimelineDialog. StartSearch opens a session on the configured media database, filtered to
  * the configured track, the chosen event type and the From/To range, and listens to its results
  * and progress; CleanupSearchSession stops and releases it.

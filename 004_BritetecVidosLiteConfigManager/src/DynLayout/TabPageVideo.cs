@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the logic of the analytics page
+ * The logic of the analytics page
  * of the selected cameras, created by the "vca" control (VCA) and fed by it with every reply,
  * write confirmation, error and device message. It keeps one DeviceValueContainer per camera, the
  * pre-position (scene) bound to each analytics profile, and the live video of the page's "Video"

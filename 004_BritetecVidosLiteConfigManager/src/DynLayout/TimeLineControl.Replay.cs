@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit calls these and lacks them): TimeLineControl's
+ * TimeLineControl's
  * constructor, which builds the panel (time and speed labels, error label, timeline) and wires
  * the buttons VideoButtons hands in, SetExpanded, and the replay connection: StartReplay connects
  * the RTSP tunnel of the recording, ConnectDeviceConnector the device (or the recording file) whose

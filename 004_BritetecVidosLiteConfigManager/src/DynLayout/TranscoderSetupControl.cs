@@ -1,5 +1,5 @@
 /*
- * Written for this build (TranscoderSetup hosts it and the first commit lacks it): the transcoder
+ * The transcoder
  * setup panel. It shows each value handed to it by id (a write or an error marks the row) and
  * gives them as its GUI value; the page's TranscoderSetup control starts the reads.
  */

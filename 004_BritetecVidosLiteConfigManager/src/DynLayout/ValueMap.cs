@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a value map as the layout
+ * A value map as the layout
  * attribute "valuemap" writes it, "value=display|value=display", read into its items in order.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (WLAN hosts it and the first commit lacks it): the WLAN group's panel.
+ * The WLAN group's panel.
  * The group's own child controls load and save their values; this panel shows the values handed
  * to the group by id and the name of the page control that holds the SSID ("ssidctrl").
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the control of the snapshot view in a
+ * The control of the snapshot view in a
  * page shown in the web view. The web page shows no video of the program's own, so it keeps what the
  * page sets (sizes, stream, buttons, URL, VCA configuration) and has nothing to connect or freeze.
  */

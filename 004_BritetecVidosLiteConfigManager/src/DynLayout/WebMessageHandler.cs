@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): joins a web view page's browser
+ * Joins a web view page's browser
  * (CoreWebView2) to the web app's message helper: the messages the web app posts are handed on
  * as WebMessageReceived, and PostWebMessageAsJson posts to the web app on the UI thread (sync).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one firmware file of the
+ * One firmware file of the
  * component upload (FirmwareUploadManagerTask, FirmwareComponentUploadDialog). The header is read
  * when the object is made; Data (the whole file, header included, as the device takes it) only by
  * ReadDataFromFile. All numbers big-endian.

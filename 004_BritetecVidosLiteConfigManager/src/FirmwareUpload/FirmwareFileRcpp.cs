@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the part headers of a device
+ * The part headers of a device
  * firmware file, read by FirmwareHelper to sort files by platform and version.
  *
  * A part starts on a 1 KB boundary with a 32-byte header (big-endian):

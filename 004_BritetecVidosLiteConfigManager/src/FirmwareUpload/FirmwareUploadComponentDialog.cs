@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the dialog in which the user
+ * The dialog in which the user
  * picks the BiCom subcomponents to update. One row per family ID (module, ID text, device version,
  * file version), each with a check box; a disabled row keeps its check state. Indeterminate (mixed
  * device versions) stays until the user clicks the row.

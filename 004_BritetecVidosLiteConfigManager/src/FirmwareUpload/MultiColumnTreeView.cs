@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the list of devices of the
+ * The list of devices of the
  * firmware component upload dialog: a header with the column names over a view of rows. A row
  * (TreeNode) holds one text per column (Text splits at tabs; SetText sets one column) and may hold
  * a control per column (Controls, e.g. a progress bar), which the view places at the column's

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the error of reading an ONVIF
+ * The error of reading an ONVIF
  * answer into its objects (Deserializer); OnvifDevice logs it when a value's receiver raises it.
  */
 using System;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): what OnvifDevice learns about
+    /// What OnvifDevice learns about
     /// an ONVIF device from GetCapabilities and GetServices.
     /// </summary>
     public class OnvifDeviceInfo

@@ -4,7 +4,7 @@ using Britetec.VidosLite.ConfigManager.Resources.Devices;
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the ONVIF event handling of
+    /// The ONVIF event handling of
     /// one device (OnvifDevice.EventManager). The program creates it with the device and disposes
     /// it with the device; nothing in the program subscribes to ONVIF events.
     /// </summary>

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what OnvifDevice reads about a
+ * What OnvifDevice reads about a
  * camera's PTZ from GetNode, GetPresets and GetConfigurationOptions.
  */
 namespace Britetec.VidosLite.ConfigManager.Onvif

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the camera controllers the
+ * The camera controllers the
  * live video and the camera control dialog drive. CameraController is the program's base of a
  * controller (PhotonFlowLib.ICameraController); OnvifPtzController moves an ONVIF PTZ node through
  * its OnvifDevice: PTZ as ContinuousMove (speeds -100..100 give velocities -1..1; all zero is

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): how OnvifDevice writes the body
+ * How OnvifDevice writes the body
  * of an ONVIF operation. Each request of the operation adds its parameters: an
  * OnvifOperationAttachment (name/value pairs) as one element per pair in the service's namespace,
  * a value as the XML text it holds.
@@ -53,7 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): a request parameter that
+    /// A request parameter that
     /// writes its own XML (OnvifDevice.CreatePostXmlData hands it the element name to write).
     /// </summary>
     public abstract class Serializer : DeviceValueRequest.IAttachment
@@ -62,7 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.Onvif
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the ONVIF response element
+    /// The ONVIF response element
     /// an IDeserializedCollection reads itself from.
     /// </summary>
     public class Deserializer

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the service capabilities an
+ * The service capabilities an
  * ONVIF device reports in GetServices (IncludeCapability), by service. A capability is named
  * "Service.Element.Attribute", e.g. "Media.Streaming.RTSPStreaming" reads attribute RTSPStreaming of
  * the element StreamingCapabilities (or Streaming) of the Media service's capabilities; without an

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the ONVIF services the program
+ * The ONVIF services the program
  * talks to, with the XML namespace of each service's WSDL and the prefix OnvifDevice writes its
  * SOAP requests with (the namespaces of the ONVIF specifications).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the stream set-ups OnvifDevice
+ * The stream set-ups OnvifDevice
  * offers for GetStreamUri: Media2 names a protocol (ONVIF Media2 "RtspOverHttp", "RtspUnicast",
  * "RtspMulticast", "RTSP"), Media (version 1) a stream type and a transport protocol, written as
  * "StreamType|Protocol" (ProtocolAndStream) in the choice lists.

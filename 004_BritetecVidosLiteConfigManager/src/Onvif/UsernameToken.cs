@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the WS-Security UsernameToken
+ * The WS-Security UsernameToken
  * OnvifDevice puts in the SOAP header when the device does not use HTTP digest: password
  * digest = Base64(SHA-1(nonce + created + password)), with a fresh random nonce and the creation
  * time (UTC) of each digest.

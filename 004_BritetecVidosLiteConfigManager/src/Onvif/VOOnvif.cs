@@ -8,7 +8,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.Onvif
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the options of one ONVIF
+    /// The options of one ONVIF
     /// request of OnvifDevice: the operation it belongs to (set when the request is sent), its
     /// parameters, and what the request changes in the SOAP envelope or HTTP transport.
     /// </summary>

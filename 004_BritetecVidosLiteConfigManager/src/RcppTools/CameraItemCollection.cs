@@ -5,7 +5,7 @@ using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): one camera behind a proxy
+    /// One camera behind a proxy
     /// device (video stream gateway, VRM proxy).
     /// </summary>
     public class CameraItem
@@ -21,7 +21,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the cameras behind a proxy
+    /// The cameras behind a proxy
     /// device, by camera ID (RcppDevice.GetVRMProxySubDevices). The addresses come as one string
     /// per camera ID (num descriptor 1..MaxCameraCount): "URL;device type;device type GUI
     /// name;ONVIF profile token" (only the URL is required); the names as one string per ID.

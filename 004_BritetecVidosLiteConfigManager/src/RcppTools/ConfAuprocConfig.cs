@@ -1,5 +1,5 @@
 /*
- * Written for this build (the audio alarm page uses it and the first commit lacks it): a device's
+ * A device's
  * audio processor configuration of one audio line (CONF_AUPROC_CONFIG). Layout assumed from the
  * page's use: byte 0 alarm on (bit 0), byte 1 reserved, then the trigger level of each of the 14
  * equalizer bands (0 = band off) and the sensitivity of each band. Bytes beyond are kept as read.

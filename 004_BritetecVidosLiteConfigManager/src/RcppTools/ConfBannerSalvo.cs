@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one banner sequence of a
+ * One banner sequence of a
  * decoder (see ConfBannerSalvos). Record, big-endian: version (2), sequence ID (2), cycle time in
  * seconds (2), number of banners (2), then the banner IDs (2 each).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a decoder's banner sequences
+ * A decoder's banner sequences
  * (B_ConnectBannerSalvo), one ConfBannerSalvo record after the other.
  */
 using System.Collections.Generic;

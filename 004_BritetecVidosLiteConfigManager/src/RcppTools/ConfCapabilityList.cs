@@ -6,7 +6,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the device's common
+    /// The device's common
     /// capability list (what RcppDevice reads at connect and stores as DeviceCapability). The
     /// payload is read as: u16 version, u16 section count, then per section u16 section type,
     /// u16 section size in bytes (header included), u16 element count and the elements, all

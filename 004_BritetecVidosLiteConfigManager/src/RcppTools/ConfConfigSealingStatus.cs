@@ -1,6 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; members from DeviceBackupData
- * and RcppValueView): the device's configuration-sealing status value. Status 1 means a seal is
+ * The device's configuration-sealing status value. Status 1 means a seal is
  * set; the timestamps count seconds since 2000-01-01. The layout (four 32-bit values: status,
  * seal-set time, system time, seal random) is this build's reading of those callers.
  */

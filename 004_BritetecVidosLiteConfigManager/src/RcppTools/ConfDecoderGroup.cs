@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the decoder group of an IP
+ * The decoder group of an IP
  * matrix (0xE21D): the master decoder first, then the slaves, one ConfDecoderGroupItem record
  * each. A rest shorter than a record is ignored.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one decoder of an IP matrix
+ * One decoder of an IP matrix
  * decoder group (see ConfDecoderGroup): its IPv4 address, the screens it drives and the most it
  * can drive, and per screen (1 to 4) the first monitor key and the number of monitors.
  * Record, big-endian: IPv4 (4), screens (1), max screens (1), then 4 x (start key 2, max number 2).

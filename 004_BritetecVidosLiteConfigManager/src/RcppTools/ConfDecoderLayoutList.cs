@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the monitor layouts a decoder
+ * The monitor layouts a decoder
  * display offers (ConfDecoderLayoutList), as the IP matrix pages read them: one layout code per 2
  * bytes (big-endian). A code packs the tiles: bits 0-3 the array size (vArray, 1 = single),
  * bits 4-7 the extra columns (vExtraColumn), bits 8-15 the thumbnails (vThumbnails).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the IP matrix keyboard's
+ * The IP matrix keyboard's
  * configuration (ConfKbdConfig): tagged records (tag 2, length 2, big-endian, then the payload) of
  * cameras (ConfKbdConfigCameraStr), monitors (kept as read) and camera sequences
  * (ConfKbdConfigSalvo2). GetByteArray writes the records of one kind, as the pages save them.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the IP matrix keyboard's camera
+ * The IP matrix keyboard's camera
  * mapping: camera key to mapped number, 4 bytes a pair (key 2, number 2, big-endian).
  */
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one camera of the IP matrix
+ * One camera of the IP matrix
  * keyboard's camera table (ConfKbdConfig record tagged RcppTagCode.ConfKbdConfigCameraStr).
  * Record payload: key (2, big-endian), then ValueArray: video line (1), coder (1), preset (1), the
  * camera URL and its options, each UTF-8 ending with a zero byte. The options are

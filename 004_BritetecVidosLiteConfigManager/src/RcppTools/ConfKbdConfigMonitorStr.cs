@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one monitor of the IP matrix
+ * One monitor of the IP matrix
  * keyboard (ConfKbdConfig record tagged RcppTagCode.ConfKbdConfigMonitorStr), shown by the value
  * view: key (2, big-endian), then the monitor's address, UTF-8.
  */

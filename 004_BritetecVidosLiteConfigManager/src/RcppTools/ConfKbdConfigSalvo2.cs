@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one camera sequence (salvo) of
+ * One camera sequence (salvo) of
  * the IP matrix keyboard (ConfKbdConfig record tagged ConfTagCode.ConfKbdConfgSalvo2). Record
  * payload, big-endian: key (2), dwell time in seconds (2), two option bytes kept as given, then
  * the keys of the cameras shown in turn (2 each).

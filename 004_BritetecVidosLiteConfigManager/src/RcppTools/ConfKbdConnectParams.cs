@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the IP matrix keyboard's
+ * The IP matrix keyboard's
  * connection parameters (ConfKbdConnectParams). The pages only keep the value; the value view
  * shows it as hexadecimal bytes.
  */

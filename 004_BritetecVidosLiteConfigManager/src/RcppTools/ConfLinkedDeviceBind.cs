@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the account with which a device
+ * The account with which a device
  * binds to its linked device (written by CmLinkedDevice). Layout as ConfLinkedDeviceDiscover's
  * tagged fields: 1 user name, 2 password (UTF-8).
  */

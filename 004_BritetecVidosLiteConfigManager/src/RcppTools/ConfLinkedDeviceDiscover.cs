@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what a device reports about the
+ * What a device reports about the
  * device linked to it (value 3410, and the scan answer of CmLinkedDevice). Layout: tagged fields
  * (tag 2 bytes, length 2 bytes, big-endian): 1 unit name, 2 friendly name (UTF-8 strings),
  * 3 IPv4 address (4 bytes), 4 MAC address (6 bytes), 5 software version (4 bytes), 6 HTTPS port

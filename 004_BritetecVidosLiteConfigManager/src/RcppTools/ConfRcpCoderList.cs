@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the coders of one video line
+ * The coders of one video line
  * (SC_CONF_RCP_CODER_LIST), read by CmMulticast once per media type with the extended entry format
  * (request payload: media type, direction 0, extended 1). Extended entries, big-endian: video 20
  * bytes (RCLVideoExtended), audio 12 bytes (RCLAudioExtended); a rest shorter than one entry is

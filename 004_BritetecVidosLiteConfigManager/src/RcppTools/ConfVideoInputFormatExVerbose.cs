@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the verbose list of a video
+ * The verbose list of a video
  * input's base formats (0x0BFB), as VideoInputFormat reads it: a sequence of tagged records
  * (tag 2 bytes, payload length 2 bytes, big-endian), each one a ConfVideoInputFormatExVerboseItem.
  * A record cut short ends the list.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one base format of a video
+ * One base format of a video
  * input (see ConfVideoInputFormatExVerbose). Payload, big-endian: format ID (4), width (4),
  * height (4), frame rate in mHz (4), minimum frame rate in mHz (4), number of HDR exposures (1),
  * flags (1: bit 0 HDR X, bit 1 AISP, bit 2 motion optimized, bit 3 electronic image

@@ -4,7 +4,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the device's virtual video
+    /// The device's virtual video
     /// lines (lines without a physical input, e.g. loop-through lines for recording), as RcppDevice
     /// reads them from LOCAL_VIRTUAL_LINES: a list of big-endian u16 line numbers.
     /// </summary>

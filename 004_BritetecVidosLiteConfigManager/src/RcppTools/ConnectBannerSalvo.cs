@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): which banner sequence a decoder
+ * Which banner sequence a decoder
  * shows where (B_ConnectBannerSalvo2): per video line and banner position the sequence ID (0 =
  * none). Entries of 6 bytes, big-endian: line (2), position (2), sequence ID (2).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one entry of ConnectBannerSalvo:
+ * One entry of ConnectBannerSalvo:
  * a video line, a banner position and the sequence shown there (0 = none).
  */
 namespace Britetec.VidosLite.ConfigManager.RcppTools

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a camera's recording profiles
+ * A camera's recording profiles
  * (HDRecordProfiles 0x0A0D), as RcppDevice keeps them per line and the recording scheduler names
  * its profiles from them. The value holds the 10 profiles in equal blocks, each starting with the
  * profile's name (ISO-8859-1, ended by a zero byte or the block's end).

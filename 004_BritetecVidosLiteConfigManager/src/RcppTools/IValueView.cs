@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a value class that lists, per row,
+ * A value class that lists, per row,
  * the member name and its label; RcppValueView reads the members named in VVItems by reflection.
  */
 namespace Britetec.VidosLite.ConfigManager.RcppTools

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one audio coder of the extended
+ * One audio coder of the extended
  * RCP+ coder list (see ConfRcpCoderList): coder number (2), media type (2), coding capabilities (4,
  * a bit per coding), current coding (4).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one video coder of the extended
+ * One video coder of the extended
  * RCP+ coder list (see ConfRcpCoderList): coder number (2), media type (2), coding capabilities (4,
  * a bit per coding), current coding (4), resolution capabilities (4), current resolution (4).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device's IP address record.
+ * The device's IP address record.
  * A bare 4-byte value is the IPv4 address; a longer one starts with the selector flags
  * (RcppDeviceIpAddressSelectorEn, 4 bytes) and holds the selected fields in flag order (IPv4
  * address, subnet mask and gateway 4 bytes each, IPv6 address and gateway 16 bytes each).

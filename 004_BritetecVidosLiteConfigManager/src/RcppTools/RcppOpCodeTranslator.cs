@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): names of RCP+ operation codes
+ * Names of RCP+ operation codes
  * for the device I/O log (RcppDevice) and the log converter. The names are those of the OpCode
  * enum and of the RcppOpCodes constants. A 16-bit tag (as the log shows it) matches the first code
  * with that tag; unknown codes give an empty string.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the second part of RcppUtil:
+ * The second part of RcppUtil:
  * the device family tests, the ID and licence matchers of the layout conditions (DynLayoutTools) and the
  * opcodes the camera-line pages use.
  * Families: "vipx" = VIP family types (VersionTools.IsVipXFamily), "vipx_v4" = those with firmware

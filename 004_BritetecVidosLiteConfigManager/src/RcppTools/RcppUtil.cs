@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): helpers the pages and devices use
+ * Helpers the pages and devices use
  * on RCP+ value ids ("rcpp:" + 8 hex digits of the opcode + "n" + num descriptor, e.g.
  * "rcpp:0B070C30n1") and on lists of devices (firmware versions, device types, platforms).
  * A device's firmware version is compared as IDevice.SWVersionInt.

@@ -6,7 +6,7 @@ using Britetec.VidosLite.ConfigManager.Utility;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the partition table of a
+    /// The partition table of a
     /// device's recording medium (HD_PARTITION_GEO): 8 bytes per partition, big-endian u32 start
     /// and u32 size; a partition of size 0 is unused.
     /// </summary>
@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the properties of one
+    /// The properties of one
     /// recording partition (HD_PARTITION_PROP, one value per partition number); Size is the
     /// partition's size from the partition table.
     /// </summary>
@@ -54,7 +54,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the recording settings an
+    /// The recording settings an
     /// older encoder (firmware before 4.0) reports, kept as RcppDevice receives them: partition
     /// table, partition properties (by partition number) and the raw values of the other
     /// recording records (by record and partition number).

@@ -3,7 +3,7 @@ using System;
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): one video element of the
+    /// One video element of the
     /// device's capability list (ConfCapabilityList): an encoder or decoder, its coder identifier,
     /// compression bits, video input and the resolutions it offers (one bit per ResolutionEnum).
     /// </summary>

@@ -1,7 +1,7 @@
 namespace Britetec.VidosLite.ConfigManager.RcppTools
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the device's storage report
+    /// The device's storage report
     /// (CPP_STORAGE_COMPLETE_REPORT) as RcppDevice last received it. LowerV250 tells that the
     /// firmware sends the shorter layout of firmware before 2.50.
     /// </summary>

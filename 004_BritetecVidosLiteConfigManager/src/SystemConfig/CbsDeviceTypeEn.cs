@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device type the cloud service
+ * The device type the cloud service
  * reports for a device of its list ("type", as text); a camera gets the icon of its sub type.
  */
 namespace Britetec.VidosLite.ConfigManager.SystemConfig

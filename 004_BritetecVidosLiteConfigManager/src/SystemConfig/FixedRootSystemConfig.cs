@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the root system configuration of
+ * The root system configuration of
  * the external-devices mode. It has no store: its collections start empty and stay in memory, and
  * connecting only opens it.
  */

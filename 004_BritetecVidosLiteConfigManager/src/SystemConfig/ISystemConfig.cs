@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the surface of a system
+ * The surface of a system
  * configuration (file, configuration server, cloud) as SystemConfig implements it, the cloud part of
  * it, the kinds of store, connection states and encryptions, and the arguments of its events.
  */

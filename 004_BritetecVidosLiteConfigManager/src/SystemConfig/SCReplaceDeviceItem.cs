@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one change of a device's address
+ * One change of a device's address
  * (found at a new address by the scan or by a DNS update). Run writes the new address, with the
  * device's credentials, into the entries of the device (by its old URL ID) in the given system
  * configurations, optionally gives the device the new address, and raises finished.

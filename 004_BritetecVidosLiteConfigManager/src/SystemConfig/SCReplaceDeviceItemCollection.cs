@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the network scan's address
+ * The network scan's address
  * changes of devices (SCReplaceDeviceItem), one at a time per device. With askUser the user
  * confirms the change first.
  */

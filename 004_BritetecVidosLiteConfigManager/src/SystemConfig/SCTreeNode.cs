@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a row of the system-database tree
+ * A row of the system-database tree
  * (a group or an entry of one system configuration); SystemConfig is the database it belongs to.
  */
 using Britetec.VidosLite.ConfigManager.DBControls;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the kinds of tree-grid rows, as
+ * The kinds of tree-grid rows, as
  * the values of DBTreeListViewNode.Type (4 = device, (2 << 16) = video input, as NSTreeListView sets them).
  */
 namespace Britetec.VidosLite.ConfigManager.SystemConfig

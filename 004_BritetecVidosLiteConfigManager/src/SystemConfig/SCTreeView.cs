@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what the tree views share about
+ * What the tree views share about
  * the system database: their view style, and the system configuration a row belongs to.
  */
 using DevComponents.AdvTree;

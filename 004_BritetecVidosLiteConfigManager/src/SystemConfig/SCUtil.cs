@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): helpers between the devices and
+ * Helpers between the devices and
  * the system database. Name, camera name, firmware and CTN values read from or written to a device
  * are copied into the database entries of that device (found by its URL ID in every open system
  * configuration), except while a database is being parsed (DbParsing). Also: the path of an

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the system configuration kept in
+ * The system configuration kept in
  * an SQL database (AppConfig dbMode MsSql or MySql). Connect opens SystemDataSql on a worker task
  * (schema upgrade, metadata, optional import of ImportFrom into an empty database, first load) and
  * reports the result like the file store does; values are read and written through it, changes made

@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 16; the first commit uses it and lacks it): timing marks of slow
+ * Timing marks of slow
  * jobs (grid view load/save, network scan). Each mark is written to the debug output with the
  * milliseconds since the program's first mark and its source.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build from its callers (EncoderStreamsControlManager): a closed range of
+ * A closed range of
  * decimals; InsideRange tells whether a value lies between Min and Max, both included.
  */
 namespace Britetec.VidosLite.ConfigManager.Utility

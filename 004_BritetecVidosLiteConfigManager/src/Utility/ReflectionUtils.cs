@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reading properties by name.
+ * Reading properties by name.
  * GetPropertyValue follows a path of property (or field) names from an object. Get lists the
  * public properties of some types (interfaces included), with the properties of their
  * non-simple property types below them, for the filter's property search (PropertySolver):

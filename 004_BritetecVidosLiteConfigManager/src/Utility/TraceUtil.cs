@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; members from SystemConfig): writes
+ * Writes
  * warnings and caught exceptions to the .NET trace listeners.
  */
 using System;

@@ -1,7 +1,7 @@
 namespace Britetec.VidosLite.ConfigManager.Utility
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the random source a
+    /// The random source a
     /// resource view keeps (DeviceResourceView.m_random).
     /// </summary>
     public class UtRandom : System.Random

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): builds a value map
+ * Builds a value map
  * ("value=display|...") from entries added once per device; Create(n) keeps the entries added at
  * least n times, so a map for several devices holds only what all of them offer.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): firmware version strings of
+ * Firmware version strings of
  * RCP+ devices. A device reports its software version as 8 hex digits (e.g. "08000592": major 08,
  * minor 00, build 0592); the program compares these numerically and shows them as
  * "major.minor.build".

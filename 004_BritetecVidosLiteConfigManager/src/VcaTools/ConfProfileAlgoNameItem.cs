@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one VCA profile of a moving
+ * One VCA profile of a moving
  * camera in ConfProfileAlgoNameList; preset 0: the profile is on no preset.
  */
 namespace Britetec.VidosLite.ConfigManager.RcppTools

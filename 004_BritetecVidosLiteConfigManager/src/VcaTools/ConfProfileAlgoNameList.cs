@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the answer of RCP+ 0x0C6C, the
+ * The answer of RCP+ 0x0C6C, the
  * VCA profiles of a moving camera with the preset and algorithm each uses. Payload (chosen for this
  * build): per profile one ConfProfileAlgoNameItem: profile number, preset, algorithm type
  * (PresetAlgorithmType), name length in bytes, name (UTF-16 big-endian). A truncated item ends the list.

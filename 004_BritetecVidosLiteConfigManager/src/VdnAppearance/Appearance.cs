@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's appearance images,
+ * The program's appearance images,
  * read by file name from the embedded resources under VDN_Files.Appearance (where IconList reads
  * its icons). The first commit holds none of these images, so a name not embedded gives null,
  * which every caller treats as "no image".

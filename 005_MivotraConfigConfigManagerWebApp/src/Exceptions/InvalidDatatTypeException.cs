@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a device answered with data of
+ * A device answered with data of
  * another type or size than the request reads (RcppDevice's type IDs, the software-update
  * resolution of a camera's platform and version).
  */

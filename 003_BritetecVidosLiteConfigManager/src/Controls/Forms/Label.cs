@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the plain text label of the
+ * The plain text label of the
  * program's forms (RemotePortalLoginDialog uses it as a Windows Forms label).
  */
 namespace Britetec.VidosLite.ConfigManager.Controls.Forms

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the Windows Forms view of the
+ * The Windows Forms view of the
  * recording scheduler page (RecordingScheduler3, layout control "recordingscheduler"): a weekday
  * sheet and a holiday sheet (TabPageRecScheduler) on two tabs, a line for errors and the button
  * that starts or stops recording (toggleRecording).

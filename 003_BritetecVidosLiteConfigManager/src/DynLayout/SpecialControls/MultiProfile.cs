@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the profile state of one
+ * The profile state of one
  * recording-scheduler sheet (TabPageRecScheduler): which schedule functions are in use (recording,
  * VCA, scene mode) and their profile names, the selected profile that the editor paints, and the
  * profiles the sheet uses. It is not shown itself; the profile choice is the TimePeriodsControl.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what the recording scheduler
+ * What the recording scheduler
  * (SharedSettingsRS) needs of the recording profiles: the two recordings of a camera (Mode, as
  * indexes of SharedSettingsRS.RecordingRunning) and the name a profile gets when the devices give
  * none ("Profile n") or differ (the layout's multiple-values text).

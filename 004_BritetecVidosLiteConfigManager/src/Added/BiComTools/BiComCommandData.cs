@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the tag of one BiCom request of
+ * The tag of one BiCom request of
  * the Bilinx page loader: the load it belongs to and the BiCom command whose answer it carries.
  */
 namespace Britetec.VidosLite.ConfigManager.BiComTools

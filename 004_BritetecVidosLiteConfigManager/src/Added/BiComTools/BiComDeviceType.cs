@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the BiCom device (dome, camera
+ * The BiCom device (dome, camera
  * head, module) models that BiComDeviceProperties tells apart from the device's BiCom type word and
  * its subcomponents, plus the device family (high byte of the type word). The models carry no
  * number of their own in the code: BiComDeviceProperties assigns them and GetDeviceTypeString

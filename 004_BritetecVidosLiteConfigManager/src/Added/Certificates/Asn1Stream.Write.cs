@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the writing side of Asn1Stream,
+ * The writing side of Asn1Stream,
  * as CSR builds a PKCS#10 request. Each Write* call appends one DER element. ToArray gives what the
  * writer holds as one element: a single element as it is, several as one SEQUENCE of them (so a
  * writer holding the request info alone gives exactly the bytes to sign, and the same writer with

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads DER-encoded ASN.1 (tag,
+ * Reads DER-encoded ASN.1 (tag,
  * length, content), as CMSecurity walks a certificate's subject-alternative-name extension.
  * ReadTag looks at the next tag without taking it; ReadSequence, ReadTagRaw and SkipAny take one
  * whole element. The class is partial: the writing side (certificate requests) is another part.

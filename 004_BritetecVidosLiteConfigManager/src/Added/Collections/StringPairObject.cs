@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a name/value pair of strings
+ * A name/value pair of strings
  * (HTTP headers, ONVIF operation parameters, value-map entries).
  */
 namespace Britetec.VidosLite.ConfigManager.Collections

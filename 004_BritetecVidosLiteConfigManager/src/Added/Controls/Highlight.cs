@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): which page groups are marked in
+ * Which page groups are marked in
  * each highlight mode (configuration differences, translations) and the colour of each mode; the
  * page-group renderers paint a marked group in its mode's colour. (Set, which fills the groups
  * from a device configuration view, joins with that view.)

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the named colours of the
+ * The named colours of the
  * program's look (IxdalinColors2 with lighter "W" and darker "B" steps of each colour) and the
  * font families its texts use (system families stand in for the house fonts, which do not ship).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): base of the program's dialogs: a
+ * Base of the program's dialogs: a
  * title line at the top with a divider below it (m_dividerY is where the dialog's own controls may
  * start) and the start position of dialogs, centred on the main window (SetStartPosition).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the non-modal message window
+ * The non-modal message window
  * that MsgDialogManager keeps per id: a message, the buttons of a MessageBoxButtons set (the first
  * one may carry its own caption) and, once a button is pressed, the DialogResult and Closed.
  */

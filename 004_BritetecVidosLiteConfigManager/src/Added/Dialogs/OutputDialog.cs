@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the output window of the log
+ * The output window of the log
  * (CmLog's LogDestinationType.OutputDialog) with one page per destination. Text appended while the
  * window is closed is kept (the last MaxChars characters of each destination) and shown when it
  * opens; ShowOutputDialog opens it.

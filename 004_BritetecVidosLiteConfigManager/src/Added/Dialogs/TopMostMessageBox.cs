@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a message box that stays above
+ * A message box that stays above
  * every other window, also when the program has no visible window of its own (start-up, logging,
  * background jobs). Without an owner it is shown over a hidden top-most helper window.
  */

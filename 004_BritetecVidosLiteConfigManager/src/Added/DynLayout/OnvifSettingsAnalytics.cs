@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the transformation applied to
+ * The transformation applied to
  * the coordinates of ONVIF analytics (settings Advanced/onvif/AnTransformation*): a translation
  * and a scale, each with an X and a Y.
  */

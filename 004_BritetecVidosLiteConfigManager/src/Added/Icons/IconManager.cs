@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's icons. The icon of
+ * The program's icons. The icon of
  * the windows is the program file's own icon; glyph images are drawn from the house icon font
  * (IxdalinFonts gives a system family where that font is not installed). No named icon files
  * ship with the program, so a named icon is the program icon and a named image is none.

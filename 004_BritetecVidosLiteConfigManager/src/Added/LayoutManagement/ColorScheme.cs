@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the colour scheme the program's
+ * The colour scheme the program's
  * controls and dialogs paint with (its enums are 003 LayoutManagement/ColorSchemeEnums.cs). CM is
  * the flat look; ReactPrime the newer one with rounded borders and a focus ring. ActiveScheme is read on every paint, so switching it repaints in the
  * other scheme.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the body of an AdvHttpClient
+ * The body of an AdvHttpClient
  * request: a file, a byte array or a multipart/form-data body made of AdvMultiPartContent parts.
  * It reports the bytes sent through Progress (HttpCli resets its timeout on each report) and may
  * name the HTTP method to use (AdvHttpClient sends POST otherwise).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the HTTP Authorization header of
+ * The HTTP Authorization header of
  * a device: scheme "Basic" and, kept as a SecureString, the base64 of the device URL's
  * "user:password".
  */

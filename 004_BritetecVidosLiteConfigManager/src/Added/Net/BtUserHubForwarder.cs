@@ -1,5 +1,5 @@
 /*
- * Stand-in (written for this build; the first commit uses it and lacks it): hands the web apps host the
+ * Stand-in: hands the web apps host the
  * single sign-on provider of the Remote Portal (the one BtUserHub signs in with). Its authority is the
  * portal's identity server (Settings.IxdalinRemotePortalAuthServer); the answer comes back to this machine
  * (127.0.0.1). The sign-in service is another party's server that this build does not reach, so no answer

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the client end of the local pipe
+ * The client end of the local pipe
  * over which a second start of the program hands a sign-in callback URL to the instance that is
  * already running (MainStartup, --url ...openidc/<pipe>/...). Write connects to the pipe of that
  * name on this machine and sends the text as UTF-8. unprotect is the function the receiving end

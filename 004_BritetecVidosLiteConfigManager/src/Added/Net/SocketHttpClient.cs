@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the experimental client AdvHttpClient
+ * The experimental client AdvHttpClient
  * creates when asked for one (no caller asks yet). It sends like HttpCli, over the given handler's sockets.
  */
 using System.Net.Http;

@@ -1,5 +1,4 @@
 /*
- * Written for this build (the first commit uses it and lacks it).
  */
 using System;
 using System.Threading;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the part of OnvifTools that needs
+ * The part of OnvifTools that needs
  * the ONVIF device class (the SOAP fault of an operation's reply, the IPv6 address of its network
  * interface).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): XML helpers for ONVIF replies
+ * XML helpers for ONVIF replies
  * and the program's own XML files. GetNode follows a path of element names ("Envelope/Body")
  * from a node list downwards, one level per step, comparing local names so that namespace
  * prefixes do not matter. No match gives null. GetValue/SetValue read and write the text of such

@@ -1,4 +1,4 @@
-// Written for this build: the assembly's title and version (VersionInfo reads them) and access for
+// The assembly's title and version (VersionInfo reads them) and access for
 // the test project to the program's internal classes.
 using System.Reflection;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one user account of a device
+ * One user account of a device
  * (CONF_ADV_USER_SETTINGS), written when a device gets its first password and decoded for the value view
  * (RcppValueView). Layout (big-endian):
  * | offset | type | field

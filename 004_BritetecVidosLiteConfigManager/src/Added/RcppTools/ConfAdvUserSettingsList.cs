@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the user accounts of a device, decoded
+ * The user accounts of a device, decoded
  * for the value view (RcppValueView). Layout (big-endian), repeated to the end: u16 length n of the entry,
  * then n bytes of one ConfAdvUserSettings record.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): base of the RCP+ configuration
+ * Base of the RCP+ configuration
  * records (ConfStampAttr, ConfStreamingGateway, ConfCapsQry ...). It holds the record's payload
  * bytes in m_valArr and reads and writes its fields by offset; numbers are in network order
  * (big-endian, as ConvertArray reads them) unless a ByteOrder is given.

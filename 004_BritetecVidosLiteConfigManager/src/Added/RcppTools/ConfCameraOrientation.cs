@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the RCP+ record of where the camera looks, decoded for
+ * The RCP+ record of where the camera looks, decoded for
  * the value view (RcppValueView). Layout (big-endian; a shorter value reads 0 for the missing fields):
  * | offset | type | field
  * | 0 | i32 | Azimuth (1/100 degree)

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the RCP+ record of which camera position values the device accepts, decoded for
+ * The RCP+ record of which camera position values the device accepts, decoded for
  * the value view (RcppValueView). Layout (big-endian; a shorter value reads 0 for the missing fields):
  * | offset | type | field
  * | 0 | u8, 0 or 1 | Position supported

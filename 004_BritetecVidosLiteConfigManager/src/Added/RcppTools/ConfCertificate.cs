@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one entry of the device's certificate
+ * One entry of the device's certificate
  * store, decoded for the value view (RcppValueView). The entry is a sequence of tags named by
  * ConfCertificate.ListTagEn (layout of each tag, big-endian: u16 length with the 4-byte head, u16 tag,
  * payload): EntryLabel, SubjectCommonName, IssuerCommonName and NotAfter are UTF-8 text, Type is a u32

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device's certificate store, decoded
+ * The device's certificate store, decoded
  * for the value view (RcppValueView). Layout (big-endian): a sequence of ListTagEn.ListEntry tags (u16 length
  * with the 4-byte head, u16 tag 0), each holding one entry as ConfCertificate reads it.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the RCP+ record of the state of a certificate or signing request being generated, decoded for
+ * The RCP+ record of the state of a certificate or signing request being generated, decoded for
  * the value view (RcppValueView). Layout (big-endian; a shorter value reads 0 for the missing fields):
  * | offset | type | field
  * | 0 | u32 | State (0 idle, 1 running, 2 done, 3 error)

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): which certificates serve one usage,
+ * Which certificates serve one usage,
  * decoded for the value view (RcppValueView). Layout (big-endian):
  * | offset | type | field
  * | 0 | u32 | usage id

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the certificate usages a device offers,
+ * The certificate usages a device offers,
  * decoded for the value view (RcppValueView). Layout (big-endian): one u32 usage id after the other.
  */
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device's settings for sending its
+ * The device's settings for sending its
  * logs to AWS CloudWatch, a TaggedConfig record (tags: u16 length with the 4-byte head, u16 tag, payload;
  * big-endian): 1 enabled (u32), 2 region, 3 log group, 4 access key id, 5 secret access key (UTF-8 text).
  */

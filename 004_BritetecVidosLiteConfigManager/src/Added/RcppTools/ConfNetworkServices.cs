@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the network services of a device (one
+ * The network services of a device (one
  * entry each), decoded for the value view (RcppValueView). Layout (big-endian), 4 bytes an entry:
  * | offset | type | field
  * | 0 | u16 | port

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the RCP+ record of an SNMPv3 user, decoded for
+ * The RCP+ record of an SNMPv3 user, decoded for
  * the value view (RcppValueView). Layout (big-endian):
  * | offset | type | field
  * | 0 | u8 | Security level (0 no auth, 1 auth, 2 auth and privacy)

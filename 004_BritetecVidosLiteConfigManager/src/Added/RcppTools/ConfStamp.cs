@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the whole stamping (text overlay) setup of
+ * The whole stamping (text overlay) setup of
  * a camera, decoded for the value view (RcppValueView). Layout (big-endian): the regions one after the other,
  * each as ConfStampRegion reads it (u16 region id, u16 length of its items, then the items).
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an RCP+ record that is a plain sequence of
+ * An RCP+ record that is a plain sequence of
  * tags, decoded for the value view (RcppValueView) as one item per tag with its payload in hexadecimal.
  * Layout (big-endian), repeated to the end:
  * | offset | type | field

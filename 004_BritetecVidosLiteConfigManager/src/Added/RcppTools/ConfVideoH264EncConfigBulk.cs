@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the H.264 encoder configurations of all
+ * The H.264 encoder configurations of all
  * encoder profiles in one RCP+ record, decoded for the value view (RcppValueView) as one item per profile
  * with its configuration in hexadecimal. Layout (big-endian), repeated to the end:
  * | offset | type | field

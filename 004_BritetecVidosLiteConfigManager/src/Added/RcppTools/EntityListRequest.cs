@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an RCP+ entity list request
+ * An RCP+ entity list request
  * (job list of a storage system): the entity type and the ids of the properties each record is to
  * carry. The same header (type, property count, property ids; ushorts in network order) leads
  * the reply, where the device names the properties its records really carry.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): marker interface of the
+ * Marker interface of the
  * capability and option classes whose public members are read by reflection. Nothing calls a
  * member on it.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit names it and lacks it): the item type of
+ * The item type of
  * IValueCollection.RWValueItems (003 RcppTools/Enums.cs). No code reads or implements that
  * interface, so no member of the item is known.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one recording of an encoder
+ * One recording of an encoder
  * (index 0 = main recording, 1 = additional recording) for RecordingManager. It starts and stops
  * the recording per video line with the same RCP+ commands whose replies RecordingManager reads as
  * the line's state (enable video recording, enable extended video recording), keeps those states

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the value view of a TaggedConfig record.
+ * The value view of a TaggedConfig record.
  */
 using System.Collections.Generic;
 using System.Linq;

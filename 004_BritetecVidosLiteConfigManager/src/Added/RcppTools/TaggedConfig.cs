@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an RCP+ record made of tags,
+ * An RCP+ record made of tags,
  * each [length u16, counting the 4 header bytes][tag id u16][payload], as the configuration
  * records of the devices send them (ConfAccountSettings2). The subclass names, per tag id, how a
  * payload is read (ParserByTag) and written (ConverterByTag).

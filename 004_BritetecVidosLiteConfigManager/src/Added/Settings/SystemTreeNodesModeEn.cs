@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the type of the setting
+ * The type of the setting
  * MainViewResource/SystemDeviceResourceView/SystemTreeNodesMode (registered with 0). No code
  * reads a named value of it, so only the default is named.
  */

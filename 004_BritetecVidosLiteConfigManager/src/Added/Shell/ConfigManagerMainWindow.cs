@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 4; the first commit uses it and lacks it): the program's main
+ * The program's main
  * window. The constructor opens the configuration stores, starts the logs and the database layer
  * and lays out the resource views (left) and their pages (right) with a tool bar (Save, firmware
  * update queue, busy indicator) and a status line. On first show it connects the database root,

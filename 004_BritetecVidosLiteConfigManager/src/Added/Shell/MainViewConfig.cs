@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 4; the first commit uses it and lacks it): the right-hand part of
+ * The right-hand part of
  * the main window. It holds the configuration pages of each resource view (FormsDeviceConfigView
  * adds its panel here in its constructor) and shows the pages of the active resource only. As a
  * Control it is also the ISynchronizeInvoke the web host marshals its calls to.

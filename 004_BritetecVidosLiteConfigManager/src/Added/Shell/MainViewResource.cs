@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 4; the first commit uses it and lacks it): the left-hand part of
+ * The left-hand part of
  * the main window. It creates the three resource views (network scan devices, the devices of the
  * configuration database, the preferences), shows each one's tree in a tab, keeps track of the
  * active one and tells the listeners (web host device provider ...) when it changes.

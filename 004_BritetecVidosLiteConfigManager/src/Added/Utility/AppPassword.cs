@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): protection of the program's own
+ * Protection of the program's own
  * secrets for the current user (DPAPI; Mono keeps the user's key in the user's profile).
  */
 using System.Security.Cryptography;

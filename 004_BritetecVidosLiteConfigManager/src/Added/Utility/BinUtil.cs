@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): turns the payload of one tag of
+ * Turns the payload of one tag of
  * an RCP+ tagged record (or a part of a reply) into a value and back, per data type. Numbers are
  * in network order; strings (also passwords, DataType.SecureString) are UTF-8. A SecureString value is written
  * without being kept as a string.

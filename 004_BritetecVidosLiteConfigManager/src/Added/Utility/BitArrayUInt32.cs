@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the 32 bits of a number, bit 0
+ * The 32 bits of a number, bit 0
  * the lowest, as RCP+ bit masks are read and written (coding masks, multicast enable masks).
  */
 namespace Britetec.VidosLite.ConfigManager.Utility

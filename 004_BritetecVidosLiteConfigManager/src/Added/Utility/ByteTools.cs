@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): single bits of a byte
+ * Single bits of a byte
  * (bit 0 = least significant), as the RCP+ flag fields use them.
  */
 namespace Britetec.VidosLite.ConfigManager.Utility

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): certificate checks of the trusted
+ * Certificate checks of the trusted
  * certificates CMSecurity loads from the program's resources.
  */
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads and writes numbers and
+ * Reads and writes numbers and
  * strings in the byte arrays of RCP+ payloads. Numbers are big-endian (network order), as RCP+
  * sends them; strings are single-byte (Latin-1) or UTF-8, optionally zero-terminated.
  * ArrayConverters is the name some files use for the same class.

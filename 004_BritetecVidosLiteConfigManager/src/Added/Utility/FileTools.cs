@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): file and folder helpers of the
+ * File and folder helpers of the
  * program. Each returns false on failure instead of throwing; where a caller passes
  * showError = true the failure is also shown in a message box. The program calls the same
  * helpers under two names, FileTools and PathFileTools (the global alias below).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): conversions of text read from
+ * Conversions of text read from
  * devices, layouts and settings that do not throw on missing or malformed text. An empty, null or
  * unreadable value gives the type's default (0, false); numbers are read in the invariant culture
  * first, then in the current one; "0x" marks hexadecimal.

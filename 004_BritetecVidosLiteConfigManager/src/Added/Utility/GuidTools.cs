@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the one text form of device GUIDs
+ * The one text form of device GUIDs
  * (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx, lower case), so that GUIDs from devices, device descriptions
  * and the system database compare equal; a device's GUID as a Guid, and (as extensions) the
  * deterministic GUIDs of the web host's GuidTools (part 005).

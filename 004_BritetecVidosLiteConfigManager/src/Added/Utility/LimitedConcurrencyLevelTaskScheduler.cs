@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a task scheduler that runs its
+ * A task scheduler that runs its
  * tasks on the thread pool with at most a given number of them at the same time; further tasks
  * wait in a queue in the order they came. TaskFactoryExtensions makes it the default scheduler of
  * its factories.

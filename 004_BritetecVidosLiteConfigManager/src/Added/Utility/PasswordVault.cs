@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): remembered credentials of the
+ * Remembered credentials of the
  * user, kept per purpose ("Remote Portal", "Add device to system", ...) and per user name, in the
  * file vault.dat of the per-user conf folder, encrypted for the current user (DPAPI; Mono keeps
  * the user's key in the user's profile). Get gives the credential set last for a purpose.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the parts of the video library
+ * The parts of the video library
  * whose install folder Settings.GetPhotonFlowPath looks up: the core library and the device
  * (BVIP) plug-ins.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): makes passwords that satisfy the
+ * Makes passwords that satisfy the
  * password policy of the devices: the given length (at least 8), at least one lower-case letter,
  * one upper-case letter and one digit, and with specialChars at least one special character, from
  * a cryptographic random source. As a control (the layouts' "passwordpolicy") it lists the rules of

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the kinds of progress that
+ * The kinds of progress that
  * ProgressManager reports. StartApp is the start-up of the program (MainStartup), UpdateProgress a
  * progress value the splash screen shows.
  */

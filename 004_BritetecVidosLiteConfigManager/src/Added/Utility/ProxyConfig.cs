@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the web proxy the program's HTTP
+ * The web proxy the program's HTTP
  * clients use, built from the settings /config/ConfigManager/NetworkProxy/*. Settings hands every
  * change of those entries to OnProxyConfigChanged. Mode 0: no proxy; 1 (default): the system's
  * proxy settings; 2: the proxy HTTPProxy:HTTPProxyPort with the HTTPProxyExceptions (separated by

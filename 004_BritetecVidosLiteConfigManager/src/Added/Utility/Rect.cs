@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the default bounds of a window
+ * The default bounds of a window
  * (left, top, width, height) that Config.RestoreDialogRect falls back to.
  */
 namespace Britetec.VidosLite.ConfigManager.Utility

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads one registry value named
+ * Reads one registry value named
  * as "winreg:HKEY_...\key\path\valueName". A missing key or value, another prefix or any error
  * gives the default. (Under Mono the registry is Mono's own store in the user's home.)
  */

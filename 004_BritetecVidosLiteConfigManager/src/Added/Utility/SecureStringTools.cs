@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): helpers for passwords held in
+ * Helpers for passwords held in
  * SecureString. Use hands the clear text to an action (or a function, returning its result) and
  * overwrites it afterwards; SecureString builds one from text (overwriting the text when asked). Both are the shared library's
  * SecureStringExtensions (part 006), which this class forwards to. Overwrite fills a clear-text

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the Windows structures and
+ * The Windows structures and
  * result codes that SignatureTool hands to WinVerifyTrust (wintrust.dll) and reads back from the
  * signer information (crypt32.dll), as the Windows SDK declares them, and the three levels of a
  * signature check. The calls exist on Windows only.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the system's time zones in
+ * The system's time zones in
  * the POSIX TZ notation devices use ("CET-1CEST,M3.5.0/02:00:00,M10.5.0/03:00:00").
  * TimeZoneInformation describes one system zone: Bias is its standard offset from UTC in minutes
  * (east positive, so UTC+1 is 60), PosixIdentifier its POSIX text without zone names and

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): small parsing helpers and the
+ * Small parsing helpers and the
  * user's UI language. Hex and number parsing read from start for len characters (len 0 = to the
  * end); characters that are not digits end the number.
  */

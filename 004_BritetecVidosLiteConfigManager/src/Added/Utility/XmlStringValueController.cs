@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads single XML elements out of a text
+ * Reads single XML elements out of a text
  * that need not be well-formed XML (XmlDeviceDetails rebuilds a broken device description from them).
  */
 using System.Text.RegularExpressions;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): loads an XML file into a
+ * Loads an XML file into a
  * document and reports a failure as text in the result instead of throwing; takes the namespace
  * declarations out of an XML fragment (RemoveXmlns) and indents XML text for display (TryFormatXml).
  */

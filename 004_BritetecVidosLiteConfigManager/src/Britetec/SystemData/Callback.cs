@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a handler of a local change of a
+ * A handler of a local change of a
  * system-data value (path, new value or null when removed, the store that changed).
  */
 namespace Britetec.SystemData

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the step and the status of a
+ * The step and the status of a
  * disk-format progress message (FormatStatus), kept as the numbers the recorder sends.
  */
 namespace Britetec.SystemData

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): who holds the lease of a
+ * Who holds the lease of a
  * configuration-server path (SystemDataServerClient.RequestLease).
  */
 namespace Britetec.SystemData

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): value containers that
+ * Value containers that
  * gather one value per device of a selection. Setting Value adds a sample; MultipleValue tells
  * that the devices disagree, Value gives the first sample, ValueMin the smallest, ValueCount how
  * many were added and String the common value as text (empty when there is none).

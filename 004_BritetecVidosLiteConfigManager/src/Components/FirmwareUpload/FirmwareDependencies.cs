@@ -5,7 +5,7 @@ using Britetec.VidosLite.ConfigManager.FirmwareUpload;
 namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the firmware dependencies
+    /// The firmware dependencies
     /// of each hardware platform as FirmwareDependencyParser reads them from
     /// firmware-depedencies.json.
     /// </summary>
@@ -14,7 +14,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the firmware files of one
+    /// The firmware files of one
     /// platform by version, and the versions a device must pass through (intermediate) on its way
     /// to a newer one.
     /// </summary>

@@ -1,5 +1,5 @@
 /*
- * Stand-in (written for this build; the first commit uses it and lacks it): the session with an
+ * Stand-in: the session with an
  * E-Series storage array. The array's management API is outside code that this build does not
  * have, so this session reaches no array: connect and every call fail with getLastError saying so,
  * which the driver (DynLayout/ESeries/Driver) reports like an unreachable array.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one setting that differs between
+ * One setting that differs between
  * two backups of a device, with its value in each (DiffrencesView lists them).
  */
 namespace Britetec.VidosLite.ConfigManager.Components.Repository

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the grid of DiffrencesView (one
+ * The grid of DiffrencesView (one
  * row per differing setting), double-buffered against flicker while it fills.
  */
 using System.Windows.Forms;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads and writes the files of the
+ * Reads and writes the files of the
  * configuration repository (meta_data.info of a backup, settings snapshots) as XML serialised
  * objects, written AES-encrypted in the format of the encrypted system database (marker, IV, data)
  * with the key of the database password (SystemDataFileClient.GetKey). Plain XML files are read too.

@@ -1,6 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; BackupData.TryReadFile is its
- * caller): reads what a device's RTC image file tells by its name. The first commit holds no writer
+ * Reads what a device's RTC image file tells by its name. The first commit holds no writer
  * of such names; this build reads "<device>_<hardware>_<firmware>_<type>.rtc" (a name without the
  * .rtc extension or with fewer than four parts is no RTC image) and takes an encrypted image
  * (RtcImageType.Encrypted) when the extension is ".rtce".

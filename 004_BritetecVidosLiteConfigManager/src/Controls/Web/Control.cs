@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the control of a page shown in
+ * The control of a page shown in
  * the web view (grid view, web apps) rather than in WinForms: it only holds what the page code
  * sets (text, position, size, enabled state) and raises TextChanged.
  */

@@ -1,6 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; members from
- * FirmwareRepositoryControl): a progress bar (Value 0..100) drawn as a filled track whose filled
+ * A progress bar (Value 0..100) drawn as a filled track whose filled
  * part runs from GradientStartColor over GradientMiddleColor to GradientEndColor; with
  * TextVisible the percentage is written on it.
  */

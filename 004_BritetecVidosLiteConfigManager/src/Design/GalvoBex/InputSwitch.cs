@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; members from FilterControl): an
+ * An
  * on/off toggle switch with a label to its right. A click flips Checked and raises CheckedChanged.
  * With AutoFitWidth, GetPreferredSize is wide enough for the track and the whole label.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in (written for this build; the first commit uses it and lacks it): the task that
+ * Stand-in: the task that
  * commissions a device to the Remote Portal cloud service (TaskTypeEn.CBSCommission, with the
  * portal data in Tag). The portal is another party's server that this build does not reach, so the
  * task ends at once in Error with that reason, and the dialog shows it on the device's row.

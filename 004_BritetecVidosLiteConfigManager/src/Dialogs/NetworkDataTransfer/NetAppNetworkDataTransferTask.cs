@@ -1,5 +1,5 @@
 /*
- * Stand-in (written for this build; the first commit uses it and lacks it): the transfer task of
+ * Stand-in: the transfer task of
  * an E-Series storage array (TaskTypeEn.NetApp). The array's management API is outside code this
  * build does not have (see Components/NetApp/ESeriesDevice), so the task ends at once in Error
  * with that reason, and the dialog shows it on the device's row.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): what code outside a basic
+ * What code outside a basic
  * control asks of it: a check box's state, a number field, a date/time picker's value; the marks
  * of buttons and bit-mask editors; and a control that builds its own children (Factory) instead
  * of taking them from the layout.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the value strings of a check
+ * The value strings of a check
  * box, by its checked state: [0] the numeric form ("1"/"0") that devices and the grid's CSV use,
  * [1] the boolean form ("true"/"false").
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the group box of a page
+ * The group box of a page
  * (layout name "groupbox", the default for groups) and the parts that place controls: a group box
  * lays out its controls in rows of label and control; DynTableLayoutHelper places a control in a
  * table layout named by its attribute tlplocation="cid,column,row".

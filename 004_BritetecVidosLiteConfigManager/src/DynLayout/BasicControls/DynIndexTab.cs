@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the index tab (layout name
+ * The index tab (layout name
  * "indextab"): one tab per entry of its value map (attribute valuemap "1=Camera 1|2=Camera 2").
  * Its controls stand once under the tabs; they address the index of the selected tab (their
  * IndexCtrl is the index tab, IdIndex its value) and load their values again when another tab is

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the basic input controls of
+ * The basic input controls of
  * the layouts: "textbox" (attributes maxlength, password), "label", "checkbox", "combobox"
  * (attribute valuemap "value=text|value=text"), "numeric" (minval, maxval, decimalplaces). A value
  * set by the program does not count as a change; a value the user enters does.

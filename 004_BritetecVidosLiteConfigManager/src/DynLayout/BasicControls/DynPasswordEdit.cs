@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the layouts' "password" control
+ * The layouts' "password" control
  * (attributes confirm, policycheck); its value is the typed password, and it is valid only when
  * the password edit accepts it.
  */

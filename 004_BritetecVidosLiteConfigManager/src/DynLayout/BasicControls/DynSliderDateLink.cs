@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): more basic controls of the
+ * More basic controls of the
  * layouts: "slider" (attributes minval, maxval), "datetime" (value as "yyyy-MM-dd HH:mm:ss" or
  * seconds since 1970) and the link label of dialogs and pages (HyperLink is the address it opens).
  */

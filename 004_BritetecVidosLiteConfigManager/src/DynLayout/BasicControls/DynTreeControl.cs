@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the tree of CNode items shown by
+ * The tree of CNode items shown by
  * the double tree editor of the IP-matrix and banner pages. Each CNode becomes a node showing its
  * name (children below it) and keeps the CNode as its tag; nodes are found, inserted, replaced and
  * removed by their CNode. Two flags tell the editor which drops the tree refuses. Columns are

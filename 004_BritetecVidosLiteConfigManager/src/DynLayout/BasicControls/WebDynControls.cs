@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the variants of label,
+ * The variants of label,
  * slider and index tab that ClassInfo.CreateWebControl makes for the grid view. They show and
  * behave as the page controls; the grid view tells them apart by type (a slider is edited as a
  * spin box there, an index tab selects the index of the grid).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what an iSCSI storage device
+ * What an iSCSI storage device
  * holds of its storage array driver (Driver): the protocol manager hands the requests of the
  * "eseries:" ids to Execute; the array's ports and its device interface are read from it.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): how a layout name
+ * How a layout name
  * (attribute "control") becomes a control. Each control class hands a ClassInfo with its name and
  * factories; DynControlCollection holds them by name for DynControlFactory. AttributeInfo names a
  * slave control and the attribute it was registered under in a control manager.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): addressing of a control
+ * Addressing of a control
  * manager's slaves. A slave id is "cm:<key>"; keys of repeated rows are "<index>.<name>"
  * (ComposeTarget). In expressions a sibling control is named "cm::<cid>::<property>".
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the base of every control of a
+ * The base of every control of a
  * configuration page. T is the wrapped GUI object (a WinForms control for the desktop, any object
  * for other views). It reads its value through the protocol manager chosen by the prefix of its
  * id, counts the answers of the targets (one request per device or video input), shows errors,

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what a control knows about its
+ * What a control knows about its
  * place in the layout: value id, control id, absolute CID (segments joined by '/'), label,
  * translation context, layout node, page and script sources. ProtocolManager() picks the handler
  * for the id's prefix from the page's resource view.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a control that manages other
+ * A control that manages other
  * controls of its page (its slaves). A slave has an id "cm:<key>" and registers under <key>; an
  * attribute of any control whose value is "cm:<key>" registers an AttributeInfo under <key>, so
  * the manager can set that attribute (e.g. a value map) later. A slave's change is handed to

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the page-group navigation of a
+ * The page-group navigation of a
  * configuration view: one checkable button per page group. ButtonSelecting may cancel a click;
  * ButtonChecked tells the id of the group chosen.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a configuration page shown as a
+ * A configuration page shown as a
  * tab: the TabPage (its Tag is this page) holds a scrolling flow of the page's group boxes.
  * ActivePage is the page shown last. IoErrors are painted by FormsDynTabControl.
  */

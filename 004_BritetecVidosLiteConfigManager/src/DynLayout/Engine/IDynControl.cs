@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what every control of a
+ * What every control of a
  * configuration page offers to its page, its manager, the protocol managers and the grid view.
  * ControlState is the load/save state a control is in.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): what a control may ask of the
+ * What a control may ask of the
  * page that holds it (Info.IDynParentControl): show or hide the page's loading animation.
  */
 namespace Britetec.VidosLite.ConfigManager.DynLayout

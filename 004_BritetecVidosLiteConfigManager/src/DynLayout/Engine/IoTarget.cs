@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the devices and video
+ * The devices and video
  * inputs (cameras) that a page reads from and writes to. Unless cameras are given, the cameras
  * of a target are those of its devices. Parents is the target a sub-device selection came from.
  * Pools are the storage pools of a system configuration selected as target (xpath ids with a

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the set of configuration
+ * The set of configuration
  * pages of a view without its GUI. SetConfigXml takes a layout and gives its page groups;
  * CreateTabPages keeps the pages of the selected page group that DynLayoutTools.Permitted allows;
  * activating a page builds its controls (once) and loads their values; saving goes to the

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one configuration page without
+ * One configuration page without
  * its GUI. It builds the page's controls from the layout (groups first, then their elements;
  * nodes that DynLayoutTools.Permitted refuses are left out, nodes that DynLayoutTools.Visible
  * refuses are created hidden), registers the slaves of control managers, runs the hook scripts

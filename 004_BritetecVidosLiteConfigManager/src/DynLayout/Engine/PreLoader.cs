@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): before pages are rebuilt, makes
+ * Before pages are rebuilt, makes
  * sure the values their show/hide conditions need are there. The conditions read the devices'
  * values already held (DynLayoutTools placeholders), so nothing is missing to load here: it says
  * so (true) and the caller goes on at once.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): a protocol manager reads
+ * A protocol manager reads
  * and writes the values of page controls for one id prefix ("rcpp:", "xpath:", "bicom:" ...).
  * ProtocolManagerCollection holds one of each kind for a resource view; it takes every
  * ProtocolManager class with a constructor (IResourceView), the program's own first, then those

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the status a control shows: its
+ * The status a control shows: its
  * category (error, warning, locked...), the message (tooltip) and the details (the line shown with
  * it); MultipleDevices and Protected are the locked states of a control that cannot be edited for
  * the selection.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): what control managers keep
+ * What control managers keep
  * per device between loading and saving. DeviceValueCollectionBase holds one value collection per
  * device (CreateAddValueCollection makes it on first use) and the slave values the user changed
  * (ChangedControls, keyed "<control id>+++<index>").

@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 16; the first commit uses it and lacks it): the user's custom views
+ * The user's custom views
  * of the grid view. A custom view is a named list of columns (element or group CIDs) taken from
  * the device pages; each view is kept as one XML file in Config.GetCustomViewsPath() and shown as a
  * page of the page group CustomName.

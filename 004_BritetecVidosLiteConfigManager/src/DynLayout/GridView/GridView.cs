@@ -1,5 +1,5 @@
 /*
- * Written for this build (issue 16; the first commit uses it and lacks it): the grid view of many
+ * The grid view of many
  * devices. It turns the resource tree (IFormsResourceView.Tree) into a table through its
  * GridViewTree: the page chosen in the page list (a device page or a custom view) gives the columns,
  * each device line loads its own copy of the device layout. Above the table stand the page list,

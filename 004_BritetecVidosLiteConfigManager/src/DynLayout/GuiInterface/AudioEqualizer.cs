@@ -1,5 +1,5 @@
 /*
- * Written for this build (the audio alarm page uses it and the first commit lacks it): one row of
+ * One row of
  * the 14 audio equalizer bands of the audio alarm page, as a slider per band (0-255). The trigger
  * row also has a check box per band (band on/off), shows the live level of each band and marks
  * the bands whose alarm flag is set; the sensitivity row has sliders only. UpdateConfig writes the

@@ -1,5 +1,5 @@
 /*
- * Stand-in written for this build (the audio alarm page uses it and the first commit lacks it):
+ * Stand-in: 
  * the receiver of a device's live audio of one line. Audio streaming and playback are not rebuilt:
  * it keeps the device address and line it was given and plays nothing.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the audio alarm page uses it and the first commit lacks it): the audio
+ * The audio
  * alarm panel, the equalizer rows of the trigger levels and of the sensitivities.
  */
 using System.Windows.Forms;

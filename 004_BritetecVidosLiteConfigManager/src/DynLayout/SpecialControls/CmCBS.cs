@@ -1,5 +1,5 @@
 /*
- * Written for this build (CmAddDeviceToSystem uses it and the first commit lacks it): the "cmcbs" control of
+ * The "cmcbs" control of
  * the CBS page. It is handed its devices through Set("devices", ...), reads each device's socket-knocker
  * mode (LoadValues, then dbchanged "ValuesReceived"), switches the mode on where it is off (SaveValues, then
  * "ValuesSaved"), writes raw RCP+ values to all devices (WriteRcppValue) and, while SendEventCbsStatus is set,

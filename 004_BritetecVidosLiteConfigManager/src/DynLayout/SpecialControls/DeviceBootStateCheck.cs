@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): waits until devices that were
+ * Waits until devices that were
  * told to reboot are back. Every few seconds it reads each device's boot state (CONF_BOOT_STATE,
  * progress in percent). A device counts as back once it has been unreachable (no answer or an
  * error) and then reports a finished boot (100). When all are back, finished(true) is called;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a camera's encoder base
+ * A camera's encoder base
  * operation mode capabilities (CMD_BASEOPERATIONMODECAPS), as EncoderStreamsControlManager walks
  * them: the stream count (4 bytes, big-endian), then the allowed associations, each one mode ID
  * (4 bytes) per stream, stream 1 first.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (VRMUserManagement wraps it and the first commit lacks it): the panel of the VRM
+ * The panel of the VRM
  * user management page. The values the page receives (id, value) are listed one row per id; SaveValues
  * writes the rows changed in the list back to the page's devices under their id, ValueWritten clears a row's
  * changed mark and RWError shows the error in the row. The VRM's own user protocol is not known here, so

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the layout control "vcaprofiles"
+ * The layout control "vcaprofiles"
  * that a VCA profile page registers with its VcaProfile manager (attribute VcaProfiles="cm:..."). It
  * has no GUI object; its layout attributes name, per algorithm key of the manager (isIVA, isFlow,
  * isMotion, isFire), the DLL the device loads when the algorithm is newly checked.

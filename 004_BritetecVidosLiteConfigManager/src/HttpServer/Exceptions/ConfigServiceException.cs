@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the error a configuration
+ * The error a configuration
  * request of the web host's services ends with. ExceptionType names the kind; a number reported by
  * a device's configuration service is passed on cast to it.
  */

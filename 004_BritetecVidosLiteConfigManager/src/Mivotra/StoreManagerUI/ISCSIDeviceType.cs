@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the kind of an iSCSI storage
+ * The kind of an iSCSI storage
  * device (NsDevice, IscsiDevice, the E-Series driver), with the names the program uses.
  */
 namespace Mivotra.StoreManagerUI

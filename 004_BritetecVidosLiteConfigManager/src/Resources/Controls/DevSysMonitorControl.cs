@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the device / system monitor at
+ * The device / system monitor at
  * the top right of the device pages. It shows how many of the selected devices are reachable and
  * logged in, refreshed every two seconds while started; Suspend pauses the refresh (the firmware
  * upload sets it while it runs).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): finds the MAC address of an IPv4
+ * Finds the MAC address of an IPv4
  * address in this machine's ARP table, for devices whose discovery gives none (ONVIF, E-Series,
  * PhotonFlow). The table is /proc/net/arp where there is one (Linux), else the output of "arp -a"
  * (Windows). The MAC is given as the device list writes it: "00-07-5F-12-34-56".

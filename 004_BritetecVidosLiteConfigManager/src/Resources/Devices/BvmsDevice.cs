@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a management server device
+ * A management server device
  * (DeviceClassType.Bvms), reached like the other video SDK devices (PhotonFlowDevice). Device.Create
  * makes it for the Bvms device types.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): checks the host part of an
+ * Checks the host part of an
  * address the user typed (DeviceEditor). Check gives null when the text is one of the allowed
  * kinds, else the message to show: a host name (labels of letters, digits and '-', not starting
  * or ending with '-', at most 63 characters each and 253 in all, the last not all digits), a

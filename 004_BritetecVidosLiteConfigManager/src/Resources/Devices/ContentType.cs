@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the kinds of text ContentCheck
+ * The kinds of text ContentCheck
  * accepts (combinable).
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the name of a platform as the
+ * The name of a platform as the
  * device list shows it, for a device type made from the platform alone (DeviceTypes).
  */
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a device's date and time as the
+ * A device's date and time as the
  * devices report it (RcppDevice reads it from the RCP+ date/time value, OnvifDevice from
  * GetSystemDateAndTime). The code names it in DynLayout.SpecialControls.DateTime2.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the configuration view of a
+ * The configuration view of a
  * resource view without its GUI. It takes the layout of the devices' collection, hands its page
  * groups on, builds and activates the pages for the selected targets (again whenever they
  * change) and passes saving, reloading and freezing to its tab control.

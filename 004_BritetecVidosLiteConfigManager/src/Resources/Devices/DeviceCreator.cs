@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): adds one device to a system
+ * Adds one device to a system
  * configuration (DeviceTools.NewDevice, the CSV import, CmAddDeviceToSystem). Start() runs on a
  * worker: it takes the device the program already knows under the URL or creates it
  * (Device.Create), connects it and waits for its initial values when asked, writes the device

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): removes devices from a system
+ * Removes devices from a system
  * configuration (DeviceTools.Delete). One DeviceDestroyer per device removes its entry from the
  * configuration and, when no other configuration lists it, the device from DeviceManager; the
  * DeviceDestroyerManager starts them all and raises finished once, with true when every one

@@ -1,7 +1,7 @@
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): how a DeviceType value is
+    /// How a DeviceType value is
     /// built, from bits 24-27 of the value (DeviceTypeInfo.GetTypeScheme): 1 the former scheme
     /// (hardware id in the top byte), 2 the new scheme (hardware id in bits 8-15), 3 the storage
     /// management (VRM) types, 6 the types composed from product and variant id
@@ -17,7 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     }
 
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): the OEM a device type is
+    /// The OEM a device type is
     /// built for, from bits 28-31 of the DeviceType value (DeviceTypes.GetOemName).
     /// </summary>
     public enum OemName

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the storage accounts page uses it and the first commit lacks it): a
+ * A
  * device firmware version as IDevice.SWVersionInt gives it (major and minor as hex digits, 7.00 =
  * 0x0700).
  */

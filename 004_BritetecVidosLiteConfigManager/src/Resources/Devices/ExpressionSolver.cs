@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): evaluates the names and
+ * Evaluates the names and
  * functions of a filter expression for one device (the device list's advanced filter,
  * NSTreeListView.FilterAS) the way the pages evaluate them for their devices
  * (DynLayoutTools.FastExpressionProvider), without a resource view or parent control.

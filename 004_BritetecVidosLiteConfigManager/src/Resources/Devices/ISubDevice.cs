@@ -1,7 +1,7 @@
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
     /// <summary>
-    /// Written for this build (the first commit uses it and lacks it): one video line of a device
+    /// One video line of a device
     /// (Camera), kept in the device's camera list by its line number.
     /// </summary>
     public interface ISubDevice : IDeviceBase

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads the device catalog that
+ * Reads the device catalog that
  * DeviceTypes loads at start (product id, variant ids, device class, name and project of each
  * device type). The catalog is conf/id.json beside the program: a JSON array of items with the
  * fields of IdJsonReaderItem. Without the file Open() returns false and the built-in table stays

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an iSCSI storage device (an
+ * An iSCSI storage device (an
  * E-Series array or a storage unit) at iscsi://address:3260. Its values go through its E-Series
  * Driver (made on first use from the URL and the iSCSI device type): LoadInitialValues queues the
  * driver's Init read, whose answer comes back in OnDriverInit (status, type, name, ports, lock).

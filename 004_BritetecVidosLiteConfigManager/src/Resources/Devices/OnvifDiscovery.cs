@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): ONVIF discovery for the
+ * ONVIF discovery for the
  * network scan (WS-Discovery, UDP port 3702).
  * - OnvifDiscovery: one Probe for NetworkVideoTransmitter per local IPv4 address to the multicast
  *   group 239.255.255.250.

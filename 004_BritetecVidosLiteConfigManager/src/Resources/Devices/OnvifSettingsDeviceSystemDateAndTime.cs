@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads the date and time out of
+ * Reads the date and time out of
  * an ONVIF GetSystemDateAndTime answer (OnvifDevice.GetDateTime). The device's LocalDateTime is
  * taken, else its UTCDateTime (as UTC); each holds Date {Year, Month, Day} and Time {Hour, Minute,
  * Second}. Null when the answer holds neither.

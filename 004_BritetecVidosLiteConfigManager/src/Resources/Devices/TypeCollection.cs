@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the iSCSI storage types
+ * The iSCSI storage types
  * (DeviceTypes.Init calls Init). get finds a type by the program's device type or by the iSCSI
  * device type or iSCSI type name; a type not listed gives the unknown iSCSI type.
  */

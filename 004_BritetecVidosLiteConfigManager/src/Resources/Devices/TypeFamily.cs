@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the family of an iSCSI storage
+ * The family of an iSCSI storage
  * type (TypeCollection); the device list shows an E-Series array only through its controller.
  */
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices

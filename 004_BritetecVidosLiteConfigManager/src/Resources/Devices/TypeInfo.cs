@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one iSCSI storage type of
+ * One iSCSI storage type of
  * TypeCollection: the program's device type, the iSCSI device type and the family.
  */
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the value forwarder, through
+ * The value forwarder, through
  * which special controls read and write whole RCP+ values of one device outside the per-control
  * path. A ValueForwarderLoadTask reads every number descriptor of its values into the device's
  * value cache (it starts when it is made) and, when all have answered, calls back once on the

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): finds out what device answers
+ * Finds out what device answers
  * at a URL through the video SDK's device proxy named by ProgID (PhotonFlowDevice, UnknownDevice).
  * The video SDK is a stand-in here (stubs/PhotonFlowLib) that connects to nothing, so Start
  * reports the device unreachable (ResultVSDK ConnectionLost) on a worker thread; the values keep

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): one element of the system
+ * One element of the system
  * configuration model, built from its XML (Create), compared with newer XML (Update) and written
  * back to the store (Sync), and a keyed collection of such elements.
  */

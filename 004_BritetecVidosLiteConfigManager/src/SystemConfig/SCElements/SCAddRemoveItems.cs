@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a batch of changes to a system
+ * A batch of changes to a system
  * configuration, run on a worker thread. Each path is set to its value, or removed when the value is
  * null; onDone reports the batch and whether every change succeeded.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the consistency check of a system
+ * The consistency check of a system
  * configuration against the devices found on the network. Each device of the store is looked for
  * among the found devices, first by MAC address, then by URL ID. A device found by its MAC under
  * another address gets the new address written to the store; a device not found is logged and

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): a device of the system
+ * A device of the system
  * configuration (/system/devices/device[@id] with url, mac, name, type, typeids, firmware, ctn,
  * group, pool, clusterid, tags and its cameras camera[@id]/name, trackid), its cameras, and the collection
  * of all devices with the look-ups by URL ID and MAC address.

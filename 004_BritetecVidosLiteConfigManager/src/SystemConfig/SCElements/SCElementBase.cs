@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the base of the elements of the
+ * The base of the elements of the
  * system configuration model. An element keeps a copy of its XML (DbXML, owned by SCFactory.Doc),
  * takes newer XML through Update (a part marked incomplete is merged, a complete one replaces it),
  * changes single values through TryUpdate, and when it is out of sync writes itself to its system

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the kinds of element of the
+ * The kinds of element of the
  * system configuration XML (/system/devices/device/camera, /system/deviceGroups/group, ...). The
  * XML node name of each kind is in SCUtils.NodeNamesByTypes.
  */

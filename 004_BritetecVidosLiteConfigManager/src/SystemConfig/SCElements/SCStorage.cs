@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the iSCSI storage of the
+ * The iSCSI storage of the
  * system configuration (/system/storage/iscsi[@id] with managementip, managementip2, pool and its
  * targets target[@id]), and the recording pools (/system/pools/pool[@id] with name and minfw).
  */

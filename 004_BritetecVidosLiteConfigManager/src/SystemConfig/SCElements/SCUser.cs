@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the users kept in the system
+ * The users kept in the system
  * configuration (/system/users/user[@name] with password), read by the admin password check when a
  * store is opened.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the names, ID attributes and
+ * The names, ID attributes and
  * paths of the element kinds of the system configuration XML (/system/devices/device[@id]/camera[@id],
  * /system/deviceGroups/group[@id], /system/storage/iscsi[@id]/target[@id], /system/pools/pool[@id]),
  * the one XmlDocument that owns the model's nodes (SCFactory), and the XML helpers the model uses.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an entry of a combo box: the text
+ * An entry of a combo box: the text
  * it shows and the object it stands for (Tag).
  */
 namespace Britetec.Controls

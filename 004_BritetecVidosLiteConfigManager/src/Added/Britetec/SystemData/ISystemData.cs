@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the contracts of the XML
+ * The contracts of the XML
  * stores of the system data layer. ISystemData is what a caller reads and writes by XPath;
  * ISystemDataPriv is the store handed to write hooks; ISystemConfigLocal a store held on this
  * machine (file or SQL); ISystemConfigExport a store that can write itself to an encrypted file.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the XML store kept in one local
+ * The XML store kept in one local
  * file (AppConfig.xml, vdb.xml). It reads the file when created, keeps the document in memory under
  * the shared lock of SystemDataXML, and writes it back shortly after each change (WriteAsync) or at
  * once (WriteSync). A file that starts with the 8-byte marker below is AES-CBC encrypted: marker,

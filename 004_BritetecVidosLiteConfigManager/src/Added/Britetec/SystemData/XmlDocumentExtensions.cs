@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): creates the nodes of a simple
+ * Creates the nodes of a simple
  * absolute XPath that are missing, e.g. "/config/ConfigManager/Logs/Net" or
  * "/system/devices/device[@id='3']/name" or ".../device/@id". Steps are element names with
  * optional [@attr='value'] conditions (the attributes are set on a created element) or a final

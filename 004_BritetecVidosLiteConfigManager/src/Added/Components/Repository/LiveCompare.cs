@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the live comparison of devices with
+ * The live comparison of devices with
  * their backups. Its switch is the setting /config/ConfigManager/Repository/LiveCheck; LoadingText is
  * the text shown while device data is still loading.
  */

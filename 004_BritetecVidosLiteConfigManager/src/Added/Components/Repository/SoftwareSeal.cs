@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): reads the configuration seal of a device
+ * Reads the configuration seal of a device
  * (CMSecurity compares it with the seal stored in the device's backups). The value is the device's
  * ConfConfigSealingStatus record, read as a byte array (RCP+ type byte 0x0C) under its tag code.
  */

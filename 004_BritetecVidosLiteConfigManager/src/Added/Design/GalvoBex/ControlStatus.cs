@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the state a control shows next
+ * The state a control shows next
  * to its value (validation result, changed value, lock). ChangedFromDefault is a flag that can be
  * combined with the others.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's drop-down list: a
+ * The program's drop-down list: a
  * Windows Forms combo box with a label, a status and its message (tooltip and colour), a cue text
  * shown while nothing is selected, an icon glyph drawn left of the items, a read-only mode (the
  * selection cannot be changed by the user) and the choice whether a change of the selection raises

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): what the program's own
+ * What the program's own
  * controls offer to the layout code: their style and label, whether they draw a status area, the
  * shown status, and the events of the underlying control.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): base of the program's windows:
+ * Base of the program's windows:
  * the program icon and the dialog background of the active colour scheme.
  */
 using System.Windows.Forms;

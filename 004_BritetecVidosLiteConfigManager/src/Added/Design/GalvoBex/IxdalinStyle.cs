@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): the look of one of the
+ * The look of one of the
  * program's controls: height, colours, font and inner padding, taken from its size class and,
  * for buttons, its kind (primary filled, secondary outlined, tertiary text only). A style calls
  * its change handler when the colour scheme it depends on changes (SetStyleChangedhandler).

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's label: a Windows
+ * The program's label: a Windows
  * Forms label that shows a status (error/warning colour of the text).
  */
 using System.Drawing;

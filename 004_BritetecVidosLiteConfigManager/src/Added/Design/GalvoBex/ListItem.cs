@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the program's lists
+ * One row of the program's lists
  * and menus (navigation menu entries, the rows of SetBoxSelector): a text with an optional icon
  * glyph left and right, a selected state shown with the highlight colour, an optional border
  * (PaintBorder) and focus on click unless m_focusOnClick is cleared.

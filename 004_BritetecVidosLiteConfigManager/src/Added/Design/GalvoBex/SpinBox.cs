@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's number box: a
+ * The program's number box: a
  * Windows Forms up-down box with the program's style and one state per spin button (up, down);
  * DynSizeTools.SetWidth adds the padding and the buttons to its width.
  */

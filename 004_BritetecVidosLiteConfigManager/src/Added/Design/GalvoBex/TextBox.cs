@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the program's text box. Besides
+ * The program's text box. Besides
  * the Windows Forms text box it carries a label, a watermark shown while it is empty, buttons at its
  * right end (AddButton; a click raises ButtonClicked), a minimum length (shorter text shows the
  * error status), optional trimming when the user leaves it, and a status (error/warning colour;

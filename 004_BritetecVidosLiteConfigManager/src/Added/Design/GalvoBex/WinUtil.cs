@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the sizes of the program's
+ * The sizes of the program's
  * layout. One rem is 16 layout units and one layout unit (LU) is one pixel at 96 PPI times
  * Scale.ScaleFactor (the screen's PPI against 96, times the application scale). TryGetSize reads
  * sizes written as "2rem", "10px"/"10lu", "12chars" (average character width = half a rem) or a

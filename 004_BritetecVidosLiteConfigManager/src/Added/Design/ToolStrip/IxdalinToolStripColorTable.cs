@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the OEM values of the program's
+ * The OEM values of the program's
  * look. OemHomeDir is the folder below the user's (or the machine's) application-data folder that
  * holds the program's data (conf, logs, ...), written with this system's separator; OemName is the
  * OEM brand name, empty for the standard product. VideoBackgroundPicture is what a video window

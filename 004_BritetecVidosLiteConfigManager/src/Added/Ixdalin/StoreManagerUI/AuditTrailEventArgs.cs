@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one entry of the audit trail,
+ * One entry of the audit trail,
  * the devices it concerns (Targets) and what was done (Events). The audit log and telemetry write
  * it. An Event whose ID starts with '/' is a settings value (page group, page, group, label, UI
  * value, device value); other IDs are commands.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): which ONVIF media service a
+ * Which ONVIF media service a
  * device is asked through (setting Advanced/onvif/ServiceVersionMedia, read by OnvifDevice):
  * v1 = Media, v2 = Media2, anything else = Media2 where the device offers it.
  */

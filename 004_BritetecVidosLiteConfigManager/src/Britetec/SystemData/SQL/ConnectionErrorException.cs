@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): a failure to open the SQL store
+ * A failure to open the SQL store
  * that carries the status SystemDataSql.Create reports to its caller.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one open connection to the SQL
+ * One open connection to the SQL
  * store with the query texts of its engine. The connection factories of the engines create it; it
  * is disposed after each unit of work.
  */

@@ -1,6 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it; the first commit holds no SQL
- * text): the SQL texts of the system store, one member per statement SystemDataSql runs through
+ * The SQL texts of the system store, one member per statement SystemDataSql runs through
  * Dapper. Values always come as parameters (@name) from the parameter object of the call. The texts
  * here are common SQL; each engine (MySql, MsSql) derives and gives its own schema scripts,
  * change-version and rights queries, and where its dialect differs.

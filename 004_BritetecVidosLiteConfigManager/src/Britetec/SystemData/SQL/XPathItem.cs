@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one step of a system
+ * One step of a system
  * configuration path that the SQL store keeps in tables (system, devices, device[@id], and below a
  * device camera[@id] or tags). TryDecompose splits a path such as
  * "/system/devices/device[@id='3']/camera[@id='1']/name" into these steps; what follows the known

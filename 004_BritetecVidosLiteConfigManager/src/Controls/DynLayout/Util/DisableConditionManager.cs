@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the texts shown for the
+ * The texts shown for the
  * conditions that disable a control; s_ioError is the status text of a control whose value could
  * not be read or written.
  */

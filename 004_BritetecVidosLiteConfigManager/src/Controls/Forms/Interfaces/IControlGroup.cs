@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses them and lacks them): a control that holds other
+ * A control that holds other
  * page controls (IControlGroup), and one that takes layout attributes (IAttributes).
  */
 using System.Collections.Generic;

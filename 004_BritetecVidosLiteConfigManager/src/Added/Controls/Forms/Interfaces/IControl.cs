@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the part of a control that code
+ * The part of a control that code
  * working with controls of several kinds needs: position, size, name, text, enabled state, text changes
  * and clicks.
  */

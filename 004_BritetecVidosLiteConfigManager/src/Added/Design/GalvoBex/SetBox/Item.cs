@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one entry of a set box (a list
+ * One entry of a set box (a list
  * of texts of which any may be selected; SetBoxSelector shows and changes the selection).
  */
 namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex.SetBox

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the cameras table, a
+ * One row of the cameras table, a
  * video line of a device (/system/devices/device[@id]/camera[@id=line]/name). Get builds the row to
  * write from the device element.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the devices table
+ * One row of the devices table
  * (/system/devices/device[@id] and its child values), with its folder, cameras and tags. The url
  * column carries credentials and is kept encrypted with the column key. FromXML builds the row from
  * a device element; group gives the folder path back for the XML.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the folders table. A
+ * One row of the folders table. A
  * device's group path "A|B|C" is stored as a chain of folders; top-level folders have parent_id 0.
  */
 namespace Britetec.SystemData.SQL.DAO

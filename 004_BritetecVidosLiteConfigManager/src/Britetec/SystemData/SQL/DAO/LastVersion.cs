@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the rows last loaded from the
+ * The rows last loaded from the
  * database and the change version they were read at. It is the parameter object of the countChanged
  * queries (@last_version).
  */

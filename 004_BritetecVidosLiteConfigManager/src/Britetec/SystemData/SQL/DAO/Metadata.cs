@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the metadata table
+ * One row of the metadata table
  * (name/value), and KnownProperties, the values the program reads from it: the schema version, the
  * application that wrote last (clientapp), the column encryption settings (crypto_cipher,
  * crypto_kdf, crypto_salt as Base64, crypto_iterations) and the rights of the current user.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): one row of the tags table, a
+ * One row of the tags table, a
  * free name/value pair of a device (/system/devices/device/tags/<name>value</name>).
  */
 namespace Britetec.SystemData.SQL.DAO

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): marks a property of a data-access
+ * Marks a property of a data-access
  * class with the XPath of its value below the XML element of the row (e.g. "@id", "name"). A column
  * that carries credentials (the device URL) is kept encrypted in the database: GetXMLValue gives
  * the plain text for the XML, GetDBValue the stored form.

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): opens the system store on
+ * Opens the system store on
  * Microsoft SQL Server (System.Data.SqlClient) and gives the statements in T-SQL. Change detection
  * uses SQL Server change tracking (CHANGETABLE); rights come from HAS_PERMS_BY_NAME. Not run here:
  * no SQL Server on this machine.

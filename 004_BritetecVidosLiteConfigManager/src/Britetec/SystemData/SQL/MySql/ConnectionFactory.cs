@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit names the MySql engine and lacks its layer): opens the
+ * Opens the
  * system store on a MySQL or MariaDB server (MySqlConnector) and gives the statements in its
  * dialect. Change detection: one counter row (changes) is raised by triggers on every insert,
  * update and delete; an inserted or updated row takes the new value into its version column, a

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the storage accounts page uses it and the first commit lacks it): the
+ * The
  * account action (check, browse, authenticate) waiting for the save that precedes it, and the
  * account type it is for. It travels as the ValueOptions tag of the account check read.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the storage accounts page uses it and the first commit lacks it): the
+ * The
  * state of one Dropbox authentication run on a device: whether it runs, the authorisation address
  * the device sent (and how often it came), and the last status the device reported.
  * The status numbers are the byte the device sends in CONF_DROPBOX_AUTH_STATUS (order assumed).

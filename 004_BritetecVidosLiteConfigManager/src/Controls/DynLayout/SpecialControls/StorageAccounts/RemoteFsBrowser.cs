@@ -1,6 +1,5 @@
 /*
- * Stand-in written for this build (the storage accounts page opens it and the first commit lacks
- * it): the browser of the folders of a device's remote storage account (FTP server, Dropbox).
+ * Stand-in: the browser of the folders of a device's remote storage account (FTP server, Dropbox).
  * Browsing a remote storage service is not rebuilt: the dialog says so and takes the folder path
  * typed by the user.
  */

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the storage accounts page uses it and the first commit lacks it): what
+ * What
  * the storage accounts page shares about its targets, the devices whose account is edited.
  */
 using System.Collections.Generic;

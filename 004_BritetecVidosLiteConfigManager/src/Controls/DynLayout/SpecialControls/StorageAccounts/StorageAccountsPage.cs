@@ -1,5 +1,5 @@
 /*
- * Written for this build (the storage accounts page uses it and the first commit lacks it): the
+ * The
  * slave controls of the storage accounts page by tag. A slave registers under its tag name
  * ("cm:URL", "cm:Check", ...); a tag without a registered slave (e.g. LAST) gives a control without
  * a GUI, so the page's loops over all tags can set it like the others. Which tags an account

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the file-system span data of a
+ * The file-system span data of a
  * recording storage as StorageList keeps it per storage (size in megabytes, span error, internal
  * error). Nothing in the program reads span data yet, so a span stays at its defaults (size 0,
  * SPAN_OK) with the internal error StorageList sets.

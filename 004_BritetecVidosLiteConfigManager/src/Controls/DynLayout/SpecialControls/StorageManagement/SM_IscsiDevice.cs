@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): an iSCSI storage device of the
+ * An iSCSI storage device of the
  * storage manager; StorageList matches one of its LUNs (target address, target index, LUN number)
  * against the iSCSI entries of a server configuration.
  */

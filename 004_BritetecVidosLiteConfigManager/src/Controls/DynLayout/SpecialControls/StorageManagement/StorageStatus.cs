@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the span error of a recording
+ * The span error of a recording
  * storage (FsSpanReader.FsSpan.error) and its display text.
  */
 namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageManagement

@@ -1,5 +1,5 @@
 /*
- * Written for this build (the first commit uses it and lacks it): the size a text needs when drawn
+ * The size a text needs when drawn
  * in a font (GDI+ measure, without the padding GDI+ adds around it).
  */
 using System.Drawing;
