@@ -8,6 +8,7 @@ namespace Britetec.VidosLite.ConfigManager {
     using System.Text;
     using System.Windows.Forms;
 
+    using Britetec.VidosLite.ConfigManager.Design;
     using Britetec.VidosLite.ConfigManager.Design.GalvoBex;
     using TextBox = System.Windows.Forms.TextBox;
 

@@ -215,6 +215,16 @@ internal class MainStartup
     return DumpFilePath + "\\config_manager" + "-" + time.ToUniversalTime().ToString("yyyy-MM-dd_HH.mm.ss", DateTimeFormatInfo.InvariantInfo) + "_(UTC)_(V" + Application.ProductVersion + ")" + ".";
   }
 
+  // Its own method: where WPF is missing (Mono) loading SplashScreen fails when this method is
+  // compiled, which the caller's catch then sees (Main itself would not compile).
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+  private static void ShowSplashScreen()
+  {
+    SplashScreenDlg = new SplashScreen();
+    SplashScreenDlg.Show();
+    SplashScreenDlg.Update();
+  }
+
   /// <summary>
   /// Starts up the ConfigManager application.
   /// </summary>
@@ -327,9 +337,7 @@ internal class MainStartup
         // The splash hosts a WPF view; where WPF cannot run (Mono) the start goes on without it.
         try
         {
-          SplashScreenDlg = new SplashScreen();
-          SplashScreenDlg.Show();
-          SplashScreenDlg.Update();
+          ShowSplashScreen();
         }
         catch (Exception)
         {

@@ -125,13 +125,38 @@ namespace PhotonFlowLib
 		void RemoveStream(IDataStream stream);
 	}
 
+	public enum MediaFileFormatEnum
+	{
+		MEDIAFORMAT_MP4
+	}
+
 	public interface IMediaFileWriter
 	{
+		void StartRecording(IDataStream stream, string fileName, MediaFileFormatEnum format);
 		void StopRecording();
 	}
 
+	public delegate void _IMediaFileWriterEvents_NewFileCreatedEventHandler(string Filename);
+
 	public interface _IMediaFileWriterEvents_Event
 	{
+		event _IMediaFileWriterEvents_NewFileCreatedEventHandler NewFileCreated;
+	}
+
+	/// <summary>Recorder of a video stream into a file. Nothing is decoded here: the file is created empty.</summary>
+	public class MediaFileWriterClass : IMediaFileWriter, _IMediaFileWriterEvents_Event
+	{
+		public event _IMediaFileWriterEvents_NewFileCreatedEventHandler NewFileCreated;
+
+		public void StartRecording(IDataStream stream, string fileName, MediaFileFormatEnum format)
+		{
+			System.IO.File.Create(fileName).Dispose();
+			NewFileCreated?.Invoke(fileName);
+		}
+
+		public void StopRecording()
+		{
+		}
 	}
 
 	/// <summary>Live stream; its timing receiver leads to the latency (smoothness) settings.</summary>

@@ -381,6 +381,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         Roll = 3,
         Rotate = 4,
         Vector = 5,
+        CurrentRoll = 6, // value chosen: the code gives none
     }
 
     public enum StorageClass

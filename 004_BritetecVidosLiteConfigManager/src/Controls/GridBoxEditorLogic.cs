@@ -10,6 +10,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
         public Area[] Area { get; set; } = new Area[0];
 
+        public int GridWidth => m_gridWidth;
+
+        public int GridHeight => m_gridHeight;
+
         public void SetSettings(int x, int y, int width, int height, int gridWidth, int gridHeight)
         {
             m_x = x;

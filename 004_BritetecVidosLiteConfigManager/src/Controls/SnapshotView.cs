@@ -52,6 +52,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
 		public float RotateImageAngle { get; set; }
 
+		public OverlaySchema OverlaySchema { get; set; }
+
 		public ConfigHelper Vca => null;
 
 		public bool ContextMenuEnabled { get; set; }
@@ -179,6 +181,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 				g.DrawImage(image, -image.Width / 2f, -image.Height / 2f, image.Width, image.Height);
 			}
 			return result;
+		}
+
+		protected override void OnPaint(PaintEventArgs pe)
+		{
+			base.OnPaint(pe);
+			OverlaySchema?.Draw(pe.Graphics, ClientRectangle);
 		}
 
 		protected override void Dispose(bool disposing)

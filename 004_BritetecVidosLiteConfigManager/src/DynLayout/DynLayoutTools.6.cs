@@ -261,8 +261,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (devices.Count != 1)
                 return "False";
 
-            RcppDeviceIpAddress ver1 = new RcppDeviceIpAddress(((IDevice)devices[0]).GetDeviceValue(MgmtServerRcppId.Config_Ethernet_IP_Address).GetByteArray(0));
-            ConfDecoderGroup ver2 = new ConfDecoderGroup(((IDevice)devices[0]).GetDeviceValue(MgmtServerRcppId.A2iDeviceGroup).GetByteArray(0));
+            RcppDeviceIpAddress ver1 = new RcppDeviceIpAddress(((IDevice)devices[0]).GetDeviceValue(OpCode.ConfDeviceIpAddress).GetByteArray(0));
+            ConfDecoderGroup ver2 = new ConfDecoderGroup(((IDevice)devices[0]).GetDeviceValue(OpCode.ConfDecoderGroup).GetByteArray(0));
 
             if (ver2.Items.Count <= 0)
                 return "False";

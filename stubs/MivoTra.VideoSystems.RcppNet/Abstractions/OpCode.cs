@@ -117,7 +117,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         cameraVcaSchedule = 0xF1540C30,
         msgIP30_SWVersion = 0x028B1030,  // code
         vcaHolidaysSchedule = 0xF1550C30,
-        vcaProfileName = 0xF1561430,
+        vcaProfileName = 0x0001,  // code reads it as the 16-bit name tag of a VIPROC tagged config (= CONF_VIPROC_CONFIG_NAME)
         ALARM_QUERY_STATUS = 0xF1570830,
         ActSocketSettings = 0xF1580C30,
         AlarmRcrdg = 0xF1590C30,

@@ -87,7 +87,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                 IGetPackagesApiResponse? result = await m_packageApi.GetPackagesAsync(
                     new CameraFingerprint(
                         "999.0",
-                        CameraPlatform.P,
+                        CameraPlatform.CPP16, // chosen: the code names no platform member 'P' (010's CameraPlatform is the only one)
                         default,
                         default,
                         default

@@ -132,7 +132,7 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
             state = DeviceState.ConnectionError;
         }
 
-        if (device.FirmwareUpdate is { State: > UpdateState.Undefined and < UpdateState.User_needs_to_retry })
+        if (device.FirmwareUpdate is { State: > FirmwareUpdateState.None and < FirmwareUpdateState.Available })
         {
             state = DeviceState.Busy;
         }

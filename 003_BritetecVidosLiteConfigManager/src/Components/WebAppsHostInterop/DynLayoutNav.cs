@@ -115,7 +115,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop
                             dev = DeviceManager.GetDeviceByIpAddress(item.url.Authority);
                         if (dev == null)
                             return false;
-                        if (!dev.TryGetCamera(item.line, out var cam))
+                        if (!dev.TryGetCamera(item.line, out ISubDevice cam))
                             return false;
                         selection.AddCamera(cam);
                     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Mivotra.Config.ConfigManager.Shared.Converters;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.BiCom;
+using Mivotra.Config.ConfigManager.Shared.Constants.BiCom;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Britetec.RcpPlus;
 using MivoTra.VideoSystems.RcppNet.Abstractions;

@@ -9,7 +9,7 @@ using System.Drawing;
 
 namespace Britetec.VidosLite.ConfigManager.Controls
 {
-    public static class Highlight
+    public static partial class Highlight
     {
         public static readonly Dictionary<HighlightMode, Color> HighlightColor = new Dictionary<HighlightMode, Color>
         {

@@ -208,6 +208,16 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 return dlg.ShowDialog(owner) == DialogResult.OK ? dlg.FileName : null;
         }
 
+        /// <summary>As above; a chosen file longer than maxFileSize bytes (-1: any size) is refused with a message (null).</summary>
+        public static string ShowOpenFileDialog(IWin32Window owner, string title, string filter, string fileName, int maxFileSize)
+        {
+            string path = ShowOpenFileDialog(owner, title, filter, fileName);
+            if (path == null || maxFileSize < 0 || new FileInfo(path).Length <= maxFileSize)
+                return path;
+            TopMostMessageBox.Show("The file \"" + path + "\" is larger than " + maxFileSize + " bytes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return null;
+        }
+
         /// <summary>Asks where to save a file; null when the user cancels.</summary>
         public static string ShowSaveFileDialog(IWin32Window owner, string title, string fileName, string filter)
         {

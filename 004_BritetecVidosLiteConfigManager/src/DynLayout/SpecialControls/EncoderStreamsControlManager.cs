@@ -426,6 +426,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private static string configByOnvif = tr("Configured by ONVIF");
         public static string profileN = tr("Profile {0}");
+        // texts chosen here: the first commit uses these names without defining them
+        private static string ProfileNotAvailMsg = tr("Encoder profile not available");
+        private static string ValueRangeMsg = tr("Value out of range");
+        private static string EncoderProfileNotFoundMsg = tr("Encoder profile not found");
+        // DynControl.Set key/value that marks a control as changed
+        private const string kAttrNameSilentState = "Changed";
+        private const bool kAttrValChanged = true;
         private static Dictionary<byte, string> gopStructure = new Dictionary<byte, string>
 		{
 			{0, tr("IP")},

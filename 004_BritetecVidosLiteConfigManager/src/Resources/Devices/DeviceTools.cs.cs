@@ -1457,7 +1457,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public static void ShowUploadCertificatesDialog(ArrayList devices, Control owner, Certificates.Certificates.DeviceValueCollection valueCollection = null)
         {
-            // The value handed to the file dialog as initialDirectory is 4040, or 2040 as soon as
+            // The largest certificate file accepted is 4040 bytes, or 2040 as soon as
             // any device has SWVersionInt below 1600.
             int initialDirectory = 4040;
             foreach (IDevice device in devices)

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Ixdalin.StoreManagerUI
 {
-    public class AuditTrailEventArgs : System.EventArgs
+    public partial class AuditTrailEventArgs : System.EventArgs
     {
         public class Event
         {

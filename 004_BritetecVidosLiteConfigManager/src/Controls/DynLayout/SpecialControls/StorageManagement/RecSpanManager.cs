@@ -506,6 +506,49 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
         }
 
         /// <summary>
+        /// Storage replies are parsed into m_spans[rec - 1] and reported; remote IP replies fill
+        /// m_remoteDevices, and once all have arrived the set is reported, after each device's
+        /// secondary data when m_readSecondary is set.
+        /// </summary>
+        private void OnValueResponseRead(string id, object val, ValueOptions vo)
+        {
+            ushort num = (ushort)RcppUtil.GetValueNumDescr(id);
+            if (RcppUtil.IsEqualTag(id, OpCode.CONF_REC_RECORDING_STORAGE_READ))
+            {
+                byte[] data = (vo.Error ? null : val as byte[]) ?? new byte[0];
+                RecSpanMgrData[] info = new RecSpanMgrData[data.Length / RecSpanMgrData.len];
+                for (int i = 0; i < info.Length; i++)
+                {
+                    info[i] = RecSpanMgrData.FromByteArray(data, i * RecSpanMgrData.len);
+                    info[i].recording = num;
+                }
+                if (num >= 1 && num <= m_spans.Length)
+                {
+                    m_spans[num - 1] = info;
+                }
+                this.RecSpanReadDone?.Invoke(this, !vo.Error, info, num, m_device);
+            }
+            else if (RcppUtil.IsEqualTag(id, OpCode.CONF_REC_REMOTE_IP_ADDRESS_READ) && num >= 1 && num <= m_remoteDevices.Length)
+            {
+                m_remoteDevices[num - 1] = new RemoteDevice(vo.Error ? "" : (val as string) ?? "", num);
+                if (++m_receivedIps < m_remoteDevices.Length)
+                {
+                    return;
+                }
+                if (!m_readSecondary)
+                {
+                    this.RemoteDeviceReadDone?.Invoke(this, true, m_remoteDevices);
+                    return;
+                }
+                foreach (RemoteDevice rd in m_remoteDevices)
+                {
+                    rd.SecondaryDataReadDone += OnInitiatorNameReceived;
+                    rd.ReadSecondaryData();
+                }
+            }
+        }
+
+        /// <summary>
         /// Tells the two kinds of write apart by the reply tag. Success is the inverse of vo.Error.
         /// </summary>
         private void OnValueResponseWrite(string id, object val, ValueOptions vo)
