@@ -156,10 +156,17 @@ namespace Britetec.VidosLite.ConfigManager
             {
                 if (arg.StartsWith("/") && arg.Length > 1)
                 {
-                    // Find the first colon or equals sign as a separator
+                    // Find the first colon or equals sign as a separator; a second slash before it
+                    // makes the argument an absolute path (Linux), which is passed on as it is.
                     int sep = -1;
+                    bool path = false;
                     for (int i = 1; i < arg.Length; i++)
                     {
+                        if (arg[i] == '/')
+                        {
+                            path = true;
+                            break;
+                        }
                         if (arg[i] == ':' || arg[i] == '=')
                         {
                             sep = i;
@@ -167,9 +174,13 @@ namespace Britetec.VidosLite.ConfigManager
                         }
                     }
 
+                    if (path)
+                    {
+                        preprocessed.Add(arg);
+                    }
                     // sep > 1 requires a non-empty name before the separator; otherwise everything
                     // after the slash is passed on as one flag name.
-                    if (sep > 1)
+                    else if (sep > 1)
                     {
                         string optionName = arg.Substring(1, sep - 1);
                         string optionValue = arg.Substring(sep + 1);

@@ -158,7 +158,9 @@ namespace RcppDeviceStandIn
             {
                 ["unitIPAddress"] = "127.0.0.1",
                 ["RCPPort"] = RcpPort.ToString(),
-                ["unitName"] = Name
+                ["unitName"] = Name,
+                // the discovery reply's serialNumber field carries the hardware and software versions ("HHHHHHHH SSSSSSSS")
+                ["serialNumber"] = GetString((uint)OpCode.DeviceHardwareVersion) + " " + GetString((uint)OpCode.DeviceSoftwareVersion)
             };
             if (!fields.ContainsKey("HTTPPort")) fields["HTTPPort"] = "0";
             else if (fields["HTTPPort"] == "auto") fields["HTTPPort"] = HttpPort.ToString();

@@ -11,6 +11,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
     {
         public const string User = "service";
         public const string Password = "service1";
+        public const string Password2 = "service2";
 
         private readonly Process m_process;
 

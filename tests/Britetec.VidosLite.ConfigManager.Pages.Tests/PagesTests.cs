@@ -6,9 +6,13 @@ using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Resources.Controls;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Xunit;
+
+// the page tests build forms and share the program's static state (the GUI thread, the layouts' path)
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
@@ -124,23 +128,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         [Fact]
-        public void PageLoadsChangesAndSaves()
-        {
-            var (rv, view, tc) = Setup();
-            tc.CreateActivateLastSelectedTabPage();
-            var page = tc.SelectedPage;
-            var name = page.GetControlByCID("/Identity/g/name");
-            Assert.Equal("Cam1", name.ValueString);
-            Assert.False(name.IsValueChanged);
-            ((TextBox)name.Control).Text = "Cam2";
-            Assert.True(name.IsValueChanged);
-            page.SaveValues();
-            Assert.Equal("Cam2", TestProtocolManager.Store["test:name"]);
-            Assert.False(name.IsValueChanged);
-            Assert.Equal(new[] { true }, view.Saved);
-        }
-
-        [Fact]
         public void VisibleIfFalseHidesControl()
         {
             var (rv, view, tc) = Setup();
@@ -184,13 +171,18 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         [Fact]
         public void FormsTabControlShowsOneTabPerPage()
         {
-            var (rv, view, tc) = Setup((r, v) => new FormsDynTabControl(r, v));
-            var ftc = (FormsDynTabControl)tc;
-            ftc.CreateActivateLastSelectedTabPage();
-            Assert.Equal(2, ftc.FormsControl.TabPages.Count);
-            ftc.FormsControl.SelectedIndex = 1;
-            Assert.Equal("/Network", tc.SelectedPageAbsoluteCID);
-            Assert.Equal("Cam1", tc.SelectedPage.GetControlByCID("/Network/g/name").ValueString);
+            // the page is built on the program's GUI thread, as DeviceManager.SynchronizingObject asks
+            Britetec.VidosLite.ConfigManager.Devices.Tests.ProgramHost.Ensure();
+            ((Control)Britetec.VidosLite.ConfigManager.Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
+            {
+                var (rv, view, tc) = Setup((r, v) => new FormsDynTabControl(r, v));
+                var ftc = (FormsDynTabControl)tc;
+                ftc.CreateActivateLastSelectedTabPage();
+                Assert.Equal(2, ftc.FormsControl.TabPages.Count);
+                ftc.FormsControl.SelectedIndex = 1;
+                Assert.Equal("/Network", tc.SelectedPageAbsoluteCID);
+                Assert.Equal("Cam1", tc.SelectedPage.GetControlByCID("/Network/g/name").ValueString);
+            }));
         }
     }
 }

@@ -22,13 +22,19 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         public static readonly string ReadOnlyUser = Environment.GetEnvironmentVariable("CM_SQL_TEST_RO_USER") ?? "cm_test_ro";
         public static readonly string ReadOnlyPassword = Environment.GetEnvironmentVariable("CM_SQL_TEST_RO_PASSWORD") ?? "cm_test_ro";
 
-        public string Name { get; } = "cm_test_" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        public string Name { get; }
         public string ConnectionString { get; }
 
-        public SqlTestDatabase()
+        public SqlTestDatabase(string name = null)
         {
+            Name = name ?? NewName();
             ConnectionString = new MySqlConnectionStringBuilder(BaseConnectionString) { Database = Name }.ConnectionString;
             Execute(BaseConnectionString, "CREATE DATABASE `" + Name + "`");
+        }
+
+        public static string NewName()
+        {
+            return "cm_test_" + Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
         /// <summary>The same database as another (read-only) user.</summary>

@@ -19,12 +19,15 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         // The AppConfig settings the store reads (Settings.DatabaseChangesCheckInterval, DatabaseColumnPassword)
         private const string DetectChanges = "/config/directories/dbDetectChanges";
         private const string ColumnPassword = "/config/directories/dbColumnPassword";
+        private const string MetadataValue = "SELECT value FROM metadata WHERE name = @name";
+        private const string SetMetadata = "UPDATE metadata SET value = @value WHERE name = @name";
         private const string Device1 = "/system/devices/device[@id='d1']";
         private const string Device1Xml = "<url>http://user:secret@127.0.0.1:8080</url><name>Entrance</name><group>Site|Floor 1</group>"
             + "<camera id=\"1\"><name>Door</name></camera><camera id=\"2\"><name>Hall</name></camera><tags><room>12</room></tags>";
 
         public SystemDataSqlTests()
         {
+            ProgramEnvironment.Ensure();
             ProgramSettings.SetInt(DetectChanges, 0);
             ProgramSettings.SetString(ColumnPassword, "");
         }
@@ -47,10 +50,30 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 Assert.Equal(SCDBEncryption.AES, sql.EncryptionMethod);
                 using (var c = db.Open())
                 {
-                    Assert.Equal("257", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'version'"));
-                    Assert.StartsWith("ConfigManager", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'clientapp'"));
+                    Assert.Equal("257", c.QuerySingle<string>(MetadataValue, new { name = "version" }));
+                    Assert.StartsWith("ConfigManager", c.QuerySingle<string>(MetadataValue, new { name = "clientapp" }));
                 }
                 sql.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void TheProgramOpensTheSqlStoreItsAppConfigNames()
+        {
+            using (var db = new SqlTestDatabase(ProgramEnvironment.DatabaseName))
+            {
+                db.Connect().SetElement(Device1, Device1Xml);
+                var config = (SystemConfigSQLServer)SystemConfigCollection.CreateInstanceOfDefaultDatabase(true);
+                SystemConfigCollection.Add(config);
+                try
+                {
+                    config.Connect();
+                    for (int i = 0; i < 100 && !config.IsDBOpen; i++) Thread.Sleep(100);
+                    Assert.True(config.IsDBOpen);
+                    Assert.False(config.ReadOnly);
+                    Assert.Equal("Entrance", config.GetDeviceByUrlID(new RcppTools.Url("http://127.0.0.1:8080").ID)?.Name);
+                }
+                finally { config.Disconnect(); }
             }
         }
 
@@ -66,8 +89,8 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 sql.SetElement(Device1, "<name>Entrance</name><clusterid>7</clusterid>");
                 using (var c = db.Open())
                 {
-                    Assert.Equal("257", c.QuerySingle<string>("SELECT value FROM metadata WHERE name = 'version'"));
-                    Assert.Equal("7", c.QuerySingle<string>("SELECT clusterid FROM devices WHERE id = 'd1'"));
+                    Assert.Equal("257", c.QuerySingle<string>(MetadataValue, new { name = "version" }));
+                    Assert.Equal("7", c.QuerySingle<string>("SELECT clusterid FROM devices WHERE id = @id", new { id = "d1" }));
                 }
                 sql.Disconnect();
             }
@@ -81,10 +104,10 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 ProgramSettings.SetString(ColumnPassword, "first");
                 db.Connect().Disconnect();
                 // the salt a client of another run chose
-                using (var c = db.Open()) c.Execute("UPDATE metadata SET value = 'AAECAwQFBgcICQoLDA0ODw==' WHERE name = 'crypto_salt'");
+                using (var c = db.Open()) c.Execute(SetMetadata, new { name = "crypto_salt", value = "AAECAwQFBgcICQoLDA0ODw==" });
                 db.Connect().SetElement(Device1, Device1Xml);
                 using (var c = db.Open())
-                    c.Execute("ALTER TABLE devices DROP COLUMN clusterid; UPDATE metadata SET value = '256' WHERE name = 'version'");
+                    c.Execute("ALTER TABLE devices DROP COLUMN clusterid; " + SetMetadata, new { name = "version", value = "256" });
 
                 SystemDataSql upgraded = db.Connect();
                 Assert.Equal("http://user:secret@127.0.0.1:8080", Get(upgraded, Device1 + "/url"));

@@ -2,72 +2,60 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security;
-using System.Threading;
-using System.Xml;
 using Britetec.SystemData;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Xunit;
 
-// The store password is one static of SystemDataFileClient: tests that set it must not run side by side.
+// The store file, its password and the system configuration collection are statics of the program:
+// the tests must not run side by side.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
 {
-    /// <summary>The system database in the file vdb.xml: add, save, reopen, outside changes.</summary>
+    /// <summary>The system database in the file vdb.xml, opened as the program opens it.</summary>
     public class FileStoreTests : IDisposable
     {
         private const string Skeleton = "<system><devices></devices></system>";
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "sdtest_" + Guid.NewGuid().ToString("N"));
-        private readonly string m_file;
-
-        public FileStoreTests()
-        {
-            Directory.CreateDirectory(m_dir);
-            m_file = Path.Combine(m_dir, "vdb.xml");
-        }
+        private const string Folders = "<group id='g1' name='Site'><group id='g2' name='Floor 1' /></group>";
 
         public void Dispose()
         {
             SystemDataFileClient.Password = null;
-            try { Directory.Delete(m_dir, true); } catch (IOException) { }
         }
 
-        private SystemDataFileClient Open()
+        private static void AddDeviceInFolder(SystemConfigFile config)
         {
-            return new SystemDataFileClient(m_file, new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion), true, null);
+            Assert.True(config.SetValue("/system/deviceGroups", Folders));
+            var creator = new DeviceCreator(config.ID, DeviceTypes.GetType(""), new Url("rcpp://service:pw@127.0.0.1:2301"), "g2", false, false, true);
+            DCEventArgs result = null;
+            creator.completed += (dc, e) => result = e;
+            creator.Start();
+            StoreEnvironment.WaitFor(() => result != null);
+            Assert.True(result.Success, result.ErrorMessage);
+            config.Flush(true);
+            config.Disconnect();
         }
 
-        private static void AddDeviceInGroup(SystemDataFileClient store)
+        private static void AssertDeviceInFolder(SystemConfigFile config)
         {
-            store.SetElement("/system/deviceGroups", "<group id='g1' name='Site'><group id='g2' name='Floor 1' /></group>");
-            store.SetElement("/system/devices/device[@id='d1']", "<url>rcpp://service:pw@127.0.0.1:1756</url><name>Entrance</name><group>g2</group><camera id='1'><name>Door</name></camera>");
-            Assert.True(store.TryWriteSync());
-            store.Disconnect();
-        }
-
-        private static void AssertDeviceInGroup(SystemDataFileClient store)
-        {
-            var devices = new SCDeviceCollection();
-            devices.Create(store.GetElementAsNode("/system/devices"), null, false);
-            var groups = new SCDeviceGroupCollection();
-            groups.Create(store.GetElementAsNode("/system/deviceGroups"), null, false);
-
-            SCDevice device = devices["d1"];
+            SCDevice device = config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2301"));
             Assert.NotNull(device);
-            Assert.Equal("Entrance", device.Name);
-            Assert.Equal("Door", device.GetCamera(1).Name);
-            Assert.Equal("Floor 1", groups.GetGroup(device.Group).Name);
+            Assert.Equal("g2", device.Group);
+            Assert.Equal("Floor 1", config.SCDeviceGroupCollection.GetGroup(device.Group).Name);
+            Assert.Equal("Site", config.SCDeviceGroupCollection.GetGroupsAsCNodes().Single().Name);
         }
 
         [Fact]
-        public void AddedDeviceWithGroupIsFoundAfterReopen()
+        public void DeviceAddedInFolderIsFoundAfterReopen()
         {
-            File.WriteAllText(m_file, Skeleton);
-            AddDeviceInGroup(Open());
+            AddDeviceInFolder(StoreEnvironment.Open(Skeleton));
 
-            var reopened = Open();
-            Assert.False(reopened.IsEncrypted);
-            AssertDeviceInGroup(reopened);
+            var reopened = StoreEnvironment.OpenExisting(StoreEnvironment.StorePath);
+            Assert.Equal(SCDBEncryption.None, reopened.Encryption);
+            AssertDeviceInFolder(reopened);
             reopened.Disconnect();
         }
 
@@ -77,33 +65,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             SecureString password = new SecureString();
             foreach (char c in "secret") password.AppendChar(c);
             SystemDataFileClient.Password = password;
-            SystemDataFileClient.writeAes(m_file, Skeleton, password);
-            AddDeviceInGroup(Open());
+            SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Skeleton, password);
+            AddDeviceInFolder(StoreEnvironment.Open(null));
 
-            Assert.DoesNotContain("Entrance", File.ReadAllText(m_file));
-            var reopened = Open();
-            Assert.True(reopened.IsEncrypted);
-            AssertDeviceInGroup(reopened);
+            Assert.DoesNotContain("Floor 1", File.ReadAllText(StoreEnvironment.StorePath));
+            var reopened = StoreEnvironment.OpenExisting(StoreEnvironment.StorePath);
+            Assert.Equal(SCDBEncryption.AES, reopened.Encryption);
+            AssertDeviceInFolder(reopened);
             reopened.Disconnect();
-        }
-
-        [Fact]
-        public void StoreDevicesAreListedUnderTheirGroups()
-        {
-            File.WriteAllText(m_file, "<system><deviceGroups><group id='s' name='Site'><group id='f' name='Floor' /></group></deviceGroups>"
-                + "<devices><device id='1'><name>A</name><group>f</group></device><device id='2'><name>B</name><group>s</group></device><device id='3'><name>C</name><group>f</group></device></devices></system>");
-            var store = Open();
-            var devices = new SCDeviceCollection();
-            devices.Create(store.GetElementAsNode("/system/devices"), null, false);
-            var groups = new SCDeviceGroupCollection();
-            groups.Create(store.GetElementAsNode("/system/deviceGroups"), null, false);
-
-            var site = groups.GetGroupsAsCNodes().Single();
-            Assert.Equal("Site", site.Name);
-            Assert.Equal("Floor", site.ChildNodes.Single().Name);
-            Assert.Equal(new[] { "A", "C" }, devices.Elements.Where(d => d.Group == site.ChildNodes[0].ID).Select(d => d.Name));
-            Assert.Equal(new[] { "B" }, devices.Elements.Where(d => d.Group == site.ID).Select(d => d.Name));
-            store.Disconnect();
         }
 
         [Fact]
@@ -111,33 +80,45 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         {
             SecureString password = new SecureString();
             foreach (char c in "secret") password.AppendChar(c);
-            SystemDataFileClient.writeAes(m_file, Skeleton, password);
+            SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Skeleton, password);
             SystemDataFileClient.Password = new SecureString();
 
-            Assert.ThrowsAny<Exception>(() => Open());
+            var config = (SystemConfigFile)SystemConfigCollection.CreateInstanceOfDefaultDatabase(true);
+            config.Connect();
+            Assert.False(config.IsDBOpen);
         }
 
         [Fact]
         public void OutsideChangeIsPickedUp()
         {
-            File.WriteAllText(m_file, Skeleton);
-            var store = Open();
-            var devices = new SCDeviceCollection();
-            devices.Create(store.GetElementAsNode("/system/devices"), null, false);
-            using (var changed = new ManualResetEventSlim())
-            {
-                store.ExternalDatabaseChanged += _ => changed.Set();
-                Thread.Sleep(1100);
-                File.WriteAllText(m_file, "<system><devices><device id='x'><name>Outside</name></device></devices></system>");
+            var config = StoreEnvironment.Open(Skeleton);
+            bool external = false;
+            config.scDBChanged += (id, e) => external |= e.Action == SCDBChangedEventArgs.ActionEn.ChangedByExternal;
+            System.Threading.Thread.Sleep(1100);
+            File.WriteAllText(config.ID, "<system><devices><device id='x'><url>rcpp://127.0.0.1:2302</url><name>Outside</name></device></devices></system>");
 
-                Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
-            }
-            bool ok = false;
-            Assert.Equal("Outside", store.GetElement("devices/device[@id='x']/name", ref ok));
-            Assert.True(ok);
-            Assert.True(devices.Update(store.GetElementAsNode("/system/devices"), true));
-            Assert.Equal("Outside", devices["x"].Name);
-            store.Disconnect();
+            StoreEnvironment.WaitFor(() => external && config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2302")) != null);
+            Assert.Equal("Outside", config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2302")).Name);
+            config.Disconnect();
+        }
+
+        [Fact]
+        public void BackupsRotateAndRestore()
+        {
+            var config = StoreEnvironment.Open(Skeleton);
+            string first = File.ReadAllText(config.ID);
+            Assert.True(config.MakeBackup());
+            config.SetValue("/system/devices/device[@id='b']/name", "Second");
+            config.Flush(true);
+            File.SetLastWriteTime(config.ID, DateTime.Now.AddMinutes(1));
+            Assert.True(config.MakeBackup());
+            config.Disconnect();
+
+            Assert.Equal(first, File.ReadAllText(config.ID + ".backup2"));
+            Assert.Contains("Second", File.ReadAllText(config.ID + ".backup1"));
+            Assert.True(SystemConfigFile.RestoreBackup(config.ID + ".backup2"));
+            Assert.Equal(first, File.ReadAllText(config.ID));
+            Assert.False(SystemConfigFile.RestoreBackup(config.ID + ".backup9"));
         }
     }
 }

@@ -1,11 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
 using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
 {
-    /// <summary>Settings snapshots of the configuration repository are kept encrypted and read back.</summary>
+    /// <summary>The configuration repository: backups and settings snapshots, kept encrypted and read back.</summary>
     public class RepositoryTests
     {
         [Fact]
@@ -26,6 +27,20 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void SavedBackupIsListedInTheRepository()
+        {
+            StoreEnvironment.Ensure();
+            Directory.CreateDirectory(Config.ConfigurationRepositoryPath);
+            var backup = new BackupData(Config.ConfigurationRepositoryPath) { Message = "before upgrade" };
+            Assert.True(backup.Save());
+            Assert.DoesNotContain("before upgrade", File.ReadAllText(Path.Combine(backup.Directory, "meta_data.info")));
+
+            var listed = BackupData.BackupsByFile.Single(b => b.Key == backup.Directory).Value;
+            Assert.Equal("before upgrade", listed.Message);
+            Assert.Equal(backup.Author, listed.Author);
         }
     }
 }

@@ -29,15 +29,8 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         public HostFixture()
         {
             Devices.Root.Devices.Add(Camera);
-            var app = Path.Combine(m_contentRoot, "sample");
-            Directory.CreateDirectory(app);
-            File.WriteAllText(Path.Combine(app, "manifest.json"), "{\"webAppId\":\"sample\",\"webAppVersion\":\"1.0.0\",\"openfaceVersion\":\"1.0.0\"}");
-            File.WriteAllText(Path.Combine(app, "index.html"), "<html></html>");
-
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            WriteSampleApp(m_contentRoot);
+            int port = FreePort();
 
             var programSide = new TestProgramSide();
             Host = new Builder()
@@ -57,8 +50,26 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
             Client.DefaultRequestHeaders.Add("X-API-Key", ApiKeyOf(Host, "sample"));
         }
 
+        /// <summary>One web app, "sample", in the content root.</summary>
+        internal static void WriteSampleApp(string contentRoot)
+        {
+            var app = Path.Combine(contentRoot, "sample");
+            Directory.CreateDirectory(app);
+            File.WriteAllText(Path.Combine(app, "manifest.json"), "{\"webAppId\":\"sample\",\"webAppVersion\":\"1.0.0\",\"openfaceVersion\":\"1.0.0\"}");
+            File.WriteAllText(Path.Combine(app, "index.html"), "<html></html>");
+        }
+
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>The API key as the program gets it: in the query of the web app's path.</summary>
-        private static string ApiKeyOf(IWebAppsHost host, string app)
+        internal static string ApiKeyOf(IWebAppsHost host, string app)
         {
             IntPtr p = Marshal.SecureStringToGlobalAllocUnicode(host.WebApps[app]);
             try

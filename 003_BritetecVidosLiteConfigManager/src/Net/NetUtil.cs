@@ -81,8 +81,14 @@ namespace Britetec.VidosLite.ConfigManager.Net {
             ((UnicastIPAddressInformation)addressInformation).IPv4Mask.ToString(),
             addressInformation.Address.AddressFamily,
             addressInformation.Address.IsIPv6LinkLocal,
-            ((UnicastIPAddressInformation)addressInformation).PrefixOrigin,
-            ((UnicastIPAddressInformation)addressInformation).SuffixOrigin);
+            PrefixOrigin.Other,
+            SuffixOrigin.Other);
+          try {
+            netAddress.PrefixOrigin = ((UnicastIPAddressInformation)addressInformation).PrefixOrigin;
+            netAddress.SuffixOrigin = ((UnicastIPAddressInformation)addressInformation).SuffixOrigin;
+          } catch (NotImplementedException) {
+            // Mono on Linux does not know the origins; they stay Other
+          }
           netInfo.Addresses.Add(netAddress);
         }
         

@@ -102,7 +102,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         public void InitDeviceCreator(bool connectToDevice)
         {
             ISystemConfig systemConfig = SystemConfigCollection.RootSystemConfig;
-            DeviceCreator = new DeviceCreator(systemConfig.ID, DeviceTypes.GetType(Type), URL, Group, false, connectToDevice, true);
+            DeviceCreator = new DeviceCreator(systemConfig.ID, DeviceTypes.GetType(Type), URL, Group, false, connectToDevice, true) { Name = Name };
             DeviceCreator.completed += OnCompleted;
         }
 

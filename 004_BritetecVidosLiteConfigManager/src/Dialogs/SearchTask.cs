@@ -76,6 +76,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         if( findIndex >= 0 )
         {
           m_findIndexToText = findIndex;
+          // Mono's RichTextBox.Find returns the match without selecting it
+          m_richTextBox.Select( findIndex, searchPattern.Length );
           m_richTextBox.ScrollToCaret();
         }
         if( findIndex >= 0 )

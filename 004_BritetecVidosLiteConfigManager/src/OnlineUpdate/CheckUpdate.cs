@@ -86,7 +86,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
         /// </summary>
         string m_versioninfoXML = "";
 
-        public static string ServerUrl { get { return "https://downloadstore.example"; } }
+        public static string ServerUrl { get { return Settings.Settings.OnlineUpdateServerUrl; } }
 
         public string DowloadPath { get; } = "FILES/";
 

@@ -64,9 +64,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             ParseUrl(text, true);
         }
 
+        /// <summary>The scheme; null while none is set (the callers test for null).</summary>
         public string Protocol
         {
-            get { return m_protocol; }
+            get { return m_protocol.Length > 0 ? m_protocol : null; }
             set { Change(() => m_protocol = value ?? string.Empty); }
         }
 

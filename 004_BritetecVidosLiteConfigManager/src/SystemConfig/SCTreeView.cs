@@ -1,9 +1,14 @@
 /*
  * What the tree views share about
- * the system database: their view style, and the system configuration a row belongs to.
+ * the system database: their view style, the system configuration a row belongs to, and the
+ * filling of a tree with a configuration's groups and the devices under them.
  */
+using System.Collections.Generic;
 using DevComponents.AdvTree;
+using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.DBControls;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 
 namespace Britetec.VidosLite.ConfigManager.SystemConfig
 {
@@ -27,6 +32,51 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     return scNode.SystemConfig;
             }
             return rootAsDefault ? SystemConfigCollection.RootSystemConfig : null;
+        }
+    
+        /// <summary>
+        /// Refills the tree with the groups of the configuration (nested as stored) and its
+        /// devices, each under the group it names (at the top when the group is unknown). A device
+        /// row shows the program's device of the same URL ID when there is one.
+        /// </summary>
+        public static void Fill(DBTreeListView tree, ISystemConfig systemConfig)
+        {
+            tree.ManagedBeginUpdate();
+            try
+            {
+                tree.ClearTree();
+                if (systemConfig == null || !systemConfig.IsDBOpen)
+                    return;
+                var groups = new Dictionary<string, SCTreeNode>();
+                if (systemConfig.SupportDeviceGroups && systemConfig.SCDeviceGroupCollection != null)
+                    AddGroups(tree, null, systemConfig.SCDeviceGroupCollection.GetGroupsAsCNodes(), systemConfig, groups);
+                foreach (SCDevice scDevice in systemConfig.SCDeviceCollection.Devices)
+                {
+                    var node = new SCTreeNode(scDevice.Name) { SystemConfig = systemConfig, ScElement = scDevice };
+                    node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Device;
+                    IDevice device = DeviceManager.GetDeviceByUrlID(scDevice.URL.ID);
+                    if (device != null)
+                        node.SetDataSource(device);
+                    groups.TryGetValue(scDevice.Group ?? string.Empty, out SCTreeNode parent);
+                    tree.AddNode(parent, node, true);
+                }
+            }
+            finally
+            {
+                tree.ManagedEndUpdate();
+            }
+        }
+
+        private static void AddGroups(DBTreeListView tree, SCTreeNode parent, IEnumerable<CNode> groups, ISystemConfig systemConfig, Dictionary<string, SCTreeNode> byID)
+        {
+            foreach (CNode group in groups)
+            {
+                var node = new SCTreeNode(group.Name) { SystemConfig = systemConfig };
+                node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Group;
+                byID[group.ID] = node;
+                tree.AddNode(parent, node, true);
+                AddGroups(tree, node, group.ChildNodes, systemConfig, byID);
+            }
         }
     }
 }

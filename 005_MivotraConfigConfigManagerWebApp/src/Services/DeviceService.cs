@@ -187,6 +187,19 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
             }
         }
 
+        // The list the view shows changes (network scan) without an event: a device the cache does not hold is looked
+        // up in the list read again.
+        private async Task<Dictionary<Guid, IDeviceModel>> ReadAgainIfMissing(Guid cameraId)
+        {
+            var dict = await DevicesDict();
+            if (dict != null && !dict.ContainsKey(cameraId))
+            {
+                m_cache = null;
+                dict = await DevicesDict();
+            }
+            return dict;
+        }
+
         public async Task<List<Camera>> Cameras()
         {
             var dict = await DevicesDict();
@@ -195,7 +208,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
 
         public async Task<IDeviceModel?> GetDevice(Guid cameraId)
         {
-            var dict = await DevicesDict();
+            var dict = await ReadAgainIfMissing(cameraId);
             if (dict == null)
             {
                 return null;
@@ -218,7 +231,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
 
         public async Task<Camera?> GetCameraModel(Guid cameraId)
         {
-            var dict = await DevicesDict();
+            var dict = await ReadAgainIfMissing(cameraId);
             if (dict == null)
             {
                 return null;

@@ -56,7 +56,9 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
 
     public static class RCP_Commands
     {
-        public const OpCode RCP_NEWCAMCODE_REQ = (OpCode)0xF4080830;
+        // the hardware version (tag 0x002E): level 0 of RcppDevice's initial values reads it with the software
+        // version, and ParseDeviceProperties needs it before any other read asks for it
+        public const OpCode RCP_NEWCAMCODE_REQ = (OpCode)0x002E1030;
         public const OpCode RCP_SW_VERSION_REQ = (OpCode)0x002F1030;
     }
 

@@ -276,7 +276,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         Preset_recording_noise_reduction = 0xF1DF0C30,
         Preset_recording_sharpness_ajustment = 0xF1E00C30,
         Preset_update = 0xF1E10C30,
-        ProductName = 0xF1E21430,
+        ProductName = 0x00241430,  // the unit name: RcppDevice reads it while Name is empty, and takes Name from tag 0x0024
         Profile_set = 0xF1E30C30,
         RCPPDeviceDetailsID = 0xD01F1030,
         RCPPDeviceDetailsType = 0xD0401030,

@@ -192,7 +192,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             }
             catch (Exception ex)
             {
-                RcpSystem.Log("reply callback failed: " + ex.Message);
+                RcpSystem.Log("reply callback failed: " + ex);
             }
         }
 
@@ -274,7 +274,8 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                     }
                     else if (f.Action != RcpFrame.ActionKeepAlive && m_pending.TryRemove(f.RequestId, out var p))
                     {
-                        ThreadPool.QueueUserWorkItem(_ => Complete(p, f.Status, f.Payload));
+                        var reply = f;
+                        ThreadPool.QueueUserWorkItem(_ => Complete(p, reply.Status, reply.Payload));
                     }
                 }
             }

@@ -15,12 +15,14 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         }
 
         [Fact]
-        public void SlashStyleAndRepeatedDevicesAreParsed()
+        public void SlashStyleRepeatedDevicesAndAbsolutePathsAreParsed()
         {
-            CommandLineOptions o = Parse("/lang:de", "/device:rcpp://10.0.0.1", "--device", "rcpp://10.0.0.2", "--wait", "3");
+            CommandLineOptions o = Parse("/lang:de", "/device:rcpp://10.0.0.1", "--device", "rcpp://10.0.0.2", "--wait", "3",
+                "--configLibsOutputPath", "/tmp/libs");
             Assert.NotNull(o);
             Assert.Equal("de", o.Language);
             Assert.Equal(3, o.Wait);
+            Assert.Equal("/tmp/libs", o.ConfigLibsOutputPath);
             Assert.Equal(new[] { "rcpp://10.0.0.1", "rcpp://10.0.0.2" }, o.Devices.ToArray());
         }
 

@@ -80,8 +80,6 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
             //No state change. Don't fire an event.
             return;
         }
-        //Update the last state cache
-        m_lastStates[deviceGuid] = state;
         FireStateChanged(device, state);
     }
 

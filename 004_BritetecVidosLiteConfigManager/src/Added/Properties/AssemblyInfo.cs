@@ -1,9 +1,13 @@
-// The assembly's title and version (VersionInfo reads them) and access for
+// The assembly's title, product name (telemetry names its service by it) and version (VersionInfo reads them) and access for
 // the test project to the program's internal classes.
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: AssemblyTitle("ConfigManager")]
+[assembly: AssemblyProduct("ConfigManager")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Tests")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Sql.Tests")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.SystemData.Tests")]
+[assembly: InternalsVisibleTo("Mivotra.Config.ConfigManager.WebAppsHost.Tests")]

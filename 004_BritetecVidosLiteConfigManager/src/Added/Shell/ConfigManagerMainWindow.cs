@@ -1,14 +1,15 @@
 /*
  * The program's main
  * window. The constructor opens the configuration stores, starts the logs and the database layer
- * and lays out the resource views (left) and their pages (right) with a tool bar (Save, firmware
- * update queue, busy indicator) and a status line. On first show it connects the database root,
+ * and lays out the resource views (left) and their pages (right) with a tool bar (Save, CSV import
+ * and export of the device list, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
  * adds the --device devices and opens the --page page, starts the network scan, the web host,
  * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
  */
 // The table (grid) view the callers of TryGetGridView reload is GridViewTree.
 global using GridView = Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridViewTree;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,6 +18,7 @@ using Britetec.VidosLite.ConfigManager.Components.Telemetry;
 using Microsoft.Extensions.DependencyInjection;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
 using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
@@ -59,7 +61,11 @@ namespace Britetec.VidosLite.ConfigManager
             Config.OpenConfigFile(Config.ConfigFile.System);
             CmLog.Init();
             CommonDefs.Init();
+            DeviceTypes.Init();
+            NetUtil.Init();
+            CMSecurity.Init();
             Settings.Settings.GuiThreadSynchronizingObject = this;
+            DeviceTools.Init(this);
             SystemConfigCollection.Init(this);
 
             Text = Translator.Translate("ConfigManagerMainWindow", "Configuration Manager") + " " + Application.ProductVersion;
@@ -73,7 +79,12 @@ namespace Britetec.VidosLite.ConfigManager
             m_firmwareUpdate = new ToolStripButton(tr("Firmware update")) { Visible = false };
             m_firmwareUpdate.Click += (s, e) => AbortFirmwareUpdates();
             m_busy = new ToolStripProgressBar { Style = ProgressBarStyle.Marquee, Visible = false };
-            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, m_firmwareUpdate, m_busy });
+            // the device list into and out of the system database as CSV (the export takes the selected tab's tree)
+            ToolStripButton importCsv = new ToolStripButton(tr("Import devices"));
+            importCsv.Click += (s, e) => { using (var dialog = new ImportCsvToDatabaseDialog()) dialog.ShowDialog(this); };
+            ToolStripButton exportCsv = new ToolStripButton(tr("Export devices"));
+            exportCsv.Click += DeviceTreeCSV.Export;
+            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, importCsv, exportCsv, m_firmwareUpdate, m_busy });
 
             StatusStrip statusStrip = new StatusStrip { Dock = DockStyle.Bottom };
             m_status = new ToolStripStatusLabel();
@@ -102,16 +113,21 @@ namespace Britetec.VidosLite.ConfigManager
         {
             base.OnShown(e);
             SystemConfigCollection.ReplaceRootServerAndConnect();
-            AddCommandLineDevices();
+            var commandLineDevices = AddCommandLineDevices();
             NetworkScanRcpPlusDevices.Init();
             if (Settings.Settings.ContinuousNetworkScan)
             {
                 NetworkScanRcpPlusDevices.Scan();
             }
             m_resource.SetActiveView(CM_Resource.Devices, true);
+            if (commandLineDevices.Count > 0)
+            {
+                m_resource.DeviceResourceView.Select(new IoTarget(commandLineDevices), string.Empty);
+            }
             if (!string.IsNullOrEmpty(MainStartup.Options.Page))
             {
-                m_config.SelectedConfigView?.TryNavigateToPage(MainStartup.Options.Page);
+                // after the pages' layout, which the config view sets two GUI-thread turns after the window exists
+                BeginInvoke(new Action(() => BeginInvoke(new Action(() => m_config.SelectedConfigView?.TryNavigateToPage(MainStartup.Options.Page)))));
             }
             if (Settings.Settings.TelemetryEnabled)
             {
@@ -124,16 +140,19 @@ namespace Britetec.VidosLite.ConfigManager
             await MainStartup.Options.WebAppHost.StartWebserver(m_config, m_config, m_resource, TelemetryLogger.Instance);
         }
 
-        // --device / --url: only these devices are shown (the database root is fixed then).
-        private void AddCommandLineDevices()
+        // --device / --url: these devices are opened and selected (the database root is fixed then).
+        private List<IDevice> AddCommandLineDevices()
         {
+            var devices = new List<IDevice>();
             foreach (string url in MainStartup.Options.Devices.Where(NetUtil.IsValidURL))
             {
                 IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
                 device.KeepDeviceInDeviceManagerWhileUnreachable = true;
                 DeviceManager.Add(device);
                 device.LoadInitialValues(LoadInitialValuesMode.All, null);
+                devices.Add(device);
             }
+            return devices;
         }
 
         // The button is shown while the firmware update queue runs (FirmwareUpdateQueue).

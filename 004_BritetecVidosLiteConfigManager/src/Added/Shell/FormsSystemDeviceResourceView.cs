@@ -5,6 +5,7 @@
  */
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
@@ -18,6 +19,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private readonly NSTreeListView m_treeListView;
         private readonly UserControl m_formsControl = new UserControl();
         private readonly FilterControl m_filterControl = new FilterControl(true, true, false);
+        private readonly SynchronizationContext m_uiContext = SynchronizationContext.Current;
 
         public event SendStatusMsgEvent sendStatusMsg;
 
@@ -51,6 +53,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             GlobalState.Instance.MainViewConfig?.AddConfigControl(FormsConfigView, CM_Resource.SystemDevices);
             ConnectEvents();
+            // the tree shows the root system database: refilled when it opens, closes or changes
+            SystemConfigCollection.connectionStateChanged += (srvID, e) => { if (e.IsRootConfig) RefillTree(); };
+            SystemConfigCollection.dbChangedAggregated += changes => RefillTree();
+        }
+
+        private void RefillTree()
+        {
+            SendOrPostCallback fill = _ => SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig);
+            if (m_uiContext != null)
+                m_uiContext.Post(fill, null);
+            else
+                fill(null);
         }
 
         private void OnFilter(FilterControl sender, string text, bool scroll, DBTreeListView.FilterEventSource eventSource)

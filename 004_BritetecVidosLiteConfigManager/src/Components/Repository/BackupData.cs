@@ -187,7 +187,15 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 			// WindowsIdentity.GetCurrent().Name doesn't necessarily equal the
 			// actual user name since the application might be running under a
 			// different identity, therefore we need the explicit user!
-			string userName = (WindowsIdentity.GetCurrent().User.Translate(typeof(NTAccount)) as NTAccount).Value;
+			string userName;
+			try
+			{
+				userName = (WindowsIdentity.GetCurrent().User.Translate(typeof(NTAccount)) as NTAccount).Value;
+			}
+			catch (NotImplementedException)
+			{
+				return Environment.UserName; // Mono: no Windows account of the process
+			}
 			int pos = userName.IndexOf("\\");
 			if (pos > -1)
 			{
@@ -232,7 +240,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 		public bool Save()
 		{
 
-			string metaDataPath = Directory + "\\" + targetFile;
+			string metaDataPath = Path.Combine(Directory, targetFile);
 
 			m_saved = MetaData.WriteXmlAes(metaDataPath, this);
 			return m_saved;
@@ -332,7 +340,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 		{
 			result = null;
 
-			String metaDataPath = dir + "\\" + targetFile;
+			String metaDataPath = Path.Combine(dir, targetFile);
 			if (!File.Exists(metaDataPath)) return false;
 
 			bool ret = MetaData.TryReadFromXml(metaDataPath, out result);

@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private static Dictionary<string, ClassInfo> Collect()
         {
             var res = new Dictionary<string, ClassInfo>();
-            foreach (var t in typeof(DynControlCollection).Assembly.GetTypes())
+            foreach (var t in ProtocolManagerCollection.GetTypes(typeof(DynControlCollection).Assembly))
             {
                 if (t.IsAbstract || t.IsGenericTypeDefinition || !typeof(IDynControl).IsAssignableFrom(t)) continue;
                 ClassInfo ci = null;

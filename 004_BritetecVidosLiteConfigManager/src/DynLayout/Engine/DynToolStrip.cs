@@ -50,8 +50,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             var args = new CancelEventArgs();
             ButtonSelecting?.Invoke(b, args);
             if (args.Cancel) return;
-            CheckButton(b.Name);
+            // the handler compares the group with SelectedID first, so the button is checked after it
             ButtonChecked?.Invoke(b.Name);
+            CheckButton(b.Name);
         }
 
         public void CheckButton(string id)

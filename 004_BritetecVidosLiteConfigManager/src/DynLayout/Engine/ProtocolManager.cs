@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             var assemblies = new[] { typeof(ProtocolManager).Assembly }
                 .Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(ProtocolManager).Assembly && !a.IsDynamic));
             foreach (var t in assemblies.SelectMany(GetTypes)
-                .Where(t => !t.IsAbstract && typeof(ProtocolManager).IsAssignableFrom(t)))
+                .Where(IsProtocolManager))
             {
                 var ctor = t.GetConstructor(new[] { typeof(IResourceView) });
                 if (ctor == null) continue;
@@ -99,7 +99,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             }
         }
 
-        private static Type[] GetTypes(System.Reflection.Assembly assembly)
+        // a type whose fields name a missing assembly (the WPF splash under Mono) cannot be checked: not a manager
+        private static bool IsProtocolManager(Type t)
+        {
+            try { return !t.IsAbstract && typeof(ProtocolManager).IsAssignableFrom(t); }
+            catch (TypeLoadException) { return false; }
+        }
+
+        internal static Type[] GetTypes(System.Reflection.Assembly assembly)
         {
             try { return assembly.GetTypes(); }
             catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }

@@ -47,12 +47,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 
         /// <summary>
         /// Returns without showing a dialog unless the selected resource is Devices or
-        /// SystemDevices. For those two, the translated view name plus .csv becomes the suggested
-        /// file name, for example Devices.csv.
+        /// SystemDevices. For those two, the translated view name becomes the suggested file name,
+        /// to which the dialog adds .csv, for example Devices.csv.
         /// </summary>
         public static void Export(Object sender, EventArgs e)
         {
-            string exportTypeName =".csv";
+            // the settings dialog adds the .csv extension
+            string exportTypeName ="";
             Britetec.VidosLite.ConfigManager.Resources.CM_Resource device = GlobalState.Instance.MainViewResource.GetSelectedResource();
             switch(device) {
                 case Britetec.VidosLite.ConfigManager.Resources.CM_Resource.Devices:

@@ -1,6 +1,7 @@
 /*
  * The configuration view of a
- * resource view without its GUI. It takes the layout of the devices' collection, hands its page
+ * resource view without its GUI. It takes the layout of its collection (the preferences' for the
+ * preferences view, else the devices'), hands its page
  * groups on, builds and activates the pages for the selected targets (again whenever they
  * change) and passes saving, reloading and freezing to its tab control.
  */
@@ -46,10 +47,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             return null;
         }
 
-        /// <summary>The layout of the devices' collection is loaded: show it for the current targets.</summary>
+        /// <summary>The layout of the view's collection (preferences or devices) is loaded: show it for the current targets.</summary>
         protected virtual void OnConfigCreated(bool isReload)
         {
-            SetConfigXml(ConfigXmlCollectionFactory.ConfigXmlCollection?.ConfigXml);
+            var collection = m_resourceView?.Resource == CM_Resource.Preferences
+                ? ConfigXmlCollectionFactory.ConfigXmlCollectionPreferences
+                : ConfigXmlCollectionFactory.ConfigXmlCollection;
+            SetConfigXml(collection?.ConfigXml);
             if (m_resourceView?.Targets != null) m_dynTabControl.CreateActivateLastSelectedTabPage();
         }
 

@@ -3,7 +3,8 @@
  * configuration (DeviceTools.NewDevice, the CSV import, CmAddDeviceToSystem). Start() runs on a
  * worker: it takes the device the program already knows under the URL or creates it
  * (Device.Create), connects it and waits for its initial values when asked, writes the device
- * entry (url, name, type, mac, group, pool) into the configuration, and raises completed.
+ * entry (url, name, type, mac, group, pool) into the configuration under the ID of the device
+ * already stored with the URL, or else a new GUID, and raises completed.
  * The callers name it in the SystemConfig namespace.
  */
 using System;
@@ -78,6 +79,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         public string Group { get; set; }
 
+        /// <summary>the name stored for the device (the device's own name when empty)</summary>
+        public string Name { get; set; }
+
         public int PoolID { get; set; } = -1;
 
         public byte RecordingFlag { get; set; }
@@ -126,7 +130,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
             if (m_device == null)
             {
-                m_device = DeviceManager.GetDeviceByUrl(m_url.URL) ?? Resources.Devices.Device.Create(m_deviceType, m_url.ID, m_url);
+                m_device = DeviceManager.GetDeviceByUrl(m_url.URL) ?? Resources.Devices.Device.Create(m_deviceType, string.IsNullOrEmpty(Name) ? m_url.ID : Name, m_url);
                 if (m_device == null)
                 {
                     error = TranslatedMessages.DeviceNotSupported + " " + m_url.ID;
@@ -144,11 +148,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return false;
             }
 
-            string path = SCUtils.XPath(SCNodeType.device) + "[@" + SCUtils.IDAttributes[SCNodeType.device] + "='" + m_url.ID + "']/";
+            // a device already stored keeps its entry, a new one gets a GUID as its ID
+            string id = systemConfig.GetDeviceByUrlID(m_url.ID)?.ID ?? SystemConfigCollection.GetCreateDeviceGuid(m_device, systemConfig);
+            string path = SCUtils.XPath(SCNodeType.device) + "[@" + SCUtils.IDAttributes[SCNodeType.device] + "='" + id + "']/";
+            // the stored URL keeps the credentials
+            string url = null;
+            m_url.UseUnsafe(u => url = System.Security.SecurityElement.Escape(u));
             var values = new List<KeyValuePair<SCDevice.ChildNodes, string>>
             {
-                new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.url, m_url.URL),
-                new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.name, m_device.Name ?? string.Empty),
+                new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.url, url),
+                new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.name, string.IsNullOrEmpty(Name) ? m_device.Name ?? string.Empty : Name),
                 new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.type, m_device.Type.ToString()),
                 new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.mac, m_device.MacAddress ?? string.Empty),
                 new KeyValuePair<SCDevice.ChildNodes, string>(SCDevice.ChildNodes.group, Group ?? string.Empty),
@@ -159,7 +168,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             }
             foreach (var value in values)
             {
-                if (!systemConfig.SetValue(path + SCDevice.ChildNodesNames[value.Key], value.Value))
+                // SetValue tells whether the content changed: an equal value already stored is no failure
+                string valuePath = path + SCDevice.ChildNodesNames[value.Key];
+                if (!systemConfig.SetValue(valuePath, value.Value) && systemConfig.GetValue(valuePath, null) != value.Value)
                 {
                     error = TranslatedMessages.WriteFailed;
                     return false;

@@ -158,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView
             if (import)
                 m_buttonCreate.Enabled = false;
             else
-                m_path.Text = defaultLocation + @"\" + m_defaultfFileName + ".csv";
+                m_path.Text = Path.Combine(defaultLocation, m_defaultfFileName + ".csv");
         }
 
         private int GetDelimiterIndex()

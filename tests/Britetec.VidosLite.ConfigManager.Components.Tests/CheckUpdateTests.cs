@@ -1,0 +1,32 @@
+using System.Text;
+using System.Threading;
+using Britetec.VidosLite.ConfigManager.OnlineUpdate;
+using RemoteServiceStandIns;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Components.Tests
+{
+    public class CheckUpdateTests
+    {
+        /// <summary>The update check asks the download server of the settings and reports a newer released version.</summary>
+        [Fact]
+        public void NewerVersionOnTheServerIsReported()
+        {
+            TestEnvironment.Ensure();
+            using (var server = new LoopbackHttpServer())
+            {
+                server.AddFile("/index.php", Encoding.UTF8.GetBytes(
+                    "<CM><version1><file><name>ConfigManager</name><version>99.1.0</version><URL>u</URL></file></version1></CM>"), "text/xml");
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/ServerUrl", server.BaseUri.ToString());
+                CheckUpdateStatus? status = null;
+                var done = new ManualResetEventSlim();
+                CheckUpdate.result = s => { status = s; done.Set(); };
+
+                CheckUpdate.Check(CheckUpdate.CheckTimeEn.Now, CheckUpdate.ShowDialogEn.None);
+
+                Assert.True(done.Wait(10000));
+                Assert.Equal(CheckUpdateStatus.UpdateAvailable, status);
+            }
+        }
+    }
+}

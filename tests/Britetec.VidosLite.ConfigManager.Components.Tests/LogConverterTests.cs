@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.Logging;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Components.Tests
+{
+    public class LogConverterTests
+    {
+        /// <summary>The device communication log (rcpp.log of the RCP+ library) is shown decoded: operation names, kind, value.</summary>
+        [Fact]
+        public void RcppLogIsShownWithOperationNames()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(file,
+                "2026-12-18 13:00:00.000 send 09a5.00.0000.0e01000400000000000000: 00000001\n" +
+                "2026-12-18 13:00:00.100 recv 09a5.01.0000.0e01000400000000000000: 0000002a\n" +
+                "device error text\n");
+
+            LogConverter.OpenRcppLog(file);
+
+            TextViewer viewer = Application.OpenForms.OfType<TextViewer>().Single(v => v.Text == file);
+            string[] lines = viewer.Value.Split(new[] { "\r\n" }, System.StringSplitOptions.None);
+            Assert.Equal("2026-12-18 13:00:00.000  send  09A5n1  BiComClassActiveH  Request  Value: 00000001", lines[0]);
+            Assert.Contains("Reply  Value: 0000002a", lines[1]);
+            Assert.Equal("device error text", lines[2]);
+            viewer.Close();
+            File.Delete(file);
+        }
+    }
+}

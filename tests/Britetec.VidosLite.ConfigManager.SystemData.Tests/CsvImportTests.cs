@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
+{
+    /// <summary>Devices from a CSV file into the root system database, as the import dialog runs it.</summary>
+    public class CsvImportTests
+    {
+        private const string Csv = "Site;Level;DeviceName;Protocol;IpAddress;User;Password\n"
+            + "Site;Floor 1;Door A;rcpp;127.0.0.1:2321;service;pw\n"
+            + "Site;;Hall B;rcpp;127.0.0.1:2322;service;pw\n";
+
+        /// <summary>The import dialog with its messages kept instead of shown.</summary>
+        private class Import : ImportCsvToDatabaseDialog
+        {
+            public readonly List<string> Errors = new List<string>();
+
+            internal override void InitializeDeviceCreator(CsvDevice device, bool connectToDevice)
+            {
+                base.InitializeDeviceCreator(device, connectToDevice);
+                device.DeviceCreator.completed += (dc, e) => { if (!e.Success) lock (Errors) Errors.Add(e.ErrorMessage); };
+            }
+
+            internal override void ShowImportMessages(StringCollection messages, bool errors)
+            {
+                if (errors)
+                    Errors.AddRange(messages.Cast<string>());
+            }
+        }
+
+        /// <summary>Parses the file as the parse dialog does; null with the message when it refuses the file.</summary>
+        private static List<CsvItem> Parse(string csv, out CsvHeader header, out string error)
+        {
+            string file = Path.Combine(StoreEnvironment.Root, "import.csv");
+            File.WriteAllText(file, csv);
+            string separator = "auto";
+            header = null;
+            var items = new List<CsvItem>();
+            object[] args = { file, separator, header, items, null };
+            using (var dialog = new ParseCsvFileDialog(file))
+            {
+                bool ok = (bool)typeof(ParseCsvFileDialog).GetMethod("ParseFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, args);
+                header = (CsvHeader)args[2];
+                error = (string)args[4];
+                return ok ? items : null;
+            }
+        }
+
+        private static Import Run(string csv)
+        {
+            var items = Parse(csv, out CsvHeader header, out string error);
+            Assert.True(items != null, error);
+            var import = new Import();
+            typeof(ImportCsvToDatabaseDialog).GetField("m_csvHeader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, header);
+            typeof(ImportCsvToDatabaseDialog).GetField("m_csvItems", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, items);
+            typeof(ImportCsvToDatabaseDialog).GetField("m_deviceProtocol", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, "https");
+            var start = import.Start();
+            StoreEnvironment.WaitFor(() => start.IsCompleted);
+            return import;
+        }
+
+        [Fact]
+        public void ImportedDevicesLandInTheirFolders()
+        {
+            var config = StoreEnvironment.Open("<system><devices></devices></system>");
+            Import import = Run(Csv);
+            StoreEnvironment.WaitFor(() => import.Errors.Count > 0 || config.SCDeviceCollection.Devices.Count() == 2);
+
+            Assert.Empty(import.Errors);
+            SCDevice door = config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2321"));
+            Assert.Equal("Door A", door.Name);
+            config.Flush(true);
+            Assert.Contains("rcpp://service:pw@127.0.0.1:2321", File.ReadAllText(config.ID));
+            Assert.Equal("Floor 1", config.SCDeviceGroupCollection.GetGroup(door.Group).Name);
+            Assert.Equal("Site", config.SCDeviceGroupCollection.GetGroup(config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2322")).Group).Name);
+            Assert.Single(config.SCDeviceGroupCollection.GetGroupsAsCNodes());
+            import.Dispose();
+            config.Disconnect();
+        }
+
+        [Fact]
+        public void BadLinesAreReportedAndNothingIsImported()
+        {
+            Assert.Null(Parse(Csv + "Site;Floor 2;Gate;rcpp;127.0.0.1:2323\n", out _, out string error));
+            Assert.Contains("line 4", error);
+
+            var config = StoreEnvironment.Open("<system><devices></devices></system>");
+            Import import = Run(Csv + "Site;Floor 2;Gate;rcpp;127.0.0.1:2321;service;pw\n");
+            Assert.Contains(import.Errors, e => e.Contains("lines 2 and 4"));
+            Assert.Empty(config.SCDeviceCollection.Devices);
+            import.Dispose();
+            config.Disconnect();
+        }
+    }
+}

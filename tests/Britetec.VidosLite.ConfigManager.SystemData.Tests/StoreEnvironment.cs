@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Threading;
+using Britetec.SystemData;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
+{
+    /// <summary>
+    /// The program's folders under a fresh temporary tree (the shared TestEnvironment of the core
+    /// tests), the settings the program starts with, and the system database vdb.xml opened there
+    /// as the program opens it (Config.SCPath).
+    /// </summary>
+    public static class StoreEnvironment
+    {
+        public static string Root => ConfigManager.Tests.TestEnvironment.Root;
+        private static readonly object s_lock = new object();
+        private static bool s_done;
+
+        public static string StorePath
+        {
+            get
+            {
+                Ensure();
+                return Config.SCPath;
+            }
+        }
+
+        public static void Ensure()
+        {
+            lock (s_lock)
+            {
+                if (s_done)
+                    return;
+                ConfigManager.Tests.TestEnvironment.Ensure();
+                Assert.True(Config.Init());
+                Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/Advanced/DatabaseUpdate/UpdateIpAddress", "True");
+                Resources.Devices.DeviceTypes.Init();
+                Directory.CreateDirectory(Path.GetDirectoryName(Config.SCPath));
+                s_done = true;
+            }
+        }
+
+        /// <summary>Writes the store file (plain XML) and opens it as the root system database.</summary>
+        public static SystemConfigFile Open(string content)
+        {
+            string path = StorePath;
+            if (content != null)
+                File.WriteAllText(path, content);
+            return OpenExisting(path);
+        }
+
+        public static SystemConfigFile OpenExisting(string path)
+        {
+            var config = (SystemConfigFile)SystemConfigCollection.CreateInstanceOfDefaultDatabase(true);
+            Assert.Equal(path, config.ID);
+            // a store left open by a failed test goes first
+            SystemConfigCollection.Remove(path, true);
+            SystemConfigCollection.Add(config);
+            config.Connect();
+            Assert.True(config.IsDBOpen);
+            return config;
+        }
+
+        /// <summary>The URL ID the program keys a device by.</summary>
+        public static string Id(string url)
+        {
+            return new RcppTools.Url(url).ID;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            Assert.True(condition());
+        }
+    }
+}
