@@ -345,7 +345,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
                 }
 
                 var certificateValidationCallback = new RemoteCertificateValidationCallback(CMSecurity.RemoteCertificateValidationCallback);
-                string serverRoot = Path.Combine(Config.GetBinDirectory(), "wwwroot");
+                string serverRoot = Config.GetWebRootPath();
                 // A configured root is used only if it is non-empty and exists; otherwise, for
                 // example when the folder was removed, the wwwroot folder beside the binaries is
                 // served without any log entry.

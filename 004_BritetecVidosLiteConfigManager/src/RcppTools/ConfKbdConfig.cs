@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
         public ConfKbdConfig(byte[] value)
         {
-            foreach (KeyValuePair<ushort, byte[]> record in Records(value))
+            foreach (KeyValuePair<ushort, byte[]> record in TagLengthRecords.Read(value))
             {
                 if (record.Key == s_tags[TypeEn.Camera])
                 {
@@ -90,24 +90,6 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 b.AddRange(p);
             }
             return b.ToArray();
-        }
-
-        private static IEnumerable<KeyValuePair<ushort, byte[]>> Records(byte[] value)
-        {
-            int pos = 0;
-            while (value != null && pos + 4 <= value.Length)
-            {
-                ushort tag = ConvertArray.ToUInt16(value, pos);
-                int len = ConvertArray.ToUInt16(value, pos + 2);
-                if (pos + 4 + len > value.Length)
-                {
-                    yield break;
-                }
-                byte[] payload = new byte[len];
-                Array.Copy(value, pos + 4, payload, 0, len);
-                yield return new KeyValuePair<ushort, byte[]>(tag, payload);
-                pos += 4 + len;
-            }
         }
 
         public static List<ValueViewItem> GetValueViewItems(byte[] value)

@@ -1,7 +1,7 @@
 /*
  * Reads a sequence of tagged records
- * [tag u16][payload length u16][payload], big-endian, as ConfVideoOutStandardOptions and
- * ConfSensorOrientation receive them. A record cut short ends the list.
+ * [tag u16][payload length u16][payload], big-endian, as ConfKbdConfig, ConfVideoOutStandardOptions
+ * and ConfSensorOrientation receive them. A record cut short ends the list.
  */
 using System.Collections.Generic;
 using Britetec.VidosLite.ConfigManager.Utility;

@@ -90,12 +90,13 @@ namespace Britetec.VidosLite.ConfigManager
             m_status = new ToolStripStatusLabel();
             statusStrip.Items.Add(m_status);
 
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 380 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
             GlobalState.Instance.MainViewConfig = m_config = new MainViewConfig { Dock = DockStyle.Fill };
             GlobalState.Instance.MainViewResource = m_resource = new MainViewResource(m_config) { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(m_resource);
             split.Panel2.Controls.Add(m_config);
             Controls.Add(split);
+            split.SplitterDistance = 560; // once docked, so that the width it divides is the window's
             Controls.Add(toolStrip);
             Controls.Add(statusStrip);
 
@@ -146,7 +147,9 @@ namespace Britetec.VidosLite.ConfigManager
             var devices = new List<IDevice>();
             foreach (string url in MainStartup.Options.Devices.Where(NetUtil.IsValidURL))
             {
-                IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+                Url deviceUrl = new Url(url);
+                // named by its address without the credentials the link may carry
+                IDevice device = new RcppDevice(DeviceType.Unknown, deviceUrl.URL, deviceUrl);
                 device.KeepDeviceInDeviceManagerWhileUnreachable = true;
                 DeviceManager.Add(device);
                 device.LoadInitialValues(LoadInitialValuesMode.All, null);
