@@ -1,5 +1,6 @@
 // Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
-// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, /upload.htm and /upload_ext.htm (multipart; upload
+// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
+// GetDeviceInformation), /upload.htm and /upload_ext.htm (multipart; upload
 // progress is pushed to the RCP+ sessions as messages, then the device reboots).
 using System;
 using System.Collections.Generic;
@@ -74,6 +75,15 @@ namespace RcppDeviceStandIn
                     case "/snap.jpg":
                     case "/snap_any.jpg":
                         Send(resp, "image/jpeg", Snapshot(ctx.Request.QueryString["JpegCam"] ?? "1"));
+                        break;
+                    case "/" when ctx.Request.HttpMethod == "POST":
+                        // the program's certificate upload posts the .pem file to the device's root
+                        bool stored = Certificate(ctx.Request);
+                        resp.StatusCode = stored ? 200 : 400;
+                        Send(resp, "text/html", Encoding.UTF8.GetBytes(stored ? "<html><body>Certificate stored</body></html>" : "<html><body>No certificate</body></html>"));
+                        break;
+                    case "/onvif/device_service":
+                        Onvif(ctx.Request, resp);
                         break;
                     case "/upload.htm":
                     case "/upload_ext.htm":
@@ -201,7 +211,7 @@ namespace RcppDeviceStandIn
                     Progress(percent);
                 }
             }
-            byte[] file = FilePart(body.ToArray(), req.ContentType);
+            byte[] file = FilePart(body.ToArray(), req.ContentType, out _);
             if (file == null || file.Length == 0)
             {
                 Progress(101);
@@ -223,9 +233,48 @@ namespace RcppDeviceStandIn
             m_device.Publish((uint)RcppCommands.ConfUploadProgressUpdate, 0, StandInDevice.BigEndian((ulong)percent, 4));
         }
 
-        /// <summary>The content of the part named "file" of a multipart/form-data body.</summary>
-        private static byte[] FilePart(byte[] body, string contentType)
+        /// <summary>Stores the PEM certificate of the multipart part "file" in the device's certificate list, labelled by its file name.</summary>
+        private bool Certificate(HttpListenerRequest req)
         {
+            var body = new MemoryStream();
+            req.InputStream.CopyTo(body);
+            byte[] file = FilePart(body.ToArray(), req.ContentType, out string fileName);
+            if (file == null || !Encoding.ASCII.GetString(file).Contains("-----BEGIN CERTIFICATE-----")) return false;
+            var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(file);
+            m_device.AddCertificate(fileName ?? "certificate", cert.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false));
+            return true;
+        }
+
+        /// <summary>ONVIF device service (SOAP 1.2): GetDeviceInformation from the device's values; other operations answer a fault.</summary>
+        private void Onvif(HttpListenerRequest req, HttpListenerResponse resp)
+        {
+            var soap = new System.Xml.XmlDocument();
+            using (var reader = new StreamReader(req.InputStream, Encoding.UTF8)) soap.LoadXml(reader.ReadToEnd());
+            var op = soap.GetElementsByTagName("Body", "http://www.w3.org/2003/05/soap-envelope")[0]?.FirstChild;
+            string body;
+            if (op?.LocalName == "GetDeviceInformation")
+            {
+                body = "<tds:GetDeviceInformationResponse><tds:Manufacturer>" + StandInDevice.SecurityElementEscape(m_device.Setting("manufacturer", "Stand-in")) +
+                    "</tds:Manufacturer><tds:Model>" + StandInDevice.SecurityElementEscape(m_device.Setting("model", m_device.Name)) +
+                    "</tds:Model><tds:FirmwareVersion>" + m_device.GetString((uint)OpCode.DeviceSoftwareVersion) + "</tds:FirmwareVersion><tds:SerialNumber>" +
+                    m_device.Setting("serial") + "</tds:SerialNumber><tds:HardwareId>" + m_device.GetString((uint)OpCode.DeviceHardwareVersion) +
+                    "</tds:HardwareId></tds:GetDeviceInformationResponse>";
+            }
+            else
+            {
+                resp.StatusCode = 500;
+                body = "<s:Fault><s:Code><s:Value>s:Receiver</s:Value><s:Subcode><s:Value>ter:ActionNotSupported</s:Value></s:Subcode></s:Code>" +
+                    "<s:Reason><s:Text xml:lang=\"en\">" + (op?.LocalName ?? "no operation") + " is not supported</s:Text></s:Reason></s:Fault>";
+            }
+            Send(resp, "application/soap+xml; charset=utf-8", Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?><s:Envelope " +
+                "xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:tds=\"http://www.onvif.org/ver10/device/wsdl\" " +
+                "xmlns:ter=\"http://www.onvif.org/ver10/error\"><s:Body>" + body + "</s:Body></s:Envelope>"));
+        }
+
+        /// <summary>The content of the part named "file" of a multipart/form-data body, and its file name.</summary>
+        private static byte[] FilePart(byte[] body, string contentType, out string fileName)
+        {
+            fileName = null;
             int bi = contentType?.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase) ?? -1;
             if (bi < 0) return null;
             var boundary = Encoding.ASCII.GetBytes("--" + contentType.Substring(bi + 9).Trim('"'));
@@ -241,6 +290,8 @@ namespace RcppDeviceStandIn
                 if (next < 0) return null;
                 if (headers.IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
+                    int fi = headers.IndexOf("filename=\"", StringComparison.OrdinalIgnoreCase);
+                    if (fi >= 0) fileName = headers.Substring(fi + 10, headers.IndexOf('"', fi + 10) - fi - 10);
                     var data = new byte[Math.Max(0, next - 2 - dataStart)];
                     Array.Copy(body, dataStart, data, 0, data.Length);
                     return data;

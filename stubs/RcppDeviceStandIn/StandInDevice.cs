@@ -2,7 +2,8 @@
 // seeded from a data file; reads answer stored values, writes are stored and pushed to every session as a
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
-// the device is away for a while.
+// the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
+// (a read of its tag answers it); an uploaded certificate joins the certificate list.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,6 +25,7 @@ namespace RcppDeviceStandIn
         private static readonly uint[] RebootOpCodes = { 0x08110031, 0x08110131 };
         private static readonly uint[] DefaultsOpCodes = { 0x093D0031, 0x09A00031, 0xE2500031 };
         private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
+        private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
 
         private readonly string m_file;
         private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -116,7 +118,7 @@ namespace RcppDeviceStandIn
                 case 0x08: return BigEndian(ParseNumber(text), 4);
                 case 0x10: return Encoding.UTF8.GetBytes(text + "\0");
                 case 0x14: return Encoding.BigEndianUnicode.GetBytes(text + "\0");
-                default: return ParseHex(text);
+                default: return text.StartsWith("\"") ? Encoding.UTF8.GetBytes(text.Trim('"') + "\0") : ParseHex(text);
             }
         }
 
@@ -146,7 +148,7 @@ namespace RcppDeviceStandIn
             return m_settings.TryGetValue(name, out var v) ? v : fallback;
         }
 
-        private string GetString(uint op)
+        internal string GetString(uint op)
         {
             if (!m_values.TryGetValue(Key(op, 0), out var b)) return null;
             return ((op >> 8) & 0xFF) == 0x14 ? Encoding.BigEndianUnicode.GetString(b).TrimEnd('\0') : Encoding.UTF8.GetString(b).TrimEnd('\0');
@@ -205,7 +207,14 @@ namespace RcppDeviceStandIn
                     return StatusOk;
                 }
                 ulong key = Key(op, num);
-                if (!m_values.ContainsKey(key) && !m_values.Keys.Any(k => (k >> 16) == (key >> 16)) && op != 0x013D0031)
+                if (op == LedBlinkOpCode)
+                {
+                    // the LED blinks; a read of the same tag answers the last blink command
+                    Console.WriteLine("{0}: power LED blinks", Name);
+                    m_values[key] = payload ?? new byte[0];
+                    return StatusOk;
+                }
+                if (!m_values.ContainsKey(key) && !m_values.Keys.Any(k => (k >> 16) == (key >> 16)))
                     return StatusUnknownCommand;
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
@@ -233,6 +242,20 @@ namespace RcppDeviceStandIn
                     Drop(s);
                 }
             }
+        }
+
+        /// <summary>Adds an uploaded certificate to the certificate list: a ListEntry holding label, type (certificate) and subject.</summary>
+        internal void AddCertificate(string label, string subject)
+        {
+            byte[] entry = Tag(1, Encoding.UTF8.GetBytes(label)).Concat(Tag(2, BigEndian(1, 4))).Concat(Tag(3, Encoding.UTF8.GetBytes(subject))).ToArray();
+            byte[] list = m_values.TryGetValue(Key(CertificateListOpCode, 0), out var old) ? old : new byte[0];
+            StoreValue(CertificateListOpCode, list.Concat(Tag(0, entry)).ToArray());
+            Console.WriteLine("{0}: certificate {1} ({2}) stored", Name, label, subject);
+        }
+
+        private static byte[] Tag(ushort tag, byte[] data)
+        {
+            return BigEndian((ulong)data.Length + 4, 2).Concat(BigEndian(tag, 2)).Concat(data).ToArray();
         }
 
         internal void StoreValue(uint op, byte[] value)

@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             ProgramHost.Ensure();
         }
 
-        private static bool Listening(int port)
+        internal static bool Listening(int port)
         {
             try
             {

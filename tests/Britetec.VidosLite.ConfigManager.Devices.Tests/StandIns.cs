@@ -19,7 +19,12 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         public int RcpPort1 { get; }
         public int RcpPort2 { get; }
 
-        public StandIns()
+        public StandIns() : this(FreePort(SocketType.Dgram, ProtocolType.Udp))
+        {
+        }
+
+        /// <summary>Stand-ins whose discovery answers on the given UDP port (1757 is the port the program's scan uses).</summary>
+        internal StandIns(int udpPort)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "ConfigManager.sln")))
@@ -27,7 +32,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
             string dir = Path.Combine(root, "stubs", "RcppDeviceStandIn");
-            UdpPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+            UdpPort = udpPort;
             RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +

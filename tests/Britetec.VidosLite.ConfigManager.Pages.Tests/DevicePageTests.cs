@@ -97,5 +97,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal("Network", navigation.SelectedID);
             Close(view, device);
         }
+
+        [Fact]
+        public void RecordingPagesOpenTheSchedulerAndThePrivacyMasks()
+        {
+            var view = Open(m_standIns.RcpPort2, "Camera Two", out RcppDevice device);
+            var navigation = ((IFormsConfigView)view.IConfigView).FormsControl.Controls.OfType<DynToolStrip>().Single();
+            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
+            // the layouts' control names reach a class that only hands the ClassInfo, and a generic control
+            gui.Invoke((Action)(() => navigation.Items["Recording"].PerformClick()));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.GetControlByCID("/RecordingSchedule/Schedule/Scheduler")
+                is DynLayout.SpecialControls.RecordingScheduler3<DynLayout.SpecialControls.FormsRecordingScheduler>));
+            gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/PrivacyMasks")));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.GetControlByCID("/PrivacyMasks/Masks")
+                is DynLayout.SpecialControls.PrivacyMasks<DynLayout.SpecialControls.FormsPrivacyMasksControl>));
+            Close(view, device);
+        }
     }
 }

@@ -233,7 +233,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             m_waitUntil = DateTime.Now.AddSeconds(60d);
             m_connectionTaskGuard = System.Threading.Tasks.Task.Run(async () =>
             {
-                while (!m_cts.Token.IsCancellationRequested)
+                // a failed request has already ended the connect with its message
+                while (!m_cts.Token.IsCancellationRequested && m_connectionStatus != SCDBConnectionStatus.Disconnected)
                 {
                     // connection timeout
                     if (m_waitUntil < System.DateTime.Now)

@@ -71,7 +71,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
             else
             {
-                value = Config.GetValue(Config.ConfigFile.AppConfig, path, READ_ERROR);
+                // A setting absent from AppConfig.xml shows the default Settings registered for it.
+                Settings.SettingsItemDescription item;
+                string defVal = Settings.Settings.Items.TryGetValue(path, out item) && item.DefaultValue != null ? item.DefaultValue.ToString() : READ_ERROR;
+                value = Config.GetValue(Config.ConfigFile.AppConfig, path, defVal);
             }
 
             if (value == READ_ERROR)

@@ -1,6 +1,7 @@
 // Replacement for the maker's RCP+ library (stand-in written from the program's callers): the client of one
 // device. rcpp://host[:1756] speaks the framing of RcpFrame over TCP; http(s)://host[:port] sends each
-// request as the rcp.xml CGI form (command, type, direction, num, payload, sessionid; <rcp> XML reply).
+// request as the rcp.xml CGI form (command, type, direction, num, payload, sessionid; <rcp> XML reply), and
+// the HTTP tunnel request (0xFFFF0020) straight to the device's web server.
 // Requests are asynchronous: callbacks run on pool threads, a timeout completes them with status 0x101.
 // Messages (value changes, upload progress) and the connection pseudo-messages reach the subscribers.
 using System;
@@ -27,7 +28,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         private const int ErrResponseTimeout = 0x101, ErrInvalidAddress = 0x104, ErrSocket = 0x131,
             ErrApplicationDisconnect = 0x122;
         private const uint MsgConnectionEstablished = 0x00100020, MsgConnectionLost = 0x00110020;
-        private const uint OpLocalHttpPort = 0x09540230;
+        private const uint OpLocalHttpPort = 0x09540230, OpHttpTunnel = 0xFFFF0020;
 
         private readonly string m_scheme;
         private readonly string m_host;
@@ -146,6 +147,11 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             RcpSystem.Log(string.Format("{0}:{1} request 0x{2:X8} num {3} payload {4} bytes", m_host, m_port, (uint)opcode, num, body.Length));
             ThreadPool.QueueUserWorkItem(_ =>
             {
+                if (IsHttp && (uint)opcode == OpHttpTunnel)
+                {
+                    SendTunnelled(timeout, p, body);
+                    return;
+                }
                 if (IsHttp)
                 {
                     SendHttp(timeout, p, sessionId, body);
@@ -520,6 +526,72 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             {
                 m_privilegeLevel = 0;
                 status = 0xA0;
+            }
+            catch (Exception)
+            {
+                status = ErrSocket;
+            }
+            Complete(p, status, payload);
+        }
+
+        /// <summary>The HTTP tunnel (http://host:port/http1, request 0xFFFF0020 carrying a whole HTTP request): the device's
+        /// web server answers it for the logged-in client; the reply status is the HTTP status, the payload the whole response.</summary>
+        private void SendTunnelled(int timeout, Pending p, byte[] request)
+        {
+            int status;
+            byte[] payload = null;
+            try
+            {
+                var lines = new List<string>();
+                int pos = 0;
+                while (pos < request.Length)
+                {
+                    int nl = Array.IndexOf(request, (byte)'\n', pos);
+                    if (nl < 0) nl = request.Length;
+                    string line = Encoding.ASCII.GetString(request, pos, nl - pos).TrimEnd('\r');
+                    pos = nl + 1;
+                    if (line.Length == 0) break;
+                    lines.Add(line);
+                }
+                string[] first = lines[0].Split(' ');
+                var req = CreateHttpRequest(HttpBase + first[1], timeout);
+                req.Method = first[0];
+                foreach (string line in lines.Skip(1))
+                {
+                    int colon = line.IndexOf(':');
+                    string name = line.Substring(0, colon).Trim(), value = line.Substring(colon + 1).Trim();
+                    if (name.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = value;
+                    else if (!WebHeaderCollection.IsRestricted(name) && !name.Equals("Authorization", StringComparison.OrdinalIgnoreCase)) req.Headers[name] = value;
+                }
+                if (pos < request.Length)
+                {
+                    using (var s = req.GetRequestStream()) s.Write(request, pos, request.Length - pos);
+                }
+                HttpWebResponse resp;
+                try
+                {
+                    resp = (HttpWebResponse)req.GetResponse();
+                }
+                catch (WebException ex) when (ex.Response is HttpWebResponse r)
+                {
+                    resp = r;
+                }
+                using (resp)
+                using (var s = resp.GetResponseStream())
+                {
+                    var head = new StringBuilder("HTTP/1.1 " + (int)resp.StatusCode + " " + resp.StatusDescription + "\r\n");
+                    foreach (string name in resp.Headers) head.Append(name).Append(": ").Append(resp.Headers[name]).Append("\r\n");
+                    var all = new MemoryStream();
+                    byte[] h = Encoding.ASCII.GetBytes(head.Append("\r\n").ToString());
+                    all.Write(h, 0, h.Length);
+                    s.CopyTo(all);
+                    status = (int)resp.StatusCode;
+                    payload = all.ToArray();
+                }
+            }
+            catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
+            {
+                status = ErrResponseTimeout;
             }
             catch (Exception)
             {

@@ -89,14 +89,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private static Dictionary<string, ClassInfo> Collect()
         {
             var res = new Dictionary<string, ClassInfo>();
-            foreach (var t in ProtocolManagerCollection.GetTypes(typeof(DynControlCollection).Assembly))
+            var types = ProtocolManagerCollection.GetTypes(typeof(DynControlCollection).Assembly);
+            // generic controls last: a name their concrete subclasses register stays with those
+            foreach (var type in types.OrderBy(t => t.IsGenericTypeDefinition))
             {
-                if (t.IsAbstract || t.IsGenericTypeDefinition || !typeof(IDynControl).IsAssignableFrom(t)) continue;
                 ClassInfo ci = null;
                 const BindingFlags flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly;
                 try
                 {
+                    // a generic control (PrivacyMasks<T>) is asked through a type closed with a fitting view
+                    var t = type.IsGenericTypeDefinition ? CloseGeneric(type, types) : type;
+                    if (t == null || t.IsAbstract) continue;
                     var m = t.GetMethod("GetClassInfo", flags, null, Type.EmptyTypes, null);
+                    // a class that only hands the ClassInfo of a generic control (Scheduler) counts too
+                    if (!typeof(IDynControl).IsAssignableFrom(t) && (m == null || m.ReturnType != typeof(ClassInfo))) continue;
                     if (m != null && m.ReturnType == typeof(ClassInfo))
                         ci = (ClassInfo)m.Invoke(null, null);
                     else
@@ -118,6 +124,28 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     res.Add(ci.Name, ci);
             }
             return res;
+        }
+
+        private static Type CloseGeneric(Type definition, Type[] types)
+        {
+            var args = definition.GetGenericArguments();
+            if (args.Length != 1) return null;
+            var constraints = args[0].GetGenericParameterConstraints();
+            var fit = types.FirstOrDefault(c => Fits(c, constraints));
+            return fit == null ? null : definition.MakeGenericType(fit);
+        }
+
+        private static bool Fits(Type c, Type[] constraints)
+        {
+            try
+            {
+                return c.IsClass && !c.IsAbstract && !c.IsGenericTypeDefinition && c.GetConstructor(Type.EmptyTypes) != null
+                    && constraints.All(k => k.IsAssignableFrom(c));
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
     }
 

@@ -100,6 +100,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		{
 		}
 
+		/// <summary>The settings shared with the scheduler's tab pages are those of the page's targets.</summary>
+		public override void FinishControlCreation()
+		{
+			base.FinishControlCreation();
+			SharedSettings = new SharedSettingsRS(Targets);
+		}
+
 		/// <summary>
 		/// Validation is only delegated to DControl when scene mode is active; otherwise the data
 		/// always counts as valid.

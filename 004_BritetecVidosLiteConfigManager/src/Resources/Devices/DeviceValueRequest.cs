@@ -23,7 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public DeviceValueRequest(string path, string value, ValueOptions valueOptions)
             : this(path, valueOptions)
         {
-            Value = value;
+            Value = value ?? "";
         }
 
         public DeviceValueRequest(string path, IAttachment attachment, ValueOptions valueOptions)
@@ -36,8 +36,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public ValueOptions ValueOptions { get; set; }
 
-        /// <summary>value to send, null for none</summary>
-        public string Value { get; }
+        /// <summary>value to send, empty for none (OnvifDevice reads its length)</summary>
+        public string Value { get; } = "";
 
         public IAttachment Attachment { get; }
     }

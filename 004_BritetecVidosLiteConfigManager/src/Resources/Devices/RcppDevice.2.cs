@@ -168,9 +168,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// if true an event is send to notify the user interface that the device configuration changed.
         /// Device configuration events are not generated when the values are loaded from the database.
         /// </param>
-        /// <param name="saveCommand">if true the value is also written to the device (the write opcode of the value).</param>
         /// <returns>The RcpPlusValue object.</returns>
-        public RcpPlusValue AddRcppValue(OpCode opCode, ushort numDescr, object val, ValueOptions vo = null, bool generateEvent = true, bool saveCommand = false)
+        public RcpPlusValue AddRcppValue(OpCode opCode, ushort numDescr, object val, ValueOptions vo = null, bool generateEvent = true)
         {
             if (vo == null)
             {
@@ -198,11 +197,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
             rcpValue.SetValue(numDescr, val);
-
-            if (saveCommand)
-            {
-                WriteDeviceValue((OpCode)((uint)opCode | 1u), numDescr, val, new ValueOptions());
-            }
 
             if (generateEvent)
             {

@@ -267,9 +267,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
           : base(type, name, url)
         {
             m_progID = "GCA.VIP.DeviceProxy";
-            // Seeds the name value with saveCommand set to false, whereas the Name setter passes
-            // true.
-            AddRcppValue((OpCode)0x00241430u, 0, name, null, saveCommand: false);
+            // Seeds the name value without an event, whereas the Name setter raises one.
+            AddRcppValue((OpCode)0x00241430u, 0, name, null, generateEvent: false);
 
             // The two timers, with an interval of 1, and both queues are created only while
             // m_rcpCallbackReadTimer is null. Devices constructed later reuse the existing timers,
@@ -389,9 +388,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return string.Empty;
                 }
             }
-            // Writes through AddRcppValue with saving requested and leaves m_deviceName untouched.
-            // The getter changes only once TrySetName reads the value back.
-            set { AddRcppValue((OpCode)0x00241430u, 0, value, null, saveCommand: true); }
+            // Stores the value through AddRcppValue, whose event lets TrySetName take it over.
+            set { AddRcppValue((OpCode)0x00241430u, 0, value, null, generateEvent: true); }
         }
 
         /// <inheritdoc />

@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Components.Repository;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using Mivotra.StoreManagerUI;
+using Mivotra.StoreManagerUI.Storage;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+
+// one program: its static parts (settings, device types, repository path) are set up once, not by test classes at once
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Britetec.VidosLite.ConfigManager.Components.Tests
+{
+    /// <summary>Settings backups and iSCSI discovery of device stand-ins (stubs/RcppDeviceStandIn) on 127.0.0.1.</summary>
+    public class DeviceComponentTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+
+        public DeviceComponentTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+            TestEnvironment.Ensure();
+            ProgramHost.Ensure();
+        }
+
+        /// <summary>Adds the device as the scan finds it and loads its initial values.</summary>
+        private IDevice Connect(int port, string password)
+        {
+            var job = new RcppUnicastDiscoveryJob("127.0.0.1", 0, "127.0.0.1", (ushort)m_standIns.UdpPort) { Timeout = 1000 };
+            List<byte[]> replies = null;
+            job.done += (j, data) => replies = data;
+            job.Discover();
+            Assert.True(ProgramHost.WaitFor(() => replies != null));
+            string url = $"rcpp://{StandIns.User}:{password}@127.0.0.1:{port}";
+            IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+            device.XmlDeviceDetails = replies.Select(r => XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(r).TrimEnd('\0'))).Single(d => d.RcpPort == port);
+            DeviceManager.Add(device);
+            bool? loaded = null;
+            device.initialValuesReceived += (d, s) => loaded = s;
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => loaded == true));
+            return device;
+        }
+
+        private static string Read(IDevice device)
+        {
+            ValueOptions answer = null;
+            device.ReadDeviceValue(OpCode.VideoInputName, 1, new ValueOptions((id, val, vo) => answer = vo));
+            Assert.True(ProgramHost.WaitFor(() => answer != null));
+            return (string)answer.Value;
+        }
+
+        private static void Write(IDevice device, string value)
+        {
+            ValueOptions answer = null;
+            device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)OpCode.VideoInputName), 1, value, new ValueOptions((id, val, vo) => answer = vo));
+            Assert.True(ProgramHost.WaitFor(() => answer != null));
+            Assert.False(answer.Error);
+        }
+
+        /// <summary>A backup of the device's settings is written, listed, compared with the changed device and restored.</summary>
+        [Fact]
+        public void SettingsBackupIsListedComparedAndRestored()
+        {
+            IDevice device = Connect(m_standIns.RcpPort2, StandIns.Password2);
+            Config.ConfigurationRepositoryPath = Path.Combine(TestEnvironment.Root, "backups");
+            Directory.CreateDirectory(Config.ConfigurationRepositoryPath);
+            var snap = new SettingsSnap { ["VideoInputName/1"] = Read(device) };
+            var backup = new BackupData(Config.ConfigurationRepositoryPath);
+            Assert.True(snap.Save(Path.Combine(backup.Directory, "settings.dat")));
+            backup.Add(new DeviceBackupData(backup.Directory, device, string.Empty, RtcImageType.Plain, new SettingsBackup { FileName = "settings.dat", Settings = snap }));
+            Assert.True(backup.Save());
+
+            BackupData listed = BackupData.BackupsByFile.Select(b => b.Value).Single(b => b.HasSettingsForDevice(device));
+            Assert.True(listed.TryGetByDevice(device, out DeviceBackupData entry));
+            Assert.True(entry.TryGetSettings(out SettingsSnap stored));
+            Assert.Equal("Parking", stored["VideoInputName/1"]);
+
+            Write(device, "Changed");
+            var diff = stored.Where(s => s.Value != Read(device)).Select(s => new ConfigDiffrence { Name = s.Key, ValueRevA = s.Value, ValueRevB = Read(device) }).ToList();
+            using (var view = new DiffrencesView(device.URL.ID, diff, listed.DateTime.ToString(), "device"))
+            {
+                DataGridViewRow row = Assert.Single(view.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>());
+                Assert.Equal(new object[] { "VideoInputName/1", "Parking", "Changed" }, row.Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+            }
+
+            Write(device, stored["VideoInputName/1"]);
+            Assert.Equal("Parking", Read(device));
+        }
+
+        /// <summary>The discovery over RCP+ lists the targets the device reports at the storage address, with their LUNs, format and span.</summary>
+        [Fact]
+        public void IscsiDiscoveryListsTheTargetsAndLuns()
+        {
+            IDevice device = Connect(m_standIns.RcpPort1, StandIns.Password);
+            IscsiNode found = null;
+            var status = IscsiDiscovery.Status.Error;
+            IscsiDiscovery.ReceivedDataEvent done = (node, s) => { status = s; found = node; };
+            IscsiDiscovery.ReceivedData += done;
+            try
+            {
+                new IscsiDiscovery(true, new SystemConfigServer(device, false)).DoDiscovery(new IscsiNode("127.0.0.1"));
+                Assert.True(ProgramHost.WaitFor(() => found != null));
+            }
+            finally
+            {
+                IscsiDiscovery.ReceivedData -= done;
+            }
+
+            Assert.Equal(IscsiDiscovery.Status.Success, status);
+            List<DiskNode> disks = Assert.Single(found.TargetNodes).GetDisks();
+            Assert.Equal(new[] { "0", "1" }, disks.Select(d => d.Lun));
+            Assert.Equal(new[] { 2048, 4096 }, disks.Select(d => d.SizeMB));
+            Assert.All(disks, d => Assert.Equal(4u, d.Span));
+        }
+    }
+}

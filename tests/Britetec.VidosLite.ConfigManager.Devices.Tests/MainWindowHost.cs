@@ -1,0 +1,37 @@
+using System;
+using System.ComponentModel;
+
+namespace Britetec.VidosLite.ConfigManager.Devices.Tests
+{
+    /// <summary>
+    /// The main window as MainStartup builds it in library mode (not shown), on the GUI thread of ProgramHost, with
+    /// the program's folders in the temporary tree of the core tests; the relay scan (setting RcpRelayHost) goes to
+    /// this machine.
+    /// </summary>
+    public static class MainWindowHost
+    {
+        private static readonly object s_lock = new object();
+
+        public static ConfigManagerMainWindow Ensure()
+        {
+            ProgramHost.Ensure();
+            lock (s_lock)
+            {
+                if (GlobalState.Instance.MainWindow == null)
+                {
+                    ConfigManager.Tests.TestEnvironment.Ensure();
+                    MainStartup.m_library = true;
+                    ((ISynchronizeInvoke)Settings.Settings.GuiThreadSynchronizingObject).Invoke(new Action(() =>
+                    {
+                        MainStartup.Main(new[] { "--dontCheckConcurrentApp" });
+                        // the handle that showing would create: the window is the device layer's synchronizing object
+                        IntPtr handle = GlobalState.Instance.MainWindow.Handle;
+                    }), null);
+                    Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/NetworkScan/RcpRelayHost", "127.0.0.1");
+                    Utility.CMSecurity.EncryptConnection = Utility.CMSecurity.EncryptionEn.Optional;
+                }
+                return GlobalState.Instance.MainWindow;
+            }
+        }
+    }
+}
