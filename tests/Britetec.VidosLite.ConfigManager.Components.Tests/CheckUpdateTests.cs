@@ -17,7 +17,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             {
                 server.AddFile("/index.php", Encoding.UTF8.GetBytes(
                     "<CM><version1><file><name>ConfigManager</name><version>99.1.0</version><URL>u</URL></file></version1></CM>"), "text/xml");
+                // as a preferences page saves it: into the file and the settings cache
                 Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/ServerUrl", server.BaseUri.ToString());
+                Settings.Settings.SendMessage("/config/ConfigManager/OnlineUpdate/ServerUrl", server.BaseUri.ToString());
                 CheckUpdateStatus? status = null;
                 var done = new ManualResetEventSlim();
                 CheckUpdate.result = s => { status = s; done.Set(); };
