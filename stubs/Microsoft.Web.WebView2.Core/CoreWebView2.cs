@@ -1,9 +1,14 @@
 // Stand-in for Microsoft.Web.WebView2.Core (WebView2 is a browser engine, which is not rebuilt): the browser object,
 // its environment, settings and the event arguments the program uses. Calls complete and are recorded (source,
-// filters, scripts); no page is loaded or rendered, so no web resource, message or console event is ever raised.
+// filters, scripts). Navigating to an http(s) address fetches that page (one GET, with the headers a
+// WebResourceRequested handler sets) so that its status and title show that it was reached; the page is not rendered
+// and runs no script, so no message or console event is ever raised.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
@@ -83,18 +88,79 @@ namespace Microsoft.Web.WebView2.Core
         public event EventHandler<CoreWebView2ProcessFailedEventArgs> ProcessFailed;
         public event EventHandler<CoreWebView2ContextMenuRequestedEventArgs> ContextMenuRequested;
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs> WebMessageReceived;
+        public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
+
+        /// <summary>The title of the last page fetched (its &lt;title&gt;), else its address.</summary>
+        public string DocumentTitle { get; private set; } = string.Empty;
+
+        /// <summary>Status of the last page fetched ("200 OK"); empty while none was fetched.</summary>
+        public string Status { get; private set; } = string.Empty;
 
         public void Navigate(string uri)
         {
             if (uri == null)
                 throw new ArgumentNullException(nameof(uri));
-            Source = new Uri(uri).ToString();
+            Uri address = new Uri(uri);
+            Source = address.ToString();
+            DocumentTitle = Source;
+            Status = string.Empty;
             SourceChanged?.Invoke(this, EventArgs.Empty);
+            if (address.Scheme != Uri.UriSchemeHttp && address.Scheme != Uri.UriSchemeHttps)
+                return;
+            var request = new CoreWebView2WebResourceRequest { Uri = Source };
+            var args = new CoreWebView2WebResourceRequestedEventArgs(request, CoreWebView2WebResourceContext.Document);
+            WebResourceRequested?.Invoke(this, args);
+            SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
+            string source = Source;
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                var fetched = Fetch(request);
+                context.Post(__ =>
+                {
+                    if (source != Source)
+                        return;
+                    Status = fetched.Item1 == 0 ? fetched.Item2 : fetched.Item1 + " " + fetched.Item2;
+                    Match title = Regex.Match(fetched.Item3 ?? string.Empty, "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    if (title.Success)
+                        DocumentTitle = WebUtility.HtmlDecode(title.Groups[1].Value.Trim());
+                    SourceChanged?.Invoke(this, EventArgs.Empty);
+                    NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(fetched.Item1 >= 200 && fetched.Item1 < 300, fetched.Item1));
+                }, null);
+            });
+        }
+
+        /// <summary>One GET of the page: status code (0: no answer), reason or error, body.</summary>
+        private static Tuple<int, string, string> Fetch(CoreWebView2WebResourceRequest request)
+        {
+            try
+            {
+                var web = (HttpWebRequest)WebRequest.Create(request.Uri);
+                web.Method = request.Method;
+                web.Timeout = 20000;
+                string authorization = request.Headers.GetHeader("Authorization");
+                if (authorization != null)
+                    web.Headers[HttpRequestHeader.Authorization] = authorization;
+                using (var response = (HttpWebResponse)web.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, reader.ReadToEnd());
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse response)
+            {
+                using (response)
+                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, (string)null);
+            }
+            catch (Exception ex)
+            {
+                return Tuple.Create(0, ex.Message, (string)null);
+            }
         }
 
         public void NavigateToString(string htmlContent)
         {
             Source = "about:blank";
+            Status = string.Empty;
+            Match title = Regex.Match(htmlContent ?? string.Empty, "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            DocumentTitle = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : string.Empty;
             SourceChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -126,6 +192,18 @@ namespace Microsoft.Web.WebView2.Core
 
         public bool IsSuccess => InitializationException == null;
         public Exception InitializationException { get; }
+    }
+
+    public class CoreWebView2NavigationCompletedEventArgs : EventArgs
+    {
+        public CoreWebView2NavigationCompletedEventArgs(bool isSuccess, int httpStatusCode)
+        {
+            IsSuccess = isSuccess;
+            HttpStatusCode = httpStatusCode;
+        }
+
+        public bool IsSuccess { get; }
+        public int HttpStatusCode { get; }
     }
 
     public class CoreWebView2Deferral

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Web.WebView2.WinForms.WebView2 (a browser control, which is not rebuilt): initialisation
 // completes and raises CoreWebView2InitializationCompleted, navigation is recorded, and the control shows the page
-// address in place of the page; nothing is loaded or rendered.
+// address, and for a page the browser object fetched its status and title, in place of the page; nothing is rendered.
 using System;
 using System.Drawing;
 using System.Threading.Tasks;
@@ -52,6 +52,8 @@ namespace Microsoft.Web.WebView2.WinForms
 
         private async Task Initialize(CoreWebView2Environment environment)
         {
+            // as the browser process does, the start completes later (on the caller's context), never inside the call
+            await Task.Yield();
             if (environment == null)
                 environment = await CoreWebView2Environment.CreateAsync();
             CoreWebView2 view = new CoreWebView2(environment);
@@ -70,6 +72,8 @@ namespace Microsoft.Web.WebView2.WinForms
         {
             base.OnPaint(e);
             string text = "Web page (not shown: no browser engine here)" + Environment.NewLine + (m_source?.ToString() ?? string.Empty);
+            if (!string.IsNullOrEmpty(CoreWebView2?.Status))
+                text += Environment.NewLine + CoreWebView2.Status + ": " + CoreWebView2.DocumentTitle;
             TextRenderer.DrawText(e.Graphics, text, Font, ClientRectangle, SystemColors.GrayText,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
         }

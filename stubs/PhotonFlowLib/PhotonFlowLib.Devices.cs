@@ -1,7 +1,7 @@
 /*
  * Stand-in for PhotonFlowLib (the COM video SDK), part two: the device, stream and picture types
- * that the program's TimeLineControl names, with only the members it calls. Nothing here
- * connects to a device or shows video.
+ * that the program's TimeLineControl and LiveVideo name, with only the members they call. Nothing
+ * here shows video; the device connector reaches RCP+ devices through part six (PhotonFlowLib.Rcpp.cs).
  */
 using System;
 
@@ -153,9 +153,10 @@ namespace PhotonFlowLib
 	}
 
 	/// <summary>
-	/// Connects to no device: a proxy handed to Register for a URL prefix answers a connect to a
-	/// URL starting with it (ConnectResult_Succeeded, later through the caller's message loop);
-	/// any other URL answers CommunicationAbort.
+	/// A proxy handed to Register for a URL prefix answers a connect to a URL starting with it; any
+	/// other rcpp:// or http(s):// URL connects to the RCP+ device there (RcppDeviceProxy). The
+	/// result comes later, through the caller's message loop: ConnectResult_Succeeded with the
+	/// proxy, else CommunicationAbort.
 	/// </summary>
 	public class DeviceConnectorClass : IDeviceConnector, _IDeviceConnectorEvents_Event
 	{
@@ -176,12 +177,18 @@ namespace PhotonFlowLib
 				foreach (var entry in s_proxies)
 					if (url != null && url.StartsWith(entry.Key, StringComparison.OrdinalIgnoreCase))
 						proxy = entry.Value;
-			ConnectResultEnum result = proxy != null ? ConnectResultEnum.ConnectResult_Succeeded : ConnectResultEnum.CommunicationAbort;
 			System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
-			if (context != null)
-				context.Post(_ => ConnectResult?.Invoke(result, url, proxy), null);
-			else
-				System.Threading.ThreadPool.QueueUserWorkItem(_ => ConnectResult?.Invoke(result, url, proxy));
+			System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+			{
+				// a URL of an RCP+ device that no proxy stands for: the device itself
+				if (proxy == null && url != null && System.Text.RegularExpressions.Regex.IsMatch(url, "^(rcpp|https?)://", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+					proxy = RcppDeviceProxy.Connect(url);
+				ConnectResultEnum result = proxy != null ? ConnectResultEnum.ConnectResult_Succeeded : ConnectResultEnum.CommunicationAbort;
+				if (context != null)
+					context.Post(__ => ConnectResult?.Invoke(result, url, proxy), null);
+				else
+					ConnectResult?.Invoke(result, url, proxy);
+			});
 		}
 	}
 

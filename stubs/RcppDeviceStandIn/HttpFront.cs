@@ -1,7 +1,7 @@
 // Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
 // /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
-// GetDeviceInformation), /upload.htm and /upload_ext.htm (multipart; upload
-// progress is pushed to the RCP+ sessions as messages, then the device reboots).
+// GetDeviceInformation), the documents of the data file (@http:PATH; PUT and POST replace them), /upload.htm and
+// /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages, then the device reboots).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -91,6 +91,9 @@ namespace RcppDeviceStandIn
                         Send(resp, "text/html", Encoding.UTF8.GetBytes(ok ? "<html><body>Upload complete</body></html>" : "<html><body>Upload failed</body></html>"));
                         if (ok && m_device.Setting("rebootAfterUpload", "true") == "true") m_device.Reboot();
                         break;
+                    case string doc when m_device.Documents.ContainsKey(doc):
+                        Document(ctx.Request, resp, doc);
+                        break;
                     default:
                         resp.StatusCode = 404;
                         break;
@@ -105,6 +108,18 @@ namespace RcppDeviceStandIn
             {
                 try { resp.Close(); } catch { }
             }
+        }
+
+        /// <summary>A document of the data file (@http:PATH): GET answers it, PUT and POST store the body in its place.</summary>
+        private void Document(HttpListenerRequest req, HttpListenerResponse resp, string path)
+        {
+            if (req.HttpMethod == "PUT" || req.HttpMethod == "POST")
+            {
+                using (var reader = new StreamReader(req.InputStream, Encoding.UTF8))
+                    m_device.Documents[path] = reader.ReadToEnd();
+                Console.WriteLine("{0}: {1} stored", m_device.Name, path);
+            }
+            Send(resp, path.EndsWith(".json") || m_device.Documents[path].StartsWith("{") ? "application/json" : "text/plain", Encoding.UTF8.GetBytes(m_device.Documents[path]));
         }
 
         private int Level(HttpListenerRequest req)

@@ -3,7 +3,7 @@
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
-// (a read of its tag answers it); an uploaded certificate joins the certificate list.
+// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,10 +26,13 @@ namespace RcppDeviceStandIn
         private static readonly uint[] DefaultsOpCodes = { 0x093D0031, 0x09A00031, 0xE2500031 };
         private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
+        private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
 
         private readonly string m_file;
         private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> m_xml = new Dictionary<string, string>();
+        /// <summary>The documents the web server holds, by path (GET answers them, PUT and POST replace them).</summary>
+        internal readonly ConcurrentDictionary<string, string> Documents = new ConcurrentDictionary<string, string>();
         private Dictionary<ulong, byte[]> m_seed = new Dictionary<ulong, byte[]>();
         private ConcurrentDictionary<ulong, byte[]> m_values = new ConcurrentDictionary<ulong, byte[]>();
         private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
@@ -69,7 +72,8 @@ namespace RcppDeviceStandIn
                 int eq = line.IndexOf('=');
                 if (eq < 0) throw new FormatException(m_file + ":" + lineNo + ": missing '='");
                 string key = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
-                if (key.StartsWith("@xml.")) m_xml[key.Substring(5)] = value;
+                if (key.StartsWith("@http:")) Documents[key.Substring(6).ToLowerInvariant()] = value;
+                else if (key.StartsWith("@xml.")) m_xml[key.Substring(5)] = value;
                 else if (key.StartsWith("@")) m_settings[key.Substring(1)] = value;
                 else
                 {
@@ -218,6 +222,7 @@ namespace RcppDeviceStandIn
                     return StatusUnknownCommand;
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
+                if (op >> 16 == UserSettingsTag) AddUser(payload);
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))
@@ -251,6 +256,16 @@ namespace RcppDeviceStandIn
             byte[] list = m_values.TryGetValue(Key(CertificateListOpCode, 0), out var old) ? old : new byte[0];
             StoreValue(CertificateListOpCode, list.Concat(Tag(0, entry)).ToArray());
             Console.WriteLine("{0}: certificate {1} ({2}) stored", Name, label, subject);
+        }
+
+        /// <summary>A user record written (CONF_ADV_USER_SETTINGS, one list entry) joins the user list.</summary>
+        private void AddUser(byte[] entry)
+        {
+            byte[] list = m_values.TryGetValue(Key(UserListOpCode, 0), out var old) ? old : new byte[0];
+            byte[] users = list.Concat(entry ?? new byte[0]).ToArray();
+            StoreValue(UserListOpCode, users);
+            Publish(UserListOpCode, 0, users);
+            Console.WriteLine("{0}: user added", Name);
         }
 
         private static byte[] Tag(ushort tag, byte[] data)

@@ -1,6 +1,7 @@
 // Stand-in for the remote HTTP servers the web host reaches (proxied external services, the cloud web-app update
-// server, download sources): a loopback HTTP server that answers a fixed file for a path it was given, and echoes
-// any other request (method, path and query, Authorization header, body) as JSON.
+// server, download sources, the telemetry collector the OpenTelemetry export posts to): a loopback HTTP server that
+// answers a fixed file for a path it was given, and echoes any other request (method, path and query, Authorization
+// header, body) as JSON and keeps it.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -29,6 +30,9 @@ namespace RemoteServiceStandIns
         }
 
         public Uri BaseUri { get; }
+
+        /// <summary>Method, path and query, and body of each request echoed, in arrival order.</summary>
+        public ConcurrentQueue<(string Method, string Path, string Body)> Requests { get; } = new ConcurrentQueue<(string, string, string)>();
 
         /// <summary>Serves content under the path (e.g. "/files/a.bin").</summary>
         public void AddFile(string path, byte[] content, string contentType = "application/octet-stream", string eTag = null)
@@ -84,6 +88,7 @@ namespace RemoteServiceStandIns
                 {
                     body = reader.ReadToEnd();
                 }
+                Requests.Enqueue((request.HttpMethod, request.Url.PathAndQuery, body));
                 content = Encoding.UTF8.GetBytes(
                     $"{{\"method\":\"{request.HttpMethod}\",\"path\":\"{Escape(request.Url.PathAndQuery)}\",\"authorization\":\"{Escape(request.Headers["Authorization"])}\",\"body\":\"{Escape(body)}\"}}");
                 response.ContentType = "application/json";

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -32,25 +33,6 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             ProgramHost.Ensure();
         }
 
-        /// <summary>Adds the device as the scan finds it and loads its initial values.</summary>
-        private IDevice Connect(int port, string password)
-        {
-            var job = new RcppUnicastDiscoveryJob("127.0.0.1", 0, "127.0.0.1", (ushort)m_standIns.UdpPort) { Timeout = 1000 };
-            List<byte[]> replies = null;
-            job.done += (j, data) => replies = data;
-            job.Discover();
-            Assert.True(ProgramHost.WaitFor(() => replies != null));
-            string url = $"rcpp://{StandIns.User}:{password}@127.0.0.1:{port}";
-            IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
-            device.XmlDeviceDetails = replies.Select(r => XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(r).TrimEnd('\0'))).Single(d => d.RcpPort == port);
-            DeviceManager.Add(device);
-            bool? loaded = null;
-            device.initialValuesReceived += (d, s) => loaded = s;
-            device.LoadInitialValues(LoadInitialValuesMode.All, null);
-            Assert.True(ProgramHost.WaitFor(() => loaded == true));
-            return device;
-        }
-
         private static string Read(IDevice device)
         {
             ValueOptions answer = null;
@@ -71,7 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
         [Fact]
         public void SettingsBackupIsListedComparedAndRestored()
         {
-            IDevice device = Connect(m_standIns.RcpPort2, StandIns.Password2);
+            IDevice device = m_standIns.Connect(m_standIns.RcpPort2, StandIns.Password2);
             Config.ConfigurationRepositoryPath = Path.Combine(TestEnvironment.Root, "backups");
             Directory.CreateDirectory(Config.ConfigurationRepositoryPath);
             var snap = new SettingsSnap { ["VideoInputName/1"] = Read(device) };
@@ -87,11 +69,16 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
 
             Write(device, "Changed");
             var diff = stored.Where(s => s.Value != Read(device)).Select(s => new ConfigDiffrence { Name = s.Key, ValueRevA = s.Value, ValueRevB = Read(device) }).ToList();
-            using (var view = new DiffrencesView(device.URL.ID, diff, listed.DateTime.ToString(), "device"))
+            // a window of the GUI thread, as every window of the program
+            object[] shown = (object[])((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<object[]>)(() =>
             {
-                DataGridViewRow row = Assert.Single(view.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>());
-                Assert.Equal(new object[] { "VideoInputName/1", "Parking", "Changed" }, row.Cells.Cast<DataGridViewCell>().Select(c => c.Value));
-            }
+                using (var view = new DiffrencesView(device.URL.ID, diff, listed.DateTime.ToString(), "device"))
+                {
+                    DataGridViewRow row = view.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Single();
+                    return row.Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray();
+                }
+            }));
+            Assert.Equal(new object[] { "VideoInputName/1", "Parking", "Changed" }, shown);
 
             Write(device, stored["VideoInputName/1"]);
             Assert.Equal("Parking", Read(device));
@@ -101,7 +88,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
         [Fact]
         public void IscsiDiscoveryListsTheTargetsAndLuns()
         {
-            IDevice device = Connect(m_standIns.RcpPort1, StandIns.Password);
+            IDevice device = m_standIns.Connect(m_standIns.RcpPort1, StandIns.Password);
             IscsiNode found = null;
             var status = IscsiDiscovery.Status.Error;
             IscsiDiscovery.ReceivedDataEvent done = (node, s) => { status = s; found = node; };

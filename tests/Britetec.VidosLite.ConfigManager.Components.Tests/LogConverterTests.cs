@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Xunit;
@@ -13,20 +15,28 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
         [Fact]
         public void RcppLogIsShownWithOperationNames()
         {
+            TestEnvironment.Ensure();
+            ProgramHost.Ensure();
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             File.WriteAllText(file,
                 "2026-12-18 13:00:00.000 send 09a5.00.0000.0e01000400000000000000: 00000001\n" +
                 "2026-12-18 13:00:00.100 recv 09a5.01.0000.0e01000400000000000000: 0000002a\n" +
                 "device error text\n");
 
-            LogConverter.OpenRcppLog(file);
+            // on the GUI thread, as the log viewer's button and the device tree's menu open it (one X connection:
+            // a window shown from a second thread waits for X events that the GUI thread's loop takes)
+            string[] lines = (string[])((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string[]>)(() =>
+            {
+                LogConverter.OpenRcppLog(file);
+                TextViewer viewer = Application.OpenForms.OfType<TextViewer>().Single(v => v.Text == file);
+                string[] shown = viewer.Value.Split(new[] { "\r\n" }, StringSplitOptions.None);
+                viewer.Close();
+                return shown;
+            }));
 
-            TextViewer viewer = Application.OpenForms.OfType<TextViewer>().Single(v => v.Text == file);
-            string[] lines = viewer.Value.Split(new[] { "\r\n" }, System.StringSplitOptions.None);
             Assert.Equal("2026-12-18 13:00:00.000  send  09A5n1  BiComClassActiveH  Request  Value: 00000001", lines[0]);
             Assert.Contains("Reply  Value: 0000002a", lines[1]);
             Assert.Equal("device error text", lines[2]);
-            viewer.Close();
             File.Delete(file);
         }
     }

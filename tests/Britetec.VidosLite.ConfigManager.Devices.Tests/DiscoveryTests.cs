@@ -16,6 +16,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         public DiscoveryTests(StandIns standIns)
         {
             m_standIns = standIns;
+            ProgramHost.Ensure();
         }
 
         [Fact]

@@ -34,4 +34,16 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             }
         }
     }
+
+    public static partial class ProgramHost
+    {
+        /// <summary>
+        /// The program's folders in the temporary tree of this test process before Config is first used, so that the
+        /// system database is this process's own and not the user's ~/.config/ConfigManager/conf/vdb.xml.
+        /// </summary>
+        static partial void BeforeProgramStart()
+        {
+            ConfigManager.Tests.TestEnvironment.Ensure();
+        }
+    }
 }

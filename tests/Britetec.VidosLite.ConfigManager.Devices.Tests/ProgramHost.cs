@@ -10,8 +10,14 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
     /// What the main window sets up for the device layer: a GUI thread with its message loop as the
     /// synchronizing object, the device types and the network interfaces.
     /// </summary>
-    public static class ProgramHost
+    public static partial class ProgramHost
     {
+        /// <summary>
+        /// What a test project sets up before the program's first call: the program fixes its per-user folders
+        /// (the system database among them) when Config is first used.
+        /// </summary>
+        static partial void BeforeProgramStart();
+
         private static readonly object s_lock = new object();
         private static Form s_gui;
 
@@ -21,6 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             {
                 if (s_gui != null)
                     return;
+                BeforeProgramStart();
                 using (var ready = new ManualResetEvent(false))
                 {
                     var thread = new Thread(() =>

@@ -7,13 +7,14 @@ using System.Net.Sockets;
 namespace Britetec.VidosLite.ConfigManager.Devices.Tests
 {
     /// <summary>Two device stand-ins (stubs/RcppDeviceStandIn) on free ports of 127.0.0.1, started once for the tests.</summary>
-    public sealed class StandIns : IDisposable
+    public sealed partial class StandIns : IDisposable
     {
         public const string User = "service";
         public const string Password = "service1";
         public const string Password2 = "service2";
 
         private readonly Process m_process;
+        private readonly Socket m_portLock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
         public int UdpPort { get; }
         public int RcpPort1 { get; }
@@ -23,8 +24,9 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         {
         }
 
-        /// <summary>Stand-ins whose discovery answers on the given UDP port (1757 is the port the program's scan uses).</summary>
-        internal StandIns(int udpPort)
+        /// <summary>Stand-ins whose discovery answers on the given UDP port (1757 is the port the program's scan uses);
+        /// the first device's values come from the given file of stubs/RcppDeviceStandIn/devices.</summary>
+        internal StandIns(int udpPort, string firstDevice = "camera1.txt")
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "ConfigManager.sln")))
@@ -32,11 +34,24 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
             string dir = Path.Combine(root, "stubs", "RcppDeviceStandIn");
+            // test processes of other projects may want the same fixed port at once: the one that holds the TCP port
+            // of the same number (freed by the system if a process dies) goes first
+            for (int i = 0; !m_portLock.IsBound; i++)
+            {
+                try
+                {
+                    m_portLock.Bind(new IPEndPoint(IPAddress.Loopback, udpPort));
+                }
+                catch (SocketException) when (i < 600)
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+            }
             UdpPort = udpPort;
             RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +
-                $"\"{Path.Combine(dir, "devices", "camera1.txt")}\" {RcpPort1} {FreePort(SocketType.Stream, ProtocolType.Tcp)} " +
+                $"\"{Path.Combine(dir, "devices", firstDevice)}\" {RcpPort1} {FreePort(SocketType.Stream, ProtocolType.Tcp)} " +
                 $"\"{Path.Combine(dir, "devices", "camera2.txt")}\" {RcpPort2} {FreePort(SocketType.Stream, ProtocolType.Tcp)}";
             m_process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
             string line;
@@ -45,7 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             }
         }
 
-        private static int FreePort(SocketType type, ProtocolType protocol)
+        internal static int FreePort(SocketType type, ProtocolType protocol)
         {
             using (Socket s = new Socket(AddressFamily.InterNetwork, type, protocol))
             {
@@ -57,7 +72,9 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         public void Dispose()
         {
             m_process.Kill();
+            m_process.WaitForExit();
             m_process.Dispose();
+            m_portLock.Dispose();
         }
     }
 }

@@ -286,7 +286,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
 
             Uri baseUri = m_webAppsHost.Uris.FirstOrDefault();
-            string webappName = m_url.Substring(webappPrefix.Length);
+            // the host's navigation hands the target as Uri.ToString() ("webapp://name/")
+            string webappName = m_url.Substring(webappPrefix.Length).TrimEnd('/');
             if (!m_webAppsHost.WebApps.TryGetValue(webappName, out var pathStr))
             {
                 AddErrorMessage(tr("Requested web app can't be found."));

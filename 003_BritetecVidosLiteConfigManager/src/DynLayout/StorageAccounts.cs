@@ -140,6 +140,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			ParentControl.AlwaysDisabled = true;
 			m_savedCount = 0;
+			// ValueForwarderDoneWrite counts one answer per device
+			RequestCount = SharedValues.Devices.Count();
 
 			ValueForwarderSaveTasks readerWriter = new ValueForwarderSaveTasks(this, m_sharedValues.Devices, ValueForwarderDoneWrite);
 			foreach (IDevice device in SharedValues.Devices)
@@ -797,6 +799,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				}
 				ParentControl.AlwaysDisabled = false;
 				SetState(ControlState.Loaded);
+				// the page hears a control's save by this event
+				SendEventValueSaved();
 			}
 		}
 		#endregion

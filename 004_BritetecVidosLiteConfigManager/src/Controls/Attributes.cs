@@ -1,7 +1,8 @@
 /*
  * The attribute bag of a layout node
  * (every XML attribute of the node, name -> text) and its concrete class. Controls read it with
- * TryGetValue/ContainsKey/indexer; Get returns null for a missing name.
+ * TryGetValue/ContainsKey/indexer; Get returns an empty text for a missing name (callers split, measure
+ * and look it up without a null check).
  */
 using System.Collections.Generic;
 
@@ -26,7 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public string Get(string name)
         {
             string val;
-            return TryGetValue(name, out val) ? val : null;
+            return TryGetValue(name, out val) ? val : string.Empty;
         }
     }
 }

@@ -2,7 +2,8 @@
  * The constructor of LiveVideo. It builds
  * the display (InitializeComponent) and the context menu with the audio and freeze items whose click
  * handlers LiveVideo holds, keeps the camera and system configuration, and creates the VCA helper of
- * an RCP+ camera on the given synchronising object.
+ * an RCP+ camera on the given synchronising object, and the video SDK's device connector whose
+ * results OnConnectResult handles.
  */
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -26,6 +27,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls
       m_menuFreezeVideo.Click += m_menuFreezeVideo_Click;
       m_menu.Items.Add(m_menuItemAudio);
       m_menu.Items.Add(m_menuFreezeVideo);
+
+      // the video SDK's connector: Connect starts it, its result arrives in OnConnectResult
+      m_deviceConnector = new PhotonFlowLib.DeviceConnectorClass();
+      m_deviceConnectorEvents = (PhotonFlowLib._IDeviceConnectorEvents_Event)m_deviceConnector;
+      m_deviceConnectorEvents.ConnectResult += OnConnectResult;
     }
   }
 }

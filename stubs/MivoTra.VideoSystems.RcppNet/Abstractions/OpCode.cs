@@ -12,12 +12,12 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         AudCntlInputGet = 0xF1020C30,
         BiComClassActiveH = 0x09A50C31,  // code
         BiComCommandSender = 0xF1030C31,
-        CONF_ACCOUNT_CHECK = 0xF1040030,
+        CONF_ACCOUNT_CHECK = 0x0B360430,  // code (CONF_ACCOUNT_LOGIN_TEST; StorageAccounts.RWError)
         CONF_ACCOUNT_MAX_BITRATE = 0xF1050830,
-        CONF_ACCOUNT_SETTINGS = 0xF1060830,
-        CONF_ACCOUNT_SETTINGS2 = 0xF1070830,
-        CONF_DROPBOX_AUTH_ADDR = 0xF1081030,
-        CONF_DROPBOX_AUTH_STATUS = 0xF1090830,
+        CONF_ACCOUNT_SETTINGS = 0x0B5E0C30,  // code (RcppOpCodes.CONF_ACCOUNT_SETTINGS_r)
+        CONF_ACCOUNT_SETTINGS2 = 0x0CC00C30,  // code (RcppOpCodes.CONF_ACCOUNT_SETTINGS_V2_r)
+        CONF_DROPBOX_AUTH_ADDR = 0x0B811030,  // code
+        CONF_DROPBOX_AUTH_STATUS = 0x0B820130,  // code
         CONF_DROPBOX_AUTH_TOKEN = 0xF10A1030,
         CONF_WEBGUI_ENABLED = 0xF10B0030,
         CamLastResetReason = 0xF10C0830,
@@ -339,5 +339,8 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         motionalarm_state = 0xF2130C30,
         referenceimagecheck_state = 0xF2140C30,
         vca_in_state = 0xF2150C30,
+        IP_VIDEO_INPUT_PTZ_AVAILABLE = 0x0A510030,  // code (VcaProfile.PtzControllerAvailable)
+        CAMERA_CONTROL = 0xF2A00C30,
+        CAMERA_CONTROL_SET = 0xF2A00C31,
     }
 }

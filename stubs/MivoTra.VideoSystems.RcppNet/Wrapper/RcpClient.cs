@@ -2,7 +2,8 @@
 // device. rcpp://host[:1756] speaks the framing of RcpFrame over TCP; http(s)://host[:port] sends each
 // request as the rcp.xml CGI form (command, type, direction, num, payload, sessionid; <rcp> XML reply), and
 // the HTTP tunnel request (0xFFFF0020) straight to the device's web server.
-// Requests are asynchronous: callbacks run on pool threads, a timeout completes them with status 0x101.
+// Requests are asynchronous: callbacks run on pool threads, one at a time per client (as from one receiving
+// thread: the callers count a device's answers in plain fields), a timeout completes them with status 0x101.
 // Messages (value changes, upload progress) and the connection pseudo-messages reach the subscribers.
 using System;
 using System.Collections.Concurrent;
@@ -50,6 +51,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         private HttpWebRequest m_upload;
         private readonly ConcurrentQueue<Action> m_messages = new ConcurrentQueue<Action>();
         private int m_delivering;
+        private readonly object m_callbackLock = new object();
 
         private sealed class Pending
         {
@@ -180,7 +182,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             });
         }
 
-        private static void Complete(Pending p, int status, byte[] payload)
+        private void Complete(Pending p, int status, byte[] payload)
         {
             if (Interlocked.Exchange(ref p.Done, 1) != 0) return;
             p.Timer?.Dispose();
@@ -192,13 +194,16 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             }
             if (p.Callback == null) return;
             var hdr = new RcpHeader { opCode = p.OpCode, num = p.Num, action = 1, status = status };
-            try
+            lock (m_callbackLock)
             {
-                p.Callback(p.State, hdr, new RcpInputStream(payload));
-            }
-            catch (Exception ex)
-            {
-                RcpSystem.Log("reply callback failed: " + ex);
+                try
+                {
+                    p.Callback(p.State, hdr, new RcpInputStream(payload));
+                }
+                catch (Exception ex)
+                {
+                    RcpSystem.Log("reply callback failed: " + ex);
+                }
             }
         }
 

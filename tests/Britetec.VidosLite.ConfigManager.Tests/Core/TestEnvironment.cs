@@ -26,11 +26,21 @@ namespace Britetec.VidosLite.ConfigManager.Tests
                 Directory.CreateDirectory(Path.Combine(Root, "app", "conf"));
                 File.WriteAllText(Path.Combine(Root, "app", "conf", "AppConfig.xml"),
                     "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test></ConfigManager></config>");
-                Config.BinPath = Path.Combine(Root, "app", "bin", "ConfigManager.exe");
-                // as MainStartup does: no vdb.xml template needed, a skeleton is written instead
-                Config.AbortIfSdSystemNotFound = false;
+                SetProgramFolders();
                 s_done = true;
             }
+        }
+
+        /// <summary>
+        /// Apart from Ensure: Mono initializes Config (whose defaults fix the system database's folder) when it compiles
+        /// a method that sets its fields, so the variables above must be set before this method is compiled.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetProgramFolders()
+        {
+            Config.BinPath = Path.Combine(Root, "app", "bin", "ConfigManager.exe");
+            // as MainStartup does: no vdb.xml template needed, a skeleton is written instead
+            Config.AbortIfSdSystemNotFound = false;
         }
     }
 }

@@ -38,6 +38,10 @@ public class OpenTelemetryWrapper
 
     internal static bool EndpointConnected { get; private set; } = false;
 
+    /// <summary>The collector's logs address: AppConfig Telemetry/Endpoint, else EndpointTelemetryLogs.</summary>
+    internal static string EndpointLogs =>
+        Config.GetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/Telemetry/Endpoint", EndpointTelemetryLogs);
+
     public static bool CertificateCustomValidationCallbackGeneric(
         object? sender,
         X509Certificate? certificate,
@@ -140,7 +144,7 @@ public class OpenTelemetryWrapper
                     };
 
                     exporterOptions.Protocol = OtlpExportProtocol.HttpProtobuf;
-                    exporterOptions.Endpoint = new Uri(EndpointTelemetryLogs);
+                    exporterOptions.Endpoint = new Uri(EndpointLogs);
                     processorOptions.ExportProcessorType = processorType;
                     if (processorType == ExportProcessorType.Batch)
                     {
@@ -177,12 +181,12 @@ public class OpenTelemetryWrapper
 
                 exporterOptions.Protocol = OtlpExportProtocol.HttpProtobuf;
                 exporterOptions.Endpoint =
-                    new Uri(EndpointTelemetryLogs.Replace("/logs", "/traces"));
+                    new Uri(EndpointLogs.Replace("/logs", "/traces"));
             })
             .Build();
 
         HttpWebRequest request =
-            (HttpWebRequest)WebRequest.Create(EndpointTelemetryLogs);
+            (HttpWebRequest)WebRequest.Create(EndpointLogs);
 
         request.ServerCertificateValidationCallback +=
             CertificateCustomValidationCallbackGeneric;

@@ -55,9 +55,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 
         private readonly Dictionary<string, string> m_endpoints = new()
 {
-    { Logs, "https://telemetry.example/telemetry/http/v1/logs" },
-    { Traces, "https://telemetry.example/telemetry/http/v1/traces" },
-    { Metrics, "https://telemetry.example/telemetry/http/v1/metrics" }
+    { Logs, OpenTelemetryWrapper.EndpointLogs },
+    { Traces, OpenTelemetryWrapper.EndpointLogs.Replace("/logs", "/traces") },
+    { Metrics, OpenTelemetryWrapper.EndpointLogs.Replace("/logs", "/metrics") }
 };
 
         private const string Logs = "v1/logs";

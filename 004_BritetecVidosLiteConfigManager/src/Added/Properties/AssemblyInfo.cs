@@ -13,4 +13,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.SystemData.Tests")]
 [assembly: InternalsVisibleTo("Mivotra.Config.ConfigManager.WebAppsHost.Tests")]
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Pages.Tests")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.GridView.Tests")]
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Components.Tests")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Transfer.Tests")]

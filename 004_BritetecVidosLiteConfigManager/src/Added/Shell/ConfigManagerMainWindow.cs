@@ -2,7 +2,7 @@
  * The program's main
  * window. The constructor opens the configuration stores, starts the logs and the database layer
  * and lays out the resource views (left) and their pages (right) with a tool bar (Save, CSV import
- * and export of the device list, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
+ * and export of the device list, snapshot list, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
  * adds the --device devices and opens the --page page, starts the network scan, the web host,
  * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
  */
@@ -43,6 +43,9 @@ namespace Britetec.VidosLite.ConfigManager
         private readonly ToolStripButton m_firmwareUpdate;
         private readonly ToolStripProgressBar m_busy;
         private readonly ToolStripStatusLabel m_status;
+        private readonly ToolStripButton m_tableView;
+        private readonly SplitContainer m_split;
+        private DynLayout.GridView.GridView m_gridView;
         private bool m_closing;
         private bool m_closed;
 
@@ -83,14 +86,20 @@ namespace Britetec.VidosLite.ConfigManager
             ToolStripButton importCsv = new ToolStripButton(tr("Import devices"));
             importCsv.Click += (s, e) => { using (var dialog = new ImportCsvToDatabaseDialog()) dialog.ShowDialog(this); };
             ToolStripButton exportCsv = new ToolStripButton(tr("Export devices"));
-            exportCsv.Click += DeviceTreeCSV.Export;
-            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, importCsv, exportCsv, m_firmwareUpdate, m_busy });
+            exportCsv.Click += ExportCsv;
+            // the selected tab's devices as a table of the values of one device page (TryGetGridView)
+            m_tableView = new ToolStripButton(tr("Table view")) { CheckOnClick = true };
+            m_tableView.CheckedChanged += (s, e) => ShowTableView(m_tableView.Checked);
+            // the snapshots of the selected (or all) devices (closed with the window)
+            ToolStripButton snapshots = new ToolStripButton(tr("Snapshots"));
+            snapshots.Click += (s, e) => SnapshotListDialog.ShowSnapshotListDialog();
+            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, importCsv, exportCsv, m_tableView, snapshots, m_firmwareUpdate, m_busy });
 
             StatusStrip statusStrip = new StatusStrip { Dock = DockStyle.Bottom };
             m_status = new ToolStripStatusLabel();
             statusStrip.Items.Add(m_status);
 
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
+            SplitContainer split = m_split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
             GlobalState.Instance.MainViewConfig = m_config = new MainViewConfig { Dock = DockStyle.Fill };
             GlobalState.Instance.MainViewResource = m_resource = new MainViewResource(m_config) { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(m_resource);
@@ -192,11 +201,47 @@ namespace Britetec.VidosLite.ConfigManager
             UI(() => m_firmwareUpdate.Visible = show);
         }
 
-        /// <summary>The table view of the devices; this window opens none, so there is none.</summary>
+        /// <summary>The table view of the devices, while the tool bar's "Table view" shows it.</summary>
         public bool TryGetGridView(out GridView gridView)
         {
-            gridView = null;
-            return false;
+            gridView = m_gridView?.m_treeView;
+            return gridView != null;
+        }
+
+        /// <summary>Turns the selected tab's device tree into the table (its pages hidden) or back.</summary>
+        internal void ShowTableView(bool show)
+        {
+            if (m_gridView != null)
+            {
+                m_gridView.m_treeView.ReleaseTree();
+                m_gridView.Dispose();
+                m_gridView = null;
+            }
+            Controls.IFormsResourceView view = m_resource.GetFormsIResourceView();
+            if (show && view?.Tree != null)
+            {
+                m_gridView = new DynLayout.GridView.GridView(view) { Dock = DockStyle.Top };
+                m_split.Panel1.Controls.Add(m_gridView);
+            }
+            m_split.Panel2Collapsed = m_gridView != null;
+        }
+
+        // The table view exports the values of its page for the chosen devices, else the device list.
+        private void ExportCsv(object sender, EventArgs e)
+        {
+            if (m_gridView == null)
+            {
+                DeviceTreeCSV.Export(sender, e);
+                return;
+            }
+            using (var dlg = new Controls.DynLayout.GridView.ExportSettingsDialog(MainViewResource.PageNames[m_resource.GetSelectedResource()], Config.GetExportDatabasePath(), false))
+            {
+                if (dlg.ShowDialog(this) == DialogResult.OK)
+                {
+                    var csv = new GridViewCSV(m_gridView, m_resource.GetFormsIResourceView(), System.Threading.CancellationToken.None, dlg.Encoding, dlg.ColumnDelimiter, dlg.DecimalPointDelimiter);
+                    csv.ExportData(dlg.DeviceSelection, dlg.FileName);
+                }
+            }
         }
 
         private void UI(Action action)

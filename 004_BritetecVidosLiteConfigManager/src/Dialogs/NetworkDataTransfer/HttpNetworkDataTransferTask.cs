@@ -99,6 +99,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
                 return;
             }
             bool inMemory = m_downloadStream == null && m_transferOptions.Mode == NetworkDataTransferOptions.ModeEn.Download;
+            // the whole transfer is done (the HTTP tunnel of RCP+ sends the body at once and reports no steps)
+            SenTransferProgressChanged(100, r.BytesTransmitted);
             Finish(NetworkDataTransferDialog.StateEn.Done, null, inMemory || ProvideByteContentOnFinishedEvent ? r.GetStreamCopy() : null);
         }
 
@@ -107,8 +109,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
             m_downloadStream?.Dispose();
             m_downloadStream = null;
             State = state;
-            if (error != null)
-                SendStatusChanged(error);
+            SendStatusChanged(error ?? Translator.Translate("NetworkDataTransferTask", "Done"));
             SendOperationFinished(state, error, stream);
         }
 

@@ -110,6 +110,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public override void LoadValues()
         {
             SetState(ControlState.Loaded);
+            SendEventValueReceived();
         }
 
         public override void SaveValues() { }

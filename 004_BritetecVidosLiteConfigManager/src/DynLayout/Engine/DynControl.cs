@@ -389,7 +389,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             var pm = Info.ProtocolManager();
             if (pm == null || string.IsNullOrEmpty(Info.ID))
             {
+                // nothing to read: loaded at once, and the page counts it as answered
                 SetState(ControlState.Loaded);
+                SendEventValueReceived();
                 return;
             }
             BeginLoad(TargetCount);

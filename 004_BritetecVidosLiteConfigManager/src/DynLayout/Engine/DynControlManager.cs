@@ -35,6 +35,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             if (control == null || m_controls.Contains(control)) return;
             m_controls.Add(control);
+            // a manager without a window of its own (m_control = new object()) shows its slaves in its group
+            if (Control == null)
+                ParentControl?.AddControl(control);
             if (Control != null && control.Control != null && !(control.Control.Parent != null))
                 Control.Controls.Add(control.Control);
         }

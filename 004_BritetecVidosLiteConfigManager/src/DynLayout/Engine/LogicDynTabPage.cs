@@ -364,6 +364,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_pendingLoads = controls.Count + 1;
             foreach (var c in controls)
             {
+                // pages built by another way than CreatePage (a grid view line) are heard as well
+                ConnectEvents(c);
                 c.Freeze(false);
                 c.Reset();
                 c.LoadValues();

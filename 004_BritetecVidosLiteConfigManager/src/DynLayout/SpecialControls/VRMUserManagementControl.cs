@@ -1,27 +1,38 @@
 /*
- * The panel of the VRM
- * user management page. The values the page receives (id, value) are listed one row per id; SaveValues
- * writes the rows changed in the list back to the page's devices under their id, ValueWritten clears a row's
- * changed mark and RWError shows the error in the row. The VRM's own user protocol is not known here, so
- * LoadValues requests nothing of its own and only clears the list.
+ * The panel of the user management page (VRMUserManagement): the user accounts of the page's devices.
+ * LoadValues reads each device's user list (CONF_ADV_USER_SETTINGS_LIST, records as 012's
+ * ConfAdvUserSettingsListResponse reads them) and lists one row per user and device; "Add user" asks for a
+ * name, a password and a group and lists the new user as to be added; SaveValues writes each new user to
+ * every device (CONF_ADV_USER_SETTINGS, the record of 012's ConfAdvUserSettingsRequest) and raises the
+ * owner's saved event once every write is answered.
  */
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Kaitai;
+using Mivotra.Net.KaitaiStructs;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 {
     public class VRMUserManagementControl : UserControl
     {
-        private const int ColumnValue = 1;
-        private const int ColumnStatus = 2;
+        /// <summary>A user to be written by the next save.</summary>
+        private class NewUser
+        {
+            public ConfAdvUserSettingsRequest Request;
+            public ListViewItem Row;
+        }
 
         private readonly VRMUserManagement m_owner;
         private readonly ListView m_listView = new ListView();
-        private readonly Dictionary<string, ListViewItem> m_rows = new Dictionary<string, ListViewItem>();
-        private readonly HashSet<string> m_changed = new HashSet<string>();
+        private readonly Button m_addButton = new Button();
+        private readonly List<NewUser> m_newUsers = new List<NewUser>();
+        private int m_pendingReads;
+        private int m_pendingWrites;
 
         public VRMUserManagementControl(VRMUserManagement owner)
         {
@@ -29,92 +40,161 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_listView.Dock = DockStyle.Fill;
             m_listView.View = View.Details;
             m_listView.FullRowSelect = true;
-            m_listView.LabelEdit = false;
-            m_listView.Columns.Add("ID", 150);
-            m_listView.Columns.Add("Value", 250);
+            m_listView.Columns.Add("User", 150);
+            m_listView.Columns.Add("Group", 100);
+            m_listView.Columns.Add("Device", 150);
             m_listView.Columns.Add("Status", 150);
-            m_listView.DoubleClick += OnRowDoubleClick;
+            m_addButton.Text = "Add user";
+            m_addButton.Dock = DockStyle.Bottom;
+            m_addButton.Click += (s, e) => AskNewUser();
             Controls.Add(m_listView);
+            Controls.Add(m_addButton);
+            Height = 200;
         }
 
+        public IEnumerable<string> UserNames
+        {
+            get { return m_listView.Items.Cast<ListViewItem>().Select(i => i.Text); }
+        }
+
+        private IEnumerable<IDevice> Devices
+        {
+            get { return m_owner.IDynParentControl?.IResourceView?.Targets?.Devices ?? Enumerable.Empty<IDevice>(); }
+        }
+
+        /// <summary>A device's user list arrived: one row per user.</summary>
         public void SetValue(string id, object val, ValueOptions vo)
         {
-            ListViewItem row;
-            if (!m_rows.TryGetValue(id, out row))
+            if (!(val is byte[] data))
             {
-                row = new ListViewItem(new[] { id, "", "" });
-                m_rows.Add(id, row);
-                m_listView.Items.Add(row);
+                ReadAnswered();
+                return;
             }
-            row.SubItems[ColumnValue].Text = val?.ToString() ?? "";
-            row.SubItems[ColumnStatus].Text = "";
-            m_changed.Remove(id);
+            var list = new ConfAdvUserSettingsListResponse(new KaitaiStream(data));
+            foreach (var user in list.Items)
+            {
+                m_listView.Items.Add(new ListViewItem(new[] { user.UserName, user.UserGroup.ToString(), vo?.Device?.ToString() ?? "", "" }));
+            }
+            ReadAnswered();
         }
 
+        /// <summary>Once every device's list is in, the owner reports its values received.</summary>
+        private void ReadAnswered()
+        {
+            if (--m_pendingReads == 0)
+            {
+                m_owner.SendEventValueReceived();
+            }
+        }
+
+        /// <summary>Clears the list and reads the user list of every device of the page.</summary>
         public bool LoadValues()
         {
-            m_rows.Clear();
-            m_changed.Clear();
+            m_newUsers.Clear();
             m_listView.Items.Clear();
+            var devices = Devices.ToList();
+            m_pendingReads = devices.Count + 1;
+            foreach (IDevice device in devices)
+            {
+                device.ReadDeviceValue(RcppTools.RcppOpCodes.CONF_ADV_USER_SETTINGS_LIST, 0, m_owner.GetValueOptions());
+            }
+            ReadAnswered();
             return true;
         }
 
-        /// <summary>Writes each changed row to the page's devices; stops at a cancelled token.</summary>
-        public void SaveValues(CancellationToken token)
+        /// <summary>Lists a user to be added (the next save writes it).</summary>
+        public void AddUser(string name, string password, ConfAdvUserSettingsResponse.UserGroupEnum group)
         {
-            var devices = m_owner.IDynParentControl?.IResourceView?.Targets?.Devices;
-            if (devices == null)
+            var row = new ListViewItem(new[] { name, group.ToString(), "", "new" });
+            m_listView.Items.Add(row);
+            m_newUsers.Add(new NewUser { Request = new ConfAdvUserSettingsRequest(name, password, group), Row = row });
+            m_owner.SetValueChanged();
+        }
+
+        private void AskNewUser()
+        {
+            string name;
+            using (var dlg = new Dialogs.StringInputDialog("", "User name", "Add user", this))
+            {
+                dlg.DisableOkButtonOnEmptyValue = true;
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                name = dlg.Value;
+            }
+            if (!Dialogs.StringInputDialog.AskPassword("Password of " + name, out string password))
             {
                 return;
             }
-            foreach (string id in new List<string>(m_changed))
+            AddUser(name, password, ConfAdvUserSettingsResponse.UserGroupEnum.User);
+        }
+
+        /// <summary>Writes each new user to every device of the page; stops at a cancelled token.</summary>
+        public void SaveValues(CancellationToken token)
+        {
+            var writes = (from user in m_newUsers from device in Devices select new { user, device }).ToList();
+            m_pendingWrites = writes.Count;
+            if (m_pendingWrites == 0)
             {
-                foreach (IDevice device in devices)
+                m_owner.SendEventValueSaved();
+                return;
+            }
+            foreach (var w in writes)
+            {
+                if (token.IsCancellationRequested)
                 {
-                    if (token.IsCancellationRequested)
-                    {
-                        return;
-                    }
-                    device.WriteDeviceValue(id, m_rows[id].SubItems[ColumnValue].Text, m_owner.GetValueOptions());
+                    return;
                 }
+                w.device.WriteDeviceValue(RcppTools.RcppOpCodes.CONF_ADV_USER_SETTINGS_w, 0, w.user.Request.ToBytes(), m_owner.GetValueOptions(OnWriteResponse, w.user));
+            }
+        }
+
+        /// <summary>A write was answered: through the owner, as the page's controls report it.</summary>
+        private void OnWriteResponse(string id, object val, ValueOptions vo)
+        {
+            if (vo.Error)
+            {
+                m_owner.RWError(id, vo);
+            }
+            else
+            {
+                m_owner.ValueWritten(id, vo);
             }
         }
 
         public void ValueWritten(string id)
         {
-            ListViewItem row;
-            if (id != null && m_rows.TryGetValue(id, out row))
-            {
-                m_changed.Remove(id);
-                row.SubItems[ColumnStatus].Text = "";
-            }
+            WriteAnswered();
         }
 
         public void RWError(string id, ValueOptions vo)
         {
-            ListViewItem row;
-            if (id != null && m_rows.TryGetValue(id, out row))
+            if (vo?.Tag is NewUser user)
             {
-                row.SubItems[ColumnStatus].Text = vo?.ErrorMessage ?? "Error";
+                user.Row.SubItems[3].Text = vo.ErrorMessage ?? "Error";
+                m_owner.AddErrorMessage(vo.ErrorMessage ?? "Error");
+                WriteAnswered();
+            }
+            else
+            {
+                m_owner.AddErrorMessage(vo?.ErrorMessage ?? "Error");
+                ReadAnswered();
             }
         }
 
-        /// <summary>Edits the value of the row double-clicked.</summary>
-        private void OnRowDoubleClick(object sender, System.EventArgs e)
+        /// <summary>Once every write is answered, the users written are no longer new and the owner reports the save.</summary>
+        private void WriteAnswered()
         {
-            if (m_listView.SelectedItems.Count == 0)
+            if (m_pendingWrites > 0 && --m_pendingWrites == 0)
             {
-                return;
-            }
-            ListViewItem row = m_listView.SelectedItems[0];
-            using (var dlg = new Dialogs.StringInputDialog(row.SubItems[ColumnValue].Text, row.Text, row.Text))
-            {
-                if (dlg.ShowDialog(this) == DialogResult.OK)
+                foreach (var user in m_newUsers.Where(u => u.Row.SubItems[3].Text == "new"))
                 {
-                    row.SubItems[ColumnValue].Text = dlg.Value;
-                    m_changed.Add(row.Text);
-                    m_owner.SendEventValueChanged();
+                    user.Row.SubItems[3].Text = "";
                 }
+                m_newUsers.Clear();
+                m_owner.IsValueChanged = false;
+                m_owner.SendEventValueSaved();
             }
         }
     }

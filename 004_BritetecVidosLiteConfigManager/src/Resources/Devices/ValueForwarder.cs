@@ -263,7 +263,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         OnAnswer(status, numDescr, 0, new ValueOptions { Error = true });
                         continue;
                     }
-                    Device.WriteDeviceValue(item.Key.OpCode, (ushort)numDescr, val, CreateValueOptions(status, numDescr, 0));
+                    // the write op code of the value, as the protocol manager writes (RcpPlusProtocolManager.SaveValue)
+                    Device.WriteDeviceValue((OpCode)RcppDevice.ConvertOpCodeToWriteRUint((uint)item.Key.OpCode), (ushort)numDescr, val, CreateValueOptions(status, numDescr, 0));
                 }
             }
             EndRequest();

@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using PhotonFlowLib;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.LiveVideo.Tests
+{
+    /// <summary>The live video window of a device stand-in and its camera control.</summary>
+    public class LiveVideoTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+
+        public LiveVideoTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+        }
+
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
+        private static IDevice Connect(int port)
+        {
+            ProgramHost.Ensure();
+            string url = $"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}";
+            IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+            DeviceManager.Add(device);
+            bool? loaded = null;
+            device.initialValuesReceived += (d, s) => loaded = s;
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => loaded == true));
+            return device;
+        }
+
+        private static byte[] Read(IDevice device, OpCode opCode, ushort num)
+        {
+            ValueOptions answer = null;
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => answer = vo));
+            Assert.True(ProgramHost.WaitFor(() => answer != null));
+            return answer.Value as byte[];
+        }
+
+        /// <summary>
+        /// The snapshot list's live video opens the camera's video with the camera controller that its
+        /// camera control item hands the camera control dialog; a pan to the right (the dialog's middle
+        /// speed, normalized) reaches the device, which holds the command.
+        /// </summary>
+        [Fact]
+        public void CameraControlOfTheLiveVideoPansTheCamera()
+        {
+            IDevice device = Connect(m_standIns.RcpPort1);
+            // the program shows video where the machine has the media playback feature (under Mono: the per-user registry)
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\MediaPlayer\Setup").Dispose();
+            Gui.Invoke((Action)(() => DeviceTools.ShowLiveVideoDialog(device, 1, false)));
+            Controls.LiveVideo video = null;
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                video = Application.OpenForms.OfType<LiveVideoDialog>().SelectMany(f => f.Controls.OfType<Controls.LiveVideo>()).FirstOrDefault();
+                return video?.CurrentCameraController != null;
+            })));
+            ICameraController controller = OnGui(() => video.CurrentCameraController);
+            Assert.True(controller.IsControllable);
+            controller.PTZ(50, 0, 0, PTZModeEnum.Normalized);
+            // command 1 (pan/tilt/zoom), normalized, pan at the dialog's middle speed 50, no tilt or zoom
+            byte[] expected = { 1, 1, 0, 50, 0, 0, 0, 0 };
+            Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.CAMERA_CONTROL, 1)?.SequenceEqual(expected) == true));
+            Gui.Invoke((Action)(() =>
+            {
+                foreach (var f in Application.OpenForms.OfType<LiveVideoDialog>().ToList()) f.Close();
+            }));
+            DeviceManager.Remove(device);
+        }
+    }
+}
