@@ -38,6 +38,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
                 Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/Advanced/DatabaseUpdate/UpdateIpAddress", "True");
                 Resources.Devices.DeviceTypes.Init();
+                // as the program's device trees do at start, before devices are created on several threads (the CSV import)
+                _ = Resources.Controls.IconList.IconHelper;
                 Directory.CreateDirectory(Path.GetDirectoryName(Config.SCPath));
                 s_done = true;
             }
