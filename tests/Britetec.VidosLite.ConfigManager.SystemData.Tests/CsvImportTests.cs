@@ -21,11 +21,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         private class Import : ImportCsvToDatabaseDialog
         {
             public readonly List<string> Errors = new List<string>();
+            public int Completed;
 
             internal override void InitializeDeviceCreator(CsvDevice device, bool connectToDevice)
             {
                 base.InitializeDeviceCreator(device, connectToDevice);
-                device.DeviceCreator.completed += (dc, e) => { if (!e.Success) lock (Errors) Errors.Add(e.ErrorMessage); };
+                device.DeviceCreator.completed += (dc, e) => { lock (Errors) { if (!e.Success) Errors.Add(e.ErrorMessage); Completed++; } };
             }
 
             internal override void ShowImportMessages(StringCollection messages, bool errors)
@@ -71,7 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         {
             var config = StoreEnvironment.Open("<system><devices></devices></system>");
             Import import = Run(Csv);
-            StoreEnvironment.WaitFor(() => import.Errors.Count > 0 || config.SCDeviceCollection.Devices.Count() == 2);
+            StoreEnvironment.WaitFor(() => import.Completed == 2);
 
             Assert.Empty(import.Errors);
             SCDevice door = config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2321"));
