@@ -1,3 +1,4 @@
+using System;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
@@ -22,7 +23,9 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             MainWindowHost.Ensure();
             // what the main window does when it is first shown: open the root system database
             SystemConfigCollection.ReplaceRootServerAndConnect();
-            Assert.True(ProgramHost.WaitFor(() => SystemConfigCollection.IsRootSystemConfigOpen));
+            // read on the GUI thread, where the program changes the collection
+            var gui = (System.Windows.Forms.Control)Settings.Settings.GuiThreadSynchronizingObject;
+            Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() => SystemConfigCollection.IsRootSystemConfigOpen))));
             ISystemConfig root = SystemConfigCollection.RootSystemConfig;
             Url url = new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}");
 
