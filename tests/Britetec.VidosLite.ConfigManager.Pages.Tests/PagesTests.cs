@@ -127,17 +127,27 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return (rv, view, tc);
         }
 
+        /// <summary>
+        /// Runs the test on the program's GUI thread, where the program builds its pages (Mono's X11 driver can wait
+        /// forever for a window made on another thread while the GUI thread runs its message loop).
+        /// </summary>
+        static void OnGui(Action test)
+        {
+            Britetec.VidosLite.ConfigManager.Devices.Tests.ProgramHost.Ensure();
+            ((Control)Britetec.VidosLite.ConfigManager.Settings.Settings.GuiThreadSynchronizingObject).Invoke(test);
+        }
+
         [Fact]
-        public void VisibleIfFalseHidesControl()
+        public void VisibleIfFalseHidesControl() => OnGui(() =>
         {
             var (rv, view, tc) = Setup();
             tc.CreateActivateLastSelectedTabPage();
             Assert.False(tc.SelectedPage.GetControlByCID("/Identity/g/hidden").Visible);
             Assert.True(tc.SelectedPage.GetControlByCID("/Identity/g/name").Visible);
-        }
+        });
 
         [Fact]
-        public void RefusedValuesShowErrorState()
+        public void RefusedValuesShowErrorState() => OnGui(() =>
         {
             var (rv, view, tc) = Setup();
             tc.CreateActivateLastSelectedTabPage();
@@ -151,10 +161,10 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             page.SaveValues();
             Assert.True(ro.ReadWriteError);
             Assert.Equal(new[] { false }, view.Saved);
-        }
+        });
 
         [Fact]
-        public void IndexTabShowsOneTabPerIndex()
+        public void IndexTabShowsOneTabPerIndex() => OnGui(() =>
         {
             var (rv, view, tc) = Setup();
             tc.CreateActivateLastSelectedTabPage();
@@ -166,23 +176,19 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             tabs.DControl.SelectedIndex = 1;
             Assert.Equal(2, tabs.IdIndex);
             Assert.Equal("user2", user.ValueString);
-        }
+        });
 
         [Fact]
-        public void FormsTabControlShowsOneTabPerPage()
+        public void FormsTabControlShowsOneTabPerPage() => OnGui(() =>
         {
             // the page is built on the program's GUI thread, as DeviceManager.SynchronizingObject asks
-            Britetec.VidosLite.ConfigManager.Devices.Tests.ProgramHost.Ensure();
-            ((Control)Britetec.VidosLite.ConfigManager.Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
-            {
-                var (rv, view, tc) = Setup((r, v) => new FormsDynTabControl(r, v));
-                var ftc = (FormsDynTabControl)tc;
-                ftc.CreateActivateLastSelectedTabPage();
-                Assert.Equal(2, ftc.FormsControl.TabPages.Count);
-                ftc.FormsControl.SelectedIndex = 1;
-                Assert.Equal("/Network", tc.SelectedPageAbsoluteCID);
-                Assert.Equal("Cam1", tc.SelectedPage.GetControlByCID("/Network/g/name").ValueString);
-            }));
-        }
+            var (rv, view, tc) = Setup((r, v) => new FormsDynTabControl(r, v));
+            var ftc = (FormsDynTabControl)tc;
+            ftc.CreateActivateLastSelectedTabPage();
+            Assert.Equal(2, ftc.FormsControl.TabPages.Count);
+            ftc.FormsControl.SelectedIndex = 1;
+            Assert.Equal("/Network", tc.SelectedPageAbsoluteCID);
+            Assert.Equal("Cam1", tc.SelectedPage.GetControlByCID("/Network/g/name").ValueString);
+        });
     }
 }

@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 	public partial class RcppDevice : Device
 	{
 		/// <summary>
-		/// Level 1 reads the MAC address and serial number, each only when the type and software
+		/// Level 1 reads the MAC address and the capability list (video inputs), each only when the type and software
 		/// version allow it. The wait flag stays set while reads are issued, so an answer that
 		/// arrives early cannot end the stage before every request has been counted.
 		/// </summary>
@@ -61,7 +61,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			{
 				if (m_loadInitialValuesMode == LoadInitialValuesMode.All || m_deviceCapability == null)
 				{
-					ReadDeviceValue(OpCode.SerialNumber, 0, GetValueOption());
+					ReadDeviceValue(RcppOpCodes.CONF_CAPABILITY_LIST, 0, GetValueOption());
 					n++;
 				}
 			}
