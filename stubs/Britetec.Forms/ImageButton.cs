@@ -23,6 +23,10 @@ namespace Britetec.Forms
 
         public bool Checked { get; set; }
 
+        // an icon button is square (one glyph) until its user sizes it; the video buttons bar gives each button a
+        // square of its panel
+        protected override Size DefaultSize => new Size(24, 24);
+
         protected override void OnClick(EventArgs e)
         {
             if (Checkable)

@@ -155,6 +155,9 @@ namespace DevComponents.AdvTree
                 InvalidateLayout();
         }
 
+        /// <summary>Lays out the rows and columns now (else on the next paint): the rows' bounds are set.</summary>
+        public void RecalcLayout() => EnsureLayout();
+
         public void ExpandAll() => SetExpanded(Nodes, true);
         public void CollapseAll() => SetExpanded(Nodes, false);
 

@@ -9,8 +9,6 @@ namespace PhotonFlowLib
 {
 	public enum ConnectResultEnum
 	{
-		Success,
-		SUCCESS,
 		ConnectResult_Succeeded,
 		ConnectResult_SucceededPartial,
 		BusyToBusy,
@@ -18,7 +16,11 @@ namespace PhotonFlowLib
 		CommunicationAbort,
 		AccessGenericDevice,
 		INTERNAL,
-		INVALID_VERSION
+		INVALID_VERSION,
+		// The program's callers name the success of a connect three ways (the timeline's replay connector Success,
+		// the device check SUCCESS, the live video ConnectResult_Succeeded): one result under three names.
+		Success = ConnectResult_Succeeded,
+		SUCCESS = ConnectResult_Succeeded
 	}
 
 	public enum VcaConfigStateEnum

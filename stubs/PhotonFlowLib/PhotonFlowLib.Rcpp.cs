@@ -7,7 +7,8 @@
  * and sends each command to the device as one RCP+ write of CAMERA_CONTROL (num = video input),
  * a record of 8 bytes: u8 command (1 pan/tilt/zoom, 2 focus, 3 iris, 4 go to preset, 5 set
  * preset), u8 mode (0 absolute, 1 normalized), i16 pan (or the focus/iris speed or preset
- * number), i16 tilt, i16 zoom; big-endian.
+ * number), i16 tilt, i16 zoom; big-endian. Its recording store holds the recordings each video
+ * input lists (RECORDING_LIST, num = input); playback keeps the time and speed it is given.
  */
 using System;
 using System.Collections.Generic;
@@ -37,7 +38,9 @@ namespace PhotonFlowLib
 		public T this[int index] => m_items[index - 1];
 	}
 
-	/// <summary>A connected RCP+ device: its video inputs; no audio inputs, no recording store.</summary>
+	/// <summary>A connected RCP+ device: its video inputs and the recordings they hold (RECORDING_LIST, see
+	/// OpCode.cs), searched as the device's recording store; no audio inputs. A recording is a track of its video
+	/// input: track id (recording - 1) &lt;&lt; 17 | video input, as the timeline matches tracks to recordings.</summary>
 	public class RcppDeviceProxy : IDeviceProxy, _IDeviceProxyEvents_Event
 	{
 		private const int Timeout = 5000;
@@ -51,8 +54,8 @@ namespace PhotonFlowLib
 
 		public IInputs<IVideoInput> VideoInputs { get; private set; }
 		public IInputs<IAudioInput> AudioInputs { get; } = new Inputs<IAudioInput>(new List<IAudioInput>());
-		public IMediaDatabase MediaDatabase => null;
-		public IMediaSession MediaSession => null;
+		public IMediaDatabase MediaDatabase { get; } = new MediaDatabaseClass();
+		public IMediaSession MediaSession { get; } = new MediaSessionClass();
 
 		/// <summary>Logs in with the URL's credentials and reads the video inputs; null when the device does not answer.</summary>
 		internal static RcppDeviceProxy Connect(string url)
@@ -66,6 +69,7 @@ namespace PhotonFlowLib
 			{
 				byte[] ptz = proxy.Read(OpCode.IP_VIDEO_INPUT_PTZ_AVAILABLE, num);
 				inputs.Add(new RcppVideoInput(new RcppCameraController(proxy, num, ptz != null && ptz.Length > 0 && ptz[0] != 0)));
+				proxy.ReadRecordings(num);
 			}
 			if (inputs.Count == 0)
 			{
@@ -74,6 +78,39 @@ namespace PhotonFlowLib
 			}
 			proxy.VideoInputs = new Inputs<IVideoInput>(inputs);
 			return proxy;
+		}
+
+		/// <summary>Each recording of the video input holds the recorded video, and the alarm or motion recording
+		/// its flags tell; the recording store finds the track's recordings under those event types.</summary>
+		private void ReadRecordings(ushort videoInput)
+		{
+			byte[] list = Read(OpCode.RECORDING_LIST, videoInput) ?? new byte[0];
+			var database = (MediaDatabaseClass)MediaDatabase;
+			for (int i = 0; i + 12 <= list.Length; i += 12)
+			{
+				DateTime start = UnixEpoch.AddSeconds(BigEndian(list, i, 4)), end = UnixEpoch.AddSeconds(BigEndian(list, i + 4, 4));
+				int track = (int)((BigEndian(list, i + 8, 2) - 1) << 17) | videoInput;
+				uint flags = BigEndian(list, i + 10, 2);
+				database.AddRecording(track, EventTypeEnum.RecordingAvailable, start, end);
+				database.AddRecording(track, EventTypeEnum.EventTypeVideoRecord, start, end);
+				if ((flags & 1) != 0)
+					database.AddRecording(track, EventTypeEnum.EventTypeAlarmRecord, start, end);
+				if ((flags & 2) != 0)
+				{
+					database.AddRecording(track, EventTypeEnum.EventTypeMotionRecord, start, end);
+					database.AddRecording(track, EventTypeEnum.EventTypeMotion, start, end);
+				}
+			}
+		}
+
+		private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+		private static uint BigEndian(byte[] data, int offset, int length)
+		{
+			uint value = 0;
+			for (int i = 0; i < length; i++)
+				value = (value << 8) | data[offset + i];
+			return value;
 		}
 
 		/// <summary>The value, or null where the device answers with an error.</summary>

@@ -8,7 +8,7 @@ using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
-using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.Pages.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
@@ -30,54 +30,16 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             m_standIns = standIns;
         }
 
-        /// <summary>The devices' resource view with its device pages, as FormsDeviceResourceView makes it (no tree).</summary>
-        private class DevicesView : DeviceResourceView
+        /// <summary>The device pages of the stand-in at the port (camera1), showing the page with its values in.</summary>
+        private static DevicePages.DevicesView OpenPage(int port, string page, out RcppDevice device)
         {
-            public DevicesView()
-            {
-                m_configView = m_deviceConfigView = new FormsDeviceConfigView(this);
-            }
-        }
-
-        /// <summary>The device pages of the stand-in at the port, showing the page.</summary>
-        private static DevicesView OpenPage(StandIns standIns, int port, string page, out RcppDevice device)
-        {
-            ProgramHost.Ensure();
-            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
-            // the details the program's scan gives of the device (its web server ports among them)
-            var scan = new RcppUnicastDiscoveryJob("127.0.0.1", 0, "127.0.0.1", (ushort)standIns.UdpPort) { Timeout = 1000 };
-            List<byte[]> replies = null;
-            scan.done += (j, data) => replies = data;
-            scan.Discover();
-            Assert.True(ProgramHost.WaitFor(() => replies != null));
-            device.XmlDeviceDetails = replies.Select(r => XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(r).TrimEnd('\0'))).Single(d => d.RcpPort == port);
-            DeviceManager.Add(device);
-            DevicesView view = null;
-            bool selected = false;
-            var target = new IoTarget(device);
-            Gui.Invoke((Action)(() =>
-            {
-                view = new DevicesView();
-                var window = new Form();
-                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
-                Assert.NotEqual(IntPtr.Zero, window.Handle);
-                view.selectedTargetChanged += t => selected = true;
-                view.Select(target, string.Empty);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage != null));
+            var view = DevicePages.Open(port, "Camera One", out device);
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
-            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page && view.SelectedPage.State == PageState.Loaded)));
             return view;
         }
 
-        private static void Close(DevicesView view, RcppDevice device)
-        {
-            Gui.Invoke((Action)view.Shutdown);
-            DeviceManager.Remove(device);
-        }
-
-        private static bool Save(DevicesView view)
+        private static bool Save(DevicePages.DevicesView view)
         {
             bool? saved = null;
             view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
@@ -86,53 +48,59 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             return saved.Value;
         }
 
+        /// <summary>Runs the function on the program's GUI thread, where the pages' controls live.</summary>
+        private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
         [Fact]
         public void UserManagementPageListsTheUsersAndAddsOne()
         {
-            var view = OpenPage(m_standIns, m_standIns.RcpPort1, "/UserManagement", out RcppDevice device);
-            var users = (VRMUserManagement)view.SelectedPage.GetControlByCID("/UserManagement/Accounts/Users");
-            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => users.DControl.UserNames.Contains("service"))) is true));
+            var view = OpenPage(m_standIns.RcpPort1, "/UserManagement", out RcppDevice device);
+            var users = OnGui(() => (VRMUserManagement)view.SelectedPage.GetControlByCID("/UserManagement/Accounts/Users"));
+            Assert.Contains("service", OnGui(() => users.DControl.UserNames.ToList()));
 
             Gui.Invoke((Action)(() => users.DControl.AddUser("operator", "secret1", ConfAdvUserSettingsResponse.UserGroupEnum.User)));
             Assert.True(Save(view));
-
-            // the page's next load lists the user the device now holds
-            Gui.Invoke((Action)(() => view.SelectedPage.LoadValues(null)));
-            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => users.DControl.UserNames.Count(n => n == "operator") == 1)) is true));
-            Close(view, device);
+            // the device's user list now holds the user
+            ValueOptions read = null;
+            device.ReadDeviceValue((OpCode)0x0BDC0C30 /* CONF_ADV_USER_SETTINGS_LIST */, 0, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            var list = new ConfAdvUserSettingsListResponse(new Kaitai.KaitaiStream((byte[])read.Value));
+            Assert.Single(list.Items, u => u.UserName == "operator" && u.UserGroup == ConfAdvUserSettingsResponse.UserGroupEnum.User);
+            DevicePages.Close(view, device);
         }
 
         [Fact]
         public void OpenApiPageShowsTheDeviceApiSettingsAndSavesAChangedOne()
         {
-            var view = OpenPage(m_standIns, m_standIns.RcpPort1, "/AudioAnalytics", out RcppDevice device);
-            var page = view.SelectedPage;
-            IDynControl sensitivity = page.GetControlByCID("/AudioAnalytics/AudioAI/Api/Sensitivity");
-            IDynControl detector = page.GetControlByCID("/AudioAnalytics/AudioAI/Api/Detector");
-            Assert.True(ProgramHost.WaitFor(() => sensitivity.ValueString == "40" && detector.ValueString == "glassbreak"));
-            // the OpenAPI document's enumeration became the choices
-            Assert.Equal(new[] { "Glassbreak", "Gunshot", "Scream" }, ((ComboBox)detector.Control).Items.Cast<object>().Select(i => i.ToString()));
+            var view = OpenPage(m_standIns.RcpPort1, "/AudioAnalytics", out RcppDevice device);
+            IDynControl sensitivity = OnGui(() => view.SelectedPage.GetControlByCID("/AudioAnalytics/AudioAI/Api/Sensitivity"));
+            IDynControl detector = OnGui(() => view.SelectedPage.GetControlByCID("/AudioAnalytics/AudioAI/Api/Detector"));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => sensitivity.ValueString == "40" && detector.ValueString == "glassbreak")));
+            // the OpenAPI document's description and enumeration became the label and the choices
+            Assert.Equal("Detected sound", OnGui(() => detector.Info.Label));
+            Assert.Equal(new[] { "Glassbreak", "Gunshot", "Scream" }, OnGui(() => ((ComboBox)detector.Control).Items.Cast<object>().Select(i => i.ToString()).ToArray()));
 
             Gui.Invoke((Action)(() => ((TextBox)sensitivity.Control).Text = "75"));
             Assert.True(Save(view));
+            // the manager's save takes its slaves' changes with it
+            Assert.False(OnGui(() => view.SelectedPage.ValuesChanged()));
             using (var web = new System.Net.WebClient { Credentials = new System.Net.NetworkCredential(StandIns.User, StandIns.Password) })
             {
                 string json = web.DownloadString(device.HttpUrl.TrimEnd('/') + "/api/audioai/config");
                 Assert.Contains("\"sensitivity\": 75", json);
                 Assert.Contains("\"detector\": \"glassbreak\"", json);
             }
-            Close(view, device);
+            DevicePages.Close(view, device);
         }
 
         [Fact]
         public void StorageAccountsPageShowsAnAccountAndSavesAChangedPath()
         {
-            var view = OpenPage(m_standIns, m_standIns.RcpPort1, "/StorageAccounts", out RcppDevice device);
-            var page = view.SelectedPage;
-            IDynControl name = page.GetControlByCID("/StorageAccounts/Account/*/AccountName");
-            IDynControl path = page.GetControlByCID("/StorageAccounts/Account/*/Path");
-            Assert.True(ProgramHost.WaitFor(() => name.ValueString == "Archive" && path.ValueString == "/video"));
-            Assert.Equal("1", page.GetControlByCID("/StorageAccounts/Account/*/Type").ValueString);
+            var view = OpenPage(m_standIns.RcpPort1, "/StorageAccounts", out RcppDevice device);
+            IDynControl name = OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/AccountName"));
+            IDynControl path = OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/Path"));
+            IDynControl type = OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/Type"));
+            Assert.Equal(new[] { "Archive", "/video", "1" }, OnGui(() => new[] { name.ValueString, path.ValueString, type.ValueString }));
 
             Gui.Invoke((Action)(() => ((TextBox)path.Control).Text = "/video/entrance"));
             Assert.True(Save(view));
@@ -142,7 +110,7 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             var account = new ConfAccountSettings((byte[])read.Value, 1);
             Assert.Equal("/video/entrance", account.Path);
             Assert.Equal("Archive", account.Name);
-            Close(view, device);
+            DevicePages.Close(view, device);
         }
     }
 }

@@ -23,9 +23,13 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             MainWindowHost.Ensure();
             // what the main window does when it is first shown: open the root system database
             SystemConfigCollection.ReplaceRootServerAndConnect();
-            // read on the GUI thread, where the program changes the collection
+            // read on the GUI thread; the program's background task sets the root while the database is still being made
             var gui = (System.Windows.Forms.Control)Settings.Settings.GuiThreadSynchronizingObject;
-            Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() => SystemConfigCollection.IsRootSystemConfigOpen))));
+            Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() =>
+            {
+                try { return SystemConfigCollection.IsRootSystemConfigOpen; }
+                catch (NullReferenceException) { return false; }
+            }))));
             ISystemConfig root = SystemConfigCollection.RootSystemConfig;
             Url url = new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}");
 

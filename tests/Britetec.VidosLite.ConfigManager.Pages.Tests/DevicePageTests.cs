@@ -10,6 +10,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
@@ -21,47 +22,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         public DevicePageTests(StandIns standIns)
         {
             m_standIns = standIns;
-        }
-
-        /// <summary>The devices' resource view with its device pages, as FormsDeviceResourceView makes it (no tree).</summary>
-        private class DevicesView : DeviceResourceView
-        {
-            public DevicesView()
-            {
-                m_configView = m_deviceConfigView = new FormsDeviceConfigView(this);
-            }
-        }
-
-        /// <summary>The device pages for the stand-in at the port, its identity page loaded.</summary>
-        private static DevicesView Open(int port, string name, out RcppDevice device)
-        {
-            ProgramHost.Ensure();
-            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
-            // the layouts beside the program's folder (the test host shadow-copies the program)
-            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
-            DeviceManager.Add(device);
-            DevicesView view = null;
-            bool selected = false;
-            var target = new IoTarget(device);
-            gui.Invoke((Action)(() =>
-            {
-                view = new DevicesView();
-                var window = new Form();
-                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
-                Assert.NotEqual(IntPtr.Zero, window.Handle);
-                // raised when the device's initial values are in, after the pages were built for it
-                view.selectedTargetChanged += t => selected = true;
-                view.Select(target, string.Empty);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage?.GetControlByCID("/Identification/Unit/UnitName")?.ValueString == name));
-            return view;
-        }
-
-        private static void Close(DevicesView view, RcppDevice device)
-        {
-            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)view.Shutdown);
-            DeviceManager.Remove(device);
         }
 
         [Fact]

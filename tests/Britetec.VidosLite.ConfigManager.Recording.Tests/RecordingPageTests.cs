@@ -11,6 +11,9 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
     /// <summary>The device stand-in of the recording pages (stubs/RcppDeviceStandIn/devices/camera3.txt) on a free port.</summary>
     public sealed class RecordingStandIn : IDisposable
     {
+        /// <summary>The tests of the recording pages run one after another (the program's icon list is built on first use without a lock).</summary>
+        public const string Collection = "Recording pages";
+
         private readonly StandIns m_standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "camera3.txt");
 
         public int RcpPort => m_standIns.RcpPort1;
@@ -18,6 +21,7 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
         public void Dispose() => m_standIns.Dispose();
     }
 
+    [Collection(RecordingStandIn.Collection)]
     public class RecordingPageTests : IClassFixture<RecordingStandIn>
     {
         private readonly RecordingStandIn m_standIn;

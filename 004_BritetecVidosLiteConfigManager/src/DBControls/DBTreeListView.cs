@@ -109,6 +109,8 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                 Rectangle view = new Rectangle(-AutoScrollPosition.X, -AutoScrollPosition.Y + ColumnHeaderHeight, ClientSize.Width, ClientSize.Height);
                 lock (m_enumeratorLock)
                 {
+                    // the rows' bounds as the next paint lays them out (rows added or refilled since have none yet)
+                    RecalcLayout();
                     foreach (DBTreeListViewNode node in AllNodes(Nodes, true))
                     {
                         if (!node.Bounds.IsEmpty && node.Bounds.IntersectsWith(view))

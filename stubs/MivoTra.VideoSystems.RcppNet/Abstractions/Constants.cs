@@ -122,7 +122,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
 
         public enum VIPROC_OPCODE : uint
         {
-            ELEMENT_TYPE_VIPROC_TAGGED_CONFIG = 0xF4120C30
+            ELEMENT_TYPE_VIPROC_TAGGED_CONFIG = 0x0A420C30  // code (IP_VIDEO_INPUT_VIPROC_TAGGED_CONFIG, the id VcaProfile's replies are matched by)
         }
     }
 

@@ -61,7 +61,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         PrivtBiComOrInt16Get = 0xF1250C30,
         PrivtBiComOrInt16Set = 0xF1250C31,
         PrivtBicomOrInt16Set = 0xF1260C31,
-        RCPP_PRIVACY_MASK = 0xF1270C30,
+        RCPP_PRIVACY_MASK = 0x0AB70C30,  // code (RcppOpCodes.CONF_PRIV_MSK_r; PrivacyMasksPageLogic reads tag 0x0AB7)
         RebootRequired = 0x00120020,  // code
         RecAutoStartStopCntl = 0xF1280C30,
         RecAutoStartStopState = 0xF1290830,
@@ -71,14 +71,14 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         RecTargetState = 0xF12D0830,
         SCHActiveDayNightMode = 0xF12E0030,
         SCHDayNightMode = 0xF12F0830,
-        SC_AUDIO_NET_MC_ADDR = 0xF1301030,
-        SC_AUDIO_NET_MC_PORT = 0xF1310830,
-        SC_CONF_RCP_CODER_LIST = 0xF1320C30,
-        SC_NET_MC_ADDR = 0xF1331030,
-        SC_NET_MC_GROUP_MASK = 0xF1340C30,
-        SC_NET_MC_IGMP_VERSION = 0xF1350830,
-        SC_NET_MC_PORT = 0xF1360830,
-        SC_NET_TTL = 0xF1370830,
+        SC_AUDIO_NET_MC_ADDR = 0x0CD21030,  // code (RcppOpCodes.CONF_MULTICAST_AUDIO_GROUP_IP_STR_r; CmMulticast reads tag 3282)
+        SC_AUDIO_NET_MC_PORT = 0x01B20230,  // code (RcppOpCodes.CONF_MULTICAST_AUDIO_PORT_r; tag 434)
+        SC_CONF_RCP_CODER_LIST = 0xFF110C30,  // code (RcppOpCodes.CONF_RCP_CODER_LIST; tag 65297)
+        SC_NET_MC_ADDR = 0x01B41030,  // code (RcppOpCodes.CONF_MULTICAST_VIDEO_GROUP_IP_STR_r; tag 436)
+        SC_NET_MC_GROUP_MASK = 0x099A0830,  // code (RcppOpCodes.CONF_VIDEO_ENC_STREAMING_r; tag 2458)
+        SC_NET_MC_IGMP_VERSION = 0x09E50130,  // code (RcppOpCodes.CONF_IGMP_VERSION_r; tag 2533)
+        SC_NET_MC_PORT = 0x02860230,  // code (RcppOpCodes.CONF_MULTICAST_VIDEO_PORT_r; tag 646)
+        SC_NET_TTL = 0x02670130,  // code (RcppOpCodes.CONF_MULTICAST_TTL_r; tag 615)
         SECPasswordPolicyState = 0xF1381030,
         SECSealStatusArmDomeInt = 0xF1390830,
         StorageLevelReport = 0x09CF0C30,  // code
@@ -220,17 +220,17 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         FormatSD = 0xF1AF0030,
         GET_COMPONENT_CODE = 0xF1B00C30,
         GetEmergencyRecordingStatus = 0xF1B10830,
-        HDRecordAlarmArchiveSchedule = 0xF1B20C30,
-        HDRecordAlarmHolidaysSchedule = 0xF1B30C30,
-        HDRecordArchiveSchedule = 0xF1B40C30,
+        HDRecordAlarmArchiveSchedule = 0x0A490C30,  // code (RcppOpCodes.CONF_HD_RECORD_SCHEDULE_SECONDARY_r; the scheduler reads tag 0x0A49)
+        HDRecordAlarmHolidaysSchedule = 0x0A0C0C30,  // code (RcppOpCodes.CONF_HD_RECORD_HOLIDAYS_r; the scheduler reads tag 0x0A0C)
+        HDRecordArchiveSchedule = 0x0A0B0C30,  // code (RcppOpCodes.CONF_HD_RECORD_SCHEDULE_r; the scheduler reads tag 0x0A0B)
         HostAssetTagActive = 0xF1B50030,
         IP_UNITS = 0xF1B60C30,
         IP_VIDEO_INPUT_RULE_ENGINE_CONFIGURATION = 0xF1B70C30,
         IP_VIDEO_INPUT_RULE_ENGINE_PROCESS_IMAGE = 0xF1B80C30,
-        IP_VIDEO_INPUT_VCA_ALARM_MASK = 0xF1B90C30,
+        IP_VIDEO_INPUT_VCA_ALARM_MASK = 0x0A230C31,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_ALARM_MASK 0A230C30; written only)
         IP_VIDEO_INPUT_VCA_CONFIG_NAME = 0xF1BA1430,
         IP_VIDEO_INPUT_VCA_DLL_NAME = 0xF1BB1430,
-        IP_VIDEO_INPUT_VCA_STORE_CONFIG = 0xF1BC0C30,
+        IP_VIDEO_INPUT_VCA_STORE_CONFIG = 0xF1BC0831,  // written only, with the profile number (VcaProfile)
         ISCSI_CONTROL = 0xF1BD0C30,
         ISCSI_STORAGE_VOLUME_FORMAT = 0xF1BE0C30,
         IntDeviceVoltage = 0xF1BF0830,
@@ -249,7 +249,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         NET_SERVICE_SET_CONF_INT = 0x08110031,  // code
         New_stream_profile_settings = 0xF1C60C30,
         NwMACAddress = 0x00BC0C30,
-        PHOTONFLOW_STORE_SETTINGS = 0xF1C70C30,
+        PHOTONFLOW_STORE_SETTINGS = 0xF1C70831,  // written only, with the profile number (VcaProfile)
         Preset_Enable_B_Frame = 0xF1C80030,
         Preset_Encoder_adaptive_intra_frame_processing = 0xF1C90C30,
         Preset_Framerate = 0xF1CA0C30,
@@ -329,7 +329,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         VideoInputName = 0x00191430,
         WLANDateTimewRCP = 0x0BA81030,  // code
         WebFilesLanguages = 0xF20C1030,
-        WriteString = 0xF20D1030,
+        WriteString = 0x09A50C31,  // code: the BiCom command the device replies to (RcppDevice.3)
         _SimpleDateTimeWithonding = 0x0AFD1030,  // code
         cam_in_vca_custom_setting_cfg = 0xF20E0C30,
         cam_in_vca_dyn_section_0_cfg = 0xF20F0C30,
@@ -342,5 +342,9 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         IP_VIDEO_INPUT_PTZ_AVAILABLE = 0x0A510030,  // code (VcaProfile.PtzControllerAvailable)
         CAMERA_CONTROL = 0xF2A00C30,
         CAMERA_CONTROL_SET = 0xF2A00C31,
+        // the recordings a video input holds (num = video input), which the video SDK stand-in searches: records of
+        // 12 bytes, u32 start and u32 end (seconds since 1970-01-01 UTC), u16 recording (1 or 2), u16 flags (1 alarm
+        // recording, 2 motion recording); big-endian
+        RECORDING_LIST = 0xF2A10C30,
     }
 }

@@ -56,7 +56,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Controls.Add(m_error);
             Controls.Add(m_startRecording);
             Width = m_weekdays.MinWidth + 40;
-            Height = m_holidays.Height + m_startRecording.Height + 60;
+            Height = Math.Max(m_weekdays.Height, m_holidays.Height) + m_startRecording.Height + 60;
 
             m_weekdays.valueChanged += OnValueChanged;
             m_holidays.valueChanged += OnValueChanged;

@@ -250,7 +250,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (m_sharedValues.Device == null) 
                 return;
 
-            m_sharedValues.FwType = m_sharedValues.Device.TypeInfo.IsCPPxCamera ? DeviceFirmwareType.BiCom : DeviceFirmwareType.RCPP;
+            m_sharedValues.FwType = m_sharedValues.Device.TypeInfo.IsCPPxCamera ? DeviceFirmwareType.RCP_PLUS : DeviceFirmwareType.RCPP;
             m_sharedValues.IsFwVersionBE450 = RcppUtil.IsDeviceFirmwareVersion(devices, ">=", 1104); // BE4.50          -> FW: 1.1.24
             m_sharedValues.IsFwVersionBE550 = RcppUtil.IsDeviceFirmwareVersion(devices, ">=", 1360); // BE5.50 CPP4     -> FW: 1.1.128
             m_sharedValues.IsFwVersionBE552 = RcppUtil.IsDeviceFirmwareVersion(devices, ">=", 1362); // BE5.52 CPP4     -> FW: 1.1.130
@@ -382,7 +382,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 case DeviceFirmwareType.RCPP:
                     LoadValuesRcpp();
                     return;
-                case DeviceFirmwareType.BiCom:
+                case DeviceFirmwareType.RCP_PLUS:
                     LoadValuesBiCom();
                     return;
             }

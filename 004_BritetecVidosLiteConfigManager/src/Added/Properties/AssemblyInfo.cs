@@ -16,3 +16,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.GridView.Tests")]
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Components.Tests")]
 [assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Transfer.Tests")]
+[assembly: InternalsVisibleTo("Britetec.VidosLite.ConfigManager.Search.Tests")]

@@ -32,7 +32,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             FormsSystemDeviceResourceView = this;
             m_treeListView = new NSTreeListView(this, SCTreeView.ViewStyleEn.Devices, NSTreeListView.HeaderStyleEn.Short);
-            m_treeListView.selectionChanged += OnSelect;
+            // the tree shows the root database: a selection without rows (e.g. after a refill) stays in it
+            m_treeListView.selectionChanged += (targets, databaseID) => OnSelect(targets, string.IsNullOrEmpty(databaseID) ? SystemConfigCollection.RootSystemConfig?.ID ?? string.Empty : databaseID);
             m_configView = m_deviceConfigViewSystemDevices = new FormsDeviceConfigView(this);
             if (FormsConfigView?.FormsControl != null)
             {

@@ -208,7 +208,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (control == null || m_children.Contains(control)) return;
             m_children.Add(control);
             control.IndexCtrl = this;
-            if (control.Control != null && control.Control.Parent == null) DControl.Content.Controls.Add(control.Control);
+            if (control.Control == null || control.Control.Parent != null) return;
+            // a value (a slave a manager without a window hands on) shows under its label, as in a group box
+            if (!(control is IDynControlGroup) && !string.IsNullOrEmpty(control.Info.Label))
+            {
+                var label = new Label { Text = control.Info.Label, AutoSize = true, Visible = control.Visible };
+                control.Control.VisibleChanged += (s, e) => label.Visible = control.Visible;
+                DControl.Content.Controls.Add(label);
+            }
+            DControl.Content.Controls.Add(control.Control);
         }
 
         private void OnSelecting(object sender, TabControlCancelEventArgs e)
@@ -234,7 +242,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public override void LoadValues()
         {
+            // nothing to read: loaded at once, and the page counts it as answered
             SetState(ControlState.Loaded);
+            SendEventValueReceived();
         }
 
         public override void SaveValues() { }

@@ -290,6 +290,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case "cmd":
                     CmCMD = val;
                     break;
+                case "labelText":
+                    // a control manager renames a slave: the label beside it in its group's row
+                    Info.Label = val;
+                    if (Control?.Parent is System.Windows.Forms.TableLayoutPanel rows)
+                    {
+                        var pos = rows.GetPositionFromControl(Control);
+                        var label = pos.Column > 0 ? rows.GetControlFromPosition(pos.Column - 1, pos.Row) : null;
+                        if (label != null) label.Text = val;
+                    }
+                    break;
             }
         }
 
@@ -363,9 +373,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return new ValueOptions(Info.Sync, ValueResponse, tag);
         }
 
+        /// <remarks>GetValueOptions(null) binds here (a delegate is more specific than object): the tag is null and
+        /// the answer comes back to this control.</remarks>
         public ValueOptions GetValueOptions(Device.ValueResponseEvent callback, object tag = null)
         {
-            return new ValueOptions(Info.Sync, callback, tag);
+            return new ValueOptions(Info.Sync, callback ?? ValueResponse, tag);
         }
 
         protected IIoTarget Targets

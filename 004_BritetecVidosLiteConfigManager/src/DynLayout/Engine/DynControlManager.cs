@@ -201,6 +201,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_needReset = false;
         }
 
+        /// <summary>A save that ends takes the slaves' changes with it: they hold the values saved.</summary>
+        public override void SetState(ControlState state)
+        {
+            bool saved = State == ControlState.Saving && state == ControlState.Loaded;
+            base.SetState(state);
+            if (saved)
+            {
+                foreach (var c in m_registeredControlsByKey.Values) c.IsValueChanged = false;
+            }
+        }
+
         public override void Dispose()
         {
             foreach (var c in m_registeredControlsByKey.Values) c.valueChanged -= OnSlaveValueChanged;

@@ -81,7 +81,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public IEnumerable<ISubDevice> Cameras
         {
-            get { return m_cameras; }
+            // the devices' cameras as they are now (a device's video inputs come with its initial values)
+            get { if (!m_camerasGiven) Update(); return m_cameras; }
             set { m_cameras = value?.ToList() ?? new List<ISubDevice>(); m_camerasGiven = value != null; }
         }
 

@@ -264,13 +264,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         #endregion
 
         #region Save
-        /// <summary>Saves the shown page; done gets the page when its values are saved (null without a page).</summary>
+        /// <summary>
+        /// Saves the shown page; done gets the page when its values are saved (null without a page). Unless nopAfterSave
+        /// is set (a save on the way to another selection), a saved page reads its values back from the devices.
+        /// </summary>
         public void SaveDeviceSettings(bool nopAfterSave, Action<LogicDynTabPage> done = null)
         {
             if (m_selectedPage == null)
                 done?.Invoke(null);
             else
-                m_selectedPage.SaveValues(done);
+                m_selectedPage.SaveValues(page =>
+                {
+                    if (!nopAfterSave && page.State == PageState.Loaded)
+                        page.LoadValues();
+                    done?.Invoke(page);
+                });
         }
 
         public bool CheckChangedValues()

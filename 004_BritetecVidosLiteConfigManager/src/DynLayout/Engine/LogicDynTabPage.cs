@@ -236,6 +236,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             DisconnectEvents(c);
             c.valueChanged += OnControlValueChanged;
+            c.changed += OnControlStateChanged;
             c.valueReceived += OnControlValueReceived;
             c.valueSaved += OnControlValueSaved;
         }
@@ -248,6 +249,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public virtual void DisconnectEvents(IDynControl c)
         {
             c.valueChanged -= OnControlValueChanged;
+            c.changed -= OnControlStateChanged;
             c.valueReceived -= OnControlValueReceived;
             c.valueSaved -= OnControlValueSaved;
         }
@@ -458,6 +460,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ButtonSetEnabled = true;
             m_dynTabControl?.SaveButtonEnabled(true);
             ExecuteScript(ctrl, Methods.OnGuiAction);
+        }
+
+        /// <summary>A control that marks its own value changed (IsValueChanged, e.g. the recording scheduler) enables saving too.</summary>
+        private void OnControlStateChanged(IDynControl ctrl, ControlState oldState)
+        {
+            if (m_freeze || !m_initialized || ctrl.State != ControlState.Changed) return;
+            ButtonSetEnabled = true;
+            m_dynTabControl?.SaveButtonEnabled(true);
         }
 
         protected virtual void TaskStateChanged(IIoTask task, TaskState state) { }

@@ -49,7 +49,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_addButton.Click += (s, e) => AskNewUser();
             Controls.Add(m_listView);
             Controls.Add(m_addButton);
-            Height = 200;
+            Size = new System.Drawing.Size(560, 200);
         }
 
         public IEnumerable<string> UserNames

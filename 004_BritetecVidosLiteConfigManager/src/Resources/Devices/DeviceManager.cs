@@ -169,7 +169,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         /// <summary>
         /// Loads the initial values of every device; onTaskFinished gets true when all loads ended
-        /// Complete or PartialComplete, onProgress is called after each device.
+        /// Complete or PartialComplete (on the synchronizing object's thread), onProgress is called after each device.
         /// </summary>
         public static void LoadInitialValues(IEnumerable<IDevice> devices, LoadInitialValuesMode mode, InitialValuesReceivedEvent onTaskFinished = null, Action onProgress = null)
         {
@@ -189,9 +189,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     d.initialValuesReceived -= handler;
                     allSucceeded &= succeeded;
                     onProgress?.Invoke();
-                    if (System.Threading.Interlocked.Decrement(ref pending) == 0)
+                    if (System.Threading.Interlocked.Decrement(ref pending) == 0 && onTaskFinished != null)
                     {
-                        onTaskFinished?.Invoke(allSucceeded);
+                        // the callers build views with the result (a selection's pages): they get it on the GUI thread
+                        if (SynchronizingObject != null && SynchronizingObject.InvokeRequired)
+                            SynchronizingObject.BeginInvoke(onTaskFinished, new object[] { allSucceeded });
+                        else
+                            onTaskFinished(allSucceeded);
                     }
                 };
                 device.initialValuesReceived += handler;

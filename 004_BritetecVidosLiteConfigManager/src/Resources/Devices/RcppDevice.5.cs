@@ -219,7 +219,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 				if (SWVersionInt > 1104 && m_loadLocalHttpPort)
 				{
-					ReadDeviceValue(OpCode.WebFilesLanguages, 0, GetValueOption());
+					ReadDeviceValue(RcppOpCodes.CONF_LOCAL_HTTPS_PORT_r, 0, GetValueOption());
 					ReadDeviceValue(OpCode.LocalHttpPort, 0, GetValueOption());
 				}
 
@@ -245,7 +245,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 					if (SWVersionInt >= 544)
 					{
-						ReadDeviceValue(OpCode.WebFilesLanguages, 0, GetValueOption());
+						ReadDeviceValue(RcppOpCodes.CONF_LOCAL_HTTPS_PORT_r, 0, GetValueOption());
 					}
 
 					if (SWVersionInt >= 768)

@@ -83,8 +83,11 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
 
     public override bool Update(XmlElement toUpdate, bool fromDB)
     {
-      m_url = null;
-      return base.Update(toUpdate, fromDB);
+      bool updated = base.Update(toUpdate, fromDB);
+      // the stored url text is overwritten in memory once written (SystemConfig.OverwriteUrls): the Url read before stays
+      if (!Utility.SecureStringTools.IsOverwriten(Child(ChildNodes.url)))
+        m_url = null;
+      return updated;
     }
 
     private string Child(ChildNodes node)

@@ -1,7 +1,8 @@
 /*
  * The Windows Forms grid box of the privacy-mask page (IGridBox): shows the camera image and the
- * mask areas of Logic (grid units, scaled to the control) and lets the user draw the selected
- * area with the mouse; a mouse-down inside an area selects it. AreaChanged follows each drawing.
+ * mask areas of Logic (grid cells 1..GridWidth, 1..GridHeight, scaled to the control; the page
+ * logic keeps a device's 0-based corner as cell + 1) and lets the user draw the selected area
+ * with the mouse; a mouse-down inside an area selects it. AreaChanged follows each drawing.
  */
 using System;
 using System.Drawing;
@@ -38,6 +39,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
         private float ScaleY => Logic.GridHeight > 0 ? (float)Height / Logic.GridHeight : 1;
 
+        /// <summary>The grid cell (from 1) under a pixel of the control.</summary>
+        private static int Cell(int pixel, float scale, int cells)
+        {
+            int cell = Math.Max(1, 1 + (int)(pixel / scale));
+            return cells > 0 ? Math.Min(cells, cell) : cell;
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -47,7 +55,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             {
                 if (area == null || (area.X1 == area.X2 && area.Y1 == area.Y2))
                     continue;
-                Rectangle r = Rectangle.FromLTRB((int)(Math.Min(area.X1, area.X2) * ScaleX), (int)(Math.Min(area.Y1, area.Y2) * ScaleY),
+                Rectangle r = Rectangle.FromLTRB((int)((Math.Min(area.X1, area.X2) - 1) * ScaleX), (int)((Math.Min(area.Y1, area.Y2) - 1) * ScaleY),
                     (int)(Math.Max(area.X1, area.X2) * ScaleX), (int)(Math.Max(area.Y1, area.Y2) * ScaleY));
                 using (Pen pen = new Pen(area.Color, 2))
                     e.Graphics.DrawRectangle(pen, r);
@@ -59,7 +67,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            int x = (int)(e.X / ScaleX), y = (int)(e.Y / ScaleY);
+            int x = Cell(e.X, ScaleX, Logic.GridWidth), y = Cell(e.Y, ScaleY, Logic.GridHeight);
             for (int i = 0; i < Logic.Area.Length; i++)
             {
                 Area a = Logic.Area[i];
@@ -79,11 +87,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             if (!m_drawing)
                 return;
             Area a = Logic.Area[SelectedArea];
-            int x = Math.Max(0, Math.Min(Width, e.X)), y = Math.Max(0, Math.Min(Height, e.Y));
-            a.X1 = (int)(Math.Min(m_start.X, x) / ScaleX);
-            a.Y1 = (int)(Math.Min(m_start.Y, y) / ScaleY);
-            a.X2 = (int)(Math.Max(m_start.X, x) / ScaleX);
-            a.Y2 = (int)(Math.Max(m_start.Y, y) / ScaleY);
+            a.X1 = Cell(Math.Min(m_start.X, e.X), ScaleX, Logic.GridWidth);
+            a.Y1 = Cell(Math.Min(m_start.Y, e.Y), ScaleY, Logic.GridHeight);
+            a.X2 = Cell(Math.Max(m_start.X, e.X), ScaleX, Logic.GridWidth);
+            a.Y2 = Cell(Math.Max(m_start.Y, e.Y), ScaleY, Logic.GridHeight);
             Invalidate();
         }
 

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Pages.Tests
+{
+    /// <summary>Opens the device pages of the shipped layouts (conf/DeviceConfig) for a device stand-in (shared with the recording tests).</summary>
+    internal static class DevicePages
+    {
+        /// <summary>The devices' resource view with its device pages, as FormsDeviceResourceView makes it (no tree).</summary>
+        internal class DevicesView : DeviceResourceView
+        {
+            public DevicesView()
+            {
+                m_configView = m_deviceConfigView = new FormsDeviceConfigView(this);
+            }
+        }
+
+        /// <summary>The device pages for the stand-in at the port, its identity page loaded.</summary>
+        internal static DevicesView Open(int port, string name, out RcppDevice device)
+        {
+            ProgramHost.Ensure();
+            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
+            // the layouts beside the program's folder (the test host shadow-copies the program)
+            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
+            device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
+            DeviceManager.Add(device);
+            DevicesView view = null;
+            bool selected = false;
+            var target = new IoTarget(device);
+            gui.Invoke((Action)(() =>
+            {
+                view = new DevicesView();
+                var window = new Form();
+                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
+                Assert.NotEqual(IntPtr.Zero, window.Handle);
+                // raised when the device's initial values are in, after the pages were built for it
+                view.selectedTargetChanged += t => selected = true;
+                view.Select(target, string.Empty);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage?.GetControlByCID("/Identification/Unit/UnitName")?.ValueString == name));
+            return view;
+        }
+
+        internal static void Close(DevicesView view, RcppDevice device)
+        {
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)view.Shutdown);
+            DeviceManager.Remove(device);
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
+
+namespace Britetec.VidosLite.ConfigManager.Recording.Tests
+{
+    /// <summary>The recording scheduler of the page /RecordingSchedule (conf/DeviceConfig/Recording.xml) on the camera3 stand-in.</summary>
+    [Collection(RecordingStandIn.Collection)]
+    public class RecordingScheduleTests : IClassFixture<RecordingStandIn>
+    {
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        private readonly RecordingStandIn m_standIn;
+
+        public RecordingScheduleTests(RecordingStandIn standIn)
+        {
+            m_standIn = standIn;
+        }
+
+        private static T OnGui<T>(Func<T> get) => (T)Gui.Invoke(get);
+
+        private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        /// <summary>As a click does (the test window is not shown, so PerformClick would not click).</summary>
+        private static void Click(Control button) =>
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+
+        /// <summary>The device pages at the recording schedule, with its weekday and holiday sheets once the device's schedule is in.</summary>
+        private static (DevicesView, TabPageRecScheduler, TabPageRecScheduler) OpenSchedule(int port, out RcppDevice device)
+        {
+            var view = Open(port, "Camera Three", out device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/RecordingSchedule")));
+            TabPageRecScheduler[] sheets = null;
+            // the device's recording profiles are named once its schedule values are in
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                sheets = (view.SelectedPage?.GetControlByCID("/RecordingSchedule/Schedule/Scheduler")?.Control is FormsRecordingScheduler scheduler)
+                    ? All(scheduler).OfType<TabPageRecScheduler>().ToArray() : null;
+                return sheets?[0].ProfileList.RecordingProfileNames.ContainsValue("Day") == true;
+            })));
+            return (view, sheets.Single(s => s.SheetMode == SheetModeEnum.Weekdays), sheets.Single(s => s.SheetMode == SheetModeEnum.Holidays));
+        }
+
+        private static bool Save(DevicesView view)
+        {
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() => view.Save(false)));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            return saved.Value;
+        }
+
+        /// <summary>The value as the device answers a fresh read.</summary>
+        private static byte[] Read(IDevice device, OpCode opCode, ushort num)
+        {
+            object value = null;
+            bool answered = false;
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => { value = val; answered = true; }));
+            Assert.True(ProgramHost.WaitFor(() => answered));
+            return (byte[])value;
+        }
+
+        /// <summary>The weekday sheet's reset (work days: night, day 08:00-18:00, night; weekend) is written to the device.</summary>
+        [Fact]
+        public void ChangedWeekScheduleIsSavedToTheDevice()
+        {
+            var (view, weekdays, _) = OpenSchedule(m_standIn.RcpPort, out RcppDevice device);
+            Gui.Invoke((Action)(() => Click(All(weekdays).Single(c => c.Name == "m_buttonSelectAll"))));
+            Assert.True(Save(view));
+
+            var week = new HDRecordSchedule(Read(device, (OpCode)0x0A0B0C30, 1));
+            byte[] monday = week.Schedule[1].GetOneByteRepresentation(), sunday = week.Schedule[0].GetOneByteRepresentation();
+            Assert.Equal(new byte[] { 2, 1, 1, 2 }, new[] { monday[0], monday[32], monday[71], monday[72] });
+            Assert.All(sunday, profile => Assert.Equal(3, profile));
+            // the secondary schedule, which the scheduler shows only when both agree
+            Assert.Equal(week.Get(), Read(device, (OpCode)0x0A490C30, 1));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The holiday sheet's iCalendar import (a local .ics file) adds the events as holidays, which are written to
+        /// the device's holiday table.
+        /// </summary>
+        [Fact]
+        public void ImportedICalendarHolidayIsSavedToTheDevice()
+        {
+            DateTime day = DateTime.Today.AddDays(10);
+            string file = Path.Combine(Path.GetTempPath(), "holidays_" + Guid.NewGuid().ToString("N") + ".ics");
+            File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//EN\r\nBEGIN:VEVENT\r\nUID:1@test\r\n"
+                + $"DTSTART;VALUE=DATE:{day:yyyyMMdd}\r\nDTEND;VALUE=DATE:{day.AddDays(1):yyyyMMdd}\r\nSUMMARY:Founders Day\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            var (view, _, holidays) = OpenSchedule(m_standIn.RcpPort, out RcppDevice device);
+            bool imported = false;
+            Gui.BeginInvoke((Action)(() => { Click(All(holidays).Single(c => c.Name == "m_buttonClear")); imported = true; }));
+
+            CalImportForm form = null;
+            Assert.True(ProgramHost.WaitFor(() => (form = OnGui(() => Application.OpenForms.OfType<CalImportForm>().FirstOrDefault())) != null));
+            // the local file, chosen in the file dialog of "Browse..."
+            Gui.Invoke((Action)(() => All(form).OfType<ComboBox>().Single(c => c.Name == "m_importSource").SelectedIndex = 1));
+            Gui.BeginInvoke((Action)((Button)OnGui(() => All(form).Single(c => c.Name == "m_browse"))).PerformClick);
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null));
+            Gui.Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => All(form).Single(c => c.Name == "m_filePath").Text == file)));
+            Gui.Invoke((Action)((Button)OnGui(() => All(form).Single(c => c.Name == "m_import"))).PerformClick);
+            Button finish = OnGui(() => (Button)All(form).Single(c => c.Name == "m_cancel"));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => finish.DialogResult == DialogResult.OK)), OnGui(() => All(form).Single(c => c.Name == "m_status").Text));
+            Gui.Invoke((Action)finish.PerformClick);
+            Assert.True(ProgramHost.WaitFor(() => imported));
+            Assert.True(Save(view));
+
+            var holiday = new HDRecordHolidays(Read(device, (OpCode)0x0A0C0C30, 1)).HolidaySchedule.Single();
+            Assert.Equal(new[] { day.Day, day.Month, day.Year, 1 }, new[] { holiday.Day, holiday.Month, holiday.Year, holiday.NumberOfDays });
+            Close(view, device);
+            File.Delete(file);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Search.Tests.MainWindow;
+
+namespace Britetec.VidosLite.ConfigManager.Search.Tests
+{
+    /// <summary>The timeline of the Video page (shipped layout Video.xml) and its search of the camera's recordings.</summary>
+    public class TimelineSearchTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+
+        public TimelineSearchTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+        }
+
+        private static void Click(VideoButtons buttons, VideoButtons.Buttons button)
+        {
+            var all = (IDictionary)typeof(VideoButtons).GetField("m_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buttons);
+            // as a click does (the main window of the tests is not shown, so PerformClick would not click)
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(all[button], new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// The timeline button of the camera's video shows the track of its recording 1; the search button opens the
+        /// search, which lists the recordings of the track on the day asked that hold recorded video.
+        /// </summary>
+        [Fact]
+        public void TimelineSearchListsTheCamerasRecordings()
+        {
+            // the program shows video where the machine has the media playback feature (under Mono: the per-user registry)
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\MediaPlayer\Setup").Dispose();
+            IDevice device = SelectDevice(m_standIns.RcpPort1);
+            // the device pages are laid out in the window's handles, which showing the window would create
+            Gui.Invoke((Action)(() => ((IFormsConfigView)Resource.DeviceResourceView.IConfigView).FormsControl.Parent.Handle.ToString()));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => Resource.DeviceResourceView.SelectedPage != null)));
+            Gui.Invoke((Action)(() => GlobalState.Instance.MainViewConfig.SelectedConfigView.TryNavigateToPage("/Video")));
+            DynSnapshotViewControl view = null;
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                view = (Resource.DeviceResourceView.SelectedPage?.GetControlByCID("/Video/Camera/View") as FormsDynSnapshotView)?.DControl;
+                return view?.Controls.OfType<VideoButtons>().Any() == true;
+            })));
+            VideoButtons buttons = OnGui(() => view.Controls.OfType<VideoButtons>().Single());
+            Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.TimeLine)));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.TimeLineControl.Timeline.Lines.Count) == 1));
+
+            Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.Search)));
+            SearchTimelineDialog search = OnGui(() => Application.OpenForms.OfType<SearchTimelineDialog>().Single());
+            ListBox results = OnGui(() =>
+            {
+                var pickers = search.Controls[0].Controls.OfType<DateTimePicker>().ToList();
+                pickers[0].Value = new DateTime(2026, 1, 9);
+                pickers[1].Value = new DateTime(2026, 1, 9);
+                pickers[2].Value = new DateTime(2026, 1, 11);
+                pickers[3].Value = new DateTime(2026, 1, 11, 23, 59, 59);
+                search.Controls[0].Controls.OfType<ComboBox>().Single().SelectedIndex = 2; // "Video recorded"
+                search.Controls[0].Controls.OfType<Design.GalvoBex.Button>().Single().PerformClick();
+                return search.Controls[0].Controls.OfType<ListBox>().Single();
+            });
+            string Local(int hour, int minute) => new DateTime(2026, 1, 10, hour, minute, 0, DateTimeKind.Utc).ToLocalTime().ToString(CultureInfo.CurrentCulture.DateTimeFormat);
+            string[] expected = { Local(8, 0) + " - " + Local(9, 0), Local(12, 0) + " - " + Local(12, 5), Local(15, 30) + " - " + Local(15, 31) };
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => results.Items.Cast<object>().Select(i => i.ToString()).SequenceEqual(expected))));
+            Gui.Invoke((Action)(() =>
+            {
+                search.Close();
+                Click(buttons, VideoButtons.Buttons.TimeLine);
+            }));
+            DeviceManager.Remove(device);
+        }
+    }
+}

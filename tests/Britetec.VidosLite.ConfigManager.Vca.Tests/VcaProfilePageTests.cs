@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
+using Britetec.VidosLite.ConfigManager.Pages.Tests;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Vca.Tests
+{
+    /// <summary>The VCA profile page of the shipped layouts (conf/DeviceConfig/VCA.xml) for a device stand-in.</summary>
+    public class VcaProfilePageTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public VcaProfilePageTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+        }
+
+        [Fact]
+        public void ProfilePageShowsTheDevicesProfileAndSavesAChangedCheck()
+        {
+            // as the device tree selects a device the scan has loaded: its cameras are known (the profile is the first
+            // camera's); DevicePages.Open selects the device before its initial values
+            ProgramHost.Ensure();
+            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
+            DeviceManager.Add(device);
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
+            DevicePages.DevicesView view = null;
+            bool selected = false;
+            Gui.Invoke((Action)(() =>
+            {
+                view = new DevicePages.DevicesView();
+                var window = new Form();
+                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
+                Assert.NotEqual(IntPtr.Zero, window.Handle);
+                view.selectedTargetChanged += t => selected = true;
+                view.Select(new IoTarget(device), string.Empty);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage != null));
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/VcaProfile")));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/VcaProfile"));
+            Assert.IsType<VcaProfile>(view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile"));
+
+            // the profile's name and alarm mask (0x20: too bright) come from the device's tagged profile
+            IDynControl name = view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Name");
+            var tooBright = (CheckBox)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/TooBright").Control;
+            var tooDark = (CheckBox)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/TooDark").Control;
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => name.ValueString == "Day")) is true));
+            Assert.True(Gui.Invoke((Func<bool>)(() => tooBright.Checked && !tooDark.Checked)) is true);
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                tooDark.Checked = true;
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+
+            ValueOptions read = null;
+            device.ReadDeviceValue((OpCode)((uint)OpCode.IP_VIDEO_INPUT_VCA_ALARM_MASK & ~1u), 1, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            Assert.Equal(new byte[] { 0x30, 0, 0, 0 }, (byte[])read.Value);
+            DevicePages.Close(view, device);
+        }
+    }
+}
