@@ -73,7 +73,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var list = new ConfAdvUserSettingsListResponse(new KaitaiStream(data));
             foreach (var user in list.Items)
             {
-                m_listView.Items.Add(new ListViewItem(new[] { user.UserName, user.UserGroup.ToString(), vo?.Device?.ToString() ?? "", "" }));
+                m_listView.Items.Add(new ListViewItem(new[] { user.UserName, user.UserGroup.ToString(), vo?.Device?.Name ?? "", "" }));
             }
             ReadAnswered();
         }
