@@ -67,7 +67,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             config.scCheckRestoreDone += id => done = true;
             config.Check.Reset();
             config.CheckDatabase(found);
-            StoreEnvironment.WaitFor(() => done);
+            // the check the connect started reports its end too, and may do so after the wait above
+            StoreEnvironment.WaitFor(() => done && config.Check.NotFound.Count() == 1);
             Assert.Equal(new[] { "Hall B" }, config.Check.NotFound.Select(d => d.Name));
             config.Disconnect();
         }
