@@ -276,7 +276,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_selectedPage.SaveValues(page =>
                 {
                     if (!nopAfterSave && page.State == PageState.Loaded)
-                        page.LoadValues();
+                        page.LoadValues(p => SaveButtonEnabled(p.ValuesChanged()));
                     done?.Invoke(page);
                 });
         }
