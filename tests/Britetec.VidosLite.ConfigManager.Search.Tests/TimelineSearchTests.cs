@@ -50,6 +50,8 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
                 view = (Resource.DeviceResourceView.SelectedPage?.GetControlByCID("/Video/Camera/View") as FormsDynSnapshotView)?.DControl;
                 return view?.Controls.OfType<VideoButtons>().Any() == true;
             })));
+            // the group lays its row out from the view's width, and the view takes the page's width beside its label
+            Assert.True(OnGui(() => view.LiveVideo.Control.Width) > 1);
             VideoButtons buttons = OnGui(() => view.Controls.OfType<VideoButtons>().Single());
             Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.TimeLine)));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.TimeLineControl.Timeline.Lines.Count) == 1));

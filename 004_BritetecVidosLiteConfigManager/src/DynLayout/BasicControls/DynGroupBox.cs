@@ -40,6 +40,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public TableLayoutPanel Table { get; private set; }
 
+        /// <summary>The margin of a row's label.</summary>
+        public static readonly Padding LabelMargin = new Padding(3, 6, 12, 3);
+
         /// <summary>Adds a row: the label (may be null) and the control; a control without label spans both columns.</summary>
         public Label AddRow(string label, Control control)
         {
@@ -49,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             Label l = null;
             if (!string.IsNullOrEmpty(label))
             {
-                l = new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left, Margin = new Padding(3, 6, 12, 3) };
+                l = new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left, Margin = LabelMargin };
                 Table.Controls.Add(l, 0, row);
                 Table.Controls.Add(control, 1, row);
             }
@@ -98,6 +101,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_children.Add(control);
             if (control.Control == null) return;
             control.Control.Margin = control.DefaultMargin;
+            // The video view fits itself to the width it is given while it has no parent (DynSnapshotViewControl.FitVideoSize,
+            // later to its table column, which takes its width from the view): without a width of its own in the layout it
+            // gets the page's width beside its label.
+            if (control.Control is IDynSnapshotViewControl view && control.Info.IDynParentControl is FormsDynTabPage page
+                && control.Info.ConfigXmlNode?.Attributes.ContainsKey("width") != true)
+            {
+                int width = Math.Max(1, page.TabPage.ClientSize.Width - SystemInformation.VerticalScrollBarWidth
+                    - DControl.Margin.Horizontal - DControl.Padding.Horizontal - control.Control.Margin.Horizontal - (string.IsNullOrEmpty(control.Info.Label)
+                    ? 0 : TextRenderer.MeasureText(control.Info.Label, DControl.Font).Width + FormsDynGroupBox.LabelMargin.Horizontal));
+                view.MaxWidth = width;
+                control.Control.Width = width;
+            }
             var label = DControl.AddRow(control is IDynControlGroup ? null : control.Info.Label, control.Control);
             if (label != null)
             {
