@@ -34,9 +34,10 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
             string dir = Path.Combine(root, "stubs", "RcppDeviceStandIn");
-            // test processes of other projects may want the same fixed port at once: the one that holds the TCP port
-            // of the same number (freed by the system if a process dies) goes first
-            for (int i = 0; !m_portLock.IsBound; i++)
+            // test processes of other projects may want the program's fixed discovery port (1757) at once: the one that
+            // holds the TCP port of the same number (freed by the system if a process dies) goes first; a free port is
+            // no one else's (and the TCP port of its number may be another connection's)
+            for (int i = 0; udpPort == 1757 && !m_portLock.IsBound; i++)
             {
                 try
                 {
