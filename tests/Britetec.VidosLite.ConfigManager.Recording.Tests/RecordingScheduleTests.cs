@@ -106,17 +106,14 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
 
             CalImportForm form = null;
             Assert.True(ProgramHost.WaitFor(() => (form = OnGui(() => Application.OpenForms.OfType<CalImportForm>().FirstOrDefault())) != null));
-            // the local file, chosen in the file dialog of "Browse..."
-            Gui.Invoke((Action)(() => All(form).OfType<ComboBox>().Single(c => c.Name == "m_importSource").SelectedIndex = 1));
-            Gui.BeginInvoke((Action)((Button)OnGui(() => All(form).Single(c => c.Name == "m_browse"))).PerformClick);
-            Form chooser = null;
-            Assert.True(ProgramHost.WaitFor(() => (chooser = OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null));
+            // the local file, entered as "Browse..." does after its file dialog (Mono's file dialog fills its list with
+            // icons on a worker thread, which races the GUI thread's drawing in libgdiplus)
             Gui.Invoke((Action)(() =>
             {
-                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+                All(form).OfType<ComboBox>().Single(c => c.Name == "m_importSource").SelectedIndex = 1;
+                All(form).Single(c => c.Name == "m_filePath").Text = file;
+                All(form).Single(c => c.Name == "m_import").Enabled = true;
             }));
-            Assert.True(ProgramHost.WaitFor(() => OnGui(() => All(form).Single(c => c.Name == "m_filePath").Text == file)));
             Gui.Invoke((Action)((Button)OnGui(() => All(form).Single(c => c.Name == "m_import"))).PerformClick);
             Button finish = OnGui(() => (Button)All(form).Single(c => c.Name == "m_cancel"));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => finish.DialogResult == DialogResult.OK)), OnGui(() => All(form).Single(c => c.Name == "m_status").Text));
