@@ -44,7 +44,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             IDevice device = DeviceJobTests.Add(m_standIns, StandIns.Password2, m_standIns.RcpPort2);
             Assert.False(DeviceJobTests.Answer(vo => device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)OpCode.VideoInputName), 1, "Gate", vo)).Error);
             DeviceTools.SetHardwareToFactoryDefaults(new[] { device });
-            Assert.True(ProgramHost.WaitFor(() => !RebootTests.Listening(m_standIns.RcpPort2), 5000));
+            Assert.True(ProgramHost.WaitFor(() => !RebootTests.Listening(m_standIns.RcpPort2)));
             Assert.True(ProgramHost.WaitFor(() => RebootTests.Listening(m_standIns.RcpPort2)));
 
             IDevice back = DeviceJobTests.Add(m_standIns, StandIns.Password2, m_standIns.RcpPort2);

@@ -36,7 +36,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         {
             IDevice device = DeviceJobTests.Add(m_standIns, StandIns.Password, m_standIns.RcpPort1);
             DeviceTools.ResetDevice(new[] { device });
-            Assert.True(ProgramHost.WaitFor(() => !Listening(m_standIns.RcpPort1), 5000));
+            Assert.True(ProgramHost.WaitFor(() => !Listening(m_standIns.RcpPort1)));
             Assert.True(ProgramHost.WaitFor(() => Listening(m_standIns.RcpPort1)));
         }
     }
