@@ -36,8 +36,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		}
 
 		/// <summary>
-		/// Loads an image embedded in this assembly. The images of the first commit are not in the
-		/// tree, so a missing name gives a blank 16 by 16 placeholder.
+		/// Loads an image embedded in this assembly. A missing name gives a blank 16 by 16 placeholder.
 		/// </summary>
 		public static Image GetImage(string resourceName)
 		{

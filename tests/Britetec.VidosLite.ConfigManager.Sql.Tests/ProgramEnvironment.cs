@@ -26,7 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 string connection = new MySqlConnectionStringBuilder(SqlTestDatabase.BaseConnectionString) { Database = DatabaseName }.ConnectionString;
                 File.WriteAllText(Path.Combine(s_root, "app", "conf", "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><directories>"
                     + "<dbMode>2</dbMode><dbConfigType>1</dbConfigType><dbConnectionString>" + SecurityElement.Escape(connection) + "</dbConnectionString>"
-                    + "</directories></config>");
+                    + "</directories><ConfigManager><NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
                 Config.BinPath = Path.Combine(s_root, "app", "bin", "ConfigManager.exe");
                 Config.AbortIfSdSystemNotFound = false;
                 if (!Config.Init() || !Config.OpenConfigFile(Config.ConfigFile.AppConfig)) throw new InvalidOperationException("AppConfig");

@@ -1,4 +1,4 @@
-// The jobs of the system database in SQL mode, each through SystemDataSql on MariaDB (issue 19).
+// The jobs of the system database in SQL mode, each through SystemDataSql on MariaDB.
 using System;
 using System.IO;
 using System.Linq;

@@ -28,7 +28,8 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(root, "documents"));
             Directory.CreateDirectory(Path.Combine(root, "app", "bin"));
             Directory.CreateDirectory(Path.Combine(root, "app", "conf"));
-            File.WriteAllText(Path.Combine(root, "app", "conf", "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager></ConfigManager></config>");
+            File.WriteAllText(Path.Combine(root, "app", "conf", "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager>"
+                + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
             Britetec.VidosLite.Config.BinPath = Path.Combine(root, "app", "bin", "ConfigManager.exe");
             HostFixture.WriteSampleApp(Path.Combine(root, "webapps"));
             int port = HostFixture.FreePort();

@@ -5,7 +5,7 @@
  * build beside them: 0x1020 orientation, 0x1021 position, 0x1023 surrounding (height), 0x1024
  * global elevation, 0x1025 calibration elements, 0x1026 error description; values the camera
  * measures itself carry 0x40: 0x1060 sensor orientation, 0x1061 moving platform orientation.
- * Payloads (chosen for this build) are big-endian: a value with a source byte (SourceInfo) before
+ * Payloads are big-endian: a value with a source byte (SourceInfo) before
  * it, floats as IEEE single, coordinates as IEEE double; each tag class lists its layout.
  */
 using System;

@@ -9,7 +9,7 @@
  * motion debounce time (0x0ACB) and the object detector parameters (0x0C96).
  * The id of a plug-in's configuration names the plug-in: display 0x000F0001, tamper 0x00050001,
  * ONVIF 0xFA000001 and object detector 0x02000001 are the device's; motion 0x00010001, IVA
- * 0x00020001, flow 0x00030001 and fire 0x00040001 are chosen for this build beside them, as is
+ * 0x00020001, flow 0x00030001 and fire 0x00040001 are chosen beside them, as is
  * tag 71 (beside the tracking settings) for the task script (UTF-8 text).
  */
 using System;

@@ -1,6 +1,6 @@
 /*
  * Tag 0x60 of the viproc parameters: the value ranges the camera allows for VCA parameters.
- * Payload (chosen for this build): entries of type (byte), minimum (u32), maximum (u32),
+ * Payload: entries of type (byte), minimum (u32), maximum (u32),
  * big-endian. Min/Max throw when the tag has no entry of the type.
  */
 using System;

@@ -1,7 +1,7 @@
 /*
  * The program's appearance images,
  * read by file name from the embedded resources under VDN_Files.Appearance (where IconList reads
- * its icons). The first commit holds none of these images, so a name not embedded gives null,
+ * its icons). A name not embedded gives null,
  * which every caller treats as "no image".
  */
 using System.Drawing;

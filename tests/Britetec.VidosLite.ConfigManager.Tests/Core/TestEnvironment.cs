@@ -25,7 +25,8 @@ namespace Britetec.VidosLite.ConfigManager.Tests
                 Directory.CreateDirectory(Path.Combine(Root, "app", "bin"));
                 Directory.CreateDirectory(Path.Combine(Root, "app", "conf"));
                 File.WriteAllText(Path.Combine(Root, "app", "conf", "AppConfig.xml"),
-                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test></ConfigManager></config>");
+                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test>"
+                    + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
                 SetProgramFolders();
                 s_done = true;
             }

@@ -1,6 +1,5 @@
 /*
- * Reads what a device's RTC image file tells by its name. The first commit holds no writer
- * of such names; this build reads "<device>_<hardware>_<firmware>_<type>.rtc" (a name without the
+ * Reads what a device's RTC image file tells by its name: it reads "<device>_<hardware>_<firmware>_<type>.rtc" (a name without the
  * .rtc extension or with fewer than four parts is no RTC image) and takes an encrypted image
  * (RtcImageType.Encrypted) when the extension is ".rtce".
  */

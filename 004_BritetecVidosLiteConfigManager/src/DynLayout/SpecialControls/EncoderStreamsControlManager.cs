@@ -426,7 +426,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private static string configByOnvif = tr("Configured by ONVIF");
         public static string profileN = tr("Profile {0}");
-        // texts chosen here: the first commit uses these names without defining them
+        // texts of the messages below
         private static string ProfileNotAvailMsg = tr("Encoder profile not available");
         private static string ValueRangeMsg = tr("Value out of range");
         private static string EncoderProfileNotFoundMsg = tr("Encoder profile not found");

@@ -1,5 +1,5 @@
 /*
- * Stand-in (the first commit uses it and lacks it): the RPC client through which DivarAN3k5kDevice
+ * Stand-in: the RPC client through which DivarAN3k5kDevice
  * uploads firmware to recorders of another maker. That client and its server are not rebuilt:
  * UploadFirmware checks the file and then reports Failed ("not supported"), so the device's
  * upload ends with an error instead of hanging. Only the members DivarAN3k5kDevice calls.

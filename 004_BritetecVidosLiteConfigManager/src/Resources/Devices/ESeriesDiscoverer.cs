@@ -1,5 +1,5 @@
 /*
- * Stand-in (the first commit uses it and lacks it): the discovery library of the E-Series storage
+ * Stand-in: the discovery library of the E-Series storage
  * arrays (another maker's), which NetworkScanESeriesDevice starts. That discovery protocol is not
  * rebuilt: scanNetwork finds no array, so ResponseReceived is never raised. Only the members
  * NetworkScanESeriesDevice calls.

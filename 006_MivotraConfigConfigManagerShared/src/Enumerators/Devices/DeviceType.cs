@@ -289,7 +289,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Devices
         DIVAR_network_5000 = Divar_400 + 0x000000b4,
         Onvif = Divar_400 + 0x0e,
         ISCSI = 0x05000000,
-        // The device types below are the ones the program (003/004) names and the first commit does not define.
+        // The device types below are the ones the program (003/004) names beside the ones above.
         // Their values are chosen: distinct ids in the 0x02 (cameras, encoders, decoders), 0x03 (storage management:
         // DIVAR IP, DLA, VRM, BVMS SDA; RcppDevice.IsStorageManagerFamilyT tests bits 24-27 = 3) and 0x05 (iSCSI) ranges,
         // from 0x..001000 on. The device stand-in reads these names from its data files.
@@ -855,7 +855,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Enumerators.Devices
         CPP_ENC = 0x02001222,
         ZN_1080p_Camera = 0x02001223,
         ZN_4K_Camera = 0x02001224,
-        // Names the program's files use: values chosen for this build (distinct, in each name's family)
+        // Names the program's files use: values chosen (distinct, in each name's family)
         AND3004 = 0x02003000,
         AND3004Bundle = 0x02003001,
         AND3008 = 0x02003002,

@@ -1,5 +1,5 @@
 /*
- * Added (core, issue 3): the two sequence helpers the program calls on device lists and other
+ * The two sequence helpers the program calls on device lists and other
  * collections (ToArrayList for the ArrayList-based device APIs, ForEach as on List<T>).
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Added class (shell, issue 4): the Forms face of the preferences view that the main window hosts
+ * The Forms face of the preferences view that the main window hosts
  * (IMainViewResource.SystemResourceView, CM_Resource.Preferences). It has no device tree: its
  * pages are the preferences layouts (conf/SystemConfig), shown by a configuration view beside the
  * other resources' pages; their xpath: values are the program's own settings.

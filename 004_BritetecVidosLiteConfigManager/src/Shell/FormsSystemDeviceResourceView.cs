@@ -1,5 +1,5 @@
 /*
- * Added class (shell, issue 4): the Forms face of the system database's device view that the main
+ * The Forms face of the system database's device view that the main
  * window hosts (IMainViewResource.SystemDeviceResourceView): a filter box over the device tree in the
  * system-database style, and the device pages of the selection (FormsDeviceConfigView).
  */

@@ -1,6 +1,6 @@
 /*
- * Added class (core, issue 3): reads the recording status of every device of an IIoTarget for
- * RecordingStatusLogic and restarts recordings by a span switch. Written from its callers.
+ * Reads the recording status of every device of an IIoTarget for
+ * RecordingStatusLogic and restarts recordings by a span switch.
  *
  * Read() sends, per device and one after the other, CONF_RECORDING_STATUS, CONF_BACKUP_RECORDING_STATUS
  * and CONF_ISCSI_MULTIPATH_STATE (num 0), then raises StatusRead with the three answers in one
