@@ -1,6 +1,10 @@
 using Britetec.VidosLite.ConfigManager;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using System;
 using System.IO;
@@ -16,12 +20,13 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
     /// <summary>
     /// The program's own start of the web host: its main window (library mode) with its resource views, then the call
     /// its OnShown makes, so the host runs with the program's device provider, host behaviour and navigation, on the
-    /// port its setting gives; disposing it, as the window does on closing, stops it. Run under xvfb-run.
+    /// port its setting gives, listing the devices the program holds; disposing it, as the window does on closing, stops
+    /// it. Run under xvfb-run.
     /// </summary>
     public class ProgramHostTests
     {
         [Fact]
-        public void Program_StartsItsWebHostOnTheSettingsPort_AndStopsIt()
+        public void Program_StartsItsWebHostOnTheSettingsPort_ListsItsDevices_AndStopsIt()
         {
             string root = Path.Combine(Path.GetTempPath(), "cmwebhost_" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "appdata"));
@@ -50,6 +55,15 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
                 var response = Pump(client.GetAsync("/api/v1/cameras"));
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.StartsWith("[{", Pump(response.Content.ReadAsStringAsync()));
+
+                // the list holds the devices the program holds whichever tab is shown (here the System tab)
+                string url = "rcpp://127.0.0.1:" + HostFixture.FreePort();
+                var device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+                DeviceManager.Add(device);
+                resource.SetActiveView(CM_Resource.SystemDevices);
+                response = Pump(client.GetAsync("/api/v1/cameras"));
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains(device.GetGuid().ToString(), Pump(response.Content.ReadAsStringAsync()));
 
                 ((IDisposable)host).Dispose();
                 Assert.ThrowsAny<Exception>(() => Pump(client.GetAsync("/api/v1/cameras")));

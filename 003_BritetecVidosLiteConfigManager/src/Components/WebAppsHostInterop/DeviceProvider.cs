@@ -237,29 +237,18 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
     public async Task<IGroup> GetDeviceTreeAsync()
     {
         m_logger?.LogInformation("Retrieving current device view from {ResourceViewCount} resource views", m_resourceViews.Count);
-        foreach (var resourceView in m_resourceViews)
+        var rootGroup = new Group(null, Guid.Empty, string.Empty);
+        var activeView = m_resourceViews.Values.FirstOrDefault(v => v.ActiveView);
+        if (activeView?.CurrentISystemConfig is not null)
         {
-            m_logger?.LogDebug("Checking resource view {Resource}, ActiveView: {ActiveView}", resourceView.Key, resourceView.Value.ActiveView);
-            if (resourceView.Value.ActiveView)
-            {
-                m_logger?.LogInformation("Converting tree nodes from active resource view {Resource}", resourceView.Key);
-                var rootGroup = new Group(null, Guid.Empty, string.Empty);
-                if (resourceView.Value is INetworkScanResourceView networkScanView)
-                {
-                    FillResults(rootGroup, networkScanView.Devices);
-                }
-
-                if (resourceView.Value.CurrentISystemConfig is not null)
-                {
-                    FillResults(rootGroup, resourceView.Value.CurrentISystemConfig);
-                }
-                m_logger?.LogInformation("Current device view retrieved with {DeviceCount} devices in {GroupCount} groups",
-                    rootGroup.Devices.Count, rootGroup.Groups.Count);
-                return rootGroup;
-            }
+            m_logger?.LogInformation("Converting tree nodes from active resource view {Resource}", activeView.Resource);
+            FillResults(rootGroup, activeView.CurrentISystemConfig);
         }
-        m_logger?.LogWarning("No active resource view found, returning null");
-        return null!;
+        // the devices the program holds (given on the command line, found by a scan, added), whichever tab is shown
+        FillResults(rootGroup, DeviceManager.Devices.Where(d => !rootGroup.ContainsDevice(d.GetGuid())));
+        m_logger?.LogInformation("Current device view retrieved with {DeviceCount} devices in {GroupCount} groups",
+            rootGroup.Devices.Count, rootGroup.Groups.Count);
+        return rootGroup;
     }
 
     private void FillResults(Group group, IEnumerable<IDevice> devices)
@@ -305,7 +294,7 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
         Dictionary<string, Group> nativeGroupsMap = [];
         try
         {
-            foreach (var scDevGrp in systemConfig.SCDeviceGroupCollection.Elements)
+            foreach (var scDevGrp in systemConfig.SCDeviceGroupCollection?.Elements ?? [])
             {
                 CreateGroup(string.Empty, group, scDevGrp, groupsGuidMap, nativeGroupsMap);
             }
