@@ -2,6 +2,7 @@
 // /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
 // GetDeviceInformation), the documents of the data file (@http:PATH; PUT and POST replace them), /upload.htm and
 // /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages, then the device reboots).
+// /images/photo.jpg is the device's photo.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -75,6 +76,9 @@ namespace RcppDeviceStandIn
                     case "/snap.jpg":
                     case "/snap_any.jpg":
                         Send(resp, "image/jpeg", Snapshot(ctx.Request.QueryString["JpegCam"] ?? "1"));
+                        break;
+                    case "/images/photo.jpg":
+                        Send(resp, "image/jpeg", Photo());
                         break;
                     case "/" when ctx.Request.HttpMethod == "POST":
                         // the program's certificate upload posts the .pem file to the device's root
@@ -203,6 +207,23 @@ namespace RcppDeviceStandIn
                     g.DrawString(m_device.Name + " / camera " + camera, font, Brushes.White, 10, 10);
                     g.DrawString(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), font, Brushes.White, 10, 30);
                 }
+                bmp.Save(ms, ImageFormat.Jpeg);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>The device's photo (the picture the program shows of the device): a camera body with its name under it.</summary>
+        private byte[] Photo()
+        {
+            using (var bmp = new Bitmap(160, 120))
+            using (var g = Graphics.FromImage(bmp))
+            using (var ms = new MemoryStream())
+            {
+                g.Clear(Color.WhiteSmoke);
+                g.FillRectangle(Brushes.DimGray, 30, 25, 100, 50);
+                g.FillEllipse(Brushes.Black, 60, 30, 40, 40);
+                using (var font = new Font(FontFamily.GenericSansSerif, 9))
+                    g.DrawString(m_device.Name, font, Brushes.Black, 10, 90);
                 bmp.Save(ms, ImageFormat.Jpeg);
                 return ms.ToArray();
             }
