@@ -23,6 +23,8 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
 
         internal TestDeviceProvider Devices { get; } = new TestDeviceProvider();
         internal TestDevice Camera { get; } = new TestDevice("Camera 1", new byte[] { 0x12, 0x34, 0x56 });
+        /// <summary>The package repository the program names (a loopback server that answers each GET with its path).</summary>
+        internal HttpListener PackageRepository { get; } = new HttpListener();
         public IWebAppsHostRunnable Host { get; }
         public HttpClient Client { get; }
 
@@ -31,6 +33,19 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
             Devices.Root.Devices.Add(Camera);
             WriteSampleApp(m_contentRoot);
             int port = FreePort();
+            var repository = new Uri($"http://127.0.0.1:{FreePort()}/");
+            PackageRepository.Prefixes.Add(repository.ToString());
+            PackageRepository.Start();
+            Task.Run(async () =>
+            {
+                while (PackageRepository.IsListening)
+                {
+                    var context = await PackageRepository.GetContextAsync();
+                    var path = System.Text.Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath);
+                    context.Response.OutputStream.Write(path, 0, path.Length);
+                    context.Response.Close();
+                }
+            });
 
             var programSide = new TestProgramSide();
             Host = new Builder()
@@ -43,6 +58,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
                 .WithTelemetryClient(programSide)
                 .WithRequireApiKey(true)
                 .WithPortNumber(port)
+                .WithPackageServiceUri(repository)
                 .Build();
             Host.Start(CancellationToken.None).GetAwaiter().GetResult();
 
@@ -89,6 +105,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         {
             Client.Dispose();
             Host.Dispose();
+            PackageRepository.Close();
             Directory.Delete(m_contentRoot, true);
         }
     }
@@ -124,6 +141,15 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Equal(0x0a0au, m_host.Camera.LastOpcode);
             Assert.Contains(Convert.ToBase64String(m_host.Camera.RcpValue), await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task PackageRepositoryProxy_ForwardsToTheRepository()
+        {
+            var response = await m_host.Client.GetAsync("/api/v1/services/package-repository/api/v1/packages/camfw");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("/api/v1/packages/camfw", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -196,7 +196,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Builders
             if (m_packageServiceUri != null)
             {
                 services.AddSingleton(new ServiceDefinition("package-repository", "Package Repository", "Firmware package repository",
-                    Stage.Prod, "/api/v1/services", m_packageServiceUri, null, true));
+                    Stage.Prod, "/api/v1/services", m_packageServiceUri, null, false));
             }
 
             services.AddSingleton<ICameraModelConverter, CameraModelConverter>();
