@@ -20,7 +20,7 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
     /// <summary>
     /// The web app page: the program's main window (library mode) starts its web host as its OnShown does; a web app
     /// asks the host to navigate to another web app (webapp://), the program's navigation opens the web view page in
-    /// the devices' configuration view and the page's browser reaches the host for the app. Run under xvfb-run.
+    /// the devices' configuration view, whose browser fills the page and reaches the host for the app. Run under xvfb-run.
     /// </summary>
     [Collection("Program")]
     public class WebAppPageTests
@@ -68,6 +68,9 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
                 browser == null ? "no web view page" : browser.CoreWebView2?.Source + " " + browser.CoreWebView2?.Status);
             Assert.Equal("Sample app", browser.CoreWebView2.DocumentTitle);
             Assert.StartsWith(host.Uris.First() + "apps/sample/", browser.CoreWebView2.Source);
+            // the web view fills the page area
+            Control area = ((FormsDynTabPage)((DeviceConfigView)GlobalState.Instance.MainViewConfig.GetConfigView(CM_Resource.Devices)).SelectedPage).TabPage;
+            Assert.True(PumpUntil(() => browser.Width > area.ClientSize.Width * 3 / 4 && browser.Height > area.ClientSize.Height * 3 / 4), browser.Size + " in " + area.ClientSize);
             ((IDisposable)host).Dispose();
         }
 

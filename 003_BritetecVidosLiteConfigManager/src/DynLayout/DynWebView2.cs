@@ -149,11 +149,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     if (val == "page")
                     {
-                        if (FormsDynTabPage.ActivePage != null && FormsDynTabPage.ActivePage.TabPage != null)
-                        {
-                            DControl.Width = FormsDynTabPage.ActivePage.TabPage.Width -
-                                              GalvoBex.WinUtil.REM(3);
-                        }
+                        FitToPage(page => DControl.Width = page.Width - GalvoBex.WinUtil.REM(3));
                     }
                     else
                     {
@@ -166,11 +162,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         if (val == "page")
                         {
-                            if (FormsDynTabPage.ActivePage != null && FormsDynTabPage.ActivePage.TabPage != null)
-                            {
-                                DControl.Height = FormsDynTabPage.ActivePage.TabPage.Height -
-                                                  GalvoBex.WinUtil.REM(3);
-                            }
+                            FitToPage(page => DControl.Height = page.Height - GalvoBex.WinUtil.REM(3));
                         }
                         else
                         {
@@ -179,6 +171,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         }
                         break;
                     }
+            }
+        }
+
+        /// Sizes the control from the page it stands on, now and whenever the page's size changes (the page gets the
+        /// size of the tab control's page area when it joins the tab control, after its controls are made).
+        private void FitToPage(Action<TabPage> fit)
+        {
+            if (Info.IDynParentControl is FormsDynTabPage page)
+            {
+                fit(page.TabPage);
+                page.TabPage.SizeChanged += (s, e) => fit(page.TabPage);
             }
         }
 

@@ -58,10 +58,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             else
             {
+                KeepWidth(control);
                 Table.Controls.Add(control, 0, row);
                 Table.SetColumnSpan(control, 2);
+                control.SizeChanged += (s, e) => KeepWidth(control);
             }
             return l;
+        }
+
+        /// <summary>Mono's table layout leaves a control that spans both columns out of the AutoSize column widths (it
+        /// would get width 0): the table is kept at least as wide as each such control.</summary>
+        private void KeepWidth(Control control)
+        {
+            int width = (control.AutoSize ? control.PreferredSize.Width : control.Width) + control.Margin.Horizontal;
+            if (width > Table.MinimumSize.Width)
+                Table.MinimumSize = new System.Drawing.Size(width, 0);
         }
     }
 

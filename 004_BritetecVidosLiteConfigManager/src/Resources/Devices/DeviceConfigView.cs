@@ -112,7 +112,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             if (m_dynTabControl != null) m_dynTabControl.InfoMessageItem = im;
         }
 
-        /// <summary>Shows one full-screen page holding a web view with the given attributes (e.g. url).</summary>
+        /// <summary>Shows one full-screen page holding a web view, as large as the page, with the given attributes (e.g. url).</summary>
         public void SetWebApp(IDictionary<string, string> attributes)
         {
             var config = new ConfigXml { Name = "webapp" };
@@ -122,6 +122,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             var element = new ConfigXmlElement { ID = "webview", CID = "webview", AbsoluteCID = "/webapp/webapp/webview", Parent = group };
             foreach (var a in attributes) element.Attributes[a.Key] = a.Value;
             element.Attributes["control"] = "webview2";
+            element.Attributes["width"] = "page";
+            element.Attributes["height"] = "page";
             group.ConfigXmlChildNodes.Add(element);
             page.ConfigXmlGroups.Add(group);
             config.ConfigXmlPages.Add(page);
