@@ -237,9 +237,23 @@ namespace Britetec.VidosLite.ConfigManager
             {
                 types = ex.Types.Where(t => t != null).ToArray();
             }
-            foreach (var type in types.Where(t => t != null && interfaceType.IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+            foreach (var type in types.Where(t => t != null && Implements(interfaceType, t)))
             {
                 services.AddSingleton(interfaceType, type);
+            }
+        }
+
+        /// <summary>Whether the type is a non-abstract class implementing the interface; a type that fails to load on
+        /// this check (under Mono the WPF splash screen, whose field type is missing) is not.</summary>
+        private static bool Implements(Type interfaceType, Type type)
+        {
+            try
+            {
+                return interfaceType.IsAssignableFrom(type) && type.IsClass && !type.IsAbstract;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
     }
