@@ -39,6 +39,10 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             public ProgramWebHost()
             {
                 ProgramHost.Ensure();
+                // the stand-ins speak rcpp:// without TLS (a main window started in this process reads the setting again)
+                CMSecurity.EncryptConnection = CMSecurity.EncryptionEn.Optional;
+                // the program holds these two devices only (other tests' stand-ins carry the same device GUIDs)
+                DeviceManager.Remove(DeviceManager.Devices.ToList());
                 Camera1 = StandIns.Connect(StandIns.RcpPort1, StandIns.Password).GetGuid();
                 Camera2 = StandIns.Connect(StandIns.RcpPort2, StandIns.Password2).GetGuid();
                 var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
@@ -58,6 +62,8 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
                     .Build();
                 Host.Start(CancellationToken.None).GetAwaiter().GetResult();
                 Client = new HttpClient { BaseAddress = Host.Uris.First(), Timeout = TimeSpan.FromSeconds(60) };
+                // a web app first lists the cameras, then asks about them
+                Assert.Contains(Camera1.ToString(), Client.GetStringAsync("/api/v1/cameras").GetAwaiter().GetResult());
             }
 
             public void Dispose()
@@ -87,34 +93,39 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             return body;
         }
 
+        private static void Contains(string expected, string body)
+        {
+            Assert.True(body.Contains(expected), body);
+        }
+
         [Fact]
         public void Ping_MarksTheLoggedInCamerasConnected()
         {
             string body = Send(HttpMethod.Get, $"/api/v1/cameras/ping?cameraIds={m_host.Camera1}&cameraIds={m_host.Camera2}&sync=true");
 
-            Assert.Equal(2, body.Split(new[] { "\"state\":\"connected\"" }, StringSplitOptions.None).Length - 1);
+            Assert.True(body.Split(new[] { "\"state\":\"connected\"" }, StringSplitOptions.None).Length == 3, body);
         }
 
         [Fact]
         public void Network_ReadsTheDevicesAddressesAndWritesDhcp()
         {
             string path = $"/api/v1/cameras/network?cameraIds={m_host.Camera1}&sync=true";
-            Assert.Contains("\"dhcp\":false,\"ipv4\":[{\"address\":\"127.0.0.1\",\"prefixLength\":8", Send(HttpMethod.Get, path));
+            Contains("\"dhcp\":false,\"ipv4\":[{\"address\":\"127.0.0.1\",\"prefixLength\":8", Send(HttpMethod.Get, path));
 
             Send(HttpMethod.Put, path, "{\"protocol\":\"iPv4\",\"dhcp\":true,\"dns\":[]}", "application/vnd.mivotra.camera-network+json");
 
-            Assert.Contains("\"dhcp\":true", Send(HttpMethod.Get, path));
+            Contains("\"dhcp\":true", Send(HttpMethod.Get, path));
         }
 
         [Fact]
         public void Users_OptionsComeFromTheDeviceAndAnAddedUserIsListed()
         {
-            Assert.Contains("\"maxUsernameLength\":31", Send(HttpMethod.Get, $"/api/v1/cameras/users/options?cameraIds={m_host.Camera2}&sync=true"));
+            Contains("\"maxUsernameLength\":31", Send(HttpMethod.Get, $"/api/v1/cameras/users/options?cameraIds={m_host.Camera2}&sync=true"));
 
-            Assert.Contains("\"status\":201", Send(HttpMethod.Post, $"/api/v1/cameras/users?cameraIds={m_host.Camera2}&sync=true",
+            Contains("\"status\":201", Send(HttpMethod.Post, $"/api/v1/cameras/users?cameraIds={m_host.Camera2}&sync=true",
                 "{\"username\":\"viewer\",\"password\":\"Viewer-pass1!\",\"userGroup\":\"viewer\",\"userType\":\"password\"}"));
 
-            Assert.Contains("\"username\":\"viewer\"", Send(HttpMethod.Get, $"/api/v1/cameras/users?cameraIds={m_host.Camera2}&sync=true"));
+            Contains("\"username\":\"viewer\"", Send(HttpMethod.Get, $"/api/v1/cameras/users?cameraIds={m_host.Camera2}&sync=true"));
         }
 
         [Fact]
@@ -122,7 +133,7 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
         {
             string body = Send(HttpMethod.Get, $"/api/v1/cameras/device-image?cameraIds={m_host.Camera1}&sync=true");
 
-            Assert.Contains("\"contentType\":\"image/jpeg\",\"body\":\"/9j/", body);
+            Contains("\"contentType\":\"image/jpeg\",\"body\":\"/9j/", body);
         }
     }
 }
