@@ -1,7 +1,8 @@
 // Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
-// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
-// GetDeviceInformation), the documents of the data file (@http:PATH; PUT and POST replace them), /upload.htm and
-// /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages, then the device reboots).
+// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service and
+// /onvif/media_service (ONVIF GetServices, GetSystemDateAndTime, GetDeviceInformation, GetProfiles), the documents of
+// the data file (@http:PATH; PUT and POST replace them), /upload.htm and /upload_ext.htm (multipart; upload progress
+// is pushed to the RCP+ sessions as messages, then the device reboots).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -83,6 +84,7 @@ namespace RcppDeviceStandIn
                         Send(resp, "text/html", Encoding.UTF8.GetBytes(stored ? "<html><body>Certificate stored</body></html>" : "<html><body>No certificate</body></html>"));
                         break;
                     case "/onvif/device_service":
+                    case "/onvif/media_service":
                         Onvif(ctx.Request, resp);
                         break;
                     case "/upload.htm":
@@ -260,14 +262,42 @@ namespace RcppDeviceStandIn
             return true;
         }
 
-        /// <summary>ONVIF device service (SOAP 1.2): GetDeviceInformation from the device's values; other operations answer a fault.</summary>
+        /// <summary>
+        /// ONVIF device and media services (SOAP 1.2): GetServices (these two), GetSystemDateAndTime (the clock),
+        /// GetDeviceInformation and the media GetProfiles from the device's values; other operations answer a fault.
+        /// </summary>
         private void Onvif(HttpListenerRequest req, HttpListenerResponse resp)
         {
             var soap = new System.Xml.XmlDocument();
             using (var reader = new StreamReader(req.InputStream, Encoding.UTF8)) soap.LoadXml(reader.ReadToEnd());
             var op = soap.GetElementsByTagName("Body", "http://www.w3.org/2003/05/soap-envelope")[0]?.FirstChild;
             string body;
-            if (op?.LocalName == "GetDeviceInformation")
+            string root = "http://127.0.0.1:" + m_device.HttpPort + "/onvif/";
+            if (op?.LocalName == "GetServices")
+            {
+                body = "<tds:GetServicesResponse>" + OnvifService("http://www.onvif.org/ver10/device/wsdl", root + "device_service") +
+                    OnvifService("http://www.onvif.org/ver10/media/wsdl", root + "media_service") + "</tds:GetServicesResponse>";
+            }
+            else if (op?.LocalName == "GetSystemDateAndTime")
+            {
+                DateTime now = DateTime.UtcNow;
+                body = "<tds:GetSystemDateAndTimeResponse><tds:SystemDateAndTime><tt:DateTimeType>Manual</tt:DateTimeType><tt:DaylightSavings>false</tt:DaylightSavings>" +
+                    "<tt:TimeZone><tt:TZ>UTC0</tt:TZ></tt:TimeZone><tt:UTCDateTime><tt:Time><tt:Hour>" + now.Hour + "</tt:Hour><tt:Minute>" + now.Minute +
+                    "</tt:Minute><tt:Second>" + now.Second + "</tt:Second></tt:Time><tt:Date><tt:Year>" + now.Year + "</tt:Year><tt:Month>" + now.Month +
+                    "</tt:Month><tt:Day>" + now.Day + "</tt:Day></tt:Date></tt:UTCDateTime></tds:SystemDateAndTime></tds:GetSystemDateAndTimeResponse>";
+            }
+            else if (op?.LocalName == "GetProfiles" && op.NamespaceURI == "http://www.onvif.org/ver10/media/wsdl")
+            {
+                // one media profile per video input the device names (VideoInputName, num = input)
+                var profiles = new StringBuilder("<trt:GetProfilesResponse>");
+                string name;
+                for (ushort num = 1; (name = m_device.GetString((uint)OpCode.VideoInputName, num)) != null; num++)
+                    profiles.AppendFormat("<trt:Profiles token=\"Profile_{0}\" fixed=\"true\"><tt:Name>Profile {0}</tt:Name><tt:VideoSourceConfiguration token=\"VideoSource_{0}\">" +
+                        "<tt:Name>{1}</tt:Name><tt:UseCount>1</tt:UseCount><tt:SourceToken>VideoSource_{0}</tt:SourceToken></tt:VideoSourceConfiguration></trt:Profiles>",
+                        num, StandInDevice.SecurityElementEscape(name));
+                body = profiles.Append("</trt:GetProfilesResponse>").ToString();
+            }
+            else if (op?.LocalName == "GetDeviceInformation")
             {
                 body = "<tds:GetDeviceInformationResponse><tds:Manufacturer>" + StandInDevice.SecurityElementEscape(m_device.Setting("manufacturer", "Stand-in")) +
                     "</tds:Manufacturer><tds:Model>" + StandInDevice.SecurityElementEscape(m_device.Setting("model", m_device.Name)) +
@@ -283,7 +313,14 @@ namespace RcppDeviceStandIn
             }
             Send(resp, "application/soap+xml; charset=utf-8", Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?><s:Envelope " +
                 "xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:tds=\"http://www.onvif.org/ver10/device/wsdl\" " +
-                "xmlns:ter=\"http://www.onvif.org/ver10/error\"><s:Body>" + body + "</s:Body></s:Envelope>"));
+                "xmlns:trt=\"http://www.onvif.org/ver10/media/wsdl\" xmlns:tt=\"http://www.onvif.org/ver10/schema\" xmlns:ter=\"http://www.onvif.org/ver10/error\"><s:Body>" + body + "</s:Body></s:Envelope>"));
+        }
+
+        /// <summary>A service of GetServices: its namespace, address and version.</summary>
+        private static string OnvifService(string ns, string address)
+        {
+            return "<tds:Service><tds:Namespace>" + ns + "</tds:Namespace><tds:XAddr>" + address +
+                "</tds:XAddr><tds:Version><tt:Major>2</tt:Major><tt:Minor>60</tt:Minor></tds:Version></tds:Service>";
         }
 
         /// <summary>The content of the part named "file" of a multipart/form-data body, and its file name.</summary>

@@ -3,7 +3,8 @@
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
-// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list.
+// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
+// the VCA profile store takes the video input's alarm mask into the stored profile.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,6 +28,7 @@ namespace RcppDeviceStandIn
         private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
+        private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
 
         private readonly string m_file;
         private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -152,9 +154,9 @@ namespace RcppDeviceStandIn
             return m_settings.TryGetValue(name, out var v) ? v : fallback;
         }
 
-        internal string GetString(uint op)
+        internal string GetString(uint op, ushort num = 0)
         {
-            if (!m_values.TryGetValue(Key(op, 0), out var b)) return null;
+            if (!m_values.TryGetValue(Key(op, num), out var b)) return null;
             return ((op >> 8) & 0xFF) == 0x14 ? Encoding.BigEndianUnicode.GetString(b).TrimEnd('\0') : Encoding.UTF8.GetString(b).TrimEnd('\0');
         }
 
@@ -223,6 +225,7 @@ namespace RcppDeviceStandIn
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
+                if (op == VcaStoreOpCode) StoreVcaProfile(num, payload);
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))
@@ -266,6 +269,26 @@ namespace RcppDeviceStandIn
             StoreValue(UserListOpCode, users);
             Publish(UserListOpCode, 0, users);
             Console.WriteLine("{0}: user added", Name);
+        }
+
+        /// <summary>
+        /// The profile store (u32 profile number, num = video input) takes the alarm mask written to the video input
+        /// into tag 2 of that profile's tagged configuration (u32 profile, tags {u16 tag, u16 length, data}).
+        /// </summary>
+        private void StoreVcaProfile(ushort num, byte[] profile)
+        {
+            if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config) || !m_values.TryGetValue(Key(VcaAlarmMaskOpCode, num), out var mask)
+                || profile == null || profile.Length < 4 || config.Length < 4 || !config.Take(4).SequenceEqual(profile.Take(4)))
+                return;
+            config = (byte[])config.Clone();
+            for (int i = 4; i + 4 <= config.Length;)
+            {
+                int tag = config[i] << 8 | config[i + 1], length = config[i + 2] << 8 | config[i + 3];
+                if (tag == 2) Array.Copy(mask, 0, config, i + 4, Math.Min(length, mask.Length));
+                i += 4 + length;
+            }
+            m_values[Key(VcaProfileOpCode, num)] = config;
+            Console.WriteLine("{0}: VCA profile {1} of video input {2} stored", Name, profile[3], num);
         }
 
         private static byte[] Tag(ushort tag, byte[] data)

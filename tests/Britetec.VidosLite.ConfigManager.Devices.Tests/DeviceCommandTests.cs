@@ -85,5 +85,24 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             Assert.Equal("044012345601", answer.Value);
             Assert.Equal("F0000102", device.GetOnvifValue("onvif:/Device/GetDeviceInformation/HardwareId"));
         }
+
+        /// <summary>
+        /// An ONVIF device (as the CSV import adds it: http:// with the password) logs in: its initial values (date and
+        /// time, device information, media profiles) come in, and the profile's video source becomes its camera.
+        /// </summary>
+        [Fact]
+        public void AnOnvifDeviceLogsInWithItsInformationAndProfiles()
+        {
+            int port = new Url(DeviceJobTests.Add(m_standIns, StandIns.Password, m_standIns.RcpPort1).HttpUrl).Port;
+            var device = (OnvifDevice)Device.Create(DeviceType.ONVIF, "onvif", new Url($"http://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
+            bool? succeeded = null;
+            device.initialValuesReceived += (d, s) => succeeded = s;
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => succeeded.HasValue));
+            Assert.Equal(InitialValuesState.Complete, device.InitialValuesState);
+            Assert.Equal(DeviceStatus.Authenticated, device.Status);
+            Assert.Equal(new[] { "Stand-in", "044012345601" }, new[] { device.Manufacturer, device.SerialNumber });
+            Assert.Equal("Entrance", device.Camera.Values.Single().Name);
+        }
     }
 }

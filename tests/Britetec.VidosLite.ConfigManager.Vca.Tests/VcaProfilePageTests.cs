@@ -74,6 +74,11 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)((uint)OpCode.IP_VIDEO_INPUT_VCA_ALARM_MASK & ~1u), 1, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(new byte[] { 0x30, 0, 0, 0 }, (byte[])read.Value);
+            // the stored profile, whose mask (tag 2) the page reads on its next load, holds the saved mask
+            read = null;
+            device.ReadDeviceValue((OpCode)0x0A420C30, 1, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            Assert.Equal(0x30, new ViprocTaggedConfig((byte[])read.Value).GetItem(2).Payload[0]);
             DevicePages.Close(view, device);
         }
     }
