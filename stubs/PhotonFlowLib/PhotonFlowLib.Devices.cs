@@ -217,7 +217,12 @@ namespace PhotonFlowLib
 
 	public class MediaSessionClass : IMediaSession
 	{
+		public MediaSessionClass()
+		{
+			VideoStream = new DataStreamClass { Playback = PlaybackController };
+		}
+
 		public IPlaybackController PlaybackController { get; } = new PlaybackControllerClass();
-		public IDataStream VideoStream => null;
+		public IDataStream VideoStream { get; }
 	}
 }

@@ -8,7 +8,8 @@
  * a record of 8 bytes: u8 command (1 pan/tilt/zoom, 2 focus, 3 iris, 4 go to preset, 5 set
  * preset), u8 mode (0 absolute, 1 normalized), i16 pan (or the focus/iris speed or preset
  * number), i16 tilt, i16 zoom; big-endian. Its recording store holds the recordings each video
- * input lists (RECORDING_LIST, num = input); playback keeps the time and speed it is given.
+ * input lists (RECORDING_LIST, num = input); playback keeps the time and speed it is given, and a replay
+ * connection's stream shows the picture at the playback time of the device's media session.
  */
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,8 @@ namespace PhotonFlowLib
 	{
 		public StreamingProtocolEnum Protocol { get; set; }
 		public int Volume { get; set; }
+		/// <summary>The playback of a media session's stream (null for live video): its picture is at its time.</summary>
+		internal IPlaybackController Playback { get; set; }
 	}
 
 	internal class Inputs<T> : IInputs<T>
@@ -55,7 +58,10 @@ namespace PhotonFlowLib
 		public IInputs<IVideoInput> VideoInputs { get; private set; }
 		public IInputs<IAudioInput> AudioInputs { get; } = new Inputs<IAudioInput>(new List<IAudioInput>());
 		public IMediaDatabase MediaDatabase { get; } = new MediaDatabaseClass();
-		public IMediaSession MediaSession { get; } = new MediaSessionClass();
+		/// <summary>The playback of the device's recordings: one session per device address, which the streams of
+		/// its replay connections (the RTSP tunnel of a recording, "rtsp_tunnel?rec=") show.</summary>
+		public IMediaSession MediaSession { get; private set; }
+		private static readonly Dictionary<string, IMediaSession> s_sessions = new Dictionary<string, IMediaSession>();
 
 		/// <summary>Logs in with the URL's credentials and reads the video inputs; null when the device does not answer.</summary>
 		internal static RcppDeviceProxy Connect(string url)
@@ -64,11 +70,19 @@ namespace PhotonFlowLib
 			string[] userInfo = Uri.UnescapeDataString(uri.UserInfo).Split(new[] { ':' }, 2);
 			var credential = new NetworkCredential(userInfo[0], userInfo.Length > 1 ? userInfo[1] : "");
 			var proxy = new RcppDeviceProxy(new RcpClient(uri.Scheme + "://" + uri.Host + (uri.Port > 0 ? ":" + uri.Port : ""), credential));
+			lock (s_sessions)
+			{
+				if (!s_sessions.TryGetValue(uri.Authority, out IMediaSession session))
+					s_sessions[uri.Authority] = session = new MediaSessionClass();
+				proxy.MediaSession = session;
+			}
+			bool replay = uri.AbsolutePath.EndsWith("/rtsp_tunnel") && uri.Query.Contains("rec=");
 			var inputs = new List<IVideoInput>();
 			for (ushort num = 1; num <= MaxVideoInputs && proxy.Read(OpCode.VideoInputName, num) != null; num++)
 			{
 				byte[] ptz = proxy.Read(OpCode.IP_VIDEO_INPUT_PTZ_AVAILABLE, num);
-				inputs.Add(new RcppVideoInput(new RcppCameraController(proxy, num, ptz != null && ptz.Length > 0 && ptz[0] != 0)));
+				inputs.Add(new RcppVideoInput(new RcppCameraController(proxy, num, ptz != null && ptz.Length > 0 && ptz[0] != 0),
+					replay ? proxy.MediaSession.VideoStream : new DataStreamClass()));
 				proxy.ReadRecordings(num);
 			}
 			if (inputs.Count == 0)
@@ -148,13 +162,14 @@ namespace PhotonFlowLib
 
 	internal class RcppVideoInput : IVideoInput
 	{
-		public RcppVideoInput(ICameraController controller)
+		public RcppVideoInput(ICameraController controller, IDataStream stream)
 		{
 			CameraController = controller;
+			Stream = stream;
 		}
 
 		public ICameraController CameraController { get; }
-		public IDataStream Stream { get; } = new DataStreamClass();
+		public IDataStream Stream { get; }
 	}
 
 	/// <summary>Sends each command of one video input to the device (see the head of this file).</summary>

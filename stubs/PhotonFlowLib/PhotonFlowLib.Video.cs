@@ -89,7 +89,8 @@ namespace PhotonFlowLib
 	/// </summary>
 	public class CameoClass : ICameo
 	{
-		public ICameoInformation CameoInformation { get; } = new CameoInformationClass();
+		/// <summary>The picture's time: the playback time of the recorded stream shown (none for live video).</summary>
+		public ICameoInformation CameoInformation => new CameoInformationClass { Time = (VideoStream as DataStreamClass)?.Playback?.GetCurrentDisplayTime().UTC ?? default(DateTime) };
 		public short VideoResolutionWidth { get; set; }
 		public short VideoResolutionHeight { get; set; }
 		public OverlayModeEnum OverlayMode { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
@@ -50,8 +51,8 @@ namespace Britetec.VidosLite.ConfigManager.LiveVideo.Tests
         }
 
         /// <summary>
-        /// The snapshot list's live video opens the camera's video with the camera controller that its
-        /// camera control item hands the camera control dialog; a pan to the right (the dialog's middle
+        /// The snapshot list's live video opens the camera's video with its menu, whose camera control item
+        /// hands the camera control dialog the camera controller; a pan to the right (the dialog's middle
         /// speed, normalized) reaches the device, which holds the command.
         /// </summary>
         [Fact]
@@ -67,6 +68,12 @@ namespace Britetec.VidosLite.ConfigManager.LiveVideo.Tests
                 video = Application.OpenForms.OfType<LiveVideoDialog>().SelectMany(f => f.Controls.OfType<Controls.LiveVideo>()).FirstOrDefault();
                 return video?.CurrentCameraController != null;
             })));
+            // a right click on the video opens its menu, which holds the camera control
+            Gui.Invoke((Action)(() => typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(video.AxCameo, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0) })));
+            var menu = (ContextMenuStrip)typeof(Controls.LiveVideo).GetField("m_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video);
+            Assert.True(OnGui(() => menu.Visible && menu.Items.Cast<ToolStripItem>().Any(i => i.Text == LiveVideoDialog.CameraControl && i.Enabled)));
+            Gui.Invoke((Action)menu.Close);
             ICameraController controller = OnGui(() => video.CurrentCameraController);
             Assert.True(controller.IsControllable);
             controller.PTZ(50, 0, 0, PTZModeEnum.Normalized);

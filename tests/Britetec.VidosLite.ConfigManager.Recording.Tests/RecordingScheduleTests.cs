@@ -90,8 +90,8 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
         }
 
         /// <summary>
-        /// The holiday sheet's iCalendar import (a local .ics file) adds the events as holidays, which are written to
-        /// the device's holiday table.
+        /// The holiday sheet's iCalendar import (a file:// URL) adds the events as holidays, which are written to the
+        /// device's holiday table; a two-day holiday (ending at midnight) stays two days.
         /// </summary>
         [Fact]
         public void ImportedICalendarHolidayIsSavedToTheDevice()
@@ -99,19 +99,17 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
             DateTime day = DateTime.Today.AddDays(10);
             string file = Path.Combine(Path.GetTempPath(), "holidays_" + Guid.NewGuid().ToString("N") + ".ics");
             File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//EN\r\nBEGIN:VEVENT\r\nUID:1@test\r\n"
-                + $"DTSTART;VALUE=DATE:{day:yyyyMMdd}\r\nDTEND;VALUE=DATE:{day.AddDays(1):yyyyMMdd}\r\nSUMMARY:Founders Day\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+                + $"DTSTART;VALUE=DATE:{day:yyyyMMdd}\r\nDTEND;VALUE=DATE:{day.AddDays(2):yyyyMMdd}\r\nSUMMARY:Founders Day\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
             var (view, _, holidays) = OpenSchedule(m_standIn.RcpPort, out RcppDevice device);
             bool imported = false;
             Gui.BeginInvoke((Action)(() => { Click(All(holidays).Single(c => c.Name == "m_buttonClear")); imported = true; }));
 
             CalImportForm form = null;
             Assert.True(ProgramHost.WaitFor(() => (form = OnGui(() => Application.OpenForms.OfType<CalImportForm>().FirstOrDefault())) != null));
-            // the local file, entered as "Browse..." does after its file dialog (Mono's file dialog fills its list with
-            // icons on a worker thread, which races the GUI thread's drawing in libgdiplus)
             Gui.Invoke((Action)(() =>
             {
-                All(form).OfType<ComboBox>().Single(c => c.Name == "m_importSource").SelectedIndex = 1;
-                All(form).Single(c => c.Name == "m_filePath").Text = file;
+                All(form).OfType<ComboBox>().Single(c => c.Name == "m_importSource").SelectedIndex = 2;
+                All(form).Single(c => c.Name == "m_url").Text = new Uri(file).AbsoluteUri;
                 All(form).Single(c => c.Name == "m_import").Enabled = true;
             }));
             Gui.Invoke((Action)((Button)OnGui(() => All(form).Single(c => c.Name == "m_import"))).PerformClick);
@@ -122,7 +120,7 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
             Assert.True(Save(view));
 
             var holiday = new HDRecordHolidays(Read(device, (OpCode)0x0A0C0C30, 1)).HolidaySchedule.Single();
-            Assert.Equal(new[] { day.Day, day.Month, day.Year, 1 }, new[] { holiday.Day, holiday.Month, holiday.Year, holiday.NumberOfDays });
+            Assert.Equal(new[] { day.Day, day.Month, day.Year, 2 }, new[] { holiday.Day, holiday.Month, holiday.Year, holiday.NumberOfDays });
             Close(view, device);
             File.Delete(file);
         }

@@ -23,6 +23,9 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             m_standIns = standIns;
         }
 
+        private static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+
         private static void Click(VideoButtons buttons, VideoButtons.Buttons button)
         {
             var all = (IDictionary)typeof(VideoButtons).GetField("m_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buttons);
@@ -72,6 +75,15 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             string Local(int hour, int minute) => new DateTime(2026, 1, 10, hour, minute, 0, DateTimeKind.Utc).ToLocalTime().ToString(CultureInfo.CurrentCulture.DateTimeFormat);
             string[] expected = { Local(8, 0) + " - " + Local(9, 0), Local(12, 0) + " - " + Local(12, 5), Local(15, 30) + " - " + Local(15, 31) };
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => results.Items.Cast<object>().Select(i => i.ToString()).SequenceEqual(expected))));
+            // a chosen result moves the timeline there, and its position label reads the picture's time
+            Gui.Invoke((Action)(() =>
+            {
+                results.SelectedIndex = 2;
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(results, new object[] { EventArgs.Empty });
+            }));
+            string position = new DateTime(2026, 1, 10, 15, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => Controls(view.TimeLineControl).OfType<Label>().Any(l => l.Text == position))),
+                OnGui(() => string.Join("|", Controls(view.TimeLineControl).OfType<Label>().Select(l => l.Text))));
             Gui.Invoke((Action)(() =>
             {
                 search.Close();

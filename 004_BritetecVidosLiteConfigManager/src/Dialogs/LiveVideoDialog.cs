@@ -42,7 +42,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         {
             Text = camera.Device.Name + " - " + camera.ID;
             TopMost = Settings.Settings.LiveVideoDialogTopMost;
-            var video = new LiveVideo(this, camera, null) { Dock = DockStyle.Fill };
+            var video = new LiveVideo(this, camera, null) { Dock = DockStyle.Fill, ContextMenuEnabled = true };
             ClientSize = LiveVideo.ControlSize16x9Medium;
             if (_1to1View)
                 video.videoStatusChanged += (s, e) => { if (!video.VideoResolution.IsEmpty) ClientSize = video.VideoResolution; };

@@ -309,7 +309,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     var timeofday = p.StartDate.TimeOfDay;
                     p.StartDate -= timeofday;
                     var when = TimeSpan.FromDays(1);
-                    var addtime = when - (p.StartDate + p.Duration + timeofday).TimeOfDay;
+                    var endtimeofday = (p.StartDate + p.Duration + timeofday).TimeOfDay;
+                    var addtime = endtimeofday == TimeSpan.Zero ? TimeSpan.Zero : when - endtimeofday;
                     p.Duration += addtime + timeofday;
                     hash = p.GetHashCode();
                     if (!periods.ContainsKey(hash))

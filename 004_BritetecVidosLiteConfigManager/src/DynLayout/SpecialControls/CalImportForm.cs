@@ -537,7 +537,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				{
 					if (uri.IsFile)
 					{
-						calendarCollection = await Task.Factory.StartNew(() => LoadFromFile(source, Encoding.UTF8), m_ct);
+						calendarCollection = await Task.Factory.StartNew(() => LoadFromFile(uri.LocalPath, Encoding.UTF8), m_ct);
 					}
 					if (uri.Scheme == Uri.UriSchemeFtp || uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
 					{
