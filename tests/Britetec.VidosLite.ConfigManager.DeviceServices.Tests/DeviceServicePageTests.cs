@@ -90,6 +90,13 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
                 Assert.Contains("\"sensitivity\": 75", json);
                 Assert.Contains("\"detector\": \"glassbreak\"", json);
             }
+            // another client chooses another detector: the page's reload (as a Save does) shows it, not a mixed value
+            using (var web = new System.Net.WebClient { Credentials = new System.Net.NetworkCredential(StandIns.User, StandIns.Password) })
+                web.UploadString(device.HttpUrl.TrimEnd('/') + "/api/audioai/config", "PUT", web.DownloadString(device.HttpUrl.TrimEnd('/') + "/api/audioai/config").Replace("glassbreak", "scream"));
+            bool reloaded = false;
+            Gui.Invoke((Action)(() => view.SelectedPage.LoadValues(p => reloaded = true)));
+            Assert.True(ProgramHost.WaitFor(() => reloaded));
+            Assert.Equal("scream", OnGui(() => detector.MultipleValue ? "(mixed)" : detector.ValueString));
             DevicePages.Close(view, device);
         }
 

@@ -357,6 +357,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         private void InitGUI()
         {
+            // the values loaded before (a reload) give way to the devices' values
+            foreach (IDynControl control in m_registeredControlsByKey.Values)
+            {
+                control.Reset();
+            }
+
             foreach (IDevice device in m_devices)
             {
                 CmOpenApi.ValueCollection currVC = this.m_deviceValueCollection.CreateAddValueCollection(device);
