@@ -52,6 +52,19 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             return window.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripButton>()).Single(b => b.Text == text);
         }
 
+        /// <summary>The network scan's devices of the stand-ins, once both are in the Devices tab's tree.</summary>
+        private static IDevice[] Scan(StandIns standIns)
+        {
+            NetworkScanRcpPlusDevices.Init();
+            NetworkScanRcpPlusDevices.Scan();
+            IDevice[] devices = null;
+            Assert.True(ProgramHost.WaitFor(() => (devices = OnGui(() => DeviceManager.Devices
+                .Where(d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2)
+                .Where(d => GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode(d) != null).Distinct().ToArray())).Length == 2, 40000),
+                "the scan's devices in the tree");
+            return devices;
+        }
+
         [Fact]
         public void TableViewExportsThePageValuesOfAllDevicesAsCsv()
         {
@@ -62,12 +75,7 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             {
                 try
                 {
-                    NetworkScanRcpPlusDevices.Init();
-                    NetworkScanRcpPlusDevices.Scan();
-                    Func<IDevice, bool> ours = d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2;
-                    Assert.True(ProgramHost.WaitFor(() => OnGui(() => DeviceManager.Devices.Where(ours)
-                        .Select(GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode).Where(n => n != null).Distinct().Count()) == 2, 40000),
-                        "the scan's devices in the tree");
+                    Scan(standIns);
                     string csv = Export(window);
 
                     string[] lines = csv.Split('\n');
@@ -83,22 +91,66 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             }
         }
 
+        [Fact]
+        public void TableViewCellEditTakesTheTypedTextAndSavesItToTheDevice()
+        {
+            ConfigManagerMainWindow window = MainWindow();
+            OnGui(() => GlobalState.Instance.MainViewResource.SetActiveView(CM_Resource.Devices, true));
+            using (var standIns = new StandIns(1757))
+            {
+                try
+                {
+                    IDevice device = Scan(standIns).Single(d => d.URL.Port == standIns.RcpPort1);
+                    // logged in as with the password typed for it
+                    string url = $"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{standIns.RcpPort1}";
+                    bool? loaded = null;
+                    device.initialValuesReceived += (d, success) => loaded = success;
+                    device.SetUrl(new RcppTools.Url(url));
+                    device.LoadInitialValues(LoadInitialValuesMode.All, null);
+                    Assert.True(ProgramHost.WaitFor(() => loaded == true), "logged in");
+                    OnGui(() => window.Show());
+                    GridViewTree table = ShowPage(window, "Identification", 2);
+                    TextBox editor = null;
+                    OnGui(() =>
+                    {
+                        Line line = table.Lines.Single(l => l.IResourceView.Targets.Devices.Contains(device));
+                        int column = table.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList()
+                            .FindIndex(c => (c.Tag as ColumnsDescriptor)?.AbsoluteCID?.EndsWith("/UnitName") == true);
+                        table.Tree.RecalcLayout();
+                        System.Drawing.Rectangle cell = line.Node.Cells[column].Bounds;
+                        var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5 + table.Tree.AutoScrollPosition.X, cell.Y + 5 + table.Tree.AutoScrollPosition.Y, 0);
+                        typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(table.Tree, new object[] { click });
+                        editor = Controls(table.Tree).OfType<TextBox>().Single(t => t.Visible);
+                        Assert.True(editor.Focused, "the editor has the focus");
+                        Assert.True(table.Tree.RectangleToScreen(cell).Contains(editor.PointToScreen(new System.Drawing.Point(2, 2))), "the editor over the cell");
+                    });
+                    // typed into the focused editor, then Return
+                    OnGui(() =>
+                    {
+                        editor.Text = "Camera Renamed";
+                        typeof(Control).GetMethod("OnKeyUp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(editor, new object[] { new KeyEventArgs(Keys.Return) });
+                    });
+                    Assert.True(ProgramHost.WaitFor(() => OnGui(() => Button(window, "Save").Enabled)), "Save enabled");
+                    // Save asks whether to save the changed line: Yes
+                    ((Control)Settings.Settings.GuiThreadSynchronizingObject).BeginInvoke(new Action(() => Button(window, "Save").PerformClick()));
+                    Form question = null;
+                    Assert.True(ProgramHost.WaitFor(() => (question = OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal))) != null), "the question");
+                    OnGui(() => question.DialogResult = DialogResult.Yes);
+                    Assert.True(ProgramHost.WaitFor(() => UnitName(url) == "Camera Renamed", 20000), "the name on the device");
+                }
+                finally
+                {
+                    OnGui(() => { if (window.TryGetGridView(out _)) Button(window, "Table view").PerformClick(); });
+                    NetworkScanRcpPlusDevices.Shutdown();
+                }
+            }
+        }
+
         /// <summary>Table view on, page "Identification", then what the tool bar's "Export devices" does with its settings
         /// dialog's defaults and the choice "All devices" (the dialog itself is modal: read, not shown).</summary>
         private static string Export(ConfigManagerMainWindow window)
         {
-            GridViewTree table = null;
-            ComboBox pages = null;
-            OnGui(() =>
-            {
-                Button(window, "Table view").PerformClick();
-                Assert.True(window.TryGetGridView(out table));
-                pages = table.m_gridView.Controls.OfType<ComboBox>().Single();
-            });
-            Assert.True(ProgramHost.WaitFor(() => OnGui(() => pages.Items.Count > 0)), "the page list");
-            OnGui(() => pages.SelectedIndex = pages.Items.IndexOf("Identification"));
-            Assert.True(ProgramHost.WaitFor(() => OnGui(() => table.Lines.Count == 2 && table.Lines.All(l => l.State == PageState.Loaded)), 40000),
-                OnGui(() => $"page {table.CurrentPage?.Name}, lines {string.Join(",", table.Lines.Select(l => l.State))}"));
+            GridViewTree table = ShowPage(window, "Identification", 2);
 
             bool finished = false;
             string file = OnGui(() =>
@@ -118,6 +170,35 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             Assert.True(ProgramHost.WaitFor(() => finished && (text = Read(file)) != null, 40000), "the export");
             OnGui(() => Button(window, "Table view").PerformClick());
             return text;
+        }
+
+        /// <summary>The device name the device at the URL answers.</summary>
+        private static string UnitName(string url)
+        {
+            var check = new Net.DeviceDiscoveryRcpp(new RcppTools.Url(url), 2000);
+            bool answered = false;
+            check.done += (u, success) => answered = true;
+            check.Start();
+            Assert.True(ProgramHost.WaitFor(() => answered));
+            return check.UnitName;
+        }
+
+        /// <summary>Table view on with the page shown, once its lines (at least count) are loaded.</summary>
+        private static GridViewTree ShowPage(ConfigManagerMainWindow window, string page, int count)
+        {
+            GridViewTree table = null;
+            ComboBox pages = null;
+            OnGui(() =>
+            {
+                Button(window, "Table view").PerformClick();
+                Assert.True(window.TryGetGridView(out table));
+                pages = table.m_gridView.Controls.OfType<ComboBox>().Single();
+            });
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => pages.Items.Count > 0)), "the page list");
+            OnGui(() => pages.SelectedIndex = pages.Items.IndexOf(page));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => table.Lines.Count >= count && table.Lines.All(l => l.State == PageState.Loaded)), 40000),
+                OnGui(() => $"page {table.CurrentPage?.Name}, lines {string.Join(",", table.Lines.Select(l => l.State))}"));
+            return table;
         }
 
         /// <summary>The file's text once the export has written and closed it, else null.</summary>

@@ -313,6 +313,17 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             control.Width = Math.Max(bounds.Width, minWidth);
         }
 
+        /// <summary>A press that begins a cell edit places the edit control over its cell and gives it the focus.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            EditControlInfo edit = ActiveEditControl?.Invoke();
+            if (edit?.Control == null)
+                return;
+            MoveHostedControl(edit.Control, edit.Cell);
+            edit.Control.Select();
+        }
+
         #endregion
 
         #region Nodes

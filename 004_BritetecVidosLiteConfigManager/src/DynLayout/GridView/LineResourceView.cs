@@ -1,7 +1,8 @@
 /*
  * The resource view of one grid view line: a fixed target (the line's device) in a given
  * configuration database, with the resource type of the grid view it belongs to. The line's
- * pages and permission checks read their devices and database from it.
+ * pages and permission checks read their devices and database from it; its configuration view is
+ * the resource's, so a changed value enables the main window's Save.
  */
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Resources;
@@ -21,6 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             m_currentDatabaseID = systemConfig?.ID ?? string.Empty;
             m_targets = target;
             Devices = target.Devices;
+            m_configView = GlobalState.Instance.MainViewConfig?.GetConfigView(resource);
         }
 
         public Line Line { get; set; }
