@@ -1391,7 +1391,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
 
             // Keeps the current enabled state from Config.Audit and passes the new value's text as
             // the folder.
-            Add("/config/ConfigManager/Logging/Audit/Folder", false,
+            Add("/config/ConfigManager/Logging/Audit/Folder", "",
                 (String p, Object v) =>
                 {
                     Audit.DefaultAuditLogger().UpdateSettings(Config.Audit, v.ToString());
