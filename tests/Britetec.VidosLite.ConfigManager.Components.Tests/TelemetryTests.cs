@@ -46,6 +46,32 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             }
         }
 
+        /// <summary>
+        /// A web app's telemetry (the web host's POST /api/v1/telemetry/v1/logs) reaches the http collector once: it is
+        /// forwarded when the collector's probe has answered, and the next start deletes the backup of its log.
+        /// </summary>
+        [Fact]
+        public void WebAppTelemetryReachesTheCollectorOnce()
+        {
+            TestEnvironment.Ensure();
+            ProgramHost.Ensure();
+            using (var collector = new LoopbackHttpServer())
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, EndpointPath, new Uri(collector.BaseUri, "v1/logs").ToString());
+                var telemetry = new TelemetryLogger();
+                telemetry.Open();
+                Assert.True(ProgramHost.WaitFor(() => OpenTelemetryWrapper.EndpointConnected));
+                telemetry.SubmitTelemetryAsync("v1/logs", "{\"resourceLogs\":[{\"webapp\":\"event-1\"}]}", null, null).Wait();
+                telemetry.Close();
+
+                var next = new TelemetryLogger();
+                next.Open();
+                Assert.True(ProgramHost.WaitFor(() => Directory.GetFiles(Config.GetTelemetryPath(), "telemetry_backup_*").Length == 0));
+                next.Close();
+                Assert.Single(collector.Requests, r => r.Method == "POST" && r.Body.Contains("event-1"));
+            }
+        }
+
         /// <summary>With no collector reachable, telemetry still opens, keeps the event in its local log and returns at once.</summary>
         [Fact]
         public void AuditEventIsKeptLocallyWithoutBlockingWhenNoCollectorRuns()

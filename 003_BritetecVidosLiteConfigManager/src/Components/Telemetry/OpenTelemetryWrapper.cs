@@ -36,7 +36,7 @@ public class OpenTelemetryWrapper
     internal const string EnporintTelemetryMetrics =
         "https://telemetry.example/telemetry/http/v1/metrics";
 
-    internal static bool EndpointConnected { get; private set; } = false;
+    internal static bool EndpointConnected { get; set; } = false;
 
     /// <summary>The collector's logs address: AppConfig Telemetry/Endpoint, else EndpointTelemetryLogs.</summary>
     internal static string EndpointLogs =>
@@ -53,10 +53,10 @@ public class OpenTelemetryWrapper
         CmLog.Log(LoggingType.DebugLog,
             "[OpenTelemetryWrapper] CertificateCustomValidationCallback" +
             $" SslPolicyErrors {sslPolicyErrors} last certificate" +
-            $" status {chain.ChainStatus.Last().Status}" +
+            $" status {chain.ChainStatus.LastOrDefault().Status}" +
             $" thumprint {xchainElement.Certificate.Thumbprint}");
 
-        if (chain.ChainStatus.Last().Status == X509ChainStatusFlags.UntrustedRoot)
+        if (chain.ChainStatus.LastOrDefault().Status == X509ChainStatusFlags.UntrustedRoot)
         {
             var isTrusted = CMSecurity.TrustedCACerts
                 .Any(c => c.Thumbprint.Equals(xchainElement.Certificate.Thumbprint));

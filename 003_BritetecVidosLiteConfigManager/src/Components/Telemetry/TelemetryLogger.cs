@@ -294,7 +294,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 
         /// <summary>
         /// Open telemetry logfile for write.
-        /// Waits for pending upload before opening.
+        /// The backed-up logs are uploaded once the collector's probe has answered.
         /// </summary>
         public void Open()
         {
@@ -305,7 +305,6 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
             this.BackupLogfile();
 
             this.WaitForResponse();
-            this.UploadLogs();
 
             this.OpenWriter();
         }
@@ -416,14 +415,17 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
                 try {
                     await OpenTelemetryWrapper.WaitingForResponse;
                     OpenTelemetryWrapper.WaitingForResponse = null;
+                    OpenTelemetryWrapper.EndpointConnected = true;
                 } catch(WebException e) {
                     if (!e.Message.Contains("405")) {
                         return;
                     }
+                    OpenTelemetryWrapper.EndpointConnected = true;
                 }
                 catch (Exception ) {
                 }
             }
+            this.UploadLogs();
         }
 
         private void UploadLogs()
