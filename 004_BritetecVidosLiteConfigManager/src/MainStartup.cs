@@ -290,6 +290,7 @@ internal class MainStartup
         if (Options.TestAut)
         {
           Settings.Settings.TestAut = true;
+          TestProcessor.Start();
         }
 
         // Strips the paramUrl prefix and unescapes the rest. An "openidc" callback such as

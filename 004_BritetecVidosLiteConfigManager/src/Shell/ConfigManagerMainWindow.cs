@@ -2,7 +2,7 @@
  * The program's main
  * window. The constructor opens the configuration stores, starts the logs and the database layer
  * and lays out the resource views (left) and their pages (right) with a tool bar (Save, CSV import
- * and export of the device list, snapshot list, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
+ * and export of the device list, snapshot list, communication log, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
  * adds the --device devices and opens the --page page, starts the network scan, the web host,
  * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
  */
@@ -14,6 +14,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
+using Britetec.VidosLite.ConfigManager.Components.Testing;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
 using Microsoft.Extensions.DependencyInjection;
 using Britetec.VidosLite.ConfigManager.ConfigXmlCollections;
@@ -48,6 +49,7 @@ namespace Britetec.VidosLite.ConfigManager
         private DynLayout.GridView.GridView m_gridView;
         private bool m_closing;
         private bool m_closed;
+        private bool m_destroyed;
 
         public bool KilledInConstructor { get; private set; }
 
@@ -93,7 +95,10 @@ namespace Britetec.VidosLite.ConfigManager
             // the snapshots of the selected (or all) devices (closed with the window)
             ToolStripButton snapshots = new ToolStripButton(tr("Snapshots"));
             snapshots.Click += (s, e) => SnapshotListDialog.ShowSnapshotListDialog();
-            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, importCsv, exportCsv, m_tableView, snapshots, m_firmwareUpdate, m_busy });
+            // the device communication log (CmLog feeds it while it is open; closed with the window)
+            ToolStripButton logViewer = new ToolStripButton(tr("Communication log"));
+            logViewer.Click += (s, e) => LogViewer.Instance.Show();
+            toolStrip.Items.AddRange(new ToolStripItem[] { m_save, importCsv, exportCsv, m_tableView, snapshots, logViewer, m_firmwareUpdate, m_busy });
 
             StatusStrip statusStrip = new StatusStrip { Dock = DockStyle.Bottom };
             m_status = new ToolStripStatusLabel();
@@ -122,6 +127,7 @@ namespace Britetec.VidosLite.ConfigManager
         protected override async void OnShown(EventArgs e)
         {
             base.OnShown(e);
+            TestProcessor.End(TPTestEn.StartApp);
             SystemConfigCollection.ReplaceRootServerAndConnect();
             var commandLineDevices = AddCommandLineDevices();
             NetworkScanRcpPlusDevices.Init();
@@ -279,6 +285,7 @@ namespace Britetec.VidosLite.ConfigManager
                 return;
             }
             m_closing = true;
+            TestProcessor.Begin(TPTestEn.StopApp);
             GlobalState.Instance.IsShutdown = true;
             GlobalState.Instance.SendShutdownEvent(this, EventArgs.Empty);
             SnapshotListDialog.CloseSnapshotListDialog();
@@ -291,12 +298,38 @@ namespace Britetec.VidosLite.ConfigManager
             SystemConfigCollection.Shutdown(() => BeginInvoke(new Action(FinishClosing)));
         }
 
+        // A window destroyed from outside (X11 DestroyWindow, not the close box) gets no FormClosing, and the message
+        // loop's quit message goes to the destroyed window: the window's handle is made again (unseen) for the
+        // shutdown's calls and the quit message, the shutdown runs as on closing, and then the message loop ends.
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            base.OnHandleDestroyed(e);
+            if (!m_closed && !RecreatingHandle && !Disposing)
+            {
+                m_destroyed = true;
+                Application.Idle += CloseDestroyedWindow;
+            }
+        }
+
+        private void CloseDestroyedWindow(object sender, EventArgs e)
+        {
+            Application.Idle -= CloseDestroyedWindow;
+            Visible = false;
+            CreateHandle();
+            OnFormClosing(new FormClosingEventArgs(CloseReason.UserClosing, false));
+        }
+
         private void FinishClosing()
         {
             CmLog.Shutdown();
             Config.Shutdown();
             GlobalState.Instance.Dispose();
             m_closed = true;
+            if (m_destroyed)
+            {
+                Application.ExitThread();
+                return;
+            }
             Close();
         }
     }

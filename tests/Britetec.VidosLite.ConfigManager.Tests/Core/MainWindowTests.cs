@@ -36,6 +36,19 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         }
 
         [Fact]
+        public void ToolBarOpensTheCommunicationLog()
+        {
+            ToolStripItem button = s_window.Value.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+                .Single(i => i.Text == "Communication log");
+            button.PerformClick();
+            // shown and fed by CmLog until it is closed
+            Assert.True(Logging.LogViewer.Instance.Visible);
+            Assert.True(Logging.LogViewer.Enabled);
+            Logging.LogViewer.Close();
+            Assert.False(Logging.LogViewer.Enabled);
+        }
+
+        [Fact]
         public void ExceptionOnGuiThreadOpensCrashDialog()
         {
             Assert.NotNull(s_window.Value);
