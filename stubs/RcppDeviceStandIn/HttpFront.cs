@@ -237,6 +237,10 @@ namespace RcppDeviceStandIn
             string head = Encoding.ASCII.GetString(file, 0, Math.Min(file.Length, 16));
             if (head.StartsWith("VERSION=") && head.Length == 16)
                 m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes(head.Substring(8) + "\0"));
+            // a file in the program's firmware format starts with a part header "FWHD" whose bytes 8-10 hold major, minor
+            // and build: the device then reports them as its software version (8 digits MMmmBBBB)
+            else if (head.StartsWith("FWHD") && head.Length == 16)
+                m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes($"{file[8]:D2}{file[9]:D2}{file[10]:D4}\0"));
             Progress(100);
             m_device.Publish((uint)RcppCommands.FirmwareUploadSucceeded, 0, null);
             Console.WriteLine("{0}: upload of {1} bytes", m_device.Name, file.Length);

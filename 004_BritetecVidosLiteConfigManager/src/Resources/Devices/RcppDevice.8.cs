@@ -248,8 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				return;
 			}
 
-			// The update is running or the device is booting into the new firmware.
-			if (FirmwareUpdate.State >= FirmwareUpdateState.Running && FirmwareUpdate.State <= FirmwareUpdateState.Booting)
+			// The update is running (upload and flashing); once the device boots the new firmware, the update waits for its values.
+			if (FirmwareUpdate.State == FirmwareUpdateState.Running)
 			{
 				//Disregard any initial value requests if we started the Firmware Update
 				this.SendInitialValuesReceivedEvent();
