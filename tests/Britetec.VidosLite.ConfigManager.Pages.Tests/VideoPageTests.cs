@@ -26,39 +26,56 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
         }
 
-        /// <summary>Opens the page, waits for the control to show the device's value, types the edit and saves the page.</summary>
-        private static void EditAndSave(DevicesView view, string page, string cid, string shown, string edit)
+        /// <summary>Opens the page and waits for the control to show the device's value.</summary>
+        private static void Show(DevicesView view, string page, string cid, string shown)
         {
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
             Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == shown));
+        }
+
+        /// <summary>Makes the edit and saves the page; the Save reloads the page from the device, whose value the control then shows.</summary>
+        private static void EditAndSave(DevicesView view, string cid, Action edit, string shown)
+        {
             bool? saved = null;
             view.IConfigView.pageValuesSaved += (v, p, success, message) => saved = success;
             Gui.Invoke((Action)(() =>
             {
-                view.SelectedPage.GetControlByCID(cid).Control.Text = edit;
+                edit();
                 view.Save(false);
             }));
             Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
             Assert.True(saved);
-            // the Save reloads the page from the device
-            Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == edit));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == shown));
         }
 
-        private static byte[] Read(RcppDevice device, OpCode opcode, ushort number)
+        private static object Read(RcppDevice device, OpCode opcode, ushort number)
         {
             ValueOptions read = null;
             device.ReadDeviceValue(opcode, number, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
-            return (byte[])read.Value;
+            return read.Value;
         }
 
         [Fact]
         public void JpegStreamPageShowsTheSetupAndSavesAChangedFrameRate()
         {
             var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
-            EditAndSave(view, "/JpegStream", "/JpegStream/Stream/Setup/FrameRate", "25000", "30000");
+            const string frameRate = "/JpegStream/Stream/Setup/FrameRate";
+            Show(view, "/JpegStream", frameRate, "25000");
             Assert.Equal("2", Value(view, "/JpegStream/Stream/Setup/Resolution"));
+            EditAndSave(view, frameRate, () => view.SelectedPage.GetControlByCID(frameRate).Control.Text = "30000", "30000");
             Assert.Equal(new byte[] { 0, 0, 0, 2, 0, 0, 0x75, 0x30 }, Read(device, (OpCode)0x0AD50C30, 1));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void StreamingPageShowsTheStreamingCodersAndSavesAnotherOne()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            const string coders = "/Streaming/Encoder/Coders";
+            Show(view, "/Streaming", coders, "1");
+            EditAndSave(view, coders, () => ((CheckBox)view.SelectedPage.GetControlByCID(coders).Control.Controls[1]).Checked = true, "3");
+            Assert.Equal(3u, Convert.ToUInt32(Read(device, OpCode.SC_NET_MC_GROUP_MASK, 0)));
             Close(view, device);
         }
     }

@@ -42,11 +42,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// </summary>
         private static ClassInfo m_classInfo;
         /// <summary>
-        /// Counts the device writes issued by SaveValues, which is one or two for each device that
-        /// has a value for the tag.
-        /// </summary>
-        private int m_valuesToSave;
-        /// <summary>
         /// Snapshot taken by InitValuesToRead; GetValue ORs it into each device's value.
         /// </summary>
         private uint m_currentValue;
@@ -283,7 +278,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     // Checkboxes in the mixed state add nothing, so a mixed bit reads as 0 here
                     // and GetValue takes that bit from the device value instead.
-                    if ((!m_checkBox[i].MultipleValue) && (m_checkBox[i].ValueString == "True"))
+                    if ((!m_checkBox[i].MultipleValue) && string.Equals(m_checkBox[i].ValueString, "True", StringComparison.OrdinalIgnoreCase))
                     {
                         v += mask;
                     }
@@ -351,7 +346,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         protected IDynCheckBox[] m_checkBox = new IDynCheckBox[0];
 
         protected List<IDynControl> m_childControls = new List<IDynControl>();
-        private string m_id = "";
         private string m_id1 = "";
 
         protected DynBitMaskEditorBase()
@@ -393,8 +387,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public override void SaveValues()
         {
-            m_valuesToSave = 0;
-            m_savedCount = 0;
             // The snapshot is taken once per save, so every device is merged with the same editor
             // bits.
             InitValuesToRead();
@@ -407,7 +399,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ushort index1 = 0;
 
             // An id that cannot be parsed ends the save before any write.
-            if (!RcpPlusValue.ParseControlId(m_id, ref opCode, ref index)) return;
+            if (!RcpPlusValue.ParseControlId(Info.ID, ref opCode, ref index)) return;
             if (m_id1.Length > 0)
             {
                 if (!RcpPlusValue.ParseControlId(m_id1, ref opCode1, ref index1))
@@ -421,12 +413,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 return;
             }
 
+            // the save counts the device writes issued (one or two for each device that has a value for the tag)
+            BeginSave();
             foreach (IDevice idevice in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
                 if (idevice != null)
                 {
-                    // Devices without a value for the tag are skipped and are not counted in
-                    // m_valuesToSave.
+                    // Devices without a value for the tag are skipped and are not counted.
                     RcpPlusValue rv = idevice.GetDeviceValue(tagCode);
 
                     if (rv != null)
@@ -435,7 +428,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         // also written to the second target below.
                         uint v = GetValue(RcppUtil.GetUInt32(rv, (ushort)index));
 
-                        m_valuesToSave++;
+                        m_requestCount++;
                         idevice.WriteDeviceValue(
                             RcppDevice.ConvertOpCodeToWrite(opCode),
                             index, 
@@ -444,7 +437,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                         if (opCode1 != 0)
                         {
-                            m_valuesToSave++;
+                            m_requestCount++;
                             idevice.WriteDeviceValue(
                                 RcppDevice.ConvertOpCodeToWrite(opCode1),
                                 index1, 
@@ -454,6 +447,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
                 }
             }
+            EndSave();
         }
 
         protected void OnValueChanged(IDynControl idc)
