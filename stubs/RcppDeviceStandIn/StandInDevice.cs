@@ -3,7 +3,9 @@
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
-// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list.
+// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
+// between a start and a stop of a VCA profile's editing a video input's writes are that profile's values, which the
+// tagged-config read answers for the profile and tag its request names.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,6 +29,7 @@ namespace RcppDeviceStandIn
         private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
+        private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
 
         private readonly string m_file;
         private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -35,6 +38,9 @@ namespace RcppDeviceStandIn
         internal readonly ConcurrentDictionary<string, string> Documents = new ConcurrentDictionary<string, string>();
         private Dictionary<ulong, byte[]> m_seed = new Dictionary<ulong, byte[]>();
         private ConcurrentDictionary<ulong, byte[]> m_values = new ConcurrentDictionary<ulong, byte[]>();
+        /// <summary>The values of VCA profiles, by video input, profile and tag ("num/profile/tag"), and the profile each video input edits.</summary>
+        private readonly ConcurrentDictionary<string, byte[]> m_profileValues = new ConcurrentDictionary<string, byte[]>();
+        private readonly ConcurrentDictionary<ushort, ulong> m_editedProfile = new ConcurrentDictionary<ushort, ulong>();
         private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
         private TcpListener m_listener;
         private HttpFront m_http;
@@ -79,6 +85,14 @@ namespace RcppDeviceStandIn
                 {
                     ushort num = 0;
                     int slash = key.IndexOf('/');
+                    int profile = key.IndexOf("/p");
+                    if (profile >= 0)
+                    {
+                        // a value of a VCA profile: OPCODE/num/pPROFILE
+                        uint profileOp = ParseOpCode(key.Substring(0, slash).Trim());
+                        m_profileValues[ProfileKey(ushort.Parse(key.Substring(slash + 1, profile - slash - 1)), ulong.Parse(key.Substring(profile + 2)), profileOp >> 16)] = Encode(profileOp, value);
+                        continue;
+                    }
                     if (slash >= 0)
                     {
                         num = ushort.Parse(key.Substring(slash + 1));
@@ -103,6 +117,11 @@ namespace RcppDeviceStandIn
                 .Select(t => t.GetField(name.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy))
                 .First(f => f != null);
             return Convert.ToUInt32(field.GetValue(null));
+        }
+
+        private static string ProfileKey(ushort num, ulong profile, uint tag)
+        {
+            return num + "/" + profile + "/" + tag;
         }
 
         private static ulong Key(uint op, ushort num)
@@ -138,6 +157,11 @@ namespace RcppDeviceStandIn
         private static ulong ParseNumber(string text)
         {
             return text.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? Convert.ToUInt64(text.Substring(2), 16) : (ulong)long.Parse(text);
+        }
+
+        private static ulong ToNumber(byte[] bigEndian)
+        {
+            return (bigEndian ?? new byte[0]).Aggregate(0UL, (v, b) => (v << 8) | b);
         }
 
         internal static byte[] BigEndian(ulong v, int size)
@@ -210,6 +234,17 @@ namespace RcppDeviceStandIn
                     Reboot();
                     return StatusOk;
                 }
+                if (op == StartEditingOpCode || op == StopEditingOpCode)
+                {
+                    if (op == StartEditingOpCode) m_editedProfile[num] = ToNumber(payload);
+                    else m_editedProfile.TryRemove(num, out _);
+                    return StatusOk;
+                }
+                if (m_editedProfile.TryGetValue(num, out ulong edited))
+                {
+                    m_profileValues[ProfileKey(num, edited, op >> 16)] = payload ?? new byte[0];
+                    return StatusOk;
+                }
                 ulong key = Key(op, num);
                 if (op == LedBlinkOpCode)
                 {
@@ -223,6 +258,13 @@ namespace RcppDeviceStandIn
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
+                return StatusOk;
+            }
+            // a tagged-config request names a profile (u32) and a tag (u16)
+            if (op == TaggedConfigOpCode && payload != null && payload.Length >= 6
+                && m_profileValues.TryGetValue(ProfileKey(num, ToNumber(payload.Take(4).ToArray()), (uint)ToNumber(payload.Skip(4).Take(2).ToArray())), out var profileValue))
+            {
+                reply = profileValue;
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))

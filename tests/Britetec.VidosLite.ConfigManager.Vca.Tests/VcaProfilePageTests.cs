@@ -26,17 +26,17 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             m_standIns = standIns;
         }
 
-        [Fact]
-        public void ProfilePageShowsTheDevicesProfileAndSavesAChangedCheck()
+        /// <summary>The device pages for the first stand-in, opened on the given page.</summary>
+        private DevicePages.DevicesView Open(string page, out RcppDevice device)
         {
             // as the device tree selects a device the scan has loaded: its cameras are known (the profile is the first
             // camera's); DevicePages.Open selects the device before its initial values
             ProgramHost.Ensure();
             Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
+            var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
             DeviceManager.Add(device);
             device.LoadInitialValues(LoadInitialValuesMode.All, null);
-            Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
+            Assert.True(ProgramHost.WaitFor(() => loaded.InitialValuesState == InitialValuesState.Complete));
             DevicePages.DevicesView view = null;
             bool selected = false;
             Gui.Invoke((Action)(() =>
@@ -46,11 +46,18 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
                 Assert.NotEqual(IntPtr.Zero, window.Handle);
                 view.selectedTargetChanged += t => selected = true;
-                view.Select(new IoTarget(device), string.Empty);
+                view.Select(new IoTarget(loaded), string.Empty);
             }));
             Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage != null));
-            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/VcaProfile")));
-            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/VcaProfile"));
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
+            return view;
+        }
+
+        [Fact]
+        public void ProfilePageShowsTheDevicesProfileAndSavesAChangedCheck()
+        {
+            var view = Open("/VcaProfile", out RcppDevice device);
             Assert.IsType<VcaProfile>(view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile"));
 
             // the profile's name and alarm mask (0x20: too bright) come from the device's tagged profile
@@ -74,6 +81,31 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)((uint)OpCode.IP_VIDEO_INPUT_VCA_ALARM_MASK & ~1u), 1, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(new byte[] { 0x30, 0, 0, 0 }, (byte[])read.Value);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void ProfileMaskPageShowsTheProfilesMaskAndSavesItIntoTheProfile()
+        {
+            var view = Open("/VcaProfileMask", out RcppDevice device);
+            const string mask = "/VcaProfileMask/Vca/Profile/AlarmMask";
+            Func<string> shown = () => (string)Gui.Invoke((Func<string>)(() => view.SelectedPage.GetControlByCID(mask).ValueString));
+            Assert.True(ProgramHost.WaitFor(() => shown() == "32"));
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                view.SelectedPage.GetControlByCID(mask).Control.Text = "48";
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            // the profile's tagged config (u32 profile, u16 tag) answers the mask written while the profile was edited
+            ValueOptions read = null;
+            device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            Assert.Equal(0x30, ((byte[])read.Value)[8]);
             DevicePages.Close(view, device);
         }
     }

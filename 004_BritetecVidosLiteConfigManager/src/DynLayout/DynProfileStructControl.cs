@@ -112,7 +112,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     // arrives second finds the other already set.
                     if (Info.ID != "" && m_profile > 0)
                     {
-                        Info.ID = "rcpp:0A420C30n0p0000" + m_profile.ToString("X4") + m_cmd.Substring(5, 4) + last + "000000000000";
+                        Info.ID = "rcpp:0A420C30n0p0000" + m_profile.ToString("X4") + CmCMD.Substring(5, 4) + last + "000000000000";
                     }                       
                     break;
                 case "structinfo":
@@ -285,7 +285,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         structInfo.Ibyte = runningByte;
                     }
                     runningByte += structInfo.Lbyte;
-                    m_structInfoByKey.Add(structInfo.CID, structInfo);
+                    // replaces the field the base class parsed from the same layout (its offsets lack the reply's head)
+                    m_structInfoByKey[structInfo.CID] = structInfo;
                 }
             }
         }
@@ -405,7 +406,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case ProfileStartOpCode:
                     uint opCodeCmd = 0;
                     ushort channelCmd = 0;
-                    if (!RcpPlusValue.ParseControlId(m_cmd, ref opCodeCmd, ref channelCmd))
+                    if (!RcpPlusValue.ParseControlId(CmCMD, ref opCodeCmd, ref channelCmd))
                     {
                         return;
                     }
