@@ -49,6 +49,12 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return view;
         }
 
+        /// <summary>The value the control of the selected page shows (null while the page has no such control).</summary>
+        internal static string Value(DevicesView view, string cid)
+        {
+            return (string)((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
+        }
+
         internal static void Close(DevicesView view, RcppDevice device)
         {
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)view.Shutdown);

@@ -22,11 +22,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             m_standIns = standIns;
         }
 
-        private static string Value(DevicesView view, string cid)
-        {
-            return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
-        }
-
         [Fact]
         public void MulticastPageShowsTheStreamAddressAndSavesAChangedOne()
         {

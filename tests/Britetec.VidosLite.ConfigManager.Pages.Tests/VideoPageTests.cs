@@ -21,11 +21,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             m_standIns = standIns;
         }
 
-        private static string Value(DevicesView view, string cid)
-        {
-            return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
-        }
-
         /// <summary>Opens the page and waits for the control to show the device's value.</summary>
         private static void Show(DevicesView view, string page, string cid, string shown)
         {
