@@ -23,15 +23,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }
         }
 
-        /// <summary>The device pages for the stand-in at the port, its identity page loaded.</summary>
-        internal static DevicesView Open(int port, string name, out RcppDevice device)
+        /// <summary>The device pages for the stand-in at the port, its identity page loaded; with camerasKnown the device's
+        /// initial values (its cameras) are in before it is selected, as for a device the scan has loaded.</summary>
+        internal static DevicesView Open(int port, string name, out RcppDevice device, bool camerasKnown = false)
         {
             ProgramHost.Ensure();
             var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
             // the layouts beside the program's folder (the test host shadow-copies the program)
             Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
+            var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
             DeviceManager.Add(device);
+            if (camerasKnown)
+            {
+                device.LoadInitialValues(LoadInitialValuesMode.All, null);
+                Assert.True(ProgramHost.WaitFor(() => loaded.InitialValuesState == InitialValuesState.Complete));
+            }
             DevicesView view = null;
             bool selected = false;
             var target = new IoTarget(device);

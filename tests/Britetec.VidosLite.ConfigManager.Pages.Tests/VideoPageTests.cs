@@ -73,5 +73,16 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal(3u, Convert.ToUInt32(Read(device, OpCode.SC_NET_MC_GROUP_MASK, 0)));
             Close(view, device);
         }
+
+        [Fact]
+        public void CameraNamePageShowsTheNameLineAndSavesAChangedOne()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+            const string line = "/CameraName/Name/Lines/Line1";
+            Show(view, "/CameraName", line, "Entrance gate 1");
+            EditAndSave(view, line, () => view.SelectedPage.GetControlByCID(line).Control.Text = "Garage", "Garage");
+            Assert.StartsWith("Garage", Convert.ToString(Read(device, (OpCode)0x0BB11430, 1)));
+            Close(view, device);
+        }
     }
 }

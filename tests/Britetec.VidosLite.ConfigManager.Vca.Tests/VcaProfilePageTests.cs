@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
@@ -9,7 +8,6 @@ using Britetec.VidosLite.ConfigManager.Pages.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 
@@ -26,29 +24,11 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             m_standIns = standIns;
         }
 
-        /// <summary>The device pages for the first stand-in, opened on the given page.</summary>
+        /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
+        /// profile is the first camera's) as for a device the scan has loaded.</summary>
         private DevicePages.DevicesView Open(string page, out RcppDevice device)
         {
-            // as the device tree selects a device the scan has loaded: its cameras are known (the profile is the first
-            // camera's); DevicePages.Open selects the device before its initial values
-            ProgramHost.Ensure();
-            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
-            DeviceManager.Add(device);
-            device.LoadInitialValues(LoadInitialValuesMode.All, null);
-            Assert.True(ProgramHost.WaitFor(() => loaded.InitialValuesState == InitialValuesState.Complete));
-            DevicePages.DevicesView view = null;
-            bool selected = false;
-            Gui.Invoke((Action)(() =>
-            {
-                view = new DevicePages.DevicesView();
-                var window = new Form();
-                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
-                Assert.NotEqual(IntPtr.Zero, window.Handle);
-                view.selectedTargetChanged += t => selected = true;
-                view.Select(new IoTarget(loaded), string.Empty);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage != null));
+            var view = DevicePages.Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
             Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
             return view;

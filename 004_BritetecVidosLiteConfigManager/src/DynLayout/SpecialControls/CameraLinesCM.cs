@@ -291,6 +291,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         {
                             ValueOptions valueOpts = GetValueOptions(OnValueResponse, subD);
                             valueOpts.Device = subD.Device;
+                            valueOpts.IsReadOperation = true;
 
                             // Cameras whose device has no RCP client are skipped, and no camera
                             // request is sent for them.
