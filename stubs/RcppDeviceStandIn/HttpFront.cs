@@ -1,7 +1,8 @@
 // Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
-// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
-// GetDeviceInformation), the documents of the data file (@http:PATH; PUT and POST replace them), /upload.htm and
-// /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages, then the device reboots).
+// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, the VCA reference image (/ext/vol_2/FILE), POST / (a .pem
+// certificate), /onvif/device_service (ONVIF GetDeviceInformation), the documents of the data file (@http:PATH; PUT
+// and POST replace them), /upload.htm and /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as
+// messages, then the device reboots).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -75,6 +76,10 @@ namespace RcppDeviceStandIn
                     case "/snap.jpg":
                     case "/snap_any.jpg":
                         Send(resp, "image/jpeg", Snapshot(ctx.Request.QueryString["JpegCam"] ?? "1"));
+                        break;
+                    case string file when file == ("/ext/vol_2/" + m_device.GetString((uint)OpCode.VCACONFIG, 1)).ToLowerInvariant():
+                        // the VCA reference image of video input 1, stored under the file name its VCACONFIG value holds
+                        Send(resp, "image/jpeg", Snapshot("1"));
                         break;
                     case "/" when ctx.Request.HttpMethod == "POST":
                         // the program's certificate upload posts the .pem file to the device's root

@@ -176,9 +176,9 @@ namespace RcppDeviceStandIn
             return m_settings.TryGetValue(name, out var v) ? v : fallback;
         }
 
-        internal string GetString(uint op)
+        internal string GetString(uint op, ushort num = 0)
         {
-            if (!m_values.TryGetValue(Key(op, 0), out var b)) return null;
+            if (!m_values.TryGetValue(Key(op, num), out var b)) return null;
             return ((op >> 8) & 0xFF) == 0x14 ? Encoding.BigEndianUnicode.GetString(b).TrimEnd('\0') : Encoding.UTF8.GetString(b).TrimEnd('\0');
         }
 

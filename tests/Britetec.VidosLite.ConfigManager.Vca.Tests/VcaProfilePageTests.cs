@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 {
-    /// <summary>The VCA profile page of the shipped layouts (conf/DeviceConfig/VCA.xml) for a device stand-in.</summary>
+    /// <summary>The VCA pages of the shipped layouts (conf/DeviceConfig/VCA.xml) for a device stand-in.</summary>
     public class VcaProfilePageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -86,6 +86,16 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(0x30, ((byte[])read.Value)[8]);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void ReferenceImagePageShowsTheImageTheDeviceServes()
+        {
+            var view = Open("/VcaReferenceImage", out RcppDevice device);
+            // the stand-in draws a 320 x 240 picture in place of the 352 x 288 logo the control shows until it arrives
+            var picture = (PictureBox)view.SelectedPage.GetControlByCID("/VcaReferenceImage/Vca/Image").Control.Controls[0];
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => picture.Image?.Width == 320)) is true));
             DevicePages.Close(view, device);
         }
     }

@@ -310,7 +310,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         VC = 0xF1FB0C31,
         VCAArchiveHolidaySchedule = 0xF1FC0C30,
         VCAArchiveSchedule = 0xF1FD0C30,
-        VCACONFIG = 0xF1FE0C30,
+        VCACONFIG = 0xF1FE1030,
         VCAHolidaySchedule = 0xF1FF0C30,
         VCASchedule = 0xF2000C30,
         VCA_CONFIG_GET = 0xF2010C30,
