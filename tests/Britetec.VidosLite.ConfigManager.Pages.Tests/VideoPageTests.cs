@@ -84,5 +84,20 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.StartsWith("Garage", Convert.ToString(Read(device, (OpCode)0x0BB11430, 1)));
             Close(view, device);
         }
+
+        [Fact]
+        public void VideoInputFormatPageShowsTheBaseFrameRateAndWritesAChangedOneAtOnce()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+            const string baseFramerate = "/VideoInputFormat/Format/Input/BaseFramerate";
+            Show(view, "/VideoInputFormat", baseFramerate, "11");
+            // the control writes a changed format itself, without the Save button
+            Gui.Invoke((Action)(() => ((ComboBox)view.SelectedPage.GetControlByCID(baseFramerate).Control).SelectedIndex = 1));
+            Assert.True(ProgramHost.WaitFor(() => ((byte[])Read(device, (OpCode)0x0B100C30, 1))[1] == 12));
+            Close(view, device);
+            view = Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            Show(view, "/VideoInputFormat", baseFramerate, "12");
+            Close(view, device);
+        }
     }
 }

@@ -271,7 +271,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Read values
 
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
-            m_requestCount = m_devices.Count;
+            BeginLoad(m_devices.Count);
 
             // prüfen ob die devices alle kompatiblen firmwarve version haben
             m_fwVersionBe630 = RcppUtil.GetMaximalFirmwareVersion(m_devices) >= 0x630;
@@ -291,6 +291,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 new ValueForwarderLoadTask(this, device, CreateForwarderValues(device, GetSelectedVideoInputs(device)), ValueForwarderDoneRead);
             }
+            EndLoad();
         }
 
         private Hashtable CreateForwarderValues(IDevice device, List<int> numDescriptors)
@@ -358,6 +359,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return ;
             }
             m_reloadTimer.Stop();
+            BeginSave();
 
             string basefrStr = this.GetSlave(CID_BaseFramerate).ValueString;
             byte[] frSet = new byte[1];
@@ -669,9 +671,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     return;
                 }
-
-                SendEventValueReceived();
             }
+            CheckReceiveStatus();
         }
 
         public override void Freeze(bool on)
