@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
@@ -9,13 +8,12 @@ using Britetec.VidosLite.ConfigManager.Pages.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
-using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 {
-    /// <summary>The VCA profile page of the shipped layouts (conf/DeviceConfig/VCA.xml) for a device stand-in.</summary>
+    /// <summary>The VCA pages of the shipped layouts (conf/DeviceConfig/VCA.xml) for a device stand-in.</summary>
     public class VcaProfilePageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -26,31 +24,20 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             m_standIns = standIns;
         }
 
+        /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
+        /// profile is the first camera's) as for a device the scan has loaded.</summary>
+        private DevicePages.DevicesView Open(string page, out RcppDevice device)
+        {
+            var view = DevicePages.Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
+            return view;
+        }
+
         [Fact]
         public void ProfilePageShowsTheDevicesProfileAndSavesAChangedCheck()
         {
-            // as the device tree selects a device the scan has loaded: its cameras are known (the profile is the first
-            // camera's); DevicePages.Open selects the device before its initial values
-            ProgramHost.Ensure();
-            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
-            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
-            DeviceManager.Add(device);
-            device.LoadInitialValues(LoadInitialValuesMode.All, null);
-            Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
-            DevicePages.DevicesView view = null;
-            bool selected = false;
-            Gui.Invoke((Action)(() =>
-            {
-                view = new DevicePages.DevicesView();
-                var window = new Form();
-                window.Controls.Add(((IFormsConfigView)view.IConfigView).FormsControl);
-                Assert.NotEqual(IntPtr.Zero, window.Handle);
-                view.selectedTargetChanged += t => selected = true;
-                view.Select(new IoTarget(device), string.Empty);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage != null));
-            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/VcaProfile")));
-            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/VcaProfile"));
+            var view = Open("/VcaProfile", out RcppDevice device);
             Assert.IsType<VcaProfile>(view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile"));
 
             // the profile's name and alarm mask (0x20: too bright) come from the device's tagged profile
@@ -79,6 +66,41 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(0x30, new ViprocTaggedConfig((byte[])read.Value).GetItem(2).Payload[0]);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void ProfileMaskPageShowsTheProfilesMaskAndSavesItIntoTheProfile()
+        {
+            var view = Open("/VcaProfileMask", out RcppDevice device);
+            const string mask = "/VcaProfileMask/Vca/Profile/AlarmMask";
+            Func<string> shown = () => (string)Gui.Invoke((Func<string>)(() => view.SelectedPage.GetControlByCID(mask).ValueString));
+            Assert.True(ProgramHost.WaitFor(() => shown() == "32"));
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                view.SelectedPage.GetControlByCID(mask).Control.Text = "48";
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            // the profile's tagged config (u32 profile, u16 tag) answers the mask written while the profile was edited
+            ValueOptions read = null;
+            device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            Assert.Equal(0x30, ((byte[])read.Value)[8]);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void ReferenceImagePageShowsTheImageTheDeviceServes()
+        {
+            var view = Open("/VcaReferenceImage", out RcppDevice device);
+            // the stand-in draws a 320 x 240 picture in place of the 352 x 288 logo the control shows until it arrives
+            var picture = (PictureBox)view.SelectedPage.GetControlByCID("/VcaReferenceImage/Vca/Image").Control.Controls[0];
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => picture.Image?.Width == 320)) is true));
             DevicePages.Close(view, device);
         }
     }

@@ -1,0 +1,103 @@
+using System;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
+
+namespace Britetec.VidosLite.ConfigManager.Pages.Tests
+{
+    /// <summary>The video and encoder pages of the shipped layouts (Video.xml) for a device stand-in.</summary>
+    public class VideoPageTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public VideoPageTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+        }
+
+        /// <summary>Opens the page and waits for the control to show the device's value.</summary>
+        private static void Show(DevicesView view, string page, string cid, string shown)
+        {
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == shown));
+        }
+
+        /// <summary>Makes the edit and saves the page; the Save reloads the page from the device, whose value the control then shows.</summary>
+        private static void EditAndSave(DevicesView view, string cid, Action edit, string shown)
+        {
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, p, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                edit();
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == shown));
+        }
+
+        private static object Read(RcppDevice device, OpCode opcode, ushort number)
+        {
+            ValueOptions read = null;
+            device.ReadDeviceValue(opcode, number, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            return read.Value;
+        }
+
+        [Fact]
+        public void JpegStreamPageShowsTheSetupAndSavesAChangedFrameRate()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            const string frameRate = "/JpegStream/Stream/Setup/FrameRate";
+            Show(view, "/JpegStream", frameRate, "25000");
+            Assert.Equal("2", Value(view, "/JpegStream/Stream/Setup/Resolution"));
+            EditAndSave(view, frameRate, () => view.SelectedPage.GetControlByCID(frameRate).Control.Text = "30000", "30000");
+            Assert.Equal(new byte[] { 0, 0, 0, 2, 0, 0, 0x75, 0x30 }, Read(device, (OpCode)0x0AD50C30, 1));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void StreamingPageShowsTheStreamingCodersAndSavesAnotherOne()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            const string coders = "/Streaming/Encoder/Coders";
+            Show(view, "/Streaming", coders, "1");
+            EditAndSave(view, coders, () => ((CheckBox)view.SelectedPage.GetControlByCID(coders).Control.Controls[1]).Checked = true, "3");
+            Assert.Equal(3u, Convert.ToUInt32(Read(device, OpCode.SC_NET_MC_GROUP_MASK, 0)));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void CameraNamePageShowsTheNameLineAndSavesAChangedOne()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+            const string line = "/CameraName/Name/Lines/Line1";
+            Show(view, "/CameraName", line, "Entrance gate 1");
+            EditAndSave(view, line, () => view.SelectedPage.GetControlByCID(line).Control.Text = "Garage", "Garage");
+            Assert.StartsWith("Garage", Convert.ToString(Read(device, (OpCode)0x0BB11430, 1)));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void VideoInputFormatPageShowsTheBaseFrameRateAndWritesAChangedOneAtOnce()
+        {
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+            const string baseFramerate = "/VideoInputFormat/Format/Input/BaseFramerate";
+            Show(view, "/VideoInputFormat", baseFramerate, "11");
+            // the control writes a changed format itself, without the Save button
+            Gui.Invoke((Action)(() => ((ComboBox)view.SelectedPage.GetControlByCID(baseFramerate).Control).SelectedIndex = 1));
+            Assert.True(ProgramHost.WaitFor(() => ((byte[])Read(device, (OpCode)0x0B100C30, 1))[1] == 12));
+            Close(view, device);
+            view = Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            Show(view, "/VideoInputFormat", baseFramerate, "12");
+            Close(view, device);
+        }
+    }
+}
