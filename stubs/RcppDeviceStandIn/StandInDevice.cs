@@ -3,7 +3,8 @@
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
-// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list.
+// (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
+// a write of a tag the data file names in @rebootOnWrite restarts the device.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -223,6 +224,8 @@ namespace RcppDeviceStandIn
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
+                // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
+                if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))

@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
+
+namespace Britetec.VidosLite.ConfigManager.Pages.Tests
+{
+    /// <summary>The video decoder stand-in (stubs/RcppDeviceStandIn/devices/decoder1.txt) on a free port.</summary>
+    public sealed class DecoderStandIn : IDisposable
+    {
+        private readonly StandIns m_standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "decoder1.txt");
+
+        public int RcpPort => m_standIns.RcpPort1;
+
+        public void Dispose() => m_standIns.Dispose();
+    }
+
+    /// <summary>The decoder pages of the shipped layouts (conf/DeviceConfig/VideoDecoder.xml) for the decoder stand-in.</summary>
+    public class DecoderPageTests : IClassFixture<DecoderStandIn>
+    {
+        private readonly DecoderStandIn m_standIn;
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public DecoderPageTests(DecoderStandIn standIn)
+        {
+            m_standIn = standIn;
+        }
+
+        private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
+        private static DevicesView OpenPage(int port, string page, out RcppDevice device)
+        {
+            var view = Open(port, "Decoder One", out device);
+            OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page));
+            return view;
+        }
+
+        private static IDynControl Control(DevicesView view, string cid) => OnGui(() => view.SelectedPage?.GetControlByCID(cid));
+
+        private static string Value(DevicesView view, string cid) => OnGui(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString);
+
+        /// <summary>Answers the next message box the page asks with Yes.</summary>
+        private static void AnswerYes()
+        {
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                Button yes = box?.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                if (yes == null) return false;
+                box.BeginInvoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                return true;
+            })));
+        }
+
+        /// <summary>Whether the device at the address answers the program's device check.</summary>
+        private static bool Answers(Url url)
+        {
+            var check = new DeviceDiscoveryRcpp(url, 1000);
+            bool? answered = null;
+            check.done += (u, success) => answered = success;
+            check.Start();
+            return ProgramHost.WaitFor(() => answered.HasValue, 5000) && answered == true;
+        }
+
+        /// <summary>
+        /// The USB mode switched on the Extended configuration page (CmMWExtConf) is written, the device restarts, and the
+        /// page read again after the restart shows it.
+        /// </summary>
+        [Fact]
+        public void ExtendedConfigurationPageSavesTheUsbModeAndReadsItBackAfterTheRestart()
+        {
+            const string Usb = "/ExtendedConfiguration/Settings/Modes/USBMode";
+            var view = OpenPage(m_standIn.RcpPort, "/ExtendedConfiguration", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "true"));
+            Assert.Equal("true", Value(view, "/ExtendedConfiguration/Settings/Modes/SSDWriteProtectionMode"));
+            Assert.Equal("false", Value(view, "/ExtendedConfiguration/Settings/Modes/SSDEncryptionMode"));
+
+            Gui.BeginInvoke((Action)(() => ((CheckBox)Control(view, Usb).Control).Checked = false));
+            AnswerYes();
+            const string Status = "/ExtendedConfiguration/Settings/Modes/StatusLabel";
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Status) == "Device(s) rebooting..."));
+            // the device restarts: away, then back
+            Assert.True(ProgramHost.WaitFor(() => !Answers(device.URL)));
+            Assert.True(ProgramHost.WaitFor(() => Answers(device.URL), 30000));
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/ExtendedConfiguration", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "false"));
+            Close(view, device);
+        }
+    }
+}
