@@ -98,5 +98,71 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "false"));
             Close(view, device);
         }
+
+        /// <summary>
+        /// Makes the edit on the GUI thread and saves the page, then waits until the device's value has changed (pages
+        /// whose control reloads the device pages once it has written do not report their save).
+        /// </summary>
+        private static void Save(DevicesView view, Action edit, OpCode opCode, RcppDevice device)
+        {
+            byte[] before = Read(device, opCode);
+            Gui.Invoke((Action)(() =>
+            {
+                edit();
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => !Read(device, opCode).SequenceEqual(before)));
+        }
+
+        private static byte[] Read(RcppDevice device, OpCode opCode)
+        {
+            ValueOptions read = null;
+            device.ReadDeviceValue(opCode, 0, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            return (byte[])read.Value;
+        }
+
+        /// <summary>
+        /// The Banner sequences page (cmbannersalvo) shows each sequence with its cycle time and saves a changed one; the
+        /// page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void BannerSequencesPageSavesAChangedCycleTime()
+        {
+            const string List = "/BannerSalvo/Sequences/List/";
+            var view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "5"));
+            Assert.Equal("10", Value(view, List + "Sequence1/Duration"));
+            Assert.Equal("2", Value(view, List + "Sequence2/ID"));
+
+            Save(view, () => ((TextBox)Control(view, List + "Sequence2/Duration").Control).Text = "30", OpCode.ConfBannerSalvo, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "30"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The Banner sequence assignment page (cmbannersalvoassignment) shows the sequence of each line and position and
+        /// saves a sequence chosen for line 1 bottom; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void BannerSequenceAssignmentPageSavesTheChosenSequence()
+        {
+            const string Entry = "/BannerSalvoAssignment/Assignment/Lines/";
+            var view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Entry1/Sequence") == "1"));
+            Assert.Equal("Top", Value(view, Entry + "Entry1/Position"));
+            Assert.Equal("Bottom", Value(view, Entry + "Entry2/Position"));
+            Assert.Equal("0", Value(view, Entry + "Entry2/Sequence"));
+
+            Save(view, () => ((ComboBox)Control(view, Entry + "Entry2/Sequence").Control).SelectedIndex = 2, OpCode.ConnectBannerSalvo, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Entry2/Sequence") == "2"));
+            Close(view, device);
+        }
     }
 }

@@ -183,9 +183,9 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         ClusterGroupSettings = 0x09CA0C30,
         ConfAdvUserOptions = 0xF18D0C30,
         ConfAdvUserSettings = 0xF18E0C30,
-        ConfBanner = 0xF18F0C30,
-        ConfBannerSalvo = 0xF1900C30,
-        ConfBannerSalvoEntry = 0xF1910C30,
+        ConfBanner = B_BannerIDArray,  // the banner list (read under this name, taken in as B_BannerIDArray)
+        ConfBannerSalvo = B_ConnectBannerSalvo,  // the banner sequences (read under this name, taken in as B_ConnectBannerSalvo)
+        ConfBannerSalvoEntry = 0xF15E0C31,  // write of ConfBannerSalvo
         ConfDHCP = 0xF1920C30,
         ConfDecoderGroup = 0xF1930C30,
         ConfDecoderLayout = 0xF1940C30,
@@ -203,8 +203,8 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         ConfReconnect = 0xF1A00030,
         ConfigDecoderMonitors = 0xF1A10C30,
         ConfigDecoderMonitorsWrite = 0xF1A10C31,
-        ConnectBannerSalvo = 0xF1A20C30,
-        ConnectBannerSalvoEntry = 0xF1A30C30,
+        ConnectBannerSalvo = B_ConnectBannerSalvo2,  // the sequence per line and position (taken in as B_ConnectBannerSalvo2)
+        ConnectBannerSalvoEntry = 0xF15F0C31,  // write of ConnectBannerSalvo
         CountOfKeyboardCameraDevices = 0xF1A40830,
         CurrentMaxBitrate = 0xF1A50830,
         DEFAULT_DEVICE_RESET = 0x09A00031,  // code
@@ -238,8 +238,8 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         KeyboardConfigurationNSStrWrite = 0xF1C01031,
         LCA_LCOMMON_MODE = 0x0A660C30,  // code
         LCA_LCOMMON_MODE_VF32 = 0x0A670C30,  // code
-        Layout__CmBanner__LayoutBannerIDArray_WRITE = 0xF1C10C31,
-        Layout__CmBanner__LayoutBannerID_READ = 0xF1C20C30,
+        Layout__CmBanner__LayoutBannerIDArray_WRITE = 0xF15D0C31,  // write of B_BannerIDArray
+        Layout__CmBanner__LayoutBannerID_READ = B_BannerIDArray,
         LinkQualitySupport = 0xF1C30030,
         LocalHttpPort = 0x09540230,
         MACAddress = 0x00BC0C30,
