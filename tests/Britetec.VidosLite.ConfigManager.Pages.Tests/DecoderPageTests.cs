@@ -164,5 +164,27 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Entry2/Sequence") == "2"));
             Close(view, device);
         }
+
+        /// <summary>
+        /// The IP matrix decoders page (cmipmatrixdecoder) shows the decoder group with this device as master and saves a
+        /// changed monitor count of its first screen.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageSavesTheMonitorCountOfAScreen()
+        {
+            const string Master = "/IpMatrixDecoder/Group/Decoders/Decoder1/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "IP") == "127.0.0.2" && Value(view, Master + "MonitorMaxNumber1") == "4"),
+                Value(view, Master + "IP"));
+            Assert.Equal("Master", Value(view, Master + "Info"));
+            Assert.Equal("10", Value(view, Master + "MonitorStartkey2"));
+
+            Save(view, () => ((TextBox)Control(view, Master + "MonitorMaxNumber1").Control).Text = "8", OpCode.ConfDecoderGroup, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "MonitorMaxNumber1") == "8"));
+            Close(view, device);
+        }
     }
 }

@@ -186,11 +186,11 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         ConfBanner = B_BannerIDArray,  // the banner list (read under this name, taken in as B_BannerIDArray)
         ConfBannerSalvo = B_ConnectBannerSalvo,  // the banner sequences (read under this name, taken in as B_ConnectBannerSalvo)
         ConfBannerSalvoEntry = 0xF15E0C31,  // write of ConfBannerSalvo
-        ConfDHCP = 0xF1920C30,
-        ConfDecoderGroup = 0xF1930C30,
+        ConfDHCP = 0x00AF0130,  // code (Config_Network_DHCP_Mode; CmIpMatrixDecoder)
+        ConfDecoderGroup = 0xE21D0C30,  // code (CmIpMatrixDecoder, CmIpMatrixInitialization, RcppDevice tag 0xE21D)
         ConfDecoderLayout = 0xF1940C30,
         ConfDecoderLayoutList = 0xF1950C30,
-        ConfDeviceIpAddress = 0xF1960C30,
+        ConfDeviceIpAddress = 0xD0520C30,  // code (CmIpMatrixDecoder)
         ConfKbdConfig = 0xF1970C30,
         ConfKbdConfigCameraMapping = 0xF1980C30,
         ConfKbdConnectCamera = 0xF1990C30,
