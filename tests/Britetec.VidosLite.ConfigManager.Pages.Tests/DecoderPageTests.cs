@@ -152,16 +152,16 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         {
             const string Entry = "/BannerSalvoAssignment/Assignment/Lines/";
             var view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Entry1/Sequence") == "1"));
-            Assert.Equal("Top", Value(view, Entry + "Entry1/Position"));
-            Assert.Equal("Bottom", Value(view, Entry + "Entry2/Position"));
-            Assert.Equal("0", Value(view, Entry + "Entry2/Sequence"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence1") == "1"));
+            Assert.Equal("Top", Value(view, Entry + "Position1"));
+            Assert.Equal("Bottom", Value(view, Entry + "Position2"));
+            Assert.Equal("0", Value(view, Entry + "Sequence2"));
 
-            Save(view, () => ((ComboBox)Control(view, Entry + "Entry2/Sequence").Control).SelectedIndex = 2, OpCode.ConnectBannerSalvo, device);
+            Save(view, () => ((ComboBox)Control(view, Entry + "Sequence2").Control).SelectedIndex = 2, OpCode.ConnectBannerSalvo, device);
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Entry2/Sequence") == "2"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence2") == "2"));
             Close(view, device);
         }
 
