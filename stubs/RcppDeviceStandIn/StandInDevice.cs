@@ -4,7 +4,8 @@
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
 // (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
-// a write of a tag the data file names in @rebootOnWrite restarts the device.
+// a write of a tag the data file names in @rebootOnWrite restarts the device; a read of a tag/num named in @joinedRead
+// answers the values at the nums below it joined.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -226,6 +227,12 @@ namespace RcppDeviceStandIn
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
                 // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
                 if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
+                return StatusOk;
+            }
+            // a value made of parts (@joinedRead: tag/num, hex) answers the values at nums 1 to num-1 joined
+            if (Setting("joinedRead").Split(' ').Contains((op >> 16).ToString("X4") + "/" + num))
+            {
+                reply = Enumerable.Range(1, num - 1).SelectMany(n => m_values.TryGetValue(Key(op, (ushort)n), out var part) ? part : new byte[0]).ToArray();
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))

@@ -103,21 +103,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         /// Makes the edit on the GUI thread and saves the page, then waits until the device's value has changed (pages
         /// whose control reloads the device pages once it has written do not report their save).
         /// </summary>
-        private static void Save(DevicesView view, Action edit, OpCode opCode, RcppDevice device)
+        private static void Save(DevicesView view, Action edit, OpCode opCode, RcppDevice device, ushort num = 0)
         {
-            byte[] before = Read(device, opCode);
+            byte[] before = Read(device, opCode, num);
             Gui.Invoke((Action)(() =>
             {
                 edit();
                 view.Save(false);
             }));
-            Assert.True(ProgramHost.WaitFor(() => !Read(device, opCode).SequenceEqual(before)));
+            Assert.True(ProgramHost.WaitFor(() => !Read(device, opCode, num).SequenceEqual(before)));
         }
 
-        private static byte[] Read(RcppDevice device, OpCode opCode)
+        private static byte[] Read(RcppDevice device, OpCode opCode, ushort num)
         {
             ValueOptions read = null;
-            device.ReadDeviceValue(opCode, 0, new ValueOptions((id, val, vo) => read = vo));
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             return (byte[])read.Value;
         }
@@ -184,6 +184,73 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 
             view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out device);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "MonitorMaxNumber1") == "8"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The IP matrix initialization page (cmipmatrixinitialization) shows display 1 in its 2x2 layout with camera 2 on
+        /// monitor 1 and saves camera sequence 1 chosen for that monitor; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageSavesASequenceForAMonitor()
+        {
+            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "2"));
+            Assert.Equal("2", Value(view, Monitors + "Layout"));
+            Assert.Equal("4", Value(view, Monitors + "Monitor4"));
+
+            Save(view, () =>
+            {
+                ((CheckBox)Control(view, Monitors + "IsSequence1").Control).Checked = true;
+                ((ComboBox)Control(view, Monitors + "Source1").Control).SelectedIndex = 0;
+            }, OpCode.ConfKbdConnectSalvo, device, 1);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "1"));
+            Assert.Equal("true", Value(view, Monitors + "IsSequence1"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The camera sequences page (cmipmatrixsalvo) shows sequence 1 of the keyboard configuration with its dwell time
+        /// and saves a changed one; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void CameraSequencesPageSavesAChangedDwellTime()
+        {
+            const string List = "/IpMatrixSalvo/Sequences/List/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "10"));
+            Assert.Equal("1", Value(view, List + "Key1"));
+
+            Save(view, () => ((TextBox)Control(view, List + "Duration1").Control).Text = "20", OpCode.ConfKbdConfig, device, 5);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "20"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The cameras page (cmipmatrixcamera) shows the keyboard configuration's cameras and saves a changed preset of
+        /// camera 1; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void IpMatrixCameraPageSavesAChangedPreset()
+        {
+            const string Camera = "/IpMatrixCamera/Cameras/List/Camera1/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Key") == "1"));
+            Assert.Equal("udp", Value(view, Camera + "Protocol"));
+            Assert.Equal("0", Value(view, Camera + "Preset"));
+
+            Save(view, () => ((TextBox)Control(view, Camera + "Preset").Control).Text = "3", OpCode.ConfKbdConfig, device, 1);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Preset") == "3"));
             Close(view, device);
         }
     }
