@@ -1,5 +1,6 @@
 // Stand-in for networked RCP+ video devices: the HTTP side of one device (127.0.0.1, Basic authentication):
-// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, POST / (a .pem certificate), /onvif/device_service (ONVIF
+// /rcp.xml (RCP+ CGI form), /autodetect.xml, /snap.jpg, /BannerNN.jpg (the decoder's banner pictures: an uploaded one, else
+// one drawn for each banner ID of B_BannerIDArray), POST / (a .pem certificate or a BannerNN.jpg), /onvif/device_service (ONVIF
 // GetDeviceInformation), the documents of the data file (@http:PATH; PUT and POST replace them), /upload.htm and
 // /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages, then the device reboots).
 using System;
@@ -24,6 +25,7 @@ namespace RcppDeviceStandIn
 
         private readonly StandInDevice m_device;
         private readonly HttpListener m_listener = new HttpListener();
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> m_banners = new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>();
 
         internal HttpFront(StandInDevice device)
         {
@@ -76,11 +78,16 @@ namespace RcppDeviceStandIn
                     case "/snap_any.jpg":
                         Send(resp, "image/jpeg", Snapshot(ctx.Request.QueryString["JpegCam"] ?? "1"));
                         break;
+                    case string banner when banner.StartsWith("/banner") && banner.EndsWith(".jpg") && ctx.Request.HttpMethod == "GET":
+                        byte[] picture = Banner(banner);
+                        resp.StatusCode = picture == null ? 404 : 200;
+                        if (picture != null) Send(resp, "image/jpeg", picture);
+                        break;
                     case "/" when ctx.Request.HttpMethod == "POST":
-                        // the program's certificate upload posts the .pem file to the device's root
-                        bool stored = Certificate(ctx.Request);
+                        // the program's certificate and banner uploads post the file to the device's root
+                        bool stored = StoreFile(ctx.Request);
                         resp.StatusCode = stored ? 200 : 400;
-                        Send(resp, "text/html", Encoding.UTF8.GetBytes(stored ? "<html><body>Certificate stored</body></html>" : "<html><body>No certificate</body></html>"));
+                        Send(resp, "text/html", Encoding.UTF8.GetBytes(stored ? "<html><body>File stored</body></html>" : "<html><body>Nothing stored</body></html>"));
                         break;
                     case "/onvif/device_service":
                         Onvif(ctx.Request, resp);
@@ -193,6 +200,24 @@ namespace RcppDeviceStandIn
 
         private byte[] Snapshot(string camera)
         {
+            return Picture(m_device.Name + " / camera " + camera, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+        }
+
+        /// <summary>The banner picture at the path (/bannerNN.jpg): the uploaded one, else one drawn when NN is a banner ID of the device.</summary>
+        private byte[] Banner(string path)
+        {
+            if (m_banners.TryGetValue(path, out var uploaded)) return uploaded;
+            if (!ushort.TryParse(path.Substring(7, path.Length - 11), out ushort id)) return null;
+            m_device.Execute((uint)OpCode.B_BannerIDArray, 0, null, 2, out var ids);
+            for (int i = 0; i + 1 < ids.Length; i += 2)
+            {
+                if ((ids[i] << 8 | ids[i + 1]) == id) return Picture(m_device.Name, "banner " + id);
+            }
+            return null;
+        }
+
+        private byte[] Picture(string line1, string line2)
+        {
             using (var bmp = new Bitmap(320, 240))
             using (var g = Graphics.FromImage(bmp))
             using (var ms = new MemoryStream())
@@ -200,8 +225,8 @@ namespace RcppDeviceStandIn
                 g.Clear(Color.DarkSlateGray);
                 using (var font = new Font(FontFamily.GenericSansSerif, 12))
                 {
-                    g.DrawString(m_device.Name + " / camera " + camera, font, Brushes.White, 10, 10);
-                    g.DrawString(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), font, Brushes.White, 10, 30);
+                    g.DrawString(line1, font, Brushes.White, 10, 10);
+                    g.DrawString(line2, font, Brushes.White, 10, 30);
                 }
                 bmp.Save(ms, ImageFormat.Jpeg);
                 return ms.ToArray();
@@ -248,12 +273,21 @@ namespace RcppDeviceStandIn
             m_device.Publish((uint)RcppCommands.ConfUploadProgressUpdate, 0, StandInDevice.BigEndian((ulong)percent, 4));
         }
 
-        /// <summary>Stores the PEM certificate of the multipart part "file" in the device's certificate list, labelled by its file name.</summary>
-        private bool Certificate(HttpListenerRequest req)
+        /// <summary>
+        /// Stores the multipart part "file": a BannerNN.jpg as that banner's picture, a PEM certificate in the device's
+        /// certificate list, labelled by its file name.
+        /// </summary>
+        private bool StoreFile(HttpListenerRequest req)
         {
             var body = new MemoryStream();
             req.InputStream.CopyTo(body);
             byte[] file = FilePart(body.ToArray(), req.ContentType, out string fileName);
+            if (file != null && fileName != null && fileName.StartsWith("Banner") && fileName.EndsWith(".jpg"))
+            {
+                m_banners["/" + fileName.ToLowerInvariant()] = file;
+                Console.WriteLine("{0}: {1} stored", m_device.Name, fileName);
+                return true;
+            }
             if (file == null || !Encoding.ASCII.GetString(file).Contains("-----BEGIN CERTIFICATE-----")) return false;
             var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(file);
             m_device.AddCertificate(fileName ?? "certificate", cert.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false));

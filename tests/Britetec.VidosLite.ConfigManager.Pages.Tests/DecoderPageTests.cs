@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Net.Sockets;
 using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Collections;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Net;
@@ -251,6 +253,48 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 
             view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out device);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Preset") == "3"));
+            Close(view, device);
+        }
+
+        private static void Raise(object control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
+        }
+
+        /// <summary>
+        /// The Banners page (cmbannerbanners) shows each banner with its picture from the device's web server; banner 3
+        /// removed in the banner editor is gone after the save (the other pictures uploaded again, then the banner IDs
+        /// written) and the page read again.
+        /// </summary>
+        [Fact]
+        public void BannersPageSavesTheBannersLeftAfterARemoval()
+        {
+            const string Slots = "/Banners/Banners/Slots/";
+            var view = OpenPage(m_standIn.RcpPort, "/Banners", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image != null)));
+            Assert.Equal("3", Value(view, Slots + "ID3"));
+
+            // the button clicked and the Delete key released in the allocated banners, as the user does (the test window is not shown)
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Slots + "Edit").Control, "OnClick", EventArgs.Empty)));
+            DoubleTreeEditorDialog editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+            byte[] before = Read(device, OpCode.B_BannerIDArray, 0);
+            Gui.Invoke((Action)(() =>
+            {
+                DynTreeControl slots = editor.Editor.TreeControlRight;
+                slots.SelectedNode = slots.Nodes.Cast<DevComponents.AdvTree.Node>().First(n => ((CNode)n.Tag).ID == "3");
+                Raise(slots, "OnKeyUp", new KeyEventArgs(Keys.Delete));
+                editor.ButtonOK.PerformClick();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => Control(view, "/Banners/Banners/Slots").IsValueChanged)));
+            Gui.Invoke((Action)(() => view.Save(false)));
+            Assert.True(ProgramHost.WaitFor(() => !Read(device, OpCode.B_BannerIDArray, 0).SequenceEqual(before)));
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/Banners", out device);
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image2").Control).Image != null)));
+            Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
             Close(view, device);
         }
     }

@@ -29,7 +29,9 @@ public class CMImageConverter
         int newHeight = (int)(imgHeight * resizeFactor);
 
         Bitmap resizedImg = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb);
-        resizedImg.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+        // Mono reports 0 dpi for a copied bitmap or a JPEG without a stated density, which SetResolution refuses
+        if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+            resizedImg.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
         Graphics graphics = Graphics.FromImage(resizedImg);
         graphics.Clear(Color.Transparent);
