@@ -5,8 +5,9 @@
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
 // (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
 // the VCA profile store takes the video input's alarm mask into the stored profile; between a start and a stop of a VCA
-// profile's editing a video input's writes are that profile's values, which the
-// tagged-config read answers for the profile and tag its request names.
+// profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
+// profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
+// of a tag/num named in @joinedRead answers the values at the nums below it joined.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -261,6 +262,8 @@ namespace RcppDeviceStandIn
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
                 if (op == VcaStoreOpCode) StoreVcaProfile(num, payload);
+                // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
+                if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;
             }
             // a tagged-config request names a profile (u32) and a tag (u16)
@@ -268,6 +271,12 @@ namespace RcppDeviceStandIn
                 && m_profileValues.TryGetValue(ProfileKey(num, ToNumber(payload.Take(4).ToArray()), (uint)ToNumber(payload.Skip(4).Take(2).ToArray())), out var profileValue))
             {
                 reply = profileValue;
+                return StatusOk;
+            }
+            // a value made of parts (@joinedRead: tag/num, hex) answers the values at nums 1 to num-1 joined
+            if (Setting("joinedRead").Split(' ').Contains((op >> 16).ToString("X4") + "/" + num))
+            {
+                reply = Enumerable.Range(1, num - 1).SelectMany(n => m_values.TryGetValue(Key(op, (ushort)n), out var part) ? part : new byte[0]).ToArray();
                 return StatusOk;
             }
             if (m_values.TryGetValue(Key(op, num), out var value) || m_values.TryGetValue(Key(op, 0), out value))

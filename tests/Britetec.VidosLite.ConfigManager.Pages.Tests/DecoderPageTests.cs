@@ -1,0 +1,301 @@
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Collections;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.Net;
+using Britetec.VidosLite.ConfigManager.RcppTools;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
+
+namespace Britetec.VidosLite.ConfigManager.Pages.Tests
+{
+    /// <summary>The video decoder stand-in (stubs/RcppDeviceStandIn/devices/decoder1.txt) on a free port.</summary>
+    public sealed class DecoderStandIn : IDisposable
+    {
+        private readonly StandIns m_standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "decoder1.txt");
+
+        public int RcpPort => m_standIns.RcpPort1;
+
+        public void Dispose() => m_standIns.Dispose();
+    }
+
+    /// <summary>The decoder pages of the shipped layouts (conf/DeviceConfig/VideoDecoder.xml) for the decoder stand-in.</summary>
+    public class DecoderPageTests : IClassFixture<DecoderStandIn>
+    {
+        private readonly DecoderStandIn m_standIn;
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public DecoderPageTests(DecoderStandIn standIn)
+        {
+            m_standIn = standIn;
+        }
+
+        private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
+        private static DevicesView OpenPage(int port, string page, out RcppDevice device)
+        {
+            var view = Open(port, "Decoder One", out device);
+            OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page));
+            return view;
+        }
+
+        private static IDynControl Control(DevicesView view, string cid) => OnGui(() => view.SelectedPage?.GetControlByCID(cid));
+
+        private static string Value(DevicesView view, string cid) => OnGui(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString);
+
+        /// <summary>Answers the next message box the page asks with Yes.</summary>
+        private static void AnswerYes()
+        {
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                Button yes = box?.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                if (yes == null) return false;
+                box.BeginInvoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                return true;
+            })));
+        }
+
+        /// <summary>Whether the device at the address answers the program's device check.</summary>
+        private static bool Answers(Url url)
+        {
+            var check = new DeviceDiscoveryRcpp(url, 1000);
+            bool? answered = null;
+            check.done += (u, success) => answered = success;
+            check.Start();
+            return ProgramHost.WaitFor(() => answered.HasValue, 5000) && answered == true;
+        }
+
+        /// <summary>
+        /// The USB mode switched on the Extended configuration page (CmMWExtConf) is written, the device restarts, and the
+        /// page read again after the restart shows it.
+        /// </summary>
+        [Fact]
+        public void ExtendedConfigurationPageSavesTheUsbModeAndReadsItBackAfterTheRestart()
+        {
+            const string Usb = "/ExtendedConfiguration/Settings/Modes/USBMode";
+            var view = OpenPage(m_standIn.RcpPort, "/ExtendedConfiguration", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "true"));
+            Assert.Equal("true", Value(view, "/ExtendedConfiguration/Settings/Modes/SSDWriteProtectionMode"));
+            Assert.Equal("false", Value(view, "/ExtendedConfiguration/Settings/Modes/SSDEncryptionMode"));
+
+            Gui.BeginInvoke((Action)(() => ((CheckBox)Control(view, Usb).Control).Checked = false));
+            AnswerYes();
+            const string Status = "/ExtendedConfiguration/Settings/Modes/StatusLabel";
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Status) == "Device(s) rebooting..."));
+            // the device restarts: away, then back
+            Assert.True(ProgramHost.WaitFor(() => !Answers(device.URL)));
+            Assert.True(ProgramHost.WaitFor(() => Answers(device.URL), 30000));
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/ExtendedConfiguration", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "false"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// Makes the edit on the GUI thread and saves the page, then waits until the device's value has changed (pages
+        /// whose control reloads the device pages once it has written do not report their save).
+        /// </summary>
+        private static void Save(DevicesView view, Action edit, OpCode opCode, RcppDevice device, ushort num = 0)
+        {
+            byte[] before = Read(device, opCode, num);
+            Gui.Invoke((Action)(() =>
+            {
+                edit();
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => !Read(device, opCode, num).SequenceEqual(before)));
+        }
+
+        private static byte[] Read(RcppDevice device, OpCode opCode, ushort num)
+        {
+            ValueOptions read = null;
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            return (byte[])read.Value;
+        }
+
+        /// <summary>
+        /// The Banner sequences page (cmbannersalvo) shows each sequence with its cycle time and saves a changed one; the
+        /// page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void BannerSequencesPageSavesAChangedCycleTime()
+        {
+            const string List = "/BannerSalvo/Sequences/List/";
+            var view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "5"));
+            Assert.Equal("10", Value(view, List + "Sequence1/Duration"));
+            Assert.Equal("2", Value(view, List + "Sequence2/ID"));
+
+            Save(view, () => ((TextBox)Control(view, List + "Sequence2/Duration").Control).Text = "30", OpCode.ConfBannerSalvo, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "30"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The Banner sequence assignment page (cmbannersalvoassignment) shows the sequence of each line and position and
+        /// saves a sequence chosen for line 1 bottom; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void BannerSequenceAssignmentPageSavesTheChosenSequence()
+        {
+            const string Entry = "/BannerSalvoAssignment/Assignment/Lines/";
+            var view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence1") == "1"));
+            Assert.Equal("Top", Value(view, Entry + "Position1"));
+            Assert.Equal("Bottom", Value(view, Entry + "Position2"));
+            Assert.Equal("0", Value(view, Entry + "Sequence2"));
+
+            Save(view, () => ((ComboBox)Control(view, Entry + "Sequence2").Control).SelectedIndex = 2, OpCode.ConnectBannerSalvo, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence2") == "2"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The IP matrix decoders page (cmipmatrixdecoder) shows the decoder group with this device as master and saves a
+        /// changed monitor count of its first screen.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageSavesTheMonitorCountOfAScreen()
+        {
+            const string Master = "/IpMatrixDecoder/Group/Decoders/Decoder1/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "IP") == "127.0.0.2" && Value(view, Master + "MonitorMaxNumber1") == "4"),
+                Value(view, Master + "IP"));
+            Assert.Equal("Master", Value(view, Master + "Info"));
+            Assert.Equal("10", Value(view, Master + "MonitorStartkey2"));
+
+            Save(view, () => ((TextBox)Control(view, Master + "MonitorMaxNumber1").Control).Text = "8", OpCode.ConfDecoderGroup, device);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "MonitorMaxNumber1") == "8"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The IP matrix initialization page (cmipmatrixinitialization) shows display 1 in its 2x2 layout with camera 2 on
+        /// monitor 1 and saves camera sequence 1 chosen for that monitor; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageSavesASequenceForAMonitor()
+        {
+            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "2"));
+            Assert.Equal("2", Value(view, Monitors + "Layout"));
+            Assert.Equal("4", Value(view, Monitors + "Monitor4"));
+
+            Save(view, () =>
+            {
+                ((CheckBox)Control(view, Monitors + "IsSequence1").Control).Checked = true;
+                ((ComboBox)Control(view, Monitors + "Source1").Control).SelectedIndex = 0;
+            }, OpCode.ConfKbdConnectSalvo, device, 1);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "1"));
+            Assert.Equal("true", Value(view, Monitors + "IsSequence1"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The camera sequences page (cmipmatrixsalvo) shows sequence 1 of the keyboard configuration with its dwell time
+        /// and saves a changed one; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void CameraSequencesPageSavesAChangedDwellTime()
+        {
+            const string List = "/IpMatrixSalvo/Sequences/List/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "10"));
+            Assert.Equal("1", Value(view, List + "Key1"));
+
+            Save(view, () => ((TextBox)Control(view, List + "Duration1").Control).Text = "20", OpCode.ConfKbdConfig, device, 5);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "20"));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The cameras page (cmipmatrixcamera) shows the keyboard configuration's cameras and saves a changed preset of
+        /// camera 1; the page read again after the save shows it.
+        /// </summary>
+        [Fact]
+        public void IpMatrixCameraPageSavesAChangedPreset()
+        {
+            const string Camera = "/IpMatrixCamera/Cameras/List/Camera1/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Key") == "1"));
+            Assert.Equal("udp", Value(view, Camera + "Protocol"));
+            Assert.Equal("0", Value(view, Camera + "Preset"));
+
+            Save(view, () => ((TextBox)Control(view, Camera + "Preset").Control).Text = "3", OpCode.ConfKbdConfig, device, 1);
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Preset") == "3"));
+            Close(view, device);
+        }
+
+        private static void Raise(object control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
+        }
+
+        /// <summary>
+        /// The Banners page (cmbannerbanners) shows each banner with its picture from the device's web server; banner 3
+        /// removed in the banner editor is gone after the save (the other pictures uploaded again, then the banner IDs
+        /// written) and the page read again.
+        /// </summary>
+        [Fact]
+        public void BannersPageSavesTheBannersLeftAfterARemoval()
+        {
+            const string Slots = "/Banners/Banners/Slots/";
+            var view = OpenPage(m_standIn.RcpPort, "/Banners", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image != null)));
+            Assert.Equal("3", Value(view, Slots + "ID3"));
+
+            // the button clicked and the Delete key released in the allocated banners, as the user does (the test window is not shown)
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Slots + "Edit").Control, "OnClick", EventArgs.Empty)));
+            DoubleTreeEditorDialog editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+            byte[] before = Read(device, OpCode.B_BannerIDArray, 0);
+            Gui.Invoke((Action)(() =>
+            {
+                DynTreeControl slots = editor.Editor.TreeControlRight;
+                slots.SelectedNode = slots.Nodes.Cast<DevComponents.AdvTree.Node>().First(n => ((CNode)n.Tag).ID == "3");
+                Raise(slots, "OnKeyUp", new KeyEventArgs(Keys.Delete));
+                editor.ButtonOK.PerformClick();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => Control(view, "/Banners/Banners/Slots").IsValueChanged)));
+            Gui.Invoke((Action)(() => view.Save(false)));
+            Assert.True(ProgramHost.WaitFor(() => !Read(device, OpCode.B_BannerIDArray, 0).SequenceEqual(before)));
+            Close(view, device);
+
+            view = OpenPage(m_standIn.RcpPort, "/Banners", out device);
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image2").Control).Image != null)));
+            Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
+            Close(view, device);
+        }
+    }
+}
