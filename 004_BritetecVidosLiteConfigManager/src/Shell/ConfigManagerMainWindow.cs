@@ -160,6 +160,8 @@ namespace Britetec.VidosLite.ConfigManager
                 // named by its address without the credentials the link may carry
                 IDevice device = new RcppDevice(DeviceType.Unknown, deviceUrl.URL, deviceUrl);
                 device.KeepDeviceInDeviceManagerWhileUnreachable = true;
+                // seen, as the scan marks the devices it finds: the Devices tab lists it
+                device.ZombieTTL = Device.ZombieTTL_Discovered;
                 DeviceManager.Add(device);
                 device.LoadInitialValues(LoadInitialValuesMode.All, null);
                 devices.Add(device);

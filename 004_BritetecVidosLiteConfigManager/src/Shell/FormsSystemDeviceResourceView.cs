@@ -34,6 +34,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_treeListView = new NSTreeListView(this, SCTreeView.ViewStyleEn.Devices, NSTreeListView.HeaderStyleEn.Short);
             // the tree shows the root database: a selection without rows (e.g. after a refill) stays in it
             m_treeListView.selectionChanged += (targets, databaseID) => OnSelect(targets, string.IsNullOrEmpty(databaseID) ? SystemConfigCollection.RootSystemConfig?.ID ?? string.Empty : databaseID);
+            DeviceTreeContextMenu.Attach(m_treeListView);
             m_configView = m_deviceConfigViewSystemDevices = new FormsDeviceConfigView(this);
             if (FormsConfigView?.FormsControl != null)
             {

@@ -297,7 +297,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         SaveRcrdgSttngs = 0xF1F10C30,
         SceneModeSrceipt = 0xF1F21030,
         SealStatus = 0x0C8A0C30,
-        SerialNumber = 0xF1F31030,
+        SerialNumber = 0x0AE70C30,  // code
         ServiceMode = 0xF1F40830,
         SessionIDMaxClient = 0xF1F50830,
         SetCfgLock = 0xF1F60C31,

@@ -124,6 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             m_treeListView = new NSTreeListView(this, colWidths);
             ((NSTreeListView)m_treeListView).selectionChanged += OnSelect;
+            DeviceTreeContextMenu.Attach(m_treeListView);
 
             m_configView = m_deviceConfigView = new FormsDeviceConfigView(this);
             if (FormsConfigView.FormsControl != null)

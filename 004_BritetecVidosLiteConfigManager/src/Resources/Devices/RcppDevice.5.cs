@@ -126,11 +126,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			if (TypeInfo.IsFirmware)
 			{
-				// In MissingValuesOnly mode the MAC address and product name are read only when
-				// empty. LoadInitialValuesMode.All always reads them again.
+				// In MissingValuesOnly mode the MAC address with the serial number and the product name
+				// are read only when empty. LoadInitialValuesMode.All always reads them again.
 				if (m_loadInitialValuesMode == LoadInitialValuesMode.All || MacAddress.Length == 0)
 				{
 					ReadDeviceValue(OpCode.NwMACAddress, 0, GetValueOption());
+					ReadDeviceValue(RcppOpCodes.CONF_SERIAL_NUMBER, 0, GetValueOption());
 				}
 
 				if (m_loadInitialValuesMode == LoadInitialValuesMode.All || Name.Length == 0)
