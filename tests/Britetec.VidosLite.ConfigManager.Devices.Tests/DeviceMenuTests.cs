@@ -88,6 +88,21 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         }
 
         [Fact]
+        public void NetworkSettingsShowTheDevicesAddress()
+        {
+            IDevice device = DeviceJobTests.Add(m_standIns, StandIns.Password, m_standIns.RcpPort1);
+            Click(device, "Network settings...");
+            DeviceNetworkSettingsDialog dialog = OpenForm<DeviceNetworkSettingsDialog>(d => Gui(() => d.Visible));
+            string[] row = Gui(() =>
+            {
+                DataGridViewRow first = dialog.Controls.OfType<DataGridView>().Single().Rows[0];
+                dialog.Close();
+                return first.Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString()).ToArray();
+            });
+            Assert.Equal(new[] { "Camera One", "127.0.0.1", "255.0.0.0", "0.0.0.0" }, row);
+        }
+
+        [Fact]
         public void DeviceInfoShowsTheSerialNumber()
         {
             IDevice device = DeviceJobTests.Add(m_standIns, StandIns.Password, m_standIns.RcpPort1);

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 
 namespace Britetec.VidosLite.ConfigManager.Dialogs
@@ -41,8 +42,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             {
                 lock (values.SyncRoot)
                 {
-                    foreach (DictionaryEntry entry in values.Cast<DictionaryEntry>().OrderBy(e => e.Key.ToString()))
-                        m_list.Items.Add(new ListViewItem(new[] { entry.Key.ToString(), entry.Value?.ToString() ?? string.Empty }));
+                    // tag and value of each cached RcpPlusValue: its opcode in hex and its value at num 0 (octets in hex)
+                    foreach (RcpPlusValue value in values.Values.OfType<RcpPlusValue>().OrderBy(v => v.TagCode))
+                        m_list.Items.Add(new ListViewItem(new[] { value.opCode.ToString("X8"), value.GetString() }));
                 }
             }
             m_list.EndUpdate();
