@@ -233,10 +233,10 @@ namespace RcppDeviceStandIn
                 m_device.Publish((uint)RcppCommands.FirmwareUploadFailed, 0, null);
                 return false;
             }
-            // a file that starts with "VERSION=xxxxxxxx" gives the software version the device reports after the reboot
-            string head = Encoding.ASCII.GetString(file, 0, Math.Min(file.Length, 16));
-            if (head.StartsWith("VERSION=") && head.Length == 16)
-                m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes(head.Substring(8) + "\0"));
+            // a file in the program's firmware format (header "FWHD", FirmwareFileRcpp) gives the software version the
+            // device reports after the reboot: the header's 4 version bytes as 8 hex digits
+            if (file.Length >= 12 && Encoding.ASCII.GetString(file, 0, 4) == "FWHD")
+                m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes(BitConverter.ToString(file, 8, 4).Replace("-", "") + "\0"));
             Progress(100);
             m_device.Publish((uint)RcppCommands.FirmwareUploadSucceeded, 0, null);
             Console.WriteLine("{0}: upload of {1} bytes", m_device.Name, file.Length);

@@ -331,6 +331,10 @@ namespace RcppDeviceStandIn
                 catch (ObjectDisposedException)
                 {
                 }
+                catch (InvalidOperationException)
+                {
+                    // listener stopped (reboot) between two accepts
+                }
             }) { IsBackground = true, Name = "rcp " + RcpPort }.Start();
         }
 

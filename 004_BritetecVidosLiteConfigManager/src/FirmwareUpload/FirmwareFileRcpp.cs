@@ -7,7 +7,9 @@
  *   4  u16      Target (UploadTarget)
  *   6  u8       Platform (FirmwarePlatform)
  *   7  u8       SigKeyId
- *   8  4 x u8   Version major.minor.build.revision
+ *   8  u32      Version: the software version the part installs, in the form the device reports its own
+ *               (DeviceSoftwareVersion, 8 hex digits: major, minor, build), read as RcppDevice.SWVersionHR reads
+ *               that: 09 51 04 53 is 9.51.453
  *   12 u32      product ID the part fits (0 = any)
  *   16 u32      variant ID the part fits (0 = any)
  *   20 u32      LengthWithHeader: header plus the part's data, in bytes
@@ -20,6 +22,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 {
@@ -49,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 Target = (UploadTarget)ReadU16(buffer, offset + 4),
                 Platform = (FirmwarePlatform)buffer[offset + 6],
                 SigKeyId = buffer[offset + 7],
-                Version = new Version(buffer[offset + 8], buffer[offset + 9], buffer[offset + 10], buffer[offset + 11]),
+                Version = Version.Parse(VersionTools.GetString(VersionTools.VersionType.VideoJetFirmwareHumanReadable, ReadU32(buffer, offset + 8).ToString("X8"), true, true)),
                 ProductId = ReadU32(buffer, offset + 12),
                 VariantId = ReadU32(buffer, offset + 16),
                 LengthWithHeader = ReadU32(buffer, offset + 20),

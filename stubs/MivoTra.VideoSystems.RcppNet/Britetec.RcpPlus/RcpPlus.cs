@@ -8,11 +8,12 @@ using MivoTra.VideoSystems.RcppNet.Abstractions;
 
 namespace Britetec.RcpPlus
 {
-    /// <summary>Values read after a firmware update reboot (DeviceFirmwareUpdate).</summary>
+    /// <summary>Values read after a firmware update reboot (DeviceFirmwareUpdate), the opcodes the program's RcppOpCodes
+    /// holds under the same names.</summary>
     public static class FwUpdateReboot
     {
-        public const OpCode CONF_BOOT_STATE = (OpCode)0xF41A0830;
+        public const OpCode CONF_BOOT_STATE = (OpCode)0x09E30830;
         public const OpCode CONF_SOFTWARE_VERSION = (OpCode)0x002F1030;
-        public const OpCode CONF_FW_MIN_VERSION = (OpCode)0xF41B1030;
+        public const OpCode CONF_FW_MIN_VERSION = (OpCode)0x0BAB0830;
     }
 }

@@ -248,8 +248,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				return;
 			}
 
-			// The update is running or the device is booting into the new firmware.
-			if (FirmwareUpdate.State >= FirmwareUpdateState.Running && FirmwareUpdate.State <= FirmwareUpdateState.Booting)
+			// The update is running (once the device boots into the new firmware, DeviceFirmwareUpdate loads the values
+			// to see it back).
+			if (FirmwareUpdate.State >= FirmwareUpdateState.Running && FirmwareUpdate.State < FirmwareUpdateState.Booting)
 			{
 				//Disregard any initial value requests if we started the Firmware Update
 				this.SendInitialValuesReceivedEvent();
