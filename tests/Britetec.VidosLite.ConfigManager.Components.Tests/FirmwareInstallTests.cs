@@ -38,9 +38,9 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             IDevice device = m_standIns.Connect(m_standIns.RcpPort2, StandIns.Password2);
             string folder = Path.Combine(TestEnvironment.Root, "packages");
             Directory.CreateDirectory(folder);
-            // one part in the program's firmware format (FirmwareFileRcpp): header "FWHD", version 9.60.1.0, then the data
+            // one part in the program's firmware format (FirmwareFileRcpp): header "FWHD", version 9.60.1 (09 60 00 01, as the device reports it), then the data
             var file = new byte[32 + 100000];
-            new byte[] { (byte)'F', (byte)'W', (byte)'H', (byte)'D', 0, 0, 0, 0, 9, 60, 1, 0 }.CopyTo(file, 0);
+            new byte[] { (byte)'F', (byte)'W', (byte)'H', (byte)'D', 0, 0, 0, 0, 0x09, 0x60, 0x00, 0x01 }.CopyTo(file, 0);
             file[21] = (byte)(file.Length >> 16);
             file[22] = (byte)(file.Length >> 8);
             file[23] = (byte)file.Length;
