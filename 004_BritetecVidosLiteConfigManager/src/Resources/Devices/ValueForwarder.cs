@@ -99,7 +99,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private bool m_finished;
 
         protected ValueForwarderTaskBase(IDynControl ctrl, IDevice device, ValueForwarderDoneEvent done)
-            : this((ISynchronizeInvoke)ctrl?.Control ?? ctrl?.Info.Sync, device, done)
+            : this(ctrl?.Control, device, done)
         {
         }
 
@@ -164,7 +164,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         }
 
         public ValueForwarderLoadTask(IDynControl ctrl, IDevice device, IEnumerable<ForwarderValue> values, ValueForwarderDoneEvent done)
-            : this(device, values, done, (ISynchronizeInvoke)ctrl?.Control ?? ctrl?.Info.Sync)
+            : this(device, values, done, ctrl?.Control)
         {
         }
 
