@@ -1,8 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -88,6 +92,89 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             Assert.Equal("Door C".Length, text.SelectionLength);
             DatabaseViewer.HideDatabaseViewer();
             config.Disconnect();
+        }
+
+        private static IEnumerable<Control> AllControls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+        }
+
+        private static ToolStripItem MenuItem(FormsSystemDeviceResourceView view, string text)
+        {
+            return view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
+        }
+
+        [Fact]
+        public void SystemTabSelectAllAndFilterReachTheStatusLine()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                var status = new Dictionary<int, string>();
+                ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
+                view.ActiveView = true;
+                var config = StoreEnvironment.Open(Store);
+                StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
+
+                LinkLabel selectAll = AllControls(view.FilterControl).OfType<LinkLabel>().Single();
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selectAll, new object[] { EventArgs.Empty });
+                StoreEnvironment.WaitFor(() => status.TryGetValue(3, out string selected) && selected == "3 device(s) selected");
+                Assert.Equal(3, view.Targets.Devices.Count());
+
+                view.Tree.SelectedNodes.Clear();
+                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "hall";
+                Assert.Equal("1 device(s) visible", status[2]);
+                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "door";
+                Assert.Equal(new[] { "Door A", "Door C" }, view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Where(n => n.Visible && n.Parent.Visible).Select(n => n.Text));
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabMenuRemovesDeviceAndOpensViewer()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                var config = StoreEnvironment.Open(Store);
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
+                view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
+                var answer = new Thread(() =>
+                {
+                    for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                    {
+                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.Controls.OfType<Button>().Any());
+                        if (box != null)
+                        {
+                            box.BeginInvoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                            return;
+                        }
+                    }
+                }) { IsBackground = true };
+                answer.Start();
+                MenuItem(view, "Remove device").PerformClick();
+                StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
+
+                MenuItem(view, "Database viewer...").PerformClick();
+                Assert.DoesNotContain("Hall B", Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single().Text);
+                DatabaseViewer.HideDatabaseViewer();
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabIsRefilledOnOutsideChange()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                var config = StoreEnvironment.Open(Store);
+                Thread.Sleep(1100);
+                File.WriteAllText(config.ID, Store.Replace("</devices>", "<device id='4'><url>rcpp://127.0.0.1:2314</url><name>Desk D</name></device></devices>"));
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Any(n => n.Text == "Desk D"));
+                config.Disconnect();
+            }
         }
     }
 }

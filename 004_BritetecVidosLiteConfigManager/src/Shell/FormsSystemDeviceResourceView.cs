@@ -4,13 +4,18 @@
  * system-database style, and the device pages of the selection (FormsDeviceConfigView).
  */
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.DBControls;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
+using Britetec.VidosLite.ConfigManager.Utility;
 
 namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 {
@@ -20,8 +25,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private readonly UserControl m_formsControl = new UserControl();
         private readonly FilterControl m_filterControl = new FilterControl(true, true, false);
         private readonly SynchronizationContext m_uiContext = SynchronizationContext.Current;
-
-        public event SendStatusMsgEvent sendStatusMsg;
 
         public IFormsConfigView FormsConfigView => m_deviceConfigViewSystemDevices as IFormsConfigView;
         public UserControl FormsControl => m_formsControl;
@@ -51,21 +54,94 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_treeListView.Size = new Size(m_formsControl.Width, m_formsControl.Height - m_filterControl.Bottom);
             m_formsControl.Controls.Add(m_treeListView);
             m_filterControl.textChangedEvent += OnFilter;
+            m_filterControl.selectAllRequested += (sender, e) => m_treeListView.SelectAllDevices(null);
+            m_treeListView.treeFiltered += visible => UpdateStatusBar(m_treeListView);
+            AddSystemDatabaseMenuItems();
 
             GlobalState.Instance.MainViewConfig?.AddConfigControl(FormsConfigView, CM_Resource.SystemDevices);
             ConnectEvents();
             // the tree shows the root system database: refilled when it opens, closes or changes
-            SystemConfigCollection.connectionStateChanged += (srvID, e) => { if (e.IsRootConfig) RefillTree(); };
+            SystemConfigCollection.connectionStateChanged += (srvID, e) =>
+            {
+                if (!e.IsRootConfig)
+                    return;
+                RefillTree();
+                OnUiThread(_ => ShowOpenError(e));
+            };
             SystemConfigCollection.dbChangedAggregated += changes => RefillTree();
+            SystemConfigCollection.scDBChanged += (srvID, e) =>
+            {
+                if (srvID == SystemConfigCollection.RootSystemConfig?.ID)
+                    RefillTree();
+            };
+        }
+
+        protected override void OnSelectionCompleted()
+        {
+            base.OnSelectionCompleted();
+            UpdateStatusBar(m_treeListView);
+        }
+
+        /// <summary>
+        /// The tree's context-menu items on the root system database: add a device by address,
+        /// new and remove folder (the server's pools), remove the selected devices, the database
+        /// viewer. They join the tree's context menu when it has one.
+        /// </summary>
+        private void AddSystemDatabaseMenuItems()
+        {
+            ContextMenuStrip menu = m_treeListView.ContextMenuStrip ?? (m_treeListView.ContextMenuStrip = new ContextMenuStrip());
+            if (menu.Items.Count > 0)
+                menu.Items.Add(new ToolStripSeparator());
+            Func<IEnumerable<SCTreeNode>> selected = () => m_treeListView.SelectedNodes.OfType<SCTreeNode>();
+            Func<SCDevice> selectedDevice = () => selected().Select(n => n.ScElement).OfType<SCDevice>().FirstOrDefault();
+            Func<string> rootID = () => SystemConfigCollection.RootSystemConfig?.ID ?? string.Empty;
+            menu.Items.Add(tr("Add device..."), null, (sender, e) =>
+                DeviceTools.NewDevice(rootID(), selected().Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID).FirstOrDefault() ?? string.Empty, selectedDevice()?.PoolID ?? -1));
+            menu.Items.Add(tr("New folder..."), null, (sender, e) => DeviceTools.NewPool(rootID(), string.Empty));
+            menu.Items.Add(tr("Remove folder"), null, (sender, e) =>
+            {
+                if (selectedDevice()?.PoolID >= 0)
+                    DeviceTools.DeletePool(SystemConfigCollection.RootSystemConfig, selectedDevice().PoolID);
+            });
+            menu.Items.Add(tr("Remove device"), null, (sender, e) => DeviceTools.Delete(selected().Where(n => n.ScElement is SCDevice)
+                .Select(n => new KeyValuePair<IDevice, SCDevice>(n.DBSourceObject as IDevice, (SCDevice)n.ScElement)).ToList(), SystemConfigCollection.RootSystemConfig));
+            menu.Items.Add(tr("Database viewer..."), null, (sender, e) => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig));
         }
 
         private void RefillTree()
         {
-            SendOrPostCallback fill = _ => SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig);
+            OnUiThread(_ => SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig));
+        }
+
+        private void OnUiThread(SendOrPostCallback action)
+        {
             if (m_uiContext != null)
-                m_uiContext.Post(fill, null);
+                m_uiContext.Post(action, null);
             else
-                fill(null);
+                action(null);
+        }
+
+        /// <summary>
+        /// Shows why the root database did not open. A file store that could not be read (an
+        /// encrypted vdb.xml) first asks for its password and, given one, opens again with it.
+        /// </summary>
+        private void ShowOpenError(SCConnectEventArgs e)
+        {
+            if (e.Status == Config.DbStatus.Opened || e.Status == Config.DbStatus.Closed || string.IsNullOrEmpty(e.Message))
+                return;
+            if (e.RootSystemConfig?.Type == SCDBType.File && e.Status == Config.DbStatus.UnknownError)
+            {
+                using (var dialog = new StringInputDialog(string.Empty, tr("Enter password for the database:"), tr("Authentication")) { PasswordChar = '*' })
+                {
+                    if (dialog.ShowDialog() == DialogResult.OK)
+                    {
+                        Britetec.SystemData.SystemDataFileClient.Password = SecureStringTools.SecureString(dialog.Value, true);
+                        SystemConfigCollection.ReconnectRootServer();
+                        return;
+                    }
+                }
+            }
+            TopMostMessageBox.Show(e.Message, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
 
         private void OnFilter(FilterControl sender, string text, bool scroll, DBTreeListView.FilterEventSource eventSource)

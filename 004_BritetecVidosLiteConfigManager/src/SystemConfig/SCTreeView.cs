@@ -71,7 +71,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             foreach (CNode group in groups)
             {
-                var node = new SCTreeNode(group.Name) { SystemConfig = systemConfig };
+                var node = new SCTreeNode(group.Name) { SystemConfig = systemConfig, ScElement = systemConfig.SCDeviceGroupCollection.GetGroup(group.ID) };
                 node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Group;
                 byID[group.ID] = node;
                 tree.AddNode(parent, node, true);

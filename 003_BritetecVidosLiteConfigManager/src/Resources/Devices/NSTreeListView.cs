@@ -361,7 +361,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 
             if (IgnoreFilter(node, eventSource))
                 return true;
-            return FilterAS(expression, device);
+            // a plain text passes the rows that show it (name, URL, type), as the tree without an expression does
+            return FilterAS(expression, device) || base.FilterAS(expression, node, eventSource);
         }
 
         protected override bool IgnoreFilter(DevComponents.AdvTree.Node node, FilterEventSource eventSource) {
