@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
@@ -99,6 +101,23 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
 
+        /// <summary>Answers the first form of type T the program opens (on its own thread) with the action.</summary>
+        private static void Answer<T>(Action<T> answer) where T : Form
+        {
+            new Thread(() =>
+            {
+                for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                {
+                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Controls.OfType<Button>().Any());
+                    if (form != null)
+                    {
+                        form.BeginInvoke((Action)(() => answer(form)));
+                        return;
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
         private static ToolStripItem MenuItem(FormsSystemDeviceResourceView view, string text)
         {
             return view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
@@ -139,19 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 var config = StoreEnvironment.Open(Store);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
                 view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
-                var answer = new Thread(() =>
-                {
-                    for (int i = 0; i < 100; i++, Thread.Sleep(100))
-                    {
-                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.Controls.OfType<Button>().Any());
-                        if (box != null)
-                        {
-                            box.BeginInvoke((Action)(() => box.DialogResult = DialogResult.Yes));
-                            return;
-                        }
-                    }
-                }) { IsBackground = true };
-                answer.Start();
+                Answer<Form>(box => box.DialogResult = DialogResult.Yes);
                 MenuItem(view, "Remove device").PerformClick();
                 StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
@@ -175,6 +182,24 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Any(n => n.Text == "Desk D"));
                 config.Disconnect();
             }
+        }
+
+        [Fact]
+        public void EncryptedStoreAsksForItsPasswordAndOpens()
+        {
+            StoreEnvironment.Ensure();
+            var password = new SecureString();
+            foreach (char c in "secret") password.AppendChar(c);
+            SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Store, password);
+            SystemDataFileClient.Password = null;
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; });
+                SystemConfigCollection.ReplaceRootServerAndConnect();
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
+                SystemConfigCollection.RootSystemConfig.Disconnect();
+            }
+            SystemDataFileClient.Password = null;
         }
     }
 }
