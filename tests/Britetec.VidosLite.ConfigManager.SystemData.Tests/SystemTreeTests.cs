@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -52,6 +53,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 string[] lines = null;
                 StoreEnvironment.WaitFor(() => { try { lines = File.ReadAllLines(file); return lines.Length == 4; } catch (IOException) { return false; } });
                 Assert.Contains(lines, l => l.Contains("Hall B") && l.Contains("127.0.0.1:2312"));
+
+                // "Selected devices" writes the selected rows only
+                view.Tree.SelectedNodes.Add(site.Nodes[1]);
+                File.Delete(file);
+                new DeviceTreeCSV(view, CancellationToken.None, Encoding.UTF8, ";", ".") { DeviceSelection = ExportSettingsDialog.DeviceSelectionEn.Selected }.ExportDevices(file);
+                StoreEnvironment.WaitFor(() => { try { lines = File.ReadAllLines(file); return lines.Length == 2; } catch (IOException) { return false; } });
+                Assert.Contains("Hall B", lines[1]);
                 config.Disconnect();
             }
         }

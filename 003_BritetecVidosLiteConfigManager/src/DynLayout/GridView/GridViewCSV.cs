@@ -397,6 +397,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             Error
         }
         #region [Properties]
+        /// <summary>Which devices ExportDevices writes and Devices lists: those of the selected rows, or all.</summary>
+        public DeviceSelectionEn DeviceSelection { get; set; } = DeviceSelectionEn.All;
+
         public IEnumerable<IDevice> Devices
         {
             get
@@ -600,7 +603,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
         {
             foreach (DBTreeListViewNode node in nodes)
             {
-                if (node.DBSourceObject is IDevice)
+                if (node.DBSourceObject is IDevice && (DeviceSelection == DeviceSelectionEn.All || node.IsSelected))
                 {
                     yield return node.DBSourceObject as IDevice;
                 }

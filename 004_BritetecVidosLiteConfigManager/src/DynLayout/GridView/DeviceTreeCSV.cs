@@ -70,6 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 if(dlg.ShowDialog() == DialogResult.OK) {
                     CancellationTokenSource cts = new CancellationTokenSource();
                     DeviceTreeCSV csvExport = new DeviceTreeCSV(GlobalState.Instance.MainViewResource.GetSelectedIResourceView() as Controls.IFormsResourceView, cts.Token, dlg.Encoding, dlg.ColumnDelimiter, dlg.DecimalPointDelimiter);
+                    csvExport.DeviceSelection = dlg.DeviceSelection;
                     IEnumerable<IDevice> devs = csvExport.Devices;
                     // The loop below applies the same filter, so the number of reads started
                     // matches this count; otherwise LoadedCount could never reach ToLoadCount.
