@@ -179,12 +179,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
-        public void SystemTabIsRefilledOnOutsideChange()
+        public void SystemTabIsRefilledOnOutsideChangeAndBacksItUp()
         {
             StoreEnvironment.Ensure();
             using (var view = new FormsSystemDeviceResourceView())
             {
+                File.Delete(StoreEnvironment.StorePath + ".backup1");
                 var config = StoreEnvironment.Open(Store);
+                // the version the program opened is kept as its backup
+                StoreEnvironment.WaitFor(() => File.Exists(config.ID + ".backup1"));
+                Assert.Equal(Store, File.ReadAllText(config.ID + ".backup1"));
                 Thread.Sleep(1100);
                 File.WriteAllText(config.ID, Store.Replace("</devices>", "<device id='4'><url>rcpp://127.0.0.1:2314</url><name>Desk D</name></device></devices>"));
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Any(n => n.Text == "Desk D"));

@@ -65,6 +65,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 if (!e.IsRootConfig)
                     return;
+                // each version of the root database the program opens is kept as its backup
+                if (e.Status == Config.DbStatus.Opened)
+                    e.RootSystemConfig?.MakeBackup();
                 RefillTree();
                 OnUiThread(_ => ShowOpenError(e));
             };
