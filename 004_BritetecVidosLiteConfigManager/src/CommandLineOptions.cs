@@ -66,6 +66,10 @@ namespace Britetec.VidosLite.ConfigManager
         [Option("TestAut", Required = false, HelpText = "Enable test automation mode.")]
         public bool TestAut { get; set; }
 
+        /// <summary>The configuration server to connect to (RemoteControl.Command reads it for the System tab).</summary>
+        [Option("ConnectToDbServer", Required = false, HelpText = "URL of the configuration server to connect to.")]
+        public string ConnectToDbServer { get; set; } = String.Empty;
+
         public Settings.WebAppHost WebAppHost { get; set; }
 
         public void ConfigureWebAppHost()
@@ -145,7 +149,8 @@ namespace Britetec.VidosLite.ConfigManager
         }
 
         /// <summary>
-        /// Example: "/lang:de /cert" becomes "--lang", "de", "--cert". "--device a --device=b"
+        /// Example: "/lang:de /cert" becomes "--lang", "de", "--cert"; "-ConnectToDbServer=u" becomes
+        /// "--ConnectToDbServer=u". "--device a --device=b"
         /// becomes "--device", "a,b", placed after all other arguments, and a "--device" with no
         /// following value is dropped.
         /// </summary>
@@ -193,6 +198,11 @@ namespace Britetec.VidosLite.ConfigManager
                     {
                         preprocessed.Add($"--{arg.Substring(1)}");
                     }
+                }
+                else if (arg.Length > 2 && arg[0] == '-' && char.IsLetter(arg[1]) && char.IsLetter(arg[2]))
+                {
+                    // a long name after a single dash ("-ConnectToDbServer=URL") is the option of that name
+                    preprocessed.Add("-" + arg);
                 }
                 else
                 {

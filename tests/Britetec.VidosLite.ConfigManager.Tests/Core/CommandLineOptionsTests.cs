@@ -27,6 +27,16 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         }
 
         [Fact]
+        public void SingleDashServerOptionKeepsTheOtherOptions()
+        {
+            CommandLineOptions o = Parse("-ConnectToDbServer=rcpp://service:pw@127.0.0.1:1776", "--device", "rcpp://127.0.0.1:1756", "--webapps-host-tls", "false");
+            Assert.NotNull(o);
+            Assert.Equal("rcpp://service:pw@127.0.0.1:1776", o.ConnectToDbServer);
+            Assert.Equal(new[] { "rcpp://127.0.0.1:1756" }, o.Devices.ToArray());
+            Assert.False(o.TLS);
+        }
+
+        [Fact]
         public void UnknownOptionGivesNoOptions()
         {
             Assert.Null(Parse("--no-such-option"));
