@@ -65,6 +65,24 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
+        public void SystemTabShowsStoreDevicesTheCheckDidNotFind()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                var status = new Dictionary<int, string>();
+                ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
+                view.ActiveView = true;
+                var config = StoreEnvironment.Open(Store);
+                StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
+                var found = new[] { "rcpp://127.0.0.1:2311", "rcpp://127.0.0.1:2313" }.Select(u => DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id(u))).ToList();
+                StoreEnvironment.WaitFor(() => { config.CheckDatabase(found); return status.ContainsKey(0); });
+                Assert.Equal("Not found on the network: Hall B", status[0]);
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
         public void CheckReportsStoreDeviceTheScanDidNotFind()
         {
             StoreEnvironment.Ensure();

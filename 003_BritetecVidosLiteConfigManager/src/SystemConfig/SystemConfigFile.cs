@@ -32,6 +32,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
 		#region Properties
 
+		/// <summary>The store's devices that the last full consistency check did not find on the network.</summary>
+		public IEnumerable<SCDevice> NotFound => m_scCheck.NotFound;
+
 		internal XmlDocument UnencryptedContent
 		{
 			get

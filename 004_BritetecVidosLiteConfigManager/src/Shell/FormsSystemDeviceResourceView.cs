@@ -61,22 +61,43 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             GlobalState.Instance.MainViewConfig?.AddConfigControl(FormsConfigView, CM_Resource.SystemDevices);
             ConnectEvents();
             // the tree shows the root system database: refilled when it opens, closes or changes
-            SystemConfigCollection.connectionStateChanged += (srvID, e) =>
+            SystemConfigCollection.connectionStateChanged += OnRootConnectionStateChanged;
+            SystemConfigCollection.dbChangedAggregated += OnChangesAggregated;
+            SystemConfigCollection.scDBChanged += OnDatabaseChanged;
+        }
+
+        protected override void RemoveTreeEvents()
+        {
+            SystemConfigCollection.connectionStateChanged -= OnRootConnectionStateChanged;
+            SystemConfigCollection.dbChangedAggregated -= OnChangesAggregated;
+            SystemConfigCollection.scDBChanged -= OnDatabaseChanged;
+        }
+
+        private void OnRootConnectionStateChanged(string srvID, SCConnectEventArgs e)
+        {
+            if (!e.IsRootConfig)
+                return;
+            // each version of the root database the program opens is kept as its backup
+            if (e.Status == Config.DbStatus.Opened)
+                e.RootSystemConfig?.MakeBackup();
+            if (e.RootSystemConfig is SystemConfigFile file)
             {
-                if (!e.IsRootConfig)
-                    return;
-                // each version of the root database the program opens is kept as its backup
-                if (e.Status == Config.DbStatus.Opened)
-                    e.RootSystemConfig?.MakeBackup();
+                file.scCheckRestoreDone -= OnCheckDone;
+                file.scCheckRestoreDone += OnCheckDone;
+            }
+            RefillTree();
+            OnUiThread(_ => ShowOpenError(e));
+        }
+
+        private void OnChangesAggregated(Dictionary<string, Dictionary<SCNodeType, bool>> changes)
+        {
+            RefillTree();
+        }
+
+        private void OnDatabaseChanged(string srvID, SCDBChangedEventArgs e)
+        {
+            if (srvID == SystemConfigCollection.RootSystemConfig?.ID)
                 RefillTree();
-                OnUiThread(_ => ShowOpenError(e));
-            };
-            SystemConfigCollection.dbChangedAggregated += changes => RefillTree();
-            SystemConfigCollection.scDBChanged += (srvID, e) =>
-            {
-                if (srvID == SystemConfigCollection.RootSystemConfig?.ID)
-                    RefillTree();
-            };
         }
 
         protected override void OnSelectionCompleted()
@@ -113,7 +134,29 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         private void RefillTree()
         {
-            OnUiThread(_ => SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig));
+            OnUiThread(_ =>
+            {
+                SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig);
+                Filter();
+            });
+        }
+
+        /// <summary>
+        /// The consistency check of the root database ended: the rows of the devices it did not find
+        /// on the network say so in their tool tip, and the status line names them.
+        /// </summary>
+        private void OnCheckDone(string databaseID)
+        {
+            List<SCDevice> notFound = (SystemConfigCollection.Get(databaseID) as SystemConfigFile)?.NotFound.ToList();
+            if (notFound == null || databaseID != SystemConfigCollection.RootSystemConfig?.ID)
+                return;
+            OnUiThread(_ =>
+            {
+                foreach (SCTreeNode node in m_treeListView.GetNodes(null, (uint)SCTreeNodeType.Device).OfType<SCTreeNode>())
+                    m_treeListView.SetTooltipText(node, tr("Not found on the network"), notFound.Contains(node.ScElement) ? ((SCDevice)node.ScElement).URL.ID : null, null);
+                if (notFound.Count > 0)
+                    SendStatusMessage(0, tr("Not found on the network:") + " " + string.Join(", ", notFound.Select(d => d.Name)));
+            });
         }
 
         private void OnUiThread(SendOrPostCallback action)
