@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -41,9 +42,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             StoreEnvironment.Ensure();
             ProgramHost.Ensure();
             string dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "RcppDeviceStandIn"));
-            int port = FreePort();
+            int port = FreePort(), cameraPort = FreePort();
             using (var standIn = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp 0 " +
-                $"\"{Path.Combine(dir, "devices", "server1.txt")}\" {port} {FreePort()}") { UseShellExecute = false, RedirectStandardOutput = true }))
+                $"\"{Path.Combine(dir, "devices", "server1.txt")}\" {port} {FreePort()} \"{Path.Combine(dir, "devices", "camera1.txt")}\" {cameraPort} {FreePort()}") { UseShellExecute = false, RedirectStandardOutput = true }))
             try
             {
                 while (!standIn.StandardOutput.ReadLine().StartsWith("running")) { }
@@ -58,6 +59,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 Assert.True(SystemConfigCollection.IsRootSystemConfigTypeServer);
                 // the recorder holds no licence: no channel passes its quota
                 Assert.False(config.VrmLicenseInformation.AddUsedChannels(1));
+
+                // adding a device with a video input: the program's own check refuses it and says so
+                string shown = null;
+                StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
+                DCEventArgs created = null;
+                DeviceTools.NewDevice(config.ID, string.Empty, -1, DeviceType.Unknown, new Url($"rcpp://service:service1@127.0.0.1:{cameraPort}"), false, true, (dc, e) => created = e);
+                Assert.True(ProgramHost.WaitFor(() => created != null, 30000));
+                Assert.False(created.Success);
+                Assert.Equal("Not enough licensed channels.", created.ErrorMessage);
+                Assert.True(ProgramHost.WaitFor(() => shown == "Error", 5000));
 
                 SystemConfigCollection.Remove(config, true);
                 DeviceManager.Remove(device);

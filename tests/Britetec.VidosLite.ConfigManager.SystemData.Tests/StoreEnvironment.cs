@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Threading;
 using Britetec.SystemData;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
@@ -80,6 +82,23 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 Thread.Sleep(100);
             }
             Assert.True(condition());
+        }
+
+        /// <summary>Answers the first form of type T the program opens (on its own thread) with the action.</summary>
+        public static void Answer<T>(Action<T> answer) where T : Form
+        {
+            new Thread(() =>
+            {
+                for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                {
+                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Controls.OfType<Button>().Any());
+                    if (form != null)
+                    {
+                        form.BeginInvoke((Action)(() => answer(form)));
+                        return;
+                    }
+                }
+            }) { IsBackground = true }.Start();
         }
     }
 }

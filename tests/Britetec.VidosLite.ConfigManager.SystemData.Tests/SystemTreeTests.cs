@@ -127,23 +127,6 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
 
-        /// <summary>Answers the first form of type T the program opens (on its own thread) with the action.</summary>
-        private static void Answer<T>(Action<T> answer) where T : Form
-        {
-            new Thread(() =>
-            {
-                for (int i = 0; i < 100; i++, Thread.Sleep(100))
-                {
-                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Controls.OfType<Button>().Any());
-                    if (form != null)
-                    {
-                        form.BeginInvoke((Action)(() => answer(form)));
-                        return;
-                    }
-                }
-            }) { IsBackground = true }.Start();
-        }
-
         private static ToolStripItem MenuItem(FormsSystemDeviceResourceView view, string text)
         {
             return view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
@@ -184,7 +167,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 var config = StoreEnvironment.Open(Store);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
                 view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
-                Answer<Form>(box => box.DialogResult = DialogResult.Yes);
+                StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes);
                 MenuItem(view, "Remove device").PerformClick();
                 StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
@@ -224,7 +207,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             SystemDataFileClient.Password = null;
             using (var view = new FormsSystemDeviceResourceView())
             {
-                Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; });
+                StoreEnvironment.Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; });
                 SystemConfigCollection.ReplaceRootServerAndConnect();
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
                 SystemConfigCollection.RootSystemConfig.Disconnect();

@@ -148,6 +148,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return false;
             }
 
+            // a server's database takes a device only within its licensed channels; the check shows
+            // its refusal on the GUI thread when ShowLicenseErrorMsg asks for it
+            Func<bool> licensed = () => DeviceTools.EnoughLicensedChannels(new[] { m_device }, ShowLicenseErrorMsg, systemConfig);
+            System.ComponentModel.ISynchronizeInvoke gui = DeviceManager.SynchronizingObject;
+            if (!(gui != null && gui.InvokeRequired ? (bool)gui.Invoke(licensed, null) : licensed()))
+            {
+                error = tr("Not enough licensed channels.");
+                return false;
+            }
+
             // a device already stored keeps its entry, a new one gets a GUID as its ID
             string id = systemConfig.GetDeviceByUrlID(m_url.ID)?.ID ?? SystemConfigCollection.GetCreateDeviceGuid(m_device, systemConfig);
             string path = SCUtils.XPath(SCNodeType.device) + "[@" + SCUtils.IDAttributes[SCNodeType.device] + "='" + id + "']/";
