@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
@@ -54,17 +56,42 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             }
         }
 
-        private static Import Run(string csv)
+        /// <summary>An import whose database refuses the write.</summary>
+        private class FailingImport : Import
+        {
+            internal override void WriteDevicesToDatabase(ISystemConfig systemConfig)
+            {
+                throw new InvalidOperationException("the database refused the write");
+            }
+        }
+
+        private static Import Run(string csv, Import import = null, bool start = true)
         {
             var items = Parse(csv, out CsvHeader header, out string error);
             Assert.True(items != null, error);
-            var import = new Import();
+            import = import ?? new Import();
             typeof(ImportCsvToDatabaseDialog).GetField("m_csvHeader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, header);
             typeof(ImportCsvToDatabaseDialog).GetField("m_csvItems", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, items);
             typeof(ImportCsvToDatabaseDialog).GetField("m_deviceProtocol", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, "https");
-            var start = import.Start();
-            StoreEnvironment.WaitFor(() => start.IsCompleted);
+            if (!start)
+                return import;
+            var started = import.Start();
+            StoreEnvironment.WaitFor(() => started.IsCompleted);
             return import;
+        }
+
+        [Fact]
+        public void AFailedWriteIsShownByTheOkButton()
+        {
+            var config = StoreEnvironment.Open("<system><devices></devices></system>");
+            Import import = Run(Csv, new FailingImport(), false);
+            string shown = null;
+            StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
+            typeof(ImportCsvToDatabaseDialog).GetMethod("m_buttonOK_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(import, new object[] { null, EventArgs.Empty });
+            StoreEnvironment.WaitFor(() => shown != null);
+            Assert.Equal("Error", shown);
+            import.Dispose();
+            config.Disconnect();
         }
 
         [Fact]

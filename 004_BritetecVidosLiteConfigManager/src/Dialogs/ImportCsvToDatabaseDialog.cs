@@ -549,8 +549,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
         /// <summary>
         /// Cancellation is swallowed only when it comes from closing the dialog. Any other
-        /// exception, including cancellation while the form is open, is rethrown from this async
-        /// void handler.
+        /// exception, including cancellation while the form is open, is shown (an exception left
+        /// to this async void handler would be lost).
         /// </summary>
         private async void m_buttonOK_Click(object sender, EventArgs e)
         {
@@ -560,6 +560,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             }
             catch (OperationCanceledException) when (m_formClosing)
             {
+            }
+            catch (Exception ex)
+            {
+                TopMostMessageBox.Show(ex.Message, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
