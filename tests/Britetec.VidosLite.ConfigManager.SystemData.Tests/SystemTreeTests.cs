@@ -67,14 +67,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         [Fact]
         public void SystemTabShowsStoreDevicesTheCheckDidNotFind()
         {
-            StoreEnvironment.Ensure();
-            using (var view = new FormsSystemDeviceResourceView())
+            var status = new Dictionary<int, string>();
+            using (var view = ShowSystemTab(status, out SystemConfigFile config))
             {
-                var status = new Dictionary<int, string>();
-                ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
-                view.ActiveView = true;
-                var config = StoreEnvironment.Open(Store);
-                StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
                 var found = new[] { "rcpp://127.0.0.1:2311", "rcpp://127.0.0.1:2313" }.Select(u => DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id(u))).ToList();
                 StoreEnvironment.WaitFor(() => { config.CheckDatabase(found); return status.ContainsKey(0); });
                 Assert.Equal("Not found on the network: Hall B", status[0]);
@@ -127,6 +122,18 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
 
+        /// <summary>The System tab, active and its status messages kept, over the store opened as the root database.</summary>
+        private static FormsSystemDeviceResourceView ShowSystemTab(Dictionary<int, string> status, out SystemConfigFile config)
+        {
+            StoreEnvironment.Ensure();
+            var view = new FormsSystemDeviceResourceView();
+            ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
+            view.ActiveView = true;
+            config = StoreEnvironment.Open(Store);
+            StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
+            return view;
+        }
+
         private static ToolStripItem MenuItem(FormsSystemDeviceResourceView view, string text)
         {
             return view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
@@ -135,14 +142,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         [Fact]
         public void SystemTabSelectAllAndFilterReachTheStatusLine()
         {
-            StoreEnvironment.Ensure();
-            using (var view = new FormsSystemDeviceResourceView())
+            var status = new Dictionary<int, string>();
+            using (var view = ShowSystemTab(status, out SystemConfigFile config))
             {
-                var status = new Dictionary<int, string>();
-                ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
-                view.ActiveView = true;
-                var config = StoreEnvironment.Open(Store);
-                StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
 
                 LinkLabel selectAll = AllControls(view.FilterControl).OfType<LinkLabel>().Single();
                 typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selectAll, new object[] { EventArgs.Empty });
