@@ -216,5 +216,23 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             }
             SystemDataFileClient.Password = null;
         }
+
+        [Fact]
+        public void SqlStoreWithAWrongPasswordSaysWhy()
+        {
+            StoreEnvironment.Ensure();
+            string connection = (Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION") ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Database=cm_test") + ";Password=wrong";
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                string shown = null;
+                StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
+                var config = new SystemConfigSQLServer(Database.MySql, connection, true);
+                SystemConfigCollection.ReplaceRootServerAndConnect(config);
+                StoreEnvironment.WaitFor(() => shown != null);
+                Assert.Equal("Error", shown);
+                Assert.False(config.IsDBOpen);
+                config.Disconnect();
+            }
+        }
     }
 }
