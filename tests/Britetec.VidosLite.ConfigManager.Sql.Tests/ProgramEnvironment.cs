@@ -31,6 +31,8 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 Config.AbortIfSdSystemNotFound = false;
                 if (!Config.Init() || !Config.OpenConfigFile(Config.ConfigFile.AppConfig)) throw new InvalidOperationException("AppConfig");
                 Resources.Devices.DeviceTypes.Init();
+                // as the program's device trees do at start, before devices are created on several threads (the CSV import)
+                _ = Resources.Controls.IconList.IconHelper;
                 s_done = true;
             }
         }

@@ -1,11 +1,15 @@
 // The jobs of the system database in SQL mode, each through SystemDataSql on MariaDB.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using Britetec.SystemData;
 using Britetec.SystemData.SQL;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Dapper;
 using Xunit;
@@ -241,6 +245,41 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                 SystemDataSql sql = db.Connect(connectionString: db.ConnectionStringAs(SqlTestDatabase.ReadOnlyUser, SqlTestDatabase.ReadOnlyPassword));
                 Assert.Equal(SCDBPermissions.ReadOnly, sql.XmlPermissions);
                 sql.Disconnect();
+            }
+        }
+        [Fact]
+        public void ACsvImportWithSiteAndLevelStoresTheDevicesInTheirFolders()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                db.Connect().Disconnect();
+                var config = new SystemConfigSQLServer(Database.MySql, db.ConnectionString, true);
+                SystemConfigCollection.Add(config);
+                try
+                {
+                    config.Connect();
+                    for (int i = 0; i < 100 && !config.IsDBOpen; i++) Thread.Sleep(100);
+                    Assert.True(config.IsDBOpen);
+                    var import = new ImportCsvToDatabaseDialog();
+                    var rows = new[] { "Site;Floor 1;Door A;rcpp;127.0.0.1:26321;service;pw", "Site;;Hall B;rcpp;127.0.0.1:26322;service;pw" };
+                    foreach (var field in new Dictionary<string, object> {
+                        { "m_csvHeader", CsvHeader.Parse("Site;Level;DeviceName;Protocol;IpAddress;User;Password", ';') },
+                        { "m_csvItems", rows.Select((row, i) => new CsvItem(i + 2, row.Split(';').ToList())).ToList() },
+                        { "m_deviceProtocol", "https" } })
+                        typeof(ImportCsvToDatabaseDialog).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, field.Value);
+                    var started = import.Start();
+                    string[] stored = new string[0];
+                    for (int i = 0; i < 100 && stored.Length < 2; i++, Thread.Sleep(100))
+                    {
+                        Application.DoEvents();
+                        using (var c = db.Open()) stored = c.Query<string>("SELECT CONCAT(d.name, '>', f.name) FROM devices d JOIN folders f ON f.id = d.folder ORDER BY d.name").ToArray();
+                    }
+                    Assert.True(started.IsCompleted && started.Exception == null);
+                    Assert.Equal(new[] { "Door A>Floor 1", "Hall B>Site" }, stored);
+                    Assert.Equal("Site|Floor 1", config.GetDeviceByUrlID(new RcppTools.Url("rcpp://127.0.0.1:26321").ID).Group);
+                    import.Dispose();
+                }
+                finally { config.Disconnect(); }
             }
         }
     }

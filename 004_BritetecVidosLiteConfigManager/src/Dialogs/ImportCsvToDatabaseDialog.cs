@@ -383,18 +383,21 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         }
 
         /// <summary>
-        /// Reads the current database through CsvDeviceGroupConverter, then copies each device's
-        /// Group onto its creator and starts it. The conversion must come first because the loop
-        /// uses the groups.
+        /// Reads the current database through CsvDeviceGroupConverter where the store has device
+        /// groups, then copies each device's Group (group ID, else folder path) onto its creator and
+        /// starts it. The conversion must come first because the loop uses the groups.
         /// </summary>
         internal virtual void WriteDevicesToDatabase(ISystemConfig systemConfig)
         {
             if (m_formClosing)
                 return;
 
-            // now we need to read the present database
-            CsvDeviceGroupConverter cdgc = new CsvDeviceGroupConverter(systemConfig, m_csvDevices);
-            cdgc.ConvertDbToDeviceGroups();
+            // now we need to read the present database; a store without device groups keeps the folder path
+            if (systemConfig.SupportDeviceGroups)
+            {
+                CsvDeviceGroupConverter cdgc = new CsvDeviceGroupConverter(systemConfig, m_csvDevices);
+                cdgc.ConvertDbToDeviceGroups();
+            }
             foreach (CsvDevice device in m_csvDevices)
             {
                 // Stops starting further creators once the dialog is closing; creators already

@@ -36,7 +36,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
     
         /// <summary>
         /// Refills the tree with the groups of the configuration (nested as stored) and its
-        /// devices, each under the group it names (at the top when the group is unknown). A device
+        /// devices, each under the group it names (at the top when the group is unknown; under its
+        /// folder path where the store has no device groups). A device
         /// row shows the program's device of the same URL ID when there is one.
         /// </summary>
         public static void Fill(DBTreeListView tree, ISystemConfig systemConfig)
@@ -57,7 +58,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     IDevice device = DeviceManager.GetDeviceByUrlID(scDevice.URL.ID);
                     if (device != null)
                         node.SetDataSource(device);
-                    groups.TryGetValue(scDevice.Group ?? string.Empty, out SCTreeNode parent);
+                    if (!groups.TryGetValue(scDevice.Group ?? string.Empty, out SCTreeNode parent) && !systemConfig.SupportDeviceGroups)
+                        parent = AddPath(tree, scDevice.Group, systemConfig, groups);
                     tree.AddNode(parent, node, true);
                 }
             }
@@ -65,6 +67,25 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             {
                 tree.ManagedEndUpdate();
             }
+        }
+
+        /// <summary>
+        /// A store without device groups keeps a device's folder as its path ("Site|Floor 1"): the
+        /// folder node of the path, made with the folders above it when missing; null for no path.
+        /// </summary>
+        private static SCTreeNode AddPath(DBTreeListView tree, string path, ISystemConfig systemConfig, Dictionary<string, SCTreeNode> byPath)
+        {
+            if (string.IsNullOrEmpty(path))
+                return null;
+            if (byPath.TryGetValue(path, out SCTreeNode node))
+                return node;
+            int last = path.LastIndexOf('|');
+            SCTreeNode parent = last < 0 ? null : AddPath(tree, path.Substring(0, last), systemConfig, byPath);
+            node = new SCTreeNode(path.Substring(last + 1)) { SystemConfig = systemConfig };
+            node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Group;
+            byPath[path] = node;
+            tree.AddNode(parent, node, true);
+            return node;
         }
 
         private static void AddGroups(DBTreeListView tree, SCTreeNode parent, IEnumerable<CNode> groups, ISystemConfig systemConfig, Dictionary<string, SCTreeNode> byID)

@@ -45,8 +45,6 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         public override bool ReadOnly => ConnectionStatus != SCDBConnectionStatus.Connected || !IsDBOpen || m_shutdown || Permissions != SCDBPermissions.ReadWrite;
 
-        public override bool SupportDeviceGroups => true;
-
         public override void Connect()
         {
             if (ConnectionStatus == SCDBConnectionStatus.Connected)
