@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Resources;
 using Britetec.VidosLite.ConfigManager.Settings;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
@@ -195,6 +198,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigServer(device, true), true);
                 }
             }
+            else if (Settings.Settings.AutoLoginToCBS)
+            {
+                // the cloud's database: its login dialog on the GUI thread connects it as the root
+                DeviceManager.SynchronizingObject.BeginInvoke((Action)(() =>
+                {
+                    using (RemotePortalLoginDialog logIn = RemotePortalLoginDialog.Create(out _))
+                    {
+                        if (logIn.ShowDialog() == DialogResult.OK && logIn.SystemConfig != null)
+                            SystemConfigCollection.ReplaceRootServerAndConnect(logIn.SystemConfig, true);
+                    }
+                }), null);
+            }
         }
         
         protected virtual void ServerLogInTimerEventProcessor(Object myObject, EventArgs myEventArgs)
@@ -237,6 +252,20 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if ((device != null) && (device.Type != DeviceType.VIDOS))
                 {
                     return;
+                }
+
+                // the configured server with its user is offered for the login; its database becomes the root
+                ServerInfo server = new ServerInfo(device ?? new RcppDevice(DeviceType.CONFIG_SERVER_ID, "", url));
+                using (ServerLogIn logIn = new ServerLogIn(new ArrayList { server }) { DefaultUser = url.Username })
+                {
+                    if (logIn.ShowDialog() != DialogResult.OK || logIn.SelectedServer == null)
+                        return;
+                    device = logIn.SelectedServer.Device;
+                    device.URL.Username = logIn.SelectedServer.User;
+                    device.URL.SecurePassword = logIn.SelectedServer.Password;
+                    if (!DeviceManager.ContainsDevice(device))
+                        DeviceManager.Add(device);
+                    SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigServer(device, true), true);
                 }
             }
         }
