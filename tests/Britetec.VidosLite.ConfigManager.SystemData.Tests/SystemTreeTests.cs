@@ -1,8 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Britetec.SystemData;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout.GridView;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -46,6 +53,26 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 string[] lines = null;
                 StoreEnvironment.WaitFor(() => { try { lines = File.ReadAllLines(file); return lines.Length == 4; } catch (IOException) { return false; } });
                 Assert.Contains(lines, l => l.Contains("Hall B") && l.Contains("127.0.0.1:2312"));
+
+                // "Selected devices" writes the selected rows only
+                view.Tree.SelectedNodes.Add(site.Nodes[1]);
+                File.Delete(file);
+                new DeviceTreeCSV(view, CancellationToken.None, Encoding.UTF8, ";", ".") { DeviceSelection = ExportSettingsDialog.DeviceSelectionEn.Selected }.ExportDevices(file);
+                StoreEnvironment.WaitFor(() => { try { lines = File.ReadAllLines(file); return lines.Length == 2; } catch (IOException) { return false; } });
+                Assert.Contains("Hall B", lines[1]);
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabShowsStoreDevicesTheCheckDidNotFind()
+        {
+            var status = new Dictionary<int, string>();
+            using (var view = ShowSystemTab(status, out SystemConfigFile config))
+            {
+                var found = new[] { "rcpp://127.0.0.1:2311", "rcpp://127.0.0.1:2313" }.Select(u => DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id(u))).ToList();
+                StoreEnvironment.WaitFor(() => { config.CheckDatabase(found); return status.ContainsKey(0); });
+                Assert.Equal("Not found on the network: Hall B", status[0]);
                 config.Disconnect();
             }
         }
@@ -88,6 +115,124 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             Assert.Equal("Door C".Length, text.SelectionLength);
             DatabaseViewer.HideDatabaseViewer();
             config.Disconnect();
+        }
+
+        private static IEnumerable<Control> AllControls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+        }
+
+        /// <summary>The System tab, active and its status messages kept, over the store opened as the root database.</summary>
+        private static FormsSystemDeviceResourceView ShowSystemTab(Dictionary<int, string> status, out SystemConfigFile config)
+        {
+            StoreEnvironment.Ensure();
+            var view = new FormsSystemDeviceResourceView();
+            ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
+            view.ActiveView = true;
+            config = StoreEnvironment.Open(Store);
+            StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
+            return view;
+        }
+
+        private static ToolStripItem MenuItem(FormsSystemDeviceResourceView view, string text)
+        {
+            return view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
+        }
+
+        [Fact]
+        public void SystemTabSelectAllAndFilterReachTheStatusLine()
+        {
+            var status = new Dictionary<int, string>();
+            using (var view = ShowSystemTab(status, out SystemConfigFile config))
+            {
+
+                LinkLabel selectAll = AllControls(view.FilterControl).OfType<LinkLabel>().Single();
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selectAll, new object[] { EventArgs.Empty });
+                StoreEnvironment.WaitFor(() => status.TryGetValue(3, out string selected) && selected == "3 device(s) selected");
+                Assert.Equal(3, view.Targets.Devices.Count());
+
+                view.Tree.SelectedNodes.Clear();
+                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "hall";
+                Assert.Equal("1 device(s) visible", status[2]);
+                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "door";
+                Assert.Equal(new[] { "Door A", "Door C" }, view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Where(n => n.Visible && n.Parent.Visible).Select(n => n.Text));
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabMenuRemovesDeviceAndOpensViewer()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                var config = StoreEnvironment.Open(Store);
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
+                view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
+                StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes);
+                MenuItem(view, "Remove device").PerformClick();
+                StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
+
+                MenuItem(view, "Database viewer...").PerformClick();
+                Assert.DoesNotContain("Hall B", Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single().Text);
+                DatabaseViewer.HideDatabaseViewer();
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabIsRefilledOnOutsideChangeAndBacksItUp()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                File.Delete(StoreEnvironment.StorePath + ".backup1");
+                var config = StoreEnvironment.Open(Store);
+                // the version the program opened is kept as its backup
+                StoreEnvironment.WaitFor(() => File.Exists(config.ID + ".backup1"));
+                Assert.Equal(Store, File.ReadAllText(config.ID + ".backup1"));
+                Thread.Sleep(1100);
+                File.WriteAllText(config.ID, Store.Replace("</devices>", "<device id='4'><url>rcpp://127.0.0.1:2314</url><name>Desk D</name></device></devices>"));
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Any(n => n.Text == "Desk D"));
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void EncryptedStoreAsksForItsPasswordAndOpens()
+        {
+            StoreEnvironment.Ensure();
+            var password = new SecureString();
+            foreach (char c in "secret") password.AppendChar(c);
+            SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Store, password);
+            SystemDataFileClient.Password = null;
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                StoreEnvironment.Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; });
+                SystemConfigCollection.ReplaceRootServerAndConnect();
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
+                SystemConfigCollection.RootSystemConfig.Disconnect();
+            }
+            SystemDataFileClient.Password = null;
+        }
+
+        [Fact]
+        public void SqlStoreWithAWrongPasswordSaysWhy()
+        {
+            StoreEnvironment.Ensure();
+            string connection = (Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION") ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Database=cm_test") + ";Password=wrong";
+            using (var view = new FormsSystemDeviceResourceView())
+            {
+                string shown = null;
+                StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
+                var config = new SystemConfigSQLServer(Database.MySql, connection, true);
+                SystemConfigCollection.ReplaceRootServerAndConnect(config);
+                StoreEnvironment.WaitFor(() => shown != null);
+                Assert.Equal("Error", shown);
+                Assert.False(config.IsDBOpen);
+                config.Disconnect();
+            }
         }
     }
 }
