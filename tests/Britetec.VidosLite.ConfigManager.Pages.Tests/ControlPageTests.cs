@@ -1,0 +1,67 @@
+using System;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
+
+namespace Britetec.VidosLite.ConfigManager.Pages.Tests
+{
+    /// <summary>The pages of the audio, time, network, security and system controls in the shipped layouts for a device stand-in.</summary>
+    public class ControlPageTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns m_standIns;
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public ControlPageTests(StandIns standIns)
+        {
+            m_standIns = standIns;
+        }
+
+        private static string Value(DevicesView view, string cid)
+        {
+            return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
+        }
+
+        /// <summary>Opens the page, sets the control's value and saves; the Save button reloads the page from the device.</summary>
+        private static void SaveAndReload(DevicesView view, string cid, Action<Control> edit)
+        {
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                edit(view.SelectedPage.GetControlByCID(cid).Control);
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+        }
+
+        /// <summary>The device's value, read past the page.</summary>
+        private static object Read(RcppDevice device, OpCode opCode, ushort num)
+        {
+            ValueOptions read = null;
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            return read.Value;
+        }
+
+        [Fact]
+        public void AudioPageShowsTheAudioSwitchAndRecordingFormatAndSavesAChangedFormat()
+        {
+            const string Audio = "/Audio/Settings/Audio/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Audio")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "1"));
+            Assert.Equal("true", Value(view, Audio + "Enabled"));
+
+            SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));
+            Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AE90130, 1)));
+            Close(view, device);
+        }
+    }
+}
