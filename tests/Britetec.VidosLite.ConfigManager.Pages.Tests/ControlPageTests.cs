@@ -63,5 +63,22 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AE90130, 1)));
             Close(view, device);
         }
+
+        [Fact]
+        public void TimeServerPageShowsTheZoneAndServerAndKeepsTheZoneWhenTheServerIsSaved()
+        {
+            const string Time = "/TimeServer/Settings/TimeServer/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/TimeServer")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "IpAddress") == "127.0.0.1"));
+            Assert.Equal("3600", Value(view, Time + "TimeZone"));
+
+            SaveAndReload(view, Time + "IpAddress", c => c.Text = "127.0.0.2");
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "IpAddress") == "127.0.0.2"));
+            Assert.Equal("127.0.0.2", Read(device, (OpCode)0x024F1030, 0));
+            Assert.Equal(3600, Convert.ToInt32(Read(device, (OpCode)0x024E0430, 0)));
+            Close(view, device);
+        }
+
     }
 }

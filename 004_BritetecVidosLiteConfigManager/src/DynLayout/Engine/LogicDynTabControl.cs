@@ -184,7 +184,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public bool ActivatePage(string absoluteCID)
         {
             m_selectedPageAbsoluteCID = absoluteCID;
+            // the tab pages removed on the way select other tabs, which are not the page asked for
+            m_init = true;
             CreateActivateLastSelectedTabPage();
+            m_init = false;
             return SelectedPageAbsoluteCID == absoluteCID;
         }
 

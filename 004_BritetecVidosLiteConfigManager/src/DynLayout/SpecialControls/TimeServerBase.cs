@@ -630,9 +630,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (id.CompareTo("rcpp:024E0430n0") == 0) 
             {
-                // This zone value goes to the manager's own ValueString, not to the TimeZone
-                // slave.
-                ValueString = Convert.ToString(val);
+                // The zone of devices outside the VIP X family; SaveValues writes it back from the
+                // TimeZone slave.
+                GetSlave("TimeZone").AddValue(id, val, vo);
             }
             else if (id.CompareTo("rcpp:031F0430n0") == 0)   // Time Zone
             {
