@@ -10,7 +10,7 @@ using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The pages of the audio, time, network, security and system controls in the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio and time server pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;

@@ -331,7 +331,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout {
 
         protected override void PrepareToRemoveTabPages() {
             base.PrepareToRemoveTabPages();
-            foreach (TabPage tabPage in m_formsControl.TabPages) {
+            // a copy: a disposed tab page leaves the collection (under Mono while it is walked, which skipped every other page)
+            foreach (TabPage tabPage in m_formsControl.TabPages.Cast<TabPage>().ToList()) {
                 LogicDynTabPage logicDynTabPage = (LogicDynTabPage)tabPage.Tag;
                 if (logicDynTabPage != null) {
                     RemoveEventsHandlers(logicDynTabPage);
