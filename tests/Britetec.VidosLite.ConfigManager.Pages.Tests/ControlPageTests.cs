@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
@@ -21,12 +20,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             m_standIns = standIns;
         }
 
-        private static string Value(DevicesView view, string cid)
-        {
-            return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
-        }
-
-        /// <summary>Opens the page, sets the control's value and saves; the Save button reloads the page from the device.</summary>
+        /// <summary>Edits the control and saves the page; the Save button reloads the page from the device.</summary>
         private static void SaveAndReload(DevicesView view, string cid, Action<Control> edit)
         {
             bool? saved = null;
@@ -38,15 +32,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }));
             Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
             Assert.True(saved);
-        }
-
-        /// <summary>The device's value, read past the page.</summary>
-        private static object Read(RcppDevice device, OpCode opCode, ushort num)
-        {
-            ValueOptions read = null;
-            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => read = vo));
-            Assert.True(ProgramHost.WaitFor(() => read != null));
-            return read.Value;
         }
 
         [Fact]

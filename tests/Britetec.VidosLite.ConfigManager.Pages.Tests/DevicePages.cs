@@ -6,7 +6,9 @@ using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
@@ -47,6 +49,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }));
             Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage?.GetControlByCID("/Identification/Unit/UnitName")?.ValueString == name));
             return view;
+        }
+
+        /// <summary>The value the selected page's control shows.</summary>
+        internal static string Value(DevicesView view, string cid)
+        {
+            return (string)((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
+        }
+
+        /// <summary>The device's value, read past the pages.</summary>
+        internal static object Read(RcppDevice device, OpCode opCode, ushort num)
+        {
+            ValueOptions read = null;
+            device.ReadDeviceValue(opCode, num, new ValueOptions((id, val, vo) => read = vo));
+            Assert.True(ProgramHost.WaitFor(() => read != null));
+            return read.Value;
         }
 
         internal static void Close(DevicesView view, RcppDevice device)

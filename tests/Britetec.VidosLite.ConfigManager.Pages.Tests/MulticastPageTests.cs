@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
-using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
@@ -20,11 +19,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         public MulticastPageTests(StandIns standIns)
         {
             m_standIns = standIns;
-        }
-
-        private static string Value(DevicesView view, string cid)
-        {
-            return (string)Gui.Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
         }
 
         [Fact]
@@ -46,10 +40,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
             Assert.True(saved);
 
-            ValueOptions read = null;
-            device.ReadDeviceValue(OpCode.SC_NET_MC_ADDR, 1, new ValueOptions((id, val, vo) => read = vo));
-            Assert.True(ProgramHost.WaitFor(() => read != null));
-            Assert.Equal("239.2.2.2", read.Value);
+            Assert.Equal("239.2.2.2", Read(device, OpCode.SC_NET_MC_ADDR, 1));
             Close(view, device);
         }
     }
