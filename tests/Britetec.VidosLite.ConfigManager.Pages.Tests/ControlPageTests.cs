@@ -1,7 +1,9 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
@@ -9,7 +11,7 @@ using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The audio and time server pages of the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio, time server and linked device pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -62,6 +64,44 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "IpAddress") == "127.0.0.2"));
             Assert.Equal("127.0.0.2", Read(device, (OpCode)0x024F1030, 0));
             Assert.Equal(3600, Convert.ToInt32(Read(device, (OpCode)0x024E0430, 0)));
+            Close(view, device);
+        }
+
+        /// <summary>Opens the connect dialog with the page's Connect button, edits its fields and closes it.</summary>
+        private static void ConnectDialog(DevicesView view, string path, Action<DevicesView> edit, DialogResult result)
+        {
+            var dialog = (DynDialog)Gui.Invoke((Func<object>)(() => view.SelectedPage.GetControlByCID(path + "EditDialog")));
+            // as a click does (the test window is not shown, so PerformClick would not click)
+            Gui.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view.SelectedPage.GetControlByCID(path + "Connect").Control, new object[] { EventArgs.Empty })));
+            Assert.True(ProgramHost.WaitFor(() => (bool)Gui.Invoke((Func<bool>)(() => dialog.DControl.Visible))));
+            Gui.Invoke((Action)(() =>
+            {
+                edit(view);
+                dialog.DControl.DialogResult = result;
+            }));
+        }
+
+        [Fact]
+        public void LinkedDevicePageShowsTheLinkAddressAndSavesAConnectInTwoStages()
+        {
+            const string Linked = "/LinkedDevice/Settings/LinkedDevice/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/LinkedDevice")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Linked + "LinkInfo") == "Currently no device connected"));
+            int reloads = 0;
+            Gui.Invoke((Action)(() => view.SelectedPage.GetControlByCID(Linked.TrimEnd('/')).valueReceived += c => reloads++));
+
+            ConnectDialog(view, Linked, v =>
+            {
+                Assert.Equal("127.0.0.1", v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").ValueString);
+                v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").Control.Text = "127.0.0.2";
+            }, DialogResult.OK);
+            Assert.True(ProgramHost.WaitFor(() => ((byte[])Read(device, (OpCode)0x0D510C30, 0)).Length > 8));
+            Assert.Equal("127.0.0.2", Read(device, (OpCode)0x0D4A1030, 0));
+            // the save reloads the page once the bind record is written
+            Assert.True(ProgramHost.WaitFor(() => reloads > 0 && Value(view, Linked + "LinkInfo") == "Currently no device connected"));
+            ConnectDialog(view, Linked, v => Assert.Equal("127.0.0.2", v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").ValueString), DialogResult.Cancel);
             Close(view, device);
         }
 

@@ -330,11 +330,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     kv.Value.SaveStage = SaveStageEn.Stage_Finished;
                 }
             }
+            // EndSave reports the save once the bind records are written (at once when none is),
+            // and OnValuesSaved then starts the reload.
             EndSave();
-
-            // Ends by checking the stages at once. When every entry is Stage_Bind or
-            // Stage_Finished, this call already starts the reload.
-            CheckSavedValues();
         }
 
         /// <summary>
