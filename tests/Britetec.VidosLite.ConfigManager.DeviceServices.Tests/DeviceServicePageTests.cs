@@ -96,7 +96,8 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             bool reloaded = false;
             Gui.Invoke((Action)(() => view.SelectedPage.LoadValues(p => reloaded = true)));
             Assert.True(ProgramHost.WaitFor(() => reloaded));
-            Assert.Equal("scream", OnGui(() => detector.MultipleValue ? "(mixed)" : detector.ValueString));
+            // a reload still on its way from the Save may end first: the page comes to the other client's value
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => detector.MultipleValue ? "(mixed)" : detector.ValueString) == "scream"));
             DevicePages.Close(view, device);
         }
 
