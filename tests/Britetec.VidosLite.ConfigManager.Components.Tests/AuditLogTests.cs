@@ -22,6 +22,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             XDocument settings = XDocument.Load(file);
             XElement configManager = settings.Root.Element("ConfigManager");
             configManager.Add(new XElement("LogViewer", new XElement("MaxTextLength", "12345")));
+            // the settings handed on again keep the stand-ins' rcpp:// (no TLS) allowed for the other tests of this process
+            configManager.Add(new XElement("Security", new XElement("Encryption", "0")));
             settings.Save(file);
 
             // the handlers run in the order the settings were registered: the audit folder's before this one

@@ -34,7 +34,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
                 return shown;
             }));
 
-            Assert.Equal("2026-12-18 13:00:00.000  send  09A5n1  BiComClassActiveH  Request  Value: 00000001", lines[0]);
+            // 0x09A50C31 has two names in the opcode table; the log shows one of them
+            Assert.Matches("^2026-12-18 13:00:00\\.000  send  09A5n1  (BiComClassActiveH|WriteString)  Request  Value: 00000001$", lines[0]);
             Assert.Contains("Reply  Value: 0000002a", lines[1]);
             Assert.Equal("device error text", lines[2]);
             File.Delete(file);

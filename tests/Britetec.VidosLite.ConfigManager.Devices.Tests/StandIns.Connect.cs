@@ -22,6 +22,8 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             string url = $"rcpp://{User}:{password}@127.0.0.1:{port}";
             IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
             device.XmlDeviceDetails = replies.Select(r => XmlDeviceDetails.ParseXmlDeviceDetails(Encoding.UTF8.GetString(r).TrimEnd('\0'))).Single(d => d.RcpPort == port);
+            // a device another test class left in the program carries the same device GUID
+            DeviceManager.Remove(DeviceManager.Devices.Where(held => held.GetGuid() == device.GetGuid()).ToList());
             DeviceManager.Add(device);
             bool? loaded = null;
             device.initialValuesReceived += (d, s) => loaded = s;

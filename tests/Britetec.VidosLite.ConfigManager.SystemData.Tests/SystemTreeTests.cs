@@ -221,7 +221,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         public void SqlStoreWithAWrongPasswordSaysWhy()
         {
             StoreEnvironment.Ensure();
-            string connection = (Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION") ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Database=cm_test") + ";Password=wrong";
+            var connection = new MySqlConnector.MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION")
+                ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Database=cm_test") { Password = "wrong" }.ConnectionString;
             using (var view = new FormsSystemDeviceResourceView())
             {
                 string shown = null;
