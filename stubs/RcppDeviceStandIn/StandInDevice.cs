@@ -246,7 +246,9 @@ namespace RcppDeviceStandIn
                 if (m_editedProfile.TryGetValue(num, out ulong edited))
                 {
                     m_profileValues[ProfileKey(num, edited, op >> 16)] = payload ?? new byte[0];
-                    return StatusOk;
+                    // a value the video input holds too follows the edit, and the profile store still takes the mask
+                    if (!m_values.ContainsKey(Key(op, num)) && op != VcaStoreOpCode)
+                        return StatusOk;
                 }
                 ulong key = Key(op, num);
                 if (op == LedBlinkOpCode)

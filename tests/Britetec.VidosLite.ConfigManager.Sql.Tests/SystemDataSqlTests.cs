@@ -268,14 +268,15 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                         { "m_deviceProtocol", "https" } })
                         typeof(ImportCsvToDatabaseDialog).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, field.Value);
                     var started = import.Start();
-                    string[] stored = new string[0];
-                    for (int i = 0; i < 100 && stored.Length < 2; i++, Thread.Sleep(100))
+                    string[] stored = new string[0], expected = { "Door A>Floor 1", "Hall B>Site" };
+                    // a device row is written before its folder is set on it
+                    for (int i = 0; i < 100 && !stored.SequenceEqual(expected); i++, Thread.Sleep(100))
                     {
                         Application.DoEvents();
                         using (var c = db.Open()) stored = c.Query<string>("SELECT CONCAT(d.name, '>', f.name) FROM devices d JOIN folders f ON f.id = d.folder ORDER BY d.name").ToArray();
                     }
                     Assert.True(started.IsCompleted && started.Exception == null);
-                    Assert.Equal(new[] { "Door A>Floor 1", "Hall B>Site" }, stored);
+                    Assert.Equal(expected, stored);
                     Assert.Equal("Site|Floor 1", config.GetDeviceByUrlID(new RcppTools.Url("rcpp://127.0.0.1:26321").ID).Group);
                     import.Dispose();
                 }
