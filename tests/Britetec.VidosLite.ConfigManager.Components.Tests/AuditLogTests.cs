@@ -22,8 +22,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             XDocument settings = XDocument.Load(file);
             XElement configManager = settings.Root.Element("ConfigManager");
             configManager.Add(new XElement("LogViewer", new XElement("MaxTextLength", "12345")));
-            // the settings handed on again keep the stand-ins' rcpp:// (no TLS) allowed for the other tests of this process
+            // the settings handed on again keep the stand-ins' rcpp:// (no TLS) allowed and the program's own telemetry
+            // logger closed for the other tests of this process (the telemetry tests open loggers of their own)
             configManager.Add(new XElement("Security", new XElement("Encryption", "0")));
+            configManager.Add(new XElement("Telemetry", new XElement("Enabled", "false")));
             settings.Save(file);
 
             // the handlers run in the order the settings were registered: the audit folder's before this one
