@@ -55,8 +55,12 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
         /// <summary>The network scan's devices of the stand-ins, once both are in the Devices tab's tree.</summary>
         private static IDevice[] Scan(StandIns standIns)
         {
-            // the devices of an earlier test's stand-ins carry the same device GUIDs: the scan finds these anew
-            OnGui(() => DeviceManager.Remove(DeviceManager.Devices.ToList()));
+            // the devices of an earlier test's stand-ins carry the same device GUIDs at other ports: the scan finds these anew
+            OnGui(() =>
+            {
+                DeviceManager.Remove(DeviceManager.Devices.ToList());
+                ((NSTreeListView)GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree).GetDevicesFromDeviceManager();
+            });
             NetworkScanRcpPlusDevices.Init();
             NetworkScanRcpPlusDevices.Scan();
             IDevice[] devices = null;

@@ -43,6 +43,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 // as the program's device trees do at start, before devices are created on several threads (the CSV import)
                 _ = Resources.Controls.IconList.IconHelper;
                 Directory.CreateDirectory(Path.GetDirectoryName(Config.SCPath));
+                // the program's GUI thread makes the process's first control: the synchronization context posts what
+                // follows an await to that control's thread (a test thread's dialog first would leave it unrun)
+                Devices.Tests.ProgramHost.Ensure();
                 s_done = true;
             }
         }

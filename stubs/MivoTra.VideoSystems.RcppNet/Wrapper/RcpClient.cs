@@ -147,22 +147,22 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             if (timeout <= 0) timeout = DefaultTimeout;
             if (sessionId == 0) sessionId = m_sessionId;
             RcpSystem.Log(string.Format("{0}:{1} request 0x{2:X8} num {3} payload {4} bytes", m_host, m_port, (uint)opcode, num, body.Length));
-            ThreadPool.QueueUserWorkItem(_ =>
+            if (IsHttp)
             {
-                if (IsHttp && (uint)opcode == OpHttpTunnel)
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    SendTunnelled(timeout, p, body);
-                    return;
-                }
-                if (IsHttp)
-                {
-                    SendHttp(timeout, p, sessionId, body);
-                    return;
-                }
+                    if ((uint)opcode == OpHttpTunnel) SendTunnelled(timeout, p, body);
+                    else SendHttp(timeout, p, sessionId, body);
+                });
+                return;
+            }
+            // requests go out over the connection in the order they were sent
+            InOrder(() =>
+            {
                 int status = EnsureConnected(timeout);
                 if (status != 0)
                 {
-                    Complete(p, status, null);
+                    ThreadPool.QueueUserWorkItem(_ => Complete(p, status, null));
                     return;
                 }
                 uint id = (uint)Interlocked.Increment(ref m_nextRequestId);
@@ -176,8 +176,39 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                 }
                 catch (Exception)
                 {
-                    if (m_pending.TryRemove(id, out var q)) Complete(q, ErrSocket, null);
+                    if (m_pending.TryRemove(id, out var q)) ThreadPool.QueueUserWorkItem(_ => Complete(q, ErrSocket, null));
                     ConnectionLost();
+                }
+            });
+        }
+
+        private readonly Queue<Action> m_sendQueue = new Queue<Action>();
+        private bool m_sending;
+
+        /// <summary>Runs the sends one after another on a pool thread, in the order they were queued.</summary>
+        private void InOrder(Action send)
+        {
+            lock (m_sendQueue)
+            {
+                m_sendQueue.Enqueue(send);
+                if (m_sending) return;
+                m_sending = true;
+            }
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (true)
+                {
+                    Action next;
+                    lock (m_sendQueue)
+                    {
+                        if (m_sendQueue.Count == 0)
+                        {
+                            m_sending = false;
+                            return;
+                        }
+                        next = m_sendQueue.Dequeue();
+                    }
+                    next();
                 }
             });
         }
