@@ -19,6 +19,8 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         public int UdpPort { get; }
         public int RcpPort1 { get; }
         public int RcpPort2 { get; }
+        /// <summary>the first device's HTTP port (its web server and ONVIF services)</summary>
+        public int HttpPort1 { get; }
 
         public StandIns() : this(FreePort(SocketType.Dgram, ProtocolType.Udp))
         {
@@ -51,8 +53,9 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             UdpPort = udpPort;
             RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+            HttpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
             string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +
-                $"\"{Path.Combine(dir, "devices", firstDevice)}\" {RcpPort1} {FreePort(SocketType.Stream, ProtocolType.Tcp)} " +
+                $"\"{Path.Combine(dir, "devices", firstDevice)}\" {RcpPort1} {HttpPort1} " +
                 $"\"{Path.Combine(dir, "devices", "camera2.txt")}\" {RcpPort2} {FreePort(SocketType.Stream, ProtocolType.Tcp)}";
             m_process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
             string line;

@@ -47,6 +47,23 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
+        /// <summary>
+        /// The Identification page of an ONVIF device (as the CSV import adds it: http:// with the password) shows its
+        /// device information (the page's onvif: elements) and not the RCP+ device name, which it cannot answer.
+        /// </summary>
+        [Fact]
+        public void IdentityPageOfAnOnvifDeviceShowsItsDeviceInformation()
+        {
+            IDevice device = Device.Create(DeviceType.ONVIF, "onvif", new RcppTools.Url($"http://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.HttpPort1}"));
+            DeviceManager.Add(device);
+            var view = Show(device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, "/Identification/Unit/SerialNumber") == "044012345601"));
+            Assert.Equal("Stand-in", Value(view, "/Identification/Unit/Manufacturer"));
+            Assert.Equal("F0000102", Value(view, "/Identification/Versions/HardwareVersion"));
+            Assert.Null(Value(view, "/Identification/Unit/UnitName"));
+            Close(view, device);
+        }
+
         [Fact]
         public void NavigationButtonShowsThePagesOfItsGroup()
         {

@@ -30,9 +30,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         internal static DevicesView Open(int port, string name, out RcppDevice device, bool camerasKnown = false)
         {
             ProgramHost.Ensure();
-            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
-            // the layouts beside the program's folder (the test host shadow-copies the program)
-            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
             var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
             DeviceManager.Add(device);
             if (camerasKnown)
@@ -40,6 +37,18 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 device.LoadInitialValues(LoadInitialValuesMode.All, null);
                 Assert.True(ProgramHost.WaitFor(() => loaded.InitialValuesState == InitialValuesState.Complete));
             }
+            DevicesView view = Show(device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, "/Identification/Unit/UnitName") == name));
+            return view;
+        }
+
+        /// <summary>The device pages with the device (one of DeviceManager's) selected, once they are built for it.</summary>
+        internal static DevicesView Show(IDevice device)
+        {
+            ProgramHost.Ensure();
+            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
+            // the layouts beside the program's folder (the test host shadow-copies the program)
+            Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
             DevicesView view = null;
             bool selected = false;
             var target = new IoTarget(device);
@@ -53,7 +62,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 view.selectedTargetChanged += t => selected = true;
                 view.Select(target, string.Empty);
             }));
-            Assert.True(ProgramHost.WaitFor(() => selected && view.SelectedPage?.GetControlByCID("/Identification/Unit/UnitName")?.ValueString == name));
+            Assert.True(ProgramHost.WaitFor(() => selected));
             return view;
         }
 
@@ -72,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return read.Value;
         }
 
-        internal static void Close(DevicesView view, RcppDevice device)
+        internal static void Close(DevicesView view, IDevice device)
         {
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)view.Shutdown);
             DeviceManager.Remove(device);
