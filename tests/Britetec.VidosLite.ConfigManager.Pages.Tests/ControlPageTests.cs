@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
@@ -11,7 +13,7 @@ using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The audio, time server and linked device pages of the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio, audio alarm, time server and linked device pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -48,6 +50,26 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));
             Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AE90130, 1)));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void AudioAlarmPageShowsTheBandsOfTheAudioLineAndSavesAChangedTriggerLevel()
+        {
+            const string Alarm = "/AudioAlarm/Settings/AudioAlarm";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/AudioAlarm")));
+            string bands = "Trigger level: 0;0;64;{0};64;0;0;0;0;0;0;0;0;0, Sensitivity: 128;128;128;128;128;128;128;128;128;128;128;128;128;128";
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Alarm + "/Name") == "Audio 1"));
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string == string.Format(bands, 64)));
+
+            // the trigger row: check boxes, sliders and the live levels the page polls
+            Func<Control, int, Control> trigger = (c, row) => ((GuiControl)c).EqualizerTrigger.Controls.OfType<TableLayoutPanel>().Single().GetControlFromPosition(3, row);
+            Assert.True(ProgramHost.WaitFor(() => (int)Gui.Invoke((Func<int>)(() => ((ProgressBar)trigger(view.SelectedPage.GetControlByCID(Alarm).Control, 2)).Value)) == 0x40));
+
+            SaveAndReload(view, Alarm, c => ((TrackBar)trigger(c, 1)).Value = 200);
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string == string.Format(bands, 200)));
+            Assert.Equal(200, ((byte[])Read(device, OpCode.CONF_AUPROC_CONFIG, 1))[5]);
             Close(view, device);
         }
 

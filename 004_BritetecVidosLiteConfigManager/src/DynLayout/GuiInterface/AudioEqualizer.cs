@@ -40,6 +40,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface
             m_trigger = trigger;
             Height = trigger ? 180 : 140;
             var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = AudioAlarm.BandsCount, RowCount = trigger ? 3 : 1 };
+            // the sliders take the row's height; the trigger row's check boxes and live levels take their own
+            if (trigger)
+                table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            table.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
+            if (trigger)
+                table.RowStyles.Add(new RowStyle(SizeType.Absolute, 12));
             for (int band = 0; band < AudioAlarm.BandsCount; band++)
             {
                 int b = band;
