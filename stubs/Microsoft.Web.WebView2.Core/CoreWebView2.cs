@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Web.WebView2.Core (WebView2 is a browser engine, which is not rebuilt): the browser object,
 // its environment, settings and the event arguments the program uses. Calls complete and are recorded (source,
 // filters, scripts). Navigating to an http(s) address fetches that page (one GET, with the headers a
-// WebResourceRequested handler sets) so that its status and title show that it was reached; the page is not rendered
+// WebResourceRequested handler sets, and again with the credentials of BasicAuthenticationRequested when the server
+// asks for them) so that its status and title show that it was reached; the page is not rendered
 // and runs no script, so no message or console event is ever raised.
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
@@ -112,13 +114,30 @@ namespace Microsoft.Web.WebView2.Core
             WebResourceRequested?.Invoke(this, args);
             SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
             string source = Source;
-            ThreadPool.QueueUserWorkItem(_ =>
+            bool asked = false;
+            WaitCallback load = null;
+            load = _ =>
             {
                 var fetched = Fetch(request);
                 context.Post(__ =>
                 {
                     if (source != Source)
                         return;
+                    // as the browser does, a page that asks for Basic authentication is asked again with the
+                    // credentials the BasicAuthenticationRequested handler gives
+                    if (fetched.Item1 == 401 && fetched.Item4 != null && !asked)
+                    {
+                        asked = true;
+                        var authentication = new CoreWebView2BasicAuthenticationRequestedEventArgs(source, fetched.Item4);
+                        BasicAuthenticationRequested?.Invoke(this, authentication);
+                        if (!authentication.Cancel && authentication.Response.UserName != null)
+                        {
+                            request.Headers.SetHeader("Authorization", "Basic " + Convert.ToBase64String(
+                                Encoding.UTF8.GetBytes(authentication.Response.UserName + ":" + authentication.Response.Password)));
+                            ThreadPool.QueueUserWorkItem(load);
+                            return;
+                        }
+                    }
                     Status = fetched.Item1 == 0 ? fetched.Item2 : fetched.Item1 + " " + fetched.Item2;
                     Match title = Regex.Match(fetched.Item3 ?? string.Empty, "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                     if (title.Success)
@@ -126,11 +145,12 @@ namespace Microsoft.Web.WebView2.Core
                     SourceChanged?.Invoke(this, EventArgs.Empty);
                     NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(fetched.Item1 >= 200 && fetched.Item1 < 300, fetched.Item1));
                 }, null);
-            });
+            };
+            ThreadPool.QueueUserWorkItem(load);
         }
 
-        /// <summary>One GET of the page: status code (0: no answer), reason or error, body.</summary>
-        private static Tuple<int, string, string> Fetch(CoreWebView2WebResourceRequest request)
+        /// <summary>One GET of the page: status code (0: no answer), reason or error, body, authentication challenge.</summary>
+        private static Tuple<int, string, string, string> Fetch(CoreWebView2WebResourceRequest request)
         {
             try
             {
@@ -142,16 +162,16 @@ namespace Microsoft.Web.WebView2.Core
                     web.Headers[HttpRequestHeader.Authorization] = authorization;
                 using (var response = (HttpWebResponse)web.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
-                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, reader.ReadToEnd());
+                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, reader.ReadToEnd(), (string)null);
             }
             catch (WebException ex) when (ex.Response is HttpWebResponse response)
             {
                 using (response)
-                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, (string)null);
+                    return Tuple.Create((int)response.StatusCode, response.StatusDescription, (string)null, response.Headers["WWW-Authenticate"]);
             }
             catch (Exception ex)
             {
-                return Tuple.Create(0, ex.Message, (string)null);
+                return Tuple.Create(0, ex.Message, (string)null, (string)null);
             }
         }
 
@@ -290,8 +310,16 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2BasicAuthenticationResponse
     {
+        private string m_password;
+
         public string UserName { get; set; }
-        public string Password { get; set; }
+
+        /// <summary>Taken as a copy, as the browser takes it at once (the caller may clear its string afterwards).</summary>
+        public string Password
+        {
+            get { return m_password; }
+            set { m_password = value == null ? null : new string(value.ToCharArray()); }
+        }
     }
 
     public class CoreWebView2BasicAuthenticationRequestedEventArgs : EventArgs

@@ -7,13 +7,14 @@ using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Microsoft.Web.WebView2.Core;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The audio, audio alarm, time server and linked device pages of the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio, audio alarm, time server, linked device and web pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -70,6 +71,30 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             SaveAndReload(view, Alarm, c => ((TrackBar)trigger(c, 1)).Value = 200);
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string == string.Format(bands, 200)));
             Assert.Equal(200, ((byte[])Read(device, OpCode.CONF_AUPROC_CONFIG, 1))[5]);
+            Close(view, device);
+        }
+
+        [Fact]
+        public void WebPageShowsTheDevicesSettingsPageAndSavesTheWebInterfaceSwitch()
+        {
+            const string Web = "/WebPage/Web/";
+            // the start's options and the web host settings the main window makes of them (the web view reads them)
+            if (MainStartup.Options == null)
+            {
+                MainStartup.Options = new CommandLineOptions();
+                MainStartup.Options.ConfigureWebAppHost();
+            }
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/WebPage")));
+            Func<CoreWebView2> browser = () => (CoreWebView2)Gui.Invoke((Func<CoreWebView2>)(() => view.SelectedPage?.GetControlByCID(Web + "WebView")?.Control
+                .Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().SingleOrDefault()?.CoreWebView2));
+            Func<string> title = () => browser()?.DocumentTitle;
+            Assert.True(ProgramHost.WaitFor(() => title() == "Camera One settings"), browser()?.Source + " " + browser()?.Status + " " + title());
+            Assert.Equal("true", Value(view, Web + "WebInterface"));
+
+            SaveAndReload(view, Web + "WebInterface", c => ((CheckBox)c).Checked = false);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Web + "WebInterface") == "false"));
+            Assert.Equal(false, Read(device, OpCode.CONF_WEBGUI_ENABLED, 0));
             Close(view, device);
         }
 

@@ -93,13 +93,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 m_classInfo = new ClassInfo();
                 m_classInfo.SetName("webview2");
+                // the factory sets the attributes once the control stands on its page
                 m_classInfo.createControl = delegate (Attributes attrs)
                 {
                     DynWebView2 d = new DynWebView2();
-                    foreach (KeyValuePair<string, string> i in attrs)
-                    {
-                        d.SetAttribute(i.Key, i.Value);
-                    }
                     return (d);
                 };
             }
