@@ -1,17 +1,20 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Microsoft.Web.WebView2.Core;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The audio, time server and linked device pages of the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio, audio alarm, time server, linked device and web pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -48,6 +51,50 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));
             Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AE90130, 1)));
+            Close(view, device);
+        }
+
+        [Fact]
+        public void AudioAlarmPageShowsTheBandsOfTheAudioLineAndSavesAChangedTriggerLevel()
+        {
+            const string Alarm = "/AudioAlarm/Settings/AudioAlarm";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/AudioAlarm")));
+            string bands = "Trigger level: 0;0;64;{0};64;0;0;0;0;0;0;0;0;0, Sensitivity: 128;128;128;128;128;128;128;128;128;128;128;128;128;128";
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Alarm + "/Name") == "Audio 1"));
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string == string.Format(bands, 64)));
+
+            // the trigger row: check boxes, sliders and the live levels the page polls
+            Func<Control, int, Control> trigger = (c, row) => ((GuiControl)c).EqualizerTrigger.Controls.OfType<TableLayoutPanel>().Single().GetControlFromPosition(3, row);
+            Assert.True(ProgramHost.WaitFor(() => (int)Gui.Invoke((Func<int>)(() => ((ProgressBar)trigger(view.SelectedPage.GetControlByCID(Alarm).Control, 2)).Value)) == 0x40));
+
+            SaveAndReload(view, Alarm, c => ((TrackBar)trigger(c, 1)).Value = 200);
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string == string.Format(bands, 200)));
+            Assert.Equal(200, ((byte[])Read(device, OpCode.CONF_AUPROC_CONFIG, 1))[5]);
+            Close(view, device);
+        }
+
+        [Fact]
+        public void WebPageShowsTheDevicesSettingsPageAndSavesTheWebInterfaceSwitch()
+        {
+            const string Web = "/WebPage/Web/";
+            // the start's options and the web host settings the main window makes of them (the web view reads them)
+            if (MainStartup.Options == null)
+            {
+                MainStartup.Options = new CommandLineOptions();
+                MainStartup.Options.ConfigureWebAppHost();
+            }
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/WebPage")));
+            Func<CoreWebView2> browser = () => (CoreWebView2)Gui.Invoke((Func<CoreWebView2>)(() => view.SelectedPage?.GetControlByCID(Web + "WebView")?.Control
+                .Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().SingleOrDefault()?.CoreWebView2));
+            Func<string> title = () => browser()?.DocumentTitle;
+            Assert.True(ProgramHost.WaitFor(() => title() == "Camera One settings"), browser()?.Source + " " + browser()?.Status + " " + title());
+            Assert.Equal("true", Value(view, Web + "WebInterface"));
+
+            SaveAndReload(view, Web + "WebInterface", c => ((CheckBox)c).Checked = false);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Web + "WebInterface") == "false"));
+            Assert.Equal(false, Read(device, OpCode.CONF_WEBGUI_ENABLED, 0));
             Close(view, device);
         }
 
