@@ -71,6 +71,84 @@ namespace PhotonFlowLib
 	}
 
 	/// <summary>
+	/// The VCA configuration host of a display (CameoClass.VcaConfig). It loads no plug-in and draws nothing: it
+	/// reports connecting while its display has a video stream (unknown without one) and connected once a plug-in is
+	/// attached, and keeps the configuration, display mode and options it is given.
+	/// </summary>
+	public class VcaConfigHostClass : IVcaConfig, _IVcaConfigEvents_Event
+	{
+		private readonly Dictionary<string, string> m_options = new Dictionary<string, string>();
+		private Image m_backgroundImage;
+
+		public event _IVcaConfigEvents_StateChangedEventHandler StateChanged;
+
+		public uint ViprocId { get; private set; }
+		public uint PluginId { get; private set; }
+		public VcaDisplayModesEnum DisplayMode { get; set; }
+		public VcaConfigData Configuration { get; set; }
+		public VcaConfigStateEnum State { get; set; }
+		public bool BackgroundImageSet => m_backgroundImage != null;
+		public Image BackgroundImage { set { m_backgroundImage = value; } }
+
+		public void AttachPlugin(uint viprocId, uint pluginID, uint mode, string lang)
+		{
+			ViprocId = viprocId;
+			PluginId = pluginID;
+			Report(VcaConfigStateEnum.connected);
+		}
+
+		public void UploadConfiguration()
+		{
+		}
+
+		public void DownloadConfiguration()
+		{
+		}
+
+		public void SetConfigTags(VcaConfigData pConfigTag)
+		{
+			Configuration = pConfigTag;
+		}
+
+		public void Initialize()
+		{
+		}
+
+		public void Uninitialize()
+		{
+			ViprocId = 0;
+			PluginId = 0;
+			State = VcaConfigStateEnum.unknown;
+		}
+
+		public string GetOption(string Option)
+		{
+			return m_options.TryGetValue(Option, out string value) ? value : "";
+		}
+
+		public void SetOption(string Option, string Value)
+		{
+			m_options[Option] = Value;
+		}
+
+		public void PushMetadata(byte[] rtppacket)
+		{
+		}
+
+		/// <summary>The display's video stream was set (connecting) or dropped (unknown).</summary>
+		internal void StreamChanged(bool connected)
+		{
+			Report(connected ? VcaConfigStateEnum.connecting : VcaConfigStateEnum.unknown);
+		}
+
+		private void Report(VcaConfigStateEnum state)
+		{
+			State = state;
+			StateChanged?.Invoke(this, state);
+		}
+	}
+
+	/// <summary>
 	/// The VCA display control. CreateVcaConfig gives a control that keeps its configuration,
 	/// options, modes and background image; it analyses and draws nothing.
 	/// </summary>

@@ -96,12 +96,13 @@ namespace PhotonFlowLib
 		public OverlayModeEnum OverlayMode { get; set; }
 		public bool EnableInWinPTZ { get; set; }
 		public ImageFormatEnum CaptureFormat { get; set; }
-		public object VcaConfig { get; set; }
+		public object VcaConfig { get; set; } = new VcaConfigHostClass();
 		public IDataStream VideoStream { get; private set; }
 
 		public void SetVideoStream(IDataStream stream)
 		{
 			VideoStream = stream;
+			(VcaConfig as VcaConfigHostClass)?.StreamChanged(stream != null);
 		}
 
 		public bool CaptureSingleFrame(string path)

@@ -7,7 +7,8 @@
 // the VCA profile store takes the video input's alarm mask into the stored profile; between a start and a stop of a VCA
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
-// of a tag/num named in @joinedRead answers the values at the nums below it joined.
+// of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
+// stop) is held per video input.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -33,6 +34,7 @@ namespace RcppDeviceStandIn
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
         private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
+        private const uint VcaLockStartOpCode = (uint)OpCode.VCA_Start, VcaLockContinueOpCode = (uint)OpCode.VCA_Continue, VcaLockStopOpCode = (uint)OpCode.VCA_Stop;
 
         private readonly string m_file;
         private readonly Dictionary<string, string> m_settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -44,6 +46,8 @@ namespace RcppDeviceStandIn
         /// <summary>The values of VCA profiles, by video input, profile and tag ("num/profile/tag"), and the profile each video input edits.</summary>
         private readonly ConcurrentDictionary<string, byte[]> m_profileValues = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<ushort, ulong> m_editedProfile = new ConcurrentDictionary<ushort, ulong>();
+        /// <summary>The VCA profile each video input's analytics lock holds.</summary>
+        private readonly ConcurrentDictionary<ushort, ulong> m_vcaLocks = new ConcurrentDictionary<ushort, ulong>();
         private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
         private TcpListener m_listener;
         private HttpFront m_http;
@@ -224,6 +228,7 @@ namespace RcppDeviceStandIn
             reply = new byte[0];
             bool write = (op & 1) == 1;
             if (level == 0 && (write || !PublicTags.Contains(op >> 16))) return StatusAuthLevel;
+            if (op == VcaLockStartOpCode || op == VcaLockContinueOpCode || op == VcaLockStopOpCode) return VcaLock(op, num, payload);
             if (write)
             {
                 if (RebootOpCodes.Contains(op))
@@ -287,6 +292,27 @@ namespace RcppDeviceStandIn
                 return StatusOk;
             }
             return StatusUnknownCommand;
+        }
+
+        /// <summary>
+        /// The analytics lock of a video input (u32 profile): a start takes it unless another profile holds it, a
+        /// continue renews the profile held, a stop frees it.
+        /// </summary>
+        private ushort VcaLock(uint op, ushort num, byte[] payload)
+        {
+            ulong profile = ToNumber(payload);
+            bool held = m_vcaLocks.TryGetValue(num, out ulong locked);
+            if (op == VcaLockStopOpCode)
+            {
+                m_vcaLocks.TryRemove(num, out _);
+                return StatusOk;
+            }
+            if (op == VcaLockContinueOpCode)
+                return held && locked == profile ? StatusOk : StatusNotRegistered;
+            if (held && locked != profile)
+                return StatusNotRegistered;
+            m_vcaLocks[num] = profile;
+            return StatusOk;
         }
 
         /// <summary>Pushes a message to every RCP+ session.</summary>

@@ -25,10 +25,13 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         }
 
         /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
-        /// profile is the first camera's) as for a device the scan has loaded.</summary>
-        private DevicePages.DevicesView Open(string page, out RcppDevice device)
+        /// profile is the first camera's) as for a device the scan has loaded; shown, its window is on the screen (a page
+        /// whose live video hands it replies needs its window).</summary>
+        private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false)
         {
             var view = DevicePages.Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            if (shown)
+                Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
             Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
             return view;
@@ -66,6 +69,31 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(0x30, new ViprocTaggedConfig((byte[])read.Value).GetItem(2).Payload[0]);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void AnalyticsPageShowsTheAggregationTimeAndSavesAChangedOne()
+        {
+            var view = Open("/Vca", out RcppDevice device, shown: true);
+            var vca = (VCA)Gui.Invoke((Func<IDynControl>)(() => view.SelectedPage.GetControlByCID("/Vca/Vca/Analytics")));
+            var slider = (TrackBar)Gui.Invoke((Func<Control>)(() => vca.GetSlave("AggregationTime").Control));
+            var video = (DynSnapshotViewControl)Gui.Invoke((Func<Control>)(() => vca.GetSlave("Video").Control));
+            // the aggregation time (30 = 3 s) shows once the page holds the lock of the profile that runs, and the
+            // profile's configuration is in the live video's VCA host
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => slider.Value == 3 && slider.Enabled
+                && video.LiveVideo?.Vca?.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.VcaConfigurationRdy)) is true));
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                slider.Value = 5;
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            Assert.Equal((byte)50, Convert.ToByte(DevicePages.Read(device, (OpCode)0x0ACA0130, 1)));
             DevicePages.Close(view, device);
         }
 

@@ -307,7 +307,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
         }
 
-        /// <summary>Takes the analytics helper of the "Video" control and has it load the configuration.</summary>
+        /// <summary>Takes the analytics helper of the "Video" control, has it load the configuration and loads the video.</summary>
         private void ConnectVideo()
         {
             var slave = m_parent.GetSlave("Video");
@@ -325,6 +325,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             Data.SupportVcaConfig = true;
             Data.vcaStateChanged += OnVcaStateChanged;
             Data.ReloadPlugin(true);
+            // the video connects as its layout says (autoconnect); its display's VCA host then takes the configuration
+            slave.LoadValues();
         }
 
         private void OnVcaStateChanged(VcaConfigStateEnum state)

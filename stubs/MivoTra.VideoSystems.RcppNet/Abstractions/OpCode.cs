@@ -150,8 +150,8 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         CMD_TARGET_BITRATE = 0xF1730830,
         CMD_VIDOCODERSPECIFICENCPROFILES = 0xF1740C30,
         CMD_VIDOINPUTFORMAT = 0xF1750C30,
-        COMMON_ACU_TO_CPUProfile = 0xF1760C30,
-        COMMON_ACU_TO_VcaMode = 0xF1770830,
+        COMMON_ACU_TO_CPUProfile = 0xF1760830,  // T_DWORD: ProfileLock.onProfile takes a ulong
+        COMMON_ACU_TO_VcaMode = 0xF1770130,  // T_OCTET: ProfileLock.onProfile and LockManager take a byte
         COMPACT_UNIT_IP_1 = ConfKbdConnectParams,  // the keyboard's connection parameters (CmIpMatrixSalvo reads them under this name)
         COMPACT_UNIT_IP_50 = ConfKbdConfig,  // the keyboard configuration (CmIpMatrixSalvo reads it under this name at num 5)
         COMPACT_UNIT_IP_51 = 0xE21A0C31,  // write of ConfKbdConfig (CmIpMatrixSalvo: the sequences at num 4)
