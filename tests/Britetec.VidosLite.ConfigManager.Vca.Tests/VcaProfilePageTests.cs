@@ -83,6 +83,8 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             // profile's configuration is in the live video's VCA host
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => slider.Value == 3 && slider.Enabled
                 && video.LiveVideo?.Vca?.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.VcaConfigurationRdy)) is true));
+            // the control shows its slaves in its group on the page
+            Assert.True(Gui.Invoke((Func<bool>)(() => slider.FindForm() != null && video.FindForm() != null)) is true);
 
             bool? saved = null;
             view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;

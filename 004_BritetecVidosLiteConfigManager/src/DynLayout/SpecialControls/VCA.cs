@@ -69,7 +69,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
         /// <summary>
         /// AddControl and RemoveControl both check Contains first, so a control is listed at most
-        /// once and removing an absent one does nothing.
+        /// once and removing an absent one does nothing. A child is shown as the manager's base
+        /// shows it (in the group, as this control has no window of its own).
         /// </summary>
         protected List<IDynControl> m_childControls = new List<IDynControl>();
         public IEnumerable<IDynControl> ChildControls { get { return m_childControls; } }
@@ -78,6 +79,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             if (!m_childControls.Contains(control))
                 m_childControls.Add(control);
+            base.AddControl(control);
         }
         public void RemoveControl(IDynControl control)
         {
