@@ -55,7 +55,9 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
         /// <summary>The network scan's devices of the stand-ins, once both are in the Devices tab's tree.</summary>
         private static IDevice[] Scan(StandIns standIns)
         {
-            // the devices of an earlier test's stand-ins carry the same device GUIDs at other ports: the scan finds these anew
+            // the devices of an earlier test's stand-ins carry the same device GUIDs at other ports: the scan finds these anew,
+            // once the main window's scan still running (which would bring them back, and makes Scan a no-op) has ended
+            Assert.True(ProgramHost.WaitFor(() => !NetworkScanRcpPlusDevices.Running, 40000), "the earlier scan's end");
             OnGui(() =>
             {
                 DeviceManager.Remove(DeviceManager.Devices.ToList());
@@ -66,8 +68,8 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             IDevice[] devices = null;
             Assert.True(ProgramHost.WaitFor(() => (devices = OnGui(() => DeviceManager.Devices
                 .Where(d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2)
-                .Where(d => GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode(d) != null).Distinct().ToArray())).Length == 2, 40000),
-                "the scan's devices in the tree");
+                .Where(d => GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode(d) != null).Distinct().ToArray())).Length == 2 && !NetworkScanRcpPlusDevices.Running, 40000),
+                "the scan's devices in the tree, the scan ended (a device whose type it learns is replaced)");
             return devices;
         }
 
@@ -79,21 +81,14 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             // "all devices" are the ones the network scan sees: own stand-ins answering on the scan's port
             using (var standIns = new StandIns(1757))
             {
-                try
-                {
-                    Scan(standIns);
-                    string csv = Export(window);
+                Scan(standIns);
+                string csv = Export(window);
 
-                    string[] lines = csv.Split('\n');
-                    Assert.StartsWith("DeviceID,CameraID,Name,Device-Device name,", lines[0]);
-                    Assert.Contains(lines, l => l.StartsWith("ValueIDs,,,/Identification/Unit/UnitName,"));
-                    Assert.Contains(lines, l => l.StartsWith($"rcpp://127.0.0.1:{standIns.RcpPort1},,Camera One,Camera One,"));
-                    Assert.Contains(lines, l => l.StartsWith($"rcpp://127.0.0.1:{standIns.RcpPort2},,Camera Two,Camera Two,"));
-                }
-                finally
-                {
-                    NetworkScanRcpPlusDevices.Shutdown();
-                }
+                string[] lines = csv.Split('\n');
+                Assert.StartsWith("DeviceID,CameraID,Name,Device-Device name,", lines[0]);
+                Assert.Contains(lines, l => l.StartsWith("ValueIDs,,,/Identification/Unit/UnitName,"));
+                Assert.Contains(lines, l => l.StartsWith($"rcpp://127.0.0.1:{standIns.RcpPort1},,Camera One,Camera One,"));
+                Assert.Contains(lines, l => l.StartsWith($"rcpp://127.0.0.1:{standIns.RcpPort2},,Camera Two,Camera Two,"));
             }
         }
 
@@ -117,16 +112,21 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
                     OnGui(() => window.Show());
                     GridViewTree table = ShowPage(window, "Identification", 2);
                     TextBox editor = null;
-                    OnGui(() =>
+                    System.Drawing.Rectangle cell = default;
+                    // a click on the cell (again, as a user would, while the row is still being selected or refreshed)
+                    Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
                     {
                         Line line = table.Lines.Single(l => l.IResourceView.Targets.Devices.Contains(device));
                         int column = table.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().ToList()
                             .FindIndex(c => (c.Tag as ColumnsDescriptor)?.AbsoluteCID?.EndsWith("/UnitName") == true);
                         table.Tree.RecalcLayout();
-                        System.Drawing.Rectangle cell = line.Node.Cells[column].Bounds;
+                        cell = line.Node.Cells[column].Bounds;
                         var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5 + table.Tree.AutoScrollPosition.X, cell.Y + 5 + table.Tree.AutoScrollPosition.Y, 0);
                         typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(table.Tree, new object[] { click });
-                        editor = Controls(table.Tree).OfType<TextBox>().Single(t => t.Visible);
+                        return (editor = Controls(table.Tree).OfType<TextBox>().SingleOrDefault(t => t.Visible)) != null;
+                    }), 10000), "the cell's editor");
+                    OnGui(() =>
+                    {
                         Assert.True(editor.Focused, "the editor has the focus");
                         Assert.True(table.Tree.RectangleToScreen(cell).Contains(editor.PointToScreen(new System.Drawing.Point(2, 2))), "the editor over the cell");
                     });
@@ -147,7 +147,6 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
                 finally
                 {
                     OnGui(() => { if (window.TryGetGridView(out _)) Button(window, "Table view").PerformClick(); });
-                    NetworkScanRcpPlusDevices.Shutdown();
                 }
             }
         }
