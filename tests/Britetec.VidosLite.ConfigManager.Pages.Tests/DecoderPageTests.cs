@@ -198,7 +198,8 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         {
             const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
             var view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "2"));
+            // the monitors' values come in one by one
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "2" && Value(view, Monitors + "Monitor4") != ""));
             Assert.Equal("2", Value(view, Monitors + "Layout"));
             Assert.Equal("4", Value(view, Monitors + "Monitor4"));
 

@@ -107,7 +107,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             Device = device;
             m_done = done;
-            m_sync = sync;
+            // a control's answers come on the GUI thread, also while its window is not made yet (then it cannot marshal)
+            m_sync = sync is System.Windows.Forms.Control control && !control.IsHandleCreated ? DeviceManager.SynchronizingObject ?? sync : sync;
         }
 
         public IDevice Device { get; private set; }
