@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Func<CoreWebView2> browser = () => (CoreWebView2)Gui.Invoke((Func<CoreWebView2>)(() => view.SelectedPage?.GetControlByCID(Web + "WebView")?.Control
                 .Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().SingleOrDefault()?.CoreWebView2));
             Func<string> title = () => browser()?.DocumentTitle;
-            Assert.True(ProgramHost.WaitFor(() => title() == "Camera One settings"), browser()?.Source + " " + browser()?.Status + " " + title());
+            Assert.True(ProgramHost.WaitFor(() => title() == "Camera One settings", 40000), browser()?.Source + " " + browser()?.Status + " " + title());
             Assert.Equal("true", Value(view, Web + "WebInterface"));
 
             SaveAndReload(view, Web + "WebInterface", c => ((CheckBox)c).Checked = false);

@@ -57,7 +57,9 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             IDevice device = Device.Create(DeviceType.ONVIF, "onvif", new RcppTools.Url($"http://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.HttpPort1}"));
             DeviceManager.Add(device);
             var view = Show(device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, "/Identification/Unit/SerialNumber") == "044012345601"));
+            // each ONVIF value comes in with its own answer
+            Assert.True(ProgramHost.WaitFor(() => Value(view, "/Identification/Unit/SerialNumber") == "044012345601"
+                && Value(view, "/Identification/Unit/Manufacturer") != "" && Value(view, "/Identification/Versions/HardwareVersion") != ""));
             Assert.Equal("Stand-in", Value(view, "/Identification/Unit/Manufacturer"));
             Assert.Equal("F0000102", Value(view, "/Identification/Versions/HardwareVersion"));
             Assert.Null(Value(view, "/Identification/Unit/UnitName"));
