@@ -4,7 +4,8 @@
 // (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
 // (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
-// the VCA profile store takes the video input's alarm mask into the stored profile; between a start and a stop of a VCA
+// the VCA profile store takes the video input's alarm mask into the stored profile; a video input's analytics plug-in id
+// written (IP_VIDEO_INPUT_VCA_DLL_NAME) is the plug-in its profile runs from then on; between a start and a stop of a VCA
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
 // of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
@@ -33,6 +34,7 @@ namespace RcppDeviceStandIn
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
+        private const uint VcaPluginOpCode = (uint)OpCode.IP_VIDEO_INPUT_VCA_DLL_NAME;
         private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
         private const uint VcaLockStartOpCode = (uint)OpCode.VCA_Start, VcaLockContinueOpCode = (uint)OpCode.VCA_Continue, VcaLockStopOpCode = (uint)OpCode.VCA_Stop;
 
@@ -269,6 +271,7 @@ namespace RcppDeviceStandIn
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
                 if (op == VcaStoreOpCode) StoreVcaProfile(num, payload);
+                if (op == VcaPluginOpCode) LoadVcaPlugin(num, payload);
                 // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
                 if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;
@@ -359,15 +362,33 @@ namespace RcppDeviceStandIn
             if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config) || !m_values.TryGetValue(Key(VcaAlarmMaskOpCode, num), out var mask)
                 || profile == null || profile.Length < 4 || config.Length < 4 || !config.Take(4).SequenceEqual(profile.Take(4)))
                 return;
+            m_values[Key(VcaProfileOpCode, num)] = CopyIntoTag(config, 2, mask);
+            Console.WriteLine("{0}: VCA profile {1} of video input {2} stored", Name, profile[3], num);
+        }
+
+        /// <summary>
+        /// The video input loads the analytics plug-in written (u32 plug-in id, num = video input): its profile's custom
+        /// parameters (tag 3, u32 plug-in id first) name that plug-in.
+        /// </summary>
+        private void LoadVcaPlugin(ushort num, byte[] plugin)
+        {
+            if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config) || plugin == null || plugin.Length != 4)
+                return;
+            m_values[Key(VcaProfileOpCode, num)] = CopyIntoTag(config, 3, plugin);
+            Console.WriteLine("{0}: video input {1} runs the VCA plug-in 0x{2:X8}", Name, num, ToNumber(plugin));
+        }
+
+        /// <summary>A copy of the tagged configuration (u32 profile, tags {u16 tag, u16 length, data}) with the data at the start of the tag.</summary>
+        private static byte[] CopyIntoTag(byte[] config, int tag, byte[] data)
+        {
             config = (byte[])config.Clone();
             for (int i = 4; i + 4 <= config.Length;)
             {
-                int tag = config[i] << 8 | config[i + 1], length = config[i + 2] << 8 | config[i + 3];
-                if (tag == 2) Array.Copy(mask, 0, config, i + 4, Math.Min(length, mask.Length));
+                int length = config[i + 2] << 8 | config[i + 3];
+                if ((config[i] << 8 | config[i + 1]) == tag) Array.Copy(data, 0, config, i + 4, Math.Min(length, data.Length));
                 i += 4 + length;
             }
-            m_values[Key(VcaProfileOpCode, num)] = config;
-            Console.WriteLine("{0}: VCA profile {1} of video input {2} stored", Name, profile[3], num);
+            return config;
         }
 
         private static byte[] Tag(ushort tag, byte[] data)

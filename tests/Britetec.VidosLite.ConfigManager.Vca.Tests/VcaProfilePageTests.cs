@@ -73,6 +73,29 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         }
 
         [Fact]
+        public void ProfilePageSavesACheckedAlgorithmWhichTheDeviceThenRuns()
+        {
+            var view = Open("/VcaProfile", out RcppDevice device);
+            // the profile runs the motion plug-in (its custom parameters' id)
+            var motion = (CheckBox)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Motion").Control;
+            var iva = (CheckBox)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Iva").Control;
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => motion.Checked && !iva.Checked)) is true));
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                iva.Checked = true;
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            // the page reloaded after the save: the profile runs the IVA plug-in in place of the motion one
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => iva.Checked && !motion.Checked)) is true));
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
         public void AnalyticsPageShowsTheAggregationTimeAndSavesAChangedOne()
         {
             var view = Open("/Vca", out RcppDevice device, shown: true);

@@ -229,7 +229,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         IP_VIDEO_INPUT_RULE_ENGINE_PROCESS_IMAGE = 0xF1B80C30,
         IP_VIDEO_INPUT_VCA_ALARM_MASK = 0x0A230C31,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_ALARM_MASK 0A230C30; written only)
         IP_VIDEO_INPUT_VCA_CONFIG_NAME = 0xF1BA1430,
-        IP_VIDEO_INPUT_VCA_DLL_NAME = 0xF1BB1430,
+        IP_VIDEO_INPUT_VCA_DLL_NAME = 0x08030831,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_DLL_NAME 08030830 = RcppOpCodes.CONF_VIPROC_ID, T_DWORD; written only)
         IP_VIDEO_INPUT_VCA_STORE_CONFIG = 0xF1BC0831,  // written only, with the profile number (VcaProfile)
         ISCSI_CONTROL = 0xF1BD0C30,
         ISCSI_STORAGE_VOLUME_FORMAT = 0xF1BE0C30,
