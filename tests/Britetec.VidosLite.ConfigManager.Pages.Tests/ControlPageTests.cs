@@ -14,7 +14,7 @@ using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The audio, audio alarm, time server, linked device and web pages of the shipped layouts for a device stand-in.</summary>
+    /// <summary>The audio, audio alarm, time server, linked device, WLAN and web pages of the shipped layouts for a device stand-in.</summary>
     public class ControlPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -152,5 +152,22 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
+        [Fact]
+        public void WlanPageShowsTheWlanValuesInItsGroupAndSavesAChangedOperatingMode()
+        {
+            const string Wlan = "/WLAN/Settings/Wlan/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/WLAN")));
+            Func<bool> loaded = () => (bool)Gui.Invoke((Func<bool>)(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/WLAN" && view.SelectedPage.State == PageState.Loaded));
+            Assert.True(ProgramHost.WaitFor(() => loaded() && Value(view, Wlan + "OperatingMode") == "1"));
+            Assert.Equal("80", Value(view, Wlan + "LinkQuality"));
+            // the wlan control's elements stand in the group around it
+            Assert.True((bool)Gui.Invoke((Func<bool>)(() => view.SelectedPage.GetControlByCID("/WLAN/Settings").Control.Contains(view.SelectedPage.GetControlByCID(Wlan + "OperatingMode").Control))));
+
+            SaveAndReload(view, Wlan + "OperatingMode", c => ((NumericUpDown)c).Value = 2);
+            Assert.True(ProgramHost.WaitFor(() => loaded() && Value(view, Wlan + "OperatingMode") == "2"));
+            Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AC70130, 0)));
+            Close(view, device);
+        }
     }
 }

@@ -154,11 +154,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public void AddControl(IDynControl control)
         {
             // The Contains check makes adding the same control twice a no-op; the search is linear
-            // over the list.
+            // over the list. The child's window is shown in the group around this control.
             if (!m_childControls.Contains(control))
             {
                 m_childControls.Add(control);
             }
+            ParentControl?.AddControl(control);
         }
         #region fields
 

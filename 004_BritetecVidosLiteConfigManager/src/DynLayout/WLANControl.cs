@@ -14,9 +14,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         private readonly Dictionary<string, string> m_values = new Dictionary<string, string>();
         private readonly Label m_text = new Label { Dock = DockStyle.Fill };
+        private readonly WLAN m_owner;
 
         public WLANControl(WLAN owner)
         {
+            m_owner = owner;
         }
 
         /// <summary>Name of the page control holding the SSID.</summary>
@@ -27,8 +29,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             Controls.Add(m_text);
         }
 
+        /// <summary>The panel reads nothing of its own: the group is loaded at once (its children load themselves).</summary>
         public void LoadValues()
         {
+            m_owner.SetState(ControlState.Loaded);
+            m_owner.SendEventValueReceived();
         }
 
         public void SaveValues()
