@@ -13,12 +13,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     public class WLANControl : Panel
     {
         private readonly Dictionary<string, string> m_values = new Dictionary<string, string>();
-        private readonly Label m_text = new Label { Dock = DockStyle.Fill };
+        private readonly Label m_text = new Label { AutoSize = true };
         private readonly WLAN m_owner;
 
         public WLANControl(WLAN owner)
         {
             m_owner = owner;
+            // the panel takes the size of its text: without values handed to the group it takes no room on the page
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
         }
 
         /// <summary>Name of the page control holding the SSID.</summary>
