@@ -1,12 +1,14 @@
 using System;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Pages.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Tags.CalibCameraTags;
 using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
@@ -26,7 +28,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 
         /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
         /// profile is the first camera's) as for a device the scan has loaded; shown, its window is on the screen (a page
-        /// whose live video hands it replies needs its window).</summary>
+        /// whose live video hands it replies, or whose control takes its replies on the window's thread, needs its window).</summary>
         private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false)
         {
             var view = DevicePages.Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
@@ -144,6 +146,33 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(0x30, ((byte[])read.Value)[8]);
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void PositioningPageShowsTheCalibrationAndSavesAChangedHeight()
+        {
+            var view = Open("/Positioning", out RcppDevice device, shown: true);
+            Assert.IsType<Positioning>(view.SelectedPage.GetControlByCID("/Positioning/Vca/Positioning"));
+            // the height (3.5 m) and tilt (30°) come from the device's tagged calibration configuration
+            var height = (NumericUpDown)view.SelectedPage.GetControlByCID("/Positioning/Vca/Positioning/Elevation").Control;
+            var tilt = (NumericUpDown)view.SelectedPage.GetControlByCID("/Positioning/Vca/Positioning/Tilt").Control;
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m && tilt.Value == 30m)) is true));
+
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            Gui.Invoke((Action)(() =>
+            {
+                height.Value = 5.25m;
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+            // the device holds the written configuration, which the page shows again after its reload
+            var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+            Assert.Equal(5.25f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
+            Assert.Equal(30f, ((CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation)).TiltAngle);
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 5.25m)) is true));
             DevicePages.Close(view, device);
         }
 

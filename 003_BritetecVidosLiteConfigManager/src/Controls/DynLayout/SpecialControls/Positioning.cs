@@ -1107,7 +1107,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			Log("Positioning: SaveValues() ");
 			if (Info.IDynParentControl.IResourceView != null)
 			{
-				Camera.Device.WriteDeviceValue((OpCode)0x0C340C31, (ushort)Camera.ID, m_vcaConfiguration.Buffer, GetValueOptions(null));
+				Camera.Device.WriteDeviceValue((OpCode)0x0C340C31, (ushort)Camera.ID, m_vcaConfiguration.Buffer, GetValueOptions(OnValueResponseConfig, null));
 			}
 		}
 
