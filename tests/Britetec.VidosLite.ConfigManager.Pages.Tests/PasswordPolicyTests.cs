@@ -8,6 +8,8 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         [Fact]
         public void PasswordPolicyNamesTheRulesNotMet()
         {
+            // the program's GUI thread makes the process's first control (Mono posts every await continuation to its thread)
+            Britetec.VidosLite.ConfigManager.Devices.Tests.ProgramHost.Ensure();
             var edit = new PasswordEdit { PolicyCheckEnabled = true, UserName = "service", ConfirmPassword = true };
             edit.TextBoxPassword1.Text = "service1";
             edit.TextBoxPassword2.Text = "service1";
