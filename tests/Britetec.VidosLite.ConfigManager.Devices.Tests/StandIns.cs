@@ -51,16 +51,25 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 }
             }
             UdpPort = udpPort;
-            RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
-            RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
-            HttpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
-            string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +
-                $"\"{Path.Combine(dir, "devices", firstDevice)}\" {RcpPort1} {HttpPort1} " +
-                $"\"{Path.Combine(dir, "devices", "camera2.txt")}\" {RcpPort2} {FreePort(SocketType.Stream, ProtocolType.Tcp)}";
-            m_process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
-            string line;
-            while ((line = m_process.StandardOutput.ReadLine()) != null && !line.StartsWith("running"))
+            // a port found free may be another socket's before the stand-in binds it: the stand-in then ends before it
+            // runs, and starts again on other ports
+            for (int attempt = 1; ; attempt++)
             {
+                RcpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+                RcpPort2 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+                HttpPort1 = FreePort(SocketType.Stream, ProtocolType.Tcp);
+                string args = $"\"{Path.Combine(dir, "bin", "Debug", "net48", "RcppDeviceStandIn.exe")}\" --udp {UdpPort} " +
+                    $"\"{Path.Combine(dir, "devices", firstDevice)}\" {RcpPort1} {HttpPort1} " +
+                    $"\"{Path.Combine(dir, "devices", "camera2.txt")}\" {RcpPort2} {FreePort(SocketType.Stream, ProtocolType.Tcp)}";
+                m_process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
+                string line;
+                while ((line = m_process.StandardOutput.ReadLine()) != null && !line.StartsWith("running"))
+                {
+                }
+                if (line != null || attempt == 3)
+                    break;
+                m_process.WaitForExit();
+                m_process.Dispose();
             }
         }
 
