@@ -142,9 +142,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
                 return false;
             }
-            if (Sync != null && Sync.InvokeRequired)
+            // a control's answer comes on the GUI thread, also while its window is not made yet (then it cannot marshal)
+            ISynchronizeInvoke sync = Sync is System.Windows.Forms.Control control && !control.IsHandleCreated ? DeviceManager.SynchronizingObject ?? Sync : Sync;
+            if (sync != null && sync.InvokeRequired)
             {
-                Sync.BeginInvoke(callback, new object[] { CommandID, Value, this });
+                sync.BeginInvoke(callback, new object[] { CommandID, Value, this });
             }
             else
             {
