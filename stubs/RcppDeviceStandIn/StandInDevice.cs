@@ -9,7 +9,7 @@
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
 // of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
-// stop) is held per video input.
+// stop) is held per video input. A write's reply carries the written value; a BiCom command gets BiCom's error reply.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,6 +36,7 @@ namespace RcppDeviceStandIn
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
         private const uint VcaPluginOpCode = (uint)OpCode.IP_VIDEO_INPUT_VCA_DLL_NAME;
         private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
+        private const uint BiComOpCode = (uint)OpCode.WriteString;
         private const uint VcaLockStartOpCode = (uint)OpCode.VCA_Start, VcaLockContinueOpCode = (uint)OpCode.VCA_Continue, VcaLockStopOpCode = (uint)OpCode.VCA_Stop;
 
         private readonly string m_file;
@@ -231,6 +232,13 @@ namespace RcppDeviceStandIn
             bool write = (op & 1) == 1;
             if (level == 0 && (write || !PublicTags.Contains(op >> 16))) return StatusAuthLevel;
             if (op == VcaLockStartOpCode || op == VcaLockContinueOpCode || op == VcaLockStopOpCode) return VcaLock(op, num, payload);
+            // the BiCom pipe reaches no camera head: a BiCom command is answered with BiCom's error reply (its address
+            // bytes, operation 0, error code 1)
+            if (op == BiComOpCode && payload != null && payload.Length >= 5)
+            {
+                reply = payload.Take(payload[0] >= 0x80 ? 5 : 4).Concat(new byte[] { 0, 1 }).ToArray();
+                return StatusOk;
+            }
             if (write)
             {
                 if (RebootOpCodes.Contains(op))
@@ -484,7 +492,8 @@ namespace RcppDeviceStandIn
                             break;
                         default:
                             reply.Status = Execute(f.OpCode, f.Num, f.Payload, s.Level, out var payload);
-                            reply.Payload = payload;
+                            // a write's reply carries the written value, as the client reads it by the value's type
+                            reply.Payload = (f.OpCode & 1) == 1 && reply.Status == StatusOk && payload.Length == 0 ? f.Payload ?? payload : payload;
                             break;
                     }
                     reply.WriteTo(s.Stream);

@@ -78,6 +78,18 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         [Fact]
+        public void ValueTheDeviceRefusesShowsTheDevicesErrorOnItsElement()
+        {
+            // the test's account is not the second stand-in's: it reads the unit's name, but not its network values
+            var view = Open(m_standIns.RcpPort2, "Camera Two", out RcppDevice device);
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/NetworkAccess")));
+            IDynControl address = null;
+            Assert.True(ProgramHost.WaitFor(() => (address = view.SelectedPage?.GetControlByCID("/NetworkAccess/Ipv4/IpAddress")) != null && address.ReadWriteError));
+            Assert.Contains("Invalid auth level", address.StatusMessages.Single().Message);
+            Close(view, device);
+        }
+
+        [Fact]
         public void RecordingPagesOpenTheSchedulerAndThePrivacyMasks()
         {
             var view = Open(m_standIns.RcpPort2, "Camera Two", out RcppDevice device);

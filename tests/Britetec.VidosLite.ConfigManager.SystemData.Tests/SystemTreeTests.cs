@@ -41,7 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             using (var view = new FormsSystemDeviceResourceView())
             {
                 var config = StoreEnvironment.Open(Store);
-                StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
 
                 var site = (SCTreeNode)view.Tree.Nodes.Cast<object>().Single();
                 Assert.Equal("Site", site.Text);

@@ -29,7 +29,14 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public string CommandID { get; set; }
         public object Value { get; set; }
         public int Status { get; set; }
-        public bool Error { get; set; }
+        private bool m_error;
+
+        /// <summary>The answer is an error: set by SendError, or an error text set by the device layer.</summary>
+        public bool Error
+        {
+            get { return m_error || !string.IsNullOrEmpty(ErrorMessage); }
+            set { m_error = value; }
+        }
         public string ErrorMessage { get; set; }
         public bool IsReadOperation { get; set; }
         public int ReadTimeout { get; set; }
