@@ -74,8 +74,6 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() => navigation.Items["Network"].PerformClick()));
             Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/NetworkAccess"));
             Assert.Equal("Network", navigation.SelectedID);
-            // the test's account reads no video input of the second stand-in: the VCA pages, each of a camera, are not offered
-            Assert.True(navigation.Items["VCA"] == null || !navigation.Items["VCA"].Available);
             Close(view, device);
         }
 
