@@ -1,7 +1,7 @@
 // Stand-in for networked RCP+ video devices: one device. Its values (keyed by tag, data type and num) are
 // seeded from a data file; reads answer stored values, writes are stored and pushed to every session as a
 // value-change message; unknown values answer status 0x40; without a valid login only the public values
-// (ping, versions, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
+// (ping, versions, type ids, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
 // (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
 // the VCA profile store takes the video input's alarm mask into the stored profile; a video input's analytics plug-in id
@@ -30,7 +30,7 @@ namespace RcppDeviceStandIn
         internal const ushort StatusOk = 0, StatusNotRegistered = 0x20, StatusUnknownCommand = 0x40, StatusAuthLevel = 0xA0;
         private static readonly uint[] RebootOpCodes = { 0x08110031, 0x08110131 };
         private static readonly uint[] DefaultsOpCodes = { 0x093D0031, 0x09A00031, 0xE2500031 };
-        private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024 };
+        private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024, 0xF209 };
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
