@@ -28,15 +28,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         /// <summary>Edits the control and saves the page; the Save button reloads the page from the device.</summary>
         private static void SaveAndReload(DevicesView view, string cid, Action<Control> edit)
         {
-            bool? saved = null;
-            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
-            Gui.Invoke((Action)(() =>
-            {
-                edit(view.SelectedPage.GetControlByCID(cid).Control);
-                view.Save(false);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
-            Assert.True(saved);
+            DevicePages.EditAndSave(view, () => edit(view.SelectedPage.GetControlByCID(cid).Control));
         }
 
         [Fact]

@@ -81,6 +81,20 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return read.Value;
         }
 
+        /// <summary>Makes the edit on the GUI thread, saves the page and waits until the save succeeded.</summary>
+        internal static void EditAndSave(DevicesView view, Action edit)
+        {
+            bool? saved = null;
+            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
+            {
+                edit();
+                view.Save(false);
+            }));
+            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
+            Assert.True(saved);
+        }
+
         internal static void Close(DevicesView view, IDevice device)
         {
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)view.Shutdown);

@@ -31,15 +31,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         /// <summary>Makes the edit and saves the page; the Save reloads the page from the device, whose value the control then shows.</summary>
         private static void EditAndSave(DevicesView view, string cid, Action edit, string shown)
         {
-            bool? saved = null;
-            view.IConfigView.pageValuesSaved += (v, p, success, message) => saved = success;
-            Gui.Invoke((Action)(() =>
-            {
-                edit();
-                view.Save(false);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
-            Assert.True(saved);
+            DevicePages.EditAndSave(view, edit);
             Assert.True(ProgramHost.WaitFor(() => Value(view, cid) == shown));
         }
 

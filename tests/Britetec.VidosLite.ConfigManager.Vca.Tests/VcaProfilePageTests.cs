@@ -39,20 +39,6 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             return view;
         }
 
-        /// <summary>Makes the edit on the GUI thread, saves the page and waits until the save succeeded.</summary>
-        private static void EditAndSave(DevicePages.DevicesView view, Action edit)
-        {
-            bool? saved = null;
-            view.IConfigView.pageValuesSaved += (v, page, success, message) => saved = success;
-            Gui.Invoke((Action)(() =>
-            {
-                edit();
-                view.Save(false);
-            }));
-            Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
-            Assert.True(saved);
-        }
-
         [Fact]
         public void ProfilePageShowsTheDevicesProfileAndSavesAChangedCheck()
         {
@@ -66,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => name.ValueString == "Day")) is true));
             Assert.True(Gui.Invoke((Func<bool>)(() => tooBright.Checked && !tooDark.Checked)) is true);
 
-            EditAndSave(view, () => tooDark.Checked = true);
+            DevicePages.EditAndSave(view, () => tooDark.Checked = true);
 
             ValueOptions read = null;
             device.ReadDeviceValue((OpCode)((uint)OpCode.IP_VIDEO_INPUT_VCA_ALARM_MASK & ~1u), 1, new ValueOptions((id, val, vo) => read = vo));
@@ -89,7 +75,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             var iva = (CheckBox)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Iva").Control;
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => motion.Checked && !iva.Checked)) is true));
 
-            EditAndSave(view, () => iva.Checked = true);
+            DevicePages.EditAndSave(view, () => iva.Checked = true);
             // the page reloaded after the save: the profile runs the IVA plug-in in place of the motion one
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => iva.Checked && !motion.Checked)) is true));
             DevicePages.Close(view, device);
@@ -109,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             // the control shows its slaves in its group on the page
             Assert.True(Gui.Invoke((Func<bool>)(() => slider.FindForm() != null && video.FindForm() != null)) is true);
 
-            EditAndSave(view, () => slider.Value = 5);
+            DevicePages.EditAndSave(view, () => slider.Value = 5);
             Assert.Equal((byte)50, Convert.ToByte(DevicePages.Read(device, (OpCode)0x0ACA0130, 1)));
             DevicePages.Close(view, device);
         }
@@ -122,7 +108,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Func<string> shown = () => (string)Gui.Invoke((Func<string>)(() => view.SelectedPage.GetControlByCID(mask).ValueString));
             Assert.True(ProgramHost.WaitFor(() => shown() == "32"));
 
-            EditAndSave(view, () => view.SelectedPage.GetControlByCID(mask).Control.Text = "48");
+            DevicePages.EditAndSave(view, () => view.SelectedPage.GetControlByCID(mask).Control.Text = "48");
             // the profile's tagged config (u32 profile, u16 tag) answers the mask written while the profile was edited
             ValueOptions read = null;
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
@@ -141,7 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             var tilt = (NumericUpDown)view.SelectedPage.GetControlByCID("/Positioning/Vca/Positioning/Tilt").Control;
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m && tilt.Value == 30m)) is true));
 
-            EditAndSave(view, () => height.Value = 5.25m);
+            DevicePages.EditAndSave(view, () => height.Value = 5.25m);
             // the device holds the written configuration, which the page shows again after its reload
             var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
             Assert.Equal(5.25f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
