@@ -71,8 +71,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             using (var view = ShowSystemTab(status, out SystemConfigFile config))
             {
                 var found = new[] { "rcpp://127.0.0.1:2311", "rcpp://127.0.0.1:2313" }.Select(u => DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id(u))).ToList();
-                StoreEnvironment.WaitFor(() => { config.CheckDatabase(found); return status.ContainsKey(0); });
-                Assert.Equal("Not found on the network: Hall B", status[0]);
+                // the check the connect started, before the scan found any device, may report first
+                StoreEnvironment.WaitFor(() => { config.CheckDatabase(found); return status.TryGetValue(0, out string shown) && shown == "Not found on the network: Hall B"; });
                 config.Disconnect();
             }
         }
