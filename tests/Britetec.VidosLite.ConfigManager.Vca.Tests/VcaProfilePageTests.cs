@@ -1,4 +1,5 @@
 using System;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls;
@@ -10,6 +11,7 @@ using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Tags.CalibCameraTags;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 
@@ -133,6 +135,21 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Assert.Equal(5.25f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
             Assert.Equal(30f, ((CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation)).TiltAngle);
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 5.25m)) is true));
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void ProfileAndPositioningPagesOpenForADeviceThatCannotBeReached()
+        {
+            // nothing answers on the port, so the device has no camera for the controls that take the first one
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://127.0.0.1:{StandIns.FreePort(SocketType.Stream, ProtocolType.Tcp)}"));
+            DeviceManager.Add(device);
+            var view = DevicePages.Show(device);
+            foreach (string page in new[] { "/VcaProfile", "/Positioning" })
+            {
+                Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
+                Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page));
+            }
             DevicePages.Close(view, device);
         }
 

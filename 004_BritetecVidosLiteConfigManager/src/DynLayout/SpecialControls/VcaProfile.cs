@@ -507,12 +507,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		}
 
 		/// <summary>
-		/// Binds to the first camera of the parent's resource view; First() throws
-		/// InvalidOperationException when there is none.
+		/// Binds to the first camera of the parent's resource view, or to none when it has no camera.
 		/// </summary>
 		public override void FinishControlCreation()
 		{
-			m_camera = (Info.IDynParentControl.IResourceView.Targets.Cameras.First() as Britetec.VidosLite.ConfigManager.Resources.Devices.Camera);
+			m_camera = (Info.IDynParentControl.IResourceView.Targets.Cameras.FirstOrDefault() as Britetec.VidosLite.ConfigManager.Resources.Devices.Camera);
 		}
 
 		/// <summary>

@@ -113,7 +113,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 		{
 			get
 			{
-				return Info.IDynParentControl.IResourceView.Targets.Cameras.First()as Camera;
+				return Info.IDynParentControl.IResourceView.Targets.Cameras.FirstOrDefault() as Camera;
 			}
 		}
 
@@ -2009,6 +2009,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			m_mountpositions.Reset();
 
 			LoadValues(m_profile);
+			if (Camera == null)
+				return;
 
 			m_loaded[PredefinedMountingList] = false;
 			var vo = GetValueOptions(null);
