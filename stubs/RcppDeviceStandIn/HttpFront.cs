@@ -4,7 +4,9 @@
 // certificate or a BannerNN.jpg), /onvif/device_service and /onvif/media_service (ONVIF GetServices,
 // GetSystemDateAndTime, GetDeviceInformation, GetProfiles), the documents of the data file (@http:PATH; PUT and POST
 // replace them), /upload.htm and /upload_ext.htm (multipart; upload progress is pushed to the RCP+ sessions as messages,
-// then the device reboots). /images/photo.jpg is the device's photo.
+// then the device reboots; a display stamping bitmap, part "stampingbitmap", is kept without a reboot),
+// /maintenance_log.log (the device's maintenance log, a ZIP file). /images/photo.jpg is the device's photo. Pictures are
+// drawn one at a time (libgdiplus does not draw text from two threads at once).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -28,6 +30,9 @@ namespace RcppDeviceStandIn
         private readonly StandInDevice m_device;
         private readonly HttpListener m_listener = new HttpListener();
         private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> m_banners = new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>();
+        private static readonly object s_drawing = new object();
+        /// <summary>What the device did that its maintenance log tells (uploads), with their times.</summary>
+        private readonly List<string> m_log = new List<string>();
 
         internal HttpFront(StandInDevice device)
         {
@@ -104,9 +109,12 @@ namespace RcppDeviceStandIn
                         break;
                     case "/upload.htm":
                     case "/upload_ext.htm":
-                        bool ok = Upload(ctx.Request);
+                        bool ok = Upload(ctx.Request, out bool firmware);
                         Send(resp, "text/html", Encoding.UTF8.GetBytes(ok ? "<html><body>Upload complete</body></html>" : "<html><body>Upload failed</body></html>"));
-                        if (ok && m_device.Setting("rebootAfterUpload", "true") == "true") m_device.Reboot();
+                        if (ok && firmware && m_device.Setting("rebootAfterUpload", "true") == "true") m_device.Reboot();
+                        break;
+                    case "/maintenance_log.log":
+                        Send(resp, "application/zip", MaintenanceLog());
                         break;
                     case string doc when m_device.Documents.ContainsKey(doc):
                         Document(ctx.Request, resp, doc);
@@ -228,6 +236,7 @@ namespace RcppDeviceStandIn
 
         private byte[] Picture(string line1, string line2)
         {
+            lock (s_drawing)
             using (var bmp = new Bitmap(320, 240))
             using (var g = Graphics.FromImage(bmp))
             using (var ms = new MemoryStream())
@@ -246,6 +255,7 @@ namespace RcppDeviceStandIn
         /// <summary>The device's photo (the picture the program shows of the device): a camera body with its name under it.</summary>
         private byte[] Photo()
         {
+            lock (s_drawing)
             using (var bmp = new Bitmap(160, 120))
             using (var g = Graphics.FromImage(bmp))
             using (var ms = new MemoryStream())
@@ -260,8 +270,11 @@ namespace RcppDeviceStandIn
             }
         }
 
-        /// <summary>Reads the multipart body and pushes progress messages (percent) while it arrives.</summary>
-        private bool Upload(HttpListenerRequest req)
+        /// <summary>
+        /// Reads the multipart body and pushes progress messages (percent) while it arrives; a firmware file (part "file")
+        /// or a display stamping bitmap (part "stampingbitmap", a BMP file, which the device keeps).
+        /// </summary>
+        private bool Upload(HttpListenerRequest req, out bool firmware)
         {
             m_device.Publish((uint)RcppCommands.FirmwareUploadConnected, 0, null);
             long total = req.ContentLength64;
@@ -278,7 +291,15 @@ namespace RcppDeviceStandIn
                     Progress(percent);
                 }
             }
-            byte[] file = FilePart(body.ToArray(), req.ContentType, out _);
+            byte[] file = FilePart(body.ToArray(), req.ContentType, "file", out _);
+            byte[] bitmap = FilePart(body.ToArray(), req.ContentType, "stampingbitmap", out string bitmapName);
+            firmware = bitmap == null;
+            if (bitmap != null && bitmap.Length > 2 && bitmap[0] == 'B' && bitmap[1] == 'M')
+            {
+                Progress(100);
+                Log("stamping bitmap " + bitmapName + " stored (" + bitmap.Length + " bytes)");
+                return true;
+            }
             if (file == null || file.Length == 0)
             {
                 Progress(101);
@@ -291,7 +312,7 @@ namespace RcppDeviceStandIn
                 m_device.StoreValue((uint)OpCode.DeviceSoftwareVersion, Encoding.UTF8.GetBytes(BitConverter.ToString(file, 8, 4).Replace("-", "") + "\0"));
             Progress(100);
             m_device.Publish((uint)RcppCommands.FirmwareUploadSucceeded, 0, null);
-            Console.WriteLine("{0}: upload of {1} bytes", m_device.Name, file.Length);
+            Log("upload of " + file.Length + " bytes");
             return true;
         }
 
@@ -308,7 +329,7 @@ namespace RcppDeviceStandIn
         {
             var body = new MemoryStream();
             req.InputStream.CopyTo(body);
-            byte[] file = FilePart(body.ToArray(), req.ContentType, out string fileName);
+            byte[] file = FilePart(body.ToArray(), req.ContentType, "file", out string fileName);
             if (file != null && fileName != null && fileName.StartsWith("Banner") && fileName.EndsWith(".jpg"))
             {
                 m_banners["/" + fileName.ToLowerInvariant()] = file;
@@ -382,8 +403,31 @@ namespace RcppDeviceStandIn
                 "</tds:XAddr><tds:Version><tt:Major>2</tt:Major><tt:Minor>60</tt:Minor></tds:Version></tds:Service>";
         }
 
-        /// <summary>The content of the part named "file" of a multipart/form-data body, and its file name.</summary>
-        private static byte[] FilePart(byte[] body, string contentType, out string fileName)
+        /// <summary>Writes what the device did to the console and keeps it for the maintenance log.</summary>
+        private void Log(string text)
+        {
+            Console.WriteLine("{0}: {1}", m_device.Name, text);
+            lock (m_log) m_log.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + text);
+        }
+
+        /// <summary>The maintenance log: a ZIP file holding maintenance_log.txt (the device, its versions and what it did).</summary>
+        private byte[] MaintenanceLog()
+        {
+            var text = new StringBuilder();
+            text.AppendLine("device: " + m_device.Name).AppendLine("software version: " + m_device.GetString((uint)OpCode.DeviceSoftwareVersion))
+                .AppendLine("hardware version: " + m_device.GetString((uint)OpCode.DeviceHardwareVersion)).AppendLine("serial number: " + m_device.Setting("serial"));
+            lock (m_log) m_log.ForEach(l => text.AppendLine(l));
+            using (var ms = new MemoryStream())
+            {
+                using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(zip.CreateEntry("maintenance_log.txt").Open()))
+                    writer.Write(text.ToString());
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>The content of the part of that name of a multipart/form-data body, and its file name.</summary>
+        private static byte[] FilePart(byte[] body, string contentType, string name, out string fileName)
         {
             fileName = null;
             int bi = contentType?.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase) ?? -1;
@@ -399,7 +443,7 @@ namespace RcppDeviceStandIn
                 int dataStart = headerEnd + 4;
                 int next = IndexOf(body, boundary, dataStart);
                 if (next < 0) return null;
-                if (headers.IndexOf("name=\"file\"", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (headers.IndexOf("name=\"" + name + "\"", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     int fi = headers.IndexOf("filename=\"", StringComparison.OrdinalIgnoreCase);
                     if (fi >= 0) fileName = headers.Substring(fi + 10, headers.IndexOf('"', fi + 10) - fi - 10);
