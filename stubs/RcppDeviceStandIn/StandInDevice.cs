@@ -9,7 +9,8 @@
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
 // of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
-// stop) is held per video input. A write's reply carries the written value; a BiCom command gets BiCom's error reply.
+// stop) is held per video input; a write of a tag named in @printWrites is printed with its bytes. A write's reply
+// carries the written value; a BiCom command gets BiCom's error reply.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -280,6 +281,9 @@ namespace RcppDeviceStandIn
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
                 if (op == VcaStoreOpCode) StoreVcaProfile(num, payload);
                 if (op == VcaPluginOpCode) LoadVcaPlugin(num, payload);
+                // writes of the tags named in @printWrites (hex) are printed with their bytes
+                if (Setting("printWrites").Split(' ').Contains((op >> 16).ToString("X4")))
+                    Console.WriteLine("{0}: 0x{1:X8}/{2} received {3} bytes: {4}", Name, op, num, payload?.Length ?? 0, BitConverter.ToString(payload ?? new byte[0]).Replace('-', ' '));
                 // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
                 if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;
