@@ -5,6 +5,10 @@
 // Requests are asynchronous: callbacks run on pool threads, one at a time per client (as from one receiving
 // thread: the callers count a device's answers in plain fields), a timeout completes them with status 0x101.
 // Messages (value changes, upload progress) and the connection pseudo-messages reach the subscribers.
+// With RcpSystem's logging on, the client logs to the file named after its address one line per request, reply and
+// message, in the form the program's log converter reads: time, "send"/"recv"/"tout", the header
+// OOOOOOOO.AA.SSSSSSSS.NNNNLLLLRRRRRR (opcode, action: 00 request, 01 reply, 02 message, 03 device error, 0f client
+// error; session id, num, payload length, request id) and after ": " the payload in hex or the error code.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,6 +40,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         private readonly int m_port;
         private readonly NetworkCredential m_credential;
         private readonly uint m_sessionId;
+        private readonly string m_logName;
 
         private readonly object m_connectLock = new object();
         private TcpClient m_tcp;
@@ -57,6 +62,8 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         {
             internal OpCode OpCode;
             internal ushort Num;
+            internal uint Id;
+            internal uint Session;
             internal RcpCallback Callback;
             internal object State;
             internal RcpInputStream Sync;
@@ -83,6 +90,9 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             m_host = uri.Host.Trim('[', ']');
             m_port = uri.Port > 0 ? uri.Port : m_scheme == "https" ? 443 : m_scheme == "http" ? 80 : RcpDefaultPort;
             m_credential = cred;
+            // the log file is named as the program names a device's log: its address with the characters a file name
+            // cannot hold and ':' as '_'
+            m_logName = Path.GetInvalidFileNameChars().Aggregate(url, (n, c) => n.Replace(c, '_')).Replace(':', '_');
         }
 
         public RcpClient(RcpClient parent, uint sessionId)
@@ -91,6 +101,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             m_host = parent.m_host;
             m_port = parent.m_port;
             m_credential = parent.m_credential;
+            m_logName = parent.m_logName;
             m_sessionId = sessionId;
         }
 
@@ -142,11 +153,12 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         private void Send(int timeout, OpCode opcode, uint sessionId, ushort num, RcpOutputStream payload,
             RcpCallback callback, object state, RcpInputStream sync)
         {
-            var p = new Pending { OpCode = opcode, Num = num, Callback = callback, State = state, Sync = sync };
             byte[] body = payload?.ToArray() ?? new byte[0];
             if (timeout <= 0) timeout = DefaultTimeout;
             if (sessionId == 0) sessionId = m_sessionId;
-            RcpSystem.Log(string.Format("{0}:{1} request 0x{2:X8} num {3} payload {4} bytes", m_host, m_port, (uint)opcode, num, body.Length));
+            uint id = (uint)Interlocked.Increment(ref m_nextRequestId);
+            var p = new Pending { OpCode = opcode, Num = num, Id = id, Session = sessionId, Callback = callback, State = state, Sync = sync };
+            LogFrame("send", (uint)opcode, 0, sessionId, num, id, body);
             if (IsHttp)
             {
                 ThreadPool.QueueUserWorkItem(_ =>
@@ -165,7 +177,6 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                     ThreadPool.QueueUserWorkItem(_ => Complete(p, status, null));
                     return;
                 }
-                uint id = (uint)Interlocked.Increment(ref m_nextRequestId);
                 m_pending[id] = p;
                 p.Timer = new Timer(o => { if (m_pending.TryRemove(id, out var q)) Complete(q, ErrResponseTimeout, null); },
                     null, timeout, Timeout.Infinite);
@@ -217,7 +228,12 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
         {
             if (Interlocked.Exchange(ref p.Done, 1) != 0) return;
             p.Timer?.Dispose();
-            RcpSystem.Log(string.Format("reply 0x{0:X8} num {1} status 0x{2:X} payload {3} bytes", (uint)p.OpCode, p.Num, status, payload?.Length ?? 0));
+            // a reply, a device's error status, or the client's own error (timeout, socket); the HTTP tunnel's reply is the
+            // response; the login's reply (no request id) is the connection's line
+            if (p.Id != 0 && (status == 0 || ((uint)p.OpCode == OpHttpTunnel && payload != null)))
+                LogFrame("recv", (uint)p.OpCode, 1, p.Session, p.Num, p.Id, payload);
+            else if (p.Id != 0)
+                LogFrame(status == ErrResponseTimeout ? "tout" : "recv", (uint)p.OpCode, status < 0x100 ? 3 : 0x0F, p.Session, p.Num, p.Id, null, (status & 0xFF).ToString("x2"));
             if (p.Sync != null)
             {
                 p.Sync.Status = status;
@@ -233,7 +249,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                 }
                 catch (Exception ex)
                 {
-                    RcpSystem.Log("reply callback failed: " + ex);
+                    RcpSystem.Log(m_logName, "reply callback failed: " + ex);
                 }
             }
         }
@@ -293,8 +309,17 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                 }
                 m_privilegeLevel = login.available() > 0 ? login.readOctet() : 0;
             }
+            RcpSystem.Log(m_logName, string.Format("connected to {0}:{1}, privilege level {2}", m_host, m_port, m_privilegeLevel));
             RaiseMessage(MsgConnectionEstablished);
             return 0;
+        }
+
+        /// <summary>One log line of a request, reply or message (see the top of this file); long payloads are cut after 1024 bytes.</summary>
+        private void LogFrame(string kind, uint opcode, int action, uint session, ushort num, uint id, byte[] payload, string value = null)
+        {
+            payload = payload ?? new byte[0];
+            value = value ?? BitConverter.ToString(payload, 0, Math.Min(payload.Length, 1024)).Replace("-", "").ToLowerInvariant() + (payload.Length > 1024 ? "..." : "");
+            RcpSystem.Log(m_logName, string.Format("{0} {1:x8}.{2:x2}.{3:x8}.{4:x4}{5:x4}{6:x6}: {7}", kind, opcode, action, session, num, payload.Length & 0xFFFF, id & 0xFFFFFF, value));
         }
 
         private static bool WaitFor(RcpInputStream s, int timeout)
@@ -312,6 +337,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                     m_lastReceived = DateTime.UtcNow;
                     if (f.Action == RcpFrame.ActionMessage)
                     {
+                        LogFrame("recv", f.OpCode, 2, f.SessionId, f.Num, f.RequestId, f.Payload);
                         Dispatch(f.OpCode, f.Num, f.Status, f.Payload);
                     }
                     else if (f.Action != RcpFrame.ActionKeepAlive && m_pending.TryRemove(f.RequestId, out var p))
@@ -336,6 +362,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                 CloseLocked();
             }
             FailPending(ErrSocket);
+            if (wasOpen) RcpSystem.Log(m_logName, string.Format("connection to {0}:{1} lost", m_host, m_port));
             if (wasOpen) RaiseMessage(MsgConnectionLost);
         }
 
@@ -480,7 +507,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                     }
                     catch (Exception ex)
                     {
-                        RcpSystem.Log("message callback failed: " + ex.Message);
+                        RcpSystem.Log(m_logName, "message callback failed: " + ex.Message);
                     }
                 }
                 Interlocked.Exchange(ref m_delivering, 0);

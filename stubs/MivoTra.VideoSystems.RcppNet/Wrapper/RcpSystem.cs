@@ -1,7 +1,9 @@
 // Replacement for the maker's RCP+ library (stand-in written from the program's callers): library-wide
-// settings. With a logging directory set, the clients write one line per request and reply to rcpp.log there.
+// settings. With a logging directory set, each client writes its requests, replies and messages to its own log file
+// there, named after the address it was made with (RcpClient: the characters a file name cannot hold and ':' as '_').
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace MivoTra.VideoSystems.RcppNet.Wrapper
@@ -28,8 +30,8 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
             lock (s_lock) s_options[option] = value;
         }
 
-        /// <summary>Writes a line when logging is on and the line contains the filter text (empty filter: all).</summary>
-        internal static void Log(string line)
+        /// <summary>Writes a line to the log file NAME.log when logging is on and the line contains the filter text (empty filter: all).</summary>
+        internal static void Log(string name, string line)
         {
             string dir = s_directory;
             if (string.IsNullOrEmpty(dir) || (s_filter.Length > 0 && line.IndexOf(s_filter, StringComparison.OrdinalIgnoreCase) < 0))
@@ -39,7 +41,7 @@ namespace MivoTra.VideoSystems.RcppNet.Wrapper
                 lock (s_lock)
                 {
                     Directory.CreateDirectory(dir);
-                    File.AppendAllText(Path.Combine(dir, "rcpp.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + line + Environment.NewLine);
+                    File.AppendAllText(Path.Combine(dir, name + ".log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ", CultureInfo.InvariantCulture) + line + Environment.NewLine);
                 }
             }
             catch (IOException)
