@@ -294,6 +294,8 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 			// to a DefaultActive that already holds the switches applied there. Words that match
 			// no enum member are collected for the loops below.
 			var DiscoveryStatuskeys = SetLogKeywordsDiscoveryDetails(Settings.Settings.GetString(LogKeywordsDiscoveryDetailsPath));
+			// the RCP+ library logs into the ConfigManager Rcpp log path while the stored switch is on
+			RcpSystem.setLoggingDirectory(Config.GetBoolValue(Config.ConfigFile.AppConfig, RcppLoggingFilePath, false) ? Config.GetLogRcppPath(Config.App.ConfigManager) : string.Empty);
 
 			// The cached net-log flags are filled directly rather than through the properties,
 			// whose setters would write the config back and open or close the file.

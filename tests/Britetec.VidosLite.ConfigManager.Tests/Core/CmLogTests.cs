@@ -1,6 +1,11 @@
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Britetec.VidosLite;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Tests
@@ -25,6 +30,26 @@ namespace Britetec.VidosLite.ConfigManager.Tests
             string onvifFile = Path.Combine(Config.GetLogPath(FileLogger.ONVIFWriteToFile), "cam1.log");
             Assert.Contains("onvif reply", File.ReadAllText(onvifFile));
             Assert.False(File.Exists(Path.Combine(Config.GetLogPath(FileLogger.HTTPWriteToFile), "cam1.log")));
+        }
+
+        /// <summary>RCP+ logging switched on in the settings logs from the program's start: a device's requests go to the
+        /// file the device menu's log commands open (its URL id as file name, in the RCP+ log folder).</summary>
+        [Fact]
+        public void RcppLoggingOnInTheSettingsLogsTheDevicesRequestsFromTheStart()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            // a device the program asks at its start (https: the connection the settings' encryption allows)
+            string url = "https://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var program = new ProgramProcess("<logging><rcppLogging>true</rcppLogging></logging>", new[] { "--device", url }))
+            {
+                string name = new Url(url).GetIdAsFileName() + ".log", file = null;
+                for (int i = 0; i < 600 && file == null; i++, Thread.Sleep(100))
+                    file = Directory.GetFiles(program.Root, name, SearchOption.AllDirectories).FirstOrDefault(f => Path.GetFileName(Path.GetDirectoryName(f)) == "rcpp");
+                Assert.NotNull(file);
+                Assert.Contains(" send ", File.ReadAllText(file));
+            }
         }
     }
 }

@@ -23,12 +23,17 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         private readonly IntPtr m_display = XOpenDisplay(null);
         public readonly IntPtr Window;
 
-        public ProgramProcess(params string[] args)
+        public ProgramProcess(params string[] args) : this(string.Empty, args)
+        {
+        }
+
+        /// <summary>The program with further settings in its AppConfig.xml (XML elements under config).</summary>
+        public ProgramProcess(string settings, string[] args)
         {
             string conf = Path.Combine(Root, "appdata", "ConfigManager", "conf");
             Directory.CreateDirectory(conf);
             File.WriteAllText(Path.Combine(conf, "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager>"
-                + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
+                + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager>" + settings + "</config>");
             IntPtr[] before = MainWindows();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
