@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.Logging;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Tests
@@ -39,6 +40,38 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             Assert.Contains("Reply  Value: 0000002a", lines[1]);
             Assert.Equal("device error text", lines[2]);
             File.Delete(file);
+        }
+
+        /// <summary>With RCP+ logging switched on, the device menu's "Open RCP+ log file converted" shows the device's own
+        /// RCP+ log, decoded, with the requests just made.</summary>
+        [Fact]
+        public void DevicesRcppLogIsShownConvertedWithItsRequests()
+        {
+            TestEnvironment.Ensure();
+            ProgramHost.Ensure();
+            CmLog.Init();
+            Settings.Settings.SendMessage("/config/logging/rcppLogging", true);
+            try
+            {
+                using (var standIns = new StandIns())
+                {
+                    IDevice device = standIns.Connect(standIns.RcpPort1, StandIns.Password);
+                    string[] lines = (string[])((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string[]>)(() =>
+                    {
+                        DeviceTools.OpenRcpPlusLogFileConverted(device);
+                        TextViewer viewer = Application.OpenForms.OfType<TextViewer>().Single(v => v.Text.EndsWith(device.URL.GetIdAsFileName() + ".log"));
+                        string[] shown = viewer.Value.Split(new[] { "\r\n" }, StringSplitOptions.None);
+                        viewer.Close();
+                        return shown;
+                    }));
+                    Assert.Contains(lines, l => l.Contains("  send  ") && l.Contains("  Request"));
+                    Assert.Contains(lines, l => l.Contains("  recv  ") && l.Contains("  Reply  Value: "));
+                }
+            }
+            finally
+            {
+                Settings.Settings.SendMessage("/config/logging/rcppLogging", false);
+            }
         }
     }
 }

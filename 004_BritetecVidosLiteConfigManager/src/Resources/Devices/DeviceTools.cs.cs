@@ -1359,10 +1359,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
 
             string logRcppPath = Config.GetLogRcppPath(Config.App.ConfigManager);
-            // Builds the file name by replacing ':' with '_' in the URL ID rather than with
-            // GetIdAsFileName; for example "a:b" becomes "a_b.log". If the two naming schemes
-            // differ for an ID, the file opened here is not the one the other log methods open.
-            string fileName = device.URL.ID.Replace(':', '_') + ".log";
+            string fileName = device.URL.GetIdAsFileName() + ".log";
             LogConverter.OpenRcppLog(logRcppPath + "\\" + fileName);
         }
 
