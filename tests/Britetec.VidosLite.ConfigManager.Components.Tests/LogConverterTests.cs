@@ -12,7 +12,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
 {
     public class LogConverterTests
     {
-        /// <summary>The device communication log (rcpp.log of the RCP+ library) is shown decoded: operation names, kind, value.</summary>
+        /// <summary>The device communication log (a device's log file of the RCP+ library) is shown decoded: operation names, kind, value.</summary>
         [Fact]
         public void RcppLogIsShownWithOperationNames()
         {
