@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -263,17 +264,33 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 .Invoke(control, new object[] { e });
         }
 
+        /// <summary>Whether the screen shows the picture box's picture: the colour at its middle is its picture's.</summary>
+        private static bool ShowsPicture(DevicesView view, string cid) => OnGui(() =>
+        {
+            var box = (PictureBox)Control(view, cid).Control;
+            if (box.Image == null) return false;
+            using (var screen = new Bitmap(1, 1))
+            using (var graphics = Graphics.FromImage(screen))
+            {
+                graphics.CopyFromScreen(box.PointToScreen(new Point(box.Width / 2, box.Height / 2)), Point.Empty, new Size(1, 1));
+                return screen.GetPixel(0, 0) == ((Bitmap)box.Image).GetPixel(box.Image.Width / 2, box.Image.Height / 2);
+            }
+        });
+
         /// <summary>
-        /// The Banners page (cmbannerbanners) shows each banner with its picture from the device's web server; banner 3
-        /// removed in the banner editor is gone after the save (the other pictures uploaded again, then the banner IDs
-        /// written) and the page read again.
+        /// The Banners page (cmbannerbanners) shows each banner with its picture from the device's web server, drawn on the
+        /// screen; banner 3 removed in the banner editor is gone after the save (the other pictures uploaded again, then
+        /// the banner IDs written) and the page read again.
         /// </summary>
         [Fact]
         public void BannersPageSavesTheBannersLeftAfterARemoval()
         {
             const string Slots = "/Banners/Banners/Slots/";
             var view = OpenPage(m_standIn.RcpPort, "/Banners", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image != null)));
+            Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
+            // the pictures come in together, after the last download
+            Assert.True(ProgramHost.WaitFor(() => ShowsPicture(view, Slots + "Image1")));
+            Assert.NotNull(OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image));
             Assert.Equal("3", Value(view, Slots + "ID3"));
 
             // the button clicked and the Delete key released in the allocated banners, as the user does (the test window is not shown)

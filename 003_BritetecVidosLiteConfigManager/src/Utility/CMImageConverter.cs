@@ -28,7 +28,8 @@ public class CMImageConverter
         int newWidth = (int)(imgWidth * resizeFactor);
         int newHeight = (int)(imgHeight * resizeFactor);
 
-        Bitmap resizedImg = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb);
+        // 32-bit RGB: Mono's GDI+ paints a 24-bit bitmap drawn in memory as transparent on the screen
+        Bitmap resizedImg = new Bitmap(newWidth, newHeight, PixelFormat.Format32bppRgb);
         // Mono reports 0 dpi for a copied bitmap or a JPEG without a stated density, which SetResolution refuses
         if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
             resizedImg.SetResolution(image.HorizontalResolution, image.VerticalResolution);
