@@ -40,8 +40,6 @@ namespace PhotonFlowLib
 		CryptErr,
 		XMLErr,
 		PluginConfigFailed,
-		VCA_CONFIG_NOT_STARTED,
-		VCA_RUNNING,
 		VcaConfigStateConnectionOK,
 		VcaConfigStateInitPluginContext,
 		VcaConfigStatePluginAttached,
@@ -61,7 +59,11 @@ namespace PhotonFlowLib
 		britetecError,
 		// The program's VCA panel waits for VcaConfigurationRdy where the program itself raises configSet
 		// (configuration handed to the plug-in): one state under two names.
-		VcaConfigurationRdy = configSet
+		VcaConfigurationRdy = configSet,
+		// The video buttons let the timeline open while no analytics configuration is started (no stream: unknown) or
+		// while it runs (its configuration handed to the plug-in: configSet), not while it is on its way there.
+		VCA_CONFIG_NOT_STARTED = unknown,
+		VCA_RUNNING = configSet
 	}
 
 	public interface ICameoInformation

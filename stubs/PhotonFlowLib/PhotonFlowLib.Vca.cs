@@ -73,7 +73,8 @@ namespace PhotonFlowLib
 	/// <summary>
 	/// The VCA configuration host of a display (CameoClass.VcaConfig). It loads no plug-in and draws nothing: it
 	/// reports connecting while its display has a video stream (unknown without one) and connected once a plug-in is
-	/// attached, and keeps the configuration, display mode and options it is given.
+	/// attached (then ready, where the plug-in takes no analytics configuration), and keeps the configuration, display
+	/// mode and options it is given.
 	/// </summary>
 	public class VcaConfigHostClass : IVcaConfig, _IVcaConfigEvents_Event
 	{
@@ -95,6 +96,9 @@ namespace PhotonFlowLib
 			ViprocId = viprocId;
 			PluginId = pluginID;
 			Report(VcaConfigStateEnum.connected);
+			// a plug-in without an analytics processor (viproc 0: display, tamper, ONVIF) has no configuration to wait for
+			if (viprocId == 0)
+				Report(VcaConfigStateEnum.VcaConfigurationRdy);
 		}
 
 		public void UploadConfiguration()

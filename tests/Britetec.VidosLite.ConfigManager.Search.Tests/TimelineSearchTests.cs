@@ -29,6 +29,8 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
         private static void Click(VideoButtons buttons, VideoButtons.Buttons button)
         {
             var all = (IDictionary)typeof(VideoButtons).GetField("m_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buttons);
+            // a greyed button takes no click
+            Assert.True(((Control)all[button]).Enabled, button + " greyed");
             // as a click does (the main window of the tests is not shown, so PerformClick would not click)
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(all[button], new object[] { EventArgs.Empty });
         }
@@ -46,7 +48,12 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             // the device pages are laid out in the window's handles, which showing the window would create
             Gui.Invoke((Action)(() => ((IFormsConfigView)Resource.DeviceResourceView.IConfigView).FormsControl.Parent.Handle.ToString()));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => Resource.DeviceResourceView.SelectedPage != null)));
-            Gui.Invoke((Action)(() => GlobalState.Instance.MainViewConfig.SelectedConfigView.TryNavigateToPage("/Video")));
+            Gui.Invoke((Action)(() =>
+            {
+                GlobalState.Instance.MainViewConfig.SelectedConfigView.TryNavigateToPage("/Video");
+                // the page's handle, which showing the window would create: the live video hands its replies to it
+                ((Control)Resource.DeviceResourceView.SelectedPage.Sync).Handle.ToString();
+            }));
             DynSnapshotViewControl view = null;
             Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
             {
@@ -56,6 +63,8 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             // the group lays its row out from the view's width, and the view takes the page's width beside its label
             Assert.True(OnGui(() => view.LiveVideo.Control.Width) > 1);
             VideoButtons buttons = OnGui(() => view.Controls.OfType<VideoButtons>().Single());
+            // the live video's analytics configuration in, as the timeline button waits for
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.LiveVideo.Vca.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.configSet)));
             Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.TimeLine)));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.TimeLineControl.Timeline.Lines.Count) == 1));
 
@@ -84,11 +93,10 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             string position = new DateTime(2026, 1, 10, 15, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => Controls(view.TimeLineControl).OfType<Label>().Any(l => l.Text == position))),
                 OnGui(() => string.Join("|", Controls(view.TimeLineControl).OfType<Label>().Select(l => l.Text))));
-            Gui.Invoke((Action)(() =>
-            {
-                search.Close();
-                Click(buttons, VideoButtons.Buttons.TimeLine);
-            }));
+            Gui.Invoke((Action)(() => search.Close()));
+            // the timeline's playback connected, its analytics configuration in
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.LiveVideo.Vca.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.configSet)));
+            Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.TimeLine)));
             DeviceManager.Remove(device);
         }
     }
