@@ -109,8 +109,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         /// <summary>
         /// The tree's context-menu items on the root system database: add a device by address,
-        /// new and remove folder (the server's pools), remove the selected devices, the database
-        /// viewer. They join the tree's context menu when it has one.
+        /// new and remove pool (offered where the root is a server's store, which holds the pools),
+        /// remove the selected devices, the database viewer. They join the tree's context menu when
+        /// it has one.
         /// </summary>
         private void AddSystemDatabaseMenuItems()
         {
@@ -120,14 +121,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Func<IEnumerable<SCTreeNode>> selected = () => m_treeListView.SelectedNodes.OfType<SCTreeNode>();
             Func<SCDevice> selectedDevice = () => selected().Select(n => n.ScElement).OfType<SCDevice>().FirstOrDefault();
             Func<string> rootID = () => SystemConfigCollection.RootSystemConfig?.ID ?? string.Empty;
+            // the selected pool row's pool, else the selected device's pool (-1 for none)
+            Func<int> selectedPoolID = () => int.TryParse(selected().Select(n => n.ScElement).OfType<SCPool>().FirstOrDefault()?.ID, out int id) ? id : selectedDevice()?.PoolID ?? -1;
             menu.Items.Add(tr("Add device..."), null, (sender, e) =>
-                DeviceTools.NewDevice(rootID(), selected().Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID).FirstOrDefault() ?? string.Empty, selectedDevice()?.PoolID ?? -1));
-            menu.Items.Add(tr("New folder..."), null, (sender, e) => DeviceTools.NewPool(rootID(), string.Empty));
-            menu.Items.Add(tr("Remove folder"), null, (sender, e) =>
+                DeviceTools.NewDevice(rootID(), selected().Where(n => !(n.ScElement is SCPool)).Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID).FirstOrDefault() ?? string.Empty, selectedPoolID()));
+            ToolStripItem newPool = menu.Items.Add(tr("New pool..."), null, (sender, e) => DeviceTools.NewPool(rootID(), string.Empty));
+            ToolStripItem removePool = menu.Items.Add(tr("Remove pool"), null, (sender, e) =>
             {
-                if (selectedDevice()?.PoolID >= 0)
-                    DeviceTools.DeletePool(SystemConfigCollection.RootSystemConfig, selectedDevice().PoolID);
+                if (selectedPoolID() >= 0)
+                    DeviceTools.DeletePool(SystemConfigCollection.RootSystemConfig, selectedPoolID());
             });
+            menu.Opening += (sender, e) => newPool.Visible = removePool.Visible = SystemConfigCollection.RootSystemConfig?.Type == SCDBType.Server;
             menu.Items.Add(tr("Remove device"), null, (sender, e) => DeviceTools.Delete(selected().Where(n => n.ScElement is SCDevice)
                 .Select(n => new KeyValuePair<IDevice, SCDevice>(n.DBSourceObject as IDevice, (SCDevice)n.ScElement)).ToList(), SystemConfigCollection.RootSystemConfig));
             menu.Items.Add(tr("Database viewer..."), null, (sender, e) => DatabaseViewer.ShowDatabaseViewer(SystemConfigCollection.RootSystemConfig));

@@ -1,7 +1,7 @@
 /*
  * What the tree views share about
  * the system database: their view style, the system configuration a row belongs to, and the
- * filling of a tree with a configuration's groups and the devices under them.
+ * filling of a tree with a configuration's groups (and a server's pools) and the devices under them.
  */
 using System.Collections.Generic;
 using DevComponents.AdvTree;
@@ -35,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
     
         /// <summary>
-        /// Refills the tree with the groups of the configuration (nested as stored) and its
+        /// Refills the tree with the groups of the configuration (nested as stored), a server's pools and its
         /// devices, each under the group it names (at the top when the group is unknown; under its
         /// folder path where the store has no device groups). A device
         /// row shows the program's device of the same URL ID when there is one.
@@ -51,6 +51,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 var groups = new Dictionary<string, SCTreeNode>();
                 if (systemConfig.SupportDeviceGroups && systemConfig.SCDeviceGroupCollection != null)
                     AddGroups(tree, null, systemConfig.SCDeviceGroupCollection.GetGroupsAsCNodes(), systemConfig, groups);
+                // a server's store holds pools: a row each
+                foreach (SCPool pool in systemConfig.Type == SCDBType.Server && systemConfig.SCPoolCollection != null ? systemConfig.SCPoolCollection.Elements : new SCPool[0])
+                {
+                    var node = new SCTreeNode(pool.Name) { SystemConfig = systemConfig, ScElement = pool };
+                    node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Group;
+                    tree.AddNode(null, node, true);
+                }
                 foreach (SCDevice scDevice in systemConfig.SCDeviceCollection.Devices)
                 {
                     var node = new SCTreeNode(scDevice.Name) { SystemConfig = systemConfig, ScElement = scDevice };
