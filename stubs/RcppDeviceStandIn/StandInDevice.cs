@@ -10,6 +10,9 @@
 // profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
 // of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
 // stop) is held per video input. A write's reply carries the written value; a BiCom command gets BiCom's error reply.
+// A device whose data file answers the configuration server's login (RCP_CONNECTION_LOGIN) holds the system database
+// (<system/>, in memory): a config set (wide strings XPath and value, "<delete>" removes) changes it and is pushed to
+// every session as a config-changed message; a config subscribe is answered with the whole database as one such message.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -37,6 +40,8 @@ namespace RcppDeviceStandIn
         private const uint VcaPluginOpCode = (uint)OpCode.IP_VIDEO_INPUT_VCA_DLL_NAME;
         private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
         private const uint BiComOpCode = (uint)OpCode.WriteString;
+        private const uint ConfigSetOpCode = (uint)OpCode.RCP_CONFIG_SET, ConfigChangedOpCode = (uint)OpCode.RCP_CONFIG_CHANGED_EVENT;
+        private const uint ConfigSubscribeOpCode = (uint)OpCode.RCP_CONFIG_SUBSCRIBE, ConfigUnsubscribeOpCode = (uint)OpCode.RCP_CONFIG_UNSUBSCRIBE;
         private const uint VcaLockStartOpCode = (uint)OpCode.VCA_Start, VcaLockContinueOpCode = (uint)OpCode.VCA_Continue, VcaLockStopOpCode = (uint)OpCode.VCA_Stop;
 
         private readonly string m_file;
@@ -52,6 +57,8 @@ namespace RcppDeviceStandIn
         /// <summary>The VCA profile each video input's analytics lock holds.</summary>
         private readonly ConcurrentDictionary<ushort, ulong> m_vcaLocks = new ConcurrentDictionary<ushort, ulong>();
         private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
+        /// <summary>The system database of a configuration server (null for other devices).</summary>
+        private System.Xml.XmlDocument m_store;
         private TcpListener m_listener;
         private HttpFront m_http;
 
@@ -115,6 +122,11 @@ namespace RcppDeviceStandIn
             // the device's own HTTP port is one of its values (the client finds upload.htm by it)
             m_seed[Key((uint)OpCodes.CFG_HTTP_PORT, 0)] = BigEndian((ulong)HttpPort, 2);
             m_values = new ConcurrentDictionary<ulong, byte[]>(m_seed);
+            if (m_seed.ContainsKey(Key((uint)OpCode.RCP_CONNECTION_LOGIN, 0)))
+            {
+                m_store = new System.Xml.XmlDocument();
+                m_store.AppendChild(m_store.CreateElement("system"));
+            }
         }
 
         internal static uint ParseOpCode(string name)
@@ -232,6 +244,8 @@ namespace RcppDeviceStandIn
             bool write = (op & 1) == 1;
             if (level == 0 && (write || !PublicTags.Contains(op >> 16))) return StatusAuthLevel;
             if (op == VcaLockStartOpCode || op == VcaLockContinueOpCode || op == VcaLockStopOpCode) return VcaLock(op, num, payload);
+            if (m_store != null && (op == ConfigSubscribeOpCode || op == ConfigUnsubscribeOpCode)) return StatusOk;
+            if (m_store != null && op == ConfigSetOpCode) return SetConfig(payload);
             // the BiCom pipe reaches no camera head: a BiCom command is answered with BiCom's error reply (its address
             // bytes, operation 0, error code 1)
             if (op == BiComOpCode && payload != null && payload.Length >= 5)
@@ -324,6 +338,70 @@ namespace RcppDeviceStandIn
                 return StatusNotRegistered;
             m_vcaLocks[num] = profile;
             return StatusOk;
+        }
+
+        /// <summary>
+        /// A config set on the system database: the node of the XPath (made with its parents when missing; a step may
+        /// name its id attribute, e.g. device[@id='x']) takes the value as content, or as itself when the value is an
+        /// element of its name; "<delete>" removes the nodes. The change is pushed to every session.
+        /// </summary>
+        private ushort SetConfig(byte[] payload)
+        {
+            string[] parts = Encoding.BigEndianUnicode.GetString(payload ?? new byte[0]).Split('\0');
+            if (parts.Length < 2) return StatusUnknownCommand;
+            string path = parts[0], value = parts[1];
+            try
+            {
+                lock (m_store)
+                {
+                    if (value == "<delete>")
+                        foreach (System.Xml.XmlNode node in m_store.SelectNodes(path).Cast<System.Xml.XmlNode>().ToList())
+                            node.ParentNode.RemoveChild(node);
+                    else
+                    {
+                        System.Xml.XmlNode node = m_store.SelectSingleNode(path) ?? MakePath(path);
+                        if (value.StartsWith("<" + node.Name) && node is System.Xml.XmlElement element)
+                        {
+                            var parsed = new System.Xml.XmlDocument();
+                            parsed.LoadXml(value);
+                            element.RemoveAllAttributes();
+                            foreach (System.Xml.XmlAttribute a in parsed.DocumentElement.Attributes) element.SetAttribute(a.Name, a.Value);
+                            element.InnerXml = parsed.DocumentElement.InnerXml;
+                        }
+                        else
+                            node.InnerXml = value;
+                    }
+                }
+            }
+            catch (Exception ex) when (ex is System.Xml.XmlException || ex is System.Xml.XPath.XPathException)
+            {
+                return StatusUnknownCommand;
+            }
+            Console.WriteLine("{0}: system database {1} = {2}", Name, path, value);
+            Publish(ConfigChangedOpCode, 0, payload);
+            return StatusOk;
+        }
+
+        private System.Xml.XmlNode MakePath(string path)
+        {
+            int slash = path.LastIndexOf('/');
+            string parentPath = path.Substring(0, slash), step = path.Substring(slash + 1);
+            var parent = (System.Xml.XmlElement)(m_store.SelectSingleNode(parentPath) ?? MakePath(parentPath));
+            if (step.StartsWith("@"))
+                return parent.SetAttributeNode(step.Substring(1), string.Empty);
+            string[] id = step.Split("[]=@\"'".ToCharArray(), 6);
+            System.Xml.XmlElement element = m_store.CreateElement(id[0]);
+            if (step.Contains("[@")) element.SetAttribute(id[2], id[4]);
+            return parent.AppendChild(element);
+        }
+
+        /// <summary>The whole system database as one config-changed message to the session.</summary>
+        private void SendStore(Session s)
+        {
+            string xml;
+            lock (m_store) xml = m_store.DocumentElement.OuterXml;
+            byte[] payload = Encoding.BigEndianUnicode.GetBytes("/system\0" + xml + "\0");
+            new RcpFrame { OpCode = ConfigChangedOpCode, Action = RcpFrame.ActionMessage, Payload = payload }.WriteTo(s.Stream);
         }
 
         /// <summary>Pushes a message to every RCP+ session.</summary>
@@ -497,6 +575,7 @@ namespace RcppDeviceStandIn
                             break;
                     }
                     reply.WriteTo(s.Stream);
+                    if (m_store != null && f.OpCode == ConfigSubscribeOpCode) SendStore(s);
                 }
             }
             catch (Exception)
