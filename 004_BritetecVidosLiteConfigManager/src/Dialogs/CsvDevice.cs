@@ -98,11 +98,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             return device;
         }
 
-        /// <summary>Prepares the creator that adds the device to the root system configuration (started by the import).</summary>
+        /// <summary>
+        /// Prepares the creator that adds the device to the root system configuration (started by the import). A
+        /// server's store takes a device only once connected, as DeviceTools.NewDevice adds one there: its licensed
+        /// channels count the device's video inputs; a refusal of the licence check is shown.
+        /// </summary>
         public void InitDeviceCreator(bool connectToDevice)
         {
             ISystemConfig systemConfig = SystemConfigCollection.RootSystemConfig;
-            DeviceCreator = new DeviceCreator(systemConfig.ID, DeviceTypes.GetType(Type), URL, Group, false, connectToDevice, true) { Name = Name };
+            bool server = systemConfig.Type == SCDBType.Server;
+            DeviceCreator = new DeviceCreator(systemConfig.ID, DeviceTypes.GetType(Type), URL, Group, false, connectToDevice || server, !server) { Name = Name, ShowLicenseErrorMsg = true };
             DeviceCreator.completed += OnCompleted;
         }
 

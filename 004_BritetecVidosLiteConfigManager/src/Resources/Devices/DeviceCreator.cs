@@ -148,9 +148,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return false;
             }
 
-            // a server's database takes a device only within its licensed channels; the check shows
-            // its refusal on the GUI thread when ShowLicenseErrorMsg asks for it
-            Func<bool> licensed = () => DeviceTools.EnoughLicensedChannels(new[] { m_device }, ShowLicenseErrorMsg, systemConfig);
+            // a server's database takes a device only within its licensed channels, which the device
+            // then uses; the check shows its refusal on the GUI thread when ShowLicenseErrorMsg asks for it
+            Func<bool> licensed = () => DeviceTools.EnoughLicensedChannels(new[] { m_device }, ShowLicenseErrorMsg, systemConfig)
+                && (systemConfig.VrmLicenseInformation?.AddUsedChannels(GetLicensesNeeded(m_device, m_device.Capabilities.VideoInputCount, out _)) ?? true);
             System.ComponentModel.ISynchronizeInvoke gui = DeviceManager.SynchronizingObject;
             if (!(gui != null && gui.InvokeRequired ? (bool)gui.Invoke(licensed, null) : licensed()))
             {
