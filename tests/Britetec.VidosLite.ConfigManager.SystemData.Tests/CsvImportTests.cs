@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Dialogs;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Xunit;
@@ -111,6 +112,32 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             Assert.Single(config.SCDeviceGroupCollection.GetGroupsAsCNodes());
             import.Dispose();
             config.Disconnect();
+        }
+
+        [Fact]
+        public void ServerModeImportStoresDevicesWithinItsLicensedChannelsAndRefusesTheRest()
+        {
+            int port = RemoteModeTests.FreePort(), camera1 = RemoteModeTests.FreePort(), camera2 = RemoteModeTests.FreePort();
+            using (var standIn = RemoteModeTests.StartStandIns($"server1.txt {port} {RemoteModeTests.FreePort()} camera1.txt {camera1} {RemoteModeTests.FreePort()} camera2.txt {camera2} {RemoteModeTests.FreePort()}"))
+            using (var view = new FormsSystemDeviceResourceView())
+            try
+            {
+                var config = RemoteModeTests.OpenServer(port);
+                string shown = null;
+                StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
+                // the recorder's licence has one channel: one camera is stored on it and listed, the other refused
+                Import import = Run($"DeviceName;Protocol;IpAddress;User;Password\nOne;rcpp;127.0.0.1:{camera1};service;service1\nTwo;rcpp;127.0.0.1:{camera2};service;service2\n");
+                StoreEnvironment.WaitFor(() => import.Completed == 2 && view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 1);
+                Assert.Equal(new[] { "Not enough licensed channels." }, import.Errors);
+                Assert.Equal("Error", shown);
+                Assert.Single(config.SCDeviceCollection.Devices);
+                import.Dispose();
+                RemoteModeTests.CloseServer(config);
+            }
+            finally
+            {
+                standIn.Kill();
+            }
         }
 
         [Fact]

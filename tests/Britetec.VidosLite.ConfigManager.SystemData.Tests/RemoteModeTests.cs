@@ -13,6 +13,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
+using Britetec.VidosLite.ConfigManager.SystemConfig.SCElements;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Xunit;
 
@@ -21,7 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
     /// <summary>The system database held by a configuration server (a recorder) and by the cloud service.</summary>
     public class RemoteModeTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
             {
@@ -30,7 +31,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             }
         }
 
-        private static SCConnectEventArgs ConnectAsRoot(ISystemConfig config)
+        internal static SCConnectEventArgs ConnectAsRoot(ISystemConfig config)
         {
             SCConnectEventArgs result = null;
             SystemConfig.SystemConfig.ConnectionStateChangedEvent handler = (id, e) => { if (id == config.ID) result = e; };
@@ -42,7 +43,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         /// <summary>The device stand-in with its data files and ports (not found by the scan), once it runs.</summary>
-        private static Process StartStandIns(string arguments)
+        internal static Process StartStandIns(string arguments)
         {
             StoreEnvironment.Ensure();
             ProgramHost.Ensure();
@@ -123,37 +124,81 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             }
         }
 
-        [Fact]
-        public void ServerModeOpensOnTheRecorderAndItsChannelQuotaRefuses()
+        /// <summary>The recorder's database opened as the root, as the System tab connects it.</summary>
+        internal static SystemConfigServer OpenServer(int port)
         {
-            int port = FreePort(), cameraPort = FreePort();
-            using (var standIn = StartStandIns($"server1.txt {port} {FreePort()} camera1.txt {cameraPort} {FreePort()}"))
+            string url = $"rcpp://service:service1@127.0.0.1:{port}";
+            IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
+            DeviceManager.Add(device);
+            var config = new SystemConfigServer(device, true);
+            Assert.Equal(Config.DbStatus.Opened, ConnectAsRoot(config).Status);
+            return config;
+        }
+
+        internal static void CloseServer(SystemConfigServer config)
+        {
+            SystemConfigCollection.Remove(config, true);
+            DeviceManager.Remove(config.Device);
+        }
+
+        [Fact]
+        public void ServerModeStoresADeviceWithinItsLicensedChannelsAndRefusesOneBeyond()
+        {
+            int port = FreePort(), camera1 = FreePort(), camera2 = FreePort();
+            using (var standIn = StartStandIns($"server1.txt {port} {FreePort()} camera1.txt {camera1} {FreePort()} camera2.txt {camera2} {FreePort()}"))
             try
             {
-                string url = $"rcpp://service:service1@127.0.0.1:{port}";
-                IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
-                DeviceManager.Add(device);
-                var config = new SystemConfigServer(device, true);
-
-                SCConnectEventArgs opened = ConnectAsRoot(config);
-                Assert.Equal(Config.DbStatus.Opened, opened.Status);
+                var config = OpenServer(port);
                 Assert.True(config.IsDBOpen);
                 Assert.True(SystemConfigCollection.IsRootSystemConfigTypeServer);
-                // the recorder holds no licence: no channel passes its quota
-                Assert.False(config.VrmLicenseInformation.AddUsedChannels(1));
 
-                // adding a device with a video input: the program's own check refuses it and says so
+                // the recorder's licence has one channel: the first camera takes it and is stored on the recorder
+                DCEventArgs created = null;
+                DeviceTools.NewDevice(config.ID, string.Empty, -1, DeviceType.Unknown, new Url($"rcpp://service:service1@127.0.0.1:{camera1}"), false, true, (dc, e) => created = e);
+                Assert.True(ProgramHost.WaitFor(() => created != null, 30000));
+                Assert.True(created.Success, created.ErrorMessage);
+                Assert.True(ProgramHost.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id($"rcpp://127.0.0.1:{camera1}")) != null, 10000));
+
+                // the second is beyond them: the program's own check refuses it and says so
                 string shown = null;
                 StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
-                DCEventArgs created = null;
-                DeviceTools.NewDevice(config.ID, string.Empty, -1, DeviceType.Unknown, new Url($"rcpp://service:service1@127.0.0.1:{cameraPort}"), false, true, (dc, e) => created = e);
+                created = null;
+                DeviceTools.NewDevice(config.ID, string.Empty, -1, DeviceType.Unknown, new Url($"rcpp://service:service2@127.0.0.1:{camera2}"), false, true, (dc, e) => created = e);
                 Assert.True(ProgramHost.WaitFor(() => created != null, 30000));
                 Assert.False(created.Success);
                 Assert.Equal("Not enough licensed channels.", created.ErrorMessage);
                 Assert.True(ProgramHost.WaitFor(() => shown == "Error", 5000));
+                Assert.Single(config.SCDeviceCollection.Devices);
+                CloseServer(config);
+            }
+            finally
+            {
+                standIn.Kill();
+            }
+        }
 
-                SystemConfigCollection.Remove(config, true);
-                DeviceManager.Remove(device);
+        [Fact]
+        public void ServerModeSystemTabMakesAndRemovesPools()
+        {
+            int port = FreePort();
+            using (var standIn = StartStandIns($"server1.txt {port} {FreePort()}"))
+            using (var view = new FormsSystemDeviceResourceView())
+            try
+            {
+                var config = OpenServer(port);
+                Func<string, ToolStripItem> item = text => view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
+                Func<SCTreeNode> pool = () => view.Tree.Nodes.OfType<SCTreeNode>().FirstOrDefault(n => n.ScElement is SCPool);
+                StoreEnvironment.Answer<PoolEditor>(editor => { editor.PoolName = "Archive"; editor.DialogResult = DialogResult.OK; });
+                item("New pool...").PerformClick();
+                // the pool reaches the program's copy of the recorder's database when the recorder reports it stored
+                StoreEnvironment.WaitFor(() => pool()?.Text == "Archive");
+                Assert.Equal("Archive", config.SCPoolCollection.GetPool(0).Name);
+
+                view.Tree.SelectedNodes.Add(pool());
+                StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes);
+                item("Remove pool").PerformClick();
+                StoreEnvironment.WaitFor(() => pool() == null && !config.SCPoolCollection.Elements.Any());
+                CloseServer(config);
             }
             finally
             {
