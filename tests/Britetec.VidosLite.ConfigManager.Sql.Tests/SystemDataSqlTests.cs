@@ -186,6 +186,30 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void ADeviceAnotherClientAddsReachesTheProgramsDevices()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                db.Connect().Disconnect();
+                ProgramSettings.SetInt(DetectChanges, 1);
+                var config = new SystemConfigSQLServer(Database.MySql, db.ConnectionString, true);
+                SystemConfigCollection.Add(config);
+                try
+                {
+                    config.Connect();
+                    for (int i = 0; i < 100 && !config.IsDBOpen; i++) Thread.Sleep(100);
+                    SystemDataSql other = db.Connect();
+                    other.SetElement(Device1, "<url>rcpp://127.0.0.1:26331</url><name>Entrance</name>");
+                    string id = new RcppTools.Url("rcpp://127.0.0.1:26331").ID;
+                    for (int i = 0; i < 100 && Resources.Devices.DeviceManager.GetDeviceByUrlID(id) == null; i++) Thread.Sleep(100);
+                    Assert.Equal("Entrance", Resources.Devices.DeviceManager.GetDeviceByUrlID(id)?.Name);
+                    other.Disconnect();
+                }
+                finally { config.Disconnect(); }
+            }
+        }
+
+        [Fact]
         public void StoresTheUrlEncryptedAndReencryptsItWithANewKey()
         {
             using (var db = new SqlTestDatabase())

@@ -99,6 +99,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
 
             StoreEnvironment.WaitFor(() => external && config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2302")) != null);
             Assert.Equal("Outside", config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2302")).Name);
+            // the device reaches the program's devices, as the store's devices do when it opens
+            Assert.NotNull(DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2302")));
             config.Disconnect();
         }
 

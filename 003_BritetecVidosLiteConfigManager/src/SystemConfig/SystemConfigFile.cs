@@ -496,6 +496,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			CmLog.Log(LoggingCategory.Database, "SystemConfigFile.OnSystemChangedByExternal: " + ID);
 
 			FetchConfig(false);
+			AddDevicesToDeviceManager();
 
 			SendDBChangedByExternalEvent();
 		}

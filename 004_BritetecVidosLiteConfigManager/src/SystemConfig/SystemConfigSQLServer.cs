@@ -3,7 +3,8 @@
  * an SQL database (AppConfig dbMode MsSql or MySql). Connect opens SystemDataSql on a worker task
  * (schema upgrade, metadata, optional import of ImportFrom into an empty database, first load) and
  * reports the result like the file store does; values are read and written through it, changes made
- * by other clients come as ExternalDatabaseChanged and reload the model.
+ * by other clients come as ExternalDatabaseChanged, reload the model and hand the devices they add to
+ * the device manager.
  */
 using System;
 using System.Security;
@@ -179,6 +180,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             CmLog.Log(LoggingCategory.Database, "SystemConfigSQLServer.OnSystemChangedByExternal: " + ID);
             FetchConfig(false);
+            AddDevicesToDeviceManager();
             SendDBChangedByExternalEvent();
         }
     }
