@@ -87,14 +87,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             Assert.True(condition());
         }
 
-        /// <summary>Answers the first form of type T (a message box for Form) the program opens, on its own thread, with the action.</summary>
-        public static void Answer<T>(Action<T> answer) where T : Form
+        /// <summary>Answers the first form of type T (a message box for Form) the program opens, on its own thread, with the action (only a form that fits, where given).</summary>
+        public static void Answer<T>(Action<T> answer, Func<T, bool> fits = null) where T : Form
         {
             new Thread(() =>
             {
                 for (int i = 0; i < 100; i++, Thread.Sleep(100))
                 {
-                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Controls.OfType<Button>().Any() && (typeof(T) != typeof(Form) || f.GetType().Name.Contains("MessageBox")));
+                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => (f.AcceptButton != null || f.Controls.OfType<Button>().Any()) && (typeof(T) != typeof(Form) || f.GetType().Name.Contains("MessageBox")) && (fits == null || fits(f)));
                     if (form != null)
                     {
                         form.BeginInvoke((Action)(() => answer(form)));

@@ -178,7 +178,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             if (e.RootSystemConfig?.Type == SCDBType.File && e.Status == Config.DbStatus.UnknownError)
             {
-                using (var dialog = new StringInputDialog(string.Empty, tr("Enter password for the database:"), tr("Authentication")) { PasswordChar = '*' })
+                // a password given before did not open it: the prompt again says so
+                string wrong = Britetec.SystemData.SystemDataFileClient.Password != null ? tr("Invalid password") + "\n" : string.Empty;
+                using (var dialog = new StringInputDialog(string.Empty, wrong + tr("Enter password for the database:"), tr("Authentication")) { PasswordChar = '*' })
                 {
                     if (dialog.ShowDialog() == DialogResult.OK)
                     {
