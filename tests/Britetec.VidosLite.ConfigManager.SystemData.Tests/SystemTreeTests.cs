@@ -238,6 +238,42 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
+        public void SqlStoreAddsADeviceToTheSelectedFolder()
+        {
+            StoreEnvironment.Ensure();
+            var connection = new MySqlConnector.MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION")
+                ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Password=cm_test;Database=cm_test") { Database = "cm_test_" + Guid.NewGuid().ToString("N").Substring(0, 10) };
+            try
+            {
+                using (var view = new FormsSystemDeviceResourceView())
+                {
+                    // the program offers to create the missing database, then its schema
+                    Form create = null;
+                    StoreEnvironment.Answer<Form>(box => { create = box; box.DialogResult = DialogResult.Yes; });
+                    StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes, box => create != null && box != create);
+                    var config = new SystemConfigSQLServer(Database.MySql, connection.ConnectionString, true);
+                    SystemConfigCollection.ReplaceRootServerAndConnect(config);
+                    StoreEnvironment.WaitFor(() => config.IsDBOpen);
+                    config.SetValue("/system/devices/device[@id='d1']", "<url>rcpp://127.0.0.1:2321</url><name>Door A</name><group>Site|Floor 1</group>");
+                    StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Any(n => n.Text == "Floor 1"));
+                    view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Single(n => n.Text == "Floor 1"));
+                    StoreEnvironment.Answer<DeviceEditor>(editor => { AllControls(editor).OfType<Design.GalvoBex.TextBox>().Single().Text = "http://127.0.0.1:2322"; editor.AcceptButton.PerformClick(); });
+                    MenuItem(view, "Add device...").PerformClick();
+                    StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("http://127.0.0.1:2322"))?.Group == "Site|Floor 1");
+                    config.Disconnect();
+                }
+            }
+            finally
+            {
+                using (var c = new MySqlConnector.MySqlConnection(connection.ConnectionString))
+                {
+                    c.Open();
+                    new MySqlConnector.MySqlCommand("DROP DATABASE `" + connection.Database + "`", c).ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
         public void SqlStoreWithAWrongPasswordSaysWhy()
         {
             StoreEnvironment.Ensure();

@@ -121,7 +121,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Func<SCDevice> selectedDevice = () => selected().Select(n => n.ScElement).OfType<SCDevice>().FirstOrDefault();
             Func<string> rootID = () => SystemConfigCollection.RootSystemConfig?.ID ?? string.Empty;
             menu.Items.Add(tr("Add device..."), null, (sender, e) =>
-                DeviceTools.NewDevice(rootID(), selected().Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID).FirstOrDefault() ?? string.Empty, selectedDevice()?.PoolID ?? -1));
+                DeviceTools.NewDevice(rootID(), selected().Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID ?? n.Name).FirstOrDefault() ?? string.Empty, selectedDevice()?.PoolID ?? -1));
             menu.Items.Add(tr("New folder..."), null, (sender, e) => DeviceTools.NewPool(rootID(), string.Empty));
             menu.Items.Add(tr("Remove folder"), null, (sender, e) =>
             {

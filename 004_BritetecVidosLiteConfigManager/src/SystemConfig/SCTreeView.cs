@@ -71,7 +71,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         /// <summary>
         /// A store without device groups keeps a device's folder as its path ("Site|Floor 1"): the
-        /// folder node of the path, made with the folders above it when missing; null for no path.
+        /// folder node of the path (its Name), made with the folders above it when missing; null for no path.
         /// </summary>
         private static SCTreeNode AddPath(DBTreeListView tree, string path, ISystemConfig systemConfig, Dictionary<string, SCTreeNode> byPath)
         {
@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 return node;
             int last = path.LastIndexOf('|');
             SCTreeNode parent = last < 0 ? null : AddPath(tree, path.Substring(0, last), systemConfig, byPath);
-            node = new SCTreeNode(path.Substring(last + 1)) { SystemConfig = systemConfig };
+            node = new SCTreeNode(path.Substring(last + 1)) { SystemConfig = systemConfig, Name = path };
             node.Type = node.GroupID = node.SelectGroupID = (int)SCTreeNodeType.Group;
             byPath[path] = node;
             tree.AddNode(parent, node, true);
