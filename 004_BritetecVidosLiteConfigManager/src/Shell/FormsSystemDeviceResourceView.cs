@@ -124,7 +124,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // the selected pool row's pool, else the selected device's pool (-1 for none)
             Func<int> selectedPoolID = () => int.TryParse(selected().Select(n => n.ScElement).OfType<SCPool>().FirstOrDefault()?.ID, out int id) ? id : selectedDevice()?.PoolID ?? -1;
             menu.Items.Add(tr("Add device..."), null, (sender, e) =>
-                DeviceTools.NewDevice(rootID(), selected().Where(n => !(n.ScElement is SCPool)).Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID).FirstOrDefault() ?? string.Empty, selectedPoolID()));
+                DeviceTools.NewDevice(rootID(), selected().Where(n => !(n.ScElement is SCPool)).Select(n => n.ScElement is SCDevice device ? device.Group : n.ScElement?.ID ?? n.Name).FirstOrDefault() ?? string.Empty, selectedPoolID()));
             ToolStripItem newPool = menu.Items.Add(tr("New pool..."), null, (sender, e) => DeviceTools.NewPool(rootID(), string.Empty));
             ToolStripItem removePool = menu.Items.Add(tr("Remove pool"), null, (sender, e) =>
             {
@@ -182,7 +182,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             if (e.RootSystemConfig?.Type == SCDBType.File && e.Status == Config.DbStatus.UnknownError)
             {
-                using (var dialog = new StringInputDialog(string.Empty, tr("Enter password for the database:"), tr("Authentication")) { PasswordChar = '*' })
+                // a password given before did not open it: the prompt again says so
+                string wrong = Britetec.SystemData.SystemDataFileClient.Password != null ? tr("Invalid password") + "\n" : string.Empty;
+                using (var dialog = new StringInputDialog(string.Empty, wrong + tr("Enter password for the database:"), tr("Authentication")) { PasswordChar = '*' })
                 {
                     if (dialog.ShowDialog() == DialogResult.OK)
                     {
