@@ -151,6 +151,43 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             }
         }
 
+        [Fact]
+        public void TableViewKeepsTheRowsOfCommandLineDevicesTheScanDoesNotFind()
+        {
+            ConfigManagerMainWindow window = MainWindow();
+            OnGui(() => GlobalState.Instance.MainViewResource.SetActiveView(CM_Resource.Devices, true));
+            // stand-ins the scan does not find (discovery on a port of their own; the scan passes without the relay)
+            using (var standIns = new StandIns())
+            {
+                try
+                {
+                    Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/NetworkScan/RcpRelayHost", "");
+                    OnGui(() => window.Show());
+                    Assert.True(ProgramHost.WaitFor(() => !NetworkScanRcpPlusDevices.Running, 40000), "the earlier scan's end");
+                    OnGui(() => DeviceManager.Remove(DeviceManager.Devices.ToList()));
+                    // the devices named with --device, as the main window adds them when it is shown
+                    MainStartup.Options.Devices = new[] { standIns.RcpPort1, standIns.RcpPort2 }.Select(p => $"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{p}").ToList();
+                    var devices = OnGui(() => (List<IDevice>)typeof(ConfigManagerMainWindow).GetMethod("AddCommandLineDevices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, null));
+                    OnGui(() => GlobalState.Instance.MainViewResource.SetActiveView(CM_Resource.Devices, true));
+                    GridViewTree table = ShowPage(window, "Identification", 2);
+                    // one row selected, as a click on its cell does, while the scan passes
+                    OnGui(() => GlobalState.Instance.MainViewResource.DeviceResourceView.Select(new IoTarget(devices.Take(1)), string.Empty));
+                    for (int pass = 0; pass < 5; pass++)
+                    {
+                        NetworkScanRcpPlusDevices.Scan();
+                        Assert.True(ProgramHost.WaitFor(() => !NetworkScanRcpPlusDevices.Running, 40000), "the scan's pass");
+                    }
+                    Assert.True(OnGui(() => devices.All(d => table.Tree.GetNode(d) != null)), "both rows");
+                }
+                finally
+                {
+                    MainStartup.Options.Devices = Enumerable.Empty<string>();
+                    Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/NetworkScan/RcpRelayHost", "127.0.0.1");
+                    OnGui(() => { if (window.TryGetGridView(out _)) Button(window, "Table view").PerformClick(); });
+                }
+            }
+        }
+
         /// <summary>Table view on, page "Identification", then what the tool bar's "Export devices" does with its settings
         /// dialog's defaults and the choice "All devices" (the dialog itself is modal: read, not shown).</summary>
         private static string Export(ConfigManagerMainWindow window)
