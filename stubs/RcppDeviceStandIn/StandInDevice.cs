@@ -7,9 +7,9 @@
 // the VCA profile store takes the video input's alarm mask into the stored profile; a video input's analytics plug-in id
 // written (IP_VIDEO_INPUT_VCA_DLL_NAME) is the plug-in its profile runs from then on; between a start and a stop of a VCA
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
-// profile and tag its request names; a write of a tag the data file names in @rebootOnWrite restarts the device; a read
-// of a tag/num named in @joinedRead answers the values at the nums below it joined; a VCA profile lock (start, continue,
-// stop) is held per video input. A write's reply carries the written value; a BiCom command gets BiCom's error reply.
+// profile and tag its request names (a profile's alarm mask is one value: tag 2 of its tagged configuration); a write
+// of a tag the data file names in @rebootOnWrite restarts the device; a read of a tag/num named in @joinedRead answers
+// the values at the nums below it joined; a VCA profile lock (start, continue, stop) is held per video input. A write's reply carries the written value; a BiCom command gets BiCom's error reply.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -260,7 +260,11 @@ namespace RcppDeviceStandIn
                 }
                 if (m_editedProfile.TryGetValue(num, out ulong edited))
                 {
-                    m_profileValues[ProfileKey(num, edited, op >> 16)] = payload ?? new byte[0];
+                    // the profile's alarm mask (u32 profile, u16 tag, u16 0, mask) is tag 2 of its tagged configuration
+                    if (op >> 16 == VcaAlarmMaskOpCode >> 16 && payload != null && payload.Length > 8)
+                        payload = StoreProfileMask(num, edited, payload.Skip(8).ToArray());
+                    else
+                        m_profileValues[ProfileKey(num, edited, op >> 16)] = payload ?? new byte[0];
                     // a value the video input holds too follows the edit, and the profile store still takes the mask
                     if (!m_values.ContainsKey(Key(op, num)) && op != VcaStoreOpCode)
                         return StatusOk;
@@ -284,7 +288,14 @@ namespace RcppDeviceStandIn
                 if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;
             }
-            // a tagged-config request names a profile (u32) and a tag (u16)
+            // a tagged-config request names a profile (u32) and a tag (u16); the alarm mask's tag answers the mask the
+            // profile's tagged configuration holds (u32 profile, u16 tag, u16 0, mask)
+            if (op == TaggedConfigOpCode && payload != null && payload.Length >= 6 && ToNumber(payload.Skip(4).Take(2).ToArray()) == VcaAlarmMaskOpCode >> 16
+                && ProfileMask(num, ToNumber(payload.Take(4).ToArray())) is byte[] mask)
+            {
+                reply = payload.Take(6).Concat(new byte[2]).Concat(mask).ToArray();
+                return StatusOk;
+            }
             if (op == TaggedConfigOpCode && payload != null && payload.Length >= 6
                 && m_profileValues.TryGetValue(ProfileKey(num, ToNumber(payload.Take(4).ToArray()), (uint)ToNumber(payload.Skip(4).Take(2).ToArray())), out var profileValue))
             {
@@ -372,6 +383,28 @@ namespace RcppDeviceStandIn
                 return;
             m_values[Key(VcaProfileOpCode, num)] = CopyIntoTag(config, 2, mask);
             Console.WriteLine("{0}: VCA profile {1} of video input {2} stored", Name, profile[3], num);
+        }
+
+        /// <summary>The alarm mask (tag 2) of the profile's tagged configuration of the video input; null when it holds another profile.</summary>
+        private byte[] ProfileMask(ushort num, ulong profile)
+        {
+            if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config) || config.Length < 4 || ToNumber(config.Take(4).ToArray()) != profile)
+                return null;
+            for (int i = 4; i + 4 <= config.Length;)
+            {
+                int length = config[i + 2] << 8 | config[i + 3];
+                if ((config[i] << 8 | config[i + 1]) == 2) return config.Skip(i + 4).Take(length).ToArray();
+                i += 4 + length;
+            }
+            return null;
+        }
+
+        /// <summary>The mask written while the profile is edited goes into tag 2 of its tagged configuration; it is the video input's mask too.</summary>
+        private byte[] StoreProfileMask(ushort num, ulong profile, byte[] mask)
+        {
+            if (ProfileMask(num, profile) != null)
+                m_values[Key(VcaProfileOpCode, num)] = CopyIntoTag(m_values[Key(VcaProfileOpCode, num)], 2, mask);
+            return mask;
         }
 
         /// <summary>

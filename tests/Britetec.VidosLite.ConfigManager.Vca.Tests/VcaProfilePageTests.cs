@@ -31,9 +31,9 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
         /// profile is the first camera's) as for a device the scan has loaded; shown, its window is on the screen (a page
         /// whose live video hands it replies, or whose control takes its replies on the window's thread, needs its window).</summary>
-        private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false)
+        private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false, StandIns standIns = null)
         {
-            var view = DevicePages.Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            var view = DevicePages.Open((standIns ?? m_standIns).RcpPort1, "Camera One", out device, camerasKnown: true);
             if (shown)
                 Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
@@ -105,18 +105,24 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         [Fact]
         public void ProfileMaskPageShowsTheProfilesMaskAndSavesItIntoTheProfile()
         {
-            var view = Open("/VcaProfileMask", out RcppDevice device);
-            const string mask = "/VcaProfileMask/Vca/Profile/AlarmMask";
-            Func<string> shown = () => (string)Gui.Invoke((Func<string>)(() => view.SelectedPage.GetControlByCID(mask).ValueString));
-            Assert.True(ProgramHost.WaitFor(() => shown() == "32"));
+            // a stand-in of its own: the profile page's test changes the same mask
+            using (var standIns = new StandIns())
+            {
+                var view = Open("/VcaProfileMask", out RcppDevice device, standIns: standIns);
+                const string mask = "/VcaProfileMask/Vca/Profile/AlarmMask";
+                Func<string> shown = () => (string)Gui.Invoke((Func<string>)(() => view.SelectedPage.GetControlByCID(mask).ValueString));
+                Assert.True(ProgramHost.WaitFor(() => shown() == "32"));
 
-            DevicePages.EditAndSave(view, () => view.SelectedPage.GetControlByCID(mask).Control.Text = "48");
-            // the profile's tagged config (u32 profile, u16 tag) answers the mask written while the profile was edited
-            ValueOptions read = null;
-            device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
-            Assert.True(ProgramHost.WaitFor(() => read != null));
-            Assert.Equal(0x30, ((byte[])read.Value)[8]);
-            DevicePages.Close(view, device);
+                DevicePages.EditAndSave(view, () => view.SelectedPage.GetControlByCID(mask).Control.Text = "48");
+                // the profile's tagged config (u32 profile, u16 tag) answers the mask written while the profile was edited,
+                // and the whole profile, which the profile page reads, holds it as its mask (tag 2)
+                ValueOptions read = null;
+                device.ReadDeviceValue((OpCode)0x0A420C30, 1, "000000010A23000000000000", RcppDataType.POctet, new ValueOptions((id, val, vo) => read = vo));
+                Assert.True(ProgramHost.WaitFor(() => read != null));
+                Assert.Equal(0x30, ((byte[])read.Value)[8]);
+                Assert.Equal(0x30, new ViprocTaggedConfig((byte[])DevicePages.Read(device, (OpCode)0x0A420C30, 1)).GetItem(2).Payload[0]);
+                DevicePages.Close(view, device);
+            }
         }
 
         [Fact]
