@@ -31,7 +31,7 @@ namespace RcppDeviceStandIn
         private static readonly uint[] RebootOpCodes = { 0x08110031, 0x08110131 };
         private static readonly uint[] DefaultsOpCodes = { 0x093D0031, 0x09A00031, 0xE2500031 };
         private static readonly uint[] PublicTags = { 0x09E3, 0xD010, 0x002E, 0x002F, 0x0024, 0xF209 };
-        private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30;
+        private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30, CapabilitiesOpCode = 0x0B600C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
         private const uint VcaPluginOpCode = (uint)OpCode.IP_VIDEO_INPUT_VCA_DLL_NAME;
@@ -112,6 +112,9 @@ namespace RcppDeviceStandIn
                     m_seed[Key(op, num)] = Encode(op, value);
                 }
             }
+            // the device's capabilities (CONF_DEVICE_CAPABILITIES) are the ones its discovery reply carries, where the data file has them
+            if (m_xml.TryGetValue("deviceCapabilities", out var capabilities))
+                m_seed[Key(CapabilitiesOpCode, 0)] = ParseHex(capabilities);
             // the device's own HTTP port is one of its values (the client finds upload.htm by it)
             m_seed[Key((uint)OpCodes.CFG_HTTP_PORT, 0)] = BigEndian((ulong)HttpPort, 2);
             m_values = new ConcurrentDictionary<ulong, byte[]>(m_seed);
