@@ -164,7 +164,11 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
                     Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/NetworkScan/RcpRelayHost", "");
                     OnGui(() => window.Show());
                     Assert.True(ProgramHost.WaitFor(() => !NetworkScanRcpPlusDevices.Running, 40000), "the earlier scan's end");
-                    OnGui(() => DeviceManager.Remove(DeviceManager.Devices.ToList()));
+                    OnGui(() =>
+                    {
+                        DeviceManager.Remove(DeviceManager.Devices.ToList());
+                        ((NSTreeListView)GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree).GetDevicesFromDeviceManager();
+                    });
                     // the devices named with --device, as the main window adds them when it is shown
                     MainStartup.Options.Devices = new[] { standIns.RcpPort1, standIns.RcpPort2 }.Select(p => $"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{p}").ToList();
                     var devices = OnGui(() => (List<IDevice>)typeof(ConfigManagerMainWindow).GetMethod("AddCommandLineDevices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, null));
