@@ -163,7 +163,8 @@ namespace RcppDeviceStandIn
             resp.OutputStream.Write(body, 0, body.Length);
         }
 
-        /// <summary>rcp.xml?command=0xTTTT&amp;type=T_DWORD&amp;direction=READ|WRITE&amp;num=N&amp;payload=0x..&amp;sessionid=..</summary>
+        /// <summary>rcp.xml?command=0xTTTT&amp;type=T_DWORD&amp;direction=READ|WRITE&amp;num=N&amp;payload=0x..&amp;sessionid=..; the result carries the
+        /// value read, or the reply of a write that has one (the BiCom pipe), as the RCP+ reply does</summary>
         private string Cgi(HttpListenerRequest req, int level)
         {
             var q = req.QueryString;
@@ -183,7 +184,7 @@ namespace RcppDeviceStandIn
             {
                 sb.AppendFormat("<err>0x{0:X2}</err>", status);
             }
-            else if (direction == "READ")
+            else if (direction == "READ" || reply.Length > 0)
             {
                 switch (type)
                 {
