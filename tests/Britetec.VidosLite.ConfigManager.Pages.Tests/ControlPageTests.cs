@@ -32,13 +32,16 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         [Fact]
-        public void AudioPageShowsTheAudioSwitchAndRecordingFormatAndSavesAChangedFormat()
+        public void AudioPageShowsTheAudioSwitchLevelsAndRecordingFormatAndSavesAChangedFormat()
         {
             const string Audio = "/Audio/Settings/Audio/";
             var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Audio")));
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "1"));
             Assert.Equal("true", Value(view, Audio + "Enabled"));
+            // the input and the levels the device's capabilities (its line in and line out) open
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "InputLevel") == "12"));
+            Assert.Equal("40", Value(view, Audio + "OutputLevel"));
 
             SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));

@@ -37,7 +37,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 	public partial class RcppDevice : Device
 	{
 		/// <summary>
-		/// Level 1 reads the MAC address and the capability list (video inputs), each only when the type and software
+		/// Level 1 reads the MAC address, the capability list (video inputs) and the device's capabilities, each only when the type and software
 		/// version allow it. The wait flag stays set while reads are issued, so an answer that
 		/// arrives early cannot end the stage before every request has been counted.
 		/// </summary>
@@ -62,6 +62,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				if (m_loadInitialValuesMode == LoadInitialValuesMode.All || m_deviceCapability == null)
 				{
 					ReadDeviceValue(RcppOpCodes.CONF_CAPABILITY_LIST, 0, GetValueOption());
+					n++;
+					ReadDeviceValue(RcppOpCodes.CONF_DEVICE_CAPABILITIES, 0, GetValueOption());
 					n++;
 				}
 			}
