@@ -287,9 +287,18 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         {
             const string Slots = "/Banners/Banners/Slots/";
             var view = OpenPage(m_standIn.RcpPort, "/Banners", out RcppDevice device);
-            Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
-            // the pictures come in together, after the last download
-            Assert.True(ProgramHost.WaitFor(() => ShowsPicture(view, Slots + "Image1")));
+            Form window = OnGui(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm());
+            try
+            {
+                // the window as large as the screen, so that the page's pictures lie on it
+                Gui.Invoke((Action)(() => { window.StartPosition = FormStartPosition.Manual; window.Bounds = Screen.PrimaryScreen.Bounds; window.Show(); }));
+                // the pictures come in together, after the last download
+                Assert.True(ProgramHost.WaitFor(() => ShowsPicture(view, Slots + "Image1")));
+            }
+            finally
+            {
+                Gui.Invoke((Action)window.Hide);
+            }
             Assert.NotNull(OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image));
             Assert.Equal("3", Value(view, Slots + "ID3"));
 
