@@ -200,25 +200,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
-        public void EncryptedStoreAsksForItsPasswordAndOpens()
-        {
-            StoreEnvironment.Ensure();
-            var password = new SecureString();
-            foreach (char c in "secret") password.AppendChar(c);
-            SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Store, password);
-            SystemDataFileClient.Password = null;
-            using (var view = new FormsSystemDeviceResourceView())
-            {
-                StoreEnvironment.Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; });
-                SystemConfigCollection.ReplaceRootServerAndConnect();
-                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
-                SystemConfigCollection.RootSystemConfig.Disconnect();
-            }
-            SystemDataFileClient.Password = null;
-        }
-
-        [Fact]
-        public void EncryptedStoreAsksAgainSayingThePasswordWasWrong()
+        public void EncryptedStoreAsksForItsPasswordAgainSayingAWrongOneWasWrongAndOpens()
         {
             StoreEnvironment.Ensure();
             var password = new SecureString();
