@@ -40,8 +40,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "1"));
             Assert.Equal("true", Value(view, Audio + "Enabled"));
             // the input and the levels the device's capabilities (its line in and line out) open
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "InputLevel") == "12"));
-            Assert.Equal("40", Value(view, Audio + "OutputLevel"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "InputLevel") == "12" && Value(view, Audio + "OutputLevel") == "40"));
 
             SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));
