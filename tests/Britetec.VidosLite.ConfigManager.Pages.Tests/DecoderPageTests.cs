@@ -96,6 +96,10 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => !Answers(device.URL)));
             Assert.True(ProgramHost.WaitFor(() => Answers(device.URL), 30000));
             Close(view, device);
+            // the closed page's boot check polls no more: within two polls (5 s each) it would see the device back and use
+            // the page's disposed controls
+            System.Threading.Thread.Sleep(11000);
+            Assert.True(Gui.BeginInvoke((Action)(() => { })).AsyncWaitHandle.WaitOne(5000));
 
             view = OpenPage(m_standIn.RcpPort, "/ExtendedConfiguration", out device);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Usb) == "false"));

@@ -235,6 +235,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
         }
 
+        /// <summary>A boot check still running ends with the page, whose status label and view it would use.</summary>
+        public override void Dispose()
+        {
+            m_deviceBootStateCheck.Stop();
+            base.Dispose();
+        }
+
         void ValueForwarderDoneRead(IDevice device, ValueForwarderEventArgs args)
         {
             // Responses that arrive while frozen are dropped without being counted.
