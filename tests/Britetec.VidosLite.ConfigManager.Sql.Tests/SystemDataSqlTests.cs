@@ -293,8 +293,8 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                         typeof(ImportCsvToDatabaseDialog).GetField(field.Key, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(import, field.Value);
                     var started = import.Start();
                     string[] stored = new string[0], expected = { "Door A>Floor 1", "Hall B>Site" };
-                    // a device row is written before its folder is set on it
-                    for (int i = 0; i < 100 && !stored.SequenceEqual(expected); i++, Thread.Sleep(100))
+                    // a device row is written before its name and folder are set on it
+                    for (int i = 0; i < 100 && !expected.SequenceEqual(stored); i++, Thread.Sleep(100))
                     {
                         Application.DoEvents();
                         using (var c = db.Open()) stored = c.Query<string>("SELECT CONCAT(d.name, '>', f.name) FROM devices d JOIN folders f ON f.id = d.folder ORDER BY d.name").ToArray();

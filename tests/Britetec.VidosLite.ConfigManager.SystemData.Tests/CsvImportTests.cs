@@ -119,7 +119,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         {
             int port = RemoteModeTests.FreePort(), camera1 = RemoteModeTests.FreePort(), camera2 = RemoteModeTests.FreePort();
             using (var standIn = RemoteModeTests.StartStandIns($"server1.txt {port} {RemoteModeTests.FreePort()} camera1.txt {camera1} {RemoteModeTests.FreePort()} camera2.txt {camera2} {RemoteModeTests.FreePort()}"))
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             try
             {
                 var config = RemoteModeTests.OpenServer(port);

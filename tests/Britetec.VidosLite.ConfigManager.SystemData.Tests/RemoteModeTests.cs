@@ -22,12 +22,28 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
     /// <summary>The system database held by a configuration server (a recorder) and by the cloud service.</summary>
     public class RemoteModeTests
     {
+        private static int s_port = 20000 + Process.GetCurrentProcess().Id % 10000;
+
+        /// <summary>
+        /// A free port of 127.0.0.1 below the system's ephemeral ports (32768 on): no outgoing connection takes it before
+        /// the stand-in given it listens there.
+        /// </summary>
         internal static int FreePort()
         {
-            using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            while (true)
             {
-                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                return ((IPEndPoint)s.LocalEndPoint).Port;
+                int port = System.Threading.Interlocked.Increment(ref s_port);
+                try
+                {
+                    using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                    {
+                        s.Bind(new IPEndPoint(IPAddress.Loopback, port));
+                        return port;
+                    }
+                }
+                catch (SocketException)
+                {
+                }
             }
         }
 
@@ -57,7 +73,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         /// <summary>The System tab after the program's first network scan: it connects the database the settings name.</summary>
         private static FormsSystemDeviceResourceView SystemTabAfterFirstScan()
         {
-            var view = new FormsSystemDeviceResourceView();
+            var view = StoreEnvironment.View();
             typeof(SystemDeviceResourceView).GetMethod("NetworkScanDone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { new IDevice[0] });
             return view;
         }
@@ -182,7 +198,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         {
             int port = FreePort();
             using (var standIn = StartStandIns($"server1.txt {port} {FreePort()}"))
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             try
             {
                 var config = OpenServer(port);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using Britetec.SystemData;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Xunit;
 
@@ -87,6 +88,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             Assert.True(condition());
         }
 
+        /// <summary>
+        /// The system tree view as the main window makes it on its GUI thread: with that thread's synchronization context,
+        /// so that the view's refills run on this thread (while a wait pumps its messages), not beside it.
+        /// </summary>
+        public static FormsSystemDeviceResourceView View()
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            return new FormsSystemDeviceResourceView();
+        }
+
         /// <summary>Answers the first form of type T (a message box for Form) the program opens, on its own thread, with the action (only a form that fits, where given).</summary>
         public static void Answer<T>(Action<T> answer, Func<T, bool> fits = null) where T : Form
         {
@@ -94,11 +105,18 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             {
                 for (int i = 0; i < 100; i++, Thread.Sleep(100))
                 {
-                    T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => (f.AcceptButton != null || f.Controls.OfType<Button>().Any()) && (typeof(T) != typeof(Form) || f.GetType().Name.Contains("MessageBox")) && (fits == null || fits(f)));
-                    if (form != null)
+                    try
                     {
-                        form.BeginInvoke((Action)(() => answer(form)));
-                        return;
+                        T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && (f.AcceptButton != null || f.Controls.OfType<Button>().Any()) && (typeof(T) != typeof(Form) || f.GetType().Name.Contains("MessageBox")) && (fits == null || fits(f)));
+                        if (form != null)
+                        {
+                            form.BeginInvoke((Action)(() => answer(form)));
+                            return;
+                        }
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // the program's thread opened or closed a form while this one looked: look again
                     }
                 }
             }) { IsBackground = true }.Start();

@@ -38,7 +38,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         public void SystemTabTreeListsStoreDevicesByGroup()
         {
             StoreEnvironment.Ensure();
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             {
                 var config = StoreEnvironment.Open(Store);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
@@ -126,7 +126,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         private static FormsSystemDeviceResourceView ShowSystemTab(Dictionary<int, string> status, out SystemConfigFile config)
         {
             StoreEnvironment.Ensure();
-            var view = new FormsSystemDeviceResourceView();
+            var view = StoreEnvironment.View();
             ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
             view.ActiveView = true;
             config = StoreEnvironment.Open(Store);
@@ -164,7 +164,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         public void SystemTabMenuRemovesDeviceAndOpensViewer()
         {
             StoreEnvironment.Ensure();
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             {
                 var config = StoreEnvironment.Open(Store);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
@@ -185,7 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         public void SystemTabIsRefilledOnOutsideChangeAndBacksItUp()
         {
             StoreEnvironment.Ensure();
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             {
                 File.Delete(StoreEnvironment.StorePath + ".backup1");
                 var config = StoreEnvironment.Open(Store);
@@ -207,7 +207,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             foreach (char c in "secret") password.AppendChar(c);
             SystemDataFileClient.writeAes(StoreEnvironment.StorePath, Store, password);
             SystemDataFileClient.Password = null;
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             {
                 StoreEnvironment.Answer<StringInputDialog>(dialog => { dialog.Value = "wrong"; dialog.DialogResult = DialogResult.OK; });
                 StoreEnvironment.Answer<StringInputDialog>(dialog => { dialog.Value = "secret"; dialog.DialogResult = DialogResult.OK; },
@@ -227,7 +227,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Password=cm_test;Database=cm_test") { Database = "cm_test_" + Guid.NewGuid().ToString("N").Substring(0, 10) };
             try
             {
-                using (var view = new FormsSystemDeviceResourceView())
+                using (var view = StoreEnvironment.View())
                 {
                     // the program offers to create the missing database, then its schema
                     Form create = null;
@@ -261,7 +261,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             StoreEnvironment.Ensure();
             var connection = new MySqlConnector.MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("CM_SQL_TEST_CONNECTION")
                 ?? "Server=127.0.0.1;Port=3306;User ID=cm_test;Database=cm_test") { Password = "wrong" }.ConnectionString;
-            using (var view = new FormsSystemDeviceResourceView())
+            using (var view = StoreEnvironment.View())
             {
                 string shown = null;
                 StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });

@@ -46,6 +46,8 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             var devices = new ArrayList { m_standIns.Connect(m_standIns.RcpPort1, StandIns.Password), m_standIns.Connect(m_standIns.RcpPort2, StandIns.Password2) };
             string file = Path.Combine(Path.GetTempPath(), "gate_" + Guid.NewGuid().ToString("N") + ".pem");
             File.WriteAllText(file, Certificate);
+            // Mono's file dialog opens in its last folder, else the desktop, and takes no file while that folder is missing
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
             bool returned = false;
             gui.BeginInvoke((Action)(() => { DeviceTools.ShowUploadCertificatesDialog(devices, null); returned = true; }));
