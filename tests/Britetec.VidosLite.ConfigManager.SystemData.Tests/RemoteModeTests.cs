@@ -204,8 +204,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 var config = OpenServer(port);
                 Func<string, ToolStripItem> item = text => view.Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text);
                 // the view's refills run on the program's GUI thread: the tree is read, and its pool row chosen, there
-                Func<Func<object>, object> onGui = action => DeviceManager.SynchronizingObject.Invoke(action, null);
-                Func<SCTreeNode> pool = () => (SCTreeNode)onGui(() => view.Tree.Nodes.OfType<SCTreeNode>().FirstOrDefault(n => n.ScElement is SCPool));
+                Func<SCTreeNode> pool = () => (SCTreeNode)DeviceManager.SynchronizingObject.Invoke((Func<SCTreeNode>)(() => view.Tree.Nodes.OfType<SCTreeNode>().FirstOrDefault(n => n.ScElement is SCPool)), null);
                 StoreEnvironment.Answer<PoolEditor>(editor => { editor.PoolName = "Archive"; editor.DialogResult = DialogResult.OK; });
                 item("New pool...").PerformClick();
                 // the pool reaches the program's copy of the recorder's database when the recorder reports it stored
@@ -213,11 +212,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 Assert.Equal("Archive", config.SCPoolCollection.GetPool(0).Name);
 
                 StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes);
-                onGui(() =>
+                StoreEnvironment.OnGui(() =>
                 {
                     view.Tree.SelectedNodes.Add(pool());
                     item("Remove pool").PerformClick();
-                    return null;
                 });
                 StoreEnvironment.WaitFor(() => pool() == null && !config.SCPoolCollection.Elements.Any());
                 CloseServer(config);

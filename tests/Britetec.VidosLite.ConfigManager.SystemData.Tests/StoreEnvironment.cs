@@ -98,6 +98,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             return new FormsSystemDeviceResourceView();
         }
 
+        /// <summary>
+        /// Runs the action on the program's GUI thread, where the view's refills run (Mono's Windows Forms context posts to
+        /// the process's first GUI thread): a click there is not overtaken by a refill, and what it opens is drawn by that
+        /// thread alone, as in the program.
+        /// </summary>
+        public static void OnGui(Action action)
+        {
+            DeviceManager.SynchronizingObject.Invoke(action, null);
+        }
+
         /// <summary>Answers the first form of type T (a message box for Form) the program opens, on its own thread, with the action (only a form that fits, where given).</summary>
         public static void Answer<T>(Action<T> answer, Func<T, bool> fits = null) where T : Form
         {

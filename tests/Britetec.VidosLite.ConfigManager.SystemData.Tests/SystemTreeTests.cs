@@ -168,9 +168,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             {
                 var config = StoreEnvironment.Open(Store);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 3);
-                view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
                 StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes);
-                MenuItem(view, "Remove device").PerformClick();
+                StoreEnvironment.OnGui(() =>
+                {
+                    view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B"));
+                    MenuItem(view, "Remove device").PerformClick();
+                });
                 StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
 
@@ -238,9 +241,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                     StoreEnvironment.WaitFor(() => config.IsDBOpen);
                     config.SetValue("/system/devices/device[@id='d1']", "<url>rcpp://127.0.0.1:2321</url><name>Door A</name><group>Site|Floor 1</group>");
                     StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Any(n => n.Text == "Floor 1"));
-                    view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Single(n => n.Text == "Floor 1"));
                     StoreEnvironment.Answer<DeviceEditor>(editor => { AllControls(editor).OfType<Design.GalvoBex.TextBox>().Single().Text = "http://127.0.0.1:2322"; editor.AcceptButton.PerformClick(); });
-                    MenuItem(view, "Add device...").PerformClick();
+                    StoreEnvironment.OnGui(() =>
+                    {
+                        view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Single(n => n.Text == "Floor 1"));
+                        MenuItem(view, "Add device...").PerformClick();
+                    });
                     StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("http://127.0.0.1:2322"))?.Group == "Site|Floor 1");
                     config.Disconnect();
                 }
