@@ -89,8 +89,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         /// <summary>
-        /// The system tree view as the main window makes it on its GUI thread: with that thread's synchronization context,
-        /// so that the view's refills run on this thread (while a wait pumps its messages), not beside it.
+        /// The system tree view with a Windows Forms synchronization context, as the main window's GUI thread has. Mono's
+        /// posts to the process's first GUI thread, the program's: the view's refills run there, and so does what a refill
+        /// must not overtake (OnGui).
         /// </summary>
         public static FormsSystemDeviceResourceView View()
         {
