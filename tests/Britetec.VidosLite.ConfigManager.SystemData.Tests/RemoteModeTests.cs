@@ -206,7 +206,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 // the view's refills run on the program's GUI thread: the tree is read, and its pool row chosen, there
                 Func<SCTreeNode> pool = () => (SCTreeNode)DeviceManager.SynchronizingObject.Invoke((Func<SCTreeNode>)(() => view.Tree.Nodes.OfType<SCTreeNode>().FirstOrDefault(n => n.ScElement is SCPool)), null);
                 StoreEnvironment.Answer<PoolEditor>(editor => { editor.PoolName = "Archive"; editor.DialogResult = DialogResult.OK; });
-                item("New pool...").PerformClick();
+                StoreEnvironment.OnGui(() => item("New pool...").PerformClick());
                 // the pool reaches the program's copy of the recorder's database when the recorder reports it stored
                 StoreEnvironment.WaitFor(() => pool()?.Text == "Archive");
                 Assert.Equal("Archive", config.SCPoolCollection.GetPool(0).Name);

@@ -89,20 +89,19 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         /// <summary>
-        /// The system tree view with a Windows Forms synchronization context, as the main window's GUI thread has. Mono's
-        /// posts to the process's first GUI thread, the program's: the view's refills run there, and so does what a refill
-        /// must not overtake (OnGui).
+        /// The system tree view, made on the program's GUI thread as the main window makes it: its refills run there, and
+        /// so does the tests' work with it (OnGui), as the program has one GUI thread.
         /// </summary>
         public static FormsSystemDeviceResourceView View()
         {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            return new FormsSystemDeviceResourceView();
+            FormsSystemDeviceResourceView view = null;
+            OnGui(() => view = new FormsSystemDeviceResourceView());
+            return view;
         }
 
         /// <summary>
-        /// Runs the action on the program's GUI thread, where the view's refills run (Mono's Windows Forms context posts to
-        /// the process's first GUI thread): a click there is not overtaken by a refill, and what it opens is drawn by that
-        /// thread alone, as in the program.
+        /// Runs the action on the program's GUI thread, where the view's refills run: a click there is not overtaken by a
+        /// refill, and what it opens is drawn by that thread alone, as in the program.
         /// </summary>
         public static void OnGui(Action action)
         {

@@ -55,7 +55,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 Assert.Contains(lines, l => l.Contains("Hall B") && l.Contains("127.0.0.1:2312"));
 
                 // "Selected devices" writes the selected rows only
-                view.Tree.SelectedNodes.Add(site.Nodes[1]);
+                StoreEnvironment.OnGui(() => view.Tree.SelectedNodes.Add(site.Nodes[1]));
                 File.Delete(file);
                 new DeviceTreeCSV(view, CancellationToken.None, Encoding.UTF8, ";", ".") { DeviceSelection = ExportSettingsDialog.DeviceSelectionEn.Selected }.ExportDevices(file);
                 StoreEnvironment.WaitFor(() => { try { lines = File.ReadAllLines(file); return lines.Length == 2; } catch (IOException) { return false; } });
@@ -104,16 +104,22 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         public void DatabaseViewerListsStoreAndSearchFindsDevice()
         {
             var config = StoreEnvironment.Open(Store);
-            DatabaseViewer.ShowDatabaseViewer(config);
-            var viewer = Application.OpenForms.OfType<DatabaseViewer>().Single();
-            var text = viewer.Controls.OfType<RichTextBox>().Single();
-            Assert.Contains("Hall B", text.Text);
-            Assert.Contains("<group id=\"f\" name=\"Floor\"", text.Text);
-
-            new SearchTask(text, new SearchOptions { Pattern = "door c" }).Find();
-            Assert.Equal(text.Text.IndexOf("Door C"), text.SelectionStart);
-            Assert.Equal("Door C".Length, text.SelectionLength);
-            DatabaseViewer.HideDatabaseViewer();
+            string shown = null;
+            int start = 0, length = 0;
+            StoreEnvironment.OnGui(() =>
+            {
+                DatabaseViewer.ShowDatabaseViewer(config);
+                var text = Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single();
+                shown = text.Text;
+                new SearchTask(text, new SearchOptions { Pattern = "door c" }).Find();
+                start = text.SelectionStart;
+                length = text.SelectionLength;
+                DatabaseViewer.HideDatabaseViewer();
+            });
+            Assert.Contains("Hall B", shown);
+            Assert.Contains("<group id=\"f\" name=\"Floor\"", shown);
+            Assert.Equal(shown.IndexOf("Door C"), start);
+            Assert.Equal("Door C".Length, length);
             config.Disconnect();
         }
 
@@ -128,7 +134,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             StoreEnvironment.Ensure();
             var view = StoreEnvironment.View();
             ((IFormsResourceView)view).sendStatusMsg += (index, message) => status[index] = message;
-            view.ActiveView = true;
+            StoreEnvironment.OnGui(() => view.ActiveView = true);
             config = StoreEnvironment.Open(Store);
             StoreEnvironment.WaitFor(() => view.Tree.Nodes.Count > 0);
             return view;
@@ -147,15 +153,37 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             {
 
                 LinkLabel selectAll = AllControls(view.FilterControl).OfType<LinkLabel>().Single();
-                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selectAll, new object[] { EventArgs.Empty });
+                StoreEnvironment.OnGui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selectAll, new object[] { EventArgs.Empty }));
                 StoreEnvironment.WaitFor(() => status.TryGetValue(3, out string selected) && selected == "3 device(s) selected");
                 Assert.Equal(3, view.Targets.Devices.Count());
 
-                view.Tree.SelectedNodes.Clear();
-                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "hall";
+                StoreEnvironment.OnGui(() =>
+                {
+                    view.Tree.SelectedNodes.Clear();
+                    AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "hall";
+                });
                 Assert.Equal("1 device(s) visible", status[2]);
-                AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "door";
+                StoreEnvironment.OnGui(() => AllControls(view.FilterControl).OfType<ComboBox>().Single().Text = "door");
                 Assert.Equal(new[] { "Door A", "Door C" }, view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Where(n => n.Visible && n.Parent.Visible).Select(n => n.Text));
+                config.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SystemTabRefillKeepsTheSelectedRowSelectedAndItsPageOpen()
+        {
+            var status = new Dictionary<int, string>();
+            using (var view = ShowSystemTab(status, out SystemConfigFile config))
+            {
+                StoreEnvironment.OnGui(() => view.Tree.SelectedNodes.Add(view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Single(n => n.Text == "Hall B")));
+                StoreEnvironment.WaitFor(() => status.TryGetValue(3, out string selected) && selected == "1 device(s) selected");
+                // a change of the store (as a connected device's name written back) refills the tab
+                config.SetValue("/system/devices/device[@id='4']", "<url>rcpp://127.0.0.1:2314</url><name>Desk D</name>");
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 4);
+                StoreEnvironment.OnGui(() => { });
+                Assert.Equal(new[] { "Hall B" }, view.Tree.SelectedNodes.Cast<SCTreeNode>().Select(n => n.Text));
+                Assert.Equal(new[] { DeviceManager.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) }, view.Targets.Devices);
+                Assert.Equal("1 device(s) selected", status[3]);
                 config.Disconnect();
             }
         }
@@ -177,9 +205,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 StoreEnvironment.WaitFor(() => config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2312")) == null);
                 StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
 
-                MenuItem(view, "Database viewer...").PerformClick();
-                Assert.DoesNotContain("Hall B", Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single().Text);
-                DatabaseViewer.HideDatabaseViewer();
+                string shown = null;
+                StoreEnvironment.OnGui(() =>
+                {
+                    MenuItem(view, "Database viewer...").PerformClick();
+                    shown = Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single().Text;
+                    DatabaseViewer.HideDatabaseViewer();
+                });
+                Assert.DoesNotContain("Hall B", shown);
                 config.Disconnect();
             }
         }
@@ -237,7 +270,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                     StoreEnvironment.Answer<Form>(box => { create = box; box.DialogResult = DialogResult.Yes; });
                     StoreEnvironment.Answer<Form>(box => box.DialogResult = DialogResult.Yes, box => create != null && box != create);
                     var config = new SystemConfigSQLServer(Database.MySql, connection.ConnectionString, true);
-                    SystemConfigCollection.ReplaceRootServerAndConnect(config);
+                    StoreEnvironment.OnGui(() => SystemConfigCollection.ReplaceRootServerAndConnect(config));
                     StoreEnvironment.WaitFor(() => config.IsDBOpen);
                     config.SetValue("/system/devices/device[@id='d1']", "<url>rcpp://127.0.0.1:2321</url><name>Door A</name><group>Site|Floor 1</group>");
                     StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Group).Any(n => n.Text == "Floor 1"));
@@ -272,7 +305,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                 string shown = null;
                 StoreEnvironment.Answer<Form>(box => { shown = box.Text; box.DialogResult = DialogResult.OK; });
                 var config = new SystemConfigSQLServer(Database.MySql, connection, true);
-                SystemConfigCollection.ReplaceRootServerAndConnect(config);
+                StoreEnvironment.OnGui(() => SystemConfigCollection.ReplaceRootServerAndConnect(config));
                 StoreEnvironment.WaitFor(() => shown != null);
                 Assert.Equal("Error", shown);
                 Assert.False(config.IsDBOpen);

@@ -141,9 +141,25 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             OnUiThread(_ =>
             {
+                // the rows selected before stay selected, so the page of the selection stays open
+                var selected = new HashSet<string>(m_treeListView.SelectedNodes.OfType<SCTreeNode>().Select(RowKey));
+                m_treeListView.LockSelectedIndexChangedEvent = true;
                 SCTreeView.Fill(m_treeListView, SystemConfigCollection.RootSystemConfig);
+                foreach (SCTreeNode node in m_treeListView.GetNodes(null, (uint)SCTreeNodeType.Device).Concat(m_treeListView.GetNodes(null, (uint)SCTreeNodeType.Group)).OfType<SCTreeNode>())
+                {
+                    if (selected.Contains(RowKey(node)))
+                        m_treeListView.SelectedNodes.Add(node);
+                }
+                m_treeListView.LockSelectedIndexChangedEvent = false;
                 Filter();
+                m_treeListView.SendSelectionChangedEvent();
             });
+        }
+
+        /// <summary>What a row shows, the same across refills: the kind and ID of its element (a device's URL ID), else its folder path.</summary>
+        private static string RowKey(SCTreeNode node)
+        {
+            return node.ScElement?.GetType().Name + "|" + (node.ScElement is SCDevice device ? device.URL.ID : node.ScElement?.ID ?? node.Name);
         }
 
         /// <summary>
