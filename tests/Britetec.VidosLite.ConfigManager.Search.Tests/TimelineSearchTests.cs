@@ -99,5 +99,38 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
             Gui.Invoke((Action)(() => Click(buttons, VideoButtons.Buttons.TimeLine)));
             DeviceManager.Remove(device);
         }
+
+        /// <summary>
+        /// After the Devices tab reloads its selected devices (as its "Log in..." does), the Video page shows the camera's
+        /// video with its buttons.
+        /// </summary>
+        [Fact]
+        public void VideoPageShowsTheVideoAfterTheDevicesTabReloads()
+        {
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\MediaPlayer\Setup").Dispose();
+            IDevice device = SelectDevice(m_standIns.RcpPort1);
+            bool reloaded = false;
+            Gui.Invoke((Action)(() =>
+            {
+                ((IFormsConfigView)Resource.DeviceResourceView.IConfigView).FormsControl.Parent.Handle.ToString();
+                // the device's row in the tree, selected
+                ((NSTreeListView)Resource.DeviceResourceView.Tree).GetDevicesFromDeviceManager();
+                Resource.DeviceResourceView.ShowSettings(device);
+                Resource.DeviceResourceView.selectedTargetChanged += t => reloaded = true;
+                Resource.DeviceResourceView.Reload();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => reloaded));
+            Gui.Invoke((Action)(() =>
+            {
+                GlobalState.Instance.MainViewConfig.SelectedConfigView.TryNavigateToPage("/Video");
+                ((Control)Resource.DeviceResourceView.SelectedPage.Sync).Handle.ToString();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                var view = (Resource.DeviceResourceView.SelectedPage?.GetControlByCID("/Video/Camera/View") as FormsDynSnapshotView)?.DControl;
+                return view?.LiveVideo != null && view.Controls.OfType<VideoButtons>().Any();
+            })));
+            DeviceManager.Remove(device);
+        }
     }
 }

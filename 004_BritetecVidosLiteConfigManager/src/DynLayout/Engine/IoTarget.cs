@@ -104,12 +104,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (camera.Device != null && !m_devices.Contains(camera.Device)) m_devices.Add(camera.Device);
         }
 
+        /// <summary>Sets the devices and cameras; TargetMode.Unknown takes the mode of what is given (video inputs when cameras are given, else devices).</summary>
         public void Set(IEnumerable<IDevice> devices, IEnumerable<ISubDevice> cameras, TargetMode mode)
         {
             m_devices = devices?.Where(d => d != null).ToList() ?? new List<IDevice>();
             m_camerasGiven = cameras != null;
             m_cameras = cameras?.Where(c => c != null).ToList() ?? new List<ISubDevice>();
-            SelectionMode = mode;
+            SelectionMode = mode != TargetMode.Unknown ? mode : m_camerasGiven ? TargetMode.VideoInputs : TargetMode.Devices;
             if (!m_camerasGiven) Update();
         }
 
