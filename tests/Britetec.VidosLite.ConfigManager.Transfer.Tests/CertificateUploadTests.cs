@@ -20,7 +20,8 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
     /// <summary>
     /// The network data transfer as the certificate upload (DeviceTools.ShowUploadCertificatesDialog) opens it: the
     /// chosen .pem file goes to two device stand-ins, each row with its progress, and each device then lists it.
-    /// The file is chosen in Mono's own open-file dialog (its file name box and Open button). Run under xvfb-run.
+    /// The file is chosen in Mono's own open-file dialog (its file name box and Open button). The maintenance log
+    /// download (MaintenanceLog.Download) runs through the same dialog. Run under xvfb-run.
     /// </summary>
     [Collection("Program")]
     public class CertificateUploadTests : IClassFixture<StandIns>
@@ -80,6 +81,40 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
                 Assert.True(ProgramHost.WaitFor(() => read != null));
                 Assert.Contains(ConfCertificateList.GetValueViewItems((byte[])read.Value), e => e.Nodes.Any(n => n.Name == "SubjectCommonName" && (string)n.Value == "gate.example"));
             }
+        }
+
+        [Fact]
+        public void MaintenanceLogOfTwoDevicesLandsInTheChosenZipInEachDevicesFolder()
+        {
+            var devices = new ArrayList { m_standIns.Connect(m_standIns.RcpPort1, StandIns.Password), m_standIns.Connect(m_standIns.RcpPort2, StandIns.Password2) };
+            string zip = Path.Combine(Path.GetTempPath(), "logs_" + Guid.NewGuid().ToString("N") + ".zip");
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
+            bool returned = false;
+            gui.BeginInvoke((Action)(() => { MaintenanceLog.Download(devices, null); returned = true; }));
+
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = Modal(gui, f => f.GetType().Name == "DialogForm")) != null), Forms(gui));
+            gui.Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = zip;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+            }));
+            NetworkDataTransferDialog transfer = null;
+            Assert.True(ProgramHost.WaitFor(() => (transfer = (NetworkDataTransferDialog)Modal(gui, f => f is NetworkDataTransferDialog)) != null), Forms(gui));
+            gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonStart").PerformClick()));
+            Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonClose").Text == "Close"))));
+            gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonClose").PerformClick()));
+            // the message that the file was created
+            Form box = null;
+            Assert.True(ProgramHost.WaitFor(() => returned || (box = Modal(gui, f => f.GetType().Name.Contains("MessageBox"))) != null), Forms(gui));
+            box?.BeginInvoke((Action)(() => box.DialogResult = DialogResult.OK));
+            Assert.True(ProgramHost.WaitFor(() => returned), "still open");
+
+            using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                Assert.Equal(new[] { "maintenance_log/Camera One/maintenance_log.txt", "maintenance_log/Camera Two/maintenance_log.txt" },
+                    archive.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));
+            File.Delete(zip);
         }
 
         private static Form Modal(Control gui, Func<Form, bool> match)

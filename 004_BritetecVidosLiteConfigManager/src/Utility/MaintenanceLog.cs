@@ -69,8 +69,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 NetworkDataTransferDialog tformDwn = new NetworkDataTransferDialog();
 
                 tformDwn.Text = tr("Maintenance Log Download");
-                // Each device is asked for the ".log" path, and its result is stored under the
-                // same name with ".zip" in the Download folder.
+                // Each device is asked for the ".log" path, and its result is stored in the Download
+                // folder under the device's name, "_" and the same name with ".zip".
                 tformDwn.TransferOptions.UrlPath = "maintenance_log.log";
                 tformDwn.TransferOptions.DownloadFile = new TargetFile(
                     tformDwn.TransferOptions.UrlPath.Replace(".log", ".zip"), downloadPath);

@@ -46,8 +46,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
                 State = NetworkDataTransferDialog.StateEn.Transfering;
                 if (m_transferOptions.Mode == NetworkDataTransferOptions.ModeEn.Download)
                 {
+                    // each device's download goes to its own file: the device's name, '_' and the file name
                     m_downloadStream = m_transferOptions.DownloadFile != null
-                        ? new FileStream(m_transferOptions.DownloadFile.FullPath, FileMode.Create, FileAccess.ReadWrite)
+                        ? new FileStream(new TargetFile(m_device.Name + "_" + m_transferOptions.DownloadFile.FileName, m_transferOptions.DownloadFile.FolderPath).FullPath, FileMode.Create, FileAccess.ReadWrite)
                         : null;
                     m_httpClient.GetAsync(requestUri, OnResponse, this, m_downloadStream, m_cancel.Token);
                 }
