@@ -7,6 +7,7 @@ using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
 using Microsoft.Web.WebView2.Core;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
@@ -45,6 +46,36 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             SaveAndReload(view, Audio + "RecordingFormat", c => ((ComboBox)c).SelectedIndex = 2);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "RecordingFormat") == "2"));
             Assert.Equal(2, Convert.ToInt32(Read(device, (OpCode)0x0AE90130, 1)));
+            Close(view, device);
+        }
+
+        /// <summary>
+        /// The Audio page writes an edited input volume and line-out level to the device; read again, it shows the levels
+        /// the device holds, also ones set since by another client.
+        /// </summary>
+        [Fact]
+        public void AudioPageSavesTheInputAndLineOutLevelsAndShowsTheDevicesLevelsWhenReadAgain()
+        {
+            const string Audio = "/Audio/Settings/Audio/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Audio")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "InputLevel") == "12" && Value(view, Audio + "OutputLevel") == "40"));
+
+            EditAndSave(view, () =>
+            {
+                ((NumericUpDown)view.SelectedPage.GetControlByCID(Audio + "InputLevel").Control).Value = 20;
+                ((NumericUpDown)view.SelectedPage.GetControlByCID(Audio + "OutputLevel").Control).Value = 50;
+            });
+            Assert.Equal(20, Convert.ToInt32(Read(device, RcppTagCode.AudioAud1InputGainValue.ToOpCode(), 1)));
+            Assert.Equal(50, Convert.ToInt32(Read(device, RcppTagCode.AudioAud2OutputGainValue.ToOpCode(), 1)));
+            // the page read back after the save; then the former levels set again past the page and the page read again
+            Assert.True(ProgramHost.WaitFor(() => (PageState)Gui.Invoke((Func<PageState>)(() => view.SelectedPage.State)) == PageState.Loaded));
+            int written = 0;
+            device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud1InputGainValue.ToOpCode()), 1, 12u, new ValueOptions((id, val, vo) => written++));
+            device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud2OutputGainValue.ToOpCode()), 1, 40u, new ValueOptions((id, val, vo) => written++));
+            Assert.True(ProgramHost.WaitFor(() => written == 2));
+            Gui.Invoke((Action)(() => view.SelectedPage.LoadValues()));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Audio + "InputLevel") == "12" && Value(view, Audio + "OutputLevel") == "40"));
             Close(view, device);
         }
 

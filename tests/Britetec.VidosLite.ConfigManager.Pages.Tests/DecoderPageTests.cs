@@ -282,6 +282,27 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         });
 
         /// <summary>
+        /// The Banners page (cmbannerbanners) has rows for the device's banners alone, and a click on a banner's picture
+        /// shows that banner.
+        /// </summary>
+        [Fact]
+        public void BannersPageHasRowsOfTheDevicesBannersAndShowsABannerClicked()
+        {
+            const string Slots = "/Banners/Banners/Slots/";
+            var view = OpenPage(m_standIn.RcpPort, "/Banners", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "1/Image").Control).Image != null)));
+            Assert.True(OnGui(() => Control(view, Slots + "ID1").Visible && Control(view, Slots + "1/Image").Visible));
+            Assert.False(OnGui(() => Control(view, Slots + "ID10").Visible || Control(view, Slots + "10/Image").Visible));
+
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Slots + "1/Image").Control, "OnClick", EventArgs.Empty)));
+            ImageViewer viewer = null;
+            Assert.True(ProgramHost.WaitFor(() => (viewer = OnGui(() => Application.OpenForms.OfType<ImageViewer>().FirstOrDefault())) != null));
+            Assert.Equal("Banner 1", OnGui(() => viewer.Text));
+            Gui.Invoke((Action)viewer.Close);
+            Close(view, device);
+        }
+
+        /// <summary>
         /// The Banners page (cmbannerbanners) shows each banner with its picture from the device's web server, drawn on the
         /// screen; banner 3 removed in the banner editor is gone after the save (the other pictures uploaded again, then
         /// the banner IDs written) and the page read again.
@@ -297,13 +318,13 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 // the window as large as the screen, so that the page's pictures lie on it
                 Gui.Invoke((Action)(() => { window.StartPosition = FormStartPosition.Manual; window.Bounds = Screen.PrimaryScreen.Bounds; window.Show(); }));
                 // the pictures come in together, after the last download
-                Assert.True(ProgramHost.WaitFor(() => ShowsPicture(view, Slots + "Image1")));
+                Assert.True(ProgramHost.WaitFor(() => ShowsPicture(view, Slots + "1/Image")));
             }
             finally
             {
                 Gui.Invoke((Action)window.Hide);
             }
-            Assert.NotNull(OnGui(() => ((PictureBox)Control(view, Slots + "Image3").Control).Image));
+            Assert.NotNull(OnGui(() => ((PictureBox)Control(view, Slots + "3/Image").Control).Image));
             Assert.Equal("3", Value(view, Slots + "ID3"));
 
             // the button clicked and the Delete key released in the allocated banners, as the user does (the test window is not shown)
@@ -324,7 +345,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/Banners", out device);
-            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "Image2").Control).Image != null)));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "2/Image").Control).Image != null)));
             Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
             Close(view, device);
         }

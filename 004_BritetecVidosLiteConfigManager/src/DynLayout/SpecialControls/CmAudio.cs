@@ -238,25 +238,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                       case 0: // AUD1
                       {
                         ++this.m_requestCount;
-                        device.WriteDeviceValue(RcppTagCode.AudioAud1InputGainValue.ToOpCode(), 1, level, GetValueOptions());
+                        device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud1InputGainValue.ToOpCode()), 1, level, GetValueOptions());
                         break;
                       }
                       case 1: // AUD3
                       {
                         ++this.m_requestCount;
-                        device.WriteDeviceValue(RcppTagCode.AudioAud3InputGainValue.ToOpCode(), 1, level,  GetValueOptions());
+                        device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud3InputGainValue.ToOpCode()), 1, level,  GetValueOptions());
                         break;
                       }
                       case 3: // AUD4
                       {
                         ++this.m_requestCount;
-                        device.WriteDeviceValue(RcppTagCode.AudioAud4InputGainValue.ToOpCode(), 1, level, GetValueOptions());
+                        device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud4InputGainValue.ToOpCode()), 1, level, GetValueOptions());
                         break;
                       }
                       case 4: // AUD5
                       {
                         ++this.m_requestCount;
-                        device.WriteDeviceValue(RcppTagCode.AudioAud5InputGainValue.ToOpCode(), 1, level, GetValueOptions());
+                        device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud5InputGainValue.ToOpCode()), 1, level, GetValueOptions());
                         break;
                       }
                     }
@@ -267,7 +267,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                   case CIDs.OutputLevel:
                   { // AUD2
                     ++this.m_requestCount;
-                    device.WriteDeviceValue(RcppTagCode.AudioAud2OutputGainValue.ToOpCode(), 1, GuardedConvert.ToUInt32(slave.ValueString, 10), GetValueOptions());
+                    device.WriteDeviceValue(RcppDevice.ConvertOpCodeToWrite((uint)RcppTagCode.AudioAud2OutputGainValue.ToOpCode()), 1, GuardedConvert.ToUInt32(slave.ValueString, 10), GetValueOptions());
                     break;
                   }
                 }
@@ -451,6 +451,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
       if (SlaveExists(CIDs.OutputLevel))
       {
         var outputLevel = GetSlave(CIDs.OutputLevel);
+        outputLevel.Reset();
         switch (lineouttype)
         { // label
           case LineOutTypeEn.LineOut: outputLevel.SetAttribute("labelText", tr("Line Out")); break;

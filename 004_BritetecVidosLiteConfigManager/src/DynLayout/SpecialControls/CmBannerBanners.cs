@@ -251,11 +251,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 valueMapCreator.Add(banner.Key.ToString());
             }
 
-            // The value map is first cleared and then rebuilt from the current IDs, which removes
-            // the controls of slots that are no longer present.
+            // The value map is first cleared and then rebuilt from the current IDs; the rows of the
+            // slots it does not hold are hidden.
             SetValmapControls("");
 
             SetValmapControls(valueMapCreator.Create(1));
+            for (UInt16 id = 1; id <= MaxBannerCount; id++)
+                SetControlVisibleByKey(new[] { ControlManagerTools.ComposeTarget(id, "ID"), ControlManagerTools.ComposeTarget(id, "BannerImage") }, valueMapCreator.KeyExists(id.ToString()));
 
             // Show Banners
             foreach (var banner in m_valueCollection.Banners)
