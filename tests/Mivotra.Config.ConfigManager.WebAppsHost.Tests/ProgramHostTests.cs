@@ -33,7 +33,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(root, "documents"));
             Directory.CreateDirectory(Path.Combine(root, "app", "bin"));
             Directory.CreateDirectory(Path.Combine(root, "app", "conf"));
-            File.WriteAllText(Path.Combine(root, "app", "conf", "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager>"
+            File.WriteAllText(Path.Combine(root, "app", "conf", "AppConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Advanced><DisableLogCheck>true</DisableLogCheck></Advanced>"
                 + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
             Britetec.VidosLite.Config.BinPath = Path.Combine(root, "app", "bin", "ConfigManager.exe");
             HostFixture.WriteSampleApp(Path.Combine(root, "webapps"));

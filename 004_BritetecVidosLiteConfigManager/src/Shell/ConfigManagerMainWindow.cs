@@ -1,10 +1,10 @@
 /*
  * The program's main
- * window. The constructor opens the configuration stores, starts the logs and the database layer
+ * window. The constructor opens the configuration stores, starts the logs, warns of active logging (LogCheck), starts the database layer
  * and lays out the resource views (left) and their pages (right) with a tool bar (Save, CSV import
  * and export of the device list, snapshot list, communication log, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
  * adds the --device devices and opens the --page page, starts the network scan, the web host,
- * telemetry and the update check. Closing asks about unsaved changes and shuts everything down.
+ * telemetry and the update check. Closing asks about unsaved changes, warns of active logging again and shuts everything down.
  */
 // The table (grid) view the callers of TryGetGridView reload is GridViewTree.
 global using GridView = Britetec.VidosLite.ConfigManager.DynLayout.GridView.GridViewTree;
@@ -65,6 +65,7 @@ namespace Britetec.VidosLite.ConfigManager
             }
             Config.OpenConfigFile(Config.ConfigFile.System);
             CmLog.Init();
+            LogCheck.Check(LogCheck.CheckType.Startup);
             CommonDefs.Init();
             DeviceTypes.Init();
             NetUtil.Init();
@@ -287,6 +288,7 @@ namespace Britetec.VidosLite.ConfigManager
                 return;
             }
             m_closing = true;
+            LogCheck.Check(LogCheck.CheckType.Shutdown);
             TestProcessor.Begin(TPTestEn.StopApp);
             GlobalState.Instance.IsShutdown = true;
             GlobalState.Instance.SendShutdownEvent(this, EventArgs.Empty);

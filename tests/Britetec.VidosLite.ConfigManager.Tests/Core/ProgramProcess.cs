@@ -72,6 +72,35 @@ namespace Britetec.VidosLite.ConfigManager.Tests
             XFlush(m_display);
         }
 
+        /// <summary>Types keys (X key names, e.g. Tab, Return) into the program's window of this title once one is shown, within
+        /// a minute, as the keyboard does into its focused control; false when none was shown.</summary>
+        public static bool Type(string title, params string[] keys)
+        {
+            IntPtr display = XOpenDisplay(null);
+            try
+            {
+                IntPtr window = IntPtr.Zero;
+                for (int i = 0; i < 600 && (window = Windows(display, title).FirstOrDefault()) == IntPtr.Zero; i++)
+                    Thread.Sleep(100);
+                if (window == IntPtr.Zero)
+                    return false;
+                foreach (string key in keys)
+                {
+                    var press = new XKeyEvent { type = 2 /* KeyPress */, window = window, root = XDefaultRootWindow(display), same_screen = true, keycode = XKeysymToKeycode(display, XStringToKeysym(key)) };
+                    XSendEvent(display, window, true, (IntPtr)1 /* KeyPressMask */, ref press);
+                    press.type = 3; // KeyRelease
+                    XSendEvent(display, window, true, (IntPtr)2 /* KeyReleaseMask */, ref press);
+                    XFlush(display);
+                    Thread.Sleep(500);
+                }
+                return true;
+            }
+            finally
+            {
+                XCloseDisplay(display);
+            }
+        }
+
         public void Dispose()
         {
             if (!Process.HasExited)
@@ -94,12 +123,17 @@ namespace Britetec.VidosLite.ConfigManager.Tests
 
         private IntPtr[] MainWindows()
         {
-            XQueryTree(m_display, XDefaultRootWindow(m_display), out _, out _, out IntPtr children, out int count);
+            return Windows(m_display, "Configuration Manager");
+        }
+
+        private static IntPtr[] Windows(IntPtr display, string title)
+        {
+            XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr children, out int count);
             var windows = new IntPtr[count];
             if (count > 0)
                 Marshal.Copy(children, windows, 0, count);
-            return windows.Where(w => XFetchName(m_display, w, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name).StartsWith("Configuration Manager")
-                && XGetWindowAttributes(m_display, w, out XWindowAttributes attributes) != 0 && attributes.map_state == 2 /* IsViewable */).ToArray();
+            return windows.Where(w => XFetchName(display, w, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name).StartsWith(title)
+                && XGetWindowAttributes(display, w, out XWindowAttributes attributes) != 0 && attributes.map_state == 2 /* IsViewable */).ToArray();
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -131,6 +165,18 @@ namespace Britetec.VidosLite.ConfigManager.Tests
             public IntPtr pad0, pad1, pad2, pad3, pad4, pad5, pad6, pad7, pad8, pad9, pad10, pad11;
         }
 
+        [StructLayout(LayoutKind.Sequential, Size = 192)] // an XEvent's size
+        private struct XKeyEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public bool send_event;
+            public IntPtr display, window, root, subwindow, time;
+            public int x, y, x_root, y_root;
+            public uint state, keycode;
+            public bool same_screen;
+        }
+
         [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(string name);
         [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
@@ -140,5 +186,8 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         [DllImport("libX11.so.6")] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
         [DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XClientMessageEvent message);
         [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref XKeyEvent message);
+        [DllImport("libX11.so.6")] private static extern IntPtr XStringToKeysym(string name);
+        [DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
     }
 }

@@ -7,7 +7,8 @@ namespace Britetec.VidosLite.ConfigManager.Tests
     /// <summary>
     /// Points the program's folders at a fresh temporary tree: the per-user application data and
     /// documents folders (XDG variables, read by Mono on each call), the binaries folder with a conf
-    /// folder beside it holding the AppConfig.xml template. Shared by the tests of one process.
+    /// folder beside it holding the AppConfig.xml template (the warning of active logging off: the tests' log
+    /// files would stop the main window's start at it). Shared by the tests of one process.
     /// </summary>
     public static class TestEnvironment
     {
@@ -25,7 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.Tests
                 Directory.CreateDirectory(Path.Combine(Root, "app", "bin"));
                 Directory.CreateDirectory(Path.Combine(Root, "app", "conf"));
                 File.WriteAllText(Path.Combine(Root, "app", "conf", "AppConfig.xml"),
-                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test>"
+                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><config><ConfigManager><Test>template</Test><Advanced><DisableLogCheck>true</DisableLogCheck></Advanced>"
                     + "<NetworkScan><RcppNsEnabled>false</RcppNsEnabled><ONVIFNsEnabled>false</ONVIFNsEnabled><DivarAN3k5kNsEnabled>false</DivarAN3k5kNsEnabled><ESeriesNsEnabled>false</ESeriesNsEnabled><VsdkNsEnabled>false</VsdkNsEnabled><RcpRelayHost>127.0.0.1</RcpRelayHost></NetworkScan></ConfigManager></config>");
                 SetProgramFolders();
                 s_done = true;
