@@ -2,8 +2,8 @@
  * The program's main
  * window. The constructor opens the configuration stores, starts the logs, warns of active logging (LogCheck), starts the database layer
  * and lays out the resource views (left) and their pages (right) with a tool bar (Save, CSV import
- * and export of the device list, snapshot list, communication log, firmware update queue, busy indicator) and a status line. On first show it connects the database root,
- * adds the --device devices and opens the --page page, starts the network scan, the web host,
+ * and export of the device list, snapshot list, communication log, firmware update queue, busy indicator) and a status line. On first show it adds the --device devices, connects the database root
+ * and opens the --page page, starts the network scan, the web host,
  * telemetry and the update check. Closing asks about unsaved changes, warns of active logging again and shuts everything down.
  */
 // The table (grid) view the callers of TryGetGridView reload is GridViewTree.
@@ -129,8 +129,9 @@ namespace Britetec.VidosLite.ConfigManager
         {
             base.OnShown(e);
             TestProcessor.End(TPTestEn.StartApp);
-            SystemConfigCollection.ReplaceRootServerAndConnect();
+            // first: the fixed root holds the --device devices and, when it opens, takes the device manager's ones
             var commandLineDevices = AddCommandLineDevices();
+            SystemConfigCollection.ReplaceRootServerAndConnect();
             NetworkScanRcpPlusDevices.Init();
             if (Settings.Settings.ContinuousNetworkScan)
             {
@@ -157,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager
             await MainStartup.Options.WebAppHost.StartWebserver(m_config, m_config, m_resource, TelemetryLogger.Instance);
         }
 
-        // --device / --url: these devices are opened and selected (the database root is fixed then).
+        // --device / --url: these devices are opened and selected (the database root is fixed then and holds them).
         private List<IDevice> AddCommandLineDevices()
         {
             var devices = new List<IDevice>();

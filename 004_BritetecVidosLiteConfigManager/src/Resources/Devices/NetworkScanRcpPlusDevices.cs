@@ -886,10 +886,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			Log($"Network scan, {nsDevCounter} devices found.");
 
 			List<IDevice> removeDevices = new List<IDevice>();
-			// Devices currently shown in the Devices view (every row of its table view); these are never aged out.
+			// Devices currently shown in the Devices view (every row of its table view) and the devices of the fixed root
+			// (external-devices mode: the ones named with --device, which a scan need not find); these are never aged out.
 			IEnumerable<IDevice> fDevs = GlobalState.Instance.MainViewResource.GetIResourceView(CM_Resource.Devices).Targets.Devices;
 			if (GlobalState.Instance.MainWindow?.TryGetGridView(out var gridView) == true)
 				fDevs = fDevs.Concat(gridView.AllTargets.Devices).ToList();
+			if (SystemConfigCollection.RootSystemConfig is FixedRootSystemConfig fixedRoot)
+				fDevs = fDevs.Concat(DeviceManager.Devices.Where(d => fixedRoot.GetDeviceByUrlID(d.URL.ID) != null)).ToList();
 			// Remove unreachable devices if they are not displayed in Devices-Resource and they are not in any SystemConfigFile
 			foreach (IDevice device in DeviceManager.Devices)
 			{
