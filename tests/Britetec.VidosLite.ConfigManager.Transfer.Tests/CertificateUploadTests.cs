@@ -53,17 +53,7 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             bool returned = false;
             gui.BeginInvoke((Action)(() => { DeviceTools.ShowUploadCertificatesDialog(devices, null); returned = true; }));
 
-            Form chooser = null;
-            Assert.True(ProgramHost.WaitFor(() => (chooser = Modal(gui, f => f.GetType().Name == "DialogForm")) != null), Forms(gui));
-            gui.Invoke((Action)(() =>
-            {
-                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
-            }));
-
-            NetworkDataTransferDialog transfer = null;
-            Assert.True(ProgramHost.WaitFor(() => (transfer = (NetworkDataTransferDialog)Modal(gui, f => f is NetworkDataTransferDialog)) != null), Forms(gui));
-            gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonStart").PerformClick()));
+            NetworkDataTransferDialog transfer = ChooseFileAndStart(gui, file, "Open");
             // every row's bar full, and the batch over (the close button no longer cancels)
             Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() =>
                 All(transfer).OfType<ProgressBar>().Count() == 2 && All(transfer).OfType<ProgressBar>().All(p => p.Value == 100)
@@ -93,16 +83,7 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             bool returned = false;
             gui.BeginInvoke((Action)(() => { MaintenanceLog.Download(devices, null); returned = true; }));
 
-            Form chooser = null;
-            Assert.True(ProgramHost.WaitFor(() => (chooser = Modal(gui, f => f.GetType().Name == "DialogForm")) != null), Forms(gui));
-            gui.Invoke((Action)(() =>
-            {
-                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = zip;
-                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
-            }));
-            NetworkDataTransferDialog transfer = null;
-            Assert.True(ProgramHost.WaitFor(() => (transfer = (NetworkDataTransferDialog)Modal(gui, f => f is NetworkDataTransferDialog)) != null), Forms(gui));
-            gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonStart").PerformClick()));
+            NetworkDataTransferDialog transfer = ChooseFileAndStart(gui, zip, "Save");
             Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke((Func<bool>)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonClose").Text == "Close"))));
             gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonClose").PerformClick()));
             // the message that the file was created
@@ -115,6 +96,22 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
                 Assert.Equal(new[] { "maintenance_log/Camera One/maintenance_log.txt", "maintenance_log/Camera Two/maintenance_log.txt" },
                     archive.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));
             File.Delete(zip);
+        }
+
+        /// <summary>Gives Mono's file dialog the file and presses its button, then starts the transfer dialog that follows.</summary>
+        private static NetworkDataTransferDialog ChooseFileAndStart(Control gui, string file, string button)
+        {
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = Modal(gui, f => f.GetType().Name == "DialogForm")) != null), Forms(gui));
+            gui.Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            }));
+            NetworkDataTransferDialog transfer = null;
+            Assert.True(ProgramHost.WaitFor(() => (transfer = (NetworkDataTransferDialog)Modal(gui, f => f is NetworkDataTransferDialog)) != null), Forms(gui));
+            gui.Invoke((Action)(() => All(transfer).OfType<Button>().Single(b => b.Name == "m_buttonStart").PerformClick()));
+            return transfer;
         }
 
         private static Form Modal(Control gui, Func<Form, bool> match)
