@@ -119,7 +119,7 @@ namespace Britetec.VidosLite.ConfigManager.Search.Tests
                 Resource.DeviceResourceView.selectedTargetChanged += t => reloaded = true;
                 Resource.DeviceResourceView.Reload();
             }));
-            Assert.True(ProgramHost.WaitFor(() => reloaded));
+            Assert.True(ProgramHost.WaitFor(() => reloaded && OnGui(() => Resource.DeviceResourceView.SelectedPage != null)));
             Gui.Invoke((Action)(() =>
             {
                 GlobalState.Instance.MainViewConfig.SelectedConfigView.TryNavigateToPage("/Video");
