@@ -78,6 +78,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         [Fact]
+        public void PageOfAnotherGroupStaysOpenWhenTheTargetsAreSentAgain()
+        {
+            // as when the device's initial values come in after --page opened its page
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            var config = (DeviceConfigView)view.IConfigView;
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
+            {
+                Assert.True(config.TryNavigateToPage("/Multicast"));
+                config.SelectedTargetsChanged(view.Targets);
+            }));
+            Assert.Equal("/Multicast", view.SelectedPage.ConfigXmlPage.AbsoluteCID);
+            Close(view, device);
+        }
+
+        [Fact]
         public void ValueTheDeviceRefusesShowsTheDevicesErrorOnItsElement()
         {
             // the test's account is not the second stand-in's: it reads the unit's name, but not its network values

@@ -16,6 +16,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         public event ButtonCheckedEvent ButtonChecked;
         public event CancelEventHandler ButtonSelecting;
+        // the group checked when the buttons were cleared: checked again when the new buttons hold it
+        private string m_clearedID;
 
         public DynToolStrip()
         {
@@ -40,7 +42,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 b.Click += OnButtonClick;
                 Items.Add(b);
             }
-            if (SelectedID == null) CheckButton(ids.FirstOrDefault());
+            if (SelectedID == null) CheckButton(ids.Contains(m_clearedID) ? m_clearedID : ids.FirstOrDefault());
         }
 
         private void OnButtonClick(object sender, System.EventArgs e)
@@ -68,6 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         public void Clear()
         {
+            m_clearedID = SelectedID ?? m_clearedID;
             foreach (var b in Items.OfType<ToolStripButton>()) b.Click -= OnButtonClick;
             Items.Clear();
         }
