@@ -77,6 +77,8 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
         public void MaintenanceLogOfTwoDevicesLandsInTheChosenZipInEachDevicesFolder()
         {
             var devices = new ArrayList { m_standIns.Connect(m_standIns.RcpPort1, StandIns.Password), m_standIns.Connect(m_standIns.RcpPort2, StandIns.Password2) };
+            // a name that a file name may not hold
+            ((RcppDevice)devices[1]).Name = "Cam/Four";
             string zip = Path.Combine(Path.GetTempPath(), "logs_" + Guid.NewGuid().ToString("N") + ".zip");
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
@@ -93,7 +95,7 @@ namespace Britetec.VidosLite.ConfigManager.Transfer.Tests
             Assert.True(ProgramHost.WaitFor(() => returned), "still open");
 
             using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
-                Assert.Equal(new[] { "maintenance_log/Camera One/maintenance_log.txt", "maintenance_log/Camera Two/maintenance_log.txt" },
+                Assert.Equal(new[] { "maintenance_log/Cam%2FFour/maintenance_log.txt", "maintenance_log/Camera One/maintenance_log.txt" },
                     archive.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));
             File.Delete(zip);
         }

@@ -46,9 +46,10 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs.NetworkDataTransfer
                 State = NetworkDataTransferDialog.StateEn.Transfering;
                 if (m_transferOptions.Mode == NetworkDataTransferOptions.ModeEn.Download)
                 {
-                    // each device's download goes to its own file: the device's name, '_' and the file name
+                    // each device's download goes to its own file: the device's name (the characters a file name may not
+                    // hold written as %XX), '_' and the file name
                     m_downloadStream = m_transferOptions.DownloadFile != null
-                        ? new FileStream(new TargetFile(m_device.Name + "_" + m_transferOptions.DownloadFile.FileName, m_transferOptions.DownloadFile.FolderPath).FullPath, FileMode.Create, FileAccess.ReadWrite)
+                        ? new FileStream(new TargetFile(Utility.FileTools.EncodeIllegalChars(m_device.Name) + "_" + m_transferOptions.DownloadFile.FileName, m_transferOptions.DownloadFile.FolderPath).FullPath, FileMode.Create, FileAccess.ReadWrite)
                         : null;
                     m_httpClient.GetAsync(requestUri, OnResponse, this, m_downloadStream, m_cancel.Token);
                 }
