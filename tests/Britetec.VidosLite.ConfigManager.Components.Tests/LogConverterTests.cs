@@ -42,6 +42,33 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             File.Delete(file);
         }
 
+        /// <summary>The converted log's window closes with OK and with Cancel; shown as a dialog (the salvo editors) it gives
+        /// the button's result.</summary>
+        [Fact]
+        public void RcppLogWindowClosesWithItsButtonsAndTheDialogGivesTheirResult()
+        {
+            TestEnvironment.Ensure();
+            ProgramHost.Ensure();
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(file, "device error text\n");
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
+            {
+                foreach (bool ok in new[] { true, false })
+                {
+                    LogConverter.OpenRcppLog(file);
+                    TextViewer viewer = Application.OpenForms.OfType<TextViewer>().Single(v => v.Text == file);
+                    (ok ? viewer.AcceptButton : viewer.CancelButton).PerformClick();
+                    Assert.True(viewer.IsDisposed, ok ? "OK" : "Cancel");
+                }
+                using (var editor = new TextViewer("1", 3, false, false))
+                {
+                    editor.Shown += (s, e) => editor.BeginInvoke((Action)(() => editor.AcceptButton.PerformClick()));
+                    Assert.Equal(DialogResult.OK, editor.ShowDialog());
+                }
+            }));
+            File.Delete(file);
+        }
+
         /// <summary>With RCP+ logging switched on, the device menu's "Open RCP+ log file converted" shows the device's own
         /// RCP+ log, decoded, with the requests just made.</summary>
         [Fact]

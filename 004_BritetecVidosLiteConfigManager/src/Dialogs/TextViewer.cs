@@ -29,6 +29,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
             buttons.Controls.Add(cancel);
             buttons.Controls.Add(ok);
+            // shown with Show (the converted log) a button's DialogResult closes nothing: the buttons close the window then
+            foreach (Button button in new[] { ok, cancel })
+                button.Click += (s, e) => { if (!Modal) Close(); };
             Controls.Add(m_textBox);
             Controls.Add(buttons);
             AcceptButton = ok;
