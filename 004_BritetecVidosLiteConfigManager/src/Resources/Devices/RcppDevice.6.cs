@@ -405,7 +405,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 case RcpCommands.SYSTEM_NAME:
                     TrySetName(false);
-                    SCUtil.SynchronizeVDBDeviceName(this, isWrite);
+                    // a failed read leaves no name, and Name falls back to the address: the stored name stays then
+                    if (rcppValue.TryGetValue(numDesc, out object _))
+                        SCUtil.SynchronizeVDBDeviceName(this, isWrite);
                     break;
 
                 case RcpCommands.EIP_HW_VERSION:
