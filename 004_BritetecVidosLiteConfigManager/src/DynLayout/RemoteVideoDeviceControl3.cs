@@ -1,7 +1,8 @@
 /*
  * The panel
  * of a remote video device. It lists each value handed to it by id; a failed read or write shows
- * the error text in the row.
+ * the error text in the row. Its LoadValues reads nothing, and the page's RemoteVideoDevice3 control
+ * asks only this panel to load, so no read starts and the list stays empty.
  */
 using System.Linq;
 using System.Windows.Forms;

@@ -1,7 +1,8 @@
 /*
  * The transcoder
  * setup panel. It shows each value handed to it by id (a write or an error marks the row) and
- * gives them as its GUI value; the page's TranscoderSetup control starts the reads.
+ * gives them as its GUI value. Its LoadValues reads nothing, and the page's TranscoderSetup control
+ * asks only this panel to load, so no read starts and the list stays empty.
  */
 using System.Linq;
 using System.Windows.Forms;
