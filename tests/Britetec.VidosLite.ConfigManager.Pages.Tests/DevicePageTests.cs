@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         public void PageOfAnotherGroupStaysOpenWhenTheTargetsAreSentAgain()
         {
             // as when the device's initial values come in after --page opened its page
-            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            var view = Open(m_standIns.RcpPort2, "Camera Two", out RcppDevice device);
             var config = (DeviceConfigView)view.IConfigView;
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
             {
