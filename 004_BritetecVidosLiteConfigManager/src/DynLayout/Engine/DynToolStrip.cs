@@ -16,7 +16,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         public event ButtonCheckedEvent ButtonChecked;
         public event CancelEventHandler ButtonSelecting;
-        // the group checked when the buttons were cleared: checked again when the new buttons hold it
+        // the group checked when buttons were last cleared (a clear of no buttons keeps it): checked again when the new
+        // buttons hold it
         private string m_clearedID;
 
         public DynToolStrip()
