@@ -80,6 +80,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
     {
         private static ClassInfo m_classInfo;
         private readonly List<IDynControl> m_children = new List<IDynControl>();
+        private List<IDynControl> m_rows = new List<IDynControl>();
 
         public static IDynControl CreateDynControl(Attributes a) { return new DynGroupBox(); }
 
@@ -104,6 +105,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public override void FinishControlCreation()
         {
             DControl.Text = Info.Label ?? string.Empty;
+        }
+
+        /// <summary>
+        /// A value map given to the group box (by a control manager: the layout names it valuemap="cm:&lt;key&gt;")
+        /// makes one row of its "*" children per entry (LogicDynTabPage.SetRows).
+        /// </summary>
+        public override void SetAttribute(string key, string val)
+        {
+            base.SetAttribute(key, val);
+            if (key == "valuemap" && !ControlManagerTools.IsCmID(val) && Info.IDynParentControl != null)
+            {
+                m_children.RemoveAll(m_rows.Contains);
+                m_rows = Info.IDynParentControl.SetRows(this, m_rows, new ValueMap(val ?? string.Empty));
+            }
         }
 
         public virtual void AddControl(IDynControl control)

@@ -121,8 +121,51 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         {
             foreach (ConfigXmlNode child in node.ConfigXmlChildNodes)
             {
+                // the "*" children of a group box with a value map are the template of its rows (SetRows)
+                if (group is DynGroupBox && node.Attributes.ContainsKey("valuemap") && child.CID.Contains("*")) continue;
                 bool created = false;
                 CreateControl(child, group, ref created, true);
+            }
+        }
+
+        /// <summary>
+        /// The rows of a group box whose layout holds "*" children: one copy of those children per entry of the value
+        /// map, "*" in their CIDs and ids replaced by the entry's value (DynControlFactory.Resolve), a row without a
+        /// label of its own titled with the entry's text. The rows made before are removed; gives the controls made.
+        /// </summary>
+        public virtual List<IDynControl> SetRows(IDynControlGroup group, List<IDynControl> rows, ValueMap valueMap)
+        {
+            RemoveControls(rows);
+            var node = group.Info.ConfigXmlNode;
+            int first = m_dynControls.Count;
+            for (int index = 0; index < valueMap.Count; index++)
+            {
+                foreach (ConfigXmlNode template in node.ConfigXmlChildNodes.Where(c => c.CID.Contains("*")))
+                {
+                    var row = template is ConfigXmlGroup g ? new ConfigXmlGroup(g, true) : (ConfigXmlNode)new ConfigXmlElement((ConfigXmlElement)template, true);
+                    DynControlFactory.Resolve(node.AbsoluteCID, row, valueMap[index], index, "label");
+                    if (string.IsNullOrEmpty(row.Label)) row.Label = valueMap[index].DisplayString;
+                    bool created = false;
+                    CreateControl(row, group, ref created, true);
+                }
+            }
+            var made = m_dynControls.Skip(first).ToList();
+            ResolveControlReferences(m_controlsReferences.ToDictionary(r => r.Key, r => r.Value.Where(c => made.Contains(c.Control)).ToList()));
+            foreach (var c in made) ConnectEvents(c);
+            return made;
+        }
+
+        /// <summary>Takes the controls out of the page and their control manager and disposes them.</summary>
+        public void RemoveControls(IEnumerable<IDynControl> controls)
+        {
+            foreach (var c in controls)
+            {
+                DisconnectEvents(c);
+                DeregisterControl(c);
+                foreach (var references in m_controlsReferences.Values) references.RemoveAll(r => r.Control == c);
+                m_dynControls.Remove(c);
+                m_controlAttributes.Remove(c);
+                c.Dispose();
             }
         }
 
