@@ -130,45 +130,78 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
-        /// The Banner sequences page (cmbannersalvo) shows each sequence with its cycle time and saves a changed one; the
-        /// page read again after the save shows it.
+        /// The Banner sequences page (cmbannersalvo) has a row for each of the device's sequences (IDs 1, 5, 9). Add gives a
+        /// row of the first free ID, Remove answered Yes takes a row away, the banner editor lists the device's banners and
+        /// the sequence's steps, the text editor's OK changes a sequence's banners; the save writes them, and the page read
+        /// again shows the rows and a changed cycle time.
         /// </summary>
         [Fact]
-        public void BannerSequencesPageSavesAChangedCycleTime()
+        public void BannerSequencesPageAddsRemovesAndEditsSequencesAndSavesThem()
         {
-            const string List = "/BannerSalvo/Sequences/List/";
+            const string Rows = "/BannerSalvo/Sequences/List/Rows/";
             var view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "5"));
-            Assert.Equal("10", Value(view, List + "Sequence1/Duration"));
-            Assert.Equal("2", Value(view, List + "Sequence2/ID"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence9/Duration") == "20"));
+            Assert.Equal(new[] { "1", "5", "9" }, new[] { 1, 5, 9 }.Select(id => Value(view, Rows + "Sequence" + id + "/ID")));
+            Assert.Equal("10", Value(view, Rows + "Sequence1/Duration"));
 
-            Save(view, () => ((TextBox)Control(view, List + "Sequence2/Duration").Control).Text = "30", OpCode.ConfBannerSalvo, device);
+            Gui.Invoke((Action)(() => Raise(Control(view, "/BannerSalvo/Sequences/List/Add").Control, "OnClick", EventArgs.Empty)));
+            Assert.Equal("2", Value(view, Rows + "Sequence2/ID"));
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence5/Remove").Control, "OnClick", EventArgs.Empty)));
+            AnswerYes();
+            Assert.True(ProgramHost.WaitFor(() => Control(view, Rows + "Sequence5/ID") == null));
+
+            // the banner editor opens after the banners' download
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence9/Salvos").Control, "OnClick", EventArgs.Empty)));
+            DoubleTreeEditorDialog editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+            byte[] banners = Read(device, OpCode.B_BannerIDArray, 0);
+            Assert.Equal(Enumerable.Range(0, banners.Length / 2).Select(i => (banners[2 * i] << 8 | banners[2 * i + 1]).ToString()),
+                OnGui(() => editor.Editor.TreeControlLeft.GetNodes().Select(n => n.ID).ToList()));
+            Assert.Equal(new[] { "3", "2", "1" }, OnGui(() => editor.Editor.TreeControlRight.GetNodes().Select(n => n.ID).ToList()));
+            Gui.Invoke((Action)editor.ButtonCancel.PerformClick);
+
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence2/Edit").Control, "OnClick", EventArgs.Empty)));
+            TextViewer text = null;
+            Assert.True(ProgramHost.WaitFor(() => (text = OnGui(() => Application.OpenForms.OfType<TextViewer>().FirstOrDefault())) != null));
+            Assert.Equal("1", OnGui(() => text.Value));
+            Gui.Invoke((Action)(() => { text.Controls.OfType<TextBox>().Single().Text = "3,1"; ((Button)text.AcceptButton).PerformClick(); }));
+
+            Save(view, () => ((TextBox)Control(view, Rows + "Sequence9/Duration").Control).Text = "30", OpCode.ConfBannerSalvo, device);
+            Assert.Equal(new ushort[] { 3, 1 }, new ConfBannerSalvos(Read(device, OpCode.ConfBannerSalvo, 0)).GetSalvo(2).BannerIDs);
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/BannerSalvo", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Sequence2/Duration") == "30"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence9/Duration") == "30"));
+            Assert.Equal("2", Value(view, Rows + "Sequence2/ID"));
+            Assert.Null(Control(view, Rows + "Sequence5/ID"));
             Close(view, device);
         }
 
         /// <summary>
-        /// The Banner sequence assignment page (cmbannersalvoassignment) shows the sequence of each line and position and
-        /// saves a sequence chosen for line 1 bottom; the page read again after the save shows it.
+        /// The Banner sequence assignment page (cmbannersalvoassignment) has a row for each of the device's line and position
+        /// entries (4) with its sequence and saves a sequence chosen for line 1 bottom; the page read again shows it.
         /// </summary>
         [Fact]
         public void BannerSequenceAssignmentPageSavesTheChosenSequence()
         {
-            const string Entry = "/BannerSalvoAssignment/Assignment/Lines/";
+            const string Rows = "/BannerSalvoAssignment/Assignment/Lines/Rows/";
             var view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence1") == "1"));
-            Assert.Equal("Top", Value(view, Entry + "Position1"));
-            Assert.Equal("Bottom", Value(view, Entry + "Position2"));
-            Assert.Equal("0", Value(view, Entry + "Sequence2"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Entry3/Sequence") == "9"));
+            Assert.Equal("1", Value(view, Rows + "Entry0/Sequence"));
+            Assert.Equal("Bottom", Value(view, Rows + "Entry1/Position"));
+            Assert.Equal("0", Value(view, Rows + "Entry1/Sequence"));
+            Assert.Equal("2", Value(view, Rows + "Entry3/Line"));
+            Assert.Equal("Center", Value(view, Rows + "Entry3/Position"));
 
-            Save(view, () => ((ComboBox)Control(view, Entry + "Sequence2").Control).SelectedIndex = 2, OpCode.ConnectBannerSalvo, device);
+            Save(view, () =>
+            {
+                var sequence = (ComboBox)Control(view, Rows + "Entry1/Sequence").Control;
+                sequence.SelectedIndex = sequence.FindStringExact("9");
+            }, OpCode.ConnectBannerSalvo, device);
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/BannerSalvoAssignment", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Entry + "Sequence2") == "2"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Entry1/Sequence") == "9"));
             Close(view, device);
         }
 
