@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
@@ -222,43 +223,92 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
-        /// The camera sequences page (cmipmatrixsalvo) shows sequence 1 of the keyboard configuration with its dwell time
-        /// and saves a changed one; the page read again after the save shows it.
+        /// The camera sequences page (cmipmatrixsalvo) has a row for each sequence of the keyboard configuration; Add gives
+        /// a new row each time, Remove takes its row away, and the camera keys edited in a row's editor and a changed dwell
+        /// time are saved; the page read again after the save shows them.
         /// </summary>
         [Fact]
         public void CameraSequencesPageSavesAChangedDwellTime()
         {
             const string List = "/IpMatrixSalvo/Sequences/List/";
+            const string Rows = List + "Rows/";
             var view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "10"));
-            Assert.Equal("1", Value(view, List + "Key1"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence2/Duration") == "15"));
+            Assert.Equal("10", Value(view, Rows + "Sequence0/Duration"));
+            Assert.Equal("3", Value(view, Rows + "Sequence2/Key"));
 
-            Save(view, () => ((TextBox)Control(view, List + "Duration1").Control).Text = "20", OpCode.ConfKbdConfig, device, 5);
+            // sequences 4 and 5 added, then sequence 4 removed
+            Gui.Invoke((Action)(() => Raise(Control(view, List + "Add").Control, "OnClick", EventArgs.Empty)));
+            Gui.Invoke((Action)(() => Raise(Control(view, List + "Add").Control, "OnClick", EventArgs.Empty)));
+            Assert.Equal("5", Value(view, Rows + "Sequence4/Key"));
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence3/Remove").Control, "OnClick", EventArgs.Empty)));
+            AnswerYes();
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence3/Key") == "5"));
+            Assert.Null(Control(view, Rows + "Sequence4/Key"));
+
+            // the camera keys of sequence 2 edited
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence1/EditCameras").Control, "OnClick", EventArgs.Empty)));
+            TextViewer editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<TextViewer>().FirstOrDefault())) != null));
+            Assert.Equal("2,3", OnGui(() => editor.Value));
+            Gui.Invoke((Action)(() =>
+            {
+                editor.Controls.OfType<TextBox>().Single().Text = "3,1";
+                ((Button)editor.AcceptButton).PerformClick();
+            }));
+
+            Save(view, () => ((TextBox)Control(view, Rows + "Sequence0/Duration").Control).Text = "20", OpCode.ConfKbdConfig, device, 5);
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, List + "Duration1") == "20"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence0/Duration") == "20"));
+            Assert.Equal("5", Value(view, Rows + "Sequence3/Key"));
+            Assert.Equal(new ushort[] { 3, 1 }, new ConfKbdConfig(Read(device, OpCode.ConfKbdConfig, 4)).GetSalvoByKey(2).CameraTableKeys);
             Close(view, device);
         }
 
         /// <summary>
-        /// The cameras page (cmipmatrixcamera) shows the keyboard configuration's cameras and saves a changed preset of
-        /// camera 1; the page read again after the save shows it.
+        /// The cameras page (cmipmatrixcamera) has a row for each camera of the keyboard configuration, the camera at the
+        /// address of a device the program knows showing the device's name; camera 3 taken out in the camera list editor
+        /// loses its row, and the page saves that and a changed preset of camera 1; the page read again after the save
+        /// shows them.
         /// </summary>
         [Fact]
         public void IpMatrixCameraPageSavesAChangedPreset()
         {
-            const string Camera = "/IpMatrixCamera/Cameras/List/Camera1/";
+            const string List = "/IpMatrixCamera/Cameras/List/";
+            const string Rows = List + "Rows/";
+            ProgramHost.Ensure();
+            var known = new RcppDevice(DeviceType.Unknown, "Camera Three", new Url("rcpp://127.0.0.1:1786"));
+            DeviceManager.Add(known);
             var view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out RcppDevice device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Key") == "1"));
-            Assert.Equal("udp", Value(view, Camera + "Protocol"));
-            Assert.Equal("0", Value(view, Camera + "Preset"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Camera2/Key") == "3"));
+            Assert.Equal("Camera Three", Value(view, Rows + "Camera2/Name"));
+            Assert.Equal("udp", Value(view, Rows + "Camera0/Protocol"));
+            Assert.Equal("0", Value(view, Rows + "Camera0/Preset"));
 
-            Save(view, () => ((TextBox)Control(view, Camera + "Preset").Control).Text = "3", OpCode.ConfKbdConfig, device, 1);
+            // the Delete key released on camera 3 in the allocated cameras
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, List + "Edit").Control, "OnClick", EventArgs.Empty)));
+            DoubleTreeEditorDialog editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+            Assert.Equal(new[] { "1", "2", "3" }, OnGui(() => editor.Editor.TreeControlRight.Nodes.Cast<DevComponents.AdvTree.Node>().Select(n => ((CNode)n.Tag).ID).ToArray()));
+            Gui.Invoke((Action)(() =>
+            {
+                DynTreeControl cameras = editor.Editor.TreeControlRight;
+                cameras.SelectedNode = cameras.Nodes.Cast<DevComponents.AdvTree.Node>().Last();
+                Raise(cameras, "OnKeyUp", new KeyEventArgs(Keys.Delete));
+                editor.ButtonOK.PerformClick();
+            }));
+            Assert.True(ProgramHost.WaitFor(() => Control(view, Rows + "Camera2/Key") == null));
+
+            Save(view, () => ((TextBox)Control(view, Rows + "Camera0/Preset").Control).Text = "3", OpCode.ConfKbdConfig, device, 1);
             Close(view, device);
+            DeviceManager.Remove(known);
 
             view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Camera + "Preset") == "3"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Camera0/Preset") == "3"));
+            Assert.Equal("2", Value(view, Rows + "Camera1/Key"));
+            Assert.Null(Control(view, Rows + "Camera2/Key"));
             Close(view, device);
         }
 
