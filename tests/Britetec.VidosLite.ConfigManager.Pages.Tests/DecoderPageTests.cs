@@ -173,18 +173,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
-        /// The IP matrix decoders page (cmipmatrixdecoder) shows the decoder group with this device as master and saves a
-        /// changed monitor count of its first screen.
+        /// The IP matrix decoders page (cmipmatrixdecoder) shows a row for each decoder of the group, this device as master
+        /// with its two screens (screens 3 and 4 are a 4-output decoder's, not shown), and saves a changed monitor count of
+        /// its first screen.
         /// </summary>
         [Fact]
         public void IpMatrixDecoderPageSavesTheMonitorCountOfAScreen()
         {
-            const string Master = "/IpMatrixDecoder/Group/Decoders/Decoder1/";
+            const string Rows = "/IpMatrixDecoder/Group/Decoders/Rows/", Master = Rows + "Decoder0/";
             var view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out RcppDevice device);
             Assert.True(ProgramHost.WaitFor(() => Value(view, Master + "IP") == "127.0.0.2" && Value(view, Master + "MonitorMaxNumber1") == "4"),
                 Value(view, Master + "IP"));
             Assert.Equal("Master", Value(view, Master + "Info"));
             Assert.Equal("10", Value(view, Master + "MonitorStartkey2"));
+            Assert.Equal("0.0.0.0", Value(view, Rows + "Decoder3/IP"));
+            Assert.False(OnGui(() => Control(view, Master + "MonitorStartkey3").Visible || Control(view, Master + "MonitorMaxNumber4").Visible));
 
             Save(view, () => ((TextBox)Control(view, Master + "MonitorMaxNumber1").Control).Text = "8", OpCode.ConfDecoderGroup, device);
             Close(view, device);
@@ -196,28 +199,32 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 
         /// <summary>
         /// The IP matrix initialization page (cmipmatrixinitialization) shows display 1 in its 2x2 layout with camera 2 on
-        /// monitor 1 and saves camera sequence 1 chosen for that monitor; the page read again after the save shows it.
+        /// monitor 1; with the 3x3 layout chosen it has a row for each of the nine monitors and saves the layout and camera
+        /// sequence 1 chosen for monitor 9; the page read again after the save shows them.
         /// </summary>
         [Fact]
         public void IpMatrixInitializationPageSavesASequenceForAMonitor()
         {
-            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
+            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/", Monitor9 = Monitors + "Rows/Monitor8/";
             var view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
             // the monitors' values come in one by one
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "2" && Value(view, Monitors + "Monitor4") != ""));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Rows/Monitor0/Source") == "2" && Value(view, Monitors + "Rows/Monitor3/Monitor") != ""));
             Assert.Equal("2", Value(view, Monitors + "Layout"));
-            Assert.Equal("4", Value(view, Monitors + "Monitor4"));
+            Assert.Equal("4", Value(view, Monitors + "Rows/Monitor3/Monitor"));
 
             Save(view, () =>
             {
-                ((CheckBox)Control(view, Monitors + "IsSequence1").Control).Checked = true;
-                ((ComboBox)Control(view, Monitors + "Source1").Control).SelectedIndex = 0;
+                ((ComboBox)Control(view, Monitors + "Layout").Control).SelectedIndex = 2;
+                ((CheckBox)Control(view, Monitor9 + "IsSequence").Control).Checked = true;
+                ((ComboBox)Control(view, Monitor9 + "Source").Control).SelectedIndex = 0;
             }, OpCode.ConfKbdConnectSalvo, device, 1);
             Close(view, device);
 
             view = OpenPage(m_standIn.RcpPort, "/IpMatrixInitialization", out device);
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Source1") == "1"));
-            Assert.Equal("true", Value(view, Monitors + "IsSequence1"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Monitor9 + "Source") == "1"));
+            Assert.Equal("3", Value(view, Monitors + "Layout"));
+            Assert.Equal("9", Value(view, Monitor9 + "Monitor"));
+            Assert.Equal("true", Value(view, Monitor9 + "IsSequence"));
             Close(view, device);
         }
 
