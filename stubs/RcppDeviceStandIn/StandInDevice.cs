@@ -9,8 +9,9 @@
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names (a profile's alarm mask is one value: tag 2 of its tagged configuration); a write
 // of a tag the data file names in @rebootOnWrite restarts the device; a read of a tag/num named in @joinedRead answers
-// the values at the nums below it joined; a VCA profile lock (start, continue, stop) is held per video input; a write of
-// a tag named in @printWrites is printed with its bytes. A write's reply carries the written value; a BiCom command gets
+// the values at the nums below it joined; a value of a tag named in @keyedValues is a list of entries keyed by their
+// first u16, read and written one entry at a time; a VCA profile lock (start, continue, stop) is held per video input; a
+// write of a tag named in @printWrites is printed with its bytes. A write's reply carries the written value; a BiCom command gets
 // BiCom's error reply.
 // A device whose data file answers the configuration server's login (RCP_CONNECTION_LOGIN) holds the system database
 // (<system/>, in memory): a config set (wide strings XPath and value, "<delete>" removes) changes it and is pushed to
@@ -149,6 +150,16 @@ namespace RcppDeviceStandIn
         private static string ProfileKey(ushort num, ulong profile, uint tag)
         {
             return num + "/" + profile + "/" + tag;
+        }
+
+        private bool Keyed(uint op)
+        {
+            return Setting("keyedValues").Split(' ').Contains((op >> 16).ToString("X4"));
+        }
+
+        private static IEnumerable<byte[]> Entries(byte[] list)
+        {
+            return Enumerable.Range(0, list.Length / 4).Select(i => list.Skip(i * 4).Take(4).ToArray());
         }
 
         private static ulong Key(uint op, ushort num)
@@ -298,6 +309,10 @@ namespace RcppDeviceStandIn
                 }
                 if (!m_values.ContainsKey(key) && !m_values.Keys.Any(k => (k >> 16) == (key >> 16)))
                     return StatusUnknownCommand;
+                // a write of a keyed value (@keyedValues) replaces the entry of its key in the list
+                if (Keyed(op) && payload != null && payload.Length == 4)
+                    payload = Entries(m_values.TryGetValue(key, out var list) ? list : new byte[0]).Where(e => e[0] != payload[0] || e[1] != payload[1])
+                        .Concat(new[] { payload }).SelectMany(e => e).ToArray();
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);
@@ -322,6 +337,13 @@ namespace RcppDeviceStandIn
                 && m_profileValues.TryGetValue(ProfileKey(num, ToNumber(payload.Take(4).ToArray()), (uint)ToNumber(payload.Skip(4).Take(2).ToArray())), out var profileValue))
             {
                 reply = profileValue;
+                return StatusOk;
+            }
+            // values of the tags named in @keyedValues (hex) are lists of 4-byte entries keyed by their first u16 (the
+            // link of a monitor): a read names the key and answers its entry, the key and 65535 (none) without one
+            if (Keyed(op) && payload != null && payload.Length == 2 && m_values.TryGetValue(Key(op, num), out var entries))
+            {
+                reply = Entries(entries).FirstOrDefault(e => e[0] == payload[0] && e[1] == payload[1]) ?? payload.Concat(new byte[] { 0xFF, 0xFF }).ToArray();
                 return StatusOk;
             }
             // a value made of parts (@joinedRead: tag/num, hex) answers the values at nums 1 to num-1 joined

@@ -234,7 +234,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         /// <summary>
         /// The IP matrix initialization page (cmipmatrixinitialization) shows display 1 in its 2x2 layout with camera 2 on
         /// monitor 1; with the 3x3 layout chosen it has a row for each of the nine monitors and saves the layout and camera
-        /// sequence 1 chosen for monitor 9; the page read again after the save shows them.
+        /// sequence 1 chosen for monitor 9; the page read again after the save shows them, and monitor 1 still with camera 2.
         /// </summary>
         [Fact]
         public void IpMatrixInitializationPageSavesASequenceForAMonitor()
@@ -259,6 +259,8 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal("3", Value(view, Monitors + "Layout"));
             Assert.Equal("9", Value(view, Monitor9 + "Monitor"));
             Assert.Equal("true", Value(view, Monitor9 + "IsSequence"));
+            // monitor 1 keeps its camera
+            Assert.Equal("2", Value(view, Monitors + "Rows/Monitor0/Source"));
             Close(view, device);
         }
 
