@@ -47,7 +47,12 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 ((CheckBox)box.Control).Checked = false;
                 view.SelectedPage.SaveValues();
             }));
-            Assert.True(ProgramHost.WaitFor(() => File.ReadAllText(Config.AppConfigPath).Contains("<RunContinuous>false</RunContinuous>")));
+            // the store replaces the file (written beside it, then moved to its place): for a moment there is none
+            Assert.True(ProgramHost.WaitFor(() =>
+            {
+                try { return File.ReadAllText(Config.AppConfigPath).Contains("<RunContinuous>false</RunContinuous>"); }
+                catch (FileNotFoundException) { return false; }
+            }));
             Assert.False(Settings.Settings.ContinuousNetworkScan);
             Config.CloseConfigFile(Config.ConfigFile.AppConfig);
         }
