@@ -1,12 +1,13 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 
 namespace Britetec.VidosLite.ConfigManager.Devices.Tests
 {
     /// <summary>
     /// The main window as MainStartup builds it in library mode (not shown), on the GUI thread of ProgramHost, with
-    /// the program's folders in the temporary tree of the core tests; the relay scan (setting RcpRelayHost) goes to
-    /// this machine.
+    /// the program's folders in the temporary tree of the core tests and the shipped device layouts in its conf folder;
+    /// the relay scan (setting RcpRelayHost) goes to this machine.
     /// </summary>
     public static class MainWindowHost
     {
@@ -20,6 +21,10 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 if (GlobalState.Instance.MainWindow == null)
                 {
                     ConfigManager.Tests.TestEnvironment.Ensure();
+                    string layouts = Path.Combine(ConfigManager.Tests.TestEnvironment.Root, "app", "conf", "DeviceConfig");
+                    Directory.CreateDirectory(layouts);
+                    foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "conf", "DeviceConfig"), "*.xml"))
+                        File.Copy(file, Path.Combine(layouts, Path.GetFileName(file)), true);
                     MainStartup.m_library = true;
                     ((ISynchronizeInvoke)Settings.Settings.GuiThreadSynchronizingObject).Invoke(new Action(() =>
                     {

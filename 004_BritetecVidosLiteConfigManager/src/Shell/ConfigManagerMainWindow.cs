@@ -141,6 +141,9 @@ namespace Britetec.VidosLite.ConfigManager
             if (commandLineDevices.Count > 0)
             {
                 m_resource.DeviceResourceView.Select(new IoTarget(commandLineDevices), string.Empty);
+                // their rows selected too, as a click selects them, once the Devices tab lists them (the view's reload
+                // takes its devices from the selected rows); the same targets again: the view selects nothing anew
+                BeginInvoke(new Action(() => m_resource.DeviceResourceView.ShowSettings(commandLineDevices)));
             }
             if (!string.IsNullOrEmpty(MainStartup.Options.Page))
             {
