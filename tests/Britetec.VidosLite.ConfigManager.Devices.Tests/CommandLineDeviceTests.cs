@@ -24,7 +24,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             ConfigManagerMainWindow window = MainWindowHost.Ensure();
             var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
             FormsDeviceResourceView view = GlobalState.Instance.MainViewResource.DeviceResourceView;
-            const string Duration = "/BannerSalvo/Sequences/List/Rows/Sequence2/Duration";
+            const string Duration = "/BannerSalvo/Sequences/List/Rows/Sequence5/Duration";
             Func<IDynControl> control = () => (IDynControl)gui.Invoke(new Func<IDynControl>(() => view.SelectedPage?.GetControlByCID(Duration)));
             using (var standIn = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "decoder1.txt"))
             {
