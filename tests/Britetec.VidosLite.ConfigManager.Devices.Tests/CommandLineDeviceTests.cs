@@ -59,7 +59,12 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                     view.selectionStarted -= start;
                     view.selectedTargetChanged -= complete;
                     gui.Invoke(new Action(window.Hide));
+                    // the scan the showing started ends first: a pass that ends after Shutdown keeps the scan's slot,
+                    // and no later Scan runs (suspended, a timer's scan ends without its pass)
+                    NetworkScanRcpPlusDevices.Suspend();
+                    ProgramHost.WaitFor(() => !NetworkScanRcpPlusDevices.Running, 40000);
                     NetworkScanRcpPlusDevices.Shutdown();
+                    NetworkScanRcpPlusDevices.Resume();
                     MainStartup.Options.Devices = Enumerable.Empty<string>();
                     DeviceManager.Remove(DeviceManager.Devices.Where(d => d.URL.Port == standIn.RcpPort1).ToList());
                     // no root, as before the window is shown (a test that opens one finds none open)
