@@ -16,7 +16,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         /// <summary>
         /// The --device decoder's row in the Devices tab is selected as a click selects it (the device selected once), so
         /// the Banner sequences page, whose save reloads the view from the selected rows, stays with the device after the
-        /// tool bar's Save and shows the saved cycle time.
+        /// tool bar's Save and shows the saved cycle time; the tool bar's Save is off again.
         /// </summary>
         [Fact]
         public void SaveOnTheBannerSequencesPageOfACommandLineDeviceKeepsTheDevice()
@@ -45,14 +45,16 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                     Assert.Equal(1, started);
 
                     IDynControl before = control();
+                    ToolStripButton save = window.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Save");
                     gui.Invoke(new Action(() =>
                     {
                         ((TextBox)before.Control).Text = "30";
-                        window.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Save").PerformClick();
+                        save.PerformClick();
                     }));
-                    // the page built again for the device after the save, with the value read from it
+                    // the page built again for the device after the save, with the value read from it, nothing left to save
                     Assert.True(ProgramHost.WaitFor(() => { IDynControl c = control(); return c != null && c != before && c.ValueString == "30"; }), "the page after the save");
                     Assert.Equal(new[] { device }, view.Targets.Devices);
+                    Assert.False((bool)gui.Invoke(new Func<bool>(() => save.Enabled)));
                 }
                 finally
                 {

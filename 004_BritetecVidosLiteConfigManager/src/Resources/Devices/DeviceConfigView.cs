@@ -144,9 +144,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             m_dynTabControl?.SelectedPage?.LoadValues();
         }
 
+        /// <summary>Removes the pages; with them their changes are gone, so the view has nothing to save.</summary>
         public virtual void Clear()
         {
             m_dynTabControl?.RemoveTabPages();
+            m_saveEnabled = false;
+            if (ActiveView) SaveButtonEnabled(false);
         }
 
         public virtual void Shutdown()
