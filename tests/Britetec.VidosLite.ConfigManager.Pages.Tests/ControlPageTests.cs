@@ -139,6 +139,29 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
+        /// <summary>
+        /// The daylight saving box shows the device's flag; checked and saved, the device holds the flag and the zone one
+        /// hour later, which the page shows again as the zone without the hour.
+        /// </summary>
+        [Fact]
+        public void TimeServerPageSavesTheDaylightSavingFlagAndShowsItWithTheZoneWhenReadAgain()
+        {
+            const string Time = "/TimeServer/Settings/TimeServer/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/TimeServer")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "TimeZone") == "3600" && Value(view, Time + "TimeSettings") == "false"));
+
+            SaveAndReload(view, Time + "TimeSettings", c => ((CheckBox)c).Checked = true);
+            Assert.Equal(true, Read(device, (OpCode)0x094D0030, 0));
+            Assert.Equal(7200, Convert.ToInt32(Read(device, (OpCode)0x024E0430, 0)));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "TimeSettings") == "true" && Value(view, Time + "TimeZone") == "3600"));
+
+            SaveAndReload(view, Time + "TimeSettings", c => ((CheckBox)c).Checked = false);
+            Assert.Equal(false, Read(device, (OpCode)0x094D0030, 0));
+            Assert.Equal(3600, Convert.ToInt32(Read(device, (OpCode)0x024E0430, 0)));
+            Close(view, device);
+        }
+
         /// <summary>Opens the connect dialog with the page's Connect button, edits its fields and closes it.</summary>
         private static void ConnectDialog(DevicesView view, string path, Action<DevicesView> edit, DialogResult result)
         {

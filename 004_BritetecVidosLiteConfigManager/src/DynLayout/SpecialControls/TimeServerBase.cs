@@ -547,9 +547,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     GetSlave("TimeSettings").IsValueChanged)
                 {
                     m_requestCount++;
-                    // The checkbox's ValueString is parsed as a boolean here, so it must be "True"
-                    // or "False".
-                    bool dlsTime = Convert.ToBoolean(GetSlave("TimeSettings").ValueString);
+                    bool dlsTime = GuardedConvert.ToBoolean(GetSlave("TimeSettings").ValueString);
                     dev.WriteDeviceValue((OpCode)0x094D0031, 0, dlsTime, GetValueOptions());
                 }
 
@@ -612,11 +610,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public override void AddValue(string id, object val, ValueOptions vo = null)
         {
-            // A summer-time reply only re-enables the checkbox and counts; once the count reaches
-            // RequestCount it is cleared and the second read round starts, and this reply never
-            // reaches CheckReceiveStatus.
+            // A summer-time reply goes to the checkbox, re-enables it and counts; once the count
+            // reaches RequestCount it is cleared and the second read round starts, and this reply
+            // never reaches CheckReceiveStatus.
             if (id.CompareTo("rcpp:094D0030n0") == 0) // Summer Time
             {
+                GetSlave("TimeSettings").AddValue(id, val, vo);
                 GetSlave("TimeSettings").AlwaysDisabled = false;
                 ++ReceivedCount;
                 if (ReceivedCount == RequestCount)
