@@ -149,7 +149,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             const string Time = "/TimeServer/Settings/TimeServer/";
             var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/TimeServer")));
-            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "TimeZone") == "3600" && Value(view, Time + "TimeSettings") == "false"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Time + "TimeZone") == "3600" && Value(view, Time + "TimeSettings") == "false"), Value(view, Time + "TimeZone") + "/" + Value(view, Time + "TimeSettings"));
 
             SaveAndReload(view, Time + "TimeSettings", c => ((CheckBox)c).Checked = true);
             Assert.Equal(true, Read(device, (OpCode)0x094D0030, 0));
