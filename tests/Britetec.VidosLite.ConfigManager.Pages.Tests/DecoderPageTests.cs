@@ -333,11 +333,11 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Gui.BeginInvoke((Action)(() => Raise(Control(view, List + "Edit").Control, "OnClick", EventArgs.Empty)));
             DoubleTreeEditorDialog editor = null;
             Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
-            Assert.Equal(new[] { "1", "2", "3" }, OnGui(() => editor.Editor.TreeControlRight.Nodes.Cast<DevComponents.AdvTree.Node>().Select(n => ((CNode)n.Tag).ID).ToArray()));
+            Assert.Equal(new[] { "1", "2", "3" }, OnGui(() => editor.Editor.TreeControlRight.Nodes.Cast<DevComponents.AdvTree.Node>().Select(n => ((CNode)n.Tag).ID).Take(3).ToArray()));
             Gui.Invoke((Action)(() =>
             {
                 DynTreeControl cameras = editor.Editor.TreeControlRight;
-                cameras.SelectedNode = cameras.Nodes.Cast<DevComponents.AdvTree.Node>().Last();
+                cameras.SelectedNode = cameras.Nodes.Cast<DevComponents.AdvTree.Node>().ElementAt(2);
                 Raise(cameras, "OnKeyUp", new KeyEventArgs(Keys.Delete));
                 editor.ButtonOK.PerformClick();
             }));
@@ -440,6 +440,55 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => ((PictureBox)Control(view, Slots + "2/Image").Control).Image != null)));
             Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
             Close(view, device);
+        }
+
+        /// <summary>
+        /// The cameras page's camera list editor (cmipmatrixcamera) offers the decoder group's licensed keys 1-16, the free
+        /// ones empty; a known camera (camera1) double-clicked goes on the first free key and gets a row showing its device
+        /// ID, and the page read again after the save shows the row with it.
+        /// </summary>
+        [Fact]
+        public void IpMatrixCameraPagePutsAKnownCameraOnAFreeKey()
+        {
+            const string List = "/IpMatrixCamera/Cameras/List/", Rows = List + "Rows/";
+            ProgramHost.Ensure();
+            using (var cameras = new StandIns())
+            {
+                var known = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{cameras.RcpPort1}"));
+                DeviceManager.Add(known);
+                known.LoadInitialValues(LoadInitialValuesMode.All, null);
+                Assert.True(ProgramHost.WaitFor(() => known.InitialValuesState == InitialValuesState.Complete));
+                var view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out RcppDevice device);
+                byte[] before = Read(device, OpCode.ConfKbdConfig, 1);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Camera1/Key") == "2"));
+                string row = Rows + "Camera" + Enumerable.Range(2, 2).First(i => Control(view, Rows + "Camera" + i + "/Key") == null) + "/";
+
+                Gui.BeginInvoke((Action)(() => Raise(Control(view, List + "Edit").Control, "OnClick", EventArgs.Empty)));
+                DoubleTreeEditorDialog editor = null;
+                Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+                var keys = OnGui(() => editor.Editor.TreeControlRight.GetNodes());
+                Assert.Equal(Enumerable.Range(1, 16).Select(k => k.ToString()), keys.Select(n => n.ID));
+                Assert.All(keys.Skip(3), n => Assert.Equal("", n.ColText[1]));
+                Gui.Invoke((Action)(() =>
+                {
+                    DynTreeControl devices = editor.Editor.TreeControlLeft;
+                    devices.SelectedNode = devices.Nodes.Cast<DevComponents.AdvTree.Node>().First(n => ((CNode)n.Tag).ID == known.URL.ID + "|1");
+                    Raise(devices, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+                    editor.ButtonOK.PerformClick();
+                }));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, row + "DeviceID") == "CAM-ONE-0001"));
+                Save(view, () => { }, OpCode.ConfKbdConfig, device, 1);
+                Close(view, device);
+
+                view = OpenPage(m_standIn.RcpPort, "/IpMatrixCamera", out device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, row + "DeviceID") == "CAM-ONE-0001"));
+                Assert.Equal("Camera One", Value(view, row + "Name"));
+                // the decoder's cameras as they were, for the other tests
+                device.WriteDeviceValue(OpCode.KeyboardConfigurationNSStrWrite, 1, before, new ValueOptions());
+                Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.ConfKbdConfig, 1).SequenceEqual(before)));
+                Close(view, device);
+                DeviceManager.Remove(known);
+            }
         }
     }
 }

@@ -156,7 +156,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
 
     public static class RcpPlusCommand
     {
-        public const OpCode HwClusterId = (OpCode)0x09CB0C30;
+        public const ushort HwClusterId = 0x0025;
     }
 
     /// <summary>Tag codes of tagged configuration structures; the three enums share one key space.</summary>

@@ -205,7 +205,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         ConfigDecoderMonitorsWrite = 0xF1A10C31,
         ConnectBannerSalvo = B_ConnectBannerSalvo2,  // the sequence per line and position (taken in as B_ConnectBannerSalvo2)
         ConnectBannerSalvoEntry = 0xF15F0C31,  // write of ConnectBannerSalvo
-        CountOfKeyboardCameraDevices = ConfNumberOfDecoders,  // read by CmIpMatrixCamera, taken in as ConfNumberOfDecoders
+        CountOfKeyboardCameraDevices = ConfLicensedChannelsInDecoderGroup,  // read by CmIpMatrixCamera, taken in as ConfLicensedChannelsInDecoderGroup
         CurrentMaxBitrate = 0xF1A50830,
         DEFAULT_DEVICE_RESET = 0x09A00031,  // code
         DEWARPING_CAPABILITY = 0xF1A60C30,

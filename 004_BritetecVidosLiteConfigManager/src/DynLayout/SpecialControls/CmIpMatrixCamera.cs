@@ -1079,7 +1079,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // used, and each row's device is looked up by its URL ID without the suffix.
             if (m_missingValuesRequestCount == 0)
             {
-                EventHandler del = (a, b) =>
+                MethodInvoker del = () =>
                 {
                     SuspendLayout();
                     int i = 0;
