@@ -441,5 +441,28 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
             Close(view, device);
         }
+
+        /// <summary>
+        /// The camera sequences page (cmipmatrixsalvo) with a row's camera list editor (Arrange cameras) cancelled has
+        /// nothing to save: Save stays off and a page change asks nothing; a changed dwell time turns Save on.
+        /// </summary>
+        [Fact]
+        public void CameraSequencesPageHasNothingToSaveAfterACancelledEditor()
+        {
+            const string Rows = "/IpMatrixSalvo/Sequences/List/Rows/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixSalvo", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Sequence0/Duration") == "10"));
+            Func<bool> saveOn = () => OnGui(() => view.SelectedPage.ButtonSetEnabled), asks = () => OnGui(() => view.SelectedPage.CheckChangedValues(false));
+
+            Gui.BeginInvoke((Action)(() => Raise(Control(view, Rows + "Sequence1/Cameras").Control, "OnClick", EventArgs.Empty)));
+            DoubleTreeEditorDialog editor = null;
+            Assert.True(ProgramHost.WaitFor(() => (editor = OnGui(() => Application.OpenForms.OfType<DoubleTreeEditorDialog>().FirstOrDefault())) != null));
+            Gui.Invoke((Action)editor.ButtonCancel.PerformClick);
+            Assert.False(saveOn() || asks());
+
+            Gui.Invoke((Action)(() => ((TextBox)Control(view, Rows + "Sequence0/Duration").Control).Text = "20"));
+            Assert.True(saveOn() && asks());
+            Close(view, device);
+        }
     }
 }

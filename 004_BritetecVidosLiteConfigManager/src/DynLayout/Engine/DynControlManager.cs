@@ -83,10 +83,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             OnValueChanged(sender);
         }
 
-        /// <summary>A slave's value was changed by the user.</summary>
+        /// <summary>A slave's value was changed by the user; a button's click alone changes nothing.</summary>
         protected virtual void OnValueChanged(IDynControl iDynControl)
         {
-            SetValueChanged();
+            if (!(iDynControl is IDynButton)) SetValueChanged();
         }
 
         public string GetKey(IDynControl iDynControl)

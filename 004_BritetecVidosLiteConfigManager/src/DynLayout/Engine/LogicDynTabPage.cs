@@ -500,8 +500,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void OnControlValueChanged(IDynControl ctrl)
         {
             if (m_freeze || !m_initialized) return;
-            ButtonSetEnabled = true;
-            m_dynTabControl?.SaveButtonEnabled(true);
+            // a button's click alone changes no value: what its action changes enables saving
+            if (!(ctrl is IDynButton))
+            {
+                ButtonSetEnabled = true;
+                m_dynTabControl?.SaveButtonEnabled(true);
+            }
             ExecuteScript(ctrl, Methods.OnGuiAction);
         }
 
