@@ -441,5 +441,35 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(string.IsNullOrEmpty(Value(view, Slots + "ID3")));
             Close(view, device);
         }
+
+        /// <summary>
+        /// The IP matrix initialization page (cmipmatrixinitialization) in its 3x3 layout saves camera 1 for monitor 1 and
+        /// sequence 1 for monitor 9; the page read again shows both (the link a monitor does not use is written as none).
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageReadsBackACameraAndASequence()
+        {
+            const string Rows = "/IpMatrixInitialization/Displays/Monitors/Rows/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Monitor0/Source") == "2" && Value(view, Rows + "Monitor3/Monitor") != ""));
+                Save(view, () =>
+                {
+                    ((ComboBox)Control(view, "/IpMatrixInitialization/Displays/Monitors/Layout").Control).SelectedIndex = 2;
+                    ((ComboBox)Control(view, Rows + "Monitor0/Source").Control).SelectedIndex = 0;
+                    ((CheckBox)Control(view, Rows + "Monitor8/IsSequence").Control).Checked = true;
+                    ((ComboBox)Control(view, Rows + "Monitor8/Source").Control).SelectedIndex = 0;
+                }, OpCode.ConfKbdConnectSalvo, device, 1);
+                Close(view, device);
+
+                view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Monitor8/Source") == "1"));
+                Assert.Equal(new[] { "false", "1", "true", "1" },
+                    new[] { "Monitor0/IsSequence", "Monitor0/Source", "Monitor8/IsSequence", "Monitor8/Source" }.Select(c => Value(view, Rows + c)));
+                Close(view, device);
+            }
+        }
+
     }
 }

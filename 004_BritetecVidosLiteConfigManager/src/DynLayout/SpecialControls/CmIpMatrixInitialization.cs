@@ -250,21 +250,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 bool isSequence = GuardedConvert.ToBoolean(GetSlave(ControlManagerTools.ComposeTarget(idx, "MonSrcIsSequence")).ValueString);
                 ushort cameraSalvoKey = GuardedConvert.ToUInt16(GetSlave(ControlManagerTools.ComposeTarget(idx, "CameraOrSequence")).ValueString, 10);
 
-                // Both links of a monitor are written, and the source that is not in use gets 0.
-                // The monitor key is the zero-based row index plus one, so row 0 is monitor 1. A
-                // sequence row writes the camera link as 0 and then the salvo; a camera row writes
-                // the salvo as 0 and then the camera.
+                // Both links of a monitor are written, and the source that is not in use gets 65535
+                // (no link). The monitor key is the zero-based row index plus one, so row 0 is
+                // monitor 1. A sequence row writes the camera link as 65535 and then the salvo; a
+                // camera row writes the salvo as 65535 and then the camera.
                 if (isSequence)
                 {
                     // KbdConnectCamera
-                    vars.Add(new RWValueContainer((OpCode)0xE2110C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx  + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
+                    vars.Add(new RWValueContainer((OpCode)0xE2110C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx  + 1)), ConvertArray.FromUInt16(65535)), RcppDataType.None));
                     // KbdConnectSalvo
                     vars.Add(new RWValueContainer((OpCode)0xE2120C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
                 }
                 else
                 {
                     // KbdConnectSalvo
-                    vars.Add(new RWValueContainer((OpCode)0xE2120C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
+                    vars.Add(new RWValueContainer((OpCode)0xE2120C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(65535)), RcppDataType.None));
                     // KbdConnectCamera
                     vars.Add(new RWValueContainer((OpCode)0xE2110C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
                 }
