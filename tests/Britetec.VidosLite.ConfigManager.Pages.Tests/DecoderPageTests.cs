@@ -471,5 +471,34 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }
         }
 
+        /// <summary>
+        /// The IP matrix decoders page of a decoder with an empty group offers Set as master, which writes the device's own
+        /// address as the master's; the page read again shows it, and its Show writes the text overlays value.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageSetsTheDeviceAsMasterAndShowsTextOverlays()
+        {
+            const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = Open(standIn.RcpPort, "Decoder One", out RcppDevice device);
+                ValueOptions written = null;
+                device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written = vo));
+                Assert.True(ProgramHost.WaitFor(() => written != null));
+                OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/Info") == "Master"));
+                Assert.True(OnGui(() => Control(view, Decoders + "SetMaster").Visible));
+                Gui.Invoke((Action)(() => Raise(Control(view, Decoders + "SetMaster").Control, "OnClick", EventArgs.Empty)));
+                Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.ConfDecoderGroup, 0).Take(4).SequenceEqual(new byte[] { 127, 0, 0, 2 })));
+                Close(view, device);
+
+                view = OpenPage(standIn.RcpPort, "/IpMatrixDecoder", out device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/IP") == "127.0.0.2"));
+                Gui.Invoke((Action)(() => Raise(Control(view, Decoders + "ShowTextOverlays").Control, "OnClick", EventArgs.Empty)));
+                Assert.True(ProgramHost.WaitFor(() => Convert.ToInt32(DevicePages.Read(device, (OpCode)0xE2190430, 0)) == 3));
+                Close(view, device);
+            }
+        }
+
     }
 }

@@ -315,15 +315,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         }
 
         /// <summary>
-        /// Makes this device the master by writing its own ID into row 0 and then saving the group
-        /// at once.
+        /// Makes this device the master by writing its own IPv4 address, as the device reports it,
+        /// into row 0 and then saving the group at once.
         /// </summary>
         private void SetMaster() {
             // The base handler is called for the control before its value is replaced, and this
             // class's own OnValueChanged is bypassed.
             base.OnValueChanged(GetSlave(ControlManagerTools.ComposeTarget(0, "IP")));
-            GetSlave(ControlManagerTools.ComposeTarget(0, "IP")).ValueString = m_device.URL.ID;
-            m_valueCollection.DecoderGroup.Items[0].IP = m_device.URL.ID;
+            GetSlave(ControlManagerTools.ComposeTarget(0, "IP")).ValueString = m_valueCollection.DeviceIpAddress.Ipv4Address;
+            m_valueCollection.DecoderGroup.Items[0].IP = m_valueCollection.DeviceIpAddress.Ipv4Address;
             // MaxScreens is recomputed here, but Screens is left unchanged and drives the loop
             // below.
             m_valueCollection.DecoderGroup.Items[0].MaxScreens = MaxScreens(m_valueCollection.DecoderGroup.Items[0].IP, 4);
