@@ -500,5 +500,26 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }
         }
 
+        /// <summary>
+        /// A save of the IP matrix decoders page with overlapping monitor ranges (screen 2 from monitor 3 beside monitors
+        /// 1-4) writes nothing, and the page's controls show the error.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageShowsOverlappingMonitors()
+        {
+            const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/MonitorStartkey2") == "10"));
+            byte[] before = Read(device, OpCode.ConfDecoderGroup, 0);
+            Gui.Invoke((Action)(() =>
+            {
+                ((TextBox)Control(view, Decoders + "Rows/Decoder0/MonitorStartkey2").Control).Text = "3";
+                view.Save(false);
+            }));
+            IDynControl show = Control(view, Decoders + "ShowTextOverlays");
+            Assert.Equal("Display overlapping.", OnGui(() => show.Status.Category == Design.GalvoBex.ControlStatus.Error ? show.Status.Message : null));
+            Assert.Equal(before, Read(device, OpCode.ConfDecoderGroup, 0));
+            Close(view, device);
+        }
     }
 }
