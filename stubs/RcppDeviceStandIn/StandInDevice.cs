@@ -309,10 +309,11 @@ namespace RcppDeviceStandIn
                 }
                 if (!m_values.ContainsKey(key) && !m_values.Keys.Any(k => (k >> 16) == (key >> 16)))
                     return StatusUnknownCommand;
-                // a write of a keyed value (@keyedValues) replaces the entry of its key in the list
+                // a write of a keyed value (@keyedValues) replaces the entry of its key in the list; a link of 0 takes the
+                // entry away (a read answers none)
                 if (Keyed(op) && payload != null && payload.Length == 4)
                     payload = Entries(m_values.TryGetValue(key, out var list) ? list : new byte[0]).Where(e => e[0] != payload[0] || e[1] != payload[1])
-                        .Concat(new[] { payload }).SelectMany(e => e).ToArray();
+                        .Concat(payload[2] == 0 && payload[3] == 0 ? new byte[0][] : new[] { payload }).SelectMany(e => e).ToArray();
                 m_values[key] = payload ?? new byte[0];
                 Publish((op & 0xFFFFFF00) | 0x30, num, payload);
                 if (op >> 16 == UserSettingsTag) AddUser(payload);

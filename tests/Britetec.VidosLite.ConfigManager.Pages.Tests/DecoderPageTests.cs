@@ -513,5 +513,85 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(saveOn() && asks());
             Close(view, device);
         }
+
+        /// <summary>
+        /// The IP matrix initialization page (cmipmatrixinitialization) in its 3x3 layout saves camera 1 for monitor 1 and
+        /// sequence 1 for monitor 9; the page read again shows both (the link a monitor does not use is written as none).
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageReadsBackACameraAndASequence()
+        {
+            const string Rows = "/IpMatrixInitialization/Displays/Monitors/Rows/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Monitor0/Source") == "2" && Value(view, Rows + "Monitor3/Monitor") != ""));
+                Save(view, () =>
+                {
+                    ((ComboBox)Control(view, "/IpMatrixInitialization/Displays/Monitors/Layout").Control).SelectedIndex = 2;
+                    ((ComboBox)Control(view, Rows + "Monitor0/Source").Control).SelectedIndex = 0;
+                    ((CheckBox)Control(view, Rows + "Monitor8/IsSequence").Control).Checked = true;
+                    ((ComboBox)Control(view, Rows + "Monitor8/Source").Control).SelectedIndex = 0;
+                }, OpCode.ConfKbdConnectSalvo, device, 1);
+                Close(view, device);
+
+                view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Rows + "Monitor8/Source") == "1"));
+                Assert.Equal(new[] { "false", "1", "true", "1" },
+                    new[] { "Monitor0/IsSequence", "Monitor0/Source", "Monitor8/IsSequence", "Monitor8/Source" }.Select(c => Value(view, Rows + c)));
+                Close(view, device);
+            }
+        }
+
+        /// <summary>
+        /// The IP matrix decoders page of a decoder with an empty group offers Set as master, which writes the device's own
+        /// address as the master's; the page read again shows it, and its Show writes the text overlays value.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageSetsTheDeviceAsMasterAndShowsTextOverlays()
+        {
+            const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = Open(standIn.RcpPort, "Decoder One", out RcppDevice device);
+                ValueOptions written = null;
+                device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written = vo));
+                Assert.True(ProgramHost.WaitFor(() => written != null));
+                OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/Info") == "Master"));
+                Assert.True(OnGui(() => Control(view, Decoders + "SetMaster").Visible));
+                Gui.Invoke((Action)(() => Raise(Control(view, Decoders + "SetMaster").Control, "OnClick", EventArgs.Empty)));
+                Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.ConfDecoderGroup, 0).Take(4).SequenceEqual(new byte[] { 127, 0, 0, 2 })));
+                Close(view, device);
+
+                view = OpenPage(standIn.RcpPort, "/IpMatrixDecoder", out device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/IP") == "127.0.0.2"));
+                Gui.Invoke((Action)(() => Raise(Control(view, Decoders + "ShowTextOverlays").Control, "OnClick", EventArgs.Empty)));
+                Assert.True(ProgramHost.WaitFor(() => Convert.ToInt32(DevicePages.Read(device, (OpCode)0xE2190430, 0)) == 3));
+                Close(view, device);
+            }
+        }
+
+        /// <summary>
+        /// A save of the IP matrix decoders page with overlapping monitor ranges (screen 2 from monitor 3 beside monitors
+        /// 1-4) writes nothing, and the page's controls show the error.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageShowsOverlappingMonitors()
+        {
+            const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
+            var view = OpenPage(m_standIn.RcpPort, "/IpMatrixDecoder", out RcppDevice device);
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/MonitorStartkey2") == "10"));
+            byte[] before = Read(device, OpCode.ConfDecoderGroup, 0);
+            Gui.Invoke((Action)(() =>
+            {
+                ((TextBox)Control(view, Decoders + "Rows/Decoder0/MonitorStartkey2").Control).Text = "3";
+                view.Save(false);
+            }));
+            IDynControl show = Control(view, Decoders + "ShowTextOverlays");
+            Assert.Equal("Display overlapping.", OnGui(() => show.Status.Category == Design.GalvoBex.ControlStatus.Error ? show.Status.Message : null));
+            Assert.Equal(before, Read(device, OpCode.ConfDecoderGroup, 0));
+            Close(view, device);
+        }
     }
 }

@@ -213,6 +213,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             }
             return true;
         }
+        /// <summary>
+        /// The control has no window of its own: its status, such as an error of IsValidData, shows
+        /// on the controls of its rows and buttons.
+        /// </summary>
+        public override void SetStatus(Design.GalvoBex.ControlStatus status, string message = null, string text = null) {
+            base.SetStatus(status, message, text);
+            foreach(IDynControl slave in m_registeredControlsByKey.Values)
+                slave.SetStatus(status, message, text);
+        }
         #endregion
         #region other Methods
         /// <summary>
@@ -315,15 +324,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         }
 
         /// <summary>
-        /// Makes this device the master by writing its own ID into row 0 and then saving the group
-        /// at once.
+        /// Makes this device the master by writing its own IPv4 address, as the device reports it,
+        /// into row 0 and then saving the group at once.
         /// </summary>
         private void SetMaster() {
             // The base handler is called for the control before its value is replaced, and this
             // class's own OnValueChanged is bypassed.
             base.OnValueChanged(GetSlave(ControlManagerTools.ComposeTarget(0, "IP")));
-            GetSlave(ControlManagerTools.ComposeTarget(0, "IP")).ValueString = m_device.URL.ID;
-            m_valueCollection.DecoderGroup.Items[0].IP = m_device.URL.ID;
+            GetSlave(ControlManagerTools.ComposeTarget(0, "IP")).ValueString = m_valueCollection.DeviceIpAddress.Ipv4Address;
+            m_valueCollection.DecoderGroup.Items[0].IP = m_valueCollection.DeviceIpAddress.Ipv4Address;
             // MaxScreens is recomputed here, but Screens is left unchanged and drives the loop
             // below.
             m_valueCollection.DecoderGroup.Items[0].MaxScreens = MaxScreens(m_valueCollection.DecoderGroup.Items[0].IP, 4);
