@@ -40,7 +40,8 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                     Assert.True(ProgramHost.WaitFor(() => completed > 0), "the device's pages");
                     IDevice device = DeviceManager.Devices.Single(d => d.URL.Port == standIn.RcpPort1);
                     Assert.Equal(new[] { device }, (IDevice[])gui.Invoke(new Func<IDevice[]>(() => view.Tree.GetSelectedDevicesList().ToArray())));
-                    Assert.True((bool)gui.Invoke(new Func<bool>(() => view.IConfigView.TryNavigateToPage("/BannerSalvo"))));
+                    // the decoder's layout may come with its values after the selection
+                    Assert.True(ProgramHost.WaitFor(() => (bool)gui.Invoke(new Func<bool>(() => view.IConfigView.TryNavigateToPage("/BannerSalvo")))), "the decoder's pages");
                     Assert.True(ProgramHost.WaitFor(() => control()?.ValueString == "5"), "the page");
                     Assert.Equal(1, started);
 
