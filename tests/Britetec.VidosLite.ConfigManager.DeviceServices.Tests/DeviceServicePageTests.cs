@@ -120,5 +120,23 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             Assert.Equal("Archive", account.Name);
             DevicePages.Close(view, device);
         }
+
+        /// <summary>
+        /// A save of an account whose name was emptied is refused: the account's fields show why, and the mark goes with the
+        /// name given again and saved.
+        /// </summary>
+        [Fact]
+        public void StorageAccountsPageShowsWhyAnAccountWithoutANameIsNotSaved()
+        {
+            var view = OpenPage(m_standIns.RcpPort1, "/StorageAccounts", out RcppDevice device);
+            IDynControl name = OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/AccountName"));
+            Gui.Invoke((Action)(() => ((TextBox)name.Control).Text = ""));
+            Assert.False(Save(view));
+            Assert.Equal("Enter a name for Account 1.", DevicePages.ErrorShown(name));
+            Gui.Invoke((Action)(() => ((TextBox)name.Control).Text = "Archive"));
+            Assert.True(Save(view));
+            Assert.Null(DevicePages.ErrorShown(name));
+            DevicePages.Close(view, device);
+        }
     }
 }

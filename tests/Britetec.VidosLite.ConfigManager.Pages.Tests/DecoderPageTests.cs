@@ -573,8 +573,34 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
+        /// Set as master on a decoder that knows itself under the address of a device of another type (itself, at
+        /// 127.0.0.1) is refused: nothing is written, and the button shows why.
+        /// </summary>
+        [Fact]
+        public void IpMatrixDecoderPageShowsWhySetAsMasterIsRefused()
+        {
+            const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = Open(standIn.RcpPort, "Decoder One", out RcppDevice device);
+                int written = 0;
+                device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written++));
+                device.WriteDeviceValue((OpCode)0xD0520C31, 0, new byte[] { 127, 0, 0, 1 }, new ValueOptions((id, val, vo) => written++));
+                Assert.True(ProgramHost.WaitFor(() => written == 2));
+                OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/Info") == "Master"));
+                IDynControl setMaster = Control(view, Decoders + "SetMaster");
+                Gui.Invoke((Action)(() => Raise(setMaster.Control, "OnClick", EventArgs.Empty)));
+                Assert.True(ProgramHost.WaitFor(() => ErrorShown(setMaster) != null));
+                Assert.StartsWith("Invalid device type under ip address ", ErrorShown(setMaster));
+                Assert.Equal(new byte[88], Read(device, OpCode.ConfDecoderGroup, 0));
+                Close(view, device);
+            }
+        }
+
+        /// <summary>
         /// A save of the IP matrix decoders page with overlapping monitor ranges (screen 2 from monitor 3 beside monitors
-        /// 1-4) writes nothing, and the page's controls show the error.
+        /// 1-4) writes nothing, and the page's fields and buttons show why; the mark goes with the range mended and saved.
         /// </summary>
         [Fact]
         public void IpMatrixDecoderPageShowsOverlappingMonitors()
@@ -588,9 +614,11 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 ((TextBox)Control(view, Decoders + "Rows/Decoder0/MonitorStartkey2").Control).Text = "3";
                 view.Save(false);
             }));
-            IDynControl show = Control(view, Decoders + "ShowTextOverlays");
-            Assert.Equal("Display overlapping.", OnGui(() => show.Status.Category == Design.GalvoBex.ControlStatus.Error ? show.Status.Message : null));
+            IDynControl show = Control(view, Decoders + "ShowTextOverlays"), field = Control(view, Decoders + "Rows/Decoder0/MonitorStartkey2");
+            Assert.Equal(new[] { "Display overlapping.", "Display overlapping." }, new[] { ErrorShown(show), ErrorShown(field) });
             Assert.Equal(before, Read(device, OpCode.ConfDecoderGroup, 0));
+            EditAndSave(view, () => ((TextBox)field.Control).Text = "10");
+            Assert.Equal(new string[] { null, null }, new[] { ErrorShown(show), ErrorShown(field) });
             Close(view, device);
         }
     }

@@ -72,6 +72,19 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return (string)((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string>)(() => view.SelectedPage?.GetControlByCID(cid)?.ValueString));
         }
 
+        /// <summary>The message a control shows with an error mark (the tool tip of its window), or null when it shows no error.</summary>
+        internal static string ErrorShown(IDynControl control)
+        {
+            return (string)((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<string>)(() =>
+            {
+                if (!(control.Control is Design.GalvoBex.IStatus status) || (status.Status & Design.GalvoBex.ControlStatus.Error) == 0) return null;
+                for (Type type = control.Control.GetType(); type != null; type = type.BaseType)
+                    foreach (var field in type.GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+                        if (field.FieldType == typeof(ToolTip) && ((ToolTip)field.GetValue(control.Control)).GetToolTip(control.Control) is string tip && tip.Length > 0) return tip;
+                return string.Empty;
+            }));
+        }
+
         /// <summary>The device's value, read past the pages.</summary>
         internal static object Read(RcppDevice device, OpCode opCode, ushort num)
         {

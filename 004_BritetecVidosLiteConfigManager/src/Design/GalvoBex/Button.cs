@@ -43,6 +43,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 		/// holds.
 		/// </summary>
 		private string m_validationMessage = "";
+		private readonly ToolTip m_statusToolTip = new ToolTip() { ShowAlways = true };
 		private ControlStatus m_status = ControlStatus.NoStatus;
 		/// <summary>
 		/// The hover and press flags are read by GetCurrentControlState.
@@ -397,6 +398,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 			// dot is stored.
 			Status = state;
 			m_validationMessage = message;
+			m_statusToolTip.SetToolTip(this, message);
 			this.Invalidate();
 		}
 

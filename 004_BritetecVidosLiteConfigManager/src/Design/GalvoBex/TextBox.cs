@@ -30,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 
         private readonly IxdalinStyle m_style;
         private readonly TextStyle m_textStyle;
-        private readonly ToolTip m_toolTip = new ToolTip();
+        private readonly ToolTip m_toolTip = new ToolTip() { ShowAlways = true };
         private ControlStatus m_status = ControlStatus.Default;
         private string m_watermark;
         private Color m_forcedBackColor = Color.Empty;
@@ -108,11 +108,14 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 
         public void SetDisplayStatus(ControlStatus state, string message)
         {
+            // A box that shows no colour keeps its own back colour (read-only boxes are grey).
+            bool coloured = (m_status & (ControlStatus.Error | ControlStatus.Warning)) != 0 || !m_forcedBackColor.IsEmpty;
             m_status = state;
             m_toolTip.SetToolTip(this, message);
-            BackColor = (state & ControlStatus.Error) != 0 ? Color.MistyRose
-                : (state & ControlStatus.Warning) != 0 ? Color.LightYellow
-                : m_forcedBackColor.IsEmpty ? SystemColors.Window : m_forcedBackColor;
+            if (coloured || (state & (ControlStatus.Error | ControlStatus.Warning)) != 0)
+                BackColor = (state & ControlStatus.Error) != 0 ? Color.MistyRose
+                    : (state & ControlStatus.Warning) != 0 ? Color.LightYellow
+                    : !m_forcedBackColor.IsEmpty ? m_forcedBackColor : ReadOnly ? SystemColors.Control : SystemColors.Window;
         }
 
         protected override void OnHandleCreated(EventArgs e)

@@ -46,19 +46,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
     }
 
-    /// <summary>The WinForms text box of DynTextBox; AddButton puts a button at its right end.</summary>
-    public class DynTextBoxControl : TextBox
+    /// <summary>The program's text box as DynTextBox shows it: it shows the control's status (AddButton puts a button at its right end).</summary>
+    public class DynTextBoxControl : Design.GalvoBex.TextBox
     {
-        public event Action<ButtonInfo> ButtonClicked;
-
-        public void AddButton(ButtonInfo info)
-        {
-            var button = new Button { Text = info.Icon, Dock = DockStyle.Right, Width = Height, FlatStyle = FlatStyle.Flat, Cursor = Cursors.Default };
-            button.FlatAppearance.BorderSize = 0;
-            if (!string.IsNullOrEmpty(info.ToolTip)) new ToolTip().SetToolTip(button, info.ToolTip);
-            button.Click += (s, e) => ButtonClicked?.Invoke(info);
-            Controls.Add(button);
-        }
     }
 
     /// <summary>The text box of the grid view (web) variant.</summary>

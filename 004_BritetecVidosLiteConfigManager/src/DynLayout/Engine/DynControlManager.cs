@@ -179,6 +179,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (list.Count == 0) target.SetStatus(ControlStatus.None);
         }
 
+        /// <summary>A manager without a window of its own shows its status, such as an error of IsValidData, on its slaves.</summary>
+        public override void SetStatus(ControlStatus status, string message = null, string text = null)
+        {
+            base.SetStatus(status, message, text);
+            if (Control == null)
+                foreach (var c in m_registeredControlsByKey.Values) c.SetStatus(status, message, text);
+        }
+
         public void SuspendLayout()
         {
             if (m_layoutSuspended++ == 0) Control?.SuspendLayout();

@@ -213,15 +213,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             }
             return true;
         }
-        /// <summary>
-        /// The control has no window of its own: its status, such as an error of IsValidData, shows
-        /// on the controls of its rows and buttons.
-        /// </summary>
-        public override void SetStatus(Design.GalvoBex.ControlStatus status, string message = null, string text = null) {
-            base.SetStatus(status, message, text);
-            foreach(IDynControl slave in m_registeredControlsByKey.Values)
-                slave.SetStatus(status, message, text);
-        }
         #endregion
         #region other Methods
         /// <summary>
