@@ -544,6 +544,35 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
+        /// Another display chosen on the IP matrix initialization page while display 1 holds a changed layout asks to save
+        /// it: Yes writes the layout to display 1, and the page shows display 2 with its own layout and camera; a display
+        /// chosen then with nothing changed asks nothing and leaves Save off.
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageSavesAChangedLayoutToItsDisplayWhenAnotherIsChosen()
+        {
+            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Rows/Monitor0/Source") == "2" && Value(view, Monitors + "Rows/Monitor3/Monitor") != ""));
+                Action<int> display = i => Gui.BeginInvoke((Action)(() => ((ComboBox)Control(view, Monitors + "Display").Control).SelectedIndex = i));
+                Gui.Invoke((Action)(() => ((ComboBox)Control(view, Monitors + "Layout").Control).SelectedIndex = 2));
+                display(1);
+                AnswerYes();
+                Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.ConfDecoderLayout, 1)[1] == 3));
+                Assert.Equal(new byte[] { 0, 1 }, Read(device, OpCode.ConfDecoderLayout, 2));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Layout") == "1" && Value(view, Monitors + "Rows/Monitor0/Source") == "1"));
+                Assert.Equal("2", Value(view, Monitors + "Display"));
+
+                display(0);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Layout") == "3"));
+                Assert.False(OnGui(() => view.SelectedPage.ButtonSetEnabled || Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name.Contains("MessageBox"))));
+                Close(view, device);
+            }
+        }
+
+        /// <summary>
         /// The IP matrix decoders page of a decoder with an empty group offers Set as master, which writes the device's own
         /// address as the master's; the page read again shows it, and its Show writes the text overlays value.
         /// </summary>

@@ -500,8 +500,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void OnControlValueChanged(IDynControl ctrl)
         {
             if (m_freeze || !m_initialized) return;
-            // a button's click alone changes no value: what its action changes enables saving
-            if (!(ctrl is IDynButton))
+            // a button's click alone changes no value: what its action changes enables saving; a control manager's
+            // slave hands its change to the manager, which marks what it takes as changed
+            if (!(ctrl is IDynButton) && !ControlManagerTools.IsCmID(ctrl.Info.ID))
             {
                 ButtonSetEnabled = true;
                 m_dynTabControl?.SaveButtonEnabled(true);
@@ -509,10 +510,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ExecuteScript(ctrl, Methods.OnGuiAction);
         }
 
-        /// <summary>A control that marks its own value changed (IsValueChanged, e.g. the recording scheduler) enables saving too.</summary>
+        /// <summary>A control that marks its own value changed (IsValueChanged, e.g. the recording scheduler) enables saving too;
+        /// a control manager's slave does not (its manager marks itself).</summary>
         private void OnControlStateChanged(IDynControl ctrl, ControlState oldState)
         {
-            if (m_freeze || !m_initialized || ctrl.State != ControlState.Changed) return;
+            if (m_freeze || !m_initialized || ctrl.State != ControlState.Changed || ControlManagerTools.IsCmID(ctrl.Info.ID)) return;
             ButtonSetEnabled = true;
             m_dynTabControl?.SaveButtonEnabled(true);
         }

@@ -4,7 +4,7 @@
  * next stage: first the line count, then the layouts of each line, then the camera and salvo links
  * of each monitor. InitGUI then fills the display and layout choices, and InitGUICamerasSequences
  * builds one camera-or-sequence row per monitor of the chosen layout. User edits are collected in
- * m_changedControls, and SaveValues turns them into writes for the current display. The Info
+ * m_changedControls, and SaveValues turns them into writes for the display shown. The Info
  * control and most edits also write the reconnect value, whose response is shown in Info.
  */
 using System;
@@ -47,6 +47,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         int m_selMonitorCount;
         /// <summary>
+        /// The display whose monitor rows are shown; InitGUICamerasSequences sets it, and SaveValues
+        /// writes the edits to it.
+        /// </summary>
+        int m_selLine;
+        /// <summary>
         /// Value maps for the camera and sequence lists, built in InitGUICamerasSequences and
         /// reused whenever a row switches its source type.
         /// </summary>
@@ -59,15 +64,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // page are not recorded as user edits.
             if (!m_guiInitialized) return;
 
-            base.OnValueChanged(iDynControl);
-
             CmTarget t = ControlManagerTools.Parse(iDynControl);
             switch (t.Name)
             {
                 case "Display":
-                    // When the user chooses to save pending edits, the parent saves and the page
-                    // is not rebuilt here; otherwise the pending edits are discarded and the page
-                    // is rebuilt for the newly chosen display.
+                    // When the user chooses to save pending edits, the page is saved and read
+                    // again, which builds it for the newly chosen display; otherwise the pending
+                    // edits are discarded and the page is rebuilt for the newly chosen display.
                     if (ShallSaveValues()) return;
                     iDynControl.IsValueChanged = false;
                     InitGUILayout();
@@ -217,11 +220,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
-        /// Writes only what the user changed, and only for the display currently selected.
+        /// Writes only what the user changed, and only for the display whose rows are shown.
         /// </summary>
         public override void SaveValues()
         {
-            int line = GuardedConvert.ToInt32(GetSlave("Display").ValueString);
+            int line = m_selLine;
             List<RWValueContainer> vars = new List<RWValueContainer>();
             List<ChangedControl> cControls = new List<ChangedControl>(m_changedControls.Values);
 
@@ -304,12 +307,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Called once values are loaded. Shows the reconnect hint only while reconnect is off,
-        /// offers displays 1 to m_lineCount, selects display 1 and builds the layout and monitor
-        /// rows for it.
+        /// offers displays 1 to m_lineCount, selects the display chosen before the load (display 1
+        /// on the first load) and builds the layout and monitor rows for it.
         /// </summary>
         protected override void InitGUI()
         {
-            int l = 1;
+            int l = GuardedConvert.ToInt32(GetSlave("Display").ValueString);
+            if (l < 1 || l > m_lineCount) l = 1;
             if (!m_valueCollection.Reconnect)
             {
                 GetSlave("Info").Visible = true;
@@ -398,6 +402,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         void InitGUICamerasSequences(int line)
         {
+            m_selLine = line;
             SuspendLayout();
             ValueMapCreator creator = new ValueMapCreator();
             int cIndex = 0;
@@ -503,7 +508,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         /// <summary>
         /// Returns true only when edits are pending and the user agrees to save them, in which case
-        /// the parent saves all values. A "No" throws the pending edits away.
+        /// the page is saved as the tool bar's Save does, and read again. A "No" throws the pending
+        /// edits away, and the page holds no changes then.
         /// </summary>
         private bool ShallSaveValues()
         {
@@ -516,10 +522,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Warning) != System.Windows.Forms.DialogResult.Yes)
             {
                 m_changedControls.Clear();
+                Info.IDynParentControl.ClearValuesChanged();
                 return false;
             }
 
-            Info.IDynParentControl.SaveValues(null);
+            Info.IDynParentControl.IResourceView.Save(false);
 
             return true;
         }
