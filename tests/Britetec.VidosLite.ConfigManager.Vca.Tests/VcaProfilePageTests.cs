@@ -26,6 +26,9 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         public VcaProfilePageTests(StandIns standIns)
         {
             m_standIns = standIns;
+            // the program shows live video (the analytics page's VCA host) where the machine has the media playback
+            // feature (under Mono: the per-user registry); it checks once, before any page is shown
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\MediaPlayer\Setup").Dispose();
         }
 
         /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
