@@ -39,6 +39,8 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             {
                 url = new Url($"http://{StandIns.User}:wrong@127.0.0.1:{standIns.HttpPort1}");
                 root = AddDevice(url);
+                // the add waits for the device's values at most DeviceCreator.ConnectTimeoutMs: a later name answer is stored then
+                ProgramHost.WaitFor(() => root.GetDeviceByUrlID(url.ID).Name == "Camera One", 40000);
                 Assert.Equal("Camera One", root.GetDeviceByUrlID(url.ID).Name);
             }
             // the device is gone: its name read fails and the device's Name falls back to its address

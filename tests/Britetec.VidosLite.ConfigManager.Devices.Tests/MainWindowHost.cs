@@ -6,8 +6,8 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
 {
     /// <summary>
     /// The main window as MainStartup builds it in library mode (not shown), on the GUI thread of ProgramHost, with
-    /// the program's folders in the temporary tree of the core tests and the shipped device layouts in its conf folder;
-    /// the relay scan (setting RcpRelayHost) goes to this machine.
+    /// the program's folders and device layouts that ProgramHost sets up; the relay scan (setting RcpRelayHost) goes to
+    /// this machine.
     /// </summary>
     public static class MainWindowHost
     {
@@ -20,11 +20,6 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             {
                 if (GlobalState.Instance.MainWindow == null)
                 {
-                    ConfigManager.Tests.TestEnvironment.Ensure();
-                    string layouts = Path.Combine(ConfigManager.Tests.TestEnvironment.Root, "app", "conf", "DeviceConfig");
-                    Directory.CreateDirectory(layouts);
-                    foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "conf", "DeviceConfig"), "*.xml"))
-                        File.Copy(file, Path.Combine(layouts, Path.GetFileName(file)), true);
                     MainStartup.m_library = true;
                     ((ISynchronizeInvoke)Settings.Settings.GuiThreadSynchronizingObject).Invoke(new Action(() =>
                     {
@@ -44,11 +39,16 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
     {
         /// <summary>
         /// The program's folders in the temporary tree of this test process before Config is first used, so that the
-        /// system database is this process's own and not the user's ~/.config/ConfigManager/conf/vdb.xml.
+        /// system database is this process's own and not the user's ~/.config/ConfigManager/conf/vdb.xml, with the shipped
+        /// device layouts in its conf folder (the program reads them once, at its first device view).
         /// </summary>
         static partial void BeforeProgramStart()
         {
             ConfigManager.Tests.TestEnvironment.Ensure();
+            string layouts = Path.Combine(ConfigManager.Tests.TestEnvironment.Root, "app", "conf", "DeviceConfig");
+            Directory.CreateDirectory(layouts);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "conf", "DeviceConfig"), "*.xml"))
+                File.Copy(file, Path.Combine(layouts, Path.GetFileName(file)), true);
         }
     }
 }
