@@ -572,6 +572,21 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }
         }
 
+        /// <summary>The IP matrix decoders page of the stand-in's decoder with an empty group (and the given address of its own,
+        /// when one is given), once it shows the master's row.</summary>
+        private static DevicesView OpenWithEmptyGroup(DecoderStandIn standIn, byte[] ipAddress, out RcppDevice device)
+        {
+            var view = Open(standIn.RcpPort, "Decoder One", out device);
+            int written = 0;
+            device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written++));
+            if (ipAddress != null)
+                device.WriteDeviceValue((OpCode)0xD0520C31, 0, ipAddress, new ValueOptions((id, val, vo) => written++));
+            Assert.True(ProgramHost.WaitFor(() => written == (ipAddress == null ? 1 : 2)));
+            OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, "/IpMatrixDecoder/Group/Decoders/Rows/Decoder0/Info") == "Master"));
+            return view;
+        }
+
         /// <summary>
         /// The IP matrix decoders page of a decoder with an empty group offers Set as master, which writes the device's own
         /// address as the master's; the page read again shows it, and its Show writes the text overlays value.
@@ -582,12 +597,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
             using (var standIn = new DecoderStandIn())
             {
-                var view = Open(standIn.RcpPort, "Decoder One", out RcppDevice device);
-                ValueOptions written = null;
-                device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written = vo));
-                Assert.True(ProgramHost.WaitFor(() => written != null));
-                OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
-                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/Info") == "Master"));
+                var view = OpenWithEmptyGroup(standIn, null, out RcppDevice device);
                 Assert.True(OnGui(() => Control(view, Decoders + "SetMaster").Visible));
                 Gui.Invoke((Action)(() => Raise(Control(view, Decoders + "SetMaster").Control, "OnClick", EventArgs.Empty)));
                 Assert.True(ProgramHost.WaitFor(() => Read(device, OpCode.ConfDecoderGroup, 0).Take(4).SequenceEqual(new byte[] { 127, 0, 0, 2 })));
@@ -611,13 +621,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             const string Decoders = "/IpMatrixDecoder/Group/Decoders/";
             using (var standIn = new DecoderStandIn())
             {
-                var view = Open(standIn.RcpPort, "Decoder One", out RcppDevice device);
-                int written = 0;
-                device.WriteDeviceValue((OpCode)0xE21D0C31, 0, new byte[88], new ValueOptions((id, val, vo) => written++));
-                device.WriteDeviceValue((OpCode)0xD0520C31, 0, new byte[] { 127, 0, 0, 1 }, new ValueOptions((id, val, vo) => written++));
-                Assert.True(ProgramHost.WaitFor(() => written == 2));
-                OnGui(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/IpMatrixDecoder"));
-                Assert.True(ProgramHost.WaitFor(() => Value(view, Decoders + "Rows/Decoder0/Info") == "Master"));
+                var view = OpenWithEmptyGroup(standIn, new byte[] { 127, 0, 0, 1 }, out RcppDevice device);
                 IDynControl setMaster = Control(view, Decoders + "SetMaster");
                 Gui.Invoke((Action)(() => Raise(setMaster.Control, "OnClick", EventArgs.Empty)));
                 Assert.True(ProgramHost.WaitFor(() => ErrorShown(setMaster) != null));
