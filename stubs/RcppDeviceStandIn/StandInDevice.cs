@@ -170,6 +170,8 @@ namespace RcppDeviceStandIn
 
         internal static byte[] Encode(uint op, string text)
         {
+            // a value of any type may be given as its bytes, "hex:" and hex digits
+            if (text.StartsWith("hex:")) return ParseHex(text.Substring(4));
             switch ((op >> 8) & 0xFF)
             {
                 case 0x00: return new[] { (byte)(text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0) };

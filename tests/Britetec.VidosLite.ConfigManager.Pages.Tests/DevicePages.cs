@@ -27,10 +27,10 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 
         /// <summary>The device pages for the stand-in at the port, its identity page loaded; with camerasKnown the device's
         /// initial values (its cameras) are in before it is selected, as for a device the scan has loaded.</summary>
-        internal static DevicesView Open(int port, string name, out RcppDevice device, bool camerasKnown = false)
+        internal static DevicesView Open(int port, string name, out RcppDevice device, bool camerasKnown = false, string password = StandIns.Password)
         {
             ProgramHost.Ensure();
-            var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
+            var loaded = device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{password}@127.0.0.1:{port}"));
             DeviceManager.Add(device);
             if (camerasKnown)
             {
@@ -106,6 +106,14 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             }));
             Assert.True(ProgramHost.WaitFor(() => saved.HasValue));
             Assert.True(saved);
+        }
+
+        /// <summary>Clicks the control as a click does (the test window is not shown, so PerformClick would not click); a
+        /// dialog the click opens does not hold the caller.</summary>
+        internal static void Click(IDynControl control)
+        {
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).BeginInvoke((Action)(() => typeof(Control)
+                .GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(control.Control, new object[] { EventArgs.Empty })));
         }
 
         internal static void Close(DevicesView view, IDevice device)

@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
@@ -70,10 +72,32 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         public void CameraNamePageShowsTheNameLineAndSavesAChangedOne()
         {
             var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
-            const string line = "/CameraName/Name/Lines/Line1";
+            const string line = "/CameraName/Name/Lines/Rows/Line0";
             Show(view, "/CameraName", line, "Entrance gate 1");
             EditAndSave(view, line, () => view.SelectedPage.GetControlByCID(line).Control.Text = "Garage", "Garage");
             Assert.StartsWith("Garage", Convert.ToString(Read(device, (OpCode)0x0BB11430, 1)));
+            Close(view, device);
+        }
+
+        /// <summary>The camera name page shows a row per name line: line 2 with its text, the empty line 3 hidden until Add
+        /// shows it; a text typed there is saved, and the page read again shows it.</summary>
+        [Fact]
+        public void CameraNamePageShowsTheFurtherLinesAndAddShowsAnEmptyOneToSave()
+        {
+            const string lines = "/CameraName/Name/Lines/";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+            Show(view, "/CameraName", lines + "Rows/Line1", "North side");
+            Func<bool> line3Shown = () => (bool)Gui.Invoke((Func<bool>)(() => view.SelectedPage.GetControlByCID(lines + "Rows/Line2").Visible));
+            Assert.False(line3Shown());
+            Click((IDynControl)Gui.Invoke((Func<object>)(() => view.SelectedPage.GetControlByCID(lines + "Add"))));
+            Assert.True(ProgramHost.WaitFor(line3Shown));
+            EditAndSave(view, lines + "Rows/Line2", () => view.SelectedPage.GetControlByCID(lines + "Rows/Line2").Control.Text = "Lobby", "Lobby");
+            // the rows made again by the save's reload take the labels of the rows before away
+            Assert.Equal(3, (int)Gui.Invoke((Func<int>)(() => ((FormsDynGroupBox)view.SelectedPage.GetControlByCID(lines + "Rows").Control).Table.Controls.OfType<Label>().Count())));
+            Close(view, device);
+            view = Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            Show(view, "/CameraName", lines + "Rows/Line2", "Lobby");
+            Assert.True(line3Shown());
             Close(view, device);
         }
 
