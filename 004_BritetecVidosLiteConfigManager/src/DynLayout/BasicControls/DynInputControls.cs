@@ -1,6 +1,7 @@
 /*
  * The basic input controls of
- * the layouts: "textbox" (attributes maxlength, password), "label", "checkbox", "combobox"
+ * the layouts: "textbox" (attributes maxlength, password), "label" (icon, textforecolor, cursor;
+ * sendeventonclick: a click reports a change), "checkbox", "combobox"
  * (attribute valuemap "value=text|value=text"), "numeric" (minval, maxval, decimalplaces). A value
  * set by the program does not count as a change; a value the user enters does.
  */
@@ -123,7 +124,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             return m_classInfo;
         }
 
-        public DynLabel() : base(new Label { AutoSize = true, Margin = new Padding(3, 6, 3, 3) }) { }
+        /// <summary>Whether a click on the label reports a change (attribute sendeventonclick).</summary>
+        private bool m_sendEventOnClick;
+        /// <summary>The icon shown before the text (attribute icon), or null.</summary>
+        private System.Drawing.Icon m_icon;
+
+        public DynLabel() : base(new Label { AutoSize = true, Margin = new Padding(3, 6, 3, 3) })
+        {
+            DControl.Click += (s, e) => { if (m_sendEventOnClick) SendEventValueChanged(); };
+            DControl.Paint += (s, e) => { if (m_icon != null) e.Graphics.DrawIcon(m_icon, new System.Drawing.Rectangle(0, (DControl.Height - 16) / 2, 16, 16)); };
+        }
 
         public override ClassInfo ClassInfo { get { return GetClassInfo(); } }
 
@@ -136,7 +146,28 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public override void SetAttribute(string key, string val)
         {
             base.SetAttribute(key, val);
-            if (key == "text") DControl.Text = DynLayoutTools.tr(Info.TranslationContext, val);
+            switch (key)
+            {
+                case "text":
+                    DControl.Text = DynLayoutTools.tr(Info.TranslationContext, val);
+                    break;
+                case "sendeventonclick":
+                    m_sendEventOnClick = IsTrue(val);
+                    break;
+                case "icon":
+                    // the icons of the info messages by name ("information", "exclamation", ...); another name shows none
+                    m_icon = Enum.TryParse(val, true, out SpecialControls.InfoMessageIcon icon) ? SpecialControls.FormsInfoMessageControl.GetIcon(icon) : null;
+                    DControl.Padding = new Padding(m_icon != null ? 20 : 0, 0, 0, 0);
+                    DControl.Invalidate();
+                    break;
+                case "textforecolor":
+                    // ARGB, hex digits
+                    if (int.TryParse(val, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int argb)) DControl.ForeColor = System.Drawing.Color.FromArgb(argb);
+                    break;
+                case "cursor":
+                    DControl.Cursor = val == "hand" ? Cursors.Hand : Cursors.Default;
+                    break;
+            }
         }
 
         public override void SaveValues() { }

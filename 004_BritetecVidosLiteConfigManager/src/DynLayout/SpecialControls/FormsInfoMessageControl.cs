@@ -65,7 +65,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Invalidate();
         }
 
-        private static Icon GetIcon(InfoMessageIcon icon)
+        internal static Icon GetIcon(InfoMessageIcon icon)
         {
             switch (icon)
             {
