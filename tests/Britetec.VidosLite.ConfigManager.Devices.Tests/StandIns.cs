@@ -30,12 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
         /// the first device's values come from the given file of stubs/RcppDeviceStandIn/devices.</summary>
         internal StandIns(int udpPort, string firstDevice = "camera1.txt")
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "ConfigManager.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string dir = Path.Combine(root, "stubs", "RcppDeviceStandIn");
+            string dir = Folder();
             // test processes of other projects may want the program's fixed discovery port (1757) at once: the one that
             // holds the TCP port of the same number (freed by the system if a process dies) goes first; a free port is
             // no one else's (and the TCP port of its number may be another connection's)
@@ -71,6 +66,27 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 m_process.WaitForExit();
                 m_process.Dispose();
             }
+        }
+
+        /// <summary>The stand-in's folder (stubs/RcppDeviceStandIn) of the checkout.</summary>
+        private static string Folder()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "ConfigManager.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return Path.Combine(root, "stubs", "RcppDeviceStandIn");
+        }
+
+        /// <summary>A copy of the data file of stubs/RcppDeviceStandIn/devices with a line of it replaced (a temporary
+        /// file; its path, which the stand-ins take for the first device).</summary>
+        internal static string DataFileWith(string file, string line, string replacement)
+        {
+            string text = File.ReadAllText(Path.Combine(Folder(), "devices", file));
+            string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + file);
+            File.WriteAllText(copy, text.Replace(line, replacement));
+            return copy;
         }
 
         internal static int FreePort(SocketType type, ProtocolType protocol)

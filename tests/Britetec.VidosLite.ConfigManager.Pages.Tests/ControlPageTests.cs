@@ -1,9 +1,10 @@
 using System;
 using System.Linq;
-using System.Reflection;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.GuiInterface;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
@@ -162,19 +163,32 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
-        /// <summary>Opens the connect dialog with the page's Connect button, edits its fields and closes it.</summary>
+        private static IDynControl Control(DevicesView view, string cid) => (IDynControl)Gui.Invoke((Func<object>)(() => view.SelectedPage.GetControlByCID(cid)));
+
+        /// <summary>Opens the connect dialog with the page's Connect button, edits its fields and closes it: OK with the
+        /// dialog's Connect button, Cancel as its Cancel button does.</summary>
         private static void ConnectDialog(DevicesView view, string path, Action<DevicesView> edit, DialogResult result)
         {
-            var dialog = (DynDialog)Gui.Invoke((Func<object>)(() => view.SelectedPage.GetControlByCID(path + "EditDialog")));
-            // as a click does (the test window is not shown, so PerformClick would not click)
-            Gui.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(view.SelectedPage.GetControlByCID(path + "Connect").Control, new object[] { EventArgs.Empty })));
+            var dialog = (DynDialog)Control(view, path + "EditDialog");
+            Click(Control(view, path + "Connect"));
             Assert.True(ProgramHost.WaitFor(() => (bool)Gui.Invoke((Func<bool>)(() => dialog.DControl.Visible))));
             Gui.Invoke((Action)(() =>
             {
                 edit(view);
-                dialog.DControl.DialogResult = result;
+                if (result != DialogResult.OK) dialog.DControl.DialogResult = result;
             }));
+            if (result == DialogResult.OK) Click(Control(view, path + "EditDialog/EditConnect"));
+        }
+
+        /// <summary>Closes the table the page opened (TreeViewDialog) once it is shown with the title.</summary>
+        private static void CloseTable(string title)
+        {
+            Assert.True(ProgramHost.WaitFor(() => (bool)Gui.Invoke((Func<bool>)(() =>
+            {
+                var table = Application.OpenForms.OfType<TreeViewDialog>().FirstOrDefault(f => f.Text == title && f.Visible);
+                table?.BeginInvoke((Action)(() => table.DialogResult = DialogResult.OK));
+                return table != null;
+            }))));
         }
 
         [Fact]
@@ -190,7 +204,11 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             ConnectDialog(view, Linked, v =>
             {
                 Assert.Equal("127.0.0.1", v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").ValueString);
+                // Connect is held back while the address is none
+                v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").Control.Text = "0.0.0.0";
+                Assert.False(v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditConnect").Control.Enabled);
                 v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").Control.Text = "127.0.0.2";
+                Assert.True(v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditConnect").Control.Enabled);
             }, DialogResult.OK);
             Assert.True(ProgramHost.WaitFor(() => ((byte[])Read(device, (OpCode)0x0D510C30, 0)).Length > 8));
             Assert.Equal("127.0.0.2", Read(device, (OpCode)0x0D4A1030, 0));
@@ -198,6 +216,41 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.True(ProgramHost.WaitFor(() => reloads > 0 && Value(view, Linked + "LinkInfo") == "Currently no device connected"));
             ConnectDialog(view, Linked, v => Assert.Equal("127.0.0.2", v.SelectedPage.GetControlByCID(Linked + "EditDialog/EditIpAddress").ValueString), DialogResult.Cancel);
             Close(view, device);
+        }
+
+        /// <summary>A device with a linked device shows it, and its info line is clickable: the click opens the overview of the
+        /// linked devices.</summary>
+        [Fact]
+        public void LinkedDevicePageOfAConnectedDeviceOpensTheOverviewFromItsInfoLine()
+        {
+            const string Linked = "/LinkedDevice/Settings/LinkedDevice/";
+            var view = Open(m_standIns.RcpPort2, "Camera Two", out RcppDevice device, password: StandIns.Password2);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/LinkedDevice")));
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Linked + "LinkInfo") == "Connected device" && Value(view, Linked + "DeviceName") == "Link One"));
+            Click(Control(view, Linked + "LinkInfo"));
+            CloseTable("Connected devices overview");
+            Close(view, device);
+        }
+
+        /// <summary>A connect whose bind record the device refuses (a device without it) shows the error in the info line,
+        /// whose click opens the error table.</summary>
+        [Fact]
+        public void LinkedDevicePageShowsARefusedConnectInTheInfoLineWhoseClickOpensTheErrorTable()
+        {
+            const string Linked = "/LinkedDevice/Settings/LinkedDevice/";
+            string file = StandIns.DataFileWith("camera1.txt", "0x0D510C30 = 00 01 00 00 00 02 00 00", "");
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), file))
+            {
+                var view = Open(standIns.RcpPort1, "Camera One", out RcppDevice device);
+                Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/LinkedDevice")));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Linked + "LinkInfo") == "Currently no device connected"));
+                ConnectDialog(view, Linked, v => { }, DialogResult.OK);
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Linked + "LinkInfo")?.StartsWith("Error:") == true));
+                Click(Control(view, Linked + "LinkInfo"));
+                CloseTable("Error overview");
+                Close(view, device);
+            }
+            System.IO.File.Delete(file);
         }
 
         [Fact]

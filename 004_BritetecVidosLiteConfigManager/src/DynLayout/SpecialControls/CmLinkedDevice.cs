@@ -174,6 +174,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 case CIDs.EditScan:
                     Discover();
                     break;
+
+                case CIDs.EditConnect:
+                    // Connect closes the dialog with OK, and ShowEditDialog then saves its address and account.
+                    m_editDialog.DControl.DialogResult = DialogResult.OK;
+                    break;
             }
 
             // Cleared for every key, so none of these actions leaves the control marked as
