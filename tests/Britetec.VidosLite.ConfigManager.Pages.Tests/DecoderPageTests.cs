@@ -544,6 +544,26 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         }
 
         /// <summary>
+        /// The IP matrix initialization page of a decoder whose reconnect on restart is off says so in a clickable info line:
+        /// its click writes reconnect on, and the line goes.
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageInfoLineClickSwitchesReconnectOn()
+        {
+            const string Info = "/IpMatrixInitialization/Displays/Monitors/Info";
+            using (var standIn = new DecoderStandIn())
+            {
+                var view = OpenPage(standIn.RcpPort, "/IpMatrixInitialization", out RcppDevice device);
+                Func<bool> shown = () => OnGui(() => view.SelectedPage?.GetControlByCID(Info)?.Visible == true);
+                Assert.True(ProgramHost.WaitFor(() => shown() && Value(view, Info).StartsWith("Reconnect on restart is disabled")));
+                Click(Control(view, Info));
+                Assert.True(ProgramHost.WaitFor(() => !shown()));
+                Assert.Equal(1, Convert.ToInt32(DevicePages.Read(device, (OpCode)0xE20A0430, 0)));
+                Close(view, device);
+            }
+        }
+
+        /// <summary>
         /// Another display chosen on the IP matrix initialization page while display 1 holds a changed layout asks to save
         /// it: Yes writes the layout to display 1, and the page shows display 2 with its own layout and camera; a display
         /// chosen then with nothing changed asks nothing and leaves Save off.

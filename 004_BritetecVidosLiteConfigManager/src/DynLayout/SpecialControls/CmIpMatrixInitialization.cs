@@ -553,7 +553,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // The response is handled through DeviceManager.SynchronizingObject, so the Info
             // control is updated on that object's thread. An error stays visible as text, and
             // success hides the hint.
-            DeviceManager.SynchronizingObject.BeginInvoke(new EventHandler(
+            DeviceManager.SynchronizingObject.BeginInvoke(new Action(
                 delegate
                 {
                     if (!String.IsNullOrEmpty(vo.ErrorMessage))
