@@ -128,7 +128,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
 
     public enum ViprocOpCode : uint
     {
-        ALARM_EXT_AGGREGATION_TIME = 0xF4130C31,
+        ALARM_EXT_AGGREGATION_TIME = 0x0BA70C31,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_ALARM_EXT_AGGREGATION_TIME 0BA70C30; written only)
         CONF_VIPROC_ALARM_EXT_AGGREGATION_TIME = 0x0005
     }
 

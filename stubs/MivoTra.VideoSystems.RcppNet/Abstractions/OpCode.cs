@@ -226,9 +226,9 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         HostAssetTagActive = 0xF1B50030,
         IP_UNITS = ConfDecoderGroup,  // the decoder group's IP units (CmIpMatrixSalvo reads it under this name)
         IP_VIDEO_INPUT_RULE_ENGINE_CONFIGURATION = 0xF1B70C30,
-        IP_VIDEO_INPUT_RULE_ENGINE_PROCESS_IMAGE = 0xF1B80C30,
+        IP_VIDEO_INPUT_RULE_ENGINE_PROCESS_IMAGE = 0xF1B80031,  // a flag, written only (VcaProfile: true stores the current image as the reference)
         IP_VIDEO_INPUT_VCA_ALARM_MASK = 0x0A230C31,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_ALARM_MASK 0A230C30; written only)
-        IP_VIDEO_INPUT_VCA_CONFIG_NAME = 0xF1BA1430,
+        IP_VIDEO_INPUT_VCA_CONFIG_NAME = 0x0A401431,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_CONFIG_NAME 0a401430; written only)
         IP_VIDEO_INPUT_VCA_DLL_NAME = 0x08030831,  // code (VcaProfile: IP_VIDEO_INPUT_VCA_DLL_NAME 08030830 = RcppOpCodes.CONF_VIPROC_ID, T_DWORD; written only)
         IP_VIDEO_INPUT_VCA_STORE_CONFIG = 0xF1BC0831,  // written only, with the profile number (VcaProfile)
         ISCSI_CONTROL = 0xF1BD0C30,
