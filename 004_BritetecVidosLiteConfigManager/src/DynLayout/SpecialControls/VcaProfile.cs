@@ -729,7 +729,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 									m_valuesToSave += 1;
 									m_camera.Device.WriteDeviceValue(
-															OpCode.IP_VIDEO_INPUT_VCA_CONFIG_NAME, (UInt16)m_camera.ID, m_attribute[s_ProfileName], valueOptions);
+															OpCode.IP_VIDEO_INPUT_VCA_CONFIG_NAME, (UInt16)m_camera.ID, kv.Value.ValueString, valueOptions);
 								}
 								else if (registerKey == s_AggregationTime)
 								{
@@ -740,7 +740,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 									m_valuesToSave += 1;
 									UInt16 value = 10;
-									UInt16.TryParse(m_attribute[s_AggregationTime], out value);
+									UInt16.TryParse(kv.Value.ValueString, out value);
 									byte[] b = new byte[2];
 									b[0] = (byte)(value >> 8);
 									b[1] = (byte)(value & 0xff);
