@@ -680,6 +680,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 									}
 								}
 								byte[] nvc = newvcaconfig;
+								m_vcaConfiguration = vc;
 
 								InitGui(nvc);
 
@@ -793,7 +794,6 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 							{
 								rgc.Reset();
 								rgc.AddValue(null, "");
-								Set(fn, "");
 							}
 						}
 						InitGui(m_vcaConfiguration.Buffer);
