@@ -4,7 +4,8 @@
 // (ping, versions, type ids, name) are readable, the rest answer 0xA0. Reboot and defaults writes drop every session and
 // the device is away for a while (defaults also bring back the data file's values); an LED blink write is held
 // (a read of its tag answers it); an uploaded certificate joins the certificate list; a user written joins the user list;
-// the VCA profile store takes the video input's alarm mask into the stored profile; a video input's analytics plug-in id
+// the VCA profile store takes the video input's profile name, alarm mask and alarm aggregation time into the stored
+// profile; a video input's analytics plug-in id
 // written (IP_VIDEO_INPUT_VCA_DLL_NAME) is the plug-in its profile runs from then on; between a start and a stop of a VCA
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names (a profile's alarm mask is one value: tag 2 of its tagged configuration); a write
@@ -40,6 +41,8 @@ namespace RcppDeviceStandIn
         private const uint LedBlinkOpCode = 0x013D0031, CertificateListOpCode = 0x0BEB0C30, CapabilitiesOpCode = 0x0B600C30;
         private const uint UserSettingsTag = 0x0BDA, UserListOpCode = 0x0BDC0C30;
         private const uint VcaProfileOpCode = 0x0A420C30, VcaAlarmMaskOpCode = 0x0A230C30, VcaStoreOpCode = 0xF1BC0831;
+        /// <summary>The tags of a VCA profile's tagged configuration that the profile store takes from the video input's values: name, alarm mask, alarm aggregation time.</summary>
+        private static readonly Dictionary<int, uint> StoredProfileTags = new Dictionary<int, uint> { { 1, 0x0A401430 }, { 2, VcaAlarmMaskOpCode }, { 5, 0x0BA70C30 } };
         private const uint VcaPluginOpCode = (uint)OpCode.IP_VIDEO_INPUT_VCA_DLL_NAME;
         private const uint StartEditingOpCode = 0x0A380831, StopEditingOpCode = 0x0A390831, TaggedConfigOpCode = 0x0A420C30;
         private const uint BiComOpCode = (uint)OpCode.WriteString;
@@ -482,15 +485,19 @@ namespace RcppDeviceStandIn
         }
 
         /// <summary>
-        /// The profile store (u32 profile number, num = video input) takes the alarm mask written to the video input
-        /// into tag 2 of that profile's tagged configuration (u32 profile, tags {u16 tag, u16 length, data}).
+        /// The profile store (u32 profile number, num = video input) takes the video input's values of the profile
+        /// (StoredProfileTags) into their tags of that profile's tagged configuration (u32 profile, tags {u16 tag, u16
+        /// length, data}).
         /// </summary>
         private void StoreVcaProfile(ushort num, byte[] profile)
         {
-            if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config) || !m_values.TryGetValue(Key(VcaAlarmMaskOpCode, num), out var mask)
+            if (!m_values.TryGetValue(Key(VcaProfileOpCode, num), out var config)
                 || profile == null || profile.Length < 4 || config.Length < 4 || !config.Take(4).SequenceEqual(profile.Take(4)))
                 return;
-            m_values[Key(VcaProfileOpCode, num)] = CopyIntoTag(config, 2, mask);
+            foreach (var tag in StoredProfileTags)
+                if (m_values.TryGetValue(Key(tag.Value, num), out var value))
+                    config = ReplaceTag(config, tag.Key, value);
+            m_values[Key(VcaProfileOpCode, num)] = config;
             Console.WriteLine("{0}: VCA profile {1} of video input {2} stored", Name, profile[3], num);
         }
 
@@ -536,6 +543,19 @@ namespace RcppDeviceStandIn
             {
                 int length = config[i + 2] << 8 | config[i + 3];
                 if ((config[i] << 8 | config[i + 1]) == tag) Array.Copy(data, 0, config, i + 4, Math.Min(length, data.Length));
+                i += 4 + length;
+            }
+            return config;
+        }
+
+        /// <summary>A copy of the tagged configuration (u32 profile, tags {u16 tag, u16 length, data}) whose tag holds the data, its length that of the data.</summary>
+        private static byte[] ReplaceTag(byte[] config, int tag, byte[] data)
+        {
+            for (int i = 4; i + 4 <= config.Length;)
+            {
+                int length = config[i + 2] << 8 | config[i + 3];
+                if ((config[i] << 8 | config[i + 1]) == tag)
+                    return config.Take(i + 2).Concat(BigEndian((ulong)data.Length, 2)).Concat(data).Concat(config.Skip(i + 4 + length)).ToArray();
                 i += 4 + length;
             }
             return config;
