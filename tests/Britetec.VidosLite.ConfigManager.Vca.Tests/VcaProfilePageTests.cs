@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -34,9 +37,12 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         /// <summary>The device pages for the first stand-in, opened on the given page; the device's cameras are known (the
         /// profile is the first camera's) as for a device the scan has loaded; shown, its window is on the screen (a page
         /// whose live video hands it replies, or whose control takes its replies on the window's thread, needs its window).</summary>
-        private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false, StandIns standIns = null)
+        private DevicePages.DevicesView Open(string page, out RcppDevice device, bool shown = false, StandIns standIns = null, string name = "Camera One", bool expert = false)
         {
-            var view = DevicePages.Open((standIns ?? m_standIns).RcpPort1, "Camera One", out device, camerasKnown: true);
+            // the program's start reads the expert mode (off) from its settings
+            ProgramHost.Ensure();
+            Settings.Settings.SetExpertModeForRuntime(expert);
+            var view = DevicePages.Open((standIns ?? m_standIns).RcpPort1, name, out device, camerasKnown: true);
             if (shown)
                 Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
@@ -68,6 +74,68 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             device.ReadDeviceValue((OpCode)0x0A420C30, 1, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             Assert.Equal(0x30, new ViprocTaggedConfig((byte[])read.Value).GetItem(2).Payload[0]);
+            DevicePages.Close(view, device);
+        }
+
+        /// <summary>Clicks the button as the user does (posted: a button that opens a dialog returns when it closes).</summary>
+        private static void Click(IDynControl button)
+        {
+            Gui.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(button.Control, new object[] { EventArgs.Empty })));
+        }
+
+        /// <summary>Gives Mono's file dialog, once it is open, the file and presses its button.</summary>
+        private static void ChooseFile(string file, string button)
+        {
+            // Mono's file dialog opens in its last folder, else the desktop, and takes no file while that folder is missing
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = (Form)Gui.Invoke((Func<Form>)(() =>
+                Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm")))) != null));
+            Gui.Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            }));
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        [Fact]
+        public void ProfilePageSavesARenamedProfileAndItsAggregationTimeWhichItReadsBack()
+        {
+            // a stand-in of its own: the other profile tests read the profile's name
+            using (var standIns = new StandIns())
+            {
+                var view = Open("/VcaProfile", out RcppDevice device, standIns: standIns);
+                IDynControl name = view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Name");
+                var time = (NumericUpDown)view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/AggregationTime").Control;
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => name.ValueString == "Day" && time.Value == 5)) is true));
+
+                DevicePages.EditAndSave(view, () => { name.Control.Text = "Night"; time.Value = 12; });
+                // the stored profile holds both (tag 1 name, tag 5 aggregation time), which the page, opened again, shows
+                var profile = new ViprocTaggedConfig((byte[])DevicePages.Read(device, (OpCode)0x0A420C30, 1));
+                Assert.Equal(new byte[] { 0, 12 }, profile.GetItem(5).Payload);
+                DevicePages.Close(view, device);
+                view = Open("/VcaProfile", out device, standIns: standIns);
+                Assert.True(ProgramHost.WaitFor(() => DevicePages.Value(view, "/VcaProfile/Vca/Profile/Name") == "Night"));
+                DevicePages.Close(view, device);
+            }
+        }
+
+        [Fact]
+        public void ProfilePageSetsTheCurrentImageAsTheReference()
+        {
+            var view = Open("/VcaProfile", out RcppDevice device);
+            IDynControl setReference = view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/SetReference");
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Name").ValueString != "")) is true));
+
+            Click(setReference);
+            DevicePages.EditAndSave(view, () => { });
+            Assert.Equal(true, DevicePages.Read(device, (OpCode)0xF1B80030, 1));
             DevicePages.Close(view, device);
         }
 
@@ -145,6 +213,83 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Assert.Equal(30f, ((CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation)).TiltAngle);
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 5.25m)) is true));
             DevicePages.Close(view, device);
+        }
+
+        [Fact]
+        public void PositioningPageSavesTheCalibrationToAFileWhichItLoadsBack()
+        {
+            // Load and Save are the expert's; a stand-in of its own: the page's other tests read the device's calibration
+            using (var standIns = new StandIns())
+            {
+                var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, expert: true);
+                const string positioning = "/Positioning/Vca/Positioning/";
+                var height = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Elevation").Control;
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
+                string file = Path.Combine(Path.GetTempPath(), "calib_" + Guid.NewGuid().ToString("N") + ".clb");
+
+                Click(view.SelectedPage.GetControlByCID(positioning + "Save"));
+                ChooseFile(file, "Save");
+                Assert.True(ProgramHost.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0));
+                DevicePages.EditAndSave(view, () => height.Value = 5.25m);
+                Click(view.SelectedPage.GetControlByCID(positioning + "Load"));
+                ChooseFile(file, "Open");
+                // the page shows the file's calibration, which a save writes to the device
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
+                DevicePages.EditAndSave(view, () => { });
+                var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+                Assert.Equal(3.5f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
+                File.Delete(file);
+                DevicePages.Close(view, device);
+                Settings.Settings.SetExpertModeForRuntime(false);
+            }
+        }
+
+        [Fact]
+        public void PositioningPageTakesTheMeasuredValuesAfterAReset()
+        {
+            // Reset is the expert's
+            using (var standIns = new StandIns())
+            {
+                var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, expert: true);
+                const string positioning = "/Positioning/Vca/Positioning/";
+                var tilt = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Tilt").Control;
+                var roll = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Roll").Control;
+                var focal = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Focal").Control;
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => tilt.Value == 30m && roll.Value == 1.5m && focal.Value == 4m)) is true));
+
+                // the reset calibration takes the camera's own measurements: its sensor's tilt and roll, its focal length
+                foreach (string button in new[] { "Reset", "ReloadTilt", "ReloadRoll", "ReloadFocal" })
+                    Click(view.SelectedPage.GetControlByCID(positioning + button));
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => tilt.Value == 32.5m && roll.Value == 2m && focal.Value == 4.5m)) is true));
+                DevicePages.EditAndSave(view, () => { });
+                var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+                var orientation = (CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation);
+                Assert.Equal((32.5f, 2f), (orientation.TiltAngle, orientation.RollAngle));
+                Assert.Equal(4.5f, ((CalibCameraFocalLength)calibration.GetTag(CalibCameraTag.FullID.FocalLength)).FocalLength);
+                Assert.Equal(CalibCameraTag.SourceInfo.Reset, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).ElevationInfo);
+                DevicePages.Close(view, device);
+                Settings.Settings.SetExpertModeForRuntime(false);
+            }
+        }
+
+        [Fact]
+        public void PositioningPageOfADomeOffersItsProfilesWithTheGlobalSwitch()
+        {
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "dome1.txt"))
+            {
+                var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, name: "Dome One");
+                const string positioning = "/Positioning/Vca/Positioning/";
+                var profiles = (ComboBox)view.SelectedPage.GetControlByCID(positioning + "DomeVcaProfiles").Control;
+                var useGlobal = (CheckBox)view.SelectedPage.GetControlByCID(positioning + "UseGlobal").Control;
+                // the global calibration, then the dome's object based profiles
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => profiles.Visible && profiles.Items.Count == 2
+                    && (string)profiles.Items[1] == "Entrance" && profiles.SelectedIndex == 0 && !useGlobal.Visible)) is true));
+
+                // a profile's calibration may take the global one's
+                Gui.Invoke((Action)(() => profiles.SelectedIndex = 1));
+                Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => useGlobal.Visible && !useGlobal.Checked)) is true));
+                DevicePages.Close(view, device);
+            }
         }
 
         [Fact]
