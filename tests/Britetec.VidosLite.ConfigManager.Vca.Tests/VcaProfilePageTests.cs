@@ -77,6 +77,15 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             DevicePages.Close(view, device);
         }
 
+        /// <summary>The camera position page's control and, with a slave's key, its slave.</summary>
+        private const string PositionControl = "/Positioning/Vca/Positioning/";
+
+        /// <summary>The device's tagged calibration configuration of its video input 1.</summary>
+        private static VcaConfiguration Calibration(RcppDevice device)
+        {
+            return new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+        }
+
         /// <summary>Clicks the button as the user does (posted: a button that opens a dialog returns when it closes).</summary>
         private static void Click(IDynControl button)
         {
@@ -208,7 +217,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 
             DevicePages.EditAndSave(view, () => height.Value = 5.25m);
             // the device holds the written configuration, which the page shows again after its reload
-            var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+            var calibration = Calibration(device);
             Assert.Equal(5.25f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
             Assert.Equal(30f, ((CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation)).TiltAngle);
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 5.25m)) is true));
@@ -222,21 +231,20 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             using (var standIns = new StandIns())
             {
                 var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, expert: true);
-                const string positioning = "/Positioning/Vca/Positioning/";
-                var height = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Elevation").Control;
+                var height = (NumericUpDown)view.SelectedPage.GetControlByCID(PositionControl + "Elevation").Control;
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
                 string file = Path.Combine(Path.GetTempPath(), "calib_" + Guid.NewGuid().ToString("N") + ".clb");
 
-                Click(view.SelectedPage.GetControlByCID(positioning + "Save"));
+                Click(view.SelectedPage.GetControlByCID(PositionControl + "Save"));
                 ChooseFile(file, "Save");
                 Assert.True(ProgramHost.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0));
                 DevicePages.EditAndSave(view, () => height.Value = 5.25m);
-                Click(view.SelectedPage.GetControlByCID(positioning + "Load"));
+                Click(view.SelectedPage.GetControlByCID(PositionControl + "Load"));
                 ChooseFile(file, "Open");
                 // the page shows the file's calibration, which a save writes to the device
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
                 DevicePages.EditAndSave(view, () => { });
-                var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+                var calibration = Calibration(device);
                 Assert.Equal(3.5f, ((CalibCameraSurrounding)calibration.GetTag(CalibCameraTag.FullID.Surrounding)).Elevation);
                 File.Delete(file);
                 DevicePages.Close(view, device);
@@ -251,18 +259,17 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             using (var standIns = new StandIns())
             {
                 var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, expert: true);
-                const string positioning = "/Positioning/Vca/Positioning/";
-                var tilt = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Tilt").Control;
-                var roll = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Roll").Control;
-                var focal = (NumericUpDown)view.SelectedPage.GetControlByCID(positioning + "Focal").Control;
+                var tilt = (NumericUpDown)view.SelectedPage.GetControlByCID(PositionControl + "Tilt").Control;
+                var roll = (NumericUpDown)view.SelectedPage.GetControlByCID(PositionControl + "Roll").Control;
+                var focal = (NumericUpDown)view.SelectedPage.GetControlByCID(PositionControl + "Focal").Control;
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => tilt.Value == 30m && roll.Value == 1.5m && focal.Value == 4m)) is true));
 
                 // the reset calibration takes the camera's own measurements: its sensor's tilt and roll, its focal length
                 foreach (string button in new[] { "Reset", "ReloadTilt", "ReloadRoll", "ReloadFocal" })
-                    Click(view.SelectedPage.GetControlByCID(positioning + button));
+                    Click(view.SelectedPage.GetControlByCID(PositionControl + button));
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => tilt.Value == 32.5m && roll.Value == 2m && focal.Value == 4.5m)) is true));
                 DevicePages.EditAndSave(view, () => { });
-                var calibration = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x0C340C30, 1));
+                var calibration = Calibration(device);
                 var orientation = (CalibCameraOrientation)calibration.GetTag(CalibCameraTag.FullID.Orientation);
                 Assert.Equal((32.5f, 2f), (orientation.TiltAngle, orientation.RollAngle));
                 Assert.Equal(4.5f, ((CalibCameraFocalLength)calibration.GetTag(CalibCameraTag.FullID.FocalLength)).FocalLength);
@@ -278,9 +285,8 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "dome1.txt"))
             {
                 var view = Open("/Positioning", out RcppDevice device, shown: true, standIns: standIns, name: "Dome One");
-                const string positioning = "/Positioning/Vca/Positioning/";
-                var profiles = (ComboBox)view.SelectedPage.GetControlByCID(positioning + "DomeVcaProfiles").Control;
-                var useGlobal = (CheckBox)view.SelectedPage.GetControlByCID(positioning + "UseGlobal").Control;
+                var profiles = (ComboBox)view.SelectedPage.GetControlByCID(PositionControl + "DomeVcaProfiles").Control;
+                var useGlobal = (CheckBox)view.SelectedPage.GetControlByCID(PositionControl + "UseGlobal").Control;
                 // the global calibration, then the dome's object based profiles
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => profiles.Visible && profiles.Items.Count == 2
                     && (string)profiles.Items[1] == "Entrance" && profiles.SelectedIndex == 0 && !useGlobal.Visible)) is true));
