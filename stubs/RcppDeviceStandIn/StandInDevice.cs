@@ -11,8 +11,9 @@
 // of a tag the data file names in @rebootOnWrite restarts the device; a read of a tag/num named in @joinedRead answers
 // the values at the nums below it joined; a value of a tag named in @keyedValues is a list of entries keyed by their
 // first u16, read and written one entry at a time; a VCA profile lock (start, continue, stop) is held per video input; a
-// write of a tag named in @printWrites is printed with its bytes. A write's reply carries the written value; a BiCom command gets
-// BiCom's error reply.
+// write of a tag named in @printWrites is printed with its bytes; a read whose request payload the data file names
+// (OPCODE/num/qPAYLOAD) answers the value held for that payload. A write's reply carries the written value; a BiCom command
+// gets BiCom's error reply.
 // A device whose data file answers the configuration server's login (RCP_CONNECTION_LOGIN) holds the system database
 // (<system/>, in memory): a config set (wide strings XPath and value, "<delete>" removes) changes it and is pushed to
 // every session as a config-changed message; a config subscribe is answered with the whole database as one such message.
@@ -57,6 +58,8 @@ namespace RcppDeviceStandIn
         /// <summary>The values of VCA profiles, by video input, profile and tag ("num/profile/tag"), and the profile each video input edits.</summary>
         private readonly ConcurrentDictionary<string, byte[]> m_profileValues = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<ushort, ulong> m_editedProfile = new ConcurrentDictionary<ushort, ulong>();
+        /// <summary>The answers to reads naming a request payload, by value and payload ("key/PAYLOAD", hex).</summary>
+        private readonly Dictionary<string, byte[]> m_payloadValues = new Dictionary<string, byte[]>();
         /// <summary>The VCA profile each video input's analytics lock holds.</summary>
         private readonly ConcurrentDictionary<ushort, ulong> m_vcaLocks = new ConcurrentDictionary<ushort, ulong>();
         private readonly ConcurrentDictionary<Session, bool> m_sessions = new ConcurrentDictionary<Session, bool>();
@@ -111,6 +114,14 @@ namespace RcppDeviceStandIn
                         // a value of a VCA profile: OPCODE/num/pPROFILE
                         uint profileOp = ParseOpCode(key.Substring(0, slash).Trim());
                         m_profileValues[ProfileKey(ushort.Parse(key.Substring(slash + 1, profile - slash - 1)), ulong.Parse(key.Substring(profile + 2)), profileOp >> 16)] = Encode(profileOp, value);
+                        continue;
+                    }
+                    int query = key.IndexOf("/q");
+                    if (query >= 0)
+                    {
+                        // the answer to a read whose request payload is PAYLOAD (hex): OPCODE/num/qPAYLOAD
+                        uint queryOp = ParseOpCode(key.Substring(0, slash).Trim());
+                        m_payloadValues[Key(queryOp, ushort.Parse(key.Substring(slash + 1, query - slash - 1))) + "/" + key.Substring(query + 2).ToUpperInvariant()] = Encode(queryOp, value);
                         continue;
                     }
                     if (slash >= 0)
@@ -345,6 +356,12 @@ namespace RcppDeviceStandIn
             if (Keyed(op) && payload != null && payload.Length == 2 && m_values.TryGetValue(Key(op, num), out var entries))
             {
                 reply = Entries(entries).FirstOrDefault(e => e[0] == payload[0] && e[1] == payload[1]) ?? payload.Concat(new byte[] { 0xFF, 0xFF }).ToArray();
+                return StatusOk;
+            }
+            // a read whose request payload the data file names answers the value held for it (OPCODE/num/qPAYLOAD)
+            if (payload != null && payload.Length > 0 && m_payloadValues.TryGetValue(Key(op, num) + "/" + BitConverter.ToString(payload).Replace("-", ""), out var answer))
+            {
+                reply = answer;
                 return StatusOk;
             }
             // a value made of parts (@joinedRead: tag/num, hex) answers the values at nums 1 to num-1 joined
