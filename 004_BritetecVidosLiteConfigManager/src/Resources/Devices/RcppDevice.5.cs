@@ -126,6 +126,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				ReadDeviceValue(OpCode.VideoAnalogSystem, 0, GetValueOption());
 			}
 
+			// the video streams per input that version 7.00 and later report (DynLayoutTools.GetStreams)
+			if (SWVersionInt >= 0x700)
+			{
+				ReadDeviceValue(Rcpp7RcppId.Dev_VideoStreamCount, 0, GetValueOption());
+			}
+
 			if (TypeInfo.IsFirmware)
 			{
 				// In MissingValuesOnly mode the MAC address with the serial number and the product name
