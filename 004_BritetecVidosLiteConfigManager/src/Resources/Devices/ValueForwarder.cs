@@ -99,8 +99,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private bool m_finished;
 
         protected ValueForwarderTaskBase(IDynControl ctrl, IDevice device, ValueForwarderDoneEvent done)
-            : this(ctrl?.Control, device, done)
+            : this(GuiSync(ctrl), device, done)
         {
+        }
+
+        /// <summary>The GUI thread a control is answered on, also a control without window (a control manager showing its slaves in its group).</summary>
+        protected static ISynchronizeInvoke GuiSync(IDynControl ctrl)
+        {
+            return ctrl == null ? null : (ISynchronizeInvoke)ctrl.Control ?? DeviceManager.SynchronizingObject;
         }
 
         protected ValueForwarderTaskBase(ISynchronizeInvoke sync, IDevice device, ValueForwarderDoneEvent done)
@@ -165,7 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         }
 
         public ValueForwarderLoadTask(IDynControl ctrl, IDevice device, IEnumerable<ForwarderValue> values, ValueForwarderDoneEvent done)
-            : this(device, values, done, ctrl?.Control)
+            : this(device, values, done, GuiSync(ctrl))
         {
         }
 
