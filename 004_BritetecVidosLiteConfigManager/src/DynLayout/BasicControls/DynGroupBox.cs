@@ -144,6 +144,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 label.Visible = control.Visible;
                 control.Control.VisibleChanged += (s, e) => label.Visible = control.Visible;
+                // a row taken out (SetRows) takes its label with it
+                control.Control.Disposed += (s, e) => label.Dispose();
             }
         }
 
