@@ -108,14 +108,14 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 
         public void SetDisplayStatus(ControlStatus state, string message)
         {
-            // A box that shows no colour keeps its own back colour (read-only boxes are grey).
+            // A box that shows no colour keeps its own back colour (read-only boxes are grey); a cleared mark gives it back.
             bool coloured = (m_status & (ControlStatus.Error | ControlStatus.Warning)) != 0 || !m_forcedBackColor.IsEmpty;
             m_status = state;
             m_toolTip.SetToolTip(this, message);
             if (coloured || (state & (ControlStatus.Error | ControlStatus.Warning)) != 0)
                 BackColor = (state & ControlStatus.Error) != 0 ? Color.MistyRose
                     : (state & ControlStatus.Warning) != 0 ? Color.LightYellow
-                    : !m_forcedBackColor.IsEmpty ? m_forcedBackColor : ReadOnly ? SystemColors.Control : SystemColors.Window;
+                    : m_forcedBackColor;
         }
 
         protected override void OnHandleCreated(EventArgs e)
