@@ -111,8 +111,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public OpCode[] SubscribedOpcodes { get { return m_subscribedOpcodes.ToArray(); } }
 
             /// <summary>
-            /// Rebuilds the list from scratch on each call. Example: firmware 0x300 gives six
-            /// opcodes including face type, 0x500 gives five, and 0x600 gives six including dual
+            /// Rebuilds the list from scratch on each call. Example: firmware 0x300 gives seven
+            /// opcodes including face type, 0x500 gives six, and 0x600 gives seven including dual
             /// channel.
             /// </summary>
             public void InitSubscribedOpcodes()
@@ -127,6 +127,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_subscribedOpcodes.Add(OpCode.CPPLUS_FD_MAX_FACE_SIZE_RW);
                 m_subscribedOpcodes.Add(OpCode.CPPLUS_HD_MAX_NUMBER_OF_PARTITIONS_R);
                 m_subscribedOpcodes.Add(OpCode.CPPLUS_SD_TEXT_STYLE_RW);
+                // the analytics alarm state of the video inputs, which the panel's alarm indicator shows
+                m_subscribedOpcodes.Add(OpCode.vca_in_state);
                 if (IsFwVersionBE550)
                 {
                     //Subscribing to FOS_DUAL_CHANNEL_ENABLE opcode

@@ -571,6 +571,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 return;
             }
             m_parent.VCAControl.SetControlRowVisible(m_comboBoxScenario, true);
+            m_parent.VCAControl.SetControlRowVisible(m_buttonScenarioApply, true);
 
             // The set is seeded from the first list, so intersecting it again with that same list
             // inside the loop leaves it unchanged.
@@ -1009,7 +1010,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         /// Resets the reply bookkeeping and issues the initial reads, adding the expected reply
         /// count before each request. Per-target reads count devices and per-camera reads count
         /// cameras. Example: 2 cameras on 1 device, scenarios shown, firmware check passed,
-        /// detector params available, aggregation shown → 1 + 1 + 2 + 2 + 2 = 8 replies; the
+        /// detector params available, aggregation shown → 1 + 1 + 2 + 2 + 2 + 2 = 10 replies; the
         /// debounce read is added only for a single camera.
         /// </summary>
         private void LoadValuesInitial()
@@ -1069,6 +1070,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             m_valuesToReceive += numTargets;
             tabpage.LoadDeviceValue(ViprocDllNameList, m_id);
             
+
+            m_valuesToReceive += numCams;
+            tabpage.LoadValue(ViprocDllName, m_id);
 
             m_valuesToReceive += numCams;
             tabpage.LoadValue(ViprocAlarmMask, m_id);
