@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Britetec.VidosLite.ConfigManager.Controls;
+using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
+using Britetec.VidosLite.ConfigManager.Pages.Tests;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
+using Britetec.VidosLite.ConfigManager.Utility;
+using MivoTra.VideoSystems.RcppNet.Abstractions;
+using Xunit;
+
+namespace Britetec.VidosLite.ConfigManager.Vca.Tests
+{
+    /// <summary>The analytics page (/Vca, control "vca") of the shipped layouts for a device stand-in of its own per test (the
+    /// jobs write the device's analytics).</summary>
+    public class VcaPageTests
+    {
+        private static Control Gui => (Control)Settings.Settings.GuiThreadSynchronizingObject;
+
+        public VcaPageTests()
+        {
+            // the page's live video, whose VCA host holds the configuration, needs the media playback feature
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\MediaPlayer\Setup").Dispose();
+        }
+
+        private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
+        /// <summary>The analytics page of the stand-in's camera, shown, once its configuration is in the live video's VCA host
+        /// and the page holds the lock of the profile that runs.</summary>
+        private static VCA Open(StandIns standIns, out DevicePages.DevicesView view, out RcppDevice device)
+        {
+            var opened = view = DevicePages.Open(standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
+            Gui.Invoke((Action)(() => ((IFormsConfigView)opened.IConfigView).FormsControl.FindForm().Show()));
+            Gui.Invoke((Action)(() => ((DeviceConfigView)opened.IConfigView).TryNavigateToPage("/Vca")));
+            Assert.True(ProgramHost.WaitFor(() => opened.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/Vca"));
+            var vca = OnGui(() => (VCA)opened.SelectedPage.GetControlByCID("/Vca/Vca/Analytics"));
+            var video = OnGui(() => (DynSnapshotViewControl)vca.GetSlave("Video").Control);
+            var type = OnGui(() => (DynComboBox)vca.GetSlave("AnalysisType"));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => video.LiveVideo?.Vca?.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.VcaConfigurationRdy
+                && type.ValueString == "viproc" && type.Control.Enabled)));
+            return vca;
+        }
+
+        /// <summary>Answers the next message box the page asks with Yes.</summary>
+        private static void AnswerYes()
+        {
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                if (box?.Controls.OfType<Button>().Any(b => b.Text.Replace("&", "") == "Yes") != true) return false;
+                box.BeginInvoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                return true;
+            })));
+        }
+
+        /// <summary>Gives Mono's file dialog the file and presses its button.</summary>
+        private static void ChooseFile(string file, string button)
+        {
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null));
+            Gui.Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            }));
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        /// <summary>Chooses the entry of the value on the combo box as its user does (the page's answer may ask first).</summary>
+        private static void Choose(DynComboBox combo, string value)
+        {
+            Gui.BeginInvoke((Action)(() => combo.DControl.SelectedIndex = combo.ValueMap.FindIndex(i => i.Value == value)));
+        }
+
+        private static void Click(IDynControl button)
+        {
+            Gui.BeginInvoke((Action)(() => ((Button)button.Control).PerformClick()));
+        }
+
+        [Fact]
+        public void AnalysisTypeChosenIsWrittenAndReadBack()
+        {
+            using (var standIns = new StandIns())
+            {
+                var vca = Open(standIns, out var view, out RcppDevice device);
+                var type = OnGui(() => (DynComboBox)vca.GetSlave("AnalysisType"));
+                Choose(type, "viproc_s5");
+                AnswerYes();
+                Assert.True(ProgramHost.WaitFor(() => (string)DevicePages.Read(device, (OpCode)0x08041030, 1) == "viproc_s5"));
+                // the page read again shows the algorithm the device now runs
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => type.ValueString == "viproc_s5")));
+                DevicePages.Close(view, device);
+            }
+        }
+
+        [Fact]
+        public void ChosenScenarioIsApplied()
+        {
+            using (var standIns = new StandIns())
+            {
+                var vca = Open(standIns, out var view, out RcppDevice device);
+                var scenario = OnGui(() => (DynComboBox)vca.GetSlave("VCATemplateScenario"));
+                var apply = OnGui(() => vca.GetSlave("ScenarioApply"));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "0" || scenario.ValueMap.Count == 2)));
+                Choose(scenario, "2");
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => apply.Control.Visible && apply.Control.Enabled)));
+                Click(apply);
+                AnswerYes();
+                Assert.True(ProgramHost.WaitFor(() => Convert.ToInt32(DevicePages.Read(device, (OpCode)0x0CBB0130, 1)) == 2));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "2")));
+                DevicePages.Close(view, device);
+            }
+        }
+
+        [Fact]
+        public void SavedConfigurationFileIsLoadedBackIntoThePage()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".iva");
+            using (var standIns = new StandIns())
+            {
+                var vca = Open(standIns, out var view, out RcppDevice device);
+                var slider = OnGui(() => (TrackBar)vca.GetSlave("AggregationTime").Control);
+                // the file holds the page's configuration with the aggregation time shown (5 s)
+                Gui.Invoke((Action)(() => slider.Value = 5));
+                Click(vca.GetSlave("Save"));
+                ChooseFile(file, "Save");
+                Assert.True(ProgramHost.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0));
+                Assert.Equal(50, new VcaConfiguration(File.ReadAllBytes(file)).GetAggregationTime());
+
+                Gui.Invoke((Action)(() => slider.Value = 1));
+                Click(vca.GetSlave("Load"));
+                ChooseFile(file, "Open");
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => slider.Value == 5)));
+                DevicePages.Close(view, device);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void ResetAsksAndWritesTheDefaults()
+        {
+            using (var standIns = new StandIns())
+            {
+                var vca = Open(standIns, out var view, out RcppDevice device);
+                Click(vca.GetSlave("Reset"));
+                AnswerYes();
+                Assert.True(ProgramHost.WaitFor(() => ((byte[])DevicePages.Read(device, (OpCode)0x08020C30, 1)).SequenceEqual(new byte[10])));
+                Assert.Equal(new byte[10], (byte[])DevicePages.Read(device, (OpCode)0x0A1B0C30, 1));
+                Assert.Equal(0, Convert.ToInt32(DevicePages.Read(device, (OpCode)0x0ACA0130, 1)));
+                DevicePages.Close(view, device);
+            }
+        }
+
+        [Fact]
+        public void AlarmIndicatorFollowsTheDevicesAlarmState()
+        {
+            using (var standIns = new StandIns())
+            {
+                var vca = Open(standIns, out var view, out RcppDevice device);
+                var alarm = OnGui(() => (DynPictureBox)vca.GetSlave("AlarmStatus"));
+                Assert.Equal("\uE1F5", OnGui(() => alarm.DControl.Icon));
+                // the device's analytics alarm goes on (a write of the state, which the device pushes as a message), then off
+                device.WriteDeviceValue((OpCode)0xF2150C31, 1, new byte[] { 0x41, 0x00 }, new ValueOptions((id, val, vo) => { }));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => alarm.DControl.Icon == "\uE1F6")));
+                device.WriteDeviceValue((OpCode)0xF2150C31, 1, new byte[] { 0x00, 0x00 }, new ValueOptions((id, val, vo) => { }));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => alarm.DControl.Icon == "\uE1F5")));
+                DevicePages.Close(view, device);
+            }
+        }
+    }
+}
