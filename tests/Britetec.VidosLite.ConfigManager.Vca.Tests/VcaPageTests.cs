@@ -108,7 +108,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 var vca = Open(standIns, out var view, out RcppDevice device);
                 var scenario = OnGui(() => (DynComboBox)vca.GetSlave("VCATemplateScenario"));
                 var apply = OnGui(() => vca.GetSlave("ScenarioApply"));
-                Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "0" || scenario.ValueMap.Count == 2)));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "1")));
                 Choose(scenario, "2");
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => apply.Control.Visible && apply.Control.Enabled)));
                 Click(apply);
