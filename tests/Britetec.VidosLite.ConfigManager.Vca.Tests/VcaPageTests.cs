@@ -12,6 +12,9 @@ using Britetec.VidosLite.ConfigManager.Utility;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 
+// the pages share the program's window thread and its static state: one test at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 {
     /// <summary>The analytics page (/Vca, control "vca") of the shipped layouts for a device stand-in of its own per test (the
@@ -28,15 +31,24 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 
         private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
 
-        /// <summary>The analytics page of the stand-in's camera, shown, once its configuration is in the live video's VCA host
-        /// and the page holds the lock of the profile that runs.</summary>
-        private static VCA Open(StandIns standIns, out DevicePages.DevicesView view, out RcppDevice device)
+        /// <summary>Runs the job on the analytics page of a stand-in camera of its own, shown, once the page's configuration is in
+        /// the live video's VCA host and the page holds the lock of the profile that runs.</summary>
+        private static void OnPage(Action<VCA, RcppDevice> job)
         {
-            var opened = view = DevicePages.Open(standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
-            Gui.Invoke((Action)(() => ((IFormsConfigView)opened.IConfigView).FormsControl.FindForm().Show()));
-            Gui.Invoke((Action)(() => ((DeviceConfigView)opened.IConfigView).TryNavigateToPage("/Vca")));
-            Assert.True(ProgramHost.WaitFor(() => opened.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/Vca"));
-            var vca = OnGui(() => (VCA)opened.SelectedPage.GetControlByCID("/Vca/Vca/Analytics"));
+            using (var standIns = new StandIns())
+            {
+                var view = DevicePages.Open(standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+                job(Open(view), device);
+                DevicePages.Close(view, device);
+            }
+        }
+
+        private static VCA Open(DevicePages.DevicesView view)
+        {
+            Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Vca")));
+            Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/Vca"));
+            var vca = OnGui(() => (VCA)view.SelectedPage.GetControlByCID("/Vca/Vca/Analytics"));
             var video = OnGui(() => (DynSnapshotViewControl)vca.GetSlave("Video").Control);
             var type = OnGui(() => (DynComboBox)vca.GetSlave("AnalysisType"));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => video.LiveVideo?.Vca?.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.VcaConfigurationRdy
@@ -87,25 +99,22 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         [Fact]
         public void AnalysisTypeChosenIsWrittenAndReadBack()
         {
-            using (var standIns = new StandIns())
+            OnPage((vca, device) =>
             {
-                var vca = Open(standIns, out var view, out RcppDevice device);
                 var type = OnGui(() => (DynComboBox)vca.GetSlave("AnalysisType"));
                 Choose(type, "viproc_s5");
                 AnswerYes();
                 Assert.True(ProgramHost.WaitFor(() => (string)DevicePages.Read(device, (OpCode)0x08041030, 1) == "viproc_s5"));
                 // the page read again shows the algorithm the device now runs
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => type.ValueString == "viproc_s5")));
-                DevicePages.Close(view, device);
-            }
+            });
         }
 
         [Fact]
         public void ChosenScenarioIsApplied()
         {
-            using (var standIns = new StandIns())
+            OnPage((vca, device) =>
             {
-                var vca = Open(standIns, out var view, out RcppDevice device);
                 var scenario = OnGui(() => (DynComboBox)vca.GetSlave("VCATemplateScenario"));
                 var apply = OnGui(() => vca.GetSlave("ScenarioApply"));
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "1")));
@@ -115,17 +124,15 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 AnswerYes();
                 Assert.True(ProgramHost.WaitFor(() => Convert.ToInt32(DevicePages.Read(device, (OpCode)0x0CBB0130, 1)) == 2));
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "2")));
-                DevicePages.Close(view, device);
-            }
+            });
         }
 
         [Fact]
         public void SavedConfigurationFileIsLoadedBackIntoThePage()
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".iva");
-            using (var standIns = new StandIns())
+            OnPage((vca, device) =>
             {
-                var vca = Open(standIns, out var view, out RcppDevice device);
                 var slider = OnGui(() => (TrackBar)vca.GetSlave("AggregationTime").Control);
                 // the file holds the page's configuration with the aggregation time shown (5 s)
                 Gui.Invoke((Action)(() => slider.Value = 5));
@@ -138,32 +145,28 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 Click(vca.GetSlave("Load"));
                 ChooseFile(file, "Open");
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => slider.Value == 5)));
-                DevicePages.Close(view, device);
-            }
+            });
             File.Delete(file);
         }
 
         [Fact]
         public void ResetAsksAndWritesTheDefaults()
         {
-            using (var standIns = new StandIns())
+            OnPage((vca, device) =>
             {
-                var vca = Open(standIns, out var view, out RcppDevice device);
                 Click(vca.GetSlave("Reset"));
                 AnswerYes();
                 Assert.True(ProgramHost.WaitFor(() => ((byte[])DevicePages.Read(device, (OpCode)0x08020C30, 1)).SequenceEqual(new byte[10])));
                 Assert.Equal(new byte[10], (byte[])DevicePages.Read(device, (OpCode)0x0A1B0C30, 1));
                 Assert.Equal(0, Convert.ToInt32(DevicePages.Read(device, (OpCode)0x0ACA0130, 1)));
-                DevicePages.Close(view, device);
-            }
+            });
         }
 
         [Fact]
         public void AlarmIndicatorFollowsTheDevicesAlarmState()
         {
-            using (var standIns = new StandIns())
+            OnPage((vca, device) =>
             {
-                var vca = Open(standIns, out var view, out RcppDevice device);
                 var alarm = OnGui(() => (DynPictureBox)vca.GetSlave("AlarmStatus"));
                 Assert.Equal("\uE1F5", OnGui(() => alarm.DControl.Icon));
                 // the device's analytics alarm goes on (a write of the state, which the device pushes as a message), then off
@@ -171,8 +174,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => alarm.DControl.Icon == "\uE1F6")));
                 device.WriteDeviceValue((OpCode)0xF2150C31, 1, new byte[] { 0x00, 0x00 }, new ValueOptions((id, val, vo) => { }));
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => alarm.DControl.Icon == "\uE1F5")));
-                DevicePages.Close(view, device);
-            }
+            });
         }
     }
 }
