@@ -144,9 +144,12 @@ namespace Britetec.VidosLite.ConfigManager
             return m_tags.FirstOrDefault(t => t.ID == id);
         }
 
-        /// <summary>The tag in the container containerId (this configuration when it is its id).</summary>
+        /// <summary>The tag in the container containerId (the plug-in's own tags when it is its id: this configuration, or the
+        /// viproc parameters item of a container).</summary>
         public VcaConfigTag GetTag(uint id, uint containerId)
         {
+            if (containerId == Id && HasContainer())
+                containerId = (uint)Tags.Viproc;
             return containerId == Id ? GetTag(id) : GetContainer(containerId)?.GetTag(id);
         }
 
@@ -179,8 +182,11 @@ namespace Britetec.VidosLite.ConfigManager
                 m_tags[ix] = tag;
         }
 
+        /// <summary>Replaces or adds the tag in the container containerId (as GetTag(id, containerId) finds it).</summary>
         public void InsertTag(VcaConfigTag tag, uint containerId)
         {
+            if (containerId == Id && HasContainer())
+                containerId = (uint)Tags.Viproc;
             if (containerId == Id)
             {
                 InsertTag(tag);
