@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
@@ -31,19 +32,20 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 
         private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
 
-        /// <summary>Runs the job on the analytics page of a stand-in camera of its own, shown, once the page's configuration is in
-        /// the live video's VCA host and the page holds the lock of the profile that runs.</summary>
-        private static void OnPage(Action<VCA, RcppDevice> job)
+        /// <summary>Runs the job on the analytics page of a stand-in camera of its own (camera1, or the IVA camera5 whose
+        /// analysis type is an IVA pack), shown, once the page's configuration is in the live video's VCA host and the page
+        /// holds the lock of the profile that runs.</summary>
+        private static void OnPage(Action<VCA, RcppDevice> job, bool iva = false)
         {
-            using (var standIns = new StandIns())
+            using (var standIns = iva ? new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "camera5.txt") : new StandIns())
             {
-                var view = DevicePages.Open(standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
-                job(Open(view), device);
+                var view = DevicePages.Open(standIns.RcpPort1, iva ? "Camera Five" : "Camera One", out RcppDevice device, camerasKnown: true);
+                job(Open(view, iva ? "viproc_s_perimeter" : "viproc"), device);
                 DevicePages.Close(view, device);
             }
         }
 
-        private static VCA Open(DevicePages.DevicesView view)
+        private static VCA Open(DevicePages.DevicesView view, string analysisType)
         {
             Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Vca")));
@@ -52,7 +54,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             var video = OnGui(() => (DynSnapshotViewControl)vca.GetSlave("Video").Control);
             var type = OnGui(() => (DynComboBox)vca.GetSlave("AnalysisType"));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => video.LiveVideo?.Vca?.ConnectionState == PhotonFlowLib.VcaConfigStateEnum.VcaConfigurationRdy
-                && type.ValueString == "viproc" && type.Control.Enabled)));
+                && type.ValueString == analysisType && type.Control.Enabled)));
             return vca;
         }
 
@@ -108,6 +110,22 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 // the page read again shows the algorithm the device now runs
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => type.ValueString == "viproc_s5")));
             });
+        }
+
+        [Fact]
+        public void TrackingModeChosenIsWrittenAndReadBack()
+        {
+            OnPage((vca, device) =>
+            {
+                var tracking = OnGui(() => (DynComboBox)vca.GetSlave("TrackingParameters"));
+                Assert.True(OnGui(() => tracking.Control.Visible && tracking.ValueString == "1"));
+                DevicePages.EditAndSave((DevicePages.DevicesView)vca.Info.IDynParentControl.IResourceView,
+                    () => tracking.DControl.SelectedIndex = tracking.ValueMap.FindIndex(i => i.Value == "4"));
+                // the viproc parameters written hold the tracking settings (tag 70) with the ship tracking mode
+                var written = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0x08020C30, 1));
+                Assert.Equal(4, ((VcaTrackingSettings)written.GetTag((uint)VcaConfiguration.Tags.TrackingSettings)).TrackingMode);
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => tracking.ValueString == "4")));
+            }, iva: true);
         }
 
         [Fact]
