@@ -296,14 +296,14 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         SOFT_FACTORY_RESET = 0x093D0031,  // code
         SaveRcrdgSttngs = 0xF1F10C30,
         SceneModeSrceipt = 0xF1F21030,
-        SealStatus = 0x0C8A0C30,
+        SealStatus = 0x0C8A0130,  // code (RcppOpCodes.CONF_CONFIG_SEALING_ENABLED_r; CheckSeal takes a byte)
         SerialNumber = 0x0AE70C30,  // code
         ServiceMode = 0xF1F40830,
         SessionIDMaxClient = 0xF1F50830,
         SetCfgLock = 0xF1F60C31,
         SetCfgUnlock = 0xF1F70C31,
         SocketKnockerMode = 0xF2160830,
-        SoftwareSealStatus = 0x0C8A0C30,
+        SoftwareSealStatus = 0x0C8A0130,  // code (RcppOpCodes.CONF_CONFIG_SEALING_ENABLED_r; CheckSeal takes a byte)
         SystemIOInformation = 0xF1F80C30,
         TileSettings = 0xF1F90C30,
         UserSubStatus = 0xF1FA0830,
