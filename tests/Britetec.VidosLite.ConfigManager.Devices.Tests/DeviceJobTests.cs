@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Britetec.VidosLite.ConfigManager.RcppTools;
@@ -72,6 +73,17 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 Assert.Equal("09500453", device.SWVersion);
                 Assert.Equal(InitialValuesState.Complete, device.InitialValuesState);
                 Assert.NotEqual(DeviceType.Unknown, device.Type);
+            }
+        }
+
+        /// <summary>camera4 (firmware 7.10) answers its seal status, read from firmware 6.50 on, among its initial values.</summary>
+        [Fact]
+        public void ADeviceAnsweringItsSealStatusCompletesItsInitialValues()
+        {
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "camera4.txt"))
+            {
+                IDevice device = Add(standIns, StandIns.Password, standIns.RcpPort1);
+                Assert.Equal(InitialValuesState.Complete, device.InitialValuesState);
             }
         }
 
