@@ -724,7 +724,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			{
 				TextBox ctrl = iDynControl.Control as TextBox;
 				if (ctrl != null)
+				{
+					ctrl.AddButton(new Britetec.VidosLite.ConfigManager.Controls.ButtonInfo("\uE152", null)); // More... ( Three dots )
 					ctrl.ButtonClicked += this.BrowseClicked;
+				}
 			}
 		}
 
