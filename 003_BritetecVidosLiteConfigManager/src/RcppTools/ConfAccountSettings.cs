@@ -199,9 +199,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             { 6, BinUtil.Converters[DataType.SecureString] },
             { 7, (x, ms)=>
                 {
-                    bool flagIsSet = false;
                     uint Flags = 0;
-                    if(Boolean.TryParse(x.ToString(), out flagIsSet) && flagIsSet)
+                    // the page's check box gives "1"/"0" (or "true"/"false")
+                    if(GuardedConvert.ToBoolean(x))
                         Flags |= 0x01000000u;
                     BinUtil.Converters[DataType.UInt32](Flags, ms);
                 } },
