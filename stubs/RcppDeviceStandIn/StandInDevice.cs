@@ -8,7 +8,8 @@
 // written (IP_VIDEO_INPUT_VCA_DLL_NAME) is the plug-in its profile runs from then on; between a start and a stop of a VCA
 // profile's editing a video input's writes are that profile's values, which the tagged-config read answers for the
 // profile and tag its request names (a profile's alarm mask is one value: tag 2 of its tagged configuration); a write
-// of a tag the data file names in @rebootOnWrite restarts the device; a read of a tag/num named in @joinedRead answers
+// of a tag the data file names in @rebootOnWrite restarts the device; a write of a tag named in @messageOnWrite is followed
+// by a message of the value of the tag it names; a read of a tag/num named in @joinedRead answers
 // the values at the nums below it joined; a value of a tag named in @keyedValues is a list of entries keyed by their
 // first u16, read and written one entry at a time; a VCA profile lock (start, continue, stop) is held per video input; a
 // write of a tag named in @printWrites is printed with its bytes. A write's reply carries the written value; a BiCom command gets
@@ -322,6 +323,13 @@ namespace RcppDeviceStandIn
                 // writes of the tags named in @printWrites (hex) are printed with their bytes
                 if (Setting("printWrites").Split(' ').Contains((op >> 16).ToString("X4")))
                     Console.WriteLine("{0}: 0x{1:X8}/{2} received {3} bytes: {4}", Name, op, num, payload?.Length ?? 0, BitConverter.ToString(payload ?? new byte[0]).Replace('-', ' '));
+                // a write of a tag named in @messageOnWrite ("written/sent" tags, hex) is followed by a message of the
+                // device's value of the sent tag at the same num
+                foreach (string pair in Setting("messageOnWrite").Split(' ').Where(p => p.StartsWith((op >> 16).ToString("X4") + "/")))
+                {
+                    ulong sent = m_values.Keys.FirstOrDefault(k => k >> 24 == Convert.ToUInt32(pair.Substring(5), 16) && (ushort)k == num);
+                    if (sent != 0) Publish((uint)(sent >> 16) << 8 | 0x30, num, m_values[sent]);
+                }
                 // settings that take effect at the next start (@rebootOnWrite: their tags, hex) restart the device
                 if (Setting("rebootOnWrite").Split(' ').Contains((op >> 16).ToString("X4"))) Reboot();
                 return StatusOk;

@@ -18,7 +18,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         CONF_ACCOUNT_SETTINGS2 = 0x0CC00C30,  // code (RcppOpCodes.CONF_ACCOUNT_SETTINGS_V2_r)
         CONF_DROPBOX_AUTH_ADDR = 0x0B811030,  // code
         CONF_DROPBOX_AUTH_STATUS = 0x0B820130,  // code
-        CONF_DROPBOX_AUTH_TOKEN = 0xF10A1030,
+        CONF_DROPBOX_AUTH_TOKEN = 0xF10A1031,
         CONF_WEBGUI_ENABLED = 0x0D420030,  // code (DynWebView2)
         CamLastResetReason = 0xF10C0830,
         CamLoginCredentialInfo = 0xF10D0C30,
