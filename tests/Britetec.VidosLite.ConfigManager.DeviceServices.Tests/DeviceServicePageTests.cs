@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
+using Britetec.VidosLite.ConfigManager.Dialogs;
 using Britetec.VidosLite.ConfigManager.DynLayout;
 using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.Pages.Tests;
@@ -16,6 +17,7 @@ using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using Mivotra.Net.KaitaiStructs;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
+using RemoteFsBrowser = Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.StorageAccounts.RemoteFsBrowser;
 
 namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
 {
@@ -30,10 +32,10 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             m_standIns = standIns;
         }
 
-        /// <summary>The device pages of the stand-in at the port (camera1), showing the page with its values in.</summary>
-        private static DevicePages.DevicesView OpenPage(int port, string page, out RcppDevice device)
+        /// <summary>The device pages of the stand-in at the port (camera1 unless named), showing the page with its values in.</summary>
+        private static DevicePages.DevicesView OpenPage(int port, string page, out RcppDevice device, string name = "Camera One")
         {
-            var view = DevicePages.Open(port, "Camera One", out device);
+            var view = DevicePages.Open(port, name, out device);
             Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage(page)));
             Assert.True(ProgramHost.WaitFor(() => OnGui(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == page && view.SelectedPage.State == PageState.Loaded)));
             return view;
@@ -50,6 +52,60 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
 
         /// <summary>Runs the function on the program's GUI thread, where the pages' controls live.</summary>
         private static T OnGui<T>(Func<T> f) => (T)Gui.Invoke(f);
+
+        /// <summary>
+        /// Stand-ins whose first device's values are those of the data file (stubs/RcppDeviceStandIn/devices), where given
+        /// with the value of one key changed (in a copy).
+        /// </summary>
+        private static StandIns StandInsWith(string file, string key = null, string value = null)
+        {
+            if (key != null)
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "ConfigManager.sln")))
+                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+                string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllLines(copy, File.ReadAllLines(Path.Combine(dir, "stubs", "RcppDeviceStandIn", "devices", file))
+                    .Select(line => line.StartsWith(key + " =") ? key + " = " + value : line));
+                file = copy;
+            }
+            return new StandIns(StandIns.FreePort(System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp), file);
+        }
+
+        /// <summary>The storage accounts page of the stand-ins' first device (encoder1).</summary>
+        private static DevicePages.DevicesView OpenAccounts(StandIns standIns, out RcppDevice device) =>
+            OpenPage(standIns.RcpPort1, "/StorageAccounts", out device, "Encoder One");
+
+        /// <summary>The device's storage account 1, read past the pages.</summary>
+        private static ConfAccountSettings Account(RcppDevice device) =>
+            new ConfAccountSettings((byte[])DevicePages.Read(device, OpCode.CONF_ACCOUNT_SETTINGS, 1), 1);
+
+        /// <summary>A control of the storage account page by its CID below the account.</summary>
+        private static IDynControl Field(DevicePages.DevicesView view, string cid) => OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/" + cid));
+
+        /// <summary>
+        /// Clicks the button on the GUI thread without waiting for what the click opens (a dialog's loop runs there), as a
+        /// click does (the test window is not shown, so PerformClick would not click).
+        /// </summary>
+        private static void Click(Control button) => Gui.BeginInvoke((Action)(() => typeof(Control)
+            .GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty })));
+
+        /// <summary>
+        /// Waits for the dialog of type T the page opens (a message box for Form), gives it the answer on the GUI thread and
+        /// returns its message (a message box's text).
+        /// </summary>
+        private static string Answer<T>(Action<T> answer) where T : Form
+        {
+            T form = null;
+            Assert.True(ProgramHost.WaitFor(() => (form = OnGui(() => Application.OpenForms.OfType<T>()
+                .FirstOrDefault(f => f.Visible && (typeof(T) != typeof(Form) || f.GetType().Name.Contains("MessageBox"))))) != null));
+            string text = OnGui(() => form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form) as string);
+            Gui.BeginInvoke((Action)(() => answer(form)));
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() => !form.Visible)));
+            return text;
+        }
+
+        private static void Ok(Form form) => form.DialogResult = DialogResult.OK;
 
         [Fact]
         public void UserManagementPageListsTheUsersAndAddsOne()
@@ -136,6 +192,91 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             Gui.Invoke((Action)(() => ((TextBox)name.Control).Text = "Archive"));
             Assert.True(Save(view));
             Assert.Null(DevicePages.ErrorShown(name));
+            DevicePages.Close(view, device);
+        }
+
+        /// <summary>
+        /// The account login test saves the account, then shows the device's answer to the check: success on encoder1, the
+        /// refused login where the device answers 2.
+        /// </summary>
+        [Theory]
+        [InlineData("0", "Connection to FTP server successful.")]
+        [InlineData("2", "Authentication on FTP server failed. User name or password may not be valid.")]
+        public void StorageAccountsPageTestsTheAccountLogin(string answer, string message)
+        {
+            using (var standIns = StandInsWith("encoder1.txt", "CONF_ACCOUNT_CHECK/1", answer))
+            {
+                var view = OpenAccounts(standIns, out RcppDevice device);
+                Gui.Invoke((Action)(() => ((TextBox)Field(view, "UserName").Control).Text = "operator"));
+                Click(Field(view, "Check").Control);
+                Assert.Equal(message, Answer<Form>(Ok));
+                Assert.Equal("operator", Account(device).UserName);
+                DevicePages.Close(view, device);
+            }
+        }
+
+        /// <summary>The Path box's browse button runs the login test, then takes the folder the path dialog gives; Save writes it.</summary>
+        [Fact]
+        public void StorageAccountsPageBrowsesForThePath()
+        {
+            using (var standIns = StandInsWith("encoder1.txt"))
+            {
+                var view = OpenAccounts(standIns, out RcppDevice device);
+                IDynControl path = Field(view, "Path");
+                Click(OnGui(() => path.Control.Controls.OfType<Button>().Single()));
+                Answer<RemoteFsBrowser>(browser =>
+                {
+                    browser.Controls.OfType<TextBox>().Single().Text = "/video/lobby";
+                    browser.AcceptButton.PerformClick();
+                });
+                Assert.Equal("/video/lobby", OnGui(() => path.ValueString));
+                Assert.True(Save(view));
+                Assert.Equal("/video/lobby", Account(device).Path);
+                DevicePages.Close(view, device);
+            }
+        }
+
+        /// <summary>
+        /// Dropbox authentication: the account is saved as a Dropbox account, the token the user enters is written to the
+        /// device, and the status the device then reports is shown.
+        /// </summary>
+        [Theory]
+        [InlineData("1", "Connection to Dropbox server successful.")]
+        [InlineData("0", "Not authenticated.")]
+        public void StorageAccountsPageAuthenticatesADropboxAccount(string status, string message)
+        {
+            using (var standIns = StandInsWith("encoder1.txt", "CONF_DROPBOX_AUTH_STATUS/1", status))
+            {
+                var view = OpenAccounts(standIns, out RcppDevice device);
+                Gui.Invoke((Action)(() => ((ComboBox)Field(view, "Type").Control).SelectedItem = "Dropbox"));
+                Click(Field(view, "Authentication").Control);
+                Answer<StringInputDialog>(dialog => { dialog.Value = "token-1"; dialog.DialogResult = DialogResult.OK; });
+                Assert.Equal(message, Answer<Form>(Ok));
+                Assert.Equal(2u, Account(device).Type);
+                // the token's read form
+                Assert.Equal("token-1", DevicePages.Read(device, OpCode.CONF_DROPBOX_AUTH_TOKEN - 1, 1));
+                DevicePages.Close(view, device);
+            }
+        }
+
+        /// <summary>The encryption flag of a tagged account is written as the page's check box gives it ("1"/"0").</summary>
+        [Fact]
+        public void TaggedAccountWritesTheEncryptionOfTheCheckBox()
+        {
+            var stream = new MemoryStream();
+            new ConfAccountSettings2(new byte[0]).WriteTag(stream, (ushort)StorageAccounts.TagID.Encryption, "1");
+            Assert.Equal(0x01000000u, new ConfAccountSettings2(stream.ToArray()).Get(StorageAccounts.TagID.Encryption).GetValue());
+        }
+
+        /// <summary>An FTP account whose user name has no password is not saved: the page says why.</summary>
+        [Fact]
+        public void StorageAccountsPageShowsWhyALoginWithoutPasswordIsNotSaved()
+        {
+            var view = OpenPage(m_standIns.RcpPort1, "/StorageAccounts", out RcppDevice device);
+            IDynControl password = Field(view, "Password");
+            Gui.Invoke((Action)(() => ((TextBox)password.Control).Text = ""));
+            Assert.False(Save(view));
+            Assert.Equal("Enter a valid server password for Account 1.", DevicePages.ErrorShown(password));
             DevicePages.Close(view, device);
         }
     }
