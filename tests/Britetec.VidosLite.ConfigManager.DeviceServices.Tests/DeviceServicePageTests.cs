@@ -80,6 +80,10 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
         private static ConfAccountSettings Account(RcppDevice device) =>
             new ConfAccountSettings((byte[])DevicePages.Read(device, OpCode.CONF_ACCOUNT_SETTINGS, 1), 1);
 
+        /// <summary>The device's storage account 1 as tags (firmware 7.00 and later), read past the pages.</summary>
+        private static ConfAccountSettings2 TaggedAccount(RcppDevice device) =>
+            new ConfAccountSettings2((byte[])DevicePages.Read(device, OpCode.CONF_ACCOUNT_SETTINGS2, 1));
+
         /// <summary>A control of the storage account page by its CID below the account.</summary>
         private static IDynControl Field(DevicePages.DevicesView view, string cid) => OnGui(() => view.SelectedPage.GetControlByCID("/StorageAccounts/Account/*/" + cid));
 
@@ -259,13 +263,40 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             }
         }
 
-        /// <summary>The encryption flag of a tagged account is written as the page's check box gives it ("1"/"0").</summary>
+        /// <summary>
+        /// A device of firmware 7.00 or later keeps its account as tags: FTP shows Encryption, Amazon S3 and Kinesis show
+        /// their fields, and what is saved is the account's tags, shown again by pages opened anew.
+        /// </summary>
         [Fact]
-        public void TaggedAccountWritesTheEncryptionOfTheCheckBox()
+        public void StorageAccountsPageSavesTheTaggedAccountOfALaterFirmware()
         {
-            var stream = new MemoryStream();
-            new ConfAccountSettings2(new byte[0]).WriteTag(stream, (ushort)StorageAccounts.TagID.Encryption, "1");
-            Assert.Equal(0x01000000u, new ConfAccountSettings2(stream.ToArray()).Get(StorageAccounts.TagID.Encryption).GetValue());
+            using (var standIns = StandInsWith("encoder2.txt"))
+            {
+                var view = OpenPage(standIns.RcpPort1, "/StorageAccounts", out RcppDevice device, "Encoder Two");
+                var type = (ComboBox)Field(view, "Type").Control;
+                Assert.True(OnGui(() => Field(view, "Encryption").Visible && !Field(view, "AccessKey").Visible));
+                Gui.Invoke((Action)(() => ((CheckBox)Field(view, "Encryption").Control).Checked = true));
+                Assert.True(Save(view));
+                Assert.Equal(0x01000000u, TaggedAccount(device).Get(StorageAccounts.TagID.Encryption).GetValue());
+                Gui.Invoke((Action)(() => type.SelectedItem = "Amazon Kinesis"));
+                Assert.True(OnGui(() => Field(view, "StreamName").Visible && !Field(view, "Encryption").Visible));
+                Gui.Invoke((Action)(() =>
+                {
+                    type.SelectedItem = "Amazon S3";
+                    foreach (string cid in new[] { "AccessKey", "AccessKeySecret", "BucketName", "Region" })
+                        ((TextBox)Field(view, cid).Control).Text = cid.ToLowerInvariant() + "-1";
+                }));
+                Assert.True(Save(view));
+                var account = TaggedAccount(device);
+                Assert.Equal(5u, account.Get(StorageAccounts.TagID.Type).GetValue());
+                Assert.Equal("bucketname-1", account.Get(StorageAccounts.TagID.BucketName).GetValue());
+                DevicePages.Close(view, device);
+
+                view = OpenPage(standIns.RcpPort1, "/StorageAccounts", out device, "Encoder Two");
+                Assert.Equal(new[] { "5", "accesskey-1", "accesskeysecret-1", "bucketname-1", "region-1" },
+                    OnGui(() => new[] { "Type", "AccessKey", "AccessKeySecret", "BucketName", "Region" }.Select(cid => Field(view, cid).ValueString).ToArray()));
+                DevicePages.Close(view, device);
+            }
         }
 
         /// <summary>An FTP account whose user name has no password is not saved: the page says why.</summary>
