@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
@@ -114,6 +115,26 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
         {
             ((Control)Settings.Settings.GuiThreadSynchronizingObject).BeginInvoke((Action)(() => typeof(Control)
                 .GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(control.Control, new object[] { EventArgs.Empty })));
+        }
+
+        /// <summary>Gives Mono's file dialog, once it is open, the file and presses its button.</summary>
+        internal static void ChooseFile(string file, string button)
+        {
+            // Mono's file dialog opens in its last folder, else the desktop, and takes no file while that folder is missing
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            Form chooser = null;
+            Assert.True(ProgramHost.WaitFor(() => (chooser = (Form)((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Func<Form>)(() =>
+                Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm")))) != null));
+            ((Control)Settings.Settings.GuiThreadSynchronizingObject).Invoke((Action)(() =>
+            {
+                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            }));
+        }
+
+        internal static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         internal static void Close(DevicesView view, IDevice device)

@@ -70,32 +70,10 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             })));
         }
 
-        /// <summary>Gives Mono's file dialog the file and presses its button.</summary>
-        private static void ChooseFile(string file, string button)
-        {
-            Form chooser = null;
-            Assert.True(ProgramHost.WaitFor(() => (chooser = OnGui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"))) != null));
-            Gui.Invoke((Action)(() =>
-            {
-                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
-            }));
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> All(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        }
-
         /// <summary>Chooses the entry of the value on the combo box as its user does (the page's answer may ask first).</summary>
         private static void Choose(DynComboBox combo, string value)
         {
             Gui.BeginInvoke((Action)(() => combo.DControl.SelectedIndex = combo.ValueMap.FindIndex(i => i.Value == value)));
-        }
-
-        private static void Click(IDynControl button)
-        {
-            Gui.BeginInvoke((Action)(() => ((Button)button.Control).PerformClick()));
         }
 
         [Fact]
@@ -138,7 +116,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "1")));
                 Choose(scenario, "2");
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => apply.Control.Visible && apply.Control.Enabled)));
-                Click(apply);
+                DevicePages.Click(apply);
                 AnswerYes();
                 Assert.True(ProgramHost.WaitFor(() => Convert.ToInt32(DevicePages.Read(device, (OpCode)0x0CBB0130, 1)) == 2));
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => scenario.ValueString == "2")));
@@ -154,14 +132,14 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 var slider = OnGui(() => (TrackBar)vca.GetSlave("AggregationTime").Control);
                 // the file holds the page's configuration with the aggregation time shown (5 s)
                 Gui.Invoke((Action)(() => slider.Value = 5));
-                Click(vca.GetSlave("Save"));
-                ChooseFile(file, "Save");
+                DevicePages.Click(vca.GetSlave("Save"));
+                DevicePages.ChooseFile(file, "Save");
                 Assert.True(ProgramHost.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0));
                 Assert.Equal(50, new VcaConfiguration(File.ReadAllBytes(file)).GetAggregationTime());
 
                 Gui.Invoke((Action)(() => slider.Value = 1));
-                Click(vca.GetSlave("Load"));
-                ChooseFile(file, "Open");
+                DevicePages.Click(vca.GetSlave("Load"));
+                DevicePages.ChooseFile(file, "Open");
                 Assert.True(ProgramHost.WaitFor(() => OnGui(() => slider.Value == 5)));
             });
             File.Delete(file);
@@ -172,7 +150,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         {
             OnPage((vca, device) =>
             {
-                Click(vca.GetSlave("Reset"));
+                DevicePages.Click(vca.GetSlave("Reset"));
                 AnswerYes();
                 Assert.True(ProgramHost.WaitFor(() => ((byte[])DevicePages.Read(device, (OpCode)0x08020C30, 1)).SequenceEqual(new byte[10])));
                 Assert.Equal(new byte[10], (byte[])DevicePages.Read(device, (OpCode)0x0A1B0C30, 1));

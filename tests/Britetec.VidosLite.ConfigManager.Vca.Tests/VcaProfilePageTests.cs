@@ -87,32 +87,6 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         }
 
         /// <summary>Clicks the button as the user does (posted: a button that opens a dialog returns when it closes).</summary>
-        private static void Click(IDynControl button)
-        {
-            Gui.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(button.Control, new object[] { EventArgs.Empty })));
-        }
-
-        /// <summary>Gives Mono's file dialog, once it is open, the file and presses its button.</summary>
-        private static void ChooseFile(string file, string button)
-        {
-            // Mono's file dialog opens in its last folder, else the desktop, and takes no file while that folder is missing
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-            Form chooser = null;
-            Assert.True(ProgramHost.WaitFor(() => (chooser = (Form)Gui.Invoke((Func<Form>)(() =>
-                Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm")))) != null));
-            Gui.Invoke((Action)(() =>
-            {
-                All(chooser).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                All(chooser).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
-            }));
-        }
-
-        private static IEnumerable<Control> All(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        }
-
         [Fact]
         public void ProfilePageSavesARenamedProfileAndItsAggregationTimeWhichItReadsBack()
         {
@@ -142,7 +116,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             IDynControl setReference = view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/SetReference");
             Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => view.SelectedPage.GetControlByCID("/VcaProfile/Vca/Profile/Name").ValueString != "")) is true));
 
-            Click(setReference);
+            DevicePages.Click(setReference);
             DevicePages.EditAndSave(view, () => { });
             Assert.Equal(true, DevicePages.Read(device, (OpCode)0xF1B80030, 1));
             DevicePages.Close(view, device);
@@ -235,12 +209,12 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
                 string file = Path.Combine(Path.GetTempPath(), "calib_" + Guid.NewGuid().ToString("N") + ".clb");
 
-                Click(view.SelectedPage.GetControlByCID(PositionControl + "Save"));
-                ChooseFile(file, "Save");
+                DevicePages.Click(view.SelectedPage.GetControlByCID(PositionControl + "Save"));
+                DevicePages.ChooseFile(file, "Save");
                 Assert.True(ProgramHost.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0));
                 DevicePages.EditAndSave(view, () => height.Value = 5.25m);
-                Click(view.SelectedPage.GetControlByCID(PositionControl + "Load"));
-                ChooseFile(file, "Open");
+                DevicePages.Click(view.SelectedPage.GetControlByCID(PositionControl + "Load"));
+                DevicePages.ChooseFile(file, "Open");
                 // the page shows the file's calibration, which a save writes to the device
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => height.Value == 3.5m)) is true));
                 DevicePages.EditAndSave(view, () => { });
@@ -266,7 +240,7 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
 
                 // the reset calibration takes the camera's own measurements: its sensor's tilt and roll, its focal length
                 foreach (string button in new[] { "Reset", "ReloadTilt", "ReloadRoll", "ReloadFocal" })
-                    Click(view.SelectedPage.GetControlByCID(PositionControl + button));
+                    DevicePages.Click(view.SelectedPage.GetControlByCID(PositionControl + button));
                 Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => tilt.Value == 32.5m && roll.Value == 2m && focal.Value == 4.5m)) is true));
                 DevicePages.EditAndSave(view, () => { });
                 var calibration = Calibration(device);
