@@ -34,11 +34,12 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             var args = new StartFirmwareUploadArgs(new TargetFile(file));
             device.PrepareToFirmwareUpload(args);
             device.StartFirmwareUpload(args);
-            Assert.True(ProgramHost.WaitFor(() => { lock (events) return events.Exists(e => e.FirmwareUploadStatus >= FirmwareUploadStatusEn.Completed); }, 60000));
+            // the device's own messages end with progress 100; the HTTP transfer's end may be reported before them
+            Assert.True(ProgramHost.WaitFor(() => { lock (events) return events.Exists(e => e.FirmwareUploadStatus == FirmwareUploadStatusEn.Failed
+                || e.FirmwareUploadStatus == FirmwareUploadStatusEn.Completed && e.Progress == 100); }, 60000));
             File.Delete(file);
             Assert.DoesNotContain(events, e => e.FirmwareUploadStatus == FirmwareUploadStatusEn.Failed);
             Assert.Contains(events, e => e.FirmwareUploadStatus == FirmwareUploadStatusEn.UpdatingDevice && e.Progress > 0 && e.Progress < 100);
-            Assert.Contains(events, e => e.FirmwareUploadStatus == FirmwareUploadStatusEn.Completed && e.Progress == 100);
         }
 
         /// <summary>
