@@ -144,6 +144,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 label.Visible = control.Visible;
                 control.Control.VisibleChanged += (s, e) => label.Visible = control.Visible;
+                control.Info.LabelChanged += () => label.Text = control.Info.Label;
                 // a row the page takes away (SetRows) takes its label with it
                 control.Control.Disposed += (s, e) => label.Dispose();
             }

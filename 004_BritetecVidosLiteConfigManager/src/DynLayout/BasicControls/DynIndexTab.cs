@@ -214,6 +214,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 var label = new Label { Text = control.Info.Label, AutoSize = true, Visible = control.Visible };
                 control.Control.VisibleChanged += (s, e) => label.Visible = control.Visible;
+                control.Info.LabelChanged += () => label.Text = control.Info.Label;
                 DControl.Content.Controls.Add(label);
             }
             DControl.Content.Controls.Add(control.Control);

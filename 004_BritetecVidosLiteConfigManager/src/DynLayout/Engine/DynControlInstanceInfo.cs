@@ -21,7 +21,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public string ID { get; set; }
         public string ControlID { get; set; }
         public string AbsoluteCID { get; set; }
-        public string Label { get; set; }
+        private string m_label;
+        /// <summary>The control's label; a page may change it while it runs (LabelChanged).</summary>
+        public string Label { get { return m_label; } set { m_label = value; LabelChanged?.Invoke(); } }
+        /// <summary>Raised when Label is set: the row that shows the label takes the new text.</summary>
+        public event Action LabelChanged;
         public string TranslationContext { get; set; }
         public ConfigXmlNode ConfigXmlNode { get; set; }
         public LogicDynTabPage IDynParentControl { get; set; }
