@@ -199,6 +199,29 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         }
 
         [Fact]
+        public void PositioningPageLabelsTheLocationRowsByTheChosenCoordinateSystem()
+        {
+            var view = Open("/Positioning", out RcppDevice device, shown: true);
+            var system = (ComboBox)view.SelectedPage.GetControlByCID(PositionControl + "CoordinateSystem").Control;
+            // the label in the row of the slave's control
+            string[] Labels() => (string[])Gui.Invoke((Func<string[]>)(() => new[] { "X", "Y", "Z" }.Select(key =>
+            {
+                var control = view.SelectedPage.GetControlByCID(PositionControl + key).Control;
+                var table = (TableLayoutPanel)control.Parent;
+                return table.GetControlFromPosition(0, table.GetRow(control))?.Text;
+            }).ToArray()));
+            // the device's calibration: Cartesian, X 10 m
+            var x = (NumericUpDown)view.SelectedPage.GetControlByCID(PositionControl + "X").Control;
+            Assert.True(ProgramHost.WaitFor(() => Gui.Invoke((Func<bool>)(() => system.SelectedIndex == 1 && x.Value == 10m)) is true));
+
+            Gui.Invoke((Action)(() => system.SelectedIndex = 2));
+            Assert.Equal(new[] { "Latitude", "Longitude", "Ground level [m]" }, Labels());
+            Gui.Invoke((Action)(() => system.SelectedIndex = 1));
+            Assert.Equal(new[] { "X [m]", "Y [m]", "Z [m]" }, Labels());
+            DevicePages.Close(view, device);
+        }
+
+        [Fact]
         public void PositioningPageSavesTheCalibrationToAFileWhichItLoadsBack()
         {
             // Load and Save are the expert's; a stand-in of its own: the page's other tests read the device's calibration
