@@ -16,6 +16,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Security;
+using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using static Ixdalin.Trs.WebApp.Host.Controllers.UserManagementApiController;
@@ -435,7 +436,9 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
         {
             var currentType = GetType();
             var majorVersion = currentType.Assembly.GetName().Version?.Major.ToString() ?? "1";
-            var temporaryPassword = string.Concat(currentType.Name.Substring(0, 12), majorVersion, TemporaryPasswordSuffix);
+            var randomBytes = new byte[12];
+            using (var random = RandomNumberGenerator.Create()) random.GetBytes(randomBytes);
+            var temporaryPassword = string.Concat(new string(randomBytes.Select((value, i) => (char)((i % 2 == 0 ? 'A' : 'a') + value % 26)).ToArray()), majorVersion, TemporaryPasswordSuffix);
             passwordTemp = temporaryPassword.ToSecureString();
             password = passwordTemp;
         }
