@@ -32,7 +32,7 @@ internal static class CertificateHelper
                 return true;
             }
 
-            if (CheckInternalCerts(certificate, chain))
+            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors && CheckInternalCerts(certificate, chain))
             {
                 return true;
             }
@@ -134,6 +134,12 @@ internal static class CertificateHelper
             if (issuer.Equals(current))
             {
                 continue;
+            }
+
+            var issuerKeyUsage = issuer.GetKeyUsage();
+            if (issuer.GetBasicConstraints() < 0 || (issuerKeyUsage != null && !issuerKeyUsage[5]))
+            {
+                return false;
             }
 
             if (!IsSignedBy(current, issuer))
