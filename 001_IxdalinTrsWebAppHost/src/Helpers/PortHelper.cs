@@ -44,7 +44,7 @@ public static class PortHelper
         try
         {
             listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+            listener.Server.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, true);
             listener.Start();
             return true;
         }
