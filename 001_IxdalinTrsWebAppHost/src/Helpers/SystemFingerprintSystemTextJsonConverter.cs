@@ -31,11 +31,21 @@ internal sealed class SystemFingerprintSystemTextJsonConverter : JsonConverter<S
             _ => typeof(SystemFingerprint)
         };
 
-        return (SystemFingerprint?)JsonSerializer.Deserialize(root, concreteType, options);
+        JsonSerializerOptions effectiveOptions = concreteType == typeof(SystemFingerprint) ? WithoutThisConverter(options) : options;
+        return (SystemFingerprint?)JsonSerializer.Deserialize(root, concreteType, effectiveOptions);
     }
 
     public override void Write(Utf8JsonWriter writer, SystemFingerprint value, JsonSerializerOptions options)
     {
-        JsonSerializer.Serialize(writer, value, value.GetType(), options);
+        Type runtimeType = value.GetType();
+        JsonSerializerOptions effectiveOptions = runtimeType == typeof(SystemFingerprint) ? WithoutThisConverter(options) : options;
+        JsonSerializer.Serialize(writer, value, runtimeType, effectiveOptions);
+    }
+
+    private JsonSerializerOptions WithoutThisConverter(JsonSerializerOptions options)
+    {
+        var copy = new JsonSerializerOptions(options);
+        copy.Converters.Remove(this);
+        return copy;
     }
 }
