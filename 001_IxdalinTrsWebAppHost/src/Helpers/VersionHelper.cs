@@ -50,8 +50,8 @@ public static class VersionHelper
     }
 
     /// <summary>
-    /// Gets the base path from the API controller route.
-    /// E.g. "/api/v1/cameras" from "/api/v1/cameras/{cameraId}"
+    /// Gets the versioned base path of the API from the API controller route.
+    /// E.g. "/api/v1" from "/api/v1/cameras/{cameraId}"
     /// </summary>
     /// <returns>The base path</returns>
     public static string GetApiBasePath()
@@ -62,10 +62,11 @@ public static class VersionHelper
             ?.GetCustomAttribute<RouteAttribute>()
             ?.Template;
 
-        // Remove the route parameters to get base path: "/api/v1/cameras"
+        // Keep the API prefix and its version: "/api/v1"
         if (route?.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) == true)
         {
-            return route[..route.IndexOf('/', "/api/".Length + 1)];
+            var versionEnd = route.IndexOf('/', "/api/".Length + 1);
+            return versionEnd < 0 ? route : route[..versionEnd];
         }
         return string.Empty;
     }
