@@ -70,7 +70,7 @@ public static class ServiceCollectionExtensions
         });
 
         // build a temporary provider to access options and export configuration
-        ServiceProvider provider = services.BuildServiceProvider();
+        using ServiceProvider provider = services.BuildServiceProvider();
 
         // Resolving the options runs the post-configure step, giving the final values that the API
         // client setup captures; registrations made after this call never reach this instance.
