@@ -81,7 +81,7 @@ internal class CloudWebAppUpdater : IWebAppUpdater
             .Where(r => VersionHelper.IsCompatible(SemVersion.Parse(r.OpenfaceVersion), currentOpenfaceVersion))
             .Where(r => r.SupportedHosts?.Contains(hostType) ?? false)
             .Where(r => allowPrereleases || !SemVersion.Parse(r.WebAppVersion).IsPrerelease)
-            .Where(r => SemVersion.Parse(r.WebAppVersion).CompareSortOrderTo(currentWebAppVersion) == 1)
+            .Where(r => SemVersion.Parse(r.WebAppVersion).CompareSortOrderTo(currentWebAppVersion) > 0)
             .OrderByDescending(r => SemVersion.Parse(r.WebAppVersion), SemVersion.SortOrderComparer)
             .FirstOrDefault();
         if (release?.WebAppVersion == null)
@@ -105,6 +105,7 @@ internal class CloudWebAppUpdater : IWebAppUpdater
         if (eTag == null)
         {
             _logger.LogWarning("ETag is required to verify web application consistency");
+            response.RawStreamContent.Dispose();
             return null;
         }
 
@@ -114,6 +115,7 @@ internal class CloudWebAppUpdater : IWebAppUpdater
         if (eTag.Length != 64)
         {
             _logger.LogWarning("ETag length is invalid. Expected 64 hex characters for SHA256, got {Length} content {Content}.", eTag.Length, eTag);
+            response.RawStreamContent.Dispose();
             return null;
         }
 
