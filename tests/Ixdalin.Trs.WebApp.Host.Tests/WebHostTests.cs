@@ -182,6 +182,16 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
         }
 
         [Fact]
+        public async Task ChunkedRequestBodyIsProxied()
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, "/api/v1/services/echo/items/8") { Content = new StringContent("{\"b\":2}", Encoding.UTF8, "application/json") };
+            request.Headers.TransferEncodingChunked = true;
+            using var response = await host.Client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("\\\"b\\\":2", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
         public async Task SoftwareUpdateJobs()
         {
             const string basePath = "/api/v1/services/software-update/api/v1/updates";

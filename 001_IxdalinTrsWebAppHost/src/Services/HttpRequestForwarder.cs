@@ -205,7 +205,8 @@ public sealed class HttpRequestForwarder
         // Enable buffering to allow re-reading the body stream if needed, which is important for scenarios like retries or logging.
         original.EnableBuffering();
 
-        if (original.Body is null || original.ContentLength is null)
+        if (original.Body is null ||
+            (original.ContentLength is null && !original.Headers.ContainsKey("Transfer-Encoding")))
         {
             return;
         }
@@ -216,10 +217,10 @@ public sealed class HttpRequestForwarder
         // Copy the body stream to a new stream for the outgoing request. This is necessary because we cannot send the same stream to multiple destinations, and it also allows us to reset the position for safety.
         var contentStream = new MemoryStream();
 
-        if (original.ContentLength > 0)
+        if (original.ContentLength is null || original.ContentLength > 0)
         {
             await original.Body
-                .CopyToAsync(contentStream, (int) original.ContentLength.Value, cancellationToken)
+                .CopyToAsync(contentStream, 81920, cancellationToken)
                 .ConfigureAwait(false);
         }
 
@@ -364,6 +365,7 @@ public sealed class HttpRequestForwarder
                 contentType.StartsWith("image/", StringComparison.Ordinal))
             {
                 // Return the content as FileStreamResult with the original Content-Type.
+                copy.StatusCode = statusCode;
                 return new FileStreamResult(new MemoryStream(content), contentType);
             }
         }
