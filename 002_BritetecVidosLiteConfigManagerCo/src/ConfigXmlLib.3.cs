@@ -75,7 +75,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			// Intelligent Defog Intensity Control
 			if (Exists("Defog/Intelligent") && Exists("Defog/Intensity"))
 			{
-				bool defog_enabled = GetInt("Defog/Intelligent") != 0;
+				bool defog_enabled = GetInt("Defog/Intelligent") != 2;
 				Enable(defog_enabled, "Defog/Intensity");
 			}
 		}
