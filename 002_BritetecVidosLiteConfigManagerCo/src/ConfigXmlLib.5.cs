@@ -290,7 +290,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 							break;
 					}
 				}
-				string VMap = valueMap.Substring(1);
+				string VMap = valueMap.Length > 0 ? valueMap.Substring(1) : "";
 				SetValueMap(VMap,new string[]{"BaseFramerate"});
 
 				if(b = MultipleValue("CONF_VIDEO_INPUT_FORMAT_EX"))
