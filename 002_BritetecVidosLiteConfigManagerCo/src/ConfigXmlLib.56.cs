@@ -136,7 +136,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		private void HK_F80FCE970D3C4D5F7E2D90753EC627BA7737FFBF__OnGuiAction() {
 			// Sets factory defaults for shutter time control only
 			if( ConvertToInt32( Get( "Operation" ) ) == 1 ) {
-				if( ConvertToInt32( Value ) == 25000 ) {
+				if( ConvertToInt32( Get( "MainFrequency" ) ) == 25000 ) {
 					SetByKey( 10000, "ET", new[] { "CONF_VID_IN_SAMPLING_MODE" } );
 				} else {
 					SetByKey( 8333, "ET", new[] { "CONF_VID_IN_SAMPLING_MODE" } );
@@ -189,7 +189,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 		// [ SendMethod ] BaseFramerate , OnGuiAction
 		private void HK_40A2688F6638610EF5E81B73426EB4EEFEBDF7BB__OnGuiAction() {
 			// Executes SaveSamplingRate method
-			ExecMethod( "../ .Initialization", "SaveSamplingRate" );
+			ExecMethod( "../Initialization", "SaveSamplingRate" );
 		}
 		
 		/// <summary>
