@@ -436,8 +436,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 					ntcip = true;
 				}
 				// Port and Address are disabled only when the line-lock bit is clear and the
-				// device's NTCIP capability value is false.
-				if(!(lineLock || ConvertToBool(GetSysVal("$DevCap.NTCIP")))) {
+				// NTCIP flag computed above is false.
+				if(!(lineLock || ntcip)) {
 					Enable(false, "Port", "Address");
 				}
 			}
