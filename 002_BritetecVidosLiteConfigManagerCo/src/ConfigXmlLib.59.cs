@@ -267,7 +267,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 		
 		private void HK_F35D1E820DD440BCB4182C71E9EE6E9E6B349573__OnValuesSended() {
 			if(ConvertToBool(ExecMethod("EncoderChanged"))) {
-				Save("ACTIVE_PROFILE_MPEG2_ENC_1","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_2","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_3","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_4","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_5","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_6","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_7","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_8");
+				Save("../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_1","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_2","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_3","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_4","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_5","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_6","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_7","../Profileselectionmpeg-2/ACTIVE_PROFILE_MPEG2_ENC_8");
 			}
 		}
 		
