@@ -27,6 +27,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
             foreach (var val in arr)
             {
+                if (val > 7 || (val == 7 && !FwVersionBE (2368)))
+                    continue;
+
                 if (sb.Length > 0)
                     sb.Append ('|');
 
