@@ -164,6 +164,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
             string val = Get("CMET", "ExportType.DAV");
             if (val == "__MULTIPLE__") {
                 SetMultipleValue("ExportType");
+                return;
             }
             else if (val == "1") {
                 exportType = "DAV";
@@ -171,6 +172,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
             val = Get("CMET", "ExportType.ASF");
             if (val == "__MULTIPLE__") {
                 SetMultipleValue("ExportType");
+                return;
             }
             else if (val == "1") {
                 if (exportType.Length > 0) exportType += "|";
