@@ -456,7 +456,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
                 case 252: message = tr("Registration failed: please check network configuration"); break;
                 case 254: message = tr("Registration in progress"); break;
                 case 255: message = tr("DynDNS function switched off"); break;
-                default: message = tr("Registration failed") + " (code: " + Get(CID) + ")"; break;
+                default: message = tr("Registration failed") + " (code: " + Get(CID, "Message") + ")"; break;
             }
             SetAttribute(message, "text", "Status");
         }
