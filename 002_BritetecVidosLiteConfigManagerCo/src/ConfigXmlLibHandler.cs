@@ -424,7 +424,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 			else if(ConvertToInt32(Get("CONF_VIDEO_OUT_OVERSCAN")) == 0)
 				Set(0, "CONF_VIDEO_OUT_OVERSCAN_CTRL");
 			else
-				Set(300618219, "CONF_VIDEO_OUT_OVERSCAN_CTRL");
+				Set(1, "CONF_VIDEO_OUT_OVERSCAN_CTRL");
 		}
 	#endregion ##### EVENT CALLBACK: OnValuesReceived ("EBECEACDD40C1449AE1ADEB5DD3C16A365A71F48")
 		
@@ -458,7 +458,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 	#region    ##### EVENT CALLBACK: OnGuiAction ("B29F7C935FA5A7E99A026D8BAB5743FDDFF30869")
 		private void HK_B29F7C935FA5A7E99A026D8BAB5743FDDFF30869__OnGuiAction() {
 				
-				SetByte(0, "CONF_VIDEO_INPUT_FORMAT_EX", -2);
+				SetByte(0, "CONF_VIDEO_INPUT_FORMAT_EX", 0);
 			if ( ConvertToInt32(Value) == 0 )
 				{ SetByte(1, "CONF_VIDEO_INPUT_FORMAT_EX", 0); }
 			else
@@ -593,7 +593,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 					SetValueMap("0=4:3|1=16:9", "CONF_ASPECT_RATIO_CTRL");
 			
 			if(MultipleValue("CONF_ASPECT_RATIO"))
-				SetMultipleValue("CONF_ASPECT_RATIO");
+				SetMultipleValue("CONF_ASPECT_RATIO_CTRL");
 			else {
 				String val = Get("CONF_ASPECT_RATIO");
 				Set(val, "CONF_ASPECT_RATIO_CTRL");
