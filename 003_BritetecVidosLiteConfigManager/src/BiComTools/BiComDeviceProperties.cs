@@ -454,8 +454,8 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
                             case 0x0E76:
                             //MICRO_AUTO_4000_IR
                             case 0x0E0D:
-                                return ((rcppDeviceType - 0x1000001) >= DeviceType.FLEXI_Motorized_Varifocal_Camera_MicroAuto4000IR) ? BiComDeviceType.MICRO_AUTO_4000_IR :
-                                        (((rcppDeviceType - 0x1000001) >= DeviceType.FLEXI_Motorized_Varifocal_Camera_MicroAuto4000HD) ? BiComDeviceType.MICRO_AUTO_4000_HD : BiComDeviceType.OUTDOOR_4000_IR_MPB);
+                                return ((rcppDeviceType - 0x1000000) >= DeviceType.FLEXI_Motorized_Varifocal_Camera_MicroAuto4000IR) ? BiComDeviceType.MICRO_AUTO_4000_IR :
+                                        (((rcppDeviceType - 0x1000000) >= DeviceType.FLEXI_Motorized_Varifocal_Camera_MicroAuto4000HD) ? BiComDeviceType.MICRO_AUTO_4000_HD : BiComDeviceType.OUTDOOR_4000_IR_MPB);
 
                             //AUTODOME_JR_800HD
                             case 0x0D16:
@@ -775,7 +775,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
         public bool Is18xColor()
         {
-            return !m_subcomponentCollection.ContainsFamilyID_OR(new int[] { 824, 825 });
+            return m_subcomponentCollection.ContainsFamilyID_OR(new int[] { 824, 825 });
         }
 
         public bool SupportShutterSpeedsBelow50()
