@@ -63,7 +63,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
                 {
                     if (!camera.VirtualLine)
                     {
-                        if (camera.Device.TypeInfo.DeviceClass == DeviceClassEn.MultiSensorCamera)
+                        if (camera.Device.TypeInfo.DeviceClass == DeviceClassEn.MultiSensorCamera || camera.Device.TypeInfo.ProductID == 112)
                         {
                             camera.Device.WriteBiComValue(id, val, new ValueOptions(vo)
                             {

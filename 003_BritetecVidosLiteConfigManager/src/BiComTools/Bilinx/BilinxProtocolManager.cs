@@ -578,7 +578,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
                     {
                         if (reloadIPF)
                             ImagePipeFeatures.TryRemove(camera, out bool hasIpf);
-                        if (camera.Device.TypeInfo.DeviceClass == DeviceClassEn.MultiSensorCamera)
+                        if (camera.Device.TypeInfo.DeviceClass == DeviceClassEn.MultiSensorCamera || camera.Device.TypeInfo.ProductID == 112)
                         {
                             camera.Device.WriteBiComValue(id, val, new ValueOptions(vo) { ConfBicomCommandNumDescr = (ushort)camera.ID });
                         }
