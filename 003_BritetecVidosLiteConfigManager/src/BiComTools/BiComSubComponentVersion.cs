@@ -149,7 +149,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
         {
             if (vo.Status == ValueOptions.DataStatus.bcTimeout)
             {
-                if (id == "bicom:0002018703us")
+                if (id == "bicom:0002018703us" || id == "bicom:0002011001a")
                 {
                     lock (m_subComponentsToLoad)
                     {
