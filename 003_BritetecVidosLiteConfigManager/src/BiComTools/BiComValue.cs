@@ -445,6 +445,10 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
             }
 
             byte[] valueArr = ConvertToByteArray(val, valByteOrder, type);
+            if (valueArr == null)
+            {
+                return null;
+            }
             return fullCmdArr.Concat(valueArr).ToArray();
         }
 
