@@ -59,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
                 {
                     foreach (var cam in dev.Camera)
                     {
-                        if (cam.Value.VirtualLine == false && !(ImagePipeFeatures.TryGetValue(cam.Value as Camera, out bool deviceHasImagePipeFeatures) && deviceHasImagePipeFeatures))
+                        if (dynControl != null && cam.Value.VirtualLine == false && !(ImagePipeFeatures.TryGetValue(cam.Value as Camera, out bool deviceHasImagePipeFeatures) && deviceHasImagePipeFeatures))
                         {
                             data.RequestCount++;
                             ImagePipeFeatures.AddOrUpdate(cam.Value as Camera, true, (k, v) => true);
@@ -433,7 +433,7 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools.Bilinx
                 foreach (var val in allowedValues)
                 {
                     bool found = false;
-                    foreach (ValueMapItem item in items)
+                    foreach (ValueMapItem item in items ?? new ArrayList())
                     {
                         if (item.Value == val.ToString())
                         {
