@@ -191,6 +191,7 @@ namespace Britetec
                 {
                     case AlignEn.Left: return Insert(result, result.Length, "" + c, diffLen);
                     case AlignEn.Right: return Insert(result, 0, "" + c, diffLen);
+                    case AlignEn.Center: return Insert(Insert(result, result.Length, "" + c, diffLen - diffLen / 2), 0, "" + c, diffLen / 2);
                     default: break;
                 }
             }
@@ -334,9 +335,9 @@ namespace Britetec
         public static string Substring(string src, string startStr)
         {
             int startPos = src.IndexOf(startStr);
-            if (startPos > 0)
+            if (startPos >= 0)
             {
-                return src.Substring(startPos + 1);
+                return src.Substring(startPos + startStr.Length);
             }
             else
             {
