@@ -351,7 +351,7 @@ namespace Britetec.SystemData.SQL
                 bool isEmpty;
                 if (!UpdateSchema(out isEmpty, out m_properties))
                 {
-                    return;
+                    throw new OperationCanceledException();
                 }
 
                 if (m_properties == null)
@@ -404,7 +404,8 @@ namespace Britetec.SystemData.SQL
             {
                 return;
             }
-            Task.Delay(TimeSpan.FromSeconds(intervalSeconds), m_cts.Token).ContinueWith(t => {
+            var cts = m_cts;
+            Task.Delay(TimeSpan.FromSeconds(intervalSeconds), cts.Token).ContinueWith(t => {
                 if (t.IsCanceled || t.IsFaulted)
                 {
                     return;
@@ -413,7 +414,7 @@ namespace Britetec.SystemData.SQL
                 Lock.EnterWriteLock();
                 try
                 {
-                    if(m_cts.IsCancellationRequested)
+                    if(cts.IsCancellationRequested)
                     {
                         return;
                     }
@@ -462,7 +463,10 @@ namespace Britetec.SystemData.SQL
                     {
                         ExternalDatabaseChanged?.Invoke(string.Empty);
                     }
-                    QueryChanges(intervalSeconds);
+                    if (!cts.IsCancellationRequested)
+                    {
+                        QueryChanges(intervalSeconds);
+                    }
                 }
             });
         }
@@ -853,6 +857,7 @@ namespace Britetec.SystemData.SQL
                     tagEl.AppendChild(doc.CreateTextNode(tag.value));
                     tagsNode.AppendChild(tagEl);
                 }
+                el.AppendChild(tagsNode);
 
 
                 result.Add(el);
@@ -928,6 +933,7 @@ namespace Britetec.SystemData.SQL
                 catch (Exception)
                 {
                     transaction.Rollback();
+                    throw;
                 }
             }
             return document;
@@ -1487,7 +1493,7 @@ namespace Britetec.SystemData.SQL
                 XmlElement deviceRoot = null;
                 if (device != null)
                 {
-                    deviceRoot = GetElementByName(node, SCUtils.NodeNamesByTypes[item.Node]);
+                    deviceRoot = GetElementByName(node, SCUtils.NodeNamesByTypes[SCNodeType.device]);
                     if (deviceRoot == null)
                     {
                         throw new Exception(string.Format("Device {0} can not be retrieved from XML tree", device.ID));
@@ -1656,7 +1662,18 @@ namespace Britetec.SystemData.SQL
         /// </summary>
         internal void UpdateOrCreateAsync()
         {
-            Task.Run(() => UpdateOrCreate(XmlDocument));
+            Task.Run(() =>
+            {
+                Lock.EnterWriteLock();
+                try
+                {
+                    UpdateOrCreate(XmlDocument);
+                }
+                finally
+                {
+                    Lock.ExitWriteLock();
+                }
+            });
         }
 
         /// <summary>

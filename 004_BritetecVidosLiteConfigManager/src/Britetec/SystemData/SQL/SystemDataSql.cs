@@ -348,13 +348,14 @@ namespace Britetec.SystemData.SQL
         }
         /// <summary>
         /// Each call schedules one delayed continuation, which calls this method again from its
-        /// finally block, forming a loop. A cancelled token makes the next delay complete as
-        /// canceled at once, and that continuation returns without rescheduling.
+        /// finally block, forming a loop. Each round keeps the token source it was started with; once
+        /// that source is cancelled the round returns without rescheduling.
         /// </summary>
         private void QueryChanges(int intervalSeconds)
         {
             if (intervalSeconds <= 0) return;
-            Task.Delay(new TimeSpan(0, 0, intervalSeconds), m_cts.Token).ContinueWith((Task t) =>
+            var cts = m_cts;
+            Task.Delay(new TimeSpan(0, 0, intervalSeconds), cts.Token).ContinueWith((Task t) =>
             {
                 // ContinueWith runs whatever the delay's outcome, so cancellation has to be
                 // checked here.
@@ -365,10 +366,8 @@ namespace Britetec.SystemData.SQL
                 try
                 {
                     // Checked again after acquiring the lock, since Disconnect or a reconfigure
-                    // may have cancelled while this continuation was waiting. These returns still
-                    // pass through finally, which schedules one more delay that then ends as
-                    // canceled.
-                    if (m_cts.IsCancellationRequested) return;
+                    // may have cancelled while this continuation was waiting.
+                    if (cts.IsCancellationRequested) return;
 
                     if (m_disposed) return;
                     int devicesCount;
@@ -412,7 +411,7 @@ namespace Britetec.SystemData.SQL
                     // Raised after the lock is released, so handlers may call back into this
                     // object; the path is always empty.
                     if (changed) this.ExternalDatabaseChanged?.Invoke(string.Empty);
-                    QueryChanges(intervalSeconds);
+                    if (!cts.IsCancellationRequested) QueryChanges(intervalSeconds);
                 }
             });
         }
@@ -781,8 +780,8 @@ namespace Britetec.SystemData.SQL
         /// <summary>
         /// Starts a fresh system/devices document. Any table argument that is null is queried; a
         /// table passed in is reused. All reads and the current change version come from one
-        /// transaction, so the snapshot and version match. When reading fails, the exception is
-        /// swallowed after rollback and the document has an empty devices element.
+        /// transaction, so the snapshot and version match. When reading fails, the transaction is
+        /// rolled back and the exception is rethrown.
         /// </summary>
         protected XmlDocument LoadFromDatabase(IEnumerable<Device> devices = null, IEnumerable<Camera> cameras = null, IEnumerable<Folder> folders = null, IEnumerable<Tag> tags = null)
         {
@@ -838,6 +837,7 @@ namespace Britetec.SystemData.SQL
                 catch (Exception)
                 {
                     transaction.Rollback();
+                    throw;
                 }
             }
 
@@ -1166,8 +1166,8 @@ namespace Britetec.SystemData.SQL
 
         /// <summary>
         /// The XML is changed first; the database then mirrors the deepest node type in the path.
-        /// An unparseable path triggers a full rewrite on the thread pool, which runs after this
-        /// method returns and does not take Lock itself.
+        /// An unparseable path triggers a full rewrite on the thread pool, which takes Lock once
+        /// this method has released it.
         /// </summary>
         private Boolean RemoveElementInternal(String path)
         {
@@ -1481,14 +1481,22 @@ namespace Britetec.SystemData.SQL
         }
 
         /// <summary>
-        /// Fire-and-forget: the document is read when the task runs, and an exception stays inside
-        /// the task.
+        /// Fire-and-forget: the document is read under the write lock when the task runs, and an
+        /// exception stays inside the task.
         /// </summary>
         internal void UpdateOrCreateAsync()
         {
             Task.Run(() =>
             {
-                this.UpdateOrCreate(this.XmlDocument);
+                Lock.EnterWriteLock();
+                try
+                {
+                    this.UpdateOrCreate(this.XmlDocument);
+                }
+                finally
+                {
+                    Lock.ExitWriteLock();
+                }
             });
         }
         // remove devices that are not in XML        
