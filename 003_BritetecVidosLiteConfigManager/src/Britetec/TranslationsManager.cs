@@ -109,7 +109,7 @@ namespace Britetec
     private static bool TryTranslate(string context, string text, out string result)
     {
         result = text;
-        if (translator == null || context == null)
+        if (translator == null || context == null || text == null)
             return false;
 
         var t = translator[context] as Hashtable;
@@ -215,7 +215,7 @@ namespace Britetec
     {
         lock (translator)
         {
-            XmlTextReader xr = new XmlTextReader(filename);
+            using XmlTextReader xr = new XmlTextReader(filename);
             XmlDocument doc = new XmlDocument();
             doc.Load(xr);
             xr.Close();
