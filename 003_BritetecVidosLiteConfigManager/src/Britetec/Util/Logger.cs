@@ -60,7 +60,9 @@ namespace Britetec.Util
 				Cleanup();
 			}
 			catch
-			{}
+			{
+				writer?.Close();
+			}
 
             try
             {
@@ -89,6 +91,7 @@ namespace Britetec.Util
                 if (!usePID)
                 {
                     UpdateSettingsInternal(enabled, directory, true);
+                    return;
                 }
                 MessageBox.Show(ex.ToString(), "Error opening audit file", MessageBoxButtons.OK);
             }
@@ -180,6 +183,7 @@ namespace Britetec.Util
 						if (now.Day != lastTimeStamp.Day)
 						{
 							UpdateSettingsInternal(m_enabled, m_directory);
+							m_lastTargets = null;
 						}
 						lastTimeStamp = now;
 
