@@ -154,9 +154,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.CBSLicensing
                 {
                     Dictionary<string, List<CBSProduct>> availableProducts =
                         CBSLicensingJsonParser.ParseResponseGetAvailableProducts(res.ContentString);
-                    if (availableProducts.Count > 0)
+                    foreach (var pair in availableProducts)
                     {
-                        var pair = availableProducts.FirstOrDefault();
                         if (!AvailableProducts.ContainsKey(pair.Key))
                         {
                             AvailableProducts.Add(pair.Key, pair.Value);
