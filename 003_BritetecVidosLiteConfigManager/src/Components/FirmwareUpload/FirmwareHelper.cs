@@ -272,7 +272,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
             {
                 device.Ping(PingProtocolEn.Default, null);
             }
-            else if (device.Status != DeviceStatus.Authenticated)
+            if (device.Status != DeviceStatus.Authenticated)
             {
                 message.Short = tr("Invalid authentication");
                 return false;
@@ -500,7 +500,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
                 }
                 // Get the first firmware path instead of the entire list
                 var highestVersion = cppFwFiles.LastOrDefault();
-                if (highestVersion.Value != null)
+                if (highestVersion.Value != null && !firmwares.ContainsKey(highestVersion.Key))
                 {
                     var firmwareFile = highestVersion.Value.FirstOrDefault();
                     firmwares.Add(highestVersion.Key, firmwareFile.TargetFile);
