@@ -115,7 +115,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
             result = null;
             if (!HasSettings) { return false; }
             if (m_settingsSnap != null) { result = m_settingsSnap; return true; }
-            if (m_settingsBackup != null) { 
+            if (m_settingsBackup != null && m_settingsBackup.Settings != null) { 
                 result = m_settingsSnap = m_settingsBackup.Settings;
                 return true;
             }
