@@ -31,9 +31,13 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 m_device.statusChanged += Device_statusChanged;
                 m_device.ResetHardware(true);
                 NetworkScanRcpPlusDevices.Scan();
-                await m_semaphore.WaitAsync(timeoutMS, m_ct);
+                if (!await m_semaphore.WaitAsync(timeoutMS, m_ct)) {
+                    throw new TimeoutException();
+                }
             }
             catch (Exception) { 
+                Cleanup();
+                throw;
             }
             return this;
         }
