@@ -27,7 +27,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
 
         public void Init(string urlID, List<ConfigDiffrence> diff, string revA, string revB)
         {
-            Text = tr("Backup differences " + urlID);         
+            Text = tr("Backup differences ") + urlID;
             var col = new DataGridViewTextBoxColumn();
             col.HeaderText = tr("Setting");
             col.Name = "Setting";
