@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 if (folder_name.Length >= BackupData.DateTimeFormat.Length)
                 {
                     string date_portion = folder_name.Substring(0, BackupData.DateTimeFormat.Length);
-                    if (value.Name.All(x => char.IsDigit(x) || x == '_') && DateTime.TryParseExact(date_portion, BackupData.DateTimeFormat, null, (DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeUniversal), out DateTime folder_date))
+                    if (value.Name.All(x => char.IsDigit(x) || x == '_') && DateTime.TryParseExact(date_portion, BackupData.DateTimeFormat, null, (DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal | DateTimeStyles.AdjustToUniversal), out DateTime folder_date))
                     {
                         return folder_date;
                     }
