@@ -173,8 +173,10 @@ internal class OfflineFirmwareStore : IOfflineFirmwareStore, IDisposable
                 },
                 (d, dict) =>
                 {
-                    dict[Version] = PackageId;
-                    return dict;
+                    return new Dictionary<Version, string>(dict)
+                    {
+                        [Version] = PackageId,
+                    };
                 });
     }
 
