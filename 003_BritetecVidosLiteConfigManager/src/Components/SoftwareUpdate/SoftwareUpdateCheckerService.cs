@@ -125,9 +125,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                 return new Dictionary<string, PackageDetails>();
             }
 
-            var cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
                 externalCancellationToken, 
-                m_disposalCancellationTokenSource.Token).Token;
+                m_disposalCancellationTokenSource.Token);
+            var cancellationToken = linkedTokenSource.Token;
 
             try
             {
@@ -215,9 +216,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
             if (string.IsNullOrEmpty(packageId))
                 throw new ArgumentNullException(nameof(packageId));
 
-            var cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
                 externalCancellationToken, 
-                m_disposalCancellationTokenSource.Token).Token;
+                m_disposalCancellationTokenSource.Token);
+            var cancellationToken = linkedTokenSource.Token;
 
             var response = await m_packageApi.GetPackageAsync(packageId, cancellationToken);
 
@@ -249,9 +251,10 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                 return;
             }
 
-            var cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
                 externalCancellationToken, 
-                m_disposalCancellationTokenSource.Token).Token;
+                m_disposalCancellationTokenSource.Token);
+            var cancellationToken = linkedTokenSource.Token;
 
             try
             {
