@@ -702,7 +702,7 @@ public string tr(string text)
     {
         var listApiResp = await m_downloadsApi.ListDownloadJobsOrDefaultAsync();
         List<string> filesUploaded = [];
-        if (listApiResp.TryOk(out var listResp))
+        if (listApiResp is not null && listApiResp.TryOk(out var listResp))
         {
             foreach (var kvp in listResp)
             {
