@@ -205,7 +205,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
             var cameras = new Dictionary<string, PrModel.CameraFingerprint>();
             foreach (var dev in devices)
             {
-                var cts = new CancellationTokenSource(5000);
+                using var cts = new CancellationTokenSource(5000);
                 if (dev is not Resources.Devices.RcppDevice device)
                 {
                     continue;
