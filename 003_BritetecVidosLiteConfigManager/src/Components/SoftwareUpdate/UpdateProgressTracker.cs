@@ -239,7 +239,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate
                     DownloadSeconds = fileSizeBytes / averageBytesPerSecond;
                 }
 
-                TotalStopwatch.Start();
+                TotalStopwatch.Restart();
             }
         }
 
