@@ -175,6 +175,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
         private void OnTimer(object sender, global::System.Timers.ElapsedEventArgs e)
         {
             var oldestTime = DateTime.Now.Subtract(new TimeSpan(0,0,0,1));
+            lock(this)
             lock(m_delayedArgsDict) { // make sure no concurrent modification of m_delayedArgsDict
                 var keysToRemove = new List<string>();
                 foreach (var key in m_delayedArgsDict.Keys) {
@@ -315,7 +316,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
                 return false;
             }
             try {
-                this.m_writer = new StreamWriter(new FileStream(LogfilePathName, FileMode.Create, FileAccess.ReadWrite));
+                this.m_writer = new StreamWriter(new FileStream(LogfilePathName, FileMode.OpenOrCreate, FileAccess.ReadWrite));
                 this.m_writer.BaseStream.Seek(0, SeekOrigin.End);
             } catch {
                 return false;
@@ -522,6 +523,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 
                 if (endpoint != null) {
                     await ForwardOtlp(data, endpoint, cancellationToken);
+                    lock (this) {
                     if (m_writer != null) {
                         var obj = new
                         {
@@ -534,6 +536,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
                         m_writer.WriteLine(JsonSerializer.Serialize<object>(obj, jsonOptions));
                         m_writer.WriteLine(data);
                         m_writer.Flush();
+                    }
                     }
                 }
                 else {
@@ -560,6 +563,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Telemetry
 
             if(m_endpointsAvialable.TryGetValue(endpoint, out var available) && !available) {
                 CmLog.Log(LoggingCategory.TelemetryVerbose, "Skipping forwarding " + endpoint + " as endpoint is marked unavailable");
+                m_endpointsAvialable.TryUpdate(endpoint, true, false);
                 return;
             }
 
