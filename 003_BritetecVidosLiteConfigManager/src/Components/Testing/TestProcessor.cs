@@ -36,6 +36,12 @@ namespace Britetec.VidosLite.ConfigManager.Components.Testing
             return Britetec.Translator.Translate("TestProcessor", text);
         }
 
+        private string TestName(TPTestEn test)
+        {
+            string name;
+            return m_testMap.TryGetValue(test, out name) ? name : test.ToString();
+        }
+
         public static void Start()
         {
             Instance.LoadConfig();
@@ -66,14 +72,14 @@ namespace Britetec.VidosLite.ConfigManager.Components.Testing
             foreach (RuntimeItem ri in m_runtimeItems)
                 totalTimeSpan = totalTimeSpan.Add(ri.TimeSpan);
 
-            string time = string.Format("{0:d2}:{1:d2}:{2:d2}.{3:d}", totalTimeSpan.Hours, totalTimeSpan.Minutes, totalTimeSpan.Seconds, totalTimeSpan.Milliseconds);
+            string time = string.Format("{0:d2}:{1:d2}:{2:d2}.{3:d3}", totalTimeSpan.Hours, totalTimeSpan.Minutes, totalTimeSpan.Seconds, totalTimeSpan.Milliseconds);
             strBld.AppendLine(string.Format("<testsuites id='{0}' name='{1}' tests='{2}' time='{3}'>", testsuitesId, "Configuration Manager, version " + VersionInfo.ShortVersion, m_runtimeItems.Count, time));
 
             foreach (RuntimeItem ri in m_runtimeItems)
             {
-                string riTime = string.Format("{0:d2}:{1:d2}:{2:d2}.{3:d}",
+                string riTime = string.Format("{0:d2}:{1:d2}:{2:d2}.{3:d3}",
                     ri.TimeSpan.Hours, ri.TimeSpan.Minutes, ri.TimeSpan.Seconds, ri.TimeSpan.Milliseconds);
-                strBld.AppendLine(string.Format("\t<testcase id='{0}' name='{0}' time='{1}'/>", m_testMap[ri.Test], riTime));
+                strBld.AppendLine(string.Format("\t<testcase id='{0}' name='{0}' time='{1}'/>", System.Security.SecurityElement.Escape(TestName(ri.Test)), riTime));
             }
 
             strBld.AppendLine("</testsuites>");
@@ -127,7 +133,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Testing
 
                 m_activeMarkers.Remove(test);
 
-                CmLog.Log(LoggingCategory.TestProcessor, string.Format("Test: {0}, time: {1:d2}:{2:d2}:{3:d2}.{4:d}", m_testMap[test],
+                CmLog.Log(LoggingCategory.TestProcessor, string.Format("Test: {0}, time: {1:d2}:{2:d2}:{3:d2}.{4:d3}", TestName(test),
                     realTime.TimeSpan.Hours, realTime.TimeSpan.Minutes, realTime.TimeSpan.Seconds, realTime.TimeSpan.Milliseconds));
             }
         }
