@@ -96,6 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             }
             catch (Exception ex) {
                 m_errors.AppendLine(ex.Message);
+                try { outfile.Dispose(); } catch (Exception) { }
                 return false;
             }
             return true;
@@ -125,7 +126,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             int pos = name.IndexOf(" HK_");
             if (pos < 0) { return ""; }
 
-            int pos2 = name.IndexOf("__");
+            int pos2 = name.IndexOf("__", pos + 4);
             if (pos2 <= 0) { return ""; }
 
             return name.Substring(pos + 4, pos2 - pos - 4);
