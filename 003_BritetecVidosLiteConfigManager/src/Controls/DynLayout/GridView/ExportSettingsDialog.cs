@@ -259,6 +259,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView
                     {
                         m_path.Text = fd.FileName;
                     }
+                    else
+                        return;
                     m_buttonCreate.Enabled = File.Exists(fd.FileName);
                     if (m_buttonCreate.Enabled)
                     {
@@ -271,14 +273,26 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.GridView
                                 var detectedEncoding = sr.CurrentEncoding;
                                 if (!ReferenceEquals(detectedEncoding, enc))
                                 {
-                                    m_encoding.Items.Add(new EncodingVal(
-                                        detectedEncoding.EncodingName, detectedEncoding));
-                                    m_encoding.SelectedIndex = m_encoding.Items.Count - 1;
+                                    var existing = -1;
+                                    for (int i = 0; i < m_encoding.Items.Count && existing < 0; i++)
+                                    {
+                                        var val = m_encoding.Items[i] as EncodingVal;
+                                        if (val != null && val.Encoding.Equals(detectedEncoding))
+                                            existing = i;
+                                    }
+                                    if (existing < 0)
+                                    {
+                                        m_encoding.Items.Add(new EncodingVal(
+                                            detectedEncoding.EncodingName, detectedEncoding));
+                                        existing = m_encoding.Items.Count - 1;
+                                    }
+                                    m_encoding.SelectedIndex = existing;
                                 }
                             }
                         }
                         catch { }
                         m_delimiter.SelectedIndex = GetDelimiterIndex();
+                        OnDelimiterChanged(m_delimiter, EventArgs.Empty);
                     }
                 }
             }
