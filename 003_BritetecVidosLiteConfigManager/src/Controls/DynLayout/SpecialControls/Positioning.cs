@@ -631,10 +631,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 						byte[] newvcaconfig = null;
 						try
 						{
-							FileStream filestream = new FileStream(filename, FileMode.Open);
-							newvcaconfig = new byte[filestream.Length];
-							filestream.Read(newvcaconfig, 0, (int)filestream.Length);
-							filestream.Close();
+							using (FileStream filestream = new FileStream(filename, FileMode.Open))
+							{
+								newvcaconfig = new byte[filestream.Length];
+								filestream.Read(newvcaconfig, 0, (int)filestream.Length);
+								filestream.Close();
+							}
 						}
 						catch (Exception ex)
 						{
@@ -656,7 +658,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 									DialogResult result = TopMostMessageBox.Show(tr("Loading of the calibration file failed.") + "\n" + tr("The selected file is no calibration file.") + "\n" + tr("Click 'OK' to continue."), tr("Calibration File Cannot Be Loaded"), MessageBoxButtons.OK, MessageBoxIcon.Error);
 									throw new Exception(myid.ToString("X") + ": Cannot load config id " + id.ToString("X") + "!");
 								}
-								if (((id & 0xFF) >> 16) > (myid & 0xFF) >> 16)
+								if (((id >> 16) & 0xFF) > ((myid >> 16) & 0xFF))
 								{
 									DialogResult result = TopMostMessageBox.Show(tr("Loading of the calibration file failed.") + "\n" + tr("The device does not support the version of the calibration file.") + "\n" + tr("Click 'OK' to continue."), tr("Calibration File Cannot Be Loaded"), MessageBoxButtons.OK, MessageBoxIcon.Error);
 									throw new Exception(myid.ToString("X") + ": Cannot load config id " + id.ToString("X") + "!");
@@ -709,12 +711,15 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 						{
 							try
 							{
-								FileStream filestream = new FileStream(filename, FileMode.Create);
-								filestream.Write(c, 0, c.Length);
-								filestream.Close();
+								using (FileStream filestream = new FileStream(filename, FileMode.Create))
+								{
+									filestream.Write(c, 0, c.Length);
+									filestream.Close();
+								}
 							}
 							catch (Exception ex8)
 							{
+								TopMostMessageBox.Show(tr("Saving of the calibration file failed.") + "\n" + ex8.Message + "\n" + tr("Click 'OK' to continue."), tr("Calibration File Cannot Be Saved"), MessageBoxButtons.OK, MessageBoxIcon.Error);
 								Logger.LogError("Save Calibration: " + ex8.Message);
 							}
 						}
@@ -760,15 +765,21 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 					// Set Values for Reset button in Active VMD Gui
 					case "Reset":
 						CalibCameraSurrounding locationConfigTag = (CalibCameraSurrounding)m_vcaConfiguration.GetTag(Tags.CalibCameraTags.CalibCameraTag.FullID.Surrounding);
+						if (locationConfigTag == null)
+							locationConfigTag = new CalibCameraSurrounding();
 						locationConfigTag.ElevationInfo = CalibCameraSurrounding.SourceInfo.Reset;
 						m_vcaConfiguration.InsertTag(locationConfigTag);
 
 						CalibCameraOrientation orientationConfigTag = (CalibCameraOrientation)m_vcaConfiguration.GetTag(Tags.CalibCameraTags.CalibCameraTag.FullID.Orientation);
+						if (orientationConfigTag == null)
+							orientationConfigTag = new CalibCameraOrientation();
 						orientationConfigTag.RollAngleInfo = CalibCameraOrientation.SourceInfo.Reset;
 						orientationConfigTag.TiltAngleInfo = CalibCameraOrientation.SourceInfo.Reset;
 						m_vcaConfiguration.InsertTag(orientationConfigTag);
 
 						CalibCameraFocalLength focusInfo = (CalibCameraFocalLength)m_vcaConfiguration.GetTag(ConfiguredFocalLengthTag);
+						if (focusInfo == null)
+							focusInfo = new CalibCameraFocalLength();
 						focusInfo.Info = CalibCameraFocalLength.SourceInfo.Reset;
 						m_vcaConfiguration.InsertTag(focusInfo);
 
@@ -1255,18 +1266,18 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			else if (RcppUtil.ConvertValueIDTo0(id) == NumberOfViprocConfigs)
 			{
 				IsValueChanged = false;
-				if (m_loaded.ContainsKey(id))
+				if (m_loaded.ContainsKey(NumberOfViprocConfigs))
 				{
-					m_loaded[id] = true;
+					m_loaded[NumberOfViprocConfigs] = true;
 				}
 				return;
 			}
 			else if (RcppUtil.ConvertValueIDTo0(id) == PredefinedMountingList)
 			{
 				IsValueChanged = false;
-				if (m_loaded.ContainsKey(id))
+				if (m_loaded.ContainsKey(PredefinedMountingList))
 				{
-					m_loaded[id] = true;
+					m_loaded[PredefinedMountingList] = true;
 				}
 				m_mountpositions.Reset();
 				AddValue("", null);
@@ -1661,8 +1672,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			byte profile = 0;
 			if (v > 0)
 			{
-				ConfProfileAlgoNameItem item = m_confProfileAlgoPresetNameList.Items[v - 1];
-				profile = item.profilenumber;
+				foreach (ConfProfileAlgoNameItem item in m_confProfileAlgoPresetNameList.Items)
+				{
+					if (item.profilenumber == v)
+						profile = item.profilenumber;
+				}
 			}
 			byte currentProfile = 0;
 			if (Camera != null)
