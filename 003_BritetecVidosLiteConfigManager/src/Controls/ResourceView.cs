@@ -48,6 +48,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         protected bool m_activeView;
 
         private List<IDevice> m_devicesToLoad = new List<IDevice>();
+        private List<IDevice> m_statusSubscribedDevices = new List<IDevice>();
         protected ProtocolManagerCollection m_protocolManagerCollection;
         private System.Timers.Timer m_initialValuesTimer;
 
@@ -291,7 +292,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     }
                 }
                 if (isFormActiveVisible)
+                {
                     Targets.Devices.ForEach(d => d.statusChanged += OnDeviceStatusChange);
+                    lock (m_statusSubscribedDevices)
+                    {
+                        m_statusSubscribedDevices.AddRange(Targets.Devices);
+                    }
+                }
             }
             OnSelectionCompleted();
         }
@@ -418,6 +425,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                         if (m_targets != null && m_targets.Devices != null)
                     {
                         m_targets.Devices.ForEach(d => d.statusChanged -= OnDeviceStatusChange);
+                    }
+                    lock (m_statusSubscribedDevices)
+                    {
+                        m_statusSubscribedDevices.ForEach(d => d.statusChanged -= OnDeviceStatusChange);
+                        m_statusSubscribedDevices.Clear();
                     }
                         // dispose on need created timer  
                         if (m_initialValuesTimer != null)
