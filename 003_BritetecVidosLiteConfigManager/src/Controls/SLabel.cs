@@ -64,6 +64,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 {
                     components.Dispose();
                 }
+                if (m_toolTip != null)
+                {
+                    m_toolTip.Dispose();
+                }
             }
             base.Dispose(disposing);
         }
@@ -123,6 +127,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 }
             }
             brush.Dispose();
+            sf.Dispose();
         }
 
         public IDynControl DynControl { get { return null; } }
