@@ -24,6 +24,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         public ScheduleControl(SheetModeEnum sheetMode, WeekTimeEdit.EditorSize size, int timePeriodsCount, bool moveAllowed, bool removeAllowed, bool supportsEnabling, Position timePeriodsControlPosition)
             : base(7, sheetMode, (int)size, timePeriodsCount, moveAllowed, removeAllowed, supportsEnabling, false)
         {
+            m_timePeriodsControlPosition = timePeriodsControlPosition;
             m_button1.Text = tr("Add...");
             m_button2.Text = tr("Delete...");
             m_button3.Text = tr("Select All");
