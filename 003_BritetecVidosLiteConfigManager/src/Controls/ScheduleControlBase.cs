@@ -30,6 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         protected Design.GalvoBex.Button m_button2;
         protected FlowLayoutPanel m_buttonsPanel;
         private bool m_changed;
+        private bool m_showSelectClearAll = true;
         protected bool m_profilesChanged;
         private Container components;
 
@@ -75,6 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         {
             set
             {
+                m_showSelectClearAll = value;
                 m_button3.Visible = value;
                 m_button4.Visible = value;
             }
@@ -107,6 +109,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             SheetMode = sheetMode;
             // Profil-Button-Feld links
             m_profilesList = new T();
+            m_profilesList.selectionChanged += ProfileSelectionChanged;
+            m_profilesList.valueChanged += OnValueChanged;
             // WeekTimeEdit-Feld mittig
             m_weekTimeEdit = new WeekTimeEdit(maxRowsWithoutScroll, size,
                                               SheetMode == SheetModeEnum.Weekdays ? true : false, true, null,
@@ -430,11 +434,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     m_button2.Visible = true;
                 }
             }
-            if (!m_button3.Visible)
+            if (!m_button3.Visible && m_showSelectClearAll)
             {
                 m_button3.Visible = true;
             }
-            if (!m_button4.Visible)
+            if (!m_button4.Visible && m_showSelectClearAll)
             {
                 m_button4.Visible = true;
             }
