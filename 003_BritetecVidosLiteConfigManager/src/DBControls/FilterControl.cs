@@ -251,6 +251,12 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
 
                 m_toggleSwitch.CheckedChanged -= OnToggleChanged;
 
+                if (m_reflectionAutocomplete != null)
+                {
+                    m_reflectionAutocomplete.Dispose();
+                    m_reflectionAutocomplete = null;
+                }
+
                 components?.Dispose();
             }
 
