@@ -320,7 +320,8 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                 if (oldState != value)
                 {
                     m_state = value;
-                    if (oldState == FirmwareRepositoryState.CheckingForUpdates ||
+                    if (oldState == FirmwareRepositoryState.ConnectionTest ||
+                        oldState == FirmwareRepositoryState.CheckingForUpdates ||
                         oldState == FirmwareRepositoryState.Downloading ||
                         oldState == FirmwareRepositoryState.UpdatesReady ||
                         oldState == FirmwareRepositoryState.Error)
@@ -379,6 +380,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                             case FirmwareRepositoryState.Error:
                                 ActionRequested?.Invoke(this, new FirmwareRepositoryActionEventArgs(FirmwareRepositoryAction.CheckForUpdates, devices));
                                 break;
+                            case FirmwareRepositoryState.ConnectionTest:
                             case FirmwareRepositoryState.CheckingForUpdates:
                             case FirmwareRepositoryState.Downloading:
                                 foreach (var device in devices)
@@ -523,6 +525,11 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             count = (uint)m_devices.Count(d => d.FirmwareUpdateAvailable != null);
             var downloadedUpdates = await m_offlineFirmwareStore.DownloadedUpdatesCount(m_devices);
 
+            if(State == FirmwareRepositoryState.Downloading)
+            {
+                return;
+            }
+
             if (deviceCount > 0 && count > 0 && count == downloadedUpdates)
             {
                 SetStateReadyToInstall();
@@ -616,7 +623,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
 
             m_chip.Visible = true;
             m_progressBar.Visible = false;
-            m_downloadButton.Visible = false;
+            m_downloadButton.Visible = true;
             m_retryButton.Visible = true;
             m_optionsButton.Visible = true;
 
