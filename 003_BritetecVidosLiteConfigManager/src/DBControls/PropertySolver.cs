@@ -89,10 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                         }
                     }
                 }
-                if (quoted)
-                {
-                    remainingText = regex.Replace(remainingText, " ");
-                }
+                remainingText = regex.Replace(remainingText, m => m.Groups[1].Value.Length >= 2 && m.Groups[1].Value.Last() == '.' ? m.Value : " ");
             }
 
             var names = remainingText.Split(" ".ToCharArray()).Where(s => !string.IsNullOrEmpty(s));
@@ -304,7 +301,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                             }
                             m_properties.Add(pair.Value);
                         }
-                        else if ((length == 2 && index == 0 /*startWith*/) || index >= 0)
+                        else if ((length == 2 && index == 0 /*startWith*/) || (length > 2 && index >= 0))
                         {
                             if (m_properties == null)
                             {
