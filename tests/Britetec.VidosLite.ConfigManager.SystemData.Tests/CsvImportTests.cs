@@ -115,6 +115,23 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
+        public void ALevelNamedLikeASiteLandsUnderItsOwnSite()
+        {
+            var config = StoreEnvironment.Open("<system><devices></devices></system>");
+            Import import = Run("Site;Level;DeviceName;Protocol;IpAddress;User;Password\n"
+                + "North;;Door A;rcpp;127.0.0.1:2321;service;pw\n"
+                + "Berlin;North;Hall B;rcpp;127.0.0.1:2322;service;pw\n");
+            StoreEnvironment.WaitFor(() => import.Completed == 2);
+
+            Assert.Empty(import.Errors);
+            var berlin = config.SCDeviceGroupCollection.GetGroupsAsCNodes().Single(n => n.Name == "Berlin");
+            Assert.Equal("North", berlin.ChildNodes.Single().Name);
+            Assert.Equal(berlin.ChildNodes.Single().ID, config.GetDeviceByUrlID(StoreEnvironment.Id("rcpp://127.0.0.1:2322")).Group);
+            import.Dispose();
+            config.Disconnect();
+        }
+
+        [Fact]
         public void ServerModeImportStoresDevicesWithinItsLicensedChannelsAndRefusesTheRest()
         {
             int port = RemoteModeTests.FreePort(), camera1 = RemoteModeTests.FreePort(), camera2 = RemoteModeTests.FreePort();

@@ -33,7 +33,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                     foreach (String path in paths)
                     {
                         // Check if the path already exists in the top tree level
-                        CNode existing = GetNode(path, tree);
+                        CNode existing = leafNode == null ? GetNode(path, tree) : null;
                         if (existing == null)
                         {
                             // Node does not exist - create it
