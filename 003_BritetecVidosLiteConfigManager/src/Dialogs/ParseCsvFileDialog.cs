@@ -163,6 +163,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
             // The grid is emptied before parsing, so a failed parse leaves no stale preview
             // behind.
+            foreach (System.Windows.Forms.Control c in m_tableLayoutPanel.Controls.Cast<System.Windows.Forms.Control>().ToList())
+                c.Dispose();
             m_tableLayoutPanel.Controls.Clear();
             m_tableLayoutPanel.ColumnStyles.Clear();
             m_tableLayoutPanel.ColumnCount = 1;
@@ -179,6 +181,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             // the message in red.
             if (!result)
             {
+                m_lockComboBoxSeparator = false;
                 EnableButtonOK(errorMsg);
                 return;
             }
@@ -214,7 +217,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 //Grid rows (max 10 rows, otherwise only '...' is displayed)
                 int rows = 10 + 1; //10 rows + header
                 // Row 0 holds the mapping drop-downs and rows 1 to 10 hold data. Row 10 is filled
-                // with "..." labels, so at most 9 real data rows are shown.
+                // with "..." labels when the file has more than 10 data rows.
                 m_tableLayoutPanel.RowCount = rows;
                 for (int row = 0; row < rows; row++)
                 {
@@ -252,8 +255,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
                         System.Windows.Forms.Label l = new System.Windows.Forms.Label();
                         // In the last grid row (rowIdx 10 when rows is 11), each cell shows "..."
-                        // in place of its value to signal that the file has more rows.
-                        if (rowIdx + 1 == rows)
+                        // in place of its value when the file has more rows than the grid shows.
+                        if (rowIdx + 1 == rows && m_csvItems.Count >= rows)
                         {
                             l.Text = "...";
                         }
