@@ -131,6 +131,17 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                     // no service: the dialog's info line says why
                     Func<string> shown = () => (string)logIn.Invoke((Func<string>)(() => ((DynInfoLineControl)field("m_infoLine")).Message));
                     Assert.True(ProgramHost.WaitFor(() => shown() == Net.AdvHttpClient.ErrorCanceled, 30000), shown());
+                    string error = shown();
+
+                    // the user corrects the password and connects again: the service is still not there
+                    logIn.Invoke((Action)(() =>
+                    {
+                        ((DynInfoLineControl)field("m_infoLine")).Message = "";
+                        ((PasswordEdit)field("m_passwordEdit")).Password = "Secret124";
+                        ((Button)field("m_buttonConnect")).PerformClick();
+                    }));
+                    Assert.True(ProgramHost.WaitFor(() => logIn.IsDisposed || !logIn.Visible || shown() == error, 30000));
+                    Assert.NotEqual(DialogResult.OK, logIn.DialogResult);
                     logIn.Invoke((Action)(() => logIn.DialogResult = DialogResult.Cancel));
                 }
             }

@@ -379,6 +379,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             if (error != null)
             {
                 SetError(error);
+                m_dropDownListUser.Enabled = true;
+                m_passwordEdit.Enabled = true;
+                m_checkBoxRemember.Enabled = true;
+                m_buttonConnectSSO.Enabled = true;
+                CheckSettings(false);
                 return;
             }
             m_systemConfig = new SystemConfigCBS(m_oauth);
@@ -458,6 +463,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
             if (!string.IsNullOrEmpty(error))
             {
+                m_systemConfig = null;
                 SetError(error);
                 return;
             }
@@ -527,6 +533,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             {
                 // in this case user = email
                 m_systemConfig = new SystemConfigCBS(new NetworkCredential(User, Password));
+                m_buttonConnect.Enabled = false;
                 m_systemConfig.GetCompanies(OnCompaniesReponse);
                 return;
             }
