@@ -325,6 +325,13 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         private void InitialValuesReceived(IDevice device, bool succeeded)
         {
             m_serverDevice.RcppDeviceClass.initialValuesReceived -= InitialValuesReceivedInvoke;
+            if (!succeeded)
+            {
+                TopMostMessageBox.Show(tr("Connection to server failed."), tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DialogResult = DialogResult.Abort;
+                Close();
+                return;
+            }
             if (!Settings.Settings.ExpertMode &&
                 device.Type != Mivotra.Config.ConfigManager.Shared.Enumerators.Devices.DeviceType.CONFIG_SERVER_ID)
             {
