@@ -286,11 +286,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             using (Pen pen = new Pen(IxdalinColors2.IxdalinLightGrayW50))
             {
                 e.Graphics.DrawLine(pen,
-                    0, e.ClipRectangle.Bottom - 1, e.ClipRectangle.Width, e.ClipRectangle.Bottom - 1);
+                    0, ClientRectangle.Bottom - 1, ClientRectangle.Width, ClientRectangle.Bottom - 1);
                 e.Graphics.DrawLine(pen,
-                    0, 0, 0, e.ClipRectangle.Height);
+                    0, 0, 0, ClientRectangle.Height);
                 e.Graphics.DrawLine(pen,
-                    e.ClipRectangle.Width - 1, 0, e.ClipRectangle.Width - 1, e.ClipRectangle.Height);
+                    ClientRectangle.Width - 1, 0, ClientRectangle.Width - 1, ClientRectangle.Height);
             }
         }
     }
