@@ -329,11 +329,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 return;
             }
 
-            m_closeDialogRunning = true;
             if (m_instance == null)
             {
                 return;
             }
+            m_closeDialogRunning = true;
 
             m_instance.WriteSettings();
             m_instance.Close();
@@ -652,6 +652,13 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
                 if (m_pending.Count == m_pendingCountAtLastTick && m_loading.Count > 0)
                 {
+                    foreach (VideoSnapshot loadingSnapshot in m_loading)
+                    {
+                        if (loadingSnapshot is not null)
+                        {
+                            loadingSnapshot.Cancel();
+                        }
+                    }
                     m_loading.Clear();
                     while (m_loading.Count < MaxConcurrentLoads && m_pending.Count > 0)
                     {
@@ -697,9 +704,11 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 return;
             }
 
+            int imageIndex = -1;
             try
             {
                 m_imageList.Images.Add(image);
+                imageIndex = m_imageList.Images.Count - 1;
             }
             catch
             {
@@ -708,7 +717,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
             ListViewItem item = new ListViewItem($"{snapshot.Name} [{DeviceTypes.GetTypeString(snapshot.DeviceType)}, {snapshot.DeviceID}, Camera {snapshot.CameraID}]",  0);
             item.Tag = snapshot;
-            item.ImageIndex = m_imageList.Images.Count - 1;
+            item.ImageIndex = imageIndex;
             m_listView.Items.Add(item);
             m_labelStatus.Text = m_listView.Items.Count.ToString() + " " + tr("cameras found.");
             m_labelStatus.Invalidate();
