@@ -547,9 +547,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 var pMask = val?.GetByteArray(0);
                 if (pMask is not { Length: not 0 }) return bool.FalseString;
                 var p = new ConfPrivMskOptions(pMask);
-                return p.OnlyLegacyDomeCmdSupportViaBicom.ToString();
+                if (!p.OnlyLegacyDomeCmdSupportViaBicom) return bool.FalseString;
             }
-            return bool.FalseString;
+            return bool.TrueString;
         }
 
         private static string GPV_cameraNameLength(ArrayList devices, IResourceView iResourceView,

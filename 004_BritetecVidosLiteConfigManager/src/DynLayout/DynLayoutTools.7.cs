@@ -770,7 +770,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         }
 
         /// <summary>
-        /// Returns the legacy dome command flag from the privacy-mask options.
+        /// Returns the legacy dome command flag from the privacy-mask options of every device.
         /// </summary>
         private static string GPV_biComMasks(
             ArrayList                       devices,
@@ -790,10 +790,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     return false.ToString();
                 }
                 Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.ConfPrivMskOptions confValue = new Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls.ConfPrivMskOptions(values);
-                // The loop body always returns, so only the first device in the list is examined.
-                return confValue.OnlyLegacyDomeCmdSupportViaBicom.ToString();
+                if (!confValue.OnlyLegacyDomeCmdSupportViaBicom)
+                {
+                    return false.ToString();
+                }
             }
-            return false.ToString();
+            return true.ToString();
         }
 
         /// <summary>
