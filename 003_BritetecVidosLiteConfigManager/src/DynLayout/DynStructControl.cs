@@ -439,6 +439,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                     if (val_old != val.ToString() && SetValue(ref valArr, si, 0, val.ToString()))
                     {
+                        m_valueByTarget[pair.Key] = valArr;
                         IsValueChanged = true;
                     }
                 }
@@ -672,7 +673,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 						m_itemsCount = vc.MultipleValue ? vc.ValueMin : vc.Value;
 						if (m_itemsCount == 0)
+						{
+							ResumeLayout();
 							return;
+						}
 
                     // set value map
 						var valueMapCreator = new ValueMapCreator();
