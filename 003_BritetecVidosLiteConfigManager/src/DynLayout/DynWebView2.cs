@@ -455,7 +455,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     await webView2.EnsureCoreWebView2Async(env);
                     CmLog.Log(LoggingCategory.WebView2, $"WebView2 initialized with debug port {debugPort}");
                 }
-                AttachEvents(webView2.CoreWebView2);
+                else
+                {
+                    AttachEvents(webView2.CoreWebView2);
+                }
             }
             catch (Exception e)
             {
@@ -992,6 +995,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m_webView2 != null)
             {
                 RemoveEvents(m_webView2.CoreWebView2);
+                m_webView2.CoreWebView2InitializationCompleted -= InitializationCompleted;
+                DControl.Controls.Remove(m_webView2);
+                m_webView2.Dispose();
             }
             m_webView2 = InitWebView2();
         }
