@@ -72,6 +72,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView {
 						ctn.Dialog = new ProgressDialog(tr("CSV export"), tr("Loading missing data."));
 						ctn.Dialog.Minimum = 0;
 						ctn.Dialog.Maximum = cnt;
+						ctn.Dialog.Shown += (s, a) => { if (ctn.LoadedCount == ctn.ToLoadCount) ctn.Dialog.Close(); };
 						foreach (var dev in gridView.Devices.Where(dev => String.IsNullOrEmpty(dev.CTN) && (dev.SWVersionInt >= 1552)))
 						{
 							var valOptions = new ValueOptions(onCTNLoaded, ctn);
@@ -104,7 +105,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView {
 
 			if (ctn.LoadedCount == ctn.ToLoadCount)
             {
-				ctn.Dialog.BeginInvoke(new Action(() => { ctn.Dialog.Close(); }));
+				if (ctn.Dialog != null && !ctn.Dialog.Disposing && !ctn.Dialog.IsDisposed && ctn.Dialog.IsHandleCreated)
+					ctn.Dialog.BeginInvoke(new Action(() => { ctn.Dialog.Close(); }));
 				ctn.CsvExport.ExportDevices(ctn.FileName);
 			}
 		}

@@ -89,6 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                     // Because Maximum equals the number of reads, Value (set from LoadedCount)
                     // reaches it once every read has answered.
                     ctnProgress.Dialog.Maximum = ctnToLoad;
+                    ctnProgress.Dialog.Shown += (s, a) => { if(ctnProgress.LoadedCount == ctnProgress.ToLoadCount) ctnProgress.Dialog.Close(); };
                     foreach(var dev in devs.Where(dev => String.IsNullOrEmpty(dev.CTN) && dev.SWVersionInt >= 1552u)) {
                         ValueOptions vo = new ValueOptions(onCTNLoaded, ctnProgress);
                         dev.ReadDeviceValue(OpCode.GET_COMPONENT_CODE, 0, vo);
@@ -118,7 +119,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 if(ctnProgress.Dialog is not null && !ctnProgress.Dialog.Disposing && !ctnProgress.Dialog.IsDisposed && ctnProgress.Dialog.IsHandleCreated)
                     ctnProgress.Dialog.BeginInvoke(new Action(() => { ctnProgress.Dialog.Value = ctnProgress.LoadedCount; }), null);
                 if(ctnProgress.LoadedCount == ctnProgress.ToLoadCount) {
-                    ctnProgress.Dialog.BeginInvoke(new Action(()=>{ctnProgress.Dialog.Close();}), null);
+                    if(ctnProgress.Dialog is not null && !ctnProgress.Dialog.Disposing && !ctnProgress.Dialog.IsDisposed && ctnProgress.Dialog.IsHandleCreated)
+                        ctnProgress.Dialog.BeginInvoke(new Action(()=>{ctnProgress.Dialog.Close();}), null);
                     // The file is written here on the callback's thread, right after the close is
                     // posted, rather than in Export.
                     ctnProgress.CsvExport.ExportDevices(ctnProgress.FileName);
