@@ -263,6 +263,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 int shift = FixedHeaders;
                 if (csv.Version == VersionEn.V_10)
                 {
+                    Device_v1 = values[0];
                     TryGetUrlIDAndDevName(values[0], ref DeviceUrlId, ref CameraID, ref Name);
                     shift = 1;
                 }
@@ -838,7 +839,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             line1.Append(line2.ToString());
             SaveFile(m_exportFile, line1);
             CleanupAfterExport();
-            OnExportFinished();
         }
 
         /// <summary>
@@ -1277,7 +1277,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                         Entry en = new Entry(this, founds);
                         if (DeviceErrors.Any(d => en.Name.Contains(d)))
                         {
-                            ImportMessages.Add(new ImportMessage(string.Format(ErrorDevice, en.DeviceUrlId, line), MessageBoxIcon.Warning));
+                            ImportMessages.Add(new ImportMessage(string.Format(ErrorDevice, en.DeviceUrlId, line - 1), MessageBoxIcon.Warning));
                             continue;
                         }
 
@@ -1285,13 +1285,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                         bool multiple;
                         if (!en.TryGetDevice(out device, out multiple))
                         {
-                            ImportMessages.Add(new ImportMessage(string.Format(GridViewCSV.NoDev, en.DeviceUrlId + ' ' + en.Name, line), MessageBoxIcon.Error));
+                            ImportMessages.Add(new ImportMessage(string.Format(GridViewCSV.NoDev, en.DeviceUrlId + ' ' + en.Name, line - 1), MessageBoxIcon.Error));
                             continue;
                         }
 
                         if (multiple)
                         {
-                            ImportMessages.Add(new ImportMessage(string.Format(GridViewCSV.Ambiguous, device.URL.ID, line), MessageBoxIcon.Warning));
+                            ImportMessages.Add(new ImportMessage(string.Format(GridViewCSV.Ambiguous, device.URL.ID, line - 1), MessageBoxIcon.Warning));
                             continue;
                         }
 
@@ -1451,7 +1451,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             m_gridView.UpdateImportStatus(string.Format(tr(GridViewCSV.LoadingLines), 0, nodes.Count()), 0, nodes.Count);
             try
             {
-                await semaphore.WaitAsync(120000, m_token);
+                if (!await semaphore.WaitAsync(120000, m_token))
+                {
+                    foreach (var n in nodes)
+                    {
+                        Line l = m_gridView.m_treeView.GetExistingLine(n);
+                        if (l == null || l.State != PageState.Loaded)
+                            ImportMessages.Add(new ImportMessage(GridViewCSV.s_noDataLoaded, MessageBoxIcon.Warning, GetDeviceUrl(n)));
+                    }
+
+                    return false;
+                }
             }
             catch (Exception e)
             {
