@@ -92,6 +92,46 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             }
         }
 
+        /// <summary>A column header held until its move starts and let go where it was leaves the table's columns as they were.</summary>
+        [Fact]
+        public void HeaderHeldAndLetGoInPlaceLeavesNoPlaceholderColumn()
+        {
+            ConfigManagerMainWindow window = MainWindow();
+            OnGui(() => GlobalState.Instance.MainViewResource.SetActiveView(CM_Resource.Devices, true));
+            using (var standIns = new StandIns(1757))
+            {
+                try
+                {
+                    Scan(standIns);
+                    GridViewTree table = ShowPage(window, "Identification", 2);
+                    var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                    DevComponents.AdvTree.ColumnHeader header = null;
+                    MouseEventArgs press = null;
+                    string[] before = OnGui(() =>
+                    {
+                        // the tree's handle, which showing the window would create: the move starts through it
+                        table.Tree.Handle.ToString();
+                        header = table.Tree.Columns[table.Tree.FixColumnsCount];
+                        press = new MouseEventArgs(MouseButtons.Left, 1, GridViewTree.GetFixedColumsWidth(table.Tree) + 5, 5, 0);
+                        typeof(GridViewTree).GetMethod("Tree_ColumnHeaderMouseDown", flags).Invoke(table, new object[] { header, press });
+                        return table.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().Select(c => c.Text).ToArray();
+                    });
+                    // the move starts after its delay with the placeholder column at the end
+                    Assert.True(ProgramHost.WaitFor(() => OnGui(() => table.Tree.Columns.Count) == before.Length + 1), "the move's start");
+                    string[] after = OnGui(() =>
+                    {
+                        typeof(GridViewTree).GetMethod("Tree_ColumnHeaderMouseUp", flags).Invoke(table, new object[] { header, press });
+                        return table.Tree.Columns.Cast<DevComponents.AdvTree.ColumnHeader>().Select(c => c.Text).ToArray();
+                    });
+                    Assert.Equal(before, after);
+                }
+                finally
+                {
+                    OnGui(() => { if (window.TryGetGridView(out _)) Button(window, "Table view").PerformClick(); });
+                }
+            }
+        }
+
         [Fact]
         public void TableViewCellEditTakesTheTypedTextAndSavesItToTheDevice()
         {

@@ -215,6 +215,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
         public override void Shutdown()
         {
             base.Shutdown();
+            CustomView.customViewsChanged -= OnCustomViewsChanged;
             m_cts.Cancel();
             m_lastFixedHeader?.Dispose();
             m_headerStyle?.Dispose();
@@ -767,6 +768,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                     src.Visible = true;
                     Tree.Invalidate(new Rectangle(0, 0, Tree.Width, src.Bounds.Height));
                 }
+            }
+            int dummyIndex = Tree.Columns.IndexOf(m_dummyHeader);
+            if (dummyIndex != -1)
+            {
+                Tree.Columns.RemoveAt(dummyIndex);
             }
         }
 
@@ -1436,7 +1442,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 {
                     while (true)
                     {
-                        columnIndex++;
                         if (Tree.Columns.Count > columnIndex && Tree.TryGetHeaderText(Tree.Columns[columnIndex].Tag as ColumnsDescriptor, ColumnsDescriptor.HeaderLevel.Group, out string groupLabel) && groupLabel == descriptor.GroupHeader)
                         {
                             Tree.RemoveColumn(columnIndex);
@@ -1664,6 +1669,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                     labelWidth = item.Width;
                 }
             }
+            g.Dispose();
             return (int) (labelWidth + WinUtil.REM_1);
         }
 
@@ -1793,6 +1799,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             }
 
             int columnWidth = (int) (labelWidth > contentWidth ? labelWidth : contentWidth);
+            g.Dispose();
 
             m_columnWidthByCID[configXmlNode.AbsoluteCID] = new ColumnInfo(columnWidth, fixedWidth);
             return columnWidth;
@@ -1886,6 +1893,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                     }
                 }
             }
+
+            g.Dispose();
 
             foreach (KeyValuePair<DBTreeListViewNode, Line> item in lines)
             {
