@@ -596,7 +596,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                   if (parentGroup != null)
                   {
                      bool create = false;
-                     CreateControlInternal(node, parentGroup, ref create, false);
+                     dc = CreateControlInternal(node, parentGroup, ref create, false);
                   }
                }
             }
@@ -895,9 +895,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
 
       private void onIndexChanged(string index)
       {
-         if (m_freeze)
+         var indexTab = m_indexTab;
+         if (m_freeze || indexTab == null)
             return;
-         m_indexTab.ValueString = index;
+         indexTab.ValueString = index;
       }
 
       internal void CleanupAll()
