@@ -90,7 +90,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             m_fromTimePicker.Anchor = AnchorStyles.Left | AnchorStyles.Right;
             m_fromTimePicker.Format = DateTimePickerFormat.Time;
             m_fromTimePicker.ShowUpDown = true;
-            m_fromTimePicker.Value = DateTime.Parse("00:00:00");
+            m_fromTimePicker.Value = m_fromDatePicker.Value;
 
             m_toDatePicker = new DateTimePicker();
             m_toDatePicker.Anchor = AnchorStyles.Left | AnchorStyles.Right;

@@ -80,8 +80,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			m_fromTimePicker.Anchor = AnchorStyles.Left | AnchorStyles.Right;
 			m_fromTimePicker.Format = DateTimePickerFormat.Time;
 			m_fromTimePicker.ShowUpDown = true;
-			// Together with the date above, From starts at midnight of that date.
-			m_fromTimePicker.Value = DateTime.Parse( "00:00:00" );
+			// Together with the date above, From starts one hour before now.
+			m_fromTimePicker.Value = m_fromDatePicker.Value;
 
 			m_toDatePicker = new DateTimePicker();
 			m_toDatePicker.Anchor = AnchorStyles.Left | AnchorStyles.Right;
