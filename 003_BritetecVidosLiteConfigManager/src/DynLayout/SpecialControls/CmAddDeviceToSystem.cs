@@ -1099,7 +1099,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
 			int done = m_deviceTasks.Where(d => d.Value.Done).Count();
 			SetStatus();
-			if (done == m_deviceTasks.Count)
+			if (done + m_deviceTasks.Where(d => d.Value.Error).Count() == m_deviceTasks.Count)
 			{
 				IsValueChanged = false; // always set Saved
 				SendEventValueSaved();
@@ -1218,7 +1218,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				if (csi != null && csi.Tag != null)
 					m_groupConfigInfo = (ConfigInfo)csi.Tag;
 
-				if (m_groupConfigInfo == null)
+				else
 					m_groupConfigInfo = m_configList.GetConfigInfo(m_editTargetGroupDialog.ComboBox.Text);
 			}
 			if (m_groupConfigInfo != null)

@@ -1007,8 +1007,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     m_groupConfigInfo = cbi.Tag as ConfigInfo;
                 }
-
-                if (m_groupConfigInfo == null)
+                else
                 {
                     m_groupConfigInfo = m_configList.GetConfigInfo(m_editTargetGroupDialog.ComboBox.Text);
                 }
@@ -1241,10 +1240,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         /// <summary>
-        /// After a completed step, runs the device's next step and refreshes the status. A failed
-        /// device never becomes Done, so the saved event and the log of all steps only happen once
-        /// every device has succeeded. In CBS mode this is followed by reconnecting the root
-        /// configuration.
+        /// After a completed step, runs the device's next step and refreshes the status. The saved
+        /// event and the log of all steps happen once every device has succeeded or failed. In CBS
+        /// mode this is followed by reconnecting the root configuration.
         /// </summary>
         void CheckTask(IDevice device)
         {
@@ -1262,7 +1260,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             ProcessTask(device, taskCollection);
             var done = m_deviceTasks.Where(d => d.Value.Done).Count();
             SetStatus();
-            if (done == m_deviceTasks.Count)
+            if (done + m_deviceTasks.Where(d => d.Value.Error).Count() == m_deviceTasks.Count)
             {
                 IsValueChanged = false;
                 SendEventValueSaved();
