@@ -220,6 +220,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private bool m_metadataAvailable;
         private bool m_audioAvailable;
         private LoadStageEn m_loadStage = LoadStageEn.GetCoderListVideo;
+        private bool m_receiveError;
 
         public enum LoadStageEn
         {
@@ -251,6 +252,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private void LoadCoderValues()
         {
             ReceivedCount = 0;
+            m_receiveError = false;
             Dictionary<int, object> payload = new Dictionary<int, object>();
             ForwarderValue forwarderVal = new ForwarderValue(OpCode.SC_CONF_RCP_CODER_LIST, 1, (uint)m_videoLineCount, 5000, 0);
             forwarderVal.Payload = payload;
@@ -281,6 +283,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private void LoadMulticastValues()
         {
             ReceivedCount = 0;
+            m_receiveError = false;
             foreach (IDevice device in m_devices)
             {
                 ValueCollection valueCollection = m_deviceValueCollection.CreateAddValueCollection(device);
@@ -412,6 +415,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             AddErrorMessages(args);
             ReceivedCount++;
+            foreach (var pair in args.Values)
+            {
+                if (pair.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_receiveError = true;
+                }
+            }
             bool error;
             switch (m_loadStage)
             {
@@ -453,14 +463,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     break;
                 }
 
-                foreach (var pair in args .Values)
+                if (m_receiveError)
                 {
-                    if (pair.Value.RcpPlusValueStatus.ReceiveError > 0)
-                    {
-                        ReadWriteError = true;
-                        error = true;
-                        break;
-                    }
+                    ReadWriteError = true;
+                    error = true;
+                    break;
                 }
             }
 

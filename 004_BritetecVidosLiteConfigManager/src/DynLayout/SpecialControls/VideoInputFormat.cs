@@ -588,6 +588,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         private Dictionary<Resolution, List<FPSInfo>> m_frameRatesForResolution = new Dictionary<Resolution, List<FPSInfo>>();
 
         bool m_cropChanged = false;
+        bool m_receiveError = false;
 
         public override void Reset()
         {
@@ -604,6 +605,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_reloadTimerInterval = DefaultReloadTimerInterval;
 
             m_cropChanged = false;
+            m_receiveError = false;
             base.Reset();
         }
 
@@ -648,6 +650,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             ReceivedCount++;
+            foreach (var kv in args.Values)
+            {
+                if (kv.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    m_receiveError = true;
+                }
+            }
 
             if (ReceivedCount == RequestCount)
             {
@@ -656,13 +665,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     if (!hasError)
                     {
-                        foreach (var kv in args.Values)
+                        if (m_receiveError)
                         {
-                            if (kv.Value.RcpPlusValueStatus.ReceiveError > 0)
-                            {
-                                ReadWriteError = true;
-                                hasError = true;
-                            }
+                            ReadWriteError = true;
+                            hasError = true;
                         }
                     }
                 }
