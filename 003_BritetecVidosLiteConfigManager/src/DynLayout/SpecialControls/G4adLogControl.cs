@@ -308,9 +308,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			LogString += tr("Diagnostic Logs") + "\n\n";
 			
 			LogString += FormatLine(tr("Event"), tr("Count") + "\n");
-			LogString += FormatLine(tr("Homing Event"), m_logCounter["homing"].ToString() + "\n");
-			LogString += FormatLine(tr("Homing Failed"), m_logCounter["homing_failed"].ToString() + "\n");
-			LogString += FormatLine(tr("Restart"), m_logCounter["restart"].ToString() + "\n");
+			LogString += FormatLine(tr("Homing Event"), (m_logCounter.ContainsKey("homing") ? m_logCounter["homing"].ToString() : "") + "\n");
+			LogString += FormatLine(tr("Homing Failed"), (m_logCounter.ContainsKey("homing_failed") ? m_logCounter["homing_failed"].ToString() : "") + "\n");
+			LogString += FormatLine(tr("Restart"), (m_logCounter.ContainsKey("restart") ? m_logCounter["restart"].ToString() : "") + "\n");
 			if (m_logCounter.ContainsKey("video_loss"))
 				LogString += FormatLine(tr("Video Loss"), m_logCounter["video_loss"].ToString() + "\n");
 
@@ -1065,6 +1065,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					m_receivedCount++;
 					this.CheckReceive();
 				}
+				else
+				{
+					m_savedCount++;
+					this.CheckSave();
+				}
 
 				return;
 			}
@@ -1123,11 +1128,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					File.Delete(strFileName);
 				}
 
-				StreamWriter file = File.CreateText(strFileName); 
-				
-				file.Write(m_richTextBoxLog.Text);
+				using (StreamWriter file = File.CreateText(strFileName))
+				{
+					file.Write(m_richTextBoxLog.Text);
 
-				file.Close();
+					file.Close();
+				}
 			}
 			catch(Exception ex)
 			{
