@@ -929,7 +929,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             Utility.ConvertArray.FromUInt16(ref tmp, 6, (ushort)m_privacyZonePos[0].Y2);
 
             var cmd = Shared.Converters.BiComConverter.ConvertCommand("bicom:000638.B01a", GetPrivacyMaskID());
-            cmd = cmd.Replace("1us", "2us");
+            cmd = cmd.Replace("01a", "02a");
 
             m_logic.SendValue(cmd, tmp, null);
         }
