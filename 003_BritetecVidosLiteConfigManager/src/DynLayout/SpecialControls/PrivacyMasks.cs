@@ -240,8 +240,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
 
             Reset();
-            m_view.Enabled = false;
-            BeginLoad();
             
             m_sharedValues.Device = null;
             var devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToArrayList();
@@ -249,6 +247,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 m_sharedValues.Device = (IDevice) devices[0];
             if (m_sharedValues.Device == null) 
                 return;
+
+            m_view.Enabled = false;
+            BeginLoad();
 
             m_sharedValues.FwType = m_sharedValues.Device.TypeInfo.IsCPPxCamera ? DeviceFirmwareType.RCP_PLUS : DeviceFirmwareType.RCPP;
             m_sharedValues.IsFwVersionBE450 = RcppUtil.IsDeviceFirmwareVersion(devices, ">=", 1104); // BE4.50          -> FW: 1.1.24
@@ -330,8 +331,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     break;
                 case DeviceType.Dome_BCC_4000_IP:
                 case DeviceType.FlexiDome_IP_micro_3000_HD:
-                    if (m_sharedValues.IsFwVersionBE572)
-                        m_sharedValues.BiComCmd_MaskedVideo = true;
+                    m_sharedValues.BiComCmd_MaskedVideo = m_sharedValues.IsFwVersionBE572;
                     break;
                 default:
                     m_sharedValues.BiComCmd_MaskedVideo = false;
@@ -662,6 +662,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (m_orientation.MultipleValue || m_orientation.Value == 1)
                 {
                     SetStatus(StatusInfo.MultipleDevices, true);
+                    if(m_view is Control)
+                    {
+                        FormsPrivacyMasksControl.SendMessage((m_view as Control).Handle, WM_SETREDRAW, true, 0 );
+                        (m_view as Control).Refresh();
+                    }
                     return;
                 }
             }
