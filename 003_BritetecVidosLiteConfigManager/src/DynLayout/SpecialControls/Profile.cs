@@ -205,6 +205,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         protected override void Dispose(bool disposing) {
+            if (disposing) {
+                m_mouseDownTimer.Stop();
+                m_mouseDownTimer.Elapsed -= ElapsedEventHandler;
+                m_mouseDownTimer.Dispose();
+            }
             base.Dispose(disposing);
             if (CbRecording != null)
                 CbRecording.Control.Click -= ForwardClicks;
@@ -214,7 +219,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 CbSceneMode.Control.Click -= ForwardClicks;
             MouseMove -= Profile_MouseMove;
             MouseLeave -= Profile_MouseLeave;
-            Click -= OnMouseDown;
+            MouseDown -= OnMouseDown;
         }
 
         private void ForwardClicks(object sender, EventArgs args) {
