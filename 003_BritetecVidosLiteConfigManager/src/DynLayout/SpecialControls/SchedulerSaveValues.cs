@@ -38,7 +38,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             foreach (var device in sharedSettings.Target.Devices)
             {
                 var schedule = new SceneModeSchedule("",  0);
-                sharedSettings.SceneModeSchedule.TryGetValue(device, out schedule);
+                if (!sharedSettings.SceneModeSchedule.TryGetValue(device, out schedule) || schedule == null)
+                    continue;
                 var schduledModes = schedule.UsedModes;
                 var inputEventScript = schedule.OrginalEventScript;
                 SetScheduleWeekDays(schedule, dayTimeUnits, SchedulerSaveValues.GetProfile);
@@ -100,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (!vcaDisabled)
                 {
                     var vcaSched = device.GetDeviceValue(RcpPlusValue.GetRcppTagCode(RcpPlus.OpCode.VCA_SCHEDULE));
-                    foreach (var cam in sharedSettings.Target.Cameras)
+                    foreach (var cam in sharedSettings.Target.Cameras.Where(c => c.Device == device))
                     {
                         if (cam.VirtualLine)
                             continue;

@@ -86,7 +86,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             foreach (IDevice device in sharedSettings.Target.Devices)
             {
                 SceneModeSchedule schedule = new SceneModeSchedule("", 0);
-                sharedSettings.SceneModeSchedule.TryGetValue(device, out schedule);
+                if (!sharedSettings.SceneModeSchedule.TryGetValue(device, out schedule) || schedule == null)
+                {
+                    continue;
+                }
 
                 // The used modes and the original event script are captured before the mapping so
                 // that the values after the mapping can be compared with them.
@@ -182,9 +185,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // The analytics schedule value is read once per device. If it is absent, sch
                     // is null and each camera's schedule is built from null.
                     RcpPlusValue sch = device.GetDeviceValue(RcpPlusValue.GetRcppTagCode(OpCode.VCASchedule));
-                    // The cameras come from the whole target, not from the current device, and
-                    // virtual lines are skipped.
-                    foreach (Camera cam in sharedSettings.Target.Cameras)
+                    // The cameras of the current device in the target; virtual lines are skipped.
+                    foreach (Camera cam in sharedSettings.Target.Cameras.Where(c => c.Device == device))
                     {
                         if (!cam.VirtualLine)
                         {
