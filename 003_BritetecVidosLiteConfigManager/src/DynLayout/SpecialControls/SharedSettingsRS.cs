@@ -299,7 +299,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             }
                             if (vca == NO_VCA_TRIGGER_FIRE)
                                 profile = VCASilent;
-                            if (vca == NO_VCA_TRIGGERS)
+                            else if (vca == NO_VCA_TRIGGERS)
                                 profile = VCAOff;
                             else
                             {
