@@ -280,7 +280,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // Subtract the vertical scrollbar width when it is visible,
             // so that items do not get clipped.
-            int itemWidth = m_listPanel.ClientSize.Width;
+            int itemWidth = m_listPanel.Width;
             if (m_listPanel.VerticalScroll.Visible)
             {
                 itemWidth -= SystemInformation.VerticalScrollBarWidth;
