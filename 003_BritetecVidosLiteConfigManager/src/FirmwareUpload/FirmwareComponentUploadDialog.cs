@@ -461,6 +461,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 				if (deviceNode != null)
 					Upload (deviceNode.Device);
 			}
+			CheckUploadStatus ();
 		}
 
 		public void AfterUploadTimerEventInvoke (object source, ElapsedEventArgs e)
@@ -599,7 +600,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 			if (deviceNode.ProgressStep == 0) // at start
 			{
 				deviceNode.Status = DeviceNode.StatusEn.InProgress;
-				deviceNode.ProgressStep = 100.0/(deviceNode.FirmwareFile.Data.Length/blockSize);
+				deviceNode.ProgressStep = 100.0/Math.Max (1, deviceNode.FirmwareFile.Data.Length/blockSize);
 				deviceNode.Progress = 0;
 				Logger.LogInfo ("Device " + device.URL.ID + ", uploading file " + deviceNode.FirmwareFile.FileInfo.Name + " ...");
 				deviceNode.Action = tr ("Uploading file:") + " " + deviceNode.FirmwareFile.FileInfo.Name;
