@@ -213,8 +213,8 @@ public class FirmwareUploadManagerTask
                 if (!dialog.Visible)
                 {
                     dialog.ShowDialog();
+                    dialog.Dispose();
                 }
-                dialog.Dispose();
             }
             else
             {
@@ -365,7 +365,7 @@ public class FirmwareUploadManagerTask
             var fileInfo = new FileInfo(fwFile);
             if (fileInfo.Exists)
             {
-                if (fileInfo.Extension == ".bin" || fileInfo.Extension == ".32x" || fileInfo.Extension == ".fw")
+                if (fileInfo.Extension.ToLowerInvariant() is ".bin" or ".32x" or ".fw")
                 {
                     m_componentFirmwareFiles.Add(new FirmwareFile(FirmwareFile.FFType.fw, fileInfo));
                 }

@@ -309,10 +309,11 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 				}
 				if (m_topMost)
 				{
-					using FirmwareUploadDialog instance = FirmwareUploadDialog.Instance;
+					FirmwareUploadDialog instance = FirmwareUploadDialog.Instance;
 					if (!instance.Visible)
 					{
 						instance.ShowDialog();
+						instance.Dispose();
 					}
 				}
 				else
@@ -465,7 +466,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 
 		/// <summary>
 		/// Records the chosen file as a fw-type entry only if it exists and its extension is .bin,
-		/// .32x or .fw, compared case-sensitively, so .BIN is not added. The file's folder becomes
+		/// .32x or .fw in any letter case. The file's folder becomes
 		/// m_path either way. Errors from FileInfo are shown in a message box and leave m_path
 		/// unchanged.
 		/// </summary>
@@ -474,7 +475,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 			try
 			{
 				FileInfo fileInfo = new FileInfo(fwFile);
-				if (fileInfo.Exists && (fileInfo.Extension == ".bin" || fileInfo.Extension == ".32x" || fileInfo.Extension == ".fw"))
+				if (fileInfo.Exists && fileInfo.Extension.ToLowerInvariant() is ".bin" or ".32x" or ".fw")
 				{
 					m_componentFirmwareFiles.Add(new FirmwareFile(FirmwareFile.FFType.fw, fileInfo));
 				}
