@@ -32,7 +32,7 @@ public class StartFirmwareUploadArgs
 // This class handles the upload mechanism via RCPP
 public class RcppFirmwareUpload : IFirmwareUpload, IDisposable, IMessageConsumer
 {
-    internal static readonly OpCode[] OpCodes = { OpCode.UPLOAD_FIRMWARE_STATUS, OpCode.ARE_YOU_THERE_STR, OpCode.UPLOAD_FIRMWARE_DONE, OpCode.UPLOAD_FIRMWARE_ERROR };
+    internal static readonly OpCode[] OpCodes = { OpCode.UPLOAD_FIRMWARE_STATUS, OpCode.UPLOAD_FIRMWARE_STATUS2, OpCode.ARE_YOU_THERE_STR, OpCode.UPLOAD_FIRMWARE_DONE, OpCode.UPLOAD_FIRMWARE_ERROR };
 
     protected long m_messageSubId;
     protected Resources.Devices.RcppDevice m_device;

@@ -1,7 +1,7 @@
 /*
  * Turns RCP+ upload messages from one device into FirmwareUploadEventArgs for a handler supplied
  * by the caller, and starts or aborts the upload through the device's client. The constructor
- * subscribes to the four opcodes and Dispose unsubscribes, so an instance keeps receiving messages
+ * subscribes to the five opcodes and Dispose unsubscribes, so an instance keeps receiving messages
  * until it is disposed.
  */
 using System;
@@ -17,9 +17,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 {
 	public class RcppFirmwareUpload : IFirmwareUpload, IDisposable, IMessageConsumer
 	{
-		internal static readonly OpCode[] OpCodes = new OpCode[4]
+		internal static readonly OpCode[] OpCodes = new OpCode[5]
 		{
 			RcppCommands.ConfUploadProgressUpdate,
+			RcppCommands.UpdateSubBlockProgress,
 			RcppCommands.FirmwareUploadConnected,
 			RcppCommands.FirmwareUploadSucceeded,
 			RcppCommands.FirmwareUploadFailed
