@@ -40,7 +40,12 @@ namespace Britetec.VidosLite.ConfigManager {
                 ff = Font.FontFamily;
             }
 
+            var old = m_renderText.Font;
             m_renderText.Font = m_testString.Font = new Font(ff, m_renderText.Font.Size, m_renderText.Font.Unit);
+            if (old != Font) {
+                old.Dispose();
+            }
+            fonts = null;
         }
 
         private void FillFontHTML(StringBuilder sb) {
@@ -61,7 +66,7 @@ namespace Britetec.VidosLite.ConfigManager {
                 "</thead>");
             sb.AppendLine("<tbody>");
 
-            foreach (var item in fonts.GroupBy(x => x.FontFamilyName + " " + x.Scale + " " + x.Style.ToString())) {
+            foreach (var item in GetFontSize().GroupBy(x => x.FontFamilyName + " " + x.Scale + " " + x.Style.ToString())) {
                 sb.AppendFormat("<tr class=\"table-primary\"><td colspan=\"6\">{0}</td></tr>", item.Key);
                 foreach (var line in item) {
                     var t = @"<tr><td>{0:0.###}</td><td>{1:0}</td><td>{2:0}</td><td>{3:0}</td><td>{4:0}</td><td style=""font-family: '{5}'; font-size: {6}px;"">{7}</td></tr>";
@@ -88,11 +93,11 @@ namespace Britetec.VidosLite.ConfigManager {
             // Generate CS
             sb.AppendLine("public interface IIxdalinFont {\r\n");
             foreach (var item in Styles) {
-                sb.AppendLine("\tDictionary<float, IIxdalinFont> " + item.ToString() + " { get; }");
+                sb.AppendLine("\tDictionary<float, FontInfo> " + item.ToString() + " { get; }");
             }
             sb.AppendLine("}\r\n");
 
-            var scaleGroup = fonts.GroupBy(x => x.ScaleNumeric);
+            var scaleGroup = GetFontSize().GroupBy(x => x.ScaleNumeric);
             var classNames = new Dictionary<float, string>();
 
             foreach (var fontScale in scaleGroup) {
@@ -104,7 +109,7 @@ namespace Britetec.VidosLite.ConfigManager {
                     sb.AppendLine(string.Empty);
                     var fontCollection = string.Format("m_{0}", item.ToString());
 
-                    sb.AppendLine("\t Dictionary<float, FontInfo> " + fontCollection + " = new  Dictionary<float, IIxdalinFont>(){");
+                    sb.AppendLine("\t Dictionary<float, FontInfo> " + fontCollection + " = new  Dictionary<float, FontInfo>(){");
 
                     foreach (var line in fontScale.Where(f => f.Style == item)) {
                         var t = @"new FontInfo(new Font(""{0}"", {1:0.0}f, FontStyle.{2}), (int){3}, (int){4})";
@@ -253,6 +258,7 @@ namespace Britetec.VidosLite.ConfigManager {
             format.FormatFlags |= System.Drawing.StringFormatFlags.MeasureTrailingSpaces;
 
             g.PageUnit = System.Drawing.GraphicsUnit.Pixel;
+            g.Dispose();
             fonts = new List<FontData>();
             foreach (var scale in Scales) {
                 foreach (var s in this.Styles) {
