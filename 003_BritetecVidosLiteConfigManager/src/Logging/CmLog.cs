@@ -342,6 +342,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
         public static IEnumerable<string> SetLogKeywordsDiscoveryDetails(string expression)
         {
             DiscoveryActive = DiscoveryDefaults;
+            bool firstDetail = true;
 
             IEnumerable<string> words = expression.Split(' ').Where(x => x.Length > 1);
             List<string> ret = new List<string>();
@@ -350,6 +351,11 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                 DiscoveryDetails details;
                 if (Enum.TryParse(item, true, out details))
                 {
+                    if (firstDetail)
+                    {
+                        DiscoveryActive = default(DiscoveryDetails);
+                        firstDetail = false;
+                    }
                     DiscoveryActive |= details;
                 }
                 else
@@ -568,6 +574,13 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             CloseNetLogFile();
             if (m_writeToNetLogFile)
             {
+                try
+                {
+                    File.WriteAllText(GetNetLogFilePath(), string.Empty);
+                }
+                catch (Exception)
+                {
+                }
                 OpenNetLogFile();
                 return;
             }
@@ -806,6 +819,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
             else if (type == LoggingType.DEBUG)
             {
                 Log(LogDestinationType.OutputDialog,prefix, msg);
+            }
+            else if (type == LoggingType.ERROR || type == LoggingType.INFO)
+            {
+                Log(LogDestinationType.OutputDialog | LogDestinationType.AppLogFile, prefix, msg);
             }
         }
 

@@ -739,13 +739,20 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 		/// </summary>
 		public static void ClearNetLogFile()
 		{
-			// The file is closed first so it can be reopened or deleted. When writing is on,
-			// OpenNetLogFile truncates it only if OverwriteNetLogFile is set in the config and
-			// appends otherwise; when writing is off, the file is deleted.
+			// The file is closed first so it can be emptied and reopened or deleted. When writing
+			// is on, it is emptied and reopened; when writing is off, the file is deleted.
 			CloseNetLogFile();
 
 			if (m_writeToNetLogFile)
+			{
+				try
+				{
+					File.WriteAllText(GetNetLogFilePath(), string.Empty);
+				}
+				catch (System.Exception)
+				{  /* Intentionally left blank */ }
 				OpenNetLogFile();
+			}
 			else
 			{
 				string path = GetNetLogFilePath();
@@ -1005,6 +1012,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 			else if (type == LoggingType.Debug)
 			{
 				Log(LogDestinationType.OutputDialog, prefix, msg);
+			}
+			else if (type == LoggingType.Error || type == LoggingType.Info)
+			{
+				Log(LogDestinationType.OutputDialog | LogDestinationType.AppLogFile, prefix, msg);
 			}
         }
 

@@ -33,6 +33,24 @@ namespace Britetec.VidosLite.ConfigManager.Tests
             Assert.False(File.Exists(Path.Combine(Config.GetLogPath(FileLogger.HTTPWriteToFile), "cam1.log")));
         }
 
+        /// <summary>The log viewer's "Clear log file" while the net log is written empties net.log.</summary>
+        [Fact]
+        public void ClearNetLogFileEmptiesTheNetLogWhileItIsWritten()
+        {
+            TestEnvironment.Ensure();
+            Assert.True(Config.Init());
+            Assert.True(Config.OpenConfigFile(Config.ConfigFile.AppConfig));
+            CmLog.Init();
+            string file = Path.Combine(Config.GetLogPath(Config.App.ConfigManager), "net.log");
+            File.WriteAllText(file, "earlier traffic\r\n");
+
+            CmLog.WriteToNetLogFile = true;
+            CmLog.ClearNetLogFile();
+            CmLog.WriteToNetLogFile = false;
+
+            Assert.Equal(string.Empty, File.ReadAllText(file));
+        }
+
         /// <summary>RCP+ logging switched on in the settings logs from the program's start (its warning of the logging answered
         /// No): a device's requests go to the file the device menu's log commands open (its URL id as file name, in the RCP+ log folder).</summary>
         [Fact]
