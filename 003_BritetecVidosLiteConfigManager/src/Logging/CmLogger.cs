@@ -54,7 +54,7 @@ public class CmLogger : ILogger
                 break;
 
             case LogLevel.Trace:
-                cmType = LoggingType.Warning;
+                cmType = LoggingType.Debug;
                 break;
 
             case LogLevel.Warning:
