@@ -30,6 +30,8 @@ public class LogConverter
         }
         StringWriter sw = new StringWriter(); // buffer for TextViewer
         bool isNewLine = false;
+        try
+        {
         string line = tr.ReadLine();
         while (line != null)
         {
@@ -67,7 +69,11 @@ public class LogConverter
             }
             line = tr.ReadLine();
         }
-        tr.Close();
+        }
+        finally
+        {
+            tr.Close();
+        }
         TextViewer tv = new TextViewer(sw.ToString(), 4, false, false);
         sw.Close();
         tv.Width = 1000;
