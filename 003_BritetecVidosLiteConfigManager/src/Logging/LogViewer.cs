@@ -923,8 +923,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                 }
                 catch
                 {
-                    // search range invalid; give up silently
-                    return;
+                    // search range invalid; restart over the whole text
+                    m_searchStart = 0;
+                    m_searchEnd = -1;
+                    retVal = m_richTextBox.Find(searchKeyword, m_searchStart, m_searchEnd, opts);
                 }
                 if (retVal >= 0)
                 {
