@@ -26,6 +26,7 @@ namespace Britetec.VidosLite.ConfigManager {
                 }
                 
                 mouseDownPriv += value;
+                Application.RemoveMessageFilter(this);
                 Application.AddMessageFilter(this);
             } 
             remove {
