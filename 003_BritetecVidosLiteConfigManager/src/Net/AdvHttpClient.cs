@@ -92,7 +92,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
         private bool CertificateCustomValidationCallback(HttpRequestMessage r, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            string requestUri = r.RequestUri.AbsoluteUri.Substring(0, r.RequestUri.AbsoluteUri.Length - r.RequestUri.AbsolutePath.Length);
+            string requestUri = r.RequestUri.GetLeftPart(UriPartial.Authority);
             List<X509Certificate2> intermediates = new List<X509Certificate2>();
             if (chain != null)
             {
@@ -207,20 +207,23 @@ namespace Britetec.VidosLite.ConfigManager.Net
 
         public void GetAsync(string requestUri, List<StringPairObject> headers, Response callback, object userToken, Stream responseStream = null, CancellationToken ct = default(CancellationToken))
         {
-            if (headers != null)
+            HttpMethod httpMethod = this.GetHttpMethod(null);
+            HttpRequestMessage request = this.GetRequest(requestUri, null, httpMethod);
+            if (headers != null && request != null)
             {
                 foreach (var h in headers)
                 {
                     try
                     {
-                        this.Client.DefaultRequestHeaders.Add(h.Name, h.Value);
+                        request.Headers.Add(h.Name, h.Value);
                     }
                     catch
                     {
                     }
                 }
             }
-            this.SendAsync(requestUri, null, callback, userToken, responseStream, ct);
+            AdvHttpClientResponse resp = this.GetResp(requestUri, request, httpMethod, userToken, null, responseStream);
+            this.Client.SendAsync(request, callback, resp, ct);
         }
 
         public void SendEmptyAsync(string requestUri, HttpMethod httpMethod, Response callback, object userToken = null, Stream responseStream = null, CancellationToken ct = default(CancellationToken))
