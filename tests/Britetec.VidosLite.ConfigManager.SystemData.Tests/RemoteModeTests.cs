@@ -130,7 +130,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
                     }));
                     // no service: the dialog's info line says why
                     Func<string> shown = () => (string)logIn.Invoke((Func<string>)(() => ((DynInfoLineControl)field("m_infoLine")).Message));
-                    Assert.True(ProgramHost.WaitFor(() => shown() == Net.AdvHttpClient.ErrorCanceled, 30000), shown());
+                    Assert.True(ProgramHost.WaitFor(() => shown().Contains("Connection refused"), 30000), shown());
                     string error = shown();
 
                     // the user corrects the password and connects again: the service is still not there
@@ -248,8 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
 
             SCConnectEventArgs closed = ConnectAsRoot(config);
             Assert.Equal(Config.DbStatus.OpenError, closed.Status);
-            // a request that cannot be sent ends as cancelled: the program's message for it
-            Assert.Equal(Net.AdvHttpClient.ErrorCanceled, closed.Message);
+            // a request that cannot be sent ends with the connection's own error
+            Assert.Contains("Connection refused", closed.Message);
             Assert.False(config.IsDBOpen);
             config.Disconnect();
         }

@@ -109,6 +109,10 @@ namespace Britetec.VidosLite.ConfigManager.Net
 					catch (Exception ex)
 					{
 						resp.LogError("Request send exception: " + ex.Message);
+						if (!(ex is OperationCanceledException))
+						{
+							throw;
+						}
 					}
 					if (httpResponseMessage == null)
 					{
