@@ -115,6 +115,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
     }
 
     public void Dispose() {
+      DisposeHttpClient();
       if (m_watchRcppMessages) {
         foreach (IDevice d in m_devices)
           d.UnSubscribeMessage(this);
@@ -157,7 +158,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
     /// <param name="devices"></param>
     public bool StartUpload(string file, IEnumerable<IDevice> devices)
     {
-      if (MessageBox.Show(string.Format(tr("Do you really want to upload the following file:") + " " + file), tr("Warning"),
+      if (MessageBox.Show(string.Format("{0} {1}", tr("Do you really want to upload the following file:"), file), tr("Warning"),
           MessageBoxButtons.YesNo) == DialogResult.Yes) {
 
         if (GuiUpdate != null)
@@ -238,6 +239,11 @@ namespace Britetec.VidosLite.ConfigManager.Net
       RcpPlusValue val = null;
 
       m_jobs.Clear();
+      if (m_watchRcppMessages) {
+        foreach (IDevice d in m_devices)
+          d.UnSubscribeMessage(this);
+      }
+      m_devices.Clear();
       m_devices.AddRange(devices);
 
       foreach (IDevice device in devices) {
@@ -370,6 +376,12 @@ namespace Britetec.VidosLite.ConfigManager.Net
     /// </summary>
     void ProcessNextJob()
     {
+      if (m_jobs.Count == 0)
+      {
+        EndTransfer();
+        return;
+      }
+
       Job job = m_jobs.Peek();
 
       if (job.mode == Mode.Upload)
