@@ -41,7 +41,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 			{
 				try
 				{
-					Uri uri = new Uri(m_url);
+					Uri uri = new Uri(m_url.EndsWith("/") ? m_url : m_url + "/");
 					Uri uri2 = new Uri(uri, m_remoteFile);
 					return uri2.ToString();
 				}
@@ -74,7 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 		{
 			AdvHttpClient advHttpClient = new AdvHttpClient(m_device, forceNetClient: true);
 			advHttpClient.Timeout = timeout;
-			advHttpClient.SendAsync(RequestUri(), new AdvStreamContent(m_uploadData.Item2, m_uploadData.Item1), continueWith, this, stream, ct);
+			advHttpClient.SendAsync(RequestUri(), m_uploadData != null ? new AdvStreamContent(m_uploadData.Item2, m_uploadData.Item1) : null, continueWith, this, stream, ct);
 		}
 	}
 	public class HttpFileTransferRequestWithMultiPart : HttpFileTransferRequest
