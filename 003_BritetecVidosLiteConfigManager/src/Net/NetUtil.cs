@@ -59,7 +59,7 @@ namespace Britetec.VidosLite.ConfigManager.Net {
     public static void Init() {
       m_hostInfo = Dns.GetHostEntry(Dns.GetHostName());
       if (m_hostInfo != null && m_hostInfo.AddressList.Length > 0) {
-        m_isHostNet_192_168_x_x = m_hostInfo.AddressList[0].ToString().StartsWith("192.168.") ? true : false;
+        m_isHostNet_192_168_x_x = GetFirstIPv4Address().StartsWith("192.168.") ? true : false;
       }
 
       IPGlobalProperties properties = IPGlobalProperties.GetIPGlobalProperties();
@@ -411,7 +411,7 @@ namespace Britetec.VidosLite.ConfigManager.Net {
       if (disallowMulticast && vals[0] >= 224) {
         return false;
       }
-      if (disallowLinkLocal && vals[0] == 169) {
+      if (disallowLinkLocal && vals[0] == 169 && vals[1] == 254) {
         return false;
       }
       return true;
@@ -519,7 +519,7 @@ namespace Britetec.VidosLite.ConfigManager.Net {
       foreach (NetworkInfo ni in m_networkInfos) {
         foreach (NIAddress addr in ni.Addresses) {
           if (addr.AddressFamily == AddressFamily.InterNetwork) {
-            if (ipAddr.StartsWith(addr.LocalAddrNetPart)) {
+            if (ipAddr.StartsWith(addr.LocalAddrNetPart) && (addr.LocalAddrNetPart.Length == 0 || ipAddr.Length == addr.LocalAddrNetPart.Length || ipAddr[addr.LocalAddrNetPart.Length] == '.')) {
               return true;
             }
             if (firstInterfaceOnly) {
