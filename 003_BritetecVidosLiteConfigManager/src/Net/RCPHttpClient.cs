@@ -103,7 +103,12 @@ namespace Britetec.VidosLite.ConfigManager.Net
     private Stream GetRequestContent(HttpRequestMessage req)
     {
       if (req.Content is AdvStreamContent)
-        return (req.Content as AdvStreamContent).Stream;
+      {
+        Stream s = (req.Content as AdvStreamContent).Stream;
+        if (s.CanSeek)
+          s.Seek(0, SeekOrigin.Begin);
+        return s;
+      }
 
       MemoryStream ms = new MemoryStream();
       req.Content.CopyToAsync(ms, null).GetAwaiter().GetResult();
@@ -173,8 +178,9 @@ namespace Britetec.VidosLite.ConfigManager.Net
       rd = new RequestData(this, response, request,
         new AdvHttpClient.Response(r =>
         {
-          lock (m_active)
-            m_active.Remove(rd);
+          if (r.Completed)
+            lock (m_active)
+              m_active.Remove(rd);
 
           if (!tp.ResponseSend)
             callback?.Invoke(r);
@@ -314,7 +320,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
             }
             while (cnt > 0);
 
-            rd.Client.sendRequest(Timeout.Milliseconds, OpHttpData, os);
+            rd.Client.sendRequest((int)Timeout.TotalMilliseconds, OpHttpData, os);
 
             return;
           }
@@ -425,7 +431,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
         }
         if (h.action != RcpReplyKeepAlive)
         {
-          if (response.HttpResponseMessage.StatusCode > System.Net.HttpStatusCode.BadRequest)
+          if (response.HttpResponseMessage.StatusCode >= System.Net.HttpStatusCode.BadRequest)
             response.ErrorMessage = response.HttpResponseMessage.ReasonPhrase;
 
           rd.done();
@@ -512,12 +518,13 @@ namespace Britetec.VidosLite.ConfigManager.Net
         var waitHandles = new WaitHandle[] {
           tp.GetCancellationToken().WaitHandle,
           m_cts.Token.WaitHandle};
+        CancellationToken ct = m_cts.Token;
         m_task = Task.Run(() =>
         {
 
           WaitHandle.WaitAny(waitHandles);
 
-          if (m_task.IsCanceled)
+          if (ct.IsCancellationRequested)
             return;
 
           sendLocked(HttpStatusCode.RequestTimeout, "Connection time outed.");
@@ -665,7 +672,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
           if (responseLen < 0)
             responseLen = (int)m_response.BytesTransmitted * 2;
 
-          m_response.PercentDone = (int)m_response.BytesTransmitted * 100 / responseLen;
+          m_response.PercentDone = (int)((long)m_response.BytesTransmitted * 100 / responseLen);
           if (m_response.PercentDone < 100)
             m_callback?.Invoke(m_response);
         }
