@@ -18,7 +18,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 int line = 1;
                 foreach (var l in m_arr)
                 {
-                    if (line > 1)
+                    if (l != 0 && sb.Length > 0)
                         sb.Append(", ");
 
                     if (l == 0)
