@@ -199,6 +199,20 @@ namespace Britetec.VidosLite.ConfigManager.DeviceServices.Tests
             DevicePages.Close(view, device);
         }
 
+        /// <summary>An account name longer in UTF-8 than the account's name field is cut to the field: the user name stays.</summary>
+        [Fact]
+        public void StorageAccountsPageSavesALongJapaneseNameAndKeepsTheUserName()
+        {
+            using (var standIns = StandInsWith("encoder1.txt"))
+            {
+                var view = OpenAccounts(standIns, out RcppDevice device);
+                Gui.Invoke((Action)(() => ((TextBox)Field(view, "AccountName").Control).Text = "正面玄関カメラの録画アーカイブ"));
+                Assert.True(Save(view));
+                Assert.Equal("ftpuser", Account(device).UserName);
+                DevicePages.Close(view, device);
+            }
+        }
+
         /// <summary>
         /// The account login test saves the account, then shows the device's answer to the check: success on encoder1, the
         /// refused login where the device answers 2.

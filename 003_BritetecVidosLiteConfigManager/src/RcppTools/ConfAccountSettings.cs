@@ -80,6 +80,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 {
                     this.Name = this.Name.Substring(0, 32);
                 }
+                while (Encoding.UTF8.GetByteCount(this.Name) > 32)
+                    this.Name = this.Name.Substring(0, this.Name.Length - 1);
                 
                 byte[] utf8Bytes = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(Name));
                 ConvertArray.Copy(ref ret, i, utf8Bytes.Length, utf8Bytes);
