@@ -89,7 +89,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools {
             // Classified as As50Ascii.
             byte[] val = new byte[140];
             for (int i = 0; i < 5; i++) {
-                val[i] = 0xFF;
+                val[i] = (i < 4) ? (byte)0 : (byte)0xFF;
             }
 
             if (password.Length > 0) {
