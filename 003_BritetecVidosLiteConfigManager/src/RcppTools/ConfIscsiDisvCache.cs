@@ -152,8 +152,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                         }
                         else if (tagLen == 20)
                         {
-                            byte[] ipArr = new byte[20];
-                            Array.Copy(arr, index, ipArr, 0, 20);
+                            byte[] ipArr = new byte[16];
+                            Array.Copy(arr, index, ipArr, 0, 16);
                             IPAddress ipA;
                             try
                             {
@@ -310,8 +310,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     case ConfIscsiDisvCachePathGroupTagEn.PathIp:
                         if (tagLen == 4 || tagLen == 20)
                         {
-                            byte[] ipArr = new byte[tagLen];
-                            Array.Copy(arr, index, ipArr, 0, tagLen);
+                            byte[] ipArr = new byte[tagLen == 20 ? 16 : tagLen];
+                            Array.Copy(arr, index, ipArr, 0, ipArr.Length);
                             IPAddress ipA;
                             try
                             {
