@@ -109,7 +109,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             index += 2;
             switch (tag)
             {
-                case 0:
+                default:
                     if (len >= 16)
                     {
                         m_jpegOptions.Add(new JPEGOptions(arr, index));
