@@ -73,7 +73,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr == null)
+                if (m_valArr == null || m_valArr.Length <= 5)
                 {
                     return false;
                 }
@@ -81,7 +81,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr == null)
+                if (m_valArr == null || m_valArr.Length <= 5)
                 {
                     return;
                 }
@@ -93,7 +93,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr == null)
+                if (m_valArr == null || m_valArr.Length <= 5)
                 {
                     return false;
                 }
@@ -101,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr == null)
+                if (m_valArr == null || m_valArr.Length <= 5)
                 {
                     return;
                 }
@@ -113,7 +113,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return false;
                 }
@@ -121,7 +121,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return;
                 }
@@ -133,7 +133,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return 0;
                 }
@@ -141,7 +141,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return;
                 }
@@ -153,7 +153,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return false;
                 }
@@ -161,7 +161,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr == null)
+                if (FlagsAvailable == false)
                 {
                     return;
                 }
