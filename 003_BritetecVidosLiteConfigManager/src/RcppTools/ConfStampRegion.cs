@@ -44,7 +44,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             int readLength = 0;
             int tempPos = pos;
-            while (tempPos < arr.Length)
+            while (tempPos < arr.Length && readLength < regionLength)
             {
                 ConfStampRegionItem itm = ConfStampRegionItem.Create(arr, ref tempPos);
                 if (itm == null)
