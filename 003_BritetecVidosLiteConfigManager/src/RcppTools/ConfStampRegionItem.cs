@@ -123,7 +123,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         {
             get
             {
-                if (m_valArr.Length <= 6)
+                if (m_valArr.Length < 8)
                 {
                     return 0;
                 }
@@ -131,7 +131,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                if (m_valArr.Length > 6)
+                if (m_valArr.Length >= 8)
                 {
                     SetUInt16(6, value);
                 }
