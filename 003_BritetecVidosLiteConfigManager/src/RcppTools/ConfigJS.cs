@@ -17,8 +17,12 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             int first = 0;
             int next = 0;
             next = source.IndexOf("\n", first);
-            while (next > 0)
+            while (first < source.Length)
             {
+                if (next < 0)
+                {
+                    next = source.Length;
+                }
                 string line = source.Substring(first, next - first);
                 line = line.Trim();
                 if (line.StartsWith("gen4comp"))
@@ -26,7 +30,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     arr.AddBiComSubcomponent(line);
                 }
                 first = next + 1;
-                next = source.IndexOf("\n", first);
+                next = first < source.Length ? source.IndexOf("\n", first) : -1;
             }
 
 
