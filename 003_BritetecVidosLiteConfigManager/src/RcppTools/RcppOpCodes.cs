@@ -474,7 +474,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public const OpCode CONF_KBD_PASSWORD_r = (OpCode)0xA691030;
         public const OpCode CONF_KBD_PASSWORD_w = (OpCode)0xA691031;
         public const OpCode CONF_KBD_CONNECT_PARAMS_r = (OpCode)0xA330C30;
-        public const OpCode CONF_KBD_CONNECT_PARAMS_w = (OpCode)0xA330C30;
+        public const OpCode CONF_KBD_CONNECT_PARAMS_w = (OpCode)0xA330C31;
         public const OpCode CONF_KBD_CONFIG_CAMERA_MAPPING_r = (OpCode)0xE2540C30;
         public const OpCode CONF_KBD_CONFIG_CAMERA_MAPPING_w = (OpCode)0xE2540C31;
         public const OpCode CONF_KBD_LICENSED_CHANNELS = (OpCode)0xE21F0430;
