@@ -76,7 +76,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 {
                     break;
                 }
-                Items.Add(voTemp.Line, voTemp);
+                Items[voTemp.Line] = voTemp;
             }
         }
 
