@@ -536,6 +536,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Controls {
                         var leftTargetLocation = new Rectangle(new Point(10 - leftIconInfo.Image.Width, 0), img.Size);
                         var leftSourceLocation = new Rectangle(new Point(), img.Size);
                         g.DrawImage(img, leftTargetLocation, leftSourceLocation, GraphicsUnit.Pixel);
+                        if(img != leftIconInfo.Image)
+                            img.Dispose();
                         targetX += 10;
                     }
                 }
@@ -547,6 +549,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Controls {
                 var rightTargetLocaton = new Rectangle(new Point(width - rightImage.Size.Width, 0), rightImage.Size);
                 var rightSourceLocation = new Rectangle(new Point(), rightImage.Size);
                 g.DrawImage(rightImage, rightTargetLocaton, rightSourceLocation, GraphicsUnit.Pixel);
+                if(rightImage != iconInfo.Image)
+                    rightImage.Dispose();
             }
 
             s_cache.Add(cacheKey, image);
