@@ -294,7 +294,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public async Task<VCAConfigProfile> GetProfileConfig ( uint profile )
         {
-            if ( Vca.TryGetValue ( profile, out VCAConfigProfile value ) == false )
+            bool found;
+            VCAConfigProfile value;
+
+            lock ( VcaSyncRoot )
+            {
+                found = Vca.TryGetValue ( profile, out value );
+            }
+
+            if ( found == false )
             {
                 byte[] data = await LoadProfile ( profile ).ConfigureAwait ( false );
                 value = OnVcaConfigLoaded ( data );
@@ -344,13 +352,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 if (pconfig != null)
                 {
-                    if (Vca.ContainsKey ( config.ConfigID ) == false)
+                    lock ( VcaSyncRoot )
                     {
-                        Vca.Add ( config.ConfigID, new VCAConfigProfile () );
-                    }
+                        if (Vca.ContainsKey ( config.ConfigID ) == false)
+                        {
+                            Vca.Add ( config.ConfigID, new VCAConfigProfile () );
+                        }
 
-                    Vca[ config.ConfigID ].Load ( pconfig.Payload );
-                    return Vca[ config.ConfigID ];
+                        Vca[ config.ConfigID ].Load ( pconfig.Payload );
+                        return Vca[ config.ConfigID ];
+                    }
                 }
             }
 
