@@ -1248,7 +1248,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					X509ChainElement element = enumerator.Current;
 					if (element.Certificate != null)
 					{
-						m_tls.AddServerCertificate(certificate);
+						m_tls.AddServerCertificate(element.Certificate);
 					}
 				}
 
@@ -1847,10 +1847,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			catch (ArgumentNullException e)
 			{
 				LogHttpClient(LoggingCategory.Error, valueRequest, "Device.HttpDownloadStringAsync: " + e.Message);
+				valueRequest.ValueOptions?.SendError(-1, e.Message);
+				HttpDownloadStringAsync();
 			}
 			catch (WebException e)
 			{
 				LogHttpClient(LoggingCategory.Error, valueRequest, "Device.HttpDownloadStringAsync: " + e.Message);
+				valueRequest.ValueOptions?.SendError(-1, e.Message);
+				HttpDownloadStringAsync();
 			}
 		}
 
