@@ -246,7 +246,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     {
       // OK Button automatically disables after pressing it
       // so this is needed to actually execute the code manually
-      if (e.KeyCode == Keys.Return)
+      if (e.KeyCode == Keys.Return && m_buttonOK.Enabled)
       {
         m_buttonOK_Click(this, new EventArgs());
       }
@@ -498,7 +498,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
       if (m_textBoxURL.Text.Contains("://") && !overrideVal && !(m_textBoxURL.Text.Contains("bvms://")))
         return;
       RemovePrefix();
-      URL = new Url(prefix + m_textBoxURL.Text);
+      m_textBoxURL.Text = prefix + m_textBoxURL.Text;
+      URL = new Url(m_textBoxURL.Text);
     }
 
     // replace prefix
@@ -508,7 +509,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
       int IndexOfProtocol = textBoxUrlString.IndexOf("://");
       if (IndexOfProtocol < 0)
         return;
-      URL = new Url(textBoxUrlString.Substring(IndexOfProtocol + 3));
+      m_textBoxURL.Text = textBoxUrlString.Substring(IndexOfProtocol + 3);
+      URL = new Url(m_textBoxURL.Text);
     }
 
     private bool IPv4OutOfRange()
