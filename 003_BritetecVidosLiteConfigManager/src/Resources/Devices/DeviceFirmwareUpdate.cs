@@ -174,6 +174,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                 // after a while try again
                                 Task.Delay(5000).ContinueWith(t =>
                                 {
+                                    if (State != FirmwareUpdateState.Running && State != FirmwareUpdateState.Queued)
+                                        return;
                                     CmLog.Log(LoggingCategory.FirmwareUpload, $"Device {Device.URL.ID}: Restarting update after retry delay");
                                     StartUpdate(this.CurrentUpload);
                                 });
@@ -306,7 +308,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     if (LoadedStates.Contains(Device.InitialValuesState))
                     {
                         CmLog.Log(LoggingCategory.FirmwareUpload, $"Device {Device.URL.ID}: Initial values loaded (state: {Device.InitialValuesState}), transitioning to Available");
-                        State = FirmwareUpdateState.Available;
+                        lock (this)
+                        {
+                            if (State == FirmwareUpdateState.Booting)
+                                State = FirmwareUpdateState.Available;
+                        }
                     }
                     else
                     {
@@ -402,7 +408,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             if (LoadedStates.Contains(Device.InitialValuesState))
             {
                 CmLog.Log(LoggingCategory.FirmwareUpload, $"Device {Device.URL.ID}: Initial values loaded successfully, transitioning to Available");
-                State = FirmwareUpdateState.Available;
+                lock (this)
+                {
+                    if (State == FirmwareUpdateState.Booting)
+                        State = FirmwareUpdateState.Available;
+                }
             }
         }
 
@@ -600,6 +610,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 CmLog.Log(LoggingCategory.FirmwareUpload, $"Device {Device.URL.ID}: Firmware upload not possible - {message.Short}");
                 SetErrorMessage(message.Short, message.ToolTip, ERROR_CODE_IMMPOSIBILE_UPLOAD);
+                return false;
             }
             else
             {
