@@ -1,6 +1,8 @@
+using System.IO;
 using System.Text;
 using System.Threading;
 using Britetec.VidosLite.ConfigManager.OnlineUpdate;
+using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using RemoteServiceStandIns;
 using Xunit;
 
@@ -29,6 +31,19 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
                 Assert.True(done.Wait(10000));
                 Assert.Equal(CheckUpdateStatus.UpdateAvailable, status);
             }
+        }
+
+        /// <summary>Of the firmware folders newer than the installed version, the highest is offered, by its path and its version.</summary>
+        [Fact]
+        public void FirmwareUpdateNamesTheHighestNewerFolder()
+        {
+            string folder = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "firmware");
+            DirectoryInfo[] dirs = { new DirectoryInfo(Path.Combine(folder, "7.10")), new DirectoryInfo(Path.Combine(folder, "6.40")) };
+            string newVersion = "", updatePath = "";
+
+            Assert.True(DeviceTools.FirmwareUpdateAvailable(dirs, "05.0x", ref newVersion, ref updatePath));
+            Assert.Equal(dirs[0].FullName, updatePath);
+            Assert.EndsWith(".7.10", newVersion);
         }
     }
 }

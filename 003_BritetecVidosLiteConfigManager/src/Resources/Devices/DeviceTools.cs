@@ -750,7 +750,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex("[0-9]{1,2}");
                 foreach (DirectoryInfo dir in dirs)
                 {
-                    Match m = rgx.Match(dir.Name.Substring(0, 2));
+                    Match m = rgx.Match(dir.Name.Substring(0, Math.Min(2, dir.Name.Length)));
                     if (m.Success)
                     {
                         // build a decimal number from the path name, the single hex values gets mantissa -> BCD format
@@ -770,12 +770,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         if (newInt > oldInt && dir.FullName.Contains("not") == false && dir.FullName.Contains("use") == false)
                         {
                             update = true;
-                            newVersion = dir.Parent + "." + dir.Name;
-
                             if (newInt >= newIntMax)
                             {
                                 newIntMax = newInt;
                                 updatePath = dir.FullName;
+                                newVersion = dir.Parent + "." + dir.Name;
                             }
                         }
                     }
@@ -936,7 +935,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             if (device is IscsiDevice)
             {
-                DeviceTools.ShowInWebBrowser("https:\\" + (device as IscsiDevice).Controller.URL.IpAddress);
+                DeviceTools.ShowInWebBrowser("https://" + (device as IscsiDevice).Controller.URL.IpAddress);
                 return;
             }
 
@@ -1543,16 +1542,19 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         // ResetDevices
         public static void ResetDevices(IResourceView resView, int delay = 0)
         {
-            m_rebootDevices.Clear();
-            foreach (IDevice device in resView.Targets.Devices)
+            lock (m_rebootDevices)
             {
-                if (delay == 0)
+                m_rebootDevices.Clear();
+                foreach (IDevice device in resView.Targets.Devices)
                 {
-                    device.ResetHardware();
-                }
-                else
-                {
-                    m_rebootDevices.Add(device);
+                    if (delay == 0)
+                    {
+                        device.ResetHardware();
+                    }
+                    else
+                    {
+                        m_rebootDevices.Add(device);
+                    }
                 }
             }
 
@@ -1957,9 +1959,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            if (txt.Length > 0 & showMessages)
+            if (txt.Length > 0)
             {
-                TopMostMessageBox.Show(txt, DeviceTools.tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                if (showMessages)
+                {
+                    TopMostMessageBox.Show(txt, DeviceTools.tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
                 return false;
             }
             return true;
@@ -2582,9 +2587,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                TopMostMessageBox.Show(DeviceTools.tr("Error writing file:") + " " + ex.Message, DeviceTools.tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             } 
         }
 
@@ -2680,11 +2685,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         private static List<IDevice> m_rebootDevices = new List<IDevice>();
         private static void RebootTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach (IDevice device in m_rebootDevices)
+            List<IDevice> devices;
+            lock (m_rebootDevices)
+            {
+                devices = new List<IDevice>(m_rebootDevices);
+                m_rebootDevices.Clear();
+            }
+            foreach (IDevice device in devices)
             {
                 device.ResetHardware();
             }
-            m_rebootDevices.Clear();
         }
         #endregion ============================================================ Private ==============================================================
     }

@@ -911,8 +911,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         /// <summary>
         /// Compares a number built from oldVersion with the leading number of each directory name.
-        /// It returns true if some directory is higher, sets updatePath to the highest such
-        /// directory and sets newVersion from a qualifying directory. Any parse or lookup exception
+        /// It returns true if some directory is higher and sets updatePath and newVersion from the
+        /// highest such directory. Any parse or lookup exception
         /// gives false.
         /// </summary>
         public static bool FirmwareUpdateAvailable(System.IO.DirectoryInfo[] dirs, string oldVersion, ref string newVersion, ref string updatePath)
@@ -954,7 +954,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     // A directory is considered only if its first two characters contain a digit;
                     // its leading number then comes from StringTools.GetPrefixNumber.
-                    if (!regex.Match(directoryInfo.Name.Substring(0, 2)).Success)
+                    if (!regex.Match(directoryInfo.Name.Substring(0, Math.Min(2, directoryInfo.Name.Length))).Success)
                     {
                         continue;
                     }
@@ -979,14 +979,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     if (num2 > num && !directoryInfo.FullName.Contains("not") && !directoryInfo.FullName.Contains("use"))
                     {
                         result = true;
-                        // newVersion is overwritten by every qualifying directory, so it reflects
-                        // the last one in enumeration order. updatePath follows only the highest
-                        // number seen, with ties going to the later directory.
-                        newVersion = directoryInfo.Parent?.ToString() + "." + directoryInfo.Name;
+                        // newVersion and updatePath follow the highest number seen, with ties
+                        // going to the later directory.
                         if (num2 >= num3)
                         {
                             num3 = num2;
                             updatePath = directoryInfo.FullName;
+                            newVersion = directoryInfo.Parent?.ToString() + "." + directoryInfo.Name;
                         }
                     }
                 }
@@ -1142,7 +1141,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // the device's own URL.
                 if (device is IscsiDevice)
                 {
-                    ShowInWebBrowser("https:\\" + ((IscsiDevice)device).Controller.URL.IpAddress);
+                    ShowInWebBrowser("https://" + ((IscsiDevice)device).Controller.URL.IpAddress);
                 }
                 else
                 {
@@ -1781,16 +1780,19 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         public static void ResetDevices(IResourceView resView, int delay = 0)
         {
-            m_rebootDevices.Clear();
-            foreach (IDevice device in resView.Targets.Devices)
+            lock (m_rebootDevices)
             {
-                if (delay == 0)
+                m_rebootDevices.Clear();
+                foreach (IDevice device in resView.Targets.Devices)
                 {
-                    device.ResetHardware(true);
-                }
-                else
-                {
-                    m_rebootDevices.Add(device);
+                    if (delay == 0)
+                    {
+                        device.ResetHardware(true);
+                    }
+                    else
+                    {
+                        m_rebootDevices.Add(device);
+                    }
                 }
             }
 
@@ -2248,9 +2250,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            if (text.Length > 0 && showMessages)
+            if (text.Length > 0)
             {
-                TopMostMessageBox.Show(text, tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
+                if (showMessages)
+                {
+                    TopMostMessageBox.Show(text, tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
+                }
                 return false;
             }
 
@@ -2923,7 +2928,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 // Writes one URL string per device, replacing any existing file. Each element is
                 // cast to Device. Any exception, including a failed cast or a write error, is
-                // caught and ignored, so the user sees no message.
+                // shown to the user in a message box.
                 using (TextWriter textWriter = new StreamWriter(saveFileDialog.FileName, false))
                 {
                     foreach (Device device in devices)
@@ -2937,8 +2942,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                TopMostMessageBox.Show(tr("Error writing file:") + " " + ex.Message, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand, null);
             }
         }
 
@@ -2979,12 +2985,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         private static void RebootTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach (IDevice item in m_rebootDevices)
+            System.Collections.Generic.List<IDevice> devices;
+            lock (m_rebootDevices)
+            {
+                devices = new System.Collections.Generic.List<IDevice>(m_rebootDevices);
+                m_rebootDevices.Clear();
+            }
+
+            foreach (IDevice item in devices)
             {
                 item.ResetHardware(true);
             }
-
-            m_rebootDevices.Clear();
         }
     }
 }
