@@ -171,7 +171,7 @@ public class DeviceTypeInfo : IDeviceTypeInfo
         {
             uint fullCode = DeviceTypeConverters.ToUint(DeviceType);
             uint toHi = fullCode & 0x00FF0000;
-            toHi <<= 8;
+            toHi >>= 8;
             uint toLo = fullCode & 0x0000FF00;
             toLo >>= 8;
             return toHi | toLo;
@@ -251,8 +251,8 @@ public class DeviceTypeInfo : IDeviceTypeInfo
         }
         else if ((platform == DTPlatform.VideoJet) ||
             (platform == DTPlatform.CPP_ENC) ||
-            (string.Compare(name, "VideoJet", true) >= 0) ||
-            (string.Compare(name, "VIP X", true) >= 0))   // VIP X is not CPP13 compliant (on discovery without login)
+            (name.IndexOf("VideoJet", StringComparison.OrdinalIgnoreCase) >= 0) ||
+            (name.IndexOf("VIP X", StringComparison.OrdinalIgnoreCase) >= 0))   // VIP X is not CPP13 compliant (on discovery without login)
         {
             dc = DeviceClassEn.Encoder;
         }
