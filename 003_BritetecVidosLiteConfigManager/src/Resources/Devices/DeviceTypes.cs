@@ -967,7 +967,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     {
                         if (!_pidvids.ContainsKey(_subID))
                         {
-                            _pidvids.Add(_subID, dti.DeviceType);
+                            Dictionary<byte, Dictionary<ulong, DeviceType>> _pidvid = new Dictionary<byte, Dictionary<ulong, DeviceType>>(m_deviceTypeByHidPidVid);
+                            _pidvid[dti.RcppHwId] = new Dictionary<ulong, DeviceType>(_pidvids) { { _subID, dti.DeviceType } };
+                            m_deviceTypeByHidPidVid = _pidvid;
                         }
                     }
                     else
@@ -1010,7 +1012,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			if (DeviceTypeInfo.ContainsKey(_deviceType))
                 return _deviceType;
 
-            if (typeName != null)
+            if (string.IsNullOrEmpty(typeName))
             {
                 switch (Britetec.VidosLite.ConfigManager.Resources.Devices.DeviceTypeInfo.GetTypeScheme(_deviceType))
                 {
@@ -1027,8 +1029,6 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         break;
                 }
             }
-            else
-	            typeName = "";
 
 			// Create a new device type info entry
 			DeviceTypeInfo _dti = new DeviceTypeInfo(_deviceType, 0, DTPlatform.Unknown, typeName);
@@ -1285,9 +1285,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		        {
 			        // dynamicaly create new deviceType entry
 			        DeviceTypeInfo _dti = new DeviceTypeInfo(_bte, subType, "", DTPlatform.Unknown);
-			        m_deviceTypeInfo[_dti.DeviceType] = _dti;
+			        Dictionary<DeviceType, DeviceTypeInfo> _infos = new Dictionary<DeviceType, DeviceTypeInfo>(m_deviceTypeInfo);
+			        _infos[_dti.DeviceType] = _dti;
+			        m_deviceTypeInfo = _infos;
 			        if (!pidvids.ContainsKey(subType))
-				        pidvids.Add(subType, _dti.DeviceType);
+			        {
+				        Dictionary<ulong, DeviceType> _newPidvids = new Dictionary<ulong, DeviceType>(pidvids);
+				        _newPidvids.Add(subType, _dti.DeviceType);
+				        Dictionary<byte, Dictionary<ulong, DeviceType>> _pidvid = new Dictionary<byte, Dictionary<ulong, DeviceType>>(m_deviceTypeByHidPidVid);
+				        _pidvid[(byte) rcpgen] = _newPidvids;
+				        m_deviceTypeByHidPidVid = _pidvid;
+			        }
 				return _dti;
                 }
 
