@@ -236,7 +236,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 			#region public methods
 			public string GetValue(string key = null) {
 				if (key == null)
-					return m_values.Values.First();
+					return m_values.Values.FirstOrDefault() ?? "";
 				if (m_values.TryGetValue(key, out string val))
 					return val;
 				return "";
@@ -1040,7 +1040,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 				var respStr = val != null ? val.ToString() : null;
 				string respErrMsg = null;
 				if (vo.Error || ResponseContainsError(respStr, out respErrMsg)) {
-					if (loadnext && InitValuesV2.Contains(vo.CommandID)) {
+					if (loadnext && InitValuesV2.Contains(vo.CommandID) && !InitValuesV1.Contains(vo.CommandID)) {
 						// When we get for example divarAn cameras with firmware 2.140, then the command set will fail,
 						// because this is used for Firmware 3.0 and later. We'll use V1 command set then.
 						SetInitialValuesToLoad(1);
