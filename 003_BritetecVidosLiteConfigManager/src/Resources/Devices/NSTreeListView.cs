@@ -100,6 +100,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
                 return;
             m_shutdown = true;
             DeviceManager.deviceReplaced -= Replace;
+            lock (m_pendingLinkedDevices) {
+                foreach (var pending in m_pendingLinkedDevices)
+                    pending.initialValuesReceived -= Device_initialValuesReceived;
+                m_pendingLinkedDevices.Clear();
+            }
         }
         #endregion
 
@@ -139,9 +144,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
                         AddSubDevices(device, _node);
                     else {
                         var state = device.InitialValuesState;
-                        if (state == InitialValuesState.ConnectedAndSucceeded ||
-                            state == InitialValuesState.ConnectedAndFailed)
+                        if (state != InitialValuesState.ConnectedAndSucceeded &&
+                            state != InitialValuesState.ConnectedAndFailed) {
+                            device.initialValuesReceived -= Device_initialValuesReceived;
                             device.initialValuesReceived += Device_initialValuesReceived;
+                            lock (m_pendingLinkedDevices)
+                                m_pendingLinkedDevices.Add(device);
+                        }
                     }
                 }
 
@@ -478,6 +487,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
             DBTreeListViewNode node = GetNode(device);
             if (node != null && device.LinkedDeviceConnected) {
                 device.initialValuesReceived -= Device_initialValuesReceived;
+                lock (m_pendingLinkedDevices)
+                    m_pendingLinkedDevices.Remove(device);
                 AddSubDevices(device, node);
             }
         }        
@@ -536,6 +547,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
         bool m_alignColumnHeadWidthOnResize = false;
 
         bool m_unconfiguredDeviceSelected = false;
+        readonly HashSet<IDevice> m_pendingLinkedDevices = new HashSet<IDevice>();
         #endregion
 
         private void NSTreeListView_Resize(object sender, EventArgs e) {
