@@ -216,7 +216,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					m_autodetectXmlDevice = DeviceManager.GetDeviceByUrl(Settings.Settings.NetworkScanAutodetectXmlDeviceURL);
 					if (m_autodetectXmlDevice == null)
 					{
-						CreateUnkownDevice();
+						m_autodetectXmlDevice = CreateUnkownDevice();
+						if (m_autodetectXmlDevice.RcppDeviceClass != null)
+						{
+							m_autodetectXmlDevice.RcppDeviceClass.loadAutodetectXmlResponse += RcppDeviceClass_loadAutodetectXmlResponse;
+						}
 					}
 					else
 					{
@@ -267,7 +271,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         AutodetectXmlCollection autodetectXmlCollection = new AutodetectXmlCollection();
                         autodetectXmlCollection.Parse(responseBody);
                         ParseDevicesList(autodetectXmlCollection);
-                        m_autodetectXmlDevice = CreateUnkownDevice();
+                        if (m_autodetectXmlDevice == null)
+                        {
+                            m_autodetectXmlDevice = CreateUnkownDevice();
+                            if (m_autodetectXmlDevice.RcppDeviceClass != null)
+                            {
+                                m_autodetectXmlDevice.RcppDeviceClass.loadAutodetectXmlResponse += RcppDeviceClass_loadAutodetectXmlResponse;
+                            }
+                        }
                     }
                     catch (OperationCanceledException)
                     {
@@ -362,6 +373,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		{
 			if (IsShutdown)
 			{
+				m_semaphore.Release();
 				return;
 			}
 			// Check if the callback task is not running
@@ -437,6 +449,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			{
 				if (IsShutdown)
 				{
+					NetworkScanner.releaseDetailBuffers();
+					DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 					return;
 				}
 				if (xmlDeviceDetails != null)
@@ -595,6 +609,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					
 					if (IsShutdown)
 					{
+						DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 						return;
 					}
 					if (m_ipFilter.Allow(nsDevice.URL.IpAddress, nsDevice.DeviceType) == false)
@@ -868,6 +883,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			{
 				if (IsShutdown)
 				{
+					DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 					return;
 				}
 
@@ -902,6 +918,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				{
 					if (IsShutdown)
 					{
+						DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 						return;
 					}
 					if (CmLog.IsDiscoveryLogActive(DiscoveryDetails.RemoveZombieDevice))

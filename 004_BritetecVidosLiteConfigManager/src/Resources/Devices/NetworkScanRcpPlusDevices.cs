@@ -87,7 +87,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		private static Task m_callbackTask = null!;
 		/// <summary>
 		/// One slot means at most one scan in flight. Scan takes it, and it is given back either by
-		/// the continuation of the processing task or by the suspended path. The same object is the
+		/// the continuation of the processing task or by the suspended or shut-down path. The same object is the
 		/// lock for m_suspendCount.
 		/// </summary>
 		private static readonly SemaphoreSlim m_semaphore = new SemaphoreSlim(1, 1);
@@ -276,7 +276,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 					if (m_autodetectXmlDevice == null)
 					{
-						CreateUnkownDevice();
+						m_autodetectXmlDevice = CreateUnkownDevice();
+						if (m_autodetectXmlDevice.RcppDeviceClass != null)
+						{
+							m_autodetectXmlDevice.RcppDeviceClass.loadAutodetectXmlResponse += RcppDeviceClass_loadAutodetectXmlResponse;
+						}
 					}
 					else if (m_autodetectXmlDevice != null && m_autodetectXmlDevice.RcppDeviceClass != null)
 					{
@@ -329,7 +333,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					ParseDevicesList(autodetectXmlItems);
 					// Setting the field is what lets the processing pass merge the items, since
 					// that pass merges them only when the field is not null.
-					m_autodetectXmlDevice = CreateUnkownDevice();
+					m_autodetectXmlDevice ??= CreateUnkownDevice();
 				}
 				catch (OperationCanceledException)
 				{
@@ -411,9 +415,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 		private static void NetworkScanCallback(object obj, IRcpHeader hdr, RcpInputStream ris)
 		{
-			// Returns without starting a processing pass.
+			// Returns without starting a processing pass and gives back the slot taken by Scan.
 			if (IsShutdown)
+			{
+				m_semaphore.Release();
 				return;
+			}
 
 			if (m_callbackTask != null)
 			{
@@ -496,7 +503,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			while (GetParseXmlDeviceDetails(ref xmlDeviceDetails!, ref idx))
 			{
 				if (IsShutdown)
+				{
+					NetworkScanner.releaseDetailBuffers();
+					DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 					return;
+				}
 
 				// A null parse result is skipped, but the index has already moved on.
 				if (xmlDeviceDetails != null)
@@ -644,7 +655,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					nsDevNo += 1;
 
 					if (IsShutdown)
+					{
+						DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 						return;
+					}
 
 					// exclude devices with no RCP{+} address or serial port address
 					if (!m_ipFilter.Allow(nsDevice.URL.IpAddress, nsDevice.DeviceType) || nsDevice.XmlDevDet == null || nsDevice.DeviceType == DeviceType.None
@@ -897,7 +911,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			foreach (IDevice device in DeviceManager.Devices)
 			{
 				if (IsShutdown)
+				{
+					DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 					return;
+				}
 
 				// Every stored device ages by one per pass. Shown devices and devices with an
 				// active firmware update are capped at MaxTTL-1. Example: with MaxTTL 3, an unseen
@@ -930,7 +947,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				foreach (var device in removeDevices)
 				{
 					if (IsShutdown)
+					{
+						DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = false;
 						return;
+					}
 
 					if (Logging.CmLog.IsDiscoveryLogActive(DiscoveryDetails.RemoveZombieDevice))
 						Log($"Network scan, remove zombie device. URL: {device.URL.URL}, MAC: {device.MacAddress}, DeviceClassType: {device.DeviceClassType}, name: {device.Name}");
