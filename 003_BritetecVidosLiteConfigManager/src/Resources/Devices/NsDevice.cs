@@ -231,7 +231,7 @@ public class NetworkScanVSDK
 
     public static string GetDeviceInfoSwVersion(DeviceInfo deviceInfo)
     {
-        if (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos"))
+        if (deviceInfo.ProgID != null && (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos")))
             return "";
 
         var deviceInfo4 = deviceInfo as Ixdalin.VideoSDK.GCALib.IDeviceInfo4;
@@ -428,7 +428,10 @@ public class NetworkScanVSDK
             return;
 
         NsDevice nsDevice = CreateNsDevice(deviceInfo, "");
-        if (m_nsDevices.TryGetValue(deviceInfo.URL, out nsDevice))
+        bool found;
+        lock (m_nsDevices)
+            found = m_nsDevices.TryGetValue(deviceInfo.URL, out nsDevice);
+        if (found)
         {
             IDevice device = DeviceManager.GetDeviceByUrlID(nsDevice.URL.ID);
             if (device != null)
