@@ -785,7 +785,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     m_lastInitialValuesLoaded = DateTime.UtcNow.Subtract(new TimeSpan(0,1,0));
                     m_selfTriggeredLoadInitialValues = true;
-                    LoadInitialValues(LoadInitialValuesMode.All, null);
+                    LoadInitialValues(LoadInitialValuesMode.All, vo.Sync, vo.Tag as Action);
                     return;
                 }
                 m_loadInitialValuesTask.SetValueReceived(id, true);
@@ -903,6 +903,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             if(httpClient == null)
             {
+                OnHttpClientOperationFinishedThread(
+                    new AdvHttpClientResponse(
+                        GetDeviceURI()
+                        , "OnvifDevice.RequestAsync: No HTTP client"
+                        , new HttpClientUserTag(operations, operation, "")
+                        , false
+                        , null
+                        , null
+                    )
+                );
                 return;
             }
             
@@ -980,6 +990,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         )
                     );
                 }
+            }
+            else
+            {
+                OnHttpClientOperationFinishedThread(
+                    new AdvHttpClientResponse(
+                        requestUrl,
+                        @"OnvifDevice.RequestAsync: Set operations disabled",
+                        new HttpClientUserTag(operations, operation, xAddr),
+                        false,
+                        httpClient
+                    )
+                );
             }
             LogNet(LoggingType.REQUEST, requestUrl, operation, "", "",
                 operation.Params.Count > 0 ? operation.Params[0].ValueOptions : new ValueOptions());
@@ -2069,7 +2091,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
                 XmlNode capabilities = category.ChildNodes[2].LocalName == @"Capabilities" ? category.ChildNodes[2].FirstChild : null;
                 ss = xaddr.Split("/".ToCharArray(), 4);
-                xaddr = "/" + ss[3];
+                xaddr = "/" + (ss.Length > 3 ? ss[3] : "");
                 ServiceEn service = OnvifServiceCollection.GetServiceByNamespace(ns);
                 if(service != ServiceEn.None)
                 {
@@ -2549,7 +2571,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         }
         public override void NotifyDeviceIsOnline(bool start, bool reloadInitialValues)
         {
-            NotifyDeviceIsOnline(start, 1);
+            NotifyDeviceIsOnline(start, 1, reloadInitialValues);
         }
         public void NotifyDeviceIsOnline(bool start, int startDelaySec, bool reloadInitialValues = false)
         {
@@ -2577,7 +2599,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 Status = DeviceStatus.Unreachable;
                 m_reloadInitialValues = true;
             }
-            NotifyDeviceIsOnline(true, 30, false);
+            NotifyDeviceIsOnline(true, 30, !vo.Error);
         }
         public override void SetHardwareToDefaults()
         {
@@ -2609,7 +2631,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if(comtype == @"Soft")
                 {
                     m_reloadInitialValues = true;
-                    NotifyDeviceIsOnline(true, 30);
+                    NotifyDeviceIsOnline(true, 30, true);
                 }
             }
         }
@@ -3073,6 +3095,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     m_firmwareUpgradeTimer.Interval = 1000;
                 }
+                m_firmwareUpgradeTimer.Start();
             }
             else
             {
