@@ -234,6 +234,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     else
                     {   // (re)establish connection
+                        client?.disconnect();
                         m_credential = m_url.Credential;
                         client = m_rcpClient = new Britetec.RcpPlus.RcpClient(m_url.URL, m_credential);
                     }
@@ -434,6 +435,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (subscribers.Length != 0 && subscribers[0] != null || subscribers.Length > 1)
                     foreach (IMessageConsumer mc in subscribers)
                     {
+                        if (mc == null)
+                            continue;
                         ISynchronizeInvoke sync;
                         if (!m_messageSync.TryGetValue(mc, out sync))
                             sync = DeviceManager.SynchronizingObject;
@@ -749,7 +752,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public async override Task<byte[]> DoRcppRequest(uint opcode, int numericDescriptor, byte[] requestBytes, CancellationToken cancellationToken)
         {
             TaskCompletionSource<byte[]> tcs = new TaskCompletionSource<byte[]>();
-            CancellationTokenRegistration ctreg = cancellationToken.Register(() => { tcs.TrySetCanceled(cancellationToken); });
+            using CancellationTokenRegistration ctreg = cancellationToken.Register(() => { tcs.TrySetCanceled(cancellationToken); });
 
             if (m_disposed || m_shutdown)
                 throw new RcppException((0x0121));

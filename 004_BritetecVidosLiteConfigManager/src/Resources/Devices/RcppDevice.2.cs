@@ -314,8 +314,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     else
                     {
-                        // With no active subscription a new client is built from the current URL
-                        // and credential before subscribing.
+                        // With no active subscription the current client is disconnected and a new
+                        // one is built from the current URL and credential before subscribing.
+                        client?.disconnect();
                         m_credential = m_url.Credential;
                         client = m_rcpClient = new RcpClient(m_url.URL, m_credential, 0, 0);
                     }

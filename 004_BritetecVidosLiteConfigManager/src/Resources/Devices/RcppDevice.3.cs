@@ -57,7 +57,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             var tcs = new TaskCompletionSource<byte[]>();
             // If the token fires before a reply arrives, the task becomes canceled and the await
             // at the end throws instead of returning bytes.
-            cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
+            using CancellationTokenRegistration registration = cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
 
             // Return early if disposed or shutdown
             if (m_disposed || m_shutdown)
