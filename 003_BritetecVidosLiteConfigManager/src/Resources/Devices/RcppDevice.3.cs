@@ -239,9 +239,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         {
                             this.SendValueResponse(valueOptions, null);
                             this.LogNetBiCom(LoggingType.Error, "rcpp:09A50C31n0", valueOptions, "Corrupt BiCom command reply received.");
+                            this.OnBicomCommandReceived(valueOptions.CommandID, valueOptions, false);
                             flag9 = false;
                         }
-                        bool flag10 = flag9 && array != null && array.Length >= 5;
+                        bool flag10 = flag9 && array != null && array.Length >= 5 && array.Length >= 5 + (array[0] >= 128 ? 1 : 0);
+                        if (flag9 && !flag10)
+                        {
+                            this.SendValueResponse(valueOptions, null);
+                            this.OnBicomCommandReceived(valueOptions.CommandID, valueOptions, false);
+                        }
                         if (flag10)
                         {
                             int num2 = 0;
@@ -268,6 +274,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                 if (flag14)
                                 {
                                     BiComValue biComValue = this.GetBiComValue(commandID);
+                                    if (biComValue == null)
+                                    {
+                                        this.SendValueResponse(valueOptions, null);
+                                        this.OnBicomCommandReceived(commandID, valueOptions, false);
+                                    }
                                     bool flag15 = biComValue != null;
                                     if (flag15)
                                     {
@@ -430,7 +441,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     {
                         this.SendRcpPlusEvent(hdr, valueOptions);
                     }
-                    bool flag40 = rcpPlusValue2 != null && rcpPlusValue2.TryGetValue(hdr.num, out object obj2);
+                    object obj2 = null;
+                    bool flag40 = rcpPlusValue2 != null && rcpPlusValue2.TryGetValue(hdr.num, out obj2);
                     if (flag40)
                     {
                         base.LogNet(LoggingType.WriteReply, hdr, obj2, valueOptions);
@@ -728,8 +740,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         }
                         else
                         {
-                            rcpPlusValue = new RcpPlusValue(hdr.opCode, this);
-                            this.m_rcpPlusValues.Add(rcpPlusValue.TagCode, rcpPlusValue);
+                            lock (this.m_rcpPlusValues)
+                            {
+                                rcpPlusValue = (RcpPlusValue)this.m_rcpPlusValues[RcpPlusValue.GetRcppTagCode(hdr.opCode)];
+                                if (rcpPlusValue == null)
+                                {
+                                    rcpPlusValue = new RcpPlusValue(hdr.opCode, this);
+                                    this.m_rcpPlusValues.Add(rcpPlusValue.TagCode, rcpPlusValue);
+                                }
+                            }
                         }
                         bool flag7 = hdr.opCode == OpCode.GetNetworkConfiguration && hdr.status == 160;
                         if (flag7)

@@ -544,11 +544,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     this.SendValueResponse(vo, null);
                     this.LogNetBiCom(LoggingType.RcpBadMessageCommand, "rcpp:09A50C31n0", vo, "Corrupt BiCom command reply received.");
+                    this.OnBicomCommandReceived(vo.CommandID, vo, false);
                     ok = false;
                 }
 
-                // Replies shorter than five bytes, or whose read failed, get no further handling
-                // here.
+                // Replies shorter than five bytes are answered with a null response and free
+                // their BiCom slot.
+                if (ok && (data == null || data.Length < 5))
+                {
+                    this.SendValueResponse(vo, null);
+                    this.OnBicomCommandReceived(vo.CommandID, vo, false);
+                }
+
                 if (ok && data != null && data.Length >= 5)
                 {
                     int offset = 0;
@@ -565,7 +572,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     // An operation byte of zero marks an error or empty reply. Example: {0x01, a,
                     // b, c, 0x00, 0x12} has offset 0 and length 6, so 0x12 is logged as the error
                     // code. A five-byte reply whose first byte is 0x80 or more passes the length
-                    // check above but matches neither branch, so nothing further happens.
+                    // check above but matches neither branch; it is answered like a short reply.
                     if (data.Length >= 5 + offset && data[4 + offset] == 0)
                     {
                         if (data.Length > 5 + offset)
@@ -579,9 +586,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     }
                     else if (data.Length >= 5 + offset)
                     {
-                        // The BiCom value is looked up by the caller's CommandID, so replies for
-                        // commands with no registered BiComValue are dropped silently.
+                        // The BiCom value is looked up by the caller's CommandID; replies for
+                        // commands with no registered BiComValue get a null response.
                         BiComValue bcv = this.GetBiComValue(cmd);
+
+                        if (bcv == null)
+                        {
+                            this.SendValueResponse(vo, null);
+                            this.OnBicomCommandReceived(cmd, vo, false);
+                        }
 
                         if (bcv != null)
                         {
@@ -693,6 +706,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        this.SendValueResponse(vo, null);
+                        this.OnBicomCommandReceived(cmd, vo, false);
                     }
                 }
             }
