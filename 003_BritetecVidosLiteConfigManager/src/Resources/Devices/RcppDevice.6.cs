@@ -524,8 +524,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 case 3060:
                     m_confVirtualLines.Set(rcppValue.GetByteArray(0));
                     // After the virtual line table is replaced, each known camera is flagged by
-                    // its key; with no lines or no cameras the cameras keep their earlier flags.
-                    if (m_confVirtualLines.LinesCount > 0 && m_cameras.Count > 0)
+                    // its key; an empty table clears the flags of all known cameras.
+                    if (m_cameras.Count > 0)
                     {
                         foreach (var camera in m_cameras)
                         {

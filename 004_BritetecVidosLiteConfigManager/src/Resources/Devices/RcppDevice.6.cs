@@ -640,11 +640,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     break;
 
                 case RcpCommands.LOCAL_VIRTUAL_LINES:
-                    // The virtual-line data is replaced first; cameras are marked only when lines
-                    // exist and cameras are known, so an empty line list leaves their flags as
-                    // they were.
+                    // The virtual-line data is replaced first; every known camera is then marked,
+                    // so an empty line list clears their flags.
                     m_confVirtualLines.Set(rcppValue.GetByteArray(0));
-                    if (m_confVirtualLines.LinesCount > 0 && m_cameras.Count > 0)
+                    if (m_cameras.Count > 0)
                     {
                         // The camera dictionary key is the line number passed to IsVirtualLine.
                         foreach(KeyValuePair<int, ISubDevice> kvPair in m_cameras)
