@@ -478,6 +478,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
       // contain the preferred scheme and port.
       if (m_url.Protocol == "https" || m_url.Protocol == "http")
       {
+        protocol = m_url.Protocol;
         port = m_url.Port;
         return true;
       } // if

@@ -509,9 +509,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// <inheritdoc />
         public override bool GetProtocolAndPort(ref string protocol, ref ushort port)
         {
-            // When the URL is already http or https, only the port is filled in from it and the
-            // protocol argument is left as the caller passed it.
+            // When the URL is already http or https, the protocol and the port are taken from it.
             if (m_url.Protocol == "https" || m_url.Protocol == "http") {
+                protocol = m_url.Protocol;
                 port = m_url.Port;
                 return true;
             }
