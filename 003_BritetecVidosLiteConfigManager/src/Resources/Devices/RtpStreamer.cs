@@ -119,6 +119,10 @@ internal class RtpStreamer : IDisposable
 
     public void Dispose()
     {
-        m_cts.Cancel();
+        if (!m_cts.IsCancellationRequested)
+        {
+            m_cts.Cancel();
+        }
+        m_cts.Dispose();
     }
 }

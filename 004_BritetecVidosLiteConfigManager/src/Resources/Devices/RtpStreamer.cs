@@ -109,7 +109,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public void Dispose()
         {
-            m_cts.Cancel();
+            if (!m_cts.IsCancellationRequested)
+            {
+                m_cts.Cancel();
+            }
+            m_cts.Dispose();
         }
 
         private enum Flags : int
