@@ -235,6 +235,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     device.URL.SecurePassword = url.SecurePassword;
                     SystemConfigCollection.ReplaceRootServerAndConnect(new SystemConfigServer(device, true), true);
                 }
+                else
+                {
+                    m_connectToServerDest = ConnectToServerDest.AppArg;
+                }
             }
             else if (m_connectToServerDest == ConnectToServerDest.ConfigServer)
             {
