@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.Logging;
 using Britetec.VidosLite.ConfigManager.Net;
@@ -15,6 +16,7 @@ public abstract class UdpDeviceDiscovery
 
     protected List<IUdpDeviceDiscoveryJob> m_discoveryJobs = new List<IUdpDeviceDiscoveryJob>();
     protected Dictionary<string, NsDevice> m_devices = new Dictionary<string, NsDevice>();
+    private int m_pendingDelayedJobs;
     public abstract IEnumerable<IUdpDeviceDiscoveryJob> CreateUdpDeviceDiscoveryJob(string ipAddressSrc, string mask);
 
     protected virtual bool IsUnicast => false;
@@ -23,6 +25,10 @@ public abstract class UdpDeviceDiscovery
     {
         get
         {
+            if (Volatile.Read(ref m_pendingDelayedJobs) > 0)
+            {
+                return true;
+            }
             if (m_discoveryJobs.Count == 0)
             {
                 return false;
@@ -106,7 +112,18 @@ public abstract class UdpDeviceDiscovery
             {
                 job.Timeout = 10000;
                 var maxMs = r.Next(1, UdpDeviceDiscovery.DefaultTimeout);
-                Task.Delay(maxMs).ContinueWith(_ => job.Discover());
+                Interlocked.Increment(ref m_pendingDelayedJobs);
+                Task.Delay(maxMs).ContinueWith(_ =>
+                {
+                    try
+                    {
+                        job.Discover();
+                    }
+                    finally
+                    {
+                        Interlocked.Decrement(ref m_pendingDelayedJobs);
+                    }
+                });
             }
         }
         else

@@ -2,6 +2,7 @@ using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Britetec.VidosLite.ConfigManager.Net;
 using Britetec.VidosLite.ConfigManager.Logging;
@@ -15,6 +16,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         protected List<IUdpDeviceDiscoveryJob> m_discoveryJobs = new List<IUdpDeviceDiscoveryJob>();
         protected Dictionary<string, NsDevice> m_devices = new Dictionary<string, NsDevice>();
 
+        // Jobs whose delayed start has not run yet; they count as running.
+        private int m_pendingDelayedJobs;
+
         protected volatile bool m_shutdown = false;
 
         public abstract IEnumerable<IUdpDeviceDiscoveryJob> CreateUdpDeviceDiscoveryJob(string ipAddressSrc, string mask);
@@ -25,6 +29,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             get
             {
+                if (Volatile.Read(ref m_pendingDelayedJobs) > 0)
+                {
+                    return true;
+                }
+
                 if (m_discoveryJobs.Count > 0)
                 {
                     lock (m_discoveryJobs)
@@ -109,7 +118,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 foreach (var job in createdDiscoveryJobs)
                 {
                     job.Timeout = DefaultTimeout * 2;
-                    Task.Delay(chunkDelay.Next(1, DefaultTimeout)).ContinueWith(_ => job.Discover());
+                    Interlocked.Increment(ref m_pendingDelayedJobs);
+                    Task.Delay(chunkDelay.Next(1, DefaultTimeout)).ContinueWith(_ =>
+                    {
+                        try
+                        {
+                            job.Discover();
+                        }
+                        finally
+                        {
+                            Interlocked.Decrement(ref m_pendingDelayedJobs);
+                        }
+                    });
                 }
 
                 return;
