@@ -104,6 +104,7 @@ public class UdpDeviceDiscoveryJob : IUdpDeviceDiscoveryJob, IDisposable
                     catch (Exception e)
                     {
                         CmLog.Log(LoggingCategory.DiscoveryUdp, $"UdpDeviceDiscoveryJob.CreateUdpClient, IP-Addr src:{m_ipAddressSrc}, port src:{m_portSrc}, IP-Addr dst:{m_ipAddressDst}, port dst:{m_portDst}, UdpClient creation failed {e.Message}");
+                        throw;
                     }
                 }
 
@@ -245,7 +246,7 @@ public class UdpDeviceDiscoveryJob : IUdpDeviceDiscoveryJob, IDisposable
                 return;
             }
 
-            if (receivedData != null && receivedData.Length != 0 && !m_receivedData.Contains(receivedData))
+            if (receivedData != null && receivedData.Length != 0 && !m_receivedData.Any(d => d.SequenceEqual(receivedData)))
             {
                 m_receivedData.Add(receivedData);
             }

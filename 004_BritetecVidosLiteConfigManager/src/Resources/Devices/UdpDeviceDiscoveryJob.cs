@@ -120,6 +120,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         catch (Exception ex2)
                         {
                             CmLog.Log(LoggingCategory.DiscoveryUdp, $"UdpDeviceDiscoveryJob.CreateUdpClient, IP-Addr src:{m_ipAddressSrc}, port src:{m_portSrc}, IP-Addr dst:{m_ipAddressDst}, port dst:{m_portDst}, UdpClient creation failed {ex2.Message}");
+                            throw;
                         }
                     }
 
@@ -262,7 +263,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return;
                 }
 
-                if (data is not null && data.Length > 0 && m_receivedData.Contains(data) == false)
+                if (data is not null && data.Length > 0 && m_receivedData.Any(d => d.SequenceEqual(data)) == false)
                 {
                     m_receivedData.Add(data);
                 }
