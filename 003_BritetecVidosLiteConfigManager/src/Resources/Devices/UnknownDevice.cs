@@ -109,9 +109,12 @@ public class UnknownDevice : VsdkDevice
             m_initialValuesState = InitialValuesState.LoadFailed;
             this.SendInitialValuesReceivedEvent(r);
 
-            // Now try to Load the values of the new device.
-            this.initialValuesReceived += UnknownDevice_initialValuesReceived;
-            base.LoadInitialValues(LoadInitialValuesMode.All);
+            // The new device loads its own values in Replace; only load here if no new device was created.
+            if (r == this)
+            {
+                this.initialValuesReceived += UnknownDevice_initialValuesReceived;
+                base.LoadInitialValues(LoadInitialValuesMode.All);
+            }
         }
     }
 

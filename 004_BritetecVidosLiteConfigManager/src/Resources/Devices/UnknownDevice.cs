@@ -109,12 +109,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 IDevice obj = Replace(m_detectedType);
                 // The placeholder is marked LoadFailed and listeners get the replacement, or this
-                // device if Create failed; the inherited VSDK load then still runs for the
-                // placeholder.
+                // device if Create failed; only in that case the inherited VSDK load runs for the
+                // placeholder, since a replacement loads its own values in Replace.
                 m_initialValuesState = InitialValuesState.LoadFailed;
                 SendInitialValuesReceivedEvent(obj);
-                initialValuesReceived += UnknownDevice_initialValuesReceived;
-                base.LoadInitialValues(LoadInitialValuesMode.All);
+                if (obj == this)
+                {
+                    initialValuesReceived += UnknownDevice_initialValuesReceived;
+                    base.LoadInitialValues(LoadInitialValuesMode.All);
+                }
             }
         }
 
