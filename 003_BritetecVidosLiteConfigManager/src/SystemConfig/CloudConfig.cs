@@ -204,7 +204,15 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
         public void Copy(ICloudConfig other)
         {
+            if (m_oauth != null)
+            {
+                m_oauth.accessTokenResponse -= OnOauthResponse;
+            }
             m_oauth = other.OAuth2;
+            if (m_oauth != null)
+            {
+                m_oauth.accessTokenResponse += OnOauthResponse;
+            }
             m_companies = other.Companies.ToArray();
             m_credentials = other.NetworkCredential;
             RemoteID = other.RemoteID;
