@@ -108,7 +108,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             set
             {
-                m_shutdown = true;
+                m_shutdown = value;
             }
         }
 
@@ -341,8 +341,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         protected const string XPathDevices = "/system/devices";
 
         protected static Dictionary<SCNodeType, bool> AllCollections = new Dictionary<SCNodeType, bool>{
-            { SCNodeType.device, true },
-            { SCNodeType.pool, true },
+            { SCNodeType.devices, true },
+            { SCNodeType.pools, true },
             { SCNodeType.storage, true },
             { SCNodeType.deviceGroups, true }
         };
@@ -573,7 +573,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 {
                     return false;
                 }
-                attribValue = XPath.Substring(searches[found].Length, (end - (searches[found].Length + 1)));
+                attribValue = XPath.Substring(pos + searches[found].Length, (end - (pos + searches[found].Length + 1)));
                 return true;
             }
             return false;
@@ -1038,13 +1038,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                         {
                             childServer = new SystemConfigServer(d, false);
                             SystemConfigCollection.Add(childServer);
-                            if (!m_childServers.Contains(childServer.ID))
+                            lock (m_childServers)
                             {
-                                m_childServers.Add(childServer.ID);
+                                if (!m_childServers.Contains(childServer.ID))
+                                {
+                                    m_childServers.Add(childServer.ID);
+                                }
                             }
                             add = true;
                         }
-                        if (add)
+                        if (add && childServer != null)
                         {
                             connectServers.Add(childServer);
                         }
@@ -1072,7 +1075,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     server.Disconnect(true);
                 }
                 SystemConfigCollection.Remove(srvID, true);
-                m_childServers.Remove(srvID);
+                lock (m_childServers)
+                {
+                    m_childServers.Remove(srvID);
+                }
             }
 
             // Connect (if DB loaded from server, connect to child server of parent server)
@@ -1885,7 +1891,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     List<SCNodeType> types = new List<SCNodeType>();
                     GetChildsTypes(coll, ref types);
 
-                    if (types.Contains(coll.NodeType))
+                    if (types.Contains(target.NodeType))
                     {
                         if (!m_dbChanged.ChangedCollections.ContainsKey(coll.NodeType))
                         {
