@@ -166,7 +166,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
         public SystemConfigCBS(Net.IOAuth2 auth) : this(null, auth)
         {
-            m_scCheck = new SCCheck(this);
+            m_scCheck = m_scCheck ?? new SCCheck(this);
         }
 
         public override void Connect()
@@ -310,6 +310,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 case HttpClientOperation.RequestHierarchyOfGroups:
                     if (r.Error)
                     {
+                        m_cts?.Cancel();
                         m_connectionStatus = SCDBConnectionStatus.Disconnected;
                         SendConnectionStateChangedEvent(Config.DbStatus.OpenError, r.ErrorMessage);
                         return;
@@ -320,6 +321,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 case HttpClientOperation.RequestListOfDevices:
                     if (r.Error)
                     {
+                        m_cts?.Cancel();
                         m_connectionStatus = SCDBConnectionStatus.Disconnected;
                         SendConnectionStateChangedEvent(Config.DbStatus.OpenError, r.ErrorMessage);
                         return;
@@ -462,7 +464,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         {
             XmlElement node = GetValueAsNode(path);
             var result = node?.InnerText.Trim();
-            return result;
+            return result ?? defVal;
         }
 
         public RemoteDeviceInfo GetDeviceInfo(string mac)
