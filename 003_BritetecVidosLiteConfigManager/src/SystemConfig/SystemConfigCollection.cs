@@ -245,9 +245,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 
             SetRootConfigFlag( systemConfig );
 
-            if ( m_systemConfigByID.ContainsKey( systemConfig.ID ) ) return;
             lock ( m_systemConfigByID )
             {
+                if ( m_systemConfigByID.ContainsKey( systemConfig.ID ) ) return;
                 m_systemConfigByID.Add( systemConfig.ID, systemConfig );
             }
 
@@ -523,8 +523,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 sysConfig.Disconnect();
             }
 
+            if ( connectedConfigurations.Count == 0 && dispossableConfigurations.Count == 0 ) ContinueShutdown();
             connectedConfigurations.Clear();
-            ContinueShutdown();
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             int foundUsingIscsiDbInfo = 0;
             foreach ( IDevice device in target.Devices )
             {
-                if ( device == null ) continue;
+                if ( device == null ) { found++; continue; }
 
                 if ( parentTarget == null || !parentTarget.Devices.Any( d => d.SubDevices.Any( s => s.Value == device ) ) )
                 {
@@ -571,6 +571,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                     {
                         found++;
                     }
+                }
+                else
+                {
+                    found++;
                 }
             }
             return ((foundUsingIscsiDbInfo + found) == target.Devices.Count());

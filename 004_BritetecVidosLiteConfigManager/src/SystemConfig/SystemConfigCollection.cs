@@ -6,8 +6,8 @@
  * object's thread when Init supplied one. Change notifications flagged as collective are not
  * relayed one by one; they are merged per server into a pending map that a 200 ms timer drains
  * into one aggregated event. Shutdown removes closed entries at once, disconnects open ones and
- * removes each when it reports Closed, and the stored continuation is invoked through
- * ContinueShutdown at the end of Shutdown and whenever a removal empties the registry.
+ * removes each when it reports Closed, and the stored continuation is invoked once through
+ * ContinueShutdown, when a removal empties the registry or at the end of Shutdown.
  */
 using System;
 using System.IO;
@@ -293,13 +293,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             // Runs before the duplicate check, so passing an already registered config with
             // IsRootConfig true still makes it the root and clears the flag on the previous root.
             SetRootConfigFlag(systemConfig);
-            if (m_systemConfigByID.ContainsKey(systemConfig.ID))
-            {
-                return;
-            }
-
             lock (m_systemConfigByID)
             {
+                if (m_systemConfigByID.ContainsKey(systemConfig.ID))
+                {
+                    return;
+                }
                 m_systemConfigByID.Add(systemConfig.ID, systemConfig);
             }
 
@@ -594,8 +593,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         /// <summary>
-        /// Set by Shutdown; null at all other times, so ContinueShutdown does nothing outside a
-        /// shutdown.
+        /// Set by Shutdown and taken by the first ContinueShutdown; null at all other times, so
+        /// ContinueShutdown does nothing outside a shutdown and runs the continuation once.
         /// </summary>
         private static Action s_continueShutdown = null;
 
@@ -606,7 +605,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         /// </summary>
         private static void ContinueShutdown()
         {
-            if (s_continueShutdown == null)
+            Action continueWith = System.Threading.Interlocked.Exchange(ref s_continueShutdown, null);
+            if (continueWith == null)
             {
                 return;
             }
@@ -614,16 +614,16 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             {
                 if (s_synchronizingObject.InvokeRequired)
                 {
-                    s_synchronizingObject.BeginInvoke(s_continueShutdown, null);
+                    s_synchronizingObject.BeginInvoke(continueWith, null);
                 }
                 else
                 {
-                    s_continueShutdown();
+                    continueWith();
                 }
             }
             else
             {
-                s_continueShutdown();
+                continueWith();
             }
         }
 
@@ -688,8 +688,9 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
         }
 
         /// <summary>
-        /// Returns true when every device of the target is either found in config by URL ID or is
-        /// an iSCSI device with a drive whose IP is in config's storage collection.
+        /// Returns true when every device of the target is either found in config by URL ID, is
+        /// an iSCSI device with a drive whose IP is in config's storage collection, or is skipped
+        /// (a null entry or a sub-device of a device of parentTarget).
         /// </summary>
         public static bool AllDevicesInDatabase(IIoTarget target, IIoTarget parentTarget, ISystemConfig config)
         {
@@ -700,8 +701,8 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
             {
                 if (device != null)
                 {
-                    // Devices that are sub-devices of any device of parentTarget are skipped and
-                    // add nothing to either counter.
+                    // Devices that are sub-devices of any device of parentTarget are not looked
+                    // up; they count as saved, as null entries do.
                     if (parentTarget == null || !parentTarget
                             .Devices
                             .Any(d =>
@@ -740,6 +741,14 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                             ++savedDevices;
                         }
                     }
+                    else
+                    {
+                        ++savedDevices;
+                    }
+                }
+                else
+                {
+                    ++savedDevices;
                 }
             }
 
