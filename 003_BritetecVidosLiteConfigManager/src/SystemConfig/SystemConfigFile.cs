@@ -384,6 +384,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			}
 			catch { }
 
+			ok = false;
 			return "";
 		}
 
