@@ -222,16 +222,12 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 		{
 			if (DeviceManager.SynchronizingObject.InvokeRequired)
 			{
-				DeviceManager.SynchronizingObject.BeginInvoke((Action)KillServerObject, null);
+				SystemDataServerClient server = m_server;
+				DeviceManager.SynchronizingObject.BeginInvoke((Action)(() => { if (m_server == server) KillServerObject(); else ReleaseServer(server); }), null);
 				return;
 			}
 
 			m_connectionStatus = SCDBConnectionStatus.Disconnected;
-
-			if (m_device != null)
-			{
-				m_device.urlChanged -= OnUrlChanged;
-			}
 
 			if (m_server == null)
 				return;
@@ -245,12 +241,28 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 			m_server = null;
 		}
 
+		private void ReleaseServer(SystemDataServerClient server)
+		{
+			if (server == null)
+				return;
+
+			server.DatabaseChanged -= OnDBChanged;
+			server.ChangeReply -= OnDBChangeReply;
+			server.ChangeReplyO -= OnDBChangeReplyO;
+			server.ConnectionLost -= OnConnectionLost;
+			server.Logout();
+		}
+
 		public override void Dispose()
 		{
 			if (m_disposed) return;
 
 			base.Dispose();
 			DisconnectDeviceEvents();
+			if (m_device != null)
+			{
+				m_device.urlChanged -= OnUrlChanged;
+			}
 			KillServerObject();
 		}
 
@@ -298,7 +310,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
 				if (!ok) result = "";
 				return result;
 			}
-			catch { }
+			catch { ok = false; }
 
 			return "";
 		}
