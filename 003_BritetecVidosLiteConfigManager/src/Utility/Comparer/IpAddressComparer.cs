@@ -99,7 +99,22 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             }
             catch
             {
-                return 0;
+                string a = m_controlType == ControlType.GridView ? sX : iX;
+                string b = m_controlType == ControlType.GridView ? sY : iY;
+                if (m_sortOrder != SortOrder.Ascending)
+                {
+                    string t = a;
+                    a = b;
+                    b = t;
+                }
+                IPAddress tmp;
+                bool okA = IPAddress.TryParse(a, out tmp);
+                bool okB = IPAddress.TryParse(b, out tmp);
+                if (okA != okB)
+                {
+                    return okA ? -1 : 1;
+                }
+                return string.CompareOrdinal(a, b);
             }
 
             byte[] bytesA = ipA.GetAddressBytes();

@@ -192,7 +192,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             }
             catch
             {
-                return 0;
+                bool okA = IPAddress.TryParse(ipX, out ipA);
+                bool okB = IPAddress.TryParse(ipY, out ipB);
+                if (okA != okB)
+                {
+                    return okA ? -1 : 1;
+                }
+                return string.CompareOrdinal(ipX, ipY);
             }
 
             byte[] bytesA = ipA.GetAddressBytes();

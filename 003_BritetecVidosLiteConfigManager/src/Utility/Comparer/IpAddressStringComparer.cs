@@ -36,7 +36,15 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             }
             catch
             {
-                return 0;
+                string a = (m_sortOrder == SortOrder.Ascending) ? x.ToString() : y.ToString();
+                string b = (m_sortOrder == SortOrder.Ascending) ? y.ToString() : x.ToString();
+                bool okA = IPAddress.TryParse(a, out ipA);
+                bool okB = IPAddress.TryParse(b, out ipB);
+                if (okA != okB)
+                {
+                    return okA ? -1 : 1;
+                }
+                return string.CompareOrdinal(a, b);
             }
 
             byte[] bytesA = ipA.GetAddressBytes();

@@ -52,7 +52,15 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             }
             catch
             {
-                return 0; // They sorted cameo list contians invalid IP addresses
+                // Ascending, an invalid address sorts after the valid ones; invalid ones by text, then port.
+                bool okX = IPAddress.TryParse(x, out ipAddress1);
+                bool okY = IPAddress.TryParse(y, out ipAddress2);
+                int invalidResult = (okX != okY) ? (okX ? -1 : 1) : string.CompareOrdinal(x, y);
+                if (invalidResult == 0)
+                {
+                    invalidResult = s1.CompareTo(s2);
+                }
+                return (m_sortOrder == SortOrder.Ascending) ? invalidResult : -invalidResult;
             }
 
             byte[] ip1 = ipAddress1.GetAddressBytes();
