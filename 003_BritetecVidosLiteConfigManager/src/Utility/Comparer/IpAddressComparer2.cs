@@ -38,8 +38,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             string iY = "0";
             if (m_controlType == ControlType.GridView)
             {
-                sX = ((System.Windows.Forms.DataGridViewRow)x).Cells[m_col].Value.ToString();
-                sY = ((System.Windows.Forms.DataGridViewRow)y).Cells[m_col].Value.ToString();
+                sX = Convert.ToString(((System.Windows.Forms.DataGridViewRow)x).Cells[m_col].Value);
+                sY = Convert.ToString(((System.Windows.Forms.DataGridViewRow)y).Cells[m_col].Value);
                 if (sX == sY)
                 {
                     return 0;
