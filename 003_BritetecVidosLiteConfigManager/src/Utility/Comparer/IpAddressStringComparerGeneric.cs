@@ -98,7 +98,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             }
             if (result == 0)
             {
-                result = s1.CompareTo(s2);// compare the port
+                result = (m_sortOrder == SortOrder.Ascending) ? s1.CompareTo(s2) : s2.CompareTo(s1);// compare the port
             }
             return result;
         }
