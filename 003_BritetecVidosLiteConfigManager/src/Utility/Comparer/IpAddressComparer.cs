@@ -22,7 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
             {
                 if (((System.Windows.Forms.ListViewItem)x).SubItems.Count < (m_col + 1))
                 {
-                    return -1;
+                    return ((System.Windows.Forms.ListViewItem)y).SubItems.Count < (m_col + 1) ? 0 : -1;
                 }
                 else if (((System.Windows.Forms.ListViewItem)y).SubItems.Count < (m_col + 1))
                 {

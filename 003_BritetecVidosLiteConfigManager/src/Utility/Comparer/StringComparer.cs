@@ -38,7 +38,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
         {
             // Validate
             if (((ListViewItem)(a)).SubItems.Count < m_col+1) {
-                return -1;
+                return ((ListViewItem)(b)).SubItems.Count < m_col+1 ? 0 : -1;
             }
             if (((ListViewItem)(b)).SubItems.Count < m_col+1) {
                 return 1;
