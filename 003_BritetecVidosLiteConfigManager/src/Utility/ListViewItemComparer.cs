@@ -17,7 +17,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         public Int32 Compare(object a, object b)
         {
             if (((ListViewItem)a).SubItems.Count < m_col + 1)
-                return -1;
+                return ((ListViewItem)b).SubItems.Count < m_col + 1 ? 0 : -1;
             if (((ListViewItem)b).SubItems.Count < m_col + 1)
                 return +1;
             String A, B;

@@ -19,11 +19,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
         public int Compare(object a, object b)
         {
-            // An item lacking column m_col sorts before the other item; for example, an item with
-            // only 2 subitems when m_col is 2.
+            // An item lacking column m_col sorts before an item that has it, and equal to another
+            // item lacking it; for example, an item with only 2 subitems when m_col is 2.
             if (((ListViewItem)a).SubItems.Count < (m_col + 1))
             {
-                return -1;
+                return ((ListViewItem)b).SubItems.Count < (m_col + 1) ? 0 : -1;
             }
             if (((ListViewItem)b).SubItems.Count < (m_col + 1))
             {
