@@ -267,9 +267,11 @@ public static class RcppCgiExtensions
         byte[] payloadBytes = null;
         if (!string.IsNullOrEmpty(payload))
         {
+                int numBase = 10;
                 if (payload.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
                 {
                     payload = payload.Substring(2);
+                    numBase = 16;
                 }
 
                 switch (dt)
@@ -278,16 +280,16 @@ public static class RcppCgiExtensions
                     case RcppDataType.TOctet:
                         payloadBytes = new byte[1];
 
-                        payloadBytes[0] = Convert.ToByte(payload, 10);
+                        payloadBytes[0] = Convert.ToByte(payload, numBase);
                         break;
                     case RcppDataType.TWord:
-                        payloadBytes = ArrayConverters.ToUInt16Arr(GuardedConvert.ToUInt16(payload, 10), ByteOrder.LittleEndian);
+                        payloadBytes = ArrayConverters.ToUInt16Arr(GuardedConvert.ToUInt16(payload, numBase), ByteOrder.LittleEndian);
                         break;
                     case RcppDataType.TDWord:
-                        payloadBytes = ArrayConverters.ToUInt32Arr(GuardedConvert.ToUInt32(payload, 10), ByteOrder.LittleEndian);
+                        payloadBytes = ArrayConverters.ToUInt32Arr(GuardedConvert.ToUInt32(payload, numBase), ByteOrder.LittleEndian);
                         break;
                     case RcppDataType.TInt:
-                        payloadBytes = ArrayConverters.ToInt32Arr(GuardedConvert.ToInt32(payload), ByteOrder.LittleEndian);
+                        payloadBytes = ArrayConverters.ToInt32Arr(numBase == 16 ? Convert.ToInt32(payload, 16) : GuardedConvert.ToInt32(payload), ByteOrder.LittleEndian);
                         break;
                     case RcppDataType.POctet:
                         payload = payload.Replace(" ", "");
