@@ -155,8 +155,11 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             try
             {
-                var cert2 = new X509Certificate2(filePath);
-                byte[] rawData = cert2.RawData;
+                byte[] rawData;
+                using (var cert2 = new X509Certificate2(filePath))
+                {
+                    rawData = cert2.RawData;
+                }
 
                 hCryptMsg = CryptMsgOpenToDecode(65537, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
                 if (hCryptMsg == IntPtr.Zero)
