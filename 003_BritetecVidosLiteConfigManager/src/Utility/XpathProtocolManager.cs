@@ -176,7 +176,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                             return;
                         }
                         LoadValueSystemDevices(id, vo, ioTarget, dynControl);
-                    }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
+                    }, System.Threading.SynchronizationContext.Current != null ? System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext() : System.Threading.Tasks.TaskScheduler.Default
                        );
                     return;
                 }
@@ -224,6 +224,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
                 vo.SendError(-1, "");
                 CmLog.Log(LoggingType.AlarmFacilities, "Invalid id: " + id + ".");
+                return;
             }
             SystemConfig.ISystemConfig systemConfig = SystemConfigCollection.RootSystemConfig;
             if (configFile == Config.ConfigFile.AppConfig)
@@ -322,6 +323,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             Britetec.VidosLite.ConfigManager.SystemConfig.ISystemConfig systemConfig = SystemConfigCollection.RootSystemConfig;
             if (cpSystemDb >= 0 || cameraIdInPath >= 0 || deviceIdInPath >= 0)
             {
+                if (this.CurrentISystemConfig != null)
                 {
                     systemConfig = this.CurrentISystemConfig;
                 }
@@ -372,6 +374,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
                 vo.SendError(-1, "");
                 CmLog.Log(LoggingType.Serialization, "Invalid id: " + id + ".");
+                return;
             }
             bool systemConfigOk = true;
             SystemConfig.ISystemConfig systemConfig = SystemConfigCollection.RootSystemConfig;
