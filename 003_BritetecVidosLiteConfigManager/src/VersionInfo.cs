@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 
 namespace Britetec.VidosLite.ConfigManager {
@@ -7,7 +8,8 @@ namespace Britetec.VidosLite.ConfigManager {
 
         public DateTime BuildTime {
             get {
-                return DateTime.UtcNow;
+                string location = Assembly.GetExecutingAssembly().Location;
+                return string.IsNullOrEmpty(location) ? DateTime.UtcNow : File.GetLastWriteTimeUtc(location);
             }
         }
 

@@ -35,7 +35,14 @@ namespace Britetec.VidosLite.ConfigManager;
 /// </summary>
 public struct VersionInfo
 {
-  public DateTime BuildTime => DateTime.UtcNow;
+  public DateTime BuildTime
+  {
+    get
+    {
+      string location = Assembly.GetExecutingAssembly().Location;
+      return string.IsNullOrEmpty(location) ? DateTime.UtcNow : File.GetLastWriteTimeUtc(location);
+    }
+  }
 
   /// <summary>
   /// Return product version string which has form: "10.16.002", for V10.16.002,  or
