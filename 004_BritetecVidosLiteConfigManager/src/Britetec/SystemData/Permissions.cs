@@ -167,6 +167,7 @@ namespace Britetec.SystemData
             this.m_smStartBackup = true;
             this.m_smDeleteBackup = true;
             this.m_smSecurityLogon = true;
+            this.m_smMakeScreenshot = true;
 
 			// VIDOS
 			this.m_vidosUseVIDOSpermissions = true;
@@ -177,6 +178,7 @@ namespace Britetec.SystemData
 			this.m_vidosRecordingMenu = true;
 			this.m_vidosConnectMenu = true;
             this.m_vidosSecurityLogon = true;
+			this.m_vidosMakeScreenshot = true;
 
 			// unknown is handled like VidosServer; any other type runs neither branch, so this
 			// call clears no right.
