@@ -783,7 +783,16 @@ namespace Britetec.SystemData
             var localXml = xd as XmlDocument;
             if(localXml != null)
             {
-                string content = localXml.OuterXml;
+                string content;
+                m_lock.EnterReadLock();
+                try
+                {
+                    content = localXml.OuterXml;
+                }
+                finally
+                {
+                    m_lock.ExitReadLock();
+                }
                 action(content);
             }
         }
