@@ -254,6 +254,7 @@ namespace Britetec.SystemData
                     if(node != null)
                         node.ParentNode.RemoveChild(node);
                 }
+                node = l.Item(0);
             }
             else
             {
