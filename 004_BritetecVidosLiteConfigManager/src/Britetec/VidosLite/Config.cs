@@ -1552,6 +1552,7 @@ namespace Britetec.VidosLite
                     m_instPathConfigManager = hKey.GetValue(names).ToString();
                 }
             }
+            hKey.Close();
             return true;
         }
 
@@ -2659,12 +2660,14 @@ namespace Britetec.VidosLite
 
                     if (oVal == null)
                     {
+                        hKeyArchivePlayer?.Close();
                         hKeyArchivePlayer = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                         if (hKeyArchivePlayer != null)
                         {
                             oVal = hKeyArchivePlayer.GetValue("ArchivePlayerExe");
                         }
                     }
+                    hKeyArchivePlayer?.Close();
                     if (oVal != null)
                     {
                         sPath = oVal.ToString();
@@ -2686,12 +2689,14 @@ namespace Britetec.VidosLite
 
                     if (oValX == null)
                     {
+                        hKeyConfigManager?.Close();
                         hKeyConfigManager = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\MIVOTRA\ConfigurationManager\InstalledApps");
                         if (hKeyConfigManager != null)
                         {
                             oValX = hKeyConfigManager.GetValue("ConfigManagerExe");
                         }
                     }
+                    hKeyConfigManager?.Close();
                     if (oValX != null)
                     {
                         sPath = oValX.ToString();
@@ -2714,12 +2719,14 @@ namespace Britetec.VidosLite
 
                     if (oVal2 == null)
                     {
+                        hKeyViewer?.Close();
                         hKeyViewer = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                         if (hKeyViewer != null)
                         {
                             oVal2 = hKeyViewer.GetValue("ViewerExe");
                         }
                     }
+                    hKeyViewer?.Close();
                     if (oVal2 != null)
                     {
                         sPath = oVal2.ToString();
@@ -2740,12 +2747,14 @@ namespace Britetec.VidosLite
 
                     if (oVal3 == null)
                     {
+                        hKeyMonitorWall?.Close();
                         hKeyMonitorWall = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                         if (hKeyMonitorWall != null)
                         {
                             oVal3 = hKeyMonitorWall.GetValue("MonitorWallExe");
                         }
                     }
+                    hKeyMonitorWall?.Close();
                     if (oVal3 != null)
                     {
                         sPath = oVal3.ToString();
@@ -2766,12 +2775,14 @@ namespace Britetec.VidosLite
 
                     if (oVal4 == null)
                     {
+                        hKeyVIDOS?.Close();
                         hKeyVIDOS = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixdalin\VIDOS\InstalledApps");
                         if (hKeyVIDOS != null)
                         {
                             oVal4 = hKeyVIDOS.GetValue("VIDOSExe");
                         }
                     }
+                    hKeyVIDOS?.Close();
                     if (oVal4 != null)
                     {
                         sPath = oVal4.ToString();
