@@ -572,11 +572,14 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                 else if (!ContainsCACertificate(new List<KeyStore> { card }, out  certCheck, out keyCheck))
                     flagOk = true;
 
-                if (!flagOk)
+                if (!flagOk || !card.Online)
                 {
                     var answer = TopMostMessageBox.Show(tipText, "Information", MessageBoxButtons.RetryCancel, MessageBoxIcon.Information);
                     if (answer == DialogResult.Cancel)
+                    {
+                        flagOk = false;
                         break;
+                    }
                 }
             } while (!card.Online || !flagOk);
             store.Close(false);
@@ -763,18 +766,30 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     c.valueChanged -= valChanged;
                     c.valueChanged += valChanged;
                 });
+                var passwordCtrl = cm.GetSlave("Password");
+                passwordCtrl.valueChanged -= valChanged;
+                passwordCtrl.valueChanged += valChanged;
                 // Blocks until the dialog closes. The handlers are removed right afterwards, so
                 // the controls no longer call back into this method.
-                var dialogResult = EditMultipleValuesDialog.CreateGenericAutoSizeDialog(tr("Generate and sign key pair"), tableSubject.Control, cm.GetSlave(SubjectCreate), cm.GetSlave(SubjectCancel), parentControl);
-
-                controls.ForEach((c) => { c.valueChanged -= valChanged; });
-                Store.Instance.storeListChanged -= changeStoreList;
+                DialogResult dialogResult;
+                try
+                {
+                    dialogResult = EditMultipleValuesDialog.CreateGenericAutoSizeDialog(tr("Generate and sign key pair"), tableSubject.Control, cm.GetSlave(SubjectCreate), cm.GetSlave(SubjectCancel), parentControl);
+                }
+                finally
+                {
+                    controls.ForEach((c) => { c.valueChanged -= valChanged; });
+                    passwordCtrl.valueChanged -= valChanged;
+                    Store.Instance.storeListChanged -= changeStoreList;
+                }
 
                 if (dialogResult != DialogResult.OK)
                 {
                     return null;
                 }
             }
+            else
+                Store.Instance.storeListChanged -= changeStoreList;
             // Caches the input before validating it, so rejected input still reappears next time.
             CacheData(cm);
 
@@ -895,12 +910,14 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         if (sign == null && !string.IsNullOrEmpty(message))
                         {
                             WaitCursor = false;
+                            Crypto.NCryptDeleteKey(cngData.Key.Handle, 0);
                             return null; // Error
                         }
                     }
                     else
                     {
                         message = tr("Error creating certificate sign request");
+                        Crypto.NCryptDeleteKey(cngData.Key.Handle, 0);
                         WaitCursor = false;
                         return null; // Error
                     }
@@ -937,6 +954,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                             if (!setCertRet)
                             {
                                 message = subject;
+                                Crypto.NCryptDeleteKey(cngData.Key.Handle, 0);
                                 WaitCursor = false;
                                 return null;
                             }
@@ -944,6 +962,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                         catch (Exception ex)
                         {
                             message = ex.Message;
+                            Crypto.NCryptDeleteKey(cngData.Key.Handle, 0);
                             WaitCursor = false;
                             return null;
                         }
@@ -951,6 +970,7 @@ namespace Britetec.VidosLite.ConfigManager.Certificates
                     else
                     {
                         message = tr("Error signing certificate");
+                        Crypto.NCryptDeleteKey(cngData.Key.Handle, 0);
                         WaitCursor = false;
                         return null; // Error
                     }
