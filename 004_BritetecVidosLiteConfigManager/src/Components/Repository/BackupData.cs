@@ -399,7 +399,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.Repository
                 if (name.Length >= BackupData.DateTimeFormat.Length)
                 {
                     var toParse = name.Substring(0, BackupData.DateTimeFormat.Length);
-                    if (value.Name.All(x => char.IsDigit(x) || x == '_') && DateTime.TryParseExact(toParse, BackupData.DateTimeFormat, null, DateTimeStyles.AllowInnerWhite | DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AssumeUniversal, out DateTime toReturn))
+                    if (value.Name.All(x => char.IsDigit(x) || x == '_') && DateTime.TryParseExact(toParse, BackupData.DateTimeFormat, null, DateTimeStyles.AllowInnerWhite | DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AssumeLocal | DateTimeStyles.AdjustToUniversal, out DateTime toReturn))
                         return toReturn;
                 }
             }
