@@ -160,14 +160,14 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
                 return;
             }
 
-            // The flag is set before anything is closed, so the FormClosing event raised by Close
-            // below re-enters and returns at the guard.
-            m_closeDialogRunning = true;
-
             if (m_instance == null)
             {
                 return;
             }
+
+            // The flag is set before anything is closed, so the FormClosing event raised by Close
+            // below re-enters and returns at the guard.
+            m_closeDialogRunning = true;
 
             // Order matters: the collector is stopped and the geometry saved while the form still
             // exists, then the form is closed, disposed and the static reference cleared.
@@ -818,7 +818,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlCollections
             var selectedItem = (ListBoxItem) m_listBoxErrors.SelectedItem;
             // Entries without a source line are ignored, so only errors with line numbers select a
             // row.
-            if (selectedItem == null || selectedItem.ID == 0)
+            if (selectedItem == null || selectedItem.ID == 0 || selectedItem.ID - 1 >= m_listViewSource.Items.Count)
             {
                 return;
             }
