@@ -635,14 +635,18 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     if (m_sync is Control c && !c.IsHandleCreated)
                         return;
 
-                    m_sync.BeginInvoke(new Action(() =>
+                    Action apply = () =>
                     {
                         OnDownload(viproc, result);
                         // Once the download has filled in both IDs, a second pass without forcing
                         // attaches the normal way.
                         if (GetViprocID() > 0 && PluginId > 0)
                             ReloadPlugin(false);
-                    }), null);
+                    };
+                    if (m_sync == null)
+                        apply();
+                    else
+                        m_sync.BeginInvoke(apply, null);
                 };
 
                 if (Downloader != null)
@@ -757,10 +761,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     }
                 });
 
-                // This path returns without calling response, so the caller gets no reply.
+                // This path calls response at once with status -1 and a null value.
                 if (Config == null || camera == null)
                 {
                     Log("Config or camera is null");
+                    vo.Status = -1;
+                    response?.Invoke("VCAconfig", null, vo);
                     return;
                 }
 
@@ -799,6 +805,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             catch (Exception ex)
             {
                 Log("LiveVideo.UploadConfig() upload failed: " + ex.Message);
+                var r = response;
+                response = null;
+                r?.Invoke("VCAconfig", null, new ValueOptions(r, tag) { Status = -1 });
             }
         }
 
@@ -893,6 +902,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             AttachPlugin(0, PluginId, dispayPlugin, next);
         }
 
+        Action<VcaConfigStateEnum> m_onAttached;
+
         private void AttachPlugin(uint viprocID, uint pluginID, uint mode, Action continueWith = null, string hint = null)
         {
             // Same IDs on a connected or configSet plugin: no new attach, only the configuration
@@ -929,7 +940,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             };
 
             // The handler subscribes before the attach call, so a connected state raised during
-            // the call is not missed.
+            // the call is not missed. A handler left from an earlier attach is removed first.
+            vcaStateChanged -= m_onAttached;
+            m_onAttached = onAttached;
             vcaStateChanged += onAttached;
             if (hint != null)
                 Log(String.Format("LiveVideo Attach Plugin ViprocID: 0x{0:X} PluginID 0x{1:X}, mode {2}, ({3})", viprocID, pluginID, mode, hint));
@@ -938,8 +951,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
             try
             {
-                // Errors from this call are caught by the empty catch below; the handler stays
-                // subscribed until a connected state arrives.
+                // Errors from this call are caught below, which removes the handler and sets
+                // configError.
                 Config.AttachPlugin(viprocID, pluginID, mode, Ut.GetLanguage());
                 if (PropertyPanel != IntPtr.Zero)
                 {
@@ -950,7 +963,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                                                               ColorScheme.BackGroundColor.B));
                 }
             }
-            catch {}
+            catch (Exception ex)
+            {
+                vcaStateChanged -= onAttached;
+                OnVcaStateChanged(Config, VcaConfigStateEnum.configError);
+                Log("LiveVideo.Attach failed: " + ex.Message);
+            }
         }
 
         /// <summary>
