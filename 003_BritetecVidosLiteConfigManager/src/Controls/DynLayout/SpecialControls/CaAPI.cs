@@ -15,7 +15,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
         /// </summary>
         public struct FontFamilyDesc
         {
-            [MarshalAs(UnmanagedType.LPStr)]
+            [MarshalAs(UnmanagedType.LPUTF8Str)]
             public string name;
             [MarshalAs(UnmanagedType.LPUTF8Str)]
             public string path;

@@ -87,7 +87,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 8)]
         public struct FontFamilyDesc
         {
-            [MarshalAs(UnmanagedType.LPStr)]
+            [MarshalAs(UnmanagedType.LPUTF8Str)]
             public string name; ///< UTF-8
 
             [MarshalAs(UnmanagedType.LPUTF8Str)]
