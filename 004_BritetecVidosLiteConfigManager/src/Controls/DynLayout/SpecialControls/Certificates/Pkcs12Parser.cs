@@ -43,7 +43,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ce
             SecureStringTools.Use(m_password, pass =>
             {
                 Pkcs12Store pkcs12Store = new Pkcs12StoreBuilder().Build();
-                using (var stream = new FileStream(m_file, FileMode.Open))
+                using (var stream = new FileStream(m_file, FileMode.Open, FileAccess.Read))
                 {
                     pkcs12Store.Load(stream, pass.ToArray());
                 }
