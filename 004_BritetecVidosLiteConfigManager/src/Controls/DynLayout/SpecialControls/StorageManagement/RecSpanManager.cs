@@ -175,11 +175,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
                     valuesRWError++;
                 }
                 // The event fires once, when successes plus errors reach valuesToTransmit. The
-                // success flag passed is that of the reply which completed the count. For example,
-                // if the replies arrive as error, ok, ok, the event reports true.
+                // success flag passed is true only if no reply failed. For example,
+                // if the replies arrive as error, ok, ok, the event reports false.
                 if (this.SecondaryDataReadDone != null && valuesReceived + valuesRWError == valuesToTransmit)
                 {
-                    this.SecondaryDataReadDone(this, flag, this);
+                    this.SecondaryDataReadDone(this, valuesRWError == 0, this);
                 }
             }
 
