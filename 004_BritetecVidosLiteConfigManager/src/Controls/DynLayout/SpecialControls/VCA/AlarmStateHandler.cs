@@ -174,7 +174,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             if (val == null)
                 return;
 
-            SetAlarmLabel((bool)val ? State.ON : State.OFF);
+            if (m_labelAlarm != null)
+                SetAlarmLabel((bool)val ? State.ON : State.OFF);
         }
 
         /// <summary>
