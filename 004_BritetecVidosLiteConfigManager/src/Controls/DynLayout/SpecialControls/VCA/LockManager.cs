@@ -101,7 +101,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				if (vca == TabPageVideo.VcaMode.Off || vca == TabPageVideo.VcaMode.Single) 
 				{
 					// this call updates algorithm if device is licensed for one profile and has been configured offline
-					cam.Device.RcppDeviceClass.ReadDeviceValue(OpCode.COMMON_ACU_TO_CPUProfile, cam.Lock.Line, new ValueOptions(cam.Lock.onProfile, cam.Lock));
+					cam.Device.RcppDeviceClass?.ReadDeviceValue(OpCode.COMMON_ACU_TO_CPUProfile, cam.Lock.Line, new ValueOptions(cam.Lock.onProfile, cam.Lock));
 				}
 				else
 				{
