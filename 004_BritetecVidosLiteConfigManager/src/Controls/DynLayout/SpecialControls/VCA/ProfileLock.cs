@@ -424,7 +424,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 				// show update lock on PTZ camera and the next PTZ command has to be delayed by 20 or 30 s until the lock is processed
 				int timeout = 0;
 				// PTZ cameras pass 30000 ms; all others pass 0.
-				if (m_camera.Device.IsPTZCamera)
+				if (m_camera.Device != null && m_camera.Device.IsPTZCamera)
 				{
 					timeout = 30000;
 				}
