@@ -167,8 +167,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 		}
 
 		/// <summary>
-		/// The old image is disposed in finally even if assigning the new one throws, and that
-		/// exception is swallowed.
+		/// The old image is disposed only after the new one is assigned; an assignment error is
+		/// logged and the old image is kept.
 		/// </summary>
 		public Image BackgroundImage
 		{
@@ -180,16 +180,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					try
 					{
 						m_config.BackgroundImage = value;
-					}
-					catch (Exception)
-					{
-					}
-					finally
-					{
 						if (oldImage != null)
 						{
 							oldImage.Dispose();
 						}
+					}
+					catch (Exception e)
+					{
+						CmLog.Log(LoggingCategory.VCA, "Failed to set BackgroundImage " + e.Source + ": " + e.Message);
 					}
 				}
 			}
