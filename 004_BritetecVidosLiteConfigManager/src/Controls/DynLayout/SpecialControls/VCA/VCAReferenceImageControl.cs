@@ -26,7 +26,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
     public void SetDefaultBG()
     {
-      m_referecnceImagePictureBox.Image = VdnAppearance.Appearance.GetImage("Ixdalin_logo_352x288.png");
+      Image oldImage = m_referecnceImagePictureBox.Image;
+      Image logo = VdnAppearance.Appearance.GetImage("Ixdalin_logo_352x288.png");
+      m_referecnceImagePictureBox.Image = logo;
+      if (oldImage != null && !ReferenceEquals(oldImage, logo)) oldImage.Dispose();
     }
 
     public VCAReferenceImageControl(Britetec.VidosLite.ConfigManager.DynLayout.IDynControl parent)
