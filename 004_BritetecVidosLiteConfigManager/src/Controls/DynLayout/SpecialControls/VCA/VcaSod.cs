@@ -323,6 +323,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             {
                 m_tab.valueChanged -= this.OnValueChanged;
                 m_tab.indexValueChanged -= new DynLayoutDefs.IndexValueChangedDelegate(this.Tab_indexValueChanged);
+                m_tab.indexValueChanged -= new DynLayoutDefs.IndexValueChangedDelegate(this.OnTabChanged);
                 m_tab = null;
                 IDynControl tl = GetSlave("Timeline");
                 tl.Dispose();
@@ -720,6 +721,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             {
                 m_tab.valueChanged -= this.OnValueChanged;
                 m_tab.indexValueChanged -= new DynLayoutDefs.IndexValueChangedDelegate(this.Tab_indexValueChanged);
+                m_tab.indexValueChanged -= new DynLayoutDefs.IndexValueChangedDelegate(this.OnTabChanged);
                 ((DynIndexTabControl)m_tab.DControl).GetTabIcon = null;
                 m_tab = null;
             }
@@ -1148,17 +1150,24 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 else
                 {
                     /* if currently profile has more then one sod id we need a newly created profile name */
-                    oldId = m_detectorid >> 16;
+                    oldId = id >> 16;
                     if (m_idmap.TryGetValue(oldId, out oldName) && oldName.DetectorId.Length > 1)
                         newId = m_newProfileKey;
                 }
 
-                if (newId != m_detectorid)
+                /* the tab is renamed on its own page; the selected page is set again afterwards */
+                bool selected = m_detectorid == id;
+                if (newId != id)
                 {
-                    MoveSamples(m_detectorid, newId);
-                    m_detectorid = newId;
+                    MoveSamples(id, newId);
+                    if (selected)
+                        m_detectorid = newId;
                 }
+                if (!selected)
+                    SetOption("tabpage", id.ToString());
                 SetOption("changeTab", newId + "=" + name);
+                if (!selected)
+                    SetOption("tabpage", m_detectorid.ToString());
             }
         }
 
