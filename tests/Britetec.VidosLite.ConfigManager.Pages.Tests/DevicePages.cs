@@ -43,8 +43,8 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             return view;
         }
 
-        /// <summary>The device pages with the device (one of DeviceManager's) selected, once they are built for it.</summary>
-        internal static DevicesView Show(IDevice device)
+        /// <summary>The device pages with the devices (DeviceManager's) selected, once they are built for them.</summary>
+        internal static DevicesView Show(params IDevice[] devices)
         {
             ProgramHost.Ensure();
             var gui = (Control)Settings.Settings.GuiThreadSynchronizingObject;
@@ -52,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Config.BinPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Britetec.VidosLite.ConfigManager.exe");
             DevicesView view = null;
             bool selected = false;
-            var target = new IoTarget(device);
+            var target = new IoTarget(devices);
             gui.Invoke((Action)(() =>
             {
                 view = new DevicesView();

@@ -159,6 +159,40 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
         }
 
         [Fact]
+        public void AggregationTimeOfTwoCamerasIsSaved()
+        {
+            using (var standIns1 = new StandIns())
+            using (var standIns2 = new StandIns())
+            {
+                RcppDevice one = Known(standIns1.RcpPort1), two = Known(standIns2.RcpPort1);
+                var view = DevicePages.Show(one, two);
+                Gui.Invoke((Action)(() => ((IFormsConfigView)view.IConfigView).FormsControl.FindForm().Show()));
+                Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/Vca")));
+                Assert.True(ProgramHost.WaitFor(() => view.SelectedPage?.ConfigXmlPage.AbsoluteCID == "/Vca"));
+                var vca = OnGui(() => (VCA)view.SelectedPage.GetControlByCID("/Vca/Vca/Analytics"));
+                var slider = OnGui(() => vca.GetSlave("AggregationTime"));
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => slider.ValueString == "3" && slider.Control.Enabled)));
+                DevicePages.EditAndSave(view, () => ((TrackBar)slider.Control).Value = 5);
+                Assert.Equal(50, Convert.ToInt32(DevicePages.Read(one, (OpCode)0x0ACA0130, 1)));
+                Assert.Equal(50, Convert.ToInt32(DevicePages.Read(two, (OpCode)0x0ACA0130, 1)));
+                DevicePages.Close(view, one);
+                DeviceManager.Remove(two);
+            }
+        }
+
+        /// <summary>The stand-in camera at the port, its initial values (its cameras) in.</summary>
+        private static RcppDevice Known(int port)
+        {
+            ProgramHost.Ensure();
+            var device = new RcppDevice(Mivotra.Config.ConfigManager.Shared.Enumerators.Devices.DeviceType.Unknown, "Camera",
+                new RcppTools.Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"));
+            DeviceManager.Add(device);
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
+            return device;
+        }
+
+        [Fact]
         public void AlarmIndicatorFollowsTheDevicesAlarmState()
         {
             OnPage((vca, device) =>

@@ -1292,7 +1292,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                         visible = false;
                     m_parent.VCAControl.SetControlRowVisible(ctrl, visible);
                 }
-                m_parent.VCAControl.SetControlRowVisible(m_buttonScenarioApply, !m_showScenario);
+                m_parent.VCAControl.SetControlRowVisible(m_buttonScenarioApply, value && m_showScenario);
             }
         }
 
@@ -1499,7 +1499,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 }
             }
             if (m_configuration == null)
+            {
+                multipleResponseInvoker.RequestsSent();
                 return;
+            }
             // The returned controls become the upload handler's controls, so their saved events
             // are raised only when the upload reply arrives.
             var controls = UpdateConfiguration(false);
@@ -1508,18 +1511,26 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 var pxTabpage = tabpage as TabPageVideo;
                 if (pxTabpage.Data == null || pxTabpage.Data.ConnectionState != VcaConfigStateEnum.VcaConfigurationRdy)
                 {
+                    multipleResponseInvoker.RequestsSent();
                     return;
                 }
                 if (pxTabpage.Data.Config == null)
+                {
+                    multipleResponseInvoker.RequestsSent();
                     return;
+                }
                 try
                 {
                     if (pxTabpage.Data.Config.Configuration == null)
+                    {
+                        multipleResponseInvoker.RequestsSent();
                         return;
+                    }
                 }
                 catch (Exception ex)
                 {
                     CmLog.Log(LoggingType.Error, "ViprocModeControlManual.SaveValues: Error get VCA Configuration: " + ex.Message);
+                    multipleResponseInvoker.RequestsSent();
                     return;
                 }
                 // Starts the upload handshake that VcaStateChanged completes by raising the saved
@@ -3064,6 +3075,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                         }
                         else
                         {
+                            dlg.Dispose();
                             return;
                         }
                         pxTabpage.Data.Config.SetOption("mergenames", mergenames);
@@ -3234,11 +3246,6 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 response = multipleResponseInvoker.OnResponse;
                 if (cameras.Count > 0)
                 {
-                    if (m_viprocDetectorParams != null)
-                    {
-                        handlerDictionary.Add(ViprocDetectorParams, new Handler(DetectorParams(m_viprocDetectorParams.Buffer), cameras.Count));
-                        SaveCamerasValue(ViprocDetectorParams, m_viprocDetectorParams.Buffer, handlerDictionary[ViprocDetectorParams], cameras, response);
-                    }
                     if (m_viprocAlarmMask != null)
                     {
                         handlerDictionary.Add(ViprocAlarmMask, new Handler(OnViprocAlarmMaskWritten, AlarmMask(m_viprocAlarmMask.Payload), cameras.Count));
@@ -3268,9 +3275,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                     {
                         vcaSODSampleTag.Export(GetSodPaths(cameras));
                     }
-                    m_viprocDetectorParams.RemoveTag((uint)VcaConfiguration.Tags.SOD_DetectorParameters_Samples);
-                    handlerDictionary.Add(ViprocDetectorParams, new Handler(DetectorParams(m_viprocDetectorParams.Buffer), cameras.Count));
-                    SaveCamerasValue(ViprocDetectorParams, m_viprocDetectorParams.Buffer, handlerDictionary[ViprocDetectorParams], cameras, response);
+                    if (m_viprocDetectorParams != null)
+                    {
+                        m_viprocDetectorParams.RemoveTag((uint)VcaConfiguration.Tags.SOD_DetectorParameters_Samples);
+                        handlerDictionary.Add(ViprocDetectorParams, new Handler(DetectorParams(m_viprocDetectorParams.Buffer), cameras.Count));
+                        SaveCamerasValue(ViprocDetectorParams, m_viprocDetectorParams.Buffer, handlerDictionary[ViprocDetectorParams], cameras, response);
+                    }
                     handlerDictionary.Add(VcdOperatorParams, new Handler(OperatorParams(ovdetconfig), cameras.Count));
                     SaveCamerasValue(VcdOperatorParams, ovdetconfig, handlerDictionary[VcdOperatorParams], cameras, response);
                 }
@@ -3335,9 +3345,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 
                     try
                     {
-                        System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-                        fs.Write(vcaconfig, 0, vcaconfig.Length);
-                        fs.Close();
+                        using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
+                        {
+                            fs.Write(vcaconfig, 0, vcaconfig.Length);
+                            fs.Close();
+                        }
                     } catch(Exception ex)
                     {
                         global::Britetec.Util.Logger.LogError("ViprocModeControlManual.m_buttonSaveSettings_Click: " + ex.Message);
