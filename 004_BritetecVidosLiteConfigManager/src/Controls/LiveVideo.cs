@@ -129,6 +129,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
     private ToolStripMenuItem m_menuFreezeVideo;
     private ToolStripMenuItem m_ptz;
     private PictureBox m_pictureBoxBackground;
+    private Bitmap m_errorBitmap;
 
     private System.ComponentModel.Container components = null;
     #endregion
@@ -575,6 +576,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         catch (InvalidComObjectException)
         {
         }
+        finally
+        {
+          m_deviceProxy = null;
+        }
       }
     }
     #endregion
@@ -652,11 +657,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
           catch (COMException x)
           {
             Log("LiveVideo.Connect: " + x.Message);
+            m_tryToConnect = false;
             this.SetPictureAsError(x.Message);
           }
           catch (Exception ex)
           {
             Log("LiveVideo.Connect: " + ex.Message);
+            m_tryToConnect = false;
             this.SetPictureAsError(ex.Message);
           }
         });
@@ -987,6 +994,8 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         Bitmap result = GetErrorBitmap(text, this);
 
         m_pictureBoxBackground.Image = result;
+        m_errorBitmap?.Dispose();
+        m_errorBitmap = result;
         UpdateControlLocation();
       }
     }
@@ -1031,6 +1040,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         if (controller == null && m_ptz != null)
         {
           m_menu.Items.Remove(m_ptz);
+          m_ptz = null;
           return;
         }
 
