@@ -134,6 +134,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 			g.Clear(Color.White);
 			g.DrawString("D", f, sb, 0, 0);
 			sb.Dispose();
+			g.Dispose();
 
 			int top = Int32.MaxValue;
 			int bottom = 0;
@@ -149,6 +150,8 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 					}
 				}
 			}
+
+			tb.Dispose();
 
 			// No inked pixel, such as a glyph drawn entirely outside the bitmap, returns 0 and
 			// leaves offset at -1.
