@@ -2,9 +2,9 @@
  * Paints a page-group tab strip on a dark blue ground. The single checked button's column gets a
  * light blue fill, and flagged groups get a thin line near the bottom of their button.
  * GetActiveRect rebuilds each button's horizontal span by adding up item widths from the strip's
- * left padding. The strip background pass and the button background pass both use that same
- * left-to-right layout. Arrows, overflow and drop-down backgrounds are cleared to flat colours,
- * while separators and status-label backgrounds are left unpainted.
+ * left padding. The strip background pass uses that same left-to-right layout, while the button
+ * background pass fills each button's own item-local area. Overflow and drop-down backgrounds are
+ * cleared to flat colours, while separators and status-label backgrounds are left unpainted.
  */
 using System;
 using System.Collections.Generic;
@@ -26,9 +26,8 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
       }
       protected override void OnRenderArrow(ToolStripArrowRenderEventArgs e)
       {
-         // Graphics.Clear floods the whole clip region of this Graphics with one colour instead of
-         // drawing an arrow glyph.
-         e.Graphics.Clear(Color.Pink);
+         // The base renderer draws the arrow glyph over the already painted background and text.
+         base.OnRenderArrow(e);
       }
 
       protected override void OnRenderOverflowButtonBackground(ToolStripItemRenderEventArgs e)
@@ -155,7 +154,7 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
          ToolStripButton button = e.Item as ToolStripButton;
          if (button == null) return;
 
-         Rectangle bounds = e.Item.Bounds;
+         Rectangle bounds = new Rectangle(Point.Empty, e.Item.Size);
          // The height is stretched to the full strip height so the fill reaches from the top of
          // the strip to its bottom edge.
          bounds.Height = e.ToolStrip.Height;
