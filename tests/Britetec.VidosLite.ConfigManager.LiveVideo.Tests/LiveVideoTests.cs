@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -85,6 +86,76 @@ namespace Britetec.VidosLite.ConfigManager.LiveVideo.Tests
                 foreach (var f in Application.OpenForms.OfType<LiveVideoDialog>().ToList()) f.Close();
             }));
             DeviceManager.Remove(device);
+        }
+
+        /// <summary>
+        /// A camera that keeps 8 presets: the camera control's "Set" offers its slots, and the last one is stored on the
+        /// camera and shown as the chosen preset.
+        /// </summary>
+        [Fact]
+        public void PresetSetStoresTheLastSlotOfACameraWithFewPresets()
+        {
+            ProgramHost.Ensure();
+            var camera = new PresetCamera(8);
+            // the slot choice takes the last slot offered
+            new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 100; i++, System.Threading.Thread.Sleep(100))
+                {
+                    ComboBoxDialog choice = OnGui(() => Application.OpenForms.OfType<ComboBoxDialog>().FirstOrDefault(f => f.Visible));
+                    if (choice != null)
+                    {
+                        choice.BeginInvoke((Action)(() => { choice.ComboBox.SelectedIndex = choice.ComboBox.Items.Count - 1; choice.DialogResult = DialogResult.OK; }));
+                        return;
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            string shown = null;
+            Exception error = null;
+            Gui.Invoke((Action)(() =>
+            {
+                using (var dialog = new CameraControlDialog(camera))
+                {
+                    try
+                    {
+                        typeof(CameraControlDialog).GetMethod("m_buttonPresetSet_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                    }
+                    catch (TargetInvocationException x)
+                    {
+                        error = x.InnerException;
+                    }
+                    shown = (string)dialog.Controls.Find("m_comboBoxPreset", true).OfType<ComboBox>().Single().SelectedItem;
+                }
+            }));
+            Assert.Null(error);
+            Assert.Equal(8, camera.StoredPreset);
+            Assert.Equal("8", shown);
+        }
+
+        /// <summary>A camera controller with a preset limit that keeps the preset last stored.</summary>
+        private class PresetCamera : ICameraController
+        {
+            private class Parameter : INameValuePair
+            {
+                public string Name { get; set; }
+                public string Value { get; set; }
+            }
+
+            private readonly int m_maximumNumberOfPresets;
+
+            public PresetCamera(int maximumNumberOfPresets)
+            {
+                m_maximumNumberOfPresets = maximumNumberOfPresets;
+            }
+
+            public int? StoredPreset { get; private set; }
+            public bool IsControllable => true;
+            public IEnumerable<INameValuePair> Parameters => new[] { new Parameter { Name = "MaximumNumberOfPresets", Value = m_maximumNumberOfPresets.ToString() } };
+            public void PTZ(int pan, int tilt, int zoom, PTZModeEnum mode) { }
+            public void Focus(int speed) { }
+            public void Iris(int speed) { }
+            public void GotoPreset(int preset) { }
+            public void SetPreset(int preset) { StoredPreset = preset; }
         }
     }
 }

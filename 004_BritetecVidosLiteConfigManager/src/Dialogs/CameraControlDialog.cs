@@ -606,9 +606,9 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             }
             else
             {
-                // The numbered choice always offers 1 to 256, whatever m_maximumNumberOfPresets
-                // is.
-                for (int i = 1; i <= 256; i++)
+                // The numbered choice offers 1 to m_maximumNumberOfPresets, matching the preset
+                // list.
+                for (int i = 1; i <= m_maximumNumberOfPresets; i++)
                 {
                     presets.Add(i.ToString());
                 }
@@ -624,9 +624,15 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 
             try
             {
-                // The 1-based position is sent in both modes; named presets are not passed by tag
-                // here.
-                m_cameraController.SetPreset(dlg.SelectedIndex + 1);
+                // Named presets are stored under their tag; numbered presets under the 1-based
+                // position.
+                if (m_useNamedPresets && m_ptzController != null)
+                {
+                    ComboBoxItem selected = (ComboBoxItem)m_comboBoxPreset.Items[dlg.SelectedIndex];
+                    m_ptzController.SetPreset(selected.Tag.ToString(), selected.Text);
+                }
+                else
+                    m_cameraController.SetPreset(dlg.SelectedIndex + 1);
             }
             catch
             {
