@@ -61,7 +61,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             IxdalinDialog.SetStartPosition(this);
 
             BackColor = ColorScheme.DialogBackgroundColor;
-            Closing += new System.ComponentModel.CancelEventHandler(this_Closing);
+            FormClosing += new FormClosingEventHandler(this_Closing);
             // KeyPreview is set in InitializeComponent, so the form sees key presses before the
             // text box and passes them to the search.
             this.KeyDown += new KeyEventHandler(m_searchTask.OnKeyDown);
@@ -218,8 +218,17 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
 		}
 		#endregion
 
-		private void this_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void this_Closing(object sender, FormClosingEventArgs e)
 		{
+			// Application exit, session end and similar closes are let through, and the next
+			// ShowDatabaseViewer then creates a new window.
+			if (e.CloseReason != CloseReason.UserClosing && e.CloseReason != CloseReason.None)
+			{
+				m_searchTask.KillSearchDialog();
+				m_instance = null;
+				return;
+			}
+
 			// Cancelling the close keeps the window alive, so the next ShowDatabaseViewer reuses
 			// it instead of touching a disposed form.
 			e.Cancel = true;
