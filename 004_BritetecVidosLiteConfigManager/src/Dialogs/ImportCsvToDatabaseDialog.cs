@@ -536,8 +536,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
             m_csvItems.Clear();
             m_deviceProtocol = "";
 
-            ParseCsvFileDialog parseCsvFileDialog = new ParseCsvFileDialog(m_textBoxSourceFile.Text);
-
+            using (ParseCsvFileDialog parseCsvFileDialog = new ParseCsvFileDialog(m_textBoxSourceFile.Text))
             if (parseCsvFileDialog.ShowDialog() == DialogResult.OK)
             {
                 m_csvHeader = parseCsvFileDialog.CsvHeader;
