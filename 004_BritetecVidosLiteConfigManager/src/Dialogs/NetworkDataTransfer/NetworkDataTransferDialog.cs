@@ -116,6 +116,10 @@ public partial class NetworkDataTransferDialog : Form
                 }
                 progressMsg += $"Transmitted {bytesReceived / 1024} KB";
             }
+            if (progressMsg.Length > 0)
+            {
+                SetStatus(progressMsg);
+            }
             // A negative progress leaves the bar unchanged. A value such as 150 gets past this
             // check but is then dropped by ProgressBarValue.
             if (progress >= 0)
