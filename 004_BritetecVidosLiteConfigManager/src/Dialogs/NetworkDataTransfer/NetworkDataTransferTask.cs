@@ -112,6 +112,7 @@ public class NetworkDataTransferTask : INetworkDataTransferTask
     /// </summary>
     protected virtual void SendOperationFinished(NetworkDataTransferDialog.StateEn state, string error, MemoryStream stream)
     {
+        State = state;
         CmLog.Log(LoggingCategory.NetworkDataTransferTask, "Transfer task finished: " + m_name + " (" + m_url.URL + ")");
         if (operationFinished != null)
             operationFinished(m_url.ID, state, Tag, error, stream);
