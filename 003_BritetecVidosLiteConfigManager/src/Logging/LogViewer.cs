@@ -682,6 +682,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                     cnt++;
                 }
             }
+            for (; cnt <= 10; cnt++)
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/LogViewer/RegExPattern" + cnt.ToString(), "");
+            }
 
             string findInResPattern = m_comboBoxFind.Text;
             Config.SetValue(
@@ -706,6 +710,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                         findInResPotterns);
                     cnt++;
                 }
+            }
+            for (; cnt <= 10; cnt++)
+            {
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/LogViewer/FindInResPattern" + cnt.ToString(), "");
             }
         }
 

@@ -131,6 +131,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
           i++;
         }
       }
+      for( ; i <= 10; i++ )
+        Config.SetValue( Config.ConfigFile.AppConfig, "/config/ConfigManager/SearchDialog/Pattern" + i.ToString(), "" );
     }
 
 
