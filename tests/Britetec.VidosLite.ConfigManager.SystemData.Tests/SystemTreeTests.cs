@@ -123,6 +123,34 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             config.Disconnect();
         }
 
+        /// <summary>A new pattern that stands before the last match is found from the top of the viewer's text.</summary>
+        [Fact]
+        public void DatabaseViewerSearchFindsANewPatternBeforeTheLastMatch()
+        {
+            var config = StoreEnvironment.Open(Store);
+            string shown = null;
+            int start = 0;
+            bool notFound = false;
+            // a search that finds nothing says so in a message box
+            StoreEnvironment.Answer<Form>(box => { notFound = true; box.DialogResult = DialogResult.OK; }, box => box.Text == "Find");
+            StoreEnvironment.OnGui(() =>
+            {
+                DatabaseViewer.ShowDatabaseViewer(config);
+                var text = Application.OpenForms.OfType<DatabaseViewer>().Single().Controls.OfType<RichTextBox>().Single();
+                shown = text.Text;
+                var options = new SearchOptions { Pattern = "door c" };
+                var search = new SearchTask(text, options);
+                search.Find();
+                options.Pattern = "hall b";
+                search.Find();
+                start = text.SelectionStart;
+                DatabaseViewer.HideDatabaseViewer();
+            });
+            Assert.False(notFound);
+            Assert.Equal(shown.IndexOf("Hall B"), start);
+            config.Disconnect();
+        }
+
         private static IEnumerable<Control> AllControls(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));

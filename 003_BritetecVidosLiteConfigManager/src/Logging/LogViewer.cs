@@ -954,6 +954,8 @@ namespace Britetec.VidosLite.ConfigManager.Logging
                 }
                 else
                 {
+                    m_searchStart = 0;
+                    m_searchEnd = -1;
                     TopMostMessageBox.Show(
                         tr("Search string not found."),
                         tr("Find"),

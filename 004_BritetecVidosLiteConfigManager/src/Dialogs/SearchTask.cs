@@ -22,6 +22,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
     /// </summary>
     private int m_searchStart;
     private int m_findIndexToText;
+    private string m_lastPattern;
     /// <summary>
     /// Upper bound for reverse searches; -1 means the end of the text, and each reverse hit lowers
     /// it to that hit's start.
@@ -42,6 +43,16 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         return;
 
       string searchPattern = m_searchOptions.Pattern;
+      if( searchPattern != m_lastPattern )
+      {
+        m_lastPattern = searchPattern;
+        m_searchStart = 0;
+        m_searchEnd = -1;
+      }
+      if( m_searchStart > m_richTextBox.TextLength )
+        m_searchStart = 0;
+      if( m_searchEnd > m_richTextBox.TextLength )
+        m_searchEnd = -1;
 
       RichTextBoxFinds searchOptions = RichTextBoxFinds.None;
 
@@ -58,6 +69,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         searchOptions |= RichTextBoxFinds.Reverse;
         m_searchStart = 0;
       }
+      else
+        m_searchEnd = -1;
 
       // RichTextBox.Find selects the match and returns its start, or -1 when there is none; any
       // exception ends the call with no message. Down example: "abcabc" yields 0, then 3, after
@@ -90,6 +103,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
         }
         else
         {
+          m_searchStart = 0;
+          m_searchEnd = -1;
           TopMostMessageBox.Show( tr("Search string not found."), tr("Find"), MessageBoxButtons.OK, MessageBoxIcon.Warning );
         }
       }
