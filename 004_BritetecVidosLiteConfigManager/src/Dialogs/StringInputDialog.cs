@@ -81,8 +81,8 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 // switching back; for example, a 26 pixel box becomes 78 and the form grows by 52.
                 // Setting the same mode again leaves both heights unchanged.
                 bool wasMultiline = m_textBox.Multiline;
-                m_textBox.Multiline = value;
                 int oldHeight = m_textBox.Height;
+                m_textBox.Multiline = value;
                 if (wasMultiline && !value)
                 {
                     m_textBox.Height = m_textBox.Height / 3;
@@ -211,7 +211,7 @@ namespace Britetec.VidosLite.ConfigManager.Dialogs
                 //Center dialog to parent (also on multi monitor systems)
                 var currentScreen = System.Windows.Forms.Screen.FromControl(parent);
 
-                this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+                this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
                 this.Location = new System.Drawing.Point(parent.Location.X + currentScreen.Bounds.X + (parent.Width - this.Width) / 2, parent.Location.Y + currentScreen.Bounds.Y + (parent.Height - this.Height) / 2);
 
                 TopLevel = true;
