@@ -100,6 +100,31 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
+        /// <summary>Live levels that the page polls and that come in while it is read again are no answers to its reads.</summary>
+        [Fact]
+        public void AudioAlarmPageReadAgainWhileLiveLevelsComeInShowsTheBandsOfTheAudioLine()
+        {
+            const string Alarm = "/AudioAlarm/Settings/AudioAlarm";
+            var view = Open(m_standIns.RcpPort1, "Camera One", out RcppDevice device);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/AudioAlarm")));
+            Func<ControlState> state = () => (ControlState)Gui.Invoke((Func<ControlState>)(() => view.SelectedPage.GetControlByCID(Alarm).State));
+            Func<string> shown = () => Gui.Invoke((Func<string>)(() => ((AudioAlarm)view.SelectedPage.GetControlByCID(Alarm)).GuiValue)) as string;
+            Assert.True(ProgramHost.WaitFor(() => Value(view, Alarm + "/Name") == "Audio 1" && state() == ControlState.Loaded));
+            string bands = shown();
+
+            // the page read again, and two level replies in before the device answers the reads
+            Gui.Invoke((Action)(() =>
+            {
+                view.SelectedPage.LoadValues();
+                var alarm = (AudioAlarm)view.SelectedPage.GetControlByCID(Alarm);
+                for (int i = 0; i < 2; i++)
+                    alarm.AddValue("rcpp:F17E0C30n1", new byte[AudioAlarm.BandsCount], new ValueOptions { Device = device });
+            }));
+            Assert.True(ProgramHost.WaitFor(() => state() == ControlState.Loaded));
+            Assert.Equal(bands, shown());
+            Close(view, device);
+        }
+
         [Fact]
         public void WebPageShowsTheDevicesSettingsPageAndSavesTheWebInterfaceSwitch()
         {

@@ -198,6 +198,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // Freezing first unsubscribes the single device, stops the timer and disconnects the
             // audio receiver before the receiver is disposed.
             Freeze(true);
+            m_timer.Stop();
+            m_timer.Dispose();
             if (m_audioReceiver != null)
                 m_audioReceiver.Dispose();
             base.Dispose();
@@ -351,7 +353,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (bytes != null)
                 {
                     DControl.EqualizerTrigger.Levels = bytes;
-                    ReceivedCount++;
+                    return;
                 }
                 else
                     ReadWriteError = true;
