@@ -94,10 +94,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             set
             {
-                m_multipleValue = true;
+                m_multipleValue = value;
                 foreach (IDynCheckBox dcb in m_checkBox)
                 {
-                    dcb.MultipleValue = true;
+                    dcb.MultipleValue = value;
                 }
             }
         }
@@ -382,7 +382,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// </summary>
         public uint GetValue(uint origValue)
         {
-            return (origValue & m_currentValueMultipleMask) | m_currentValue;
+            return (origValue & (m_currentValueMultipleMask << m_startBit)) | m_currentValue;
         }
 
         public override void SaveValues()
