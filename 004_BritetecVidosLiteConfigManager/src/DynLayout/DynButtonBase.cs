@@ -175,27 +175,25 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     file = hpBase + "en.chm";
                 }
 
-                if (!File.Exists(dir + "\\" + file))
+                // Without a help file no help is shown, but a value to send on the same button is
+                // still sent.
+                if (File.Exists(dir + "\\" + file))
                 {
-                    // Without a help file the method ends here, so a value to send on the same
-                    // button is not sent either.
-                    return;
-                }
-
-                try
-                {
-                    if (value != null)
+                    try
                     {
-                        Help.ShowHelp(Control, dir + "\\" + file, value);
+                        if (value != null)
+                        {
+                            Help.ShowHelp(Control, dir + "\\" + file, value);
+                        }
+                        else
+                        {
+                            Help.ShowHelp(Control, dir + "\\" + file, nav, par);
+                        }
                     }
-                    else
+                    catch
                     {
-                        Help.ShowHelp(Control, dir + "\\" + file, nav, par);
-                    }
-                }
-                catch
-                {
 
+                    }
                 }
             }
 
@@ -207,7 +205,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     byte[] ar = null;
                     // Spaces are stripped and the rest is parsed as hex into a byte array; if
-                    // parsing throws, the array stays null and null is sent.
+                    // the rest is not all hex digits, the original string is sent.
                     string hex = new string(m_valueToSend.Where(ch => ch != ' ').ToArray());
 
                     try
@@ -215,7 +213,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         ar = Ut.ParseAsciiHexToByteArr(hex);
                     }
                     catch { }
-                    sendValue = ar;
+                    if (ar != null && Ut.IsAsciiHex(hex))
+                    {
+                        sendValue = ar;
+                    }
                 }
 
                 // Expected replies are one per camera when targeting video inputs, otherwise one
