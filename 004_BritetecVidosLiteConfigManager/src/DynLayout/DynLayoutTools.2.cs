@@ -174,7 +174,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 int pos = attributes[i].IndexOf('=');
                 if (pos > 0)
                 {
-                    ret.Add(attributes[i].Substring(0, pos - 1), attributes[i].Substring(pos + 1));
+                    ret.Add(attributes[i].Substring(0, pos), attributes[i].Substring(pos + 1));
                 }
             }
             return ret;
