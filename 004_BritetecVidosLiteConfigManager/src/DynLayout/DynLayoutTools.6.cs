@@ -363,6 +363,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     case DeviceType.FG_IP72AHD_AN:
                     case DeviceType.FG_IP72AHD_AC:
                     case DeviceType.FG_IP72_PAL:
+                    case DeviceType.FG_IP72_NTSC:
+                    case DeviceType.FG_IP72_NTSC_48X:
+                    case DeviceType.FLEXIDOME_7000_MP:
+                    case DeviceType.FLEXIDOME_IP_8000i:
                         // These types qualify whatever their software version is.
                         bvc.Value = true;
                         break;
@@ -379,8 +383,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private static string GPV_HasIntelligentStreaming(ArrayList devices, IResourceView iResourceView, string key)
         {
             // Return False as soon as one selected device does not answer True
+            if (devices.Count == 0)
+                return false.ToString();
             bool result = true;
-            // An empty selection skips the loop and returns True. The loop does not stop early,
+            // An empty selection returns False. The loop does not stop early,
             // but one device with a missing, empty or zero first byte is enough to make the result
             // False.
             foreach (IDevice device in devices)
