@@ -738,8 +738,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             foreach (IDevice device in devices)
             {
+                RcpPlusValue mskValue = device.GetDeviceValue((OpCode)0x0C6F0C30u); //VCAMsk - virtual masks 
                 byte[] values =
-                    device.GetDeviceValue((OpCode)0x0C6F0C30u).GetByteArray(0); //VCAMsk - virtual masks 
+                    mskValue != null ? mskValue.GetByteArray(0) : null;
 
                 if (values == null || values.Length == 0)
                 {
@@ -784,7 +785,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             
             foreach (IDevice device in devices)
             {
-                byte[] values = device.GetDeviceValue((OpCode)0x0BD70C30u).GetByteArray(0);//PrivMsk - privacy masks 
+                RcpPlusValue mskValue = device.GetDeviceValue((OpCode)0x0BD70C30u);//PrivMsk - privacy masks 
+                byte[] values = mskValue != null ? mskValue.GetByteArray(0) : null;
                 if (values == null || values.Length==0)
                 {
                     return false.ToString();
