@@ -228,7 +228,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (name == "containsdevicehwid")
                     return RcppUtil.ContainsDeviceHwID(m_devices, body.SplitAndTrim(splitter));
 
-                if (name == "allm_devicesubmodeltypeidsmatch")
+                if (name == "alldevicesubmodeltypeidsmatch")
                     return RcppUtil.AllDeviceSubmodelTypeIDsMatch(m_devices, body.SplitAndTrim(splitter));
 
                 if (name == "containsdevice")
