@@ -475,12 +475,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 		public ConfigHelper Vca
 		{
-			// Delegates to the current video object; when no video object exists it throws instead
-			// of returning null.
+			// Delegates to the current video object; when no video object exists it returns null.
 			get
 			{
 				if (m_liveVideo != null) return m_liveVideo.Vca;
-				throw new NullReferenceException("Both m_liveVideo and m_snapshotView are null");
+				return null;
 			}
 		}
 
@@ -831,7 +830,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			}
 
 			//in a floating window we assume already everything initialized
-			if ((oldLiveVideo == null) && (m_liveVideo != null) && (m_liveVideo.Control.Parent == this))
+			if ((oldLiveVideo == null) && (m_liveVideo != null) &&
+			    ((m_liveVideo.Control.Parent == this) || ((m_dialog != null) && !m_liveVideo.Control.IsDisposed)))
 				return;
 
 			// Removes the bar too; it is added back below when buttons are enabled.
@@ -1031,6 +1031,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			// unless the cache returns one.
 			if (oldLiveVideo != null)
 			{
+				RemoveVideoEvents();
+				if (oldLiveVideo.Vca != null)
+					oldLiveVideo.Vca.vcaStateChanged -= OnConnectionStateChanged;
 				Controls.Remove(oldLiveVideo.Control);
 				oldLiveVideo.Disconnect();
 				oldLiveVideo.Control.Dispose();
@@ -1157,7 +1160,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				{
 					var device = GetDevice(); //Has side effects to properly set m_videoInput
 
-					m_liveVideo.Connect(device.Camera[m_videoInput], new Url(device.GetSnapshotURL(m_videoInput)));
+					if (device != null && device.Camera.TryGetValue(m_videoInput, out var camera))
+						m_liveVideo.Connect(camera, new Url(device.GetSnapshotURL(m_videoInput)));
 				}
 
 				m_dialog.OnDoubleClick();
