@@ -100,6 +100,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
         /// only while one queued item is being handled.
         /// </summary>
         ConnectionState m_connected = ConnectionState.Disconnected;
+        // Set by UpdateURL. The worker clears the Connected flag when it sees it.
+        volatile bool m_urlChanged = false;
 
         /// <summary>
         /// Time holds the UTC moment when the retry block ends, not when the failure happened.
@@ -146,7 +148,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
             { "speed2gig", "2 Gbps" },
             { "speed4gig", "4 Gbps" },
             { "speed10gig", "10 Gbps" },
-            { "speed15gig", "5 Gbps" },
+            { "speed15gig", "15 Gbps" },
             { "speed3gig", "3 Gbps" },
             { "speed10meg", "10 Mbps" },
             { "speed100meg", "100 Mbps" },
@@ -293,6 +295,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                         break;
                     }
 
+                    if (m_urlChanged)
+                    {
+                        m_urlChanged = false;
+                        m_connected &= ~ConnectionState.Connected;
+                    }
+
                     // While the 30 second block set below is still running and the password has
                     // not changed, requests are refused without calling the device, so repeated
                     // logins cannot count toward the array's lockout.
@@ -325,11 +333,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                                 continue;
                             }
                         }
-                        // Reaching this point clears any earlier block, including after a newer
-                        // password was used.
-                        m_lastAutenticationFailure = null;
+                        else
+                        {
+                            // A successful login clears any earlier block, including after a newer
+                            // password was used.
+                            m_lastAutenticationFailure = null;
 
-                        m_connected |= ConnectionState.Connected;
+                            m_connected |= ConnectionState.Connected;
+                        }
                     }
 
                     // A new session normally marks every cache entry stale, so that the following
@@ -385,15 +396,24 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                     }
                     else
                     {
-                        if (vo.IsReadOperation)
+                        try
                         {
-                            ExecuteRead(vo);
+                            if (vo.IsReadOperation)
+                            {
+                                ExecuteRead(vo);
+                            }
+                            else
+                            {
+                                // A write gets no response here. The response comes from
+                                // ProssessSuccessWrite once the batch is sent.
+                                CollectWriteItems(vo);
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            // A write gets no response here. The response comes from
-                            // ProssessSuccessWrite once the batch is sent.
-                            CollectWriteItems(vo);
+                            Log(ex.Message);
+                            vo.ErrorMessage = ex.Message;
+                            vo.SendResponse();
                         }
                     }
 
@@ -679,7 +699,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                     {
                         // Simple writes are keyed only by the first segment, so a name write under
                         // "eseries:system.name" is stored as "eseries:system".
-                        m_writeSimpleItemsCollection.Add(split[0], vo);
+                        m_writeSimpleItemsCollection[split[0]] = vo;
                     }
                     break;
                 case CMD.esPort:
@@ -778,13 +798,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                             Disconnect();   // because password changed
 
                             // After a successful change it waits 1.5 seconds, then logs in again
-                            // with m_password. The result of that login becomes the result of the
+                            // with the new password. The result of that login becomes the result of the
                             // write.
                             if (success)
                             {
                                 Task.Delay(1500/*ms*/).Wait();
                                 // reconnect with new password
-                                success = SecureStringTools.Use(m_password, pass => m_device.connect(m_ip, pass));
+                                success = m_device.connect(m_ip, strValue);
                             }
                             break;
                         }
@@ -883,8 +903,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
 
                                 // The interface is chosen by the channel number cached by
                                 // GetPortInformation for this slot and port.
-                                int channel = (int)GetCacheValue(GetCommand(CMD.esPortManagement, controllerSlot, port, CMD.Channel));
-                                success = m_device.setMgmtInterfaceProperties(channel, ip, mask, gateway, primary);
+                                int? channel = GetCacheValue(GetCommand(CMD.esPortManagement, controllerSlot, port, CMD.Channel)) as int?;
+                                success = channel.HasValue && m_device.setMgmtInterfaceProperties(channel.Value, ip, mask, gateway, primary);
 
                                 if (success)
                                 {
@@ -974,14 +994,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                                     gateway = GetCacheValue(GetCommand(CMD.esPortIscsi, controllerSlot, port, CMD.Gateway)) as string;
                                 }
 
+                                success = false;
                                 // The device is called only when all three values are known.
                                 // Otherwise success stays false for this port.
                                 if (!string.IsNullOrEmpty(ip) &&
                                     !string.IsNullOrEmpty(mask) &&
                                     !string.IsNullOrEmpty(gateway))
                                 {
-                                    int channel = (int)GetCacheValue(GetCommand(CMD.esPortIscsi, controllerSlot, port, CMD.Channel));
-                                    success = m_device.setIscsiInterfaceProperties(channel, ip, mask, gateway, maxSpeed, primary);
+                                    int? channel = GetCacheValue(GetCommand(CMD.esPortIscsi, controllerSlot, port, CMD.Channel)) as int?;
+                                    success = channel.HasValue && m_device.setIscsiInterfaceProperties(channel.Value, ip, mask, gateway, maxSpeed, primary);
                                     if (success)
                                     {
                                         Task.Delay(4000/*ms*/).Wait();
@@ -991,9 +1012,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                                     // attempt, whether it succeeded or not.
                                     string backupIpKey = GetCommand(CMD.esPortIscsi, controllerSlot, port, CMD.IPBackup);
                                     m_cache.Remove(backupIpKey);
-
-                                    ProssessSuccessWrite(item.Value, success, "iSCSI port settings");
                                 }
+
+                                ProssessSuccessWrite(item.Value, success, "iSCSI port settings");
                                 break;
                             }
                     }
@@ -1265,15 +1286,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
         }
 
         /// <summary>
-        /// Clears only the Connected flag without logging off. The next queued item then connects
+        /// Has the worker clear only the Connected flag without logging off. The next queued item then connects
         /// with the new address and password.
         /// </summary>
         public void UpdateURL(Url url)
         {
-            m_connected &= ~ConnectionState.Connected;
-
             m_ip = url.IpAddress.ToString();
             m_password = url.SecurePassword;
+
+            m_urlChanged = true;
         }
 
         /// <summary>
