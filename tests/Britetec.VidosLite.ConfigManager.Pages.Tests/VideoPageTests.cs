@@ -101,6 +101,28 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Close(view, device);
         }
 
+        /// <summary>The camera name page of a camera that holds fewer name lines than its stamping properties give (one of
+        /// three) saves a changed first line.</summary>
+        [Fact]
+        public void CameraNamePageSavesAChangedLineOfACameraWithFewerLines()
+        {
+            const string line = "/CameraName/Name/Lines/Rows/Line0";
+            using (var standIns = new StandIns())
+            {
+                var view = Open(standIns.RcpPort1, "Camera One", out RcppDevice device, camerasKnown: true);
+                // one line of 16 UTF-16BE characters
+                byte[] oneLine = new byte[32];
+                System.Text.Encoding.BigEndianUnicode.GetBytes("Garage").CopyTo(oneLine, 0);
+                bool written = false;
+                device.WriteDeviceValue((OpCode)0x0BB11431, 1, oneLine, new ValueOptions((id, val, vo) => written = true));
+                Assert.True(ProgramHost.WaitFor(() => written));
+                Show(view, "/CameraName", line, "Garage");
+                EditAndSave(view, line, () => view.SelectedPage.GetControlByCID(line).Control.Text = "Gate", "Gate");
+                Assert.StartsWith("Gate", Convert.ToString(Read(device, (OpCode)0x0BB11430, 1)));
+                Close(view, device);
+            }
+        }
+
         [Fact]
         public void VideoInputFormatPageShowsTheBaseFrameRateAndWritesAChangedOneAtOnce()
         {

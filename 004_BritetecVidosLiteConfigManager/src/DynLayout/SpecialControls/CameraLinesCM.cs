@@ -370,7 +370,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             SetState(ControlState.Loading);
             // One reply is expected per encoder and one per camera, and Response compares
             // ReceivedCount against this sum.
-            RequestCount = Info.IDynParentControl.IResourceView.Targets.Devices.Count() + Info.IDynParentControl.IResourceView.Targets.Cameras.Count();
+            RequestCount = Info.IDynParentControl.IResourceView.Targets.Devices.Count() + Info.IDynParentControl.IResourceView.Targets.Cameras.Count(c => c.Device.RcppDeviceClass != null);
 
             foreach (IDevice device in Info.IDynParentControl.IResourceView.Targets.Devices)
             {
@@ -421,7 +421,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // The camera name is the first line encoded as big-endian UTF-16. The ushort 0
                 // after it ends the string. This text can still hold the zero padding from its
                 // fixed-size slot.
-                byte[] name = Encoding.BigEndianUnicode.GetBytes(kvp.Value.Lines[0]);
+                byte[] name = Encoding.BigEndianUnicode.GetBytes(kvp.Value.Lines.Count > 0 ? kvp.Value.Lines[0] : string.Empty);
                 dataForAction.write(name, 0, name.Length);
                 dataForAction.writeUShort(0);
                
@@ -483,7 +483,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 // The buffer starts zero-filled and holds MaxLines slots, so short lines stay
                 // zero-padded and unused slots stay all zero.
                 byte[] array = Enumerable.Repeat((byte)0, MaxLines * _mMaxBytesPerLine).ToArray();
-                for (int i = 0; i < MaxLines; i++)
+                for (int i = 0; i < MaxLines && i < Lines.Count; i++)
                 {
                     var copyString = Encoding.BigEndianUnicode.GetBytes(Lines[i]);
                     // Long text is cut to the slot size. With 20 characters per line, "Gate"
