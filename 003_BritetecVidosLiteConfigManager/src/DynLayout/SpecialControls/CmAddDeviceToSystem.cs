@@ -1049,7 +1049,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					url.Use(u =>
 					{
 						var pathToCompare = "/system/devices/device[@id='" + scDevice.ID + "']/url";
-						var valueFromLocalSystem = m_groupConfigInfo.SystemConfig.GetValue(pathToCompare, string.Empty);
+						var valueFromLocalSystem = rootConfig.GetValue(pathToCompare, string.Empty);
 
 						if (u.Equals(valueFromLocalSystem, StringComparison.Ordinal))
 						{
@@ -1057,7 +1057,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 							success = true;
 						}
 						else
-							success = m_groupConfigInfo.SystemConfig.SetValue(pathToCompare, u);
+							success = rootConfig.SetValue(pathToCompare, u);
 					});
 
 					if (success)

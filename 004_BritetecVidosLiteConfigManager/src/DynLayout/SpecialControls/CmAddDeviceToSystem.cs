@@ -1198,7 +1198,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     updateableURL.Use(u =>
                     {
                         var path = $"/system/devices/device[@id='{scDevice.ID}']/url";
-                        var attr = m_groupConfigInfo.SystemConfig.GetValue(path, string.Empty);
+                        var attr = config.GetValue(path, string.Empty);
                         if (u.Equals(attr, StringComparison.Ordinal))
                         {
                             CmLog.Log(LoggingType.Info, "CmAddDeviceToSystem: Device URL is already up to date: " + deviceInfo);
@@ -1206,7 +1206,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             return;
                         }
 
-                        success = m_groupConfigInfo.SystemConfig.SetValue(path, u);
+                        success = config.SetValue(path, u);
                     });
                     if (success)
                     {
