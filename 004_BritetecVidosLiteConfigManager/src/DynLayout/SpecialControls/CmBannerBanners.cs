@@ -278,10 +278,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         // The thumbnail is a resized copy fitted within 100 by 100, and the
                         // picture box takes its exact size.
-                        var image = CMImageConverter.Resize(new Bitmap(banner.Value.Image), 100, 100);
+                        var copy = new Bitmap(banner.Value.Image);
+                        var image = CMImageConverter.Resize(copy, 100, 100);
+                        copy.Dispose();
                         pictureBox.DControl.Width = image.Width;
                         pictureBox.DControl.Height = image.Height;
+                        var oldImage = pictureBox.DControl.Image;
                         pictureBox.DControl.Image = image;
+                        if (oldImage != null && oldImage != image)
+                            oldImage.Dispose();
                         // Only boxes that actually show an image react to clicks.
                         pictureBox.clicked += OnBannerImageClicked;
                     }
@@ -660,6 +665,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 Britetec.VidosLite.Config.SetValue(Britetec.VidosLite.Config.ConfigFile.AppConfig, "/config/ConfigManager/Paths/CmBanner", m_imagePath);
                 LoadImages(m_imagePath, tree);
             }
+            fbd.Dispose();
         }
 
         /// <summary>
