@@ -143,8 +143,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             BeginLoad(0);
 
             // load config
-            m_device = Info.IDynParentControl.IResourceView.Targets.Devices.First();
-
             foreach (var value in values)
             {
                 ++m_requestCount;
@@ -274,7 +272,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         protected void DownloadBanners()
         {
-            m_downloadBannerIDs.Clear();
+            ClearDownloadTask();
 
             foreach (var banner in m_valueCollection.Banners)
                 m_downloadBannerIDs.Add(banner.Key);
@@ -324,9 +322,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (State == ControlState.Freeze)
                 return;
 
+            var raisingTask = m_downloadTask;
+
             Action invokeOperationFinished = () =>
             {
                 if (State == ControlState.Freeze)
+                    return;
+
+                if (raisingTask == null || raisingTask != m_downloadTask)
                     return;
 
                 switch (state)
@@ -444,12 +447,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public Dictionary<ushort, Banner> Banners { get; set; } = new Dictionary<ushort, Banner>();
 
             /// <summary>
-            /// ConnectBannerSalvo is not reset here, so it keeps its last value across a Reset.
+            /// ConnectBannerSalvo is reset here as well, so no value is kept across a Reset.
             /// </summary>
             public void Clear()
             {
                 Banners.Clear();
                 Salvos = null;
+                ConnectBannerSalvo = null;
             }
 
             /// <summary>
