@@ -275,7 +275,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             BeginLoad();
-            m_device = Info.IDynParentControl.IResourceView.Targets.Devices.First();
 
             foreach (RWValueContainer value in values)
             {
