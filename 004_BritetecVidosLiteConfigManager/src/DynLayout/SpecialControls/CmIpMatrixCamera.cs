@@ -46,8 +46,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         protected static ClassInfo m_classInfo;
         /// <summary>
         /// Created by Edit only while no network scan has finished yet. It ticks every second and
-        /// is set back to null after it sees the first finished scan, so a later Edit can create a
-        /// new one.
+        /// is set back to null after it sees the first finished scan or when the dialog closes, so
+        /// a later Edit can create a new one.
         /// </summary>
         private System.Timers.Timer m_updateNsListTimer;
         /// <summary>
@@ -633,14 +633,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 return null;
             }
-            GetStreamUriDialog getStreamUriDialog = new GetStreamUriDialog(device, m_device, UseOnvifUrl);
-            IxdalinDialog.SetStartPosition(getStreamUriDialog);
-            if (getStreamUriDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            using (GetStreamUriDialog getStreamUriDialog = new GetStreamUriDialog(device, m_device, UseOnvifUrl))
             {
-                return null;
-            }
+                IxdalinDialog.SetStartPosition(getStreamUriDialog);
+                if (getStreamUriDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return null;
+                }
 
-            return getStreamUriDialog.RtspInfo;
+                return getStreamUriDialog.RtspInfo;
+            }
         }
 
         /// <summary>
@@ -770,6 +772,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // Cleared before disposal so that a timer tick still pending does not touch the
             // disposed trees.
             m_editDialogLoaded = false;
+            System.Timers.Timer pendingTimer = m_updateNsListTimer;
+            m_updateNsListTimer = null;
+            if (pendingTimer != null)
+            {
+                pendingTimer.Stop();
+                pendingTimer.Dispose();
+            }
             dlg.Dispose();
             if (l == null)
             {
