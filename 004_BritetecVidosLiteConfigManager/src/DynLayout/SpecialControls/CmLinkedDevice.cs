@@ -382,6 +382,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             m_deviceValueCollection.Clear();
             m_linkedItemCount = 0;
+            m_loadError = false;
         }
 
         /// <summary>
@@ -395,10 +396,19 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // the number of devices.
             if (State == ControlState.Freeze) { return; }
 
+            foreach (var kv in args.Values)
+            {
+                if (kv.Value.RcpPlusValueStatus.ReceiveError > 0 && kv.Key != 3410)
+                {
+                    m_loadError = true;
+                }
+            }
+
             ReceivedCount++;
             if (ReceivedCount == m_devices.Count)
             {
-                bool error = false;
+                bool error = m_loadError;
+                if (error) { ReadWriteError = true; }
 
                 foreach (var idevice in m_devices)
                 {
@@ -582,6 +592,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         }
 
         int m_linkedItemCount = 0;
+
+        /// <summary>
+        /// Set when any device reply of the current load carries a receive error.
+        /// </summary>
+        bool m_loadError = false;
+
+        /// <summary>
+        /// Serializer for discovery responses, created once and reused.
+        /// </summary>
+        private static XmlSerializer s_cgiResponseSerializer;
 
         /// <summary>
         /// Adds one value per device to each detail control. A device without a valid link adds
@@ -829,7 +849,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         {
                             // The response is read as an RcppCgiResponse, and its content bytes
                             // are parsed as ConfLinkedDeviceDiscover.
-                            var xs = new XmlSerializer(typeof(RcppCgiResponse), new XmlAttributeOverrides());
+                            var xs = s_cgiResponseSerializer ?? (s_cgiResponseSerializer = new XmlSerializer(typeof(RcppCgiResponse), new XmlAttributeOverrides()));
                             RcppCgiResponse resp = (RcppCgiResponse)xs.Deserialize(XR);
 
                             var data = (byte[])resp.GetContentAsBytes();
