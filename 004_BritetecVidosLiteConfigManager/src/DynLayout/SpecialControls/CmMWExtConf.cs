@@ -173,6 +173,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             Reset();
 
+            m_receiveError = false;
             m_devices = Info.IDynParentControl.IResourceView.Targets.Devices.ToList();
             // BeginLoad and EndLoad bracket the task creation. Each ValueForwarderLoadTask calls
             // ValueForwarderDoneRead once for its device.
@@ -250,13 +251,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             }
             AddErrorMessages(args);
+            foreach (var v in args.Values)
+            {
+                if (v.Value.RcpPlusValueStatus.ReceiveError > 0)
+                {
+                    ReadWriteError = true;
+                    m_receiveError = true;
+                }
+            }
             ReceivedCount++;
             // Values are processed only after the last device answers. With three devices, the
             // third call makes ReceivedCount equal RequestCount. Any receive error shows the group
             // error message instead of values.
             if (ReceivedCount == RequestCount)
             {
-                bool hasError = false;
+                bool hasError = m_receiveError;
                 foreach (var device_ in m_devices)
                 {
                     if (hasError)
@@ -356,6 +365,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         DeviceBootStateCheck m_deviceBootStateCheck;
         List<IDevice> m_devices;
+        /// <summary>
+        /// Set when any device's read in the current load reports a receive error.
+        /// </summary>
+        bool m_receiveError;
         /// <summary>
         /// Set by OnValueChanged for the chosen setting. CheckSaveStatus shows it in the status
         /// label once all writes are saved.
