@@ -141,6 +141,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             // Only the first target device is read here and written later in SaveValues.
             m_device = Info.IDynParentControl.IResourceView.Targets.Devices.FirstOrDefault();
+            if (m_device == null)
+            {
+                EndLoad();
+                return;
+            }
 
             m_deviceValueCollection.MonitorCount = DynLayoutTools.MaxDecoderVideoOutputCount(m_device.Type);
 
