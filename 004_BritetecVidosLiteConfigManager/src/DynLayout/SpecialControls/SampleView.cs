@@ -322,6 +322,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 Console.WriteLine("ERROR: " + image.Width.ToString() + "!=" + imagesize.Width.ToString() + "||" + image.Height.ToString() + "!=" + imagesize.Height.ToString());
                                 errors++;
                             }
+                            image.Dispose();
                         }
                         else
                         {
@@ -566,7 +567,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
                 if(k == 0 && startTimer)
                 {
-                    m_loadTimer.Start();
+                    if (InvokeRequired) BeginInvoke(new MethodInvoker(m_loadTimer.Start));
+                    else m_loadTimer.Start();
                 }
             }
         }
@@ -606,8 +608,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// <param name="directory">Directory</param>
         private void CopyToDirectory(ListView listview, string directory)
         {
-            // A failure to create the folder is ignored; each copy below then fails on its own and
-            // is skipped.
+            // A failure to create the folder is ignored; the first copy below then fails and ends
+            // the copy.
             try
             {
                 Directory.CreateDirectory(directory);
@@ -631,12 +633,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         dest = directory + n.ToString() + Path.GetFileName(item.Name);
                         n++;
                     }
-                    // A file that cannot be copied is skipped without a report.
+                    // A file that cannot be copied ends the copy with an exception.
                     File.Copy(item.Name, dest);
                 }
                 catch
                 {
-
+                    throw;
                 }
             }
 
@@ -719,6 +721,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     case Keys.C:
                         lastDropObject = generateDataObject(listview);
                         Clipboard.SetDataObject(lastDropObject, true);
+                        lastsource = null;
                         break;
                     // Ctrl+V pastes the clipboard contents into the focused list through
                     // listView_Paste.
@@ -732,6 +735,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         lastDropObject = generateDataObject(listview);
                         listView_Cut(listview);
                         Clipboard.SetDataObject(lastDropObject, true);
+                        lastsource = null;
                         break;
                 }
             }
@@ -922,6 +926,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 lastDropObject = generateDataObject(listview);
                 listview.DoDragDrop(lastDropObject, DragDropEffects.Copy);
+                lastsource = null;
             }
         }
 
@@ -1011,6 +1016,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             {
                 try
                 {
+                    if (Directory.Exists(samplepath)) Directory.Delete(samplepath, true);
                     Directory.CreateDirectory(samplepath);
                     // The "1" and "0" subfolders match what Reload and listView_Paste read back,
                     // and each item is copied from the path stored in its Name.
@@ -1045,11 +1051,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         /// </summary>
         public void Reset()
         {
-            // The timer is stopped only when m_loadqueue holds tasks; each item's Reset below
-            // clears the per-list queues.
+            // The timer is stopped when it is running or m_loadqueue holds tasks; each item's Reset
+            // below clears the per-list queues.
             lock (m_loadqueue)
             {
-                if (m_loadqueue.Count > 0)
+                if (m_loadqueue.Count > 0 || m_loadTimer.Enabled)
                 {
                     m_loadTimer.Stop();
                 }
