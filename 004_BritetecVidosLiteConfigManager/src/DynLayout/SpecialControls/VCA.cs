@@ -273,6 +273,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             // then ends without the tab page or subscriptions.
             if (m_sharedSettings.Targets.Devices.Count() == 0)
             {
+                SendEventValueReceived();
                 return;
             }
 
