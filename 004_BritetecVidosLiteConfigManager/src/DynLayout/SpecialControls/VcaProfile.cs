@@ -316,6 +316,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			foreach (var kvp in m_registeredControlsByKey)
 			{
 				IDynControl control = kvp.Value;
+				if (control == null) continue;
 				control.Reset();
 
 				string attribute = GetKey(control);
