@@ -866,6 +866,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.Util
                 else
                 {
                     m_map = new ValueMap(val);
+                    m_mapIndex = -1;
                     // Example: a map with 4 entries gives index mode with limits 0 to 3. A single
                     // entry is kept only as a special value, and an empty map is dropped so m_map
                     // is never empty.
