@@ -585,8 +585,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         public VideoButtons(ILiveVideo liveVideo, Func<ISubDevice> getSubDev)
         {
             // SetVideoControl at the end of the constructor removes this subscription and adds it
-            // again, so the handler ends up attached once. When Vca is null, SetVideoControl
-            // returns early and this subscription stays as it is.
+            // again, so the handler ends up attached once. This also holds when Vca is null.
             m_liveVideo = liveVideo;
             LiveVideo l = liveVideo as LiveVideo;
             if (l != null)
@@ -680,6 +679,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (m_buttons.TryGetValue(Buttons.MaxMin, out DynImageButtonControl button) && button != null)
             {
                 button.Icon = fullScreen ? icons[Actions.SetStandardSize].IconText : icons[Actions.Maximize].IconText; 
+                if (iconsToolTips.TryGetValue(icons.FirstOrDefault(x => x.Value.IconText == button.Icon).Key, out string mt) && m_toolTips.TryGetValue(button, out ToolTip mtt))
+                {
+                    mtt.SetToolTip(button, mt);
+                }
             }
             if (m_buttons.TryGetValue(Buttons.Resize, out button) && button != null)
             {
@@ -1291,6 +1294,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             if (l != null)
             {
                 l.VideoInputChanging -= OnVideoInputChanging;
+                l.onDecodeAudioClicked -= SetAudioActive;
             }
             if (m_timeLineControl != null)
             {
@@ -1422,12 +1426,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
         internal void SetVideoControl(ILiveVideo lv)
         {
-            // Returns before any rewiring when the current video has no Vca; the new video is then
-            // not taken over at all.
-            if (m_liveVideo.Vca == null)
-            {
-                return;
-            }
+            // A video without Vca is still taken over; only its Vca subscription is skipped.
             // Switching to another instance first runs the input-change handling: the timeline
             // collapses without reconnecting and the file-recording state is reset.
             if(m_liveVideo != lv)
@@ -1443,7 +1442,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
 
             // deregister old notifications
-            m_liveVideo.Vca.vcaStateChanged -= OnStateChanged;
+            if (m_liveVideo.Vca != null)
+            {
+                m_liveVideo.Vca.vcaStateChanged -= OnStateChanged;
+            }
             m_liveVideo.playbackChanged -= OnPlayback;
             LiveVideo l = m_liveVideo as LiveVideo;
             if (l != null)
@@ -1454,7 +1456,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             // assign new
             m_liveVideo = lv;
             // add event handler
-            m_liveVideo.Vca.vcaStateChanged += OnStateChanged;
+            if (m_liveVideo.Vca != null)
+            {
+                m_liveVideo.Vca.vcaStateChanged += OnStateChanged;
+            }
             m_liveVideo.playbackChanged += OnPlayback;
             LiveVideo ll = m_liveVideo as LiveVideo;
             if(ll != null)
@@ -1774,6 +1779,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         {
                             // Any failure while stopping or moving is logged only; no message box
                             // is shown.
+                            if (m_timer != null)
+                            {
+                                m_timer.Stop();
+                            }
                             SetRecordingActive(false);
                             m_recordingfileName = string.Empty;
                             CmLog.Log(LoggingCategory.Error, e.Message);
@@ -1787,6 +1796,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 case Actions.Export:
 
                     string exportfilename = "";
+                    bool zipCreated = false;
                     try
                     {
                         // The zip takes the current file's name with a .zip extension; with an
@@ -1803,6 +1813,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             // file already exists; that failure is caught below.
                             using (ZipArchive archive = ZipFile.Open(savefileDialog.FileName, ZipArchiveMode.Create))
                             {
+                                zipCreated = true;
                                 // Entry names carry no folders: the .mp4 and its .ind file sit
                                 // side by side at the root of the archive.
                                 archive.CreateEntryFromFile(m_recordingfileName, Path.GetFileName(m_recordingfileName), CompressionLevel.Optimal);
@@ -1813,9 +1824,22 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     }
                     catch (Exception e)
                     {
-                        // Failures, such as a missing .ind file, are only logged; the user sees no
-                        // message.
+                        // Failures, such as a missing .ind file, are logged and shown; a partly
+                        // written archive is removed and the host is not told.
                         Log("Cannot write to " + exportfilename + " : " + e.ToString());
+                        if (zipCreated)
+                        {
+                            try
+                            {
+                                File.Delete(exportfilename);
+                            }
+                            catch (Exception de)
+                            {
+                                Log("Cannot remove " + exportfilename + " : " + de.ToString());
+                            }
+                        }
+                        suppressRaiseAction = true;
+                        TopMostMessageBox.Show(String.Format(tr("Cannot export recording! \"{0}\""), e.Message), tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     break;
 
@@ -1834,7 +1858,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         m_streamcombobox.DControl.SelectedIndex = m_streamcombobox.DControl.SelectedIndex - 1;
                     }
-                    var text = m_streamcombobox.DControl.SelectedText;
+                    var text = m_streamcombobox.ValueString;
                     // Called directly so the timeline loads the neighbouring entry, and releases
                     // the deleted one, before the files are removed.
                     Streamcombobox_valueChanged(m_streamcombobox);
@@ -1857,7 +1881,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                         }
                         catch (System.Exception e)
                         {
-                            Log("Cannot remove file " + m_recordingfileName + " : " + e.ToString());
+                            Log("Cannot remove file " + m_deletefileName + " : " + e.ToString());
                         }
                     }
                     break;
@@ -1961,6 +1985,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 ToolTip t = new ToolTip() { ShowAlways = true };
                 t.SetToolTip(kvp.Key, kvp.Value.GetToolTip(kvp.Key));
+                kvp.Value.Dispose();
                 tt.Add(kvp.Key, t);
             }
             m_toolTips.Clear();
