@@ -7,6 +7,7 @@ namespace Britetec.VidosLite.ConfigManager
     using System.Threading;
 
     using Microsoft.Extensions.DependencyInjection;
+    using Microsoft.Extensions.DependencyInjection.Extensions;
     using Microsoft.Extensions.Logging;
 
     using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
@@ -106,7 +107,7 @@ namespace Britetec.VidosLite.ConfigManager
                 builder.AddProvider(logProvider);
                 builder.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Debug);
             });
-            services.AddSingleton<Microsoft.Extensions.Logging.ILoggerProvider>(logProvider);
+            services.TryAddEnumerable(ServiceDescriptor.Singleton<Microsoft.Extensions.Logging.ILoggerProvider>(logProvider));
 
             // Firmware
             services.AddSingleton<IFirmwareUpdateQueue, FirmwareUpdateQueue>();

@@ -23,6 +23,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.SqlServer.Server;
 using Britetec.VidosLite.ConfigManager.Components.FirmwareUpload;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Britetec.VidosLite.ConfigManager.Components.SoftwareUpdate;
 using Mivotra.PackageRepository.Client.Generated.Client;
@@ -164,7 +165,7 @@ namespace Britetec.VidosLite.ConfigManager
             });
 
             // Register the provider itself
-            services.AddSingleton<Microsoft.Extensions.Logging.ILoggerProvider>(logProvider);
+            services.TryAddEnumerable(ServiceDescriptor.Singleton<Microsoft.Extensions.Logging.ILoggerProvider>(logProvider));
 
             // Register firmware update service for DI
             services.AddSingleton<IFirmwareUpdateQueue, FirmwareUpdateQueue>();

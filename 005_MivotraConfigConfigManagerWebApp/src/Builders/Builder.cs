@@ -12,6 +12,7 @@ using Mivotra.Config.Openface.Generated.Models;
 using Mivotra.SoftwareUpdate.Server.Generated.Models;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using System;
@@ -143,7 +144,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Builders
         {
             if (m_loggerProvider != null)
             {
-                logging.AddProvider(m_loggerProvider);
+                logging.Services.TryAddEnumerable(ServiceDescriptor.Singleton(m_loggerProvider));
             }
         }
 
