@@ -178,6 +178,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 
                 if (m_writeToNetLogFile)
                 {
+                    CloseNetLogFile();
                     OpenNetLogFile();
                 }
                 else

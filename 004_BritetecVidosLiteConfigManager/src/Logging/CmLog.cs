@@ -120,7 +120,10 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 				Config.SetBoolValue(Config.ConfigFile.AppConfig, WriteToNetLogFilePath, m_writeToNetLogFile);
 
 				if (m_writeToNetLogFile)
+				{
+					CloseNetLogFile();
 					OpenNetLogFile();
+				}
 				else
 					CloseNetLogFile();
 			}
@@ -1013,7 +1016,7 @@ namespace Britetec.VidosLite.ConfigManager.Logging
 			{
 				Log(LogDestinationType.OutputDialog, prefix, msg);
 			}
-			else if (type == LoggingType.Error || type == LoggingType.Info)
+			else if (type == LoggingType.Error || type == LoggingType.Info || type == LoggingType.Fatal)
 			{
 				Log(LogDestinationType.OutputDialog | LogDestinationType.AppLogFile, prefix, msg);
 			}
