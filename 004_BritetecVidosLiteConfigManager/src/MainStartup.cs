@@ -513,7 +513,7 @@ internal class MainStartup
     }
     // FileMode.Create overwrites an existing file with the same name. The dump type 2 passed below
     // equals MINIDUMPTYPE.MiniDumpWithFullMemory.
-    FileStream fileStream = new FileStream(CreateCrashFilePathName(time) + "dmp", FileMode.Create);
+    using FileStream fileStream = new FileStream(CreateCrashFilePathName(time) + "dmp", FileMode.Create);
     Process currentProcess = Process.GetCurrentProcess();
     MiniDumpWriteDump(currentProcess.Handle, currentProcess.Id, fileStream.SafeFileHandle.DangerousGetHandle(), 2, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
   }
