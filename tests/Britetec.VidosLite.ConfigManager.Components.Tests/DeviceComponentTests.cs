@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
@@ -108,6 +109,56 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             Assert.Equal(new[] { "0", "1" }, disks.Select(d => d.Lun));
             Assert.Equal(new[] { 2048, 4096 }, disks.Select(d => d.SizeMB));
             Assert.All(disks, d => Assert.Equal(4u, d.Span));
+        }
+
+        /// <summary>A target the report gives at another address that begins with the storage address (127.0.0.10) is
+        /// not listed for the storage.</summary>
+        [Fact]
+        public void IscsiDiscoveryLeavesOutTargetsOfALongerAddress()
+        {
+            string data = StandIns.DataFileWith("encoder1.txt", "</Target></IscsiDiscovery>",
+                "</Target><Target><TargetName>iqn.2026-01.standin:target1</TargetName><TargetAddress>127.0.0.10:3260,1</TargetAddress>" +
+                "<ReportLun><Volume><Lun>7</Lun><SizeMB>1024</SizeMB><LockStatus>0</LockStatus><FileSystem>0</FileSystem></Volume></ReportLun></Target></IscsiDiscovery>");
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), data))
+            {
+                IDevice device = standIns.Connect(standIns.RcpPort1, StandIns.Password);
+                IscsiNode found = null;
+                IscsiDiscovery.ReceivedDataEvent done = (node, s) => found = node;
+                IscsiDiscovery.ReceivedData += done;
+                try
+                {
+                    new IscsiDiscovery(false, new SystemConfigServer(device, false)).DoDiscovery(new IscsiNode("127.0.0.1"));
+                    Assert.True(ProgramHost.WaitFor(() => found != null));
+                }
+                finally
+                {
+                    IscsiDiscovery.ReceivedData -= done;
+                }
+
+                Assert.Equal(new[] { "0", "1" }, Assert.Single(found.TargetNodes).GetDisks().Select(d => d.Lun));
+            }
+            File.Delete(data);
+        }
+
+        /// <summary>A discovery without a system config ends with Error, so the queue goes on with the next one.</summary>
+        [Fact]
+        public void IscsiDiscoveryWithoutAConfigEndsWithAnError()
+        {
+            IscsiNode found = null;
+            var status = IscsiDiscovery.Status.Success;
+            IscsiDiscovery.ReceivedDataEvent done = (node, s) => { status = s; found = node; };
+            IscsiDiscovery.ReceivedData += done;
+            try
+            {
+                new IscsiDiscovery(true, null).DoDiscovery(new IscsiNode("127.0.0.1"));
+                Assert.True(ProgramHost.WaitFor(() => found != null));
+            }
+            finally
+            {
+                IscsiDiscovery.ReceivedData -= done;
+            }
+
+            Assert.Equal(IscsiDiscovery.Status.Error, status);
         }
     }
 }

@@ -334,6 +334,14 @@ namespace Mivotra.StoreManagerUI
                 // that a reply meant for another discovery is ignored.
                 RcppCLient.sendRequest(60000, OpCode.ISCSI_CONTROL, ros, cbIscsiDiscovery, this);
             }
+            else
+            {
+                if (null != ReceivedData)
+                {
+                    Trace.WriteLine(DateTime.Now.ToString() + "," + DateTime.Now.Millisecond.ToString() + " Discovery finished: ip=" + m_iscsiNode.IP);
+                    ReceivedData(m_iscsiNode, Status.Error);
+                }
+            }
         }
 
 
@@ -448,9 +456,9 @@ namespace Mivotra.StoreManagerUI
             for (int i = 0; i < doc.DocumentElement.ChildNodes.Count; ++i)
             {
                 XmlNode tmp = doc.DocumentElement.ChildNodes[i];
-                // A child is kept only if its TargetAddress text contains the device IP as a
-                // substring. A child with no TargetAddress yields an empty string and is skipped.
-                if (GetTargetAddress(tmp).IndexOf(m_iscsiNode.IP) > -1)
+                // A child is kept only if its TargetAddress text contains the device IP as a whole
+                // address. A child with no TargetAddress yields an empty string and is skipped.
+                if (ContainsAddress(GetTargetAddress(tmp), m_iscsiNode.IP))
                 {
                     // The target is named by its position among all children of the root, skipped
                     // ones included, so the names can have gaps, for example 0 and 2.
@@ -613,6 +621,24 @@ namespace Mivotra.StoreManagerUI
         }
 
         /// <summary>
+        /// True when ip occurs in text without a digit directly before or after it.
+        /// </summary>
+        private static bool ContainsAddress(string text, string ip)
+        {
+            int idx = text.IndexOf(ip);
+            while (idx > -1)
+            {
+                int end = idx + ip.Length;
+                if ((idx == 0 || !Char.IsDigit(text[idx - 1])) && (end == text.Length || !Char.IsDigit(text[end])))
+                {
+                    return true;
+                }
+                idx = text.IndexOf(ip, idx + 1);
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Gets the iscsi target address
         /// </summary>
         /// <param name="node"></param>
@@ -765,7 +791,11 @@ namespace Mivotra.StoreManagerUI
         {
             lock (lockobject)
             {
-                m_run = true;
+                if (!m_run)
+                {
+                    m_finished.Set();
+                    return;
+                }
                 int count = 0;
 
                 List<TargetNode> nodes = m_iscsiNode.TargetNodes;
@@ -853,23 +883,28 @@ namespace Mivotra.StoreManagerUI
         {
             DiskNode tmp = obj as DiskNode;
 
-            // wake up and continue with next lun
-            m_receivedDataEvent.Set();
-
-            // The event is set before parsing, so Read may already be sending the next request
-            // while this reply is parsed. Only status 0 with action 1 carries fields; otherwise
-            // SetSpan is not called.
-            if (tmp != null && hdr.status == 0 && hdr.action == 1)
+            try
             {
-                ris.readULong(); // ULongByteArray Connected;
-                ris.readOctet(); // byte  Disk-ID;
-                ris.readOctet(); // byte Volume-ID;
-                // The reads skip the connection value and the disk and volume IDs, then take a
-                // 16-bit format mode and a 32-bit span, in the order the reply lays them out.
-                UInt16 formatMode = ris.readUShort();    // byte Volume export Mode     
-                UInt32 span = ris.readULong(); // ULongByteArray volume-span;
+                // The event is set after parsing, so Read moves on only once this reply is
+                // parsed. Only status 0 with action 1 carries fields; otherwise SetSpan is not
+                // called.
+                if (tmp != null && hdr.status == 0 && hdr.action == 1)
+                {
+                    ris.readULong(); // ULongByteArray Connected;
+                    ris.readOctet(); // byte  Disk-ID;
+                    ris.readOctet(); // byte Volume-ID;
+                    // The reads skip the connection value and the disk and volume IDs, then take a
+                    // 16-bit format mode and a 32-bit span, in the order the reply lays them out.
+                    UInt16 formatMode = ris.readUShort();    // byte Volume export Mode     
+                    UInt32 span = ris.readULong(); // ULongByteArray volume-span;
 
-                tmp.SetSpan(formatMode, span);
+                    tmp.SetSpan(formatMode, span);
+                }
+            }
+            finally
+            {
+                // wake up and continue with next lun
+                m_receivedDataEvent.Set();
             }
         }
 
