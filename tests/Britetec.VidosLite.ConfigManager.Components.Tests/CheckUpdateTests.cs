@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -30,6 +31,37 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
 
                 Assert.True(done.Wait(10000));
                 Assert.Equal(CheckUpdateStatus.UpdateAvailable, status);
+            }
+        }
+
+        /// <summary>With the check at a set hour, a start in that hour checks when the last check was in the same hour of
+        /// the day before.</summary>
+        [Fact]
+        public void ScheduledHourChecksAgainOnTheNextDay()
+        {
+            TestEnvironment.Ensure();
+            using (var server = new LoopbackHttpServer())
+            {
+                server.AddFile("/index.php", Encoding.UTF8.GetBytes(
+                    "<CM><version1><file><name>ConfigManager</name><version>99.1.0</version><URL>u</URL></file></version1></CM>"), "text/xml");
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/ServerUrl", server.BaseUri.ToString());
+                Settings.Settings.SendMessage("/config/ConfigManager/OnlineUpdate/ServerUrl", server.BaseUri.ToString());
+                DateTime now = DateTime.Now;
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/CheckMode", "1");
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/CheckTime", now.Hour.ToString());
+                Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/LastCheckTime", now.AddDays(-1).Ticks.ToString());
+                var done = new ManualResetEventSlim();
+                CheckUpdate.result = s => done.Set();
+                try
+                {
+                    CheckUpdate.Check(CheckUpdate.CheckTimeEn.DependOnSettings, CheckUpdate.ShowDialogEn.None);
+
+                    Assert.True(done.Wait(10000));
+                }
+                finally
+                {
+                    Config.SetValue(Config.ConfigFile.AppConfig, "/config/ConfigManager/OnlineUpdate/CheckMode", "0");
+                }
             }
         }
 

@@ -310,7 +310,7 @@ namespace Britetec.VidosLite.ConfigManager.OnlineUpdate
                     }
                     else if (checkTime == DateTime.Now.Hour)
                     {
-                        if (lastCheckTime.Hour != DateTime.Now.Hour) // already checked this hour?
+                        if (lastCheckTime.Date != DateTime.Now.Date || lastCheckTime.Hour != DateTime.Now.Hour) // already checked this hour?
                         {
                             CheckNow(showDialog);
                         }
