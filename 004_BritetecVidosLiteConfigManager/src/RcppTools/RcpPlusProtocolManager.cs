@@ -408,6 +408,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public override string GetRawValue(string command, int StreamID, IIoTarget ioTarget, IDynControl dynControl)
         {
             string strRet = "";
+            string baseCommand = command;
             bool firstRead = true;
             foreach (var device in ioTarget.Devices)
             {
@@ -416,7 +417,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     uint opCode = 0;
                     ushort numDescr = 0;
 
-                    if (!RcpPlusValue.ParseControlId(command, ref opCode, ref numDescr))
+                    if (!RcpPlusValue.ParseControlId(baseCommand, ref opCode, ref numDescr))
                     {
                         return "";
                     }
@@ -424,7 +425,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     // With a stream set, the descriptor in the ID is replaced by this device's
                     // coder ID before the cached value is looked up.
                     numDescr = device.GetVideoCoderId(numDescr, StreamID);
-                    command = ProtocolManagerTools.ConvertValueID(command, numDescr);
+                    command = ProtocolManagerTools.ConvertValueID(baseCommand, numDescr);
                 }
 
                 if (command.Length == 0)
