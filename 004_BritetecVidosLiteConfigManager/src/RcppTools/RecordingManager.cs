@@ -214,7 +214,11 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 // manager after they are replaced.
                 for (int i = 0; i < oldRecordingCount; i++)
                     if (m_recording[i] != null)
+                    {
                         m_recording[i].statusChanged -= new RecordingManagerRecording.StatusChangedEvent(StatusChanged);
+                        m_recording[i].Dispose();
+                        m_recording[i] = null;
+                    }
 
                 for (int i = 0; i < recordingCount; i++)
                 {
