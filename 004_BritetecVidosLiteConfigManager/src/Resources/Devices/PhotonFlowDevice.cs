@@ -111,7 +111,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 SendInitialValuesReceivedEvent(null);
             }
-            else if (mode == LoadInitialValuesMode.MissingValuesOnly && InitialValuesState != InitialValuesState.Complete && m_deviceCapability != null)
+            else if (mode == LoadInitialValuesMode.MissingValuesOnly && InitialValuesState == InitialValuesState.Complete && m_deviceCapability != null)
             {
                 SendInitialValuesReceivedEvent(null);
             }
