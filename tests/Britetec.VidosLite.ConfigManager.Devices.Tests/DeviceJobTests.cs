@@ -116,5 +116,14 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             Assert.False(pinged.Error);
             Assert.Equal(DeviceStatus.Authenticated, device.Status);
         }
+
+        /// <summary>An AutoDomePlus camera's snapshot address asks for the camera and the medium size as two query values.</summary>
+        [Fact]
+        public void AnAutoDomePlusSnapshotAddressNamesTheCameraAndTheSize()
+        {
+            string url = $"rcpp://127.0.0.1:{m_standIns.RcpPort1}";
+            IDevice device = new RcppDevice(DeviceType.AutoDomePlus, url, new Url(url));
+            Assert.EndsWith("/snap_any.jpg?JpegCam=2&JpegSize=M", device.GetSnapshotURL(2));
+        }
     }
 }

@@ -386,7 +386,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			if (Type == DeviceType.Barco_NAC_NCN) //workaround autoDome barco hack: udpates not every second
 			{
-				return http + "snap_any.jpg?JpegCam=" + videoInput + "?JpegSize=M";
+				return http + "snap_any.jpg?JpegCam=" + videoInput + "&JpegSize=M";
 			}
 			else
 			{

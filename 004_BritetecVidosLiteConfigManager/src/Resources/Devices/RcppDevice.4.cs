@@ -109,8 +109,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     // An empty entry is registered, so a later GetDeviceValue(ushort) for this tag
                     // finds an object instead of null.
-                    val = new RcpPlusValue(hdr.opCode, this);
-                    m_rcpPlusValues.Add(val.TagCode, val);
+                    lock (m_rcpPlusValues)
+                    {
+                        if (m_rcpPlusValues[RcpPlusValue.GetRcppTagCode(hdr.opCode)] == null)
+                        {
+                            val = new RcpPlusValue(hdr.opCode, this);
+                            m_rcpPlusValues.Add(val.TagCode, val);
+                        }
+                    }
                 }
 
                 // Only the combination of this opcode with status 160 sets m_checkAccessOption.
@@ -705,7 +711,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             //Special handling for AUTODOMEPlus Cameras
             if (Type == DeviceType.AutoDomePlus)
             {
-                return deviceUrl + "snap_any.jpg?JpegCam=" + videoInput + "?JpegSize=M"; //must be medium, otherwise maybe problems with LandingPage
+                return deviceUrl + "snap_any.jpg?JpegCam=" + videoInput + "&JpegSize=M"; //must be medium, otherwise maybe problems with LandingPage
             }
             else
             {
