@@ -565,6 +565,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			m_loadInitialValuesLevel = 11;
 			ReadDeviceValue(OpCode.c_ExtendedDeviceInfo, 0, GetValueOption());
 			m_waitForAllInitialValuesSend = false;
+			ProcessReceivedInitialValues();
 		}
 		#endregion
 	}

@@ -231,12 +231,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 
             LoadInitialValuesBiCom();
 
-            m_waitForAllInitialValuesSend = false;
             if (m_loadInitialValuesMode == LoadInitialValuesMode.All
                 && TypeInfo.IsCPPxCamera) {
                 ReadDeviceValue(OpCode.SCHDayNightMode, 0, GetValueOption());
                 ReadDeviceValue(OpCode.SCHActiveDayNightMode, 0, GetValueOption());
             }
+            m_waitForAllInitialValuesSend = false;
 
             ProcessReceivedInitialValues();
         }

@@ -96,6 +96,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 			m_loadInitialValuesLevel = 11;
 			ReadDeviceValue(OpCode.UserSubStatus, 0, GetValueOption());
 			m_waitForAllInitialValuesSend = false;
+			ProcessReceivedInitialValues();
 		}
 
 		/// <summary>
@@ -330,14 +331,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
 			LoadInitialValuesBiCom();
 
-			m_waitForAllInitialValuesSend = false;
-
 			if (m_loadInitialValuesMode == LoadInitialValuesMode.All && TypeInfo.IsCPPxCamera)
 			{
 				ReadDeviceValue(OpCode.HostAssetTagActive, 0, GetValueOption());
 
 				ReadDeviceValue(OpCode.FormatSD, 0, GetValueOption());
 			}
+
+			m_waitForAllInitialValuesSend = false;
 
 			// The same completion check as in level 1. It proceeds only if every counted answer
 			// has already arrived.
