@@ -1004,10 +1004,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         protected override void OnUrlChanged(Britetec.VidosLite.ConfigManager.DBControls.DBProperty name, object oldVal, object newVal)
         {
             System.Net.NetworkCredential newCred = m_url.Credential;
-            // Returns early only when old and new are the same object and both the user name and
-            // the password match the stored credential. A change to the password alone still goes
-            // on.
-            if (oldVal == newVal && m_credential != null &&
+            // Returns early only when old and new are equal and both the user name and the
+            // password match the stored credential. A change to the password alone still goes on.
+            if (object.Equals(oldVal, newVal) && m_credential != null &&
                 m_credential.UserName == newCred.UserName &&
                 Utility.SecureStringTools.IsEqual(m_credential.SecurePassword, newCred.SecurePassword))
             {
@@ -1025,10 +1024,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 if (oldUrl != newUrl)
                 {
-                    // NotConfiguredIP marks an address that is not set up. Leaving or entering
-                    // that state forces a name refresh, and so does having no name yet.
-                    bool wasNotConfigIP = oldUrl.Contains(NotConfiguredIP);
-                    bool isNotConfigIP = newUrl.Contains(NotConfiguredIP);
+                    // NotConfiguredIP, not followed by a further digit, marks an address that is not
+                    // set up. Leaving or entering that state forces a name refresh, and so does
+                    // having no name yet.
+                    bool wasNotConfigIP = ContainsNotConfiguredIP(oldUrl);
+                    bool isNotConfigIP = ContainsNotConfiguredIP(newUrl);
 
                     if (isNotConfigIP)
                     {
@@ -1045,6 +1045,21 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 InitHttpClient();
             }
+        }
+
+        private static bool ContainsNotConfiguredIP(string url)
+        {
+            int i = url.IndexOf(NotConfiguredIP, System.StringComparison.Ordinal);
+            while (i >= 0)
+            {
+                int end = i + NotConfiguredIP.Length;
+                if (end >= url.Length || !char.IsDigit(url[end]))
+                {
+                    return true;
+                }
+                i = url.IndexOf(NotConfiguredIP, i + 1, System.StringComparison.Ordinal);
+            }
+            return false;
         }
 
         void LoadInitialValuesTimerEvent(object source, System.Timers.ElapsedEventArgs e)

@@ -39,7 +39,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		protected override void OnUrlChanged(DBProperty name, object oldVal, object newVal)
 		{
 			NetworkCredential cred = m_url.Credential;
-			if (oldVal == newVal && m_credential != null && m_credential.UserName == cred.UserName && SecureStringTools.IsEqual(m_credential.SecurePassword, cred.SecurePassword))
+			if (object.Equals(oldVal, newVal) && m_credential != null && m_credential.UserName == cred.UserName && SecureStringTools.IsEqual(m_credential.SecurePassword, cred.SecurePassword))
 			{
 				// scheme/ip/port not changed (most likely the enabled state was changed)
 				// let's not disconnect the device and just exit
@@ -58,11 +58,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				string newUrl = newVal != null ? newVal.ToString() : string.Empty;
 				if (oldUrl != newUrl)
 				{
-					// Both states are tested as substrings of the URL text. Entering the
-					// unconfigured state writes a value through AddRcppValue. TrySetName is forced
-					// when either side was unconfigured or no device name is known yet.
-					bool wasNotConfigured = oldUrl.Contains(NotConfiguredIP);
-					bool nowNotConfigured = newUrl.Contains(NotConfiguredIP);
+					// Both states are tested as substrings of the URL text that are not followed by
+					// a further digit. Entering the unconfigured state writes a value through
+					// AddRcppValue. TrySetName is forced when either side was unconfigured or no
+					// device name is known yet.
+					bool wasNotConfigured = ContainsNotConfiguredIP(oldUrl);
+					bool nowNotConfigured = ContainsNotConfiguredIP(newUrl);
 					if (nowNotConfigured)
 					{
 						// Device is not configured anymore
@@ -81,6 +82,21 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 				InitHttpClient();
 			}
 		}
+		private static bool ContainsNotConfiguredIP(string url)
+		{
+			int i = url.IndexOf(NotConfiguredIP, StringComparison.Ordinal);
+			while (i >= 0)
+			{
+				int end = i + NotConfiguredIP.Length;
+				if (end >= url.Length || !char.IsDigit(url[end]))
+				{
+					return true;
+				}
+				i = url.IndexOf(NotConfiguredIP, i + 1, StringComparison.Ordinal);
+			}
+			return false;
+		}
+
 		/// <summary>
 		/// The timer is disabled first, so each tick runs as a one-shot and a slow load is not
 		/// overlapped by a further tick.
