@@ -934,7 +934,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // Accepts either a device value of at least 12 bytes or a non-empty DeviceTypeIDs
                 // string from the XML details.
                 var value = GetDeviceValue((OpCode)0x0B070C30u);
-                var deviceTypeIDs = value.GetByteArray(0);
+                var deviceTypeIDs = value?.GetByteArray(0);
                 if (deviceTypeIDs != null && deviceTypeIDs.Length >= 12) {
                     return true;
                 }
