@@ -229,7 +229,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Photonflow
         /// </summary>
         public static string GetDeviceInfoSwVersion(IDeviceInfo deviceInfo)
         {
-            if (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos"))
+            if (deviceInfo.ProgID != null && (deviceInfo.ProgID.Contains("DVR5000") || deviceInfo.ProgID.Contains("DiBos")))
             {
                 return "";
             }
@@ -465,7 +465,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Photonflow
 
             NsDevice nsDevice = CreateNsDevice(deviceInfo, "");
             // Looks up by the finder's URL; a device never added to the table is only logged.
-            if (m_nsDevices.TryGetValue(deviceInfo.URL, out nsDevice))
+            bool found;
+            lock (m_nsDevices)
+            {
+                found = m_nsDevices.TryGetValue(deviceInfo.URL, out nsDevice);
+            }
+            if (found)
             {
                 IDevice iDevice = DeviceManager.GetDeviceByUrlID(nsDevice.URL.ID);
                 if (iDevice != null)
