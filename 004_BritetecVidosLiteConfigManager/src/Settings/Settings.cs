@@ -163,7 +163,7 @@ namespace Britetec.VidosLite.ConfigManager.Settings
         /// <summary>
         /// Typed value cache keyed by path. The getters unbox with a fixed type, so a path must
         /// always be read with the getter it was cached with: a cached Boolean read through GetInt
-        /// throws InvalidCastException. Writers take the lock, and the getters read without it.
+        /// throws InvalidCastException. Writers and the getters' cache lookups take the lock.
         /// </summary>
         private static Dictionary<String, Object> m_cacheByPath = new();
 
@@ -195,9 +195,12 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             Object val;
             // A cache hit is returned as stored, so whether empty-to-default substitution applied
             // depends on the call that first filled the entry.
-            if (useCache && m_cacheByPath.TryGetValue(path, out val))
+            lock (m_cacheByPath)
             {
-                return (String)val;
+                if (useCache && m_cacheByPath.TryGetValue(path, out val))
+                {
+                    return (String)val;
+                }
             }
             // get not chaches value
             SettingsItemDescription item;
@@ -240,9 +243,12 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             }
 
             Object val;
-            if (m_cacheByPath.TryGetValue(path, out val))
+            lock (m_cacheByPath)
             {
-                return (Boolean)val;
+                if (m_cacheByPath.TryGetValue(path, out val))
+                {
+                    return (Boolean)val;
+                }
             }
             SettingsItemDescription item;
             Boolean defaultInConfigEntry = false;
@@ -279,9 +285,12 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             }
 
             Object val;
-            if (m_cacheByPath.TryGetValue(path, out val))
+            lock (m_cacheByPath)
             {
-                return (Int32)val;
+                if (m_cacheByPath.TryGetValue(path, out val))
+                {
+                    return (Int32)val;
+                }
             }
             SettingsItemDescription item;
             Int32 defaultInConfigEntry = 0;
@@ -746,7 +755,8 @@ namespace Britetec.VidosLite.ConfigManager.Settings
                                 // The feature name must match exactly and case-sensitively. The
                                 // break stops the enumeration at the first hit.
                                 if (nameProperty?.Value != null && 
-                                    nameProperty.Value.ToString() == "MediaPlayback")
+                                    nameProperty.Value.ToString() == "MediaPlayback" &&
+                                    Convert.ToInt32(instance["InstallState"]) == 1)
                                 {
                                     mediaFeature = MediaFeatureCheckState.Installed;
                                     break;
@@ -1372,8 +1382,8 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             Add(DbPass, "", OnDBPropertyChange);
             Add(DbEncryption, 2, OnDBPropertyChange);
             // Items is keyed by path, so this Add replaces the DbDatabase entry registered above:
-            // the item ends up with default "obvaria-cm" and no change handler.
-            Add(DbDatabase, "obvaria-cm");        // economic                
+            // the item ends up with default "obvaria-cm" and the same change handler.
+            Add(DbDatabase, "obvaria-cm", OnDBPropertyChange);        // economic                
             // Registered through AddAdv so that its handler also receives the previous secret,
             // which re-encryption needs.
             AddAdv(DbColumnSecret, "", OnDBSecretChange);
@@ -1421,10 +1431,10 @@ namespace Britetec.VidosLite.ConfigManager.Settings
             Add("/config/ConfigManager/Advanced/onvif/PullMessagesLimit", 20);
             Add("/config/ConfigManager/Advanced/onvif/ServiceVersionMedia", 0);
             Add("/config/ConfigManager/Advanced/onvif/AnTransformationEnabled", false);
-            Add("/config/ConfigManager/Advanced/onvif/AnTransformationTranslateX", 0.0m);
-            Add("/config/ConfigManager/Advanced/onvif/AnTransformationTranslateY", 0.0m);
-            Add("/config/ConfigManager/Advanced/onvif/AnTransformationScaleX", 1.0m);
-            Add("/config/ConfigManager/Advanced/onvif/AnTransformationScaleY", 1.0m);
+            Add("/config/ConfigManager/Advanced/onvif/AnTransformationTranslateX", "0");
+            Add("/config/ConfigManager/Advanced/onvif/AnTransformationTranslateY", "0");
+            Add("/config/ConfigManager/Advanced/onvif/AnTransformationScaleX", "1");
+            Add("/config/ConfigManager/Advanced/onvif/AnTransformationScaleY", "1");
             Add("/config/ConfigManager/Advanced/onvif/FakeOperationsPath", "");
             Add("/config/ConfigManager/Advanced/onvif/FakeOperations", "");
 
