@@ -206,7 +206,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
     }
     /// <summary>
     /// Builds the collection from an element named after the source collection's node type. Each
-    /// item it then holds is recreated from its CurrentXML, keeping its OrderID, or taking the next
+    /// item the source holds is then recreated from its CurrentXML, keeping its OrderID, or taking the next
     /// sortCount value when the OrderID is -1.
     /// </summary>
     public SCCollection(ISystemConfig systemConfig, SCCollection<T> scCollection, bool outOfSync)
@@ -216,10 +216,10 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
 
       var exceptionList = new List<int>();
 
-      foreach (var key in new List<string>(m_elementsDict.Keys))
+      foreach (var key in new List<string>(scCollection.m_elementsDict.Keys))
       {
         T originalItem;
-        if (m_elementsDict.TryGetValue(key, out originalItem))
+        if (scCollection.m_elementsDict.TryGetValue(key, out originalItem))
         {
           if (originalItem != null)
           {
@@ -302,13 +302,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
         throw new InvalidCastException();
       }
 
-      // The work starts from copies of the pending lists, but when the collection is already out
-      // of sync it starts from empty lists instead.
+      // The work starts from copies of the pending lists, but when the collection is in sync it
+      // starts from empty lists instead.
       var toRemove = new List<string>(m_toRemove);
       var toModify = new List<string>(m_toUpdate);
       var toAdd = new List<string>(m_toAdd);
 
-      if (m_outOfSync)
+      if (!m_outOfSync)
       {
         toRemove.Clear();
         toModify.Clear();
@@ -438,7 +438,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
           {
             if (attr.Name != idName)
             {
-              m_systemConfig.SetValue(xpath + node.LocalName + "/@" + attr.Name, attr.Value);
+              m_systemConfig.SetValue(xpath + "/" + node.LocalName + "/@" + attr.Name, attr.Value);
             }
           }
         }
@@ -474,7 +474,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
       //update ovaj jedan up and down
       foreach (string id in toModify)
       {
-        this[id].Sync();
+        this[id]?.Sync();
       }
 
       // Pending state is reset only after every write has succeeded; an exception above leaves it
