@@ -7,7 +7,8 @@
  * relayed one by one; they are merged per server into a pending map that a 200 ms timer drains
  * into one aggregated event. Shutdown removes closed entries at once, disconnects open ones and
  * removes each when it reports Closed, and the stored continuation is invoked once through
- * ContinueShutdown, when a removal empties the registry or at the end of Shutdown.
+ * ContinueShutdown, when a removal empties the registry or at the end of Shutdown when none was
+ * registered.
  */
 using System;
 using System.IO;
@@ -668,9 +669,13 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig
                 c.Shutdown = true;
                 c.Disconnect();
             }
+            bool noneRegistered = opened.Count == 0 && closed.Count == 0;
             opened.Clear();
 
-            ContinueShutdown();
+            if (noneRegistered)
+            {
+                ContinueShutdown();
+            }
         }
 
         /// <summary>
