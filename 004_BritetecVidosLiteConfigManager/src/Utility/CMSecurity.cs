@@ -964,15 +964,19 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 }
                 if (chain != null)
                 {
+                    bool buildFailed = false;
                     try
                     {
                         chain.Build(cert);
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    {
+                        buildFailed = true;
+                        errorBuilder.Append(ex.Message);
+                    }
 
                     var statuses = chain.ChainStatus.Where(x => !IgonreChainStatus(chain, certificateVerificationLevel, x));
-                    if (statuses.Count() == 0)
+                    if (!buildFailed && statuses.Count() == 0)
                     {
                         result = TrustLevel.Trusted;
                     }
@@ -1071,7 +1075,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         public static string GetTrustWarning(IDevice device)
         {
-            bool trustByExeption = device.TLS.TrustException(out bool certChanged);
+            bool certChanged = false;
+            bool trustByExeption = device.TLS != null && device.TLS.TrustException(out certChanged);
             return GetTrustWarning(device, trustByExeption, certChanged);
         }
 
