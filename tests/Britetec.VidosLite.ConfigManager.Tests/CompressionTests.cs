@@ -30,6 +30,16 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         }
 
         [Fact]
+        public void ZipIntoMissingFolderReportsFailure()
+        {
+            string src = Path.Combine(m_dir, "logs");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "x.log"), "hello");
+
+            Assert.ThrowsAny<IOException>(() => MSCompression.Zip(src, Path.Combine(m_dir, "missing", "logs.zip")));
+        }
+
+        [Fact]
         public void GZipRoundTripAndBadInput()
         {
             byte[] data = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("RCP+ ", 200)));

@@ -1,6 +1,6 @@
 /*
  * Wraps System.IO.Compression in two ways. It zips a whole folder tree into a file, or unzips a
- * file into a folder, and reports failures as false or a console message. It also GZip-compresses
+ * file into a folder, and reports failures as an exception or false. It also GZip-compresses
  * or decompresses byte arrays in memory and turns any failure into a CompressionException. Zip
  * relies on GenerateFileList to gather every file under the input folder before any entry is
  * written.
@@ -45,9 +45,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
             catch (Exception Ex)
             {
-                // Errors are only written to standard error, and the caller gets no signal that
-                // the archive is incomplete.
+                // Errors are written to standard error and then passed on to the caller.
                 Console.Error.WriteLine("MSCompression.ZipFiles: " + Ex);
+                throw;
             }
         }
 

@@ -143,8 +143,19 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 }
 
                 // The archive's entries start with the "maintenance_log" folder name, because Zip
-                // is called with rootFolder set to true.
-                MSCompression.Zip(filePath, destinationFile, true);
+                // is called with rootFolder set to true. A failed Zip is reported like the errors
+                // above, and the scratch folder is left in place.
+                try
+                {
+                    MSCompression.Zip(filePath, destinationFile, true);
+                }
+                catch (System.Exception ex)
+                {
+                    TopMostMessageBox.Show(
+                        string.Format(tr("Error processing maintenance log file: {0}"), ex.Message),
+                        tr("Maintenance Log"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 // The success message only appears if the scratch folder can also be deleted.
                 if (!PathFileTools.DeleteDirectory(rootPath, true))
                     return;
