@@ -26,7 +26,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
             // A row too short to have the column is sorted before the other row.
             if (((ListViewItem)a).SubItems.Count < (m_col + 1))
-                return -1;
+                return ((ListViewItem)b).SubItems.Count < (m_col + 1) ? 0 : -1;
             if (((ListViewItem)b).SubItems.Count < (m_col + 1))
                 return 1;
 
@@ -43,9 +43,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 }
                 catch
                 {
-                    // If either text cannot be converted, a comes first when ascending and b comes
-                    // first when descending.
-                    return -1;
+                    // Text that cannot be converted comes before numbers when ascending and after
+                    // them when descending.
+                    return CompareUnparsed(((ListViewItem)a).SubItems[m_col].Text, ((ListViewItem)b).SubItems[m_col].Text);
                 }
             }
             else
@@ -57,14 +57,26 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 }
                 catch
                 {
-                    return 1;
+                    return CompareUnparsed(((ListViewItem)b).SubItems[m_col].Text, ((ListViewItem)a).SubItems[m_col].Text);
                 }
             }
 
 
             if (one > two)
                 return 1;
-            else return -1;
+            else if (one < two)
+                return -1;
+            else return 0;
+        }
+
+        private static int CompareUnparsed(string one, string two)
+        {
+            int n;
+            bool oneOk = Int32.TryParse(one, out n);
+            bool twoOk = Int32.TryParse(two, out n);
+            if (oneOk == twoOk)
+                return 0;
+            return oneOk ? 1 : -1;
         }
     }
 }
