@@ -156,7 +156,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     var success = float.TryParse(x, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out f);
                     return success ? f : 0;
                 }).ToList();
-                scaleValue = new SizeF(result[0], result[1]);
+                scaleValue = result.Count >= 2 ? new SizeF(result[0], result[1]) : scaleValue;
                 return result.Count == 2;
             }
             else
@@ -268,7 +268,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                                 // The decoder has already read the stream, so it is rewound before
                                 // System.Drawing loads the same PNG.
                                 stream.Position = 0;
-                                result = new Bitmap(stream);
+                                using (var loaded = new Bitmap(stream))
+                                {
+                                    result = new Bitmap(loaded);
+                                }
                             }
                         }
                     }
@@ -308,16 +311,17 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         private static async Task<Bitmap> GetBitmapFromFile(string file, Size size, SizeF scale)
         {
             Bitmap result = null;
-            if (TryGetFromCache(out result, ToHexString(GetHash(file)), file, GetKey(size), GetKey(scale)))
+            var svg = LoadXML(file);
+            if (TryGetFromCache(out result, ToHexString(GetHash(svg)), file, GetKey(size), GetKey(scale)))
             {
                 return result;
             }
             else
             {
-                result = await GetBitmap(LoadXML(file), size, scale);
+                result = await GetBitmap(svg, size, scale);
                 if (result != null)
                 {
-                    Cache(result, GetHash(file), file, GetKey(size), GetKey(scale));
+                    Cache(result, GetHash(svg), file, GetKey(size), GetKey(scale));
                 }
             }
             return result;
@@ -379,8 +383,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                     // 32".
                     if (TryGetViewBox(svgNode, out var vba))
                     {
-                        var width = vba[2] - vba[0];
-                        var height = vba[3] - vba[1];
+                        var width = vba[2];
+                        var height = vba[3];
 
                         if (targetSize.IsEmpty)
                         {
@@ -423,13 +427,13 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 g = xmlDoc.CreateElement("g", svgNodes[0].NamespaceURI);
                 // ToList takes a snapshot first, because AppendChild moves each node out of the
                 // live ChildNodes list that would otherwise be enumerated.
-                foreach (XmlElement child in svgNodes[0].ChildNodes.Cast<XmlElement>().ToList())
+                foreach (XmlNode child in svgNodes[0].ChildNodes.Cast<XmlNode>().ToList())
                 {
                     g.AppendChild(child);
                 }
                 svgNodes[0].AppendChild(g);
             }
-            if (g.HasAttribute(transform))
+            if (g != null && g.HasAttribute(transform))
             {
                 var currentTransform = g.GetAttribute(transform);// scale(2 2)
                 SizeF ss;
@@ -511,6 +515,8 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             {
             }
 
+            web.DocumentCompleted -= done;
+            web.Dispose();
             return bitmap;
         }
     }
