@@ -93,19 +93,24 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         {
 
             // The text comes from getFieldString, which reads size - 1 bytes and so leaves out
-            // each field's last byte; it is parsed as base-10, and any failure yields 0.
+            // each field's last byte; it is parsed as base-8, and any failure yields 0.
             int ret = 0;
 
             //Mit getFieldString den Bereichs als String auslesen und dann in
             //den Bereich in eine Integer-Zahl umwandeln
-            if (Int32.TryParse(this.getFieldString(offset, size), out ret))
+            try
             {
 
-                return ret;
+                ret = Convert.ToInt32(this.getFieldString(offset, size), 8);
 
             }
+            catch
+            {
 
-            return 0;
+                return 0;
+            }
+
+            return ret;
         }
 
 
@@ -195,7 +200,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
         public int getLinkIndicator()
         {
-            return this.getFieldValue(156, 1);
+            return this.getFieldValue(156, 2);
         }
 
         public string getLinkName()
