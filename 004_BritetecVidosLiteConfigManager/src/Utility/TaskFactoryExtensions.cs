@@ -43,10 +43,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
         }
 
         /// <summary>
-        /// Starts as the object returned by Task.Factory; the constructor changes that object's
-        /// scheduler rather than creating a new TaskFactory.
+        /// Starts as a TaskFactory owned by this wrapper; the constructor changes that object's
+        /// scheduler, leaving Task.Factory untouched.
         /// </summary>
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static TaskFactory s_instance;
 
         private TaskFactory()
@@ -85,7 +85,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static ConfigViewTaskFactory s_instance;
 
         private ConfigViewTaskFactory()
@@ -120,7 +120,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static ESeriesTaskFactory s_instance;
 
         private ESeriesTaskFactory()
@@ -155,7 +155,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static DBTaskFactory s_instance;
 
         private DBTaskFactory()
@@ -190,7 +190,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static ConfigXMLTaskFactory s_instance;
 
         private ConfigXMLTaskFactory()
@@ -225,7 +225,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             }
         }
 
-        private System.Threading.Tasks.TaskFactory m_taskFactory = Task.Factory;
+        private System.Threading.Tasks.TaskFactory m_taskFactory = new System.Threading.Tasks.TaskFactory();
         private static DeviceManagerTaskFactory s_instance;
 
         private DeviceManagerTaskFactory()
