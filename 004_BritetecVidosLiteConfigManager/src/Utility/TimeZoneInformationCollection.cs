@@ -115,12 +115,12 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 {
                     string[] posixIdentifierExt = tzm.PosixIdentifier.Split(',');
                     // Only identifiers of the form base,start,end are scored, summing
-                    // SameCharacters of the input's normalized text against the normalized start
-                    // rule and of ptz.End against the normalized end rule.
+                    // SameCharacters of ptz.Start against the normalized start rule and of
+                    // ptz.End against the normalized end rule.
                     if (posixIdentifierExt.Length == 3)
                     {
                         int score = 0;
-                        score += PosixTimeZone.SameCharacters(posixIdentifier, PosixTimeZone.NormalizeChangeDate(posixIdentifierExt[1]));
+                        score += PosixTimeZone.SameCharacters(ptz.Start, PosixTimeZone.NormalizeChangeDate(posixIdentifierExt[1]));
                         score += PosixTimeZone.SameCharacters(ptz.End, PosixTimeZone.NormalizeChangeDate(posixIdentifierExt[2]));
                         // Strictly greater, so on a tie the earlier zone stays.
                         if (score > max)
