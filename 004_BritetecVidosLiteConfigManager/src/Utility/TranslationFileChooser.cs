@@ -55,6 +55,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 			// Cancelling the dialog clears the path instead of keeping the earlier choice, so a
 			// cancelled browse also disables Diff.
 			m_textOldFile.Text = fd.ShowDialog() == DialogResult.OK ? fd.FileName : "";
+			fd.Dispose();
 
 			EnableDiff();
 		}
@@ -69,6 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 			fd.Title = "New translation file";
 
 			m_textNewFile.Text = fd.ShowDialog() == DialogResult.OK ? fd.FileName : "";
+			fd.Dispose();
 
 			EnableDiff();
 		}
