@@ -291,6 +291,7 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             // the handler releases it. The same instance goes to SetValue as the tag, which lets
             // the handler recognise the notification for this write.
             SemaphoreSlim sem = new SemaphoreSlim(0, 1);
+            SystemConfig.SystemConfig.SCDBChangedEvent onChanged = null;
             lock (m_management)
             {
                 if (ConnectDatabase(systemConfig) == false)
@@ -303,7 +304,6 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
                 // The variable is declared before the lambda is assigned so that the lambda can
                 // refer to itself when it unsubscribes.
-                SystemConfig.SystemConfig.SCDBChangedEvent onChanged = null;
                 onChanged = (dbID, args) =>
                 {
                     SemaphoreSlim changedSem = args.OTag as SemaphoreSlim;
@@ -340,6 +340,10 @@ namespace Britetec.VidosLite.ConfigManager.Utility
             catch
             {
                 return false;
+            }
+            finally
+            {
+                systemConfig.scDBChanged -= onChanged;
             }
             return !ct.IsCancellationRequested;
         }
@@ -518,9 +522,9 @@ namespace Britetec.VidosLite.ConfigManager.Utility
 
             //on a server the standard user of the first group is "srvadmin"
             if (systemConfig as SystemConfigServer != null && g.GroupID == 1)
-                GetUser(systemConfig, "srvadmin", nextGroupID);
+                GetUser(systemConfig, "srvadmin", g.GroupID);
             else
-                GetUser(systemConfig, realGroupName, nextGroupID); //construct a standard user for any admin group
+                GetUser(systemConfig, realGroupName, g.GroupID); //construct a standard user for any admin group
 
             return g;
         }
