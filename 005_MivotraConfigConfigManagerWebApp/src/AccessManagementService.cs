@@ -145,11 +145,11 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
             IPAddress ipv6Address = null;
             if (ipv4 != null && !IPAddress.TryParse(ipv4, out ipv4Address))
             {
-                throw new InvalidProgramException("Invalid IPv4 address format.");
+                throw new ArgumentException("Invalid IPv4 address format.", nameof(ipv4));
             }
             if (ipv6 != null && !IPAddress.TryParse(ipv6, out ipv6Address))
             {
-                throw new InvalidProgramException("Invalid IPv6 address format.");
+                throw new ArgumentException("Invalid IPv6 address format.", nameof(ipv6));
             }
 
             var hasUpdated = await device.Interop.TryUpdateHost(ipv4Address, ipv6Address);
