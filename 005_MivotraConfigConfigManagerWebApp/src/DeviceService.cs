@@ -103,6 +103,11 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
                     AddCamerasToDict(selection, cams);
                 }
 
+                if (useCache)
+                {
+                    m_cache = cams;
+                }
+
             }
             catch (Exception ex)
             {
@@ -112,12 +117,6 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
             finally
             {
                 m_cacheLock.Release();
-            }
-
-            if (useCache)
-            {
-                m_cache = cams;
-                return m_cache;
             }
 
             return cams;

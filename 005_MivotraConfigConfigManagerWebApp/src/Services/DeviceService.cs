@@ -106,6 +106,11 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
                 {
                     AddDevicesToDict(cameraGroup, devices);
                 }
+
+                if (useCache)
+                {
+                    m_cache = devices;
+                }
             }
             catch (Exception e)
             {
@@ -114,12 +119,6 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
             finally
             {
                 m_cacheLock.Release();
-            }
-
-            if (useCache)
-            {
-                m_cache = devices;
-                return m_cache;
             }
             return devices;
         }
