@@ -23,14 +23,16 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
             
             m_logger.LogInformation($"OAuth2Provider created - ProviderId: {oauth2.ProviderId}, Authority: {oauth2.Authority}, ClientID: {oauth2.ClientID}, Scopes: {oauth2.Scopes}, RedirectUri: {oauth2.RedirectUri}");
             
+            OAuth2CallbackBrowser callbackBrowser = null;
             try
             {
+                callbackBrowser = new OAuth2CallbackBrowser(oauth2, m_logger);
                 m_provider = new Ixdalin.Trs.WebApp.Host.Models.OAuth2Provider(
                     oauth2.ProviderId,
                     oauth2.Authority,
                     oauth2.ClientID,
                     oauth2.Scopes,
-                    new OAuth2CallbackBrowser(oauth2, m_logger),
+                    callbackBrowser,
                     new Uri(oauth2.RedirectUri));
                 
                 m_logger.LogInformation($"OAuth2Provider initialized successfully for ProviderId: {oauth2.ProviderId}");
@@ -38,6 +40,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
             catch (Exception ex)
             {
                 m_logger.LogError(ex, $"OAuth2Provider initialization failed for ProviderId: {oauth2.ProviderId}");
+                callbackBrowser?.Dispose();
                 throw;
             }
         }
