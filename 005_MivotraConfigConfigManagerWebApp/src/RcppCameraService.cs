@@ -135,7 +135,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
                     {3000, "MAX"}
                 };
 
-                var selectedSize = allowedSizes.Where(kvp => kvp.Key >= width).FirstOrDefault();
+                var selectedSize = allowedSizes.Where(kvp => kvp.Key >= width).DefaultIfEmpty(allowedSizes.Last()).First();
                 m_logger?.LogInformation($"GetSnapshotAsync - Selected image size: {selectedSize.Value} (key: {selectedSize.Key}) for requested width: {width}");
 
                 var data = await camera.Device.GetSnapshot(camera.VideoLine, selectedSize.Value, cancellationToken);
@@ -153,9 +153,9 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
                     using (var image = Image.FromStream(inputStream))
                     {
                         m_logger?.LogInformation($"GetSnapshotAsync - Original image dimensions: {image.Width}x{image.Height}");
-                        if (image.Width != width)
+                        if (width > 0 && image.Width != width)
                         {
-                            int newHeight = (int)((float)image.Height / image.Width * width);
+                            int newHeight = Math.Max(1, (int)((float)image.Height / image.Width * width));
                             m_logger?.LogInformation($"GetSnapshotAsync - Resizing image to {width}x{newHeight}");
                             
                             using (var resizedImage = new Bitmap(width, newHeight))

@@ -150,10 +150,10 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
                     m_logger?.LogInformation($"GetSnapshotAsync - Original image dimensions: {originalImage.Width}x{originalImage.Height}");
 
 
-                    if (originalImage.Width != width)
+                    if (width > 0 && originalImage.Width != width)
                     {
                         var aspectRatio = (float)originalImage.Height / originalImage.Width;
-                        var newHeight = (int)(width * aspectRatio);
+                        var newHeight = Math.Max(1, (int)(width * aspectRatio));
 
                         m_logger?.LogInformation($"GetSnapshotAsync - Resizing image to {width}x{newHeight}");
 
