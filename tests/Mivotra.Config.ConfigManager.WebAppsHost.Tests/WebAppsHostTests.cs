@@ -161,6 +161,22 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         }
 
         [Fact]
+        public async Task SoftwareUpdate_ForAnUnknownCameraOnly_EndsAsFailed()
+        {
+            const string updates = "/api/v1/services/software-update/api/v1/updates";
+            var request = new StringContent("{\"targets\":[{\"systemFingerprint\":{\"fingerprintType\":\"uuid\",\"systemId\":\"" + Guid.NewGuid() + "\"},\"packageId\":\"camfw\"}]}",
+                System.Text.Encoding.UTF8, "application/json");
+
+            var started = await m_host.Client.PostAsync(updates, request);
+            Assert.Equal(HttpStatusCode.Accepted, started.StatusCode);
+            string updateId = Newtonsoft.Json.Linq.JObject.Parse(await started.Content.ReadAsStringAsync()).Value<string>("updateId");
+
+            var response = await m_host.Client.GetAsync(updates + "/" + updateId);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("failed", Newtonsoft.Json.Linq.JObject.Parse(await response.Content.ReadAsStringAsync()).Value<string>("status"));
+        }
+
+        [Fact]
         public async Task AddedDevice_ShowsOnTheEventStream()
         {
             var added = new TestDevice("Camera 2", new byte[0]);

@@ -84,11 +84,6 @@ public sealed class SoftwareUpdateServiceJobs : IDisposable
             Devices = deviceUpdates
         };
 
-        // Create job state
-        UpdateJobState job = new UpdateJobState(response, cancellationToken);
-        m_jobs[updateId] = job;
-
-        // Start tasks for each target that is valid. Invalid targets are marked failed.
         foreach (UpdateRequestTargetsInner target in request.Targets)
         {
             DeviceUpdate du = new DeviceUpdate();
@@ -97,19 +92,27 @@ public sealed class SoftwareUpdateServiceJobs : IDisposable
             du.Status = DeviceUpdate.StatusEnum.Pending;
             du.Progress = 0;
             deviceUpdates.Add(du);
+        }
 
+        // Create job state
+        UpdateJobState job = new UpdateJobState(response, cancellationToken);
+        m_jobs[updateId] = job;
+
+        // Start tasks for each target that is valid. Invalid targets are marked failed.
+        foreach (UpdateRequestTargetsInner target in request.Targets)
+        {
             if (target.SystemFingerprint is not SystemUuidFingerprint)
             {
-                du.Status = DeviceUpdate.StatusEnum.Failed;
-                du.StatusDetail = "Device system fingerprint must be of type SystemUuidFingerprint.";
+                job.OnUpdateStateChanged(target.SystemFingerprint, DeviceUpdate.StatusEnum.Failed,
+                    "Device system fingerprint must be of type SystemUuidFingerprint.", 0);
                 continue;
             }
 
             IDeviceModel? deviceModel = await m_deviceService.SearchDevice(((SystemUuidFingerprint)target.SystemFingerprint).SystemId);
             if (deviceModel == null)
             {
-                du.Status = DeviceUpdate.StatusEnum.Failed;
-                du.StatusDetail = $"Camera {((SystemUuidFingerprint)target.SystemFingerprint).SystemId} not found.";
+                job.OnUpdateStateChanged(target.SystemFingerprint, DeviceUpdate.StatusEnum.Failed,
+                    $"Camera {((SystemUuidFingerprint)target.SystemFingerprint).SystemId} not found.", 0);
                 continue;
             }
 
