@@ -8,7 +8,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Converters
     {
       ushort num = System.Convert.ToUInt16(commandMask.Replace(".", "0").Substring(10, 4), 16);
       ushort commandNumber = (ushort) ((uint) num + ((uint) index << 4));
-      return commandMask.Substring(0, 10) + System.Convert.ToString((int) commandNumber, 16).ToUpper() + commandMask.Substring(14);
+      return commandMask.Substring(0, 10) + commandNumber.ToString("X4") + commandMask.Substring(14);
     }
 
     public static string GetString(this BiComDataType dataType)
