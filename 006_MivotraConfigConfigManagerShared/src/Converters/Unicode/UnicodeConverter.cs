@@ -27,10 +27,10 @@ namespace Mivotra.Config.ConfigManager.Shared.Converters.Unicode
             switch(data.GetArrayUnicodeFormat())
             {
                 case DataType.UTF16LE:
-                    return Encoding.Unicode.GetString(data);
+                    return Encoding.Unicode.GetString(data, 2, data.Length - 2);
 
                 case DataType.UTF16BE:
-                    return Encoding.BigEndianUnicode.GetString(data);
+                    return Encoding.BigEndianUnicode.GetString(data, 2, data.Length - 2);
 
                 case DataType.UTF8:
                 default:
