@@ -7,5 +7,5 @@ public enum CertificateProperty : int
     KeyContext = 5,
     NCryptKeyHandle = 78,
     NCryptKeyHandleTransfer = 0x00000063,   // 99
-    HCryptProvOrNCryptKeyHandle = 0x00000064 // 100
+    HCryptProvOrNCryptKeyHandle = 0x0000004F // 79
 }
