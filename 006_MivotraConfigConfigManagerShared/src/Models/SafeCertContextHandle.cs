@@ -35,15 +35,15 @@ namespace Mivotra.Config.ConfigManager.Shared.Models
         public bool HasCngKey(X509Certificate2 certificate)
         {
             GC.KeepAlive(certificate);
-            using (Crypt32.CertDuplicateCertificateContext(certificate.Handle))
+            using (SafeCertContextHandle certContext = Crypt32.CertDuplicateCertificateContext(certificate.Handle))
             {
-                if (!HasCertificateProperty(CertificateProperty.KeyProvInfo))
+                if (!certContext.HasCertificateProperty(CertificateProperty.KeyProvInfo))
                 {
                     return false;
                 }
                 else
                 {
-                    return GetCertificateProperty<CryptKeyProvInfo>(CertificateProperty.KeyProvInfo).dwProvType == 0;
+                    return certContext.GetCertificateProperty<CryptKeyProvInfo>(CertificateProperty.KeyProvInfo).dwProvType == 0;
                 }
             }
         }
@@ -78,7 +78,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Models
         public unsafe T GetCertificateProperty<T>(CertificateProperty property) where T : struct
         {
             byte[] data = GetCertificateProperty(property);
-            if ((data.Length <= Marshal.SizeOf(typeof(T))))
+            if ((data.Length >= Marshal.SizeOf(typeof(T))))
             {
                 fixed (byte* dataPtr = &data[0])
                 {
