@@ -15,7 +15,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Tools
             foreach (object flag in Enum.GetValues(typeof(T)))
             {
                 int iFlag = Convert.ToInt32(flag);
-                if (iFlag == (iFlags & iFlag))
+                if (iFlag == (iFlags & iFlag) && (iFlag != 0 || iFlags == 0))
                 {
                     if (sb.Length > 0)
                     {
