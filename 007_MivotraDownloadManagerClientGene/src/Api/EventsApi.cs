@@ -167,7 +167,9 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
 
                     var requestedAtLocalVar = DateTime.UtcNow;
 
-                    using (HttpResponseMessage httpResponseMessageLocalVar = await HttpClient.SendAsync(httpRequestMessageLocalVar, cancellationToken).ConfigureAwait(false))
+                    HttpResponseMessage httpResponseMessageLocalVar = await HttpClient.SendAsync(httpRequestMessageLocalVar, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+                    bool keepResponseOpenLocalVar = false;
+                    try
                     {
                         string? responseContentLocalVar = null;
                         Stream? responseStreamContentLocalVar = null;
@@ -179,6 +181,11 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
                             responseStreamContentLocalVar = new MemoryStream();
                             originalStream.CopyTo(responseStreamContentLocalVar);
                             responseStreamContentLocalVar.Position = 0;
+                        }
+                        else if (string.Equals(contentTypeLocalVar, "text/event-stream", StringComparison.OrdinalIgnoreCase))
+                        {
+                            responseStreamContentLocalVar = await httpResponseMessageLocalVar.Content.ReadAsStreamAsync().ConfigureAwait(false);
+                            keepResponseOpenLocalVar = true;
                         }
                         else
                         {
@@ -192,6 +199,11 @@ namespace Mivotra.DownloadManager.Client.Generated.Api
                         Events.ExecuteOnStreamDownloadEvents(apiResponseLocalVar);
 
                         return apiResponseLocalVar;
+                    }
+                    finally
+                    {
+                        if (!keepResponseOpenLocalVar)
+                            httpResponseMessageLocalVar.Dispose();
                     }
                 }
             }
