@@ -145,7 +145,7 @@ namespace Mivotra.DownloadManager.Client.Generated.Model
         IEnumerable<System.ComponentModel.DataAnnotations.ValidationResult> IValidatableObject.Validate(ValidationContext validationContext)
         {
             // Hash (string) pattern
-            Regex regexHash = new Regex(@"^[A-Fa-f0-9]{64}$", RegexOptions.CultureInvariant);
+            Regex regexHash = new Regex(@"^(?:[A-Fa-f0-9]{40}|[A-Fa-f0-9]{64})$", RegexOptions.CultureInvariant);
             if (Hash != null && !regexHash.Match(Hash).Success)
             {
                 yield return new System.ComponentModel.DataAnnotations.ValidationResult("Invalid value for Hash, must match a pattern of " + regexHash, new [] { "Hash" });
