@@ -219,7 +219,7 @@ namespace Mivotra.DownloadManager.Client.Generated.Model
             // Hash (string) pattern
             if (this.HashOption.Value != null)
             {
-                Regex regexHash = new Regex("^[A-Fa-f0-9]{64}$", RegexOptions.CultureInvariant);
+                Regex regexHash = new Regex(this.HashAlgorithmOption.Value == HashAlgorithmEnum.Sha1 ? "^[A-Fa-f0-9]{40}$" : "^[A-Fa-f0-9]{64}$", RegexOptions.CultureInvariant);
                 if (false == regexHash.Match(this.HashOption.Value).Success)
                 {
                     yield return new ValidationResult("Invalid value for Hash, must match a pattern of " + regexHash, new [] { "Hash" });
