@@ -29,6 +29,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		}
 
 		public ImageButton(Image image, Image icon, int tileCount)
+			: this()
 		{
 			// The strip is cloned before the icon is drawn on it, so the caller's image is not
 			// changed; without an icon the image is used as is.
@@ -53,6 +54,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 					g.DrawImage(icon, x + offset, y + offset);
 					x += this.Width;
 				}
+				g.Dispose();
 			} 
 			else
 			{
@@ -375,6 +377,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 
 		public void PerformClick()
 		{
+			checkStateOnMouseDown = Checked;
 			this.OnClick(EventArgs.Empty);
 		}
 
