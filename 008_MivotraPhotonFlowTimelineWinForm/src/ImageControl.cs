@@ -98,7 +98,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 			}
 		}
 
-		[DefaultValue(false)]
+		[DefaultValue(0)]
 		public int ImageIndex 
 		{
 			get { return imageIndex; }
@@ -123,8 +123,10 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 			{
 				// Without a strip, a box filled with the back colour and outlined in the fore
 				// colour is drawn instead.
-				pe.Graphics.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
-				pe.Graphics.DrawRectangle(new Pen(this.ForeColor), this.ClientRectangle);
+				using (SolidBrush brush = new SolidBrush(this.BackColor))
+					pe.Graphics.FillRectangle(brush, this.ClientRectangle);
+				using (Pen pen = new Pen(this.ForeColor))
+					pe.Graphics.DrawRectangle(pen, this.ClientRectangle);
 				return;
 			}
 
