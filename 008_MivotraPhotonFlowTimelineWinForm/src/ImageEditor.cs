@@ -15,10 +15,12 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		{
 			object res = value;
 
-			ImageView iv = new ImageView();
-			if (iv.ShowDialog() == DialogResult.OK)
+			using (ImageView iv = new ImageView())
 			{
-				res = iv.SelectedImage;
+				if (iv.ShowDialog() == DialogResult.OK)
+				{
+					res = iv.SelectedImage;
+				}
 			}
 
 			return res;
