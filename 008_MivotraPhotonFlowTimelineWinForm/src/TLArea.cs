@@ -358,6 +358,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 				ClearSelectedSlices();
 				if (selectionModeActive)
 					FillSelectedSlices();
+				Invalidate();
 			}
 		}
 		#endregion
@@ -424,7 +425,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 						lock(mouseLock)
 						{
 							int i = TimelineScale.Height;
-							for(j = 0; j < tlItems.Count; j++)
+							for(j = scrollbar.Value; j < tlItems.Count; j++)
 							{
 								if(i <= mouseY && mouseY < tlItems[j].m_height + i)
 								{
@@ -944,7 +945,8 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 								}
 							}
 							// Refits after a removal, so the scrollbar does not leave empty space
-							// under the last row.
+							// under the last row; with no row left it stays at 0.
+							scrollbar.Maximum = Math.Max(0, tlItems.Count -1);
 							FitTimeLineItems();
 							break;
 						}
@@ -1822,7 +1824,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 							DateTime candidateTime = default(DateTime);
 							TLMarkCollection recordings = track.DatabaseReader.MarksVideoRecordedPrecise;
 							if(recordings.Count <= 0)
-								break;
+								continue;
 							// The default candidate is 5 seconds after the first recording start.
 							DateTime cmptime = recordings[0].TimeInterval.Start.UTC;
 							candidateTime = cmptime.AddSeconds(5);
@@ -1896,7 +1898,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 					}
 					else if(m_playbackSpeed < 0
 						&& posms2000 > m_minHopTimeJumpMs2000 && posms2000 < m_maxHopTimeMs2000
-						&& m_minHopTimeJumpMs2000 != m_maxHopTimeJumpInitMs2000)
+						&& m_minHopTimeJumpMs2000 != m_minHopTimeJumpInitMs2000)
 					{
 
 

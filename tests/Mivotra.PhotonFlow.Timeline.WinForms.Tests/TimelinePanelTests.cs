@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -230,6 +231,43 @@ public class TimelinePanelTests
 			Assert.Equal(T0.AddSeconds(1), PlaybackTime(pc));
 			panel.Seek(T0.AddMinutes(5)); // inside a recording: no hop
 			Assert.Equal(T0.AddMinutes(5), PlaybackTime(pc));
+		});
+	}
+
+	[Fact]
+	public void Hopping_over_recordings_also_looks_at_later_tracks_of_a_line()
+	{
+		Run((panel, db) =>
+		{
+			var pc = new PlaybackControllerClass();
+			panel.PlaybackControler = pc;
+			var tracks = new TLTrackCollection();
+			tracks.Add(new TLTrack(db, 2)); // no recordings on this track
+			tracks.Add(new TLTrack(db, 1));
+			panel.Lines.Add(new TLLine("Camera 1", tracks));
+			Pump(); // the recording search reads the exact recording periods
+
+			panel.HopFilter = MarkTypes.NormalRecording;
+			panel.Seek(T0.AddMinutes(-15));
+			Assert.Equal(T0.AddSeconds(1), PlaybackTime(pc));
+		});
+	}
+
+	[Fact]
+	public void Removing_lines_shrinks_the_scroll_range_and_an_empty_area_still_paints()
+	{
+		Run((panel, db) =>
+		{
+			TLLine first = AddLine(panel, db, 1), second = AddLine(panel, db, 2), third = AddLine(panel, db, 3);
+			panel.Lines.Remove(second);
+			panel.Lines.Remove(third);
+			Assert.Equal(0, Area(panel).Controls.OfType<VScrollBar>().Single().Maximum); // one row left: nothing to scroll to
+
+			panel.Lines.Remove(first);
+			Pixel(panel, 10, ScaleHeight + 6); // paints with no row
+			AddLine(panel, db, 1);
+			DateTime begin = T0.AddMinutes(-30);
+			PumpUntil(() => Pixel(panel, X(panel, T0.AddMinutes(10), begin, 60), ScaleHeight + 6) == Recording);
 		});
 	}
 }
