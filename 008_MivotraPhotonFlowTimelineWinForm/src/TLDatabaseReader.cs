@@ -53,6 +53,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
         /// when the search reaches 100%.
         /// </summary>
         private TLMark lastMark;
+        private bool lastMarkStored;
         /// <summary>
         /// Time of the last recording search started from ssTimeline_TimelineAvailable; it keeps
         /// those starts at least two seconds apart.
@@ -95,8 +96,11 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
             // later one replaces it, and then TimelineAvailable is raised.
             if (Progress == 100)
             {
-                if (lastMark != null)
+                if (lastMark != null && !lastMarkStored)
+                {
                     marksVideoRecordedPrecise.Add(lastMark);
+                    lastMarkStored = true;
+                }
 
                 if (TimelineAvailable != null)
                     TimelineAvailable();
@@ -127,8 +131,10 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
                 else
                 {
                     //is not the same; add it
-                    marksVideoRecordedPrecise.Add(lastMark);
+                    if (!lastMarkStored)
+                        marksVideoRecordedPrecise.Add(lastMark);
                     lastMark = new TLMark(MarkTypes.NormalRecording, new TimeInterval64(pResult.StartTime, pResult.EndTime));
+                    lastMarkStored = false;
                 }
             }
             else
