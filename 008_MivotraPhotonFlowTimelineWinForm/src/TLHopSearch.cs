@@ -31,6 +31,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
         /// </summary>
         private TLMarkCollection m_hopBuffer = null;
         private Dictionary<object, TLMarkCollection> m_hopBufferSorted = null;
+        private readonly object m_hopBufferSortedLock = new object();
         /// <summary>
         /// Pending results filled by AddResult while searches run; they are swapped into the
         /// published fields once both required sessions finish.
@@ -222,14 +223,14 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
         {
             get
             {
-                lock (this.m_hopBufferSorted)
+                lock (this.m_hopBufferSortedLock)
                 {
                     return m_hopBufferSorted;
                 }
             }
             set
             {
-                lock (this.m_hopBufferSorted)
+                lock (this.m_hopBufferSortedLock)
                 {
                     m_hopBufferSorted = value;
                     // Each key is cast to MarkTypes; AddResult only ever adds MarkTypes keys.
