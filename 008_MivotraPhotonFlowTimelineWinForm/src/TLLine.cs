@@ -36,6 +36,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
         /// instance in its place.
         /// </summary>
         private IMarkCollection selectedSlices;
+        private readonly object selectedSlicesLock = new object();
         #endregion
 
         /// <summary>
@@ -153,12 +154,12 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
         {
             get
             {
-                lock (selectedSlices)
+                lock (selectedSlicesLock)
                     return selectedSlices;
             }
             set
             {
-                lock (selectedSlices)
+                lock (selectedSlicesLock)
                     selectedSlices = value;
             }
         }
