@@ -59,6 +59,8 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 					mark.Dispose();
 				}
 				list.Clear();
+				if(disposing)
+					m_DataChangedTimer.Dispose();
 				is_disposed = true;
 			}
 		}
@@ -128,9 +130,10 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 				for(int  i=0; i<list.Count; i++)
 					if((list[i] as IMark).Type!=((list[i] as IMark).Type & types))
 						newList.Add(list[i]);
-				// The filtered list takes the place of the old one rather than being edited in
-				// place.
-				list = newList;
+				// The filtered marks are copied back into the same list object, so the lock
+				// object stays the same.
+				list.Clear();
+				list.AddRange(newList);
 			}
 			if( DataChanged != null )
 				m_DataChangedTimer.Enabled = true;
