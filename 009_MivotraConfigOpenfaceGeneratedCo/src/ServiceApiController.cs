@@ -30,7 +30,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> CameraServicesForwardDelete([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> CameraServicesForwardDelete([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Get a HTTP service URL by cameraId
         /// </summary>
@@ -49,7 +49,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> CameraServicesForwardGet([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> CameraServicesForwardGet([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Options a HTTP service URL by cameraId
         /// </summary>
@@ -68,7 +68,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> CameraServicesForwardOptions([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> CameraServicesForwardOptions([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Post a HTTP service URL by cameraId
         /// </summary>
@@ -87,7 +87,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> CameraServicesForwardPost([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> CameraServicesForwardPost([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Put a HTTP service URL by cameraId
         /// </summary>
@@ -106,7 +106,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> CameraServicesForwardPut([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> CameraServicesForwardPut([FromRoute (Name = "cameraId")][Required]Guid cameraId, [FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Get availalbe services by cameraId
         /// </summary>
@@ -162,7 +162,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardDelete([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardDelete([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Get a Service URL
         /// </summary>
@@ -180,7 +180,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardGet([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardGet([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Options a Service URL
         /// </summary>
@@ -198,7 +198,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardOptions([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardOptions([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Post a Service URL
         /// </summary>
@@ -216,7 +216,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardPost([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardPost([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Put a Service URL
         /// </summary>
@@ -234,7 +234,7 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardPut([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardPut([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
         /// <summary>
         /// Upgrade connection to a WebSocket by a Service URL
         /// </summary>
@@ -252,6 +252,6 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 404, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> ServicesForwardWebSocket([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "*forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
+        public abstract Task<IActionResult> ServicesForwardWebSocket([FromRoute (Name = "serviceId")][Required]string serviceId, [FromRoute (Name = "forwardedUrl")][Required][RegularExpression(@".*")]string forwardedUrl);
     }
 }
