@@ -30,6 +30,6 @@ namespace Mivotra.Config.Openface.Generated.Controllers
         [ValidateModelState]
         [ProducesResponseType(statusCode: 400, type: typeof(ApiProblemDetails))]
         [ProducesResponseType(statusCode: 401, type: typeof(ApiProblemDetails))]
-        public abstract Task<IActionResult> SubmitOpenTelemetryData([FromRoute (Name = "*path")][Required][RegularExpression(@".*")]string path, [FromBody]object body, [FromHeader (Name = "traceparent")][RegularExpression(@"^00-[0-9a-f]{32}-[0-9a-f]{16}-[0-9a-f]{2}$")]string traceparent, [FromHeader (Name = "tracestate")]string tracestate);
+        public abstract Task<IActionResult> SubmitOpenTelemetryData([FromRoute (Name = "path")][Required][RegularExpression(@".*")]string path, [FromBody]object body, [FromHeader (Name = "traceparent")][RegularExpression(@"^00-[0-9a-f]{32}-[0-9a-f]{16}-[0-9a-f]{2}$")]string traceparent, [FromHeader (Name = "tracestate")]string tracestate);
     }
 }
