@@ -98,12 +98,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView {
 				return;
 
 			if (val != null) vo.Device.CTN = val.ToString();
-			ctn.LoadedCount++;
+			int loaded = Interlocked.Increment(ref ctn.LoadedCount);
 
 			if (ctn.Dialog != null && !ctn.Dialog.Disposing && !ctn.Dialog.IsDisposed && ctn.Dialog.IsHandleCreated)
 				ctn.Dialog.BeginInvoke(new Action(() => { ctn.Dialog.Value = ctn.LoadedCount; }));
 
-			if (ctn.LoadedCount == ctn.ToLoadCount)
+			if (loaded == ctn.ToLoadCount)
             {
 				if (ctn.Dialog != null && !ctn.Dialog.Disposing && !ctn.Dialog.IsDisposed && ctn.Dialog.IsHandleCreated)
 					ctn.Dialog.BeginInvoke(new Action(() => { ctn.Dialog.Close(); }));

@@ -113,12 +113,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
             if( tag is CtnProgress ctnProgress && vo.Device != null) {
                 if( val != null )
                     vo.Device.CTN = val.ToString();
-                ctnProgress.LoadedCount++;
+                int loaded = Interlocked.Increment(ref ctnProgress.LoadedCount);
                 // The update is posted to the UI thread with BeginInvoke and is skipped while the
                 // dialog has no handle or is being or has been disposed.
                 if(ctnProgress.Dialog is not null && !ctnProgress.Dialog.Disposing && !ctnProgress.Dialog.IsDisposed && ctnProgress.Dialog.IsHandleCreated)
                     ctnProgress.Dialog.BeginInvoke(new Action(() => { ctnProgress.Dialog.Value = ctnProgress.LoadedCount; }), null);
-                if(ctnProgress.LoadedCount == ctnProgress.ToLoadCount) {
+                if(loaded == ctnProgress.ToLoadCount) {
                     if(ctnProgress.Dialog is not null && !ctnProgress.Dialog.Disposing && !ctnProgress.Dialog.IsDisposed && ctnProgress.Dialog.IsHandleCreated)
                         ctnProgress.Dialog.BeginInvoke(new Action(()=>{ctnProgress.Dialog.Close();}), null);
                     // The file is written here on the callback's thread, right after the close is
