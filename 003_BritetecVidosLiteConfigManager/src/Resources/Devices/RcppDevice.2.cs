@@ -296,15 +296,18 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     m_messageSync.TryRemove(receiver, out dummy);
                 }
             }
-            if (dirty)
+            lock (this)
             {
-                var client = m_rcpClient;
-                if (client != null && m_rcpClientSubscribedMessageId != 0)
-                {   // unsubscribe, we'll subscribe again
-                    client.unsubscribeMessageCallback(m_rcpClientSubscribedMessageId);
-                    m_rcpClientSubscribedMessageId = 0; // unsubscribed
-                    // resubscribe
-                    subscribeMessagesInternal(client);
+                if (dirty)
+                {
+                    var client = m_rcpClient;
+                    if (client != null && m_rcpClientSubscribedMessageId != 0)
+                    {   // unsubscribe, we'll subscribe again
+                        client.unsubscribeMessageCallback(m_rcpClientSubscribedMessageId);
+                        m_rcpClientSubscribedMessageId = 0; // unsubscribed
+                        // resubscribe
+                        subscribeMessagesInternal(client);
+                    }
                 }
             }
         }
@@ -537,9 +540,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (rpv == null)
                 {
                     rpv = new BiComValue(cmd, this);
-                    rpv.SetValue(val);
                     m_biComValues.Add(cmd, rpv);
                 }
+                rpv.SetValue(val);
             }
             return rpv;
         }

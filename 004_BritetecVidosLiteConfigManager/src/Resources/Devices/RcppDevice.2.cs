@@ -229,14 +229,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // BiCom values are also stored as Z- parameters in the Hashtable of the Device object
                 value = (BiComValue)m_biComValues[cmd];
 
-                // The value is set only when the entry is created; when the command already
-                // exists, the stored object is returned as it is and val is not applied.
+                // The entry is created when missing; val is applied to the new or existing object.
                 if (value == null)
                 {
                     value = new BiComValue(cmd, this);
-                    value.SetValue(val);
                     m_biComValues.Add(cmd, value);
                 }
+                value.SetValue(val);
             }
 
             return value;
@@ -392,14 +391,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             // The subscription is rebuilt only when a client with an active subscription exists;
             // otherwise the next client creation subscribes from the updated table anyway.
-            if (resubscribe)
+            lock (this)
             {
-                var client = m_rcpClient;
-                if (client != null && m_rcpClientSubscribedMessageId != 0)
+                if (resubscribe)
                 {
-                    client.unsubscribeMessageCallback(m_rcpClientSubscribedMessageId);
-                    m_rcpClientSubscribedMessageId = 0;
-                    subscribeMessagesInternal(client);
+                    var client = m_rcpClient;
+                    if (client != null && m_rcpClientSubscribedMessageId != 0)
+                    {
+                        client.unsubscribeMessageCallback(m_rcpClientSubscribedMessageId);
+                        m_rcpClientSubscribedMessageId = 0;
+                        subscribeMessagesInternal(client);
+                    }
                 }
             }
         }
