@@ -23,6 +23,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     /// </summary>
     public partial class RcppDevice : Device
     {
+        // one RTSP tunnel at a time sets and restores the process-wide certificate callback
+        private static readonly SemaphoreSlim s_certificateCallbackLock = new SemaphoreSlim(1, 1);
+
         #region Ping stuff
 
         private void rcpCallbackPing(object obj, RcpHeader hdr, RcpInputStream ris)
@@ -831,10 +834,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public async override Task<WebSocket> GetRtspWebSocket(int line, CancellationToken cancellationToken)
         {
+            await s_certificateCallbackLock.WaitAsync(cancellationToken);
             var backup = ServicePointManager.ServerCertificateValidationCallback;
+            ClientWebSocket websocket = null;
             try
             {
-                var websocket = new ClientWebSocket();
+                websocket = new ClientWebSocket();
 
                 Uri httpUri = new Uri(HttpUrl);
                 string scheme = httpUri.Scheme == "https" ? "wss" : "ws";
@@ -879,11 +884,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             catch (Exception ex)
             {
                 CmLog.Log(LoggingCategory.RTPStreaming, $"Failed to connect WebSocket for line {line}: {ex.Message}");
+                websocket?.Dispose();
                 throw;
             }
             finally
             {
                 ServicePointManager.ServerCertificateValidationCallback = backup;
+                s_certificateCallbackLock.Release();
             }
         }
 
@@ -912,7 +919,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 };
                 LogNet(LoggingType.Errors, hdr, null, vo);
 
-                ReplayRWError(/* isWriteOperation: */ true, (OpCode)0, numDescr, hdr, vo: vo);
+                ReplayRWError(/* read: */ false, (OpCode)0, numDescr, hdr, vo: vo);
                 return;
             }
 

@@ -40,6 +40,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
     public partial class RcppDevice : Device
     {
         /// <summary>
+        /// Lets one RTSP tunnel at a time set and restore the process-wide certificate callback.
+        /// </summary>
+        private static readonly SemaphoreSlim s_certificateCallbackLock = new SemaphoreSlim(1, 1);
+
+        /// <summary>
         /// Do an RCP+ Request, asynchronously sending out multiple.
         /// </summary>
         /// <param name="opcode">OpCode.</param>
@@ -153,12 +158,15 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public override async Task<WebSocket> GetRtspWebSocket(int line, CancellationToken cancellationToken)
         {
             // The certificate callback on ServicePointManager is process-wide, so the old value is
-            // kept here and put back in the finally block.
+            // kept here and put back in the finally block. Tunnels opened at the same time take
+            // turns, so each one keeps and restores the value that no other tunnel has replaced.
+            await s_certificateCallbackLock.WaitAsync(cancellationToken);
             var backup = ServicePointManager.ServerCertificateValidationCallback;
+            ClientWebSocket websocket = null;
 
             try
             {
-                var websocket = new ClientWebSocket();
+                websocket = new ClientWebSocket();
                 var baseUri = new Uri(HttpUrl);
                 // Only an https base URL maps to wss; http and any other scheme become ws, and the
                 // certificate override below is applied only for wss.
@@ -208,9 +216,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             catch (Exception ex)
             {
-                // The failure is logged with the line number and then rethrown with throw, which
-                // keeps the original stack trace for the caller.
+                // The failure is logged with the line number, the socket is disposed, and the
+                // exception is rethrown with throw, which keeps the original stack trace for the
+                // caller.
                 CmLog.Log(LoggingCategory.RTPStreaming, $"Failed to connect WebSocket for line {line}: {ex.Message}");
+                websocket?.Dispose();
                 throw;
             }
             finally
@@ -218,6 +228,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // This runs on success, failure and cancellation alike, so the global callback is
                 // overridden only for the duration of the connect.
                 ServicePointManager.ServerCertificateValidationCallback = backup;
+                s_certificateCallbackLock.Release();
             }
         }
 
@@ -237,8 +248,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             if (!RcpPlusValue.ParseControlId(cmd, ref code, ref numDescr))
             {
                 // A parse failure is reported like a device reply: a header with opcode 0 and
-                // status 576 is made up, logged and replayed as an error, so callers still get an
-                // answer.
+                // status 576 is made up, logged and replayed as a write error, so callers still
+                // get an answer.
                 IRcpHeader hdr = new RcpHeader();
                 hdr.opCode = 0;
                 hdr.action = 1;
@@ -246,7 +257,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 hdr.status = 576;
 
                 LogNet(LoggingType.RcpBadMessageCommand, hdr, null, vo);
-                ReplayRWError(true, (OpCode)0, numDescr, hdr, vo);
+                ReplayRWError(false, (OpCode)0, numDescr, hdr, vo);
                 return;
             }
 
