@@ -39,7 +39,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             Flags flags = Flags.Tcp;
 
-            flags |= Flags.H264 | Flags.H265 | Flags.Mpeg4 | Flags.Mpeg2;
+            flags |= Flags.Jpeg;
             if (metadata)
             {
                 flags |= Flags.Vca;
