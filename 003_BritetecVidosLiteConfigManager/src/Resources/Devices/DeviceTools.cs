@@ -1354,8 +1354,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     displayStampingLogo = new Bitmap(imageFromFile);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                TopMostMessageBox.Show("Error load image file: " + ex.Message, DeviceTools.tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 displayStampingLogo?.Dispose();
                 return;
             }

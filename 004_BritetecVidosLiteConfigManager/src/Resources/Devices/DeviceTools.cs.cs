@@ -1590,8 +1590,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 using Bitmap bitmap2 = new Bitmap(stream);
                 bitmap = new Bitmap(bitmap2);
             }
-            catch
+            catch (Exception ex)
             {
+                TopMostMessageBox.Show("Error load image file: " + ex.Message, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand, null);
                 bitmap?.Dispose();
                 return;
             }
