@@ -27,6 +27,11 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
             {
                 if (s_gui != null)
                     return;
+                // the test host holds pool threads (its message loop, the running test), and Mono's web requests to the
+                // devices wait on further pool work: a two-core machine's pool minimum would leave them waiting past
+                // their time-outs
+                ThreadPool.GetMinThreads(out int workers, out int completionPorts);
+                ThreadPool.SetMinThreads(Math.Max(workers, 32), completionPorts);
                 BeforeProgramStart();
                 using (var ready = new ManualResetEvent(false))
                 {
