@@ -17,7 +17,7 @@ using static Britetec.VidosLite.ConfigManager.Resources.DevGroup;
 
 namespace Britetec.VidosLite.ConfigManager.DynLayout
 {
-    public class DynLayoutTools
+    public partial class DynLayoutTools
     {
         // The following method will be called by reflection in DynLayoutController
         // They are all valid methods, dispite VS wrongly assuming these methods would be dead code.
