@@ -168,7 +168,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 byte[] param = device.GetDeviceValue(CameraRcpp.DefaultScene_H3D_Contrast).GetByteArray(1);
                 if (param != null && param.Length >= 4)
                 {
-                    bvc.Value = param[2]; // see #1003
+                    bvc.Value = param[2];
                     if (bvc.MultipleValue)
                     {
                         return "True";
@@ -451,7 +451,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
             foreach (IDevice device in devices)
             {
-                // see bug #10465
                 if (device.GetDeviceValue(Rcpp13PropId.Config_Misc_ConfigLock).GetUInt32(0) == 0)
                     return false.ToString();
             }

@@ -340,7 +340,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 case 25:
                     // Descriptor 0 is treated as camera 1, so the camera name is stored under a
                     // valid camera index.
-                    if (numDesc == 0) //corrected for #108143: NWK-3_Error_message_appears_in_the_Camera_settings_page_in_VS_Config_client_when_move_the_slider.
+                    if (numDesc == 0)
                     {
                         numDesc = 1;
                     }
