@@ -1,7 +1,0 @@
-
-namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
-{
-    public partial class ConfigXmlLib : ConfigXmlLibBase
-    {
-    }
-}
