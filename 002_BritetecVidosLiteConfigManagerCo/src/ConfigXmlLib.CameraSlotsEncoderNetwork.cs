@@ -275,7 +275,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 		}
 		private void HK_4756C1BD21BBCD0BCC0F2B6BA709FE40B78710DD__OnGuiAction() {
 			/* AND 258 allows a buffer-multiplier of 1.1 before
-			 * setting "AND 258" instead of "AND 256". (See FIDO 03-01.01.12) */
+			 * setting "AND 258" instead of "AND 256". */
 			if(ConvertToInt32(Get("MaxBitrate")) < MathCeiling(ConvertToInt32(Get("TargetBitrate")) * 1.1)) {
 				Set(MathCeiling(ConvertToInt32(Get("TargetBitrate")) * 1.1), "MaxBitrate");
 				// Flags the raised value so it is saved along with the edit that caused it.
@@ -285,7 +285,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 		}
 		private void HK_C665B1C652308894FD6AEB36821A2DF372728945__OnGuiAction() {
 			/* AND 258 allows a buffer-multiplier of 1.1 before
-			 * setting "AND 258" instead of "AND 256". (See FIDO 03-01.01.12) */
+			 * setting "AND 258" instead of "AND 256". */
 			if(ConvertToInt32(Get("MaxBitrate")) < MathCeiling(ConvertToInt32(Get("TargetBitrate")) * 1.1)) {
 				Set(MathCeiling(ConvertToInt32(Get("TargetBitrate")) * 1.1), "MaxBitrate");
 				SetChanged(true, "MaxBitrate");
@@ -310,7 +310,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 			// normally.
 			if(ConvertToInt32(Get("Port/HTTP")) == 0 && ConvertToInt32(Get("Port/HTTPS")) == 0) {
 				/* Port X1E VCA in home format 2CIF wants to disable all ports.
-				 * We allow switch off HTTP Port only while HTTPS Port is still active. [LIVE-2028] */
+				 * We allow switch off HTTP Port only while HTTPS Port is still active. */
 				ShowDialog("MessageBox", tr("You can switch off the HTTP port only if you have activated an HTTPS port."), tr("Warning"), "OK", "Warning");
 				// Aborting here stops the entire save, not just the port values.
 				Abort("SAVE");
@@ -364,7 +364,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 			// sibling page.
 			if(ConvertToInt32(Get("../Details/Port/HTTP")) == 0 && ConvertToInt32(Get("../Details/Port/HTTPS")) == 0) {
 				/* Port X1E VCA in home format 2CIF wants to disable all ports.
-				 * We allow switch off HTTP Port only while HTTPS Port is still active. [LIVE-2028] */
+				 * We allow switch off HTTP Port only while HTTPS Port is still active. */
 				ShowDialog("MessageBox", tr("You can switch off the HTTP port only if you have activated an HTTPS port."), tr("Warning"), "OK", "Warning");
 				Abort("SAVE");
 			}
