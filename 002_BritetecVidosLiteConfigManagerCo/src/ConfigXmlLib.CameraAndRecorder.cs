@@ -21,13 +21,13 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
         }
 
         private void HK_B850581EF8BE63176A32C56DFB586D7DAE0A0D15__OnValuesReceived() {
-            if (AllBicomDeviceTypesMatch(new int[] {(int)0x2C0C1011, (int)0x2D0C1011, (int)0x00000C14})) {
+            if (AllBicomDeviceTypesMatch(new int[] {0x2C0C1011, 0x2D0C1011, 0x00000C14})) {
                 SetValueMap(tr("0=External device|1=MOTION+/IVA|3=IR filter toggle|2=Monochrome mode"), CID);
                 Set(Get("IO_OUTPUT_SOURCE"), CID);
                 SetChanged(false, CID);
                 Enable(false, "$buttonset");
             }
-            else if (AllBicomDeviceTypesMatch(new int[] {(int)0x2C0C1213, (int)0x2D0C1213})) {
+            else if (AllBicomDeviceTypesMatch(new int[] {0x2C0C1213, 0x2D0C1213})) {
                 SetValueMap(tr("0=External device|1=MOTION+/IVA"), CID);
                 Set(Get("IO_OUTPUT_SOURCE"), CID);
                 SetChanged(false, CID);

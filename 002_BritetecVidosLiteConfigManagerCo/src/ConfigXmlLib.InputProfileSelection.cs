@@ -14,7 +14,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 	/// </summary>
 	private void HK_D9FA0FF38B79E0597AC5FE794E7FC51D85EB0DE7__OnGuiAction()
 	{
-		if (ConvertToInt32(Get("ALARM_EMAIL_LAYOUT_VAL")) == (int)1)
+		if (ConvertToInt32(Get("ALARM_EMAIL_LAYOUT_VAL")) == 1)
 		{
 			Enable (true, "ALARM_MAIL_CAMERAS");
 			

@@ -7,13 +7,13 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
         {
             if (Exists ("NearFocusLimit"))
             {
-                var val = (double)GetDouble ("NearFocusLimit") * 0.01;
+                var val = GetDouble ("NearFocusLimit") * 0.01;
                 Set (val, "DayNearLimit");
             }
 
             if (Exists ("NightNearFocusLimit"))
             {
-                var val = (double)GetDouble ("NightNearFocusLimit") * 0.01;
+                var val = GetDouble ("NightNearFocusLimit") * 0.01;
                 Set (val, "NightNearLimit");
             }
         }

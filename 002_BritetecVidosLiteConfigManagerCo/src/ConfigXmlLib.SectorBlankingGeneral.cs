@@ -10,7 +10,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
     {
         private void HK_1FBBF03B2821C67456CA6D21AB7323DBC573D5AE__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKING6");
+            Set(GetBool(CID) ? 1 : 0, "BLANKING6");
             SetChanged(true, "BLANKING6");
             Enable(true, "$buttonset");
         }
@@ -35,7 +35,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_94729B7C9434866D7D76967A39C403D9E8D11438__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKING7");
+            Set(GetBool(CID) ? 1 : 0, "BLANKING7");
             SetChanged(true, "BLANKING7");
             Enable(true, "$buttonset");
         }
@@ -60,7 +60,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_A694DF1D643B6456F2418A3147EA4DBB64131A90__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKING8");
+            Set(GetBool(CID) ? 1 : 0, "BLANKING8");
             SetChanged(true, "BLANKING8");
             Enable(true, "$buttonset");
         }
@@ -85,7 +85,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_95DD32B434E465C3F7B4FCD136096FAC75151B42__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKING9");
+            Set(GetBool(CID) ? 1 : 0, "BLANKING9");
             SetChanged(true, "BLANKING9");
             Enable(true, "$buttonset");
         }
@@ -110,7 +110,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_7A4161919D14AE7A8D0D9BBF8FDA1BB8C04EF970__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGA");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGA");
             SetChanged(true, "BLANKINGA");
             Enable(true, "$buttonset");
         }
@@ -135,7 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_2C785B1F484386E7A0CEE0DF63B3A6D6FB0BAF0C__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGB");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGB");
             SetChanged(true, "BLANKINGB");
             Enable(true, "$buttonset");
         }
@@ -160,7 +160,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_53640F3041AF18A0CE5A5B28932E394DFA91C4D0__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGC");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGC");
             SetChanged(true, "BLANKINGC");
             Enable(true, "$buttonset");
         }
@@ -185,7 +185,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_0494ACEC7131AC51FEDCA84F3394317217B28D18__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGD");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGD");
             SetChanged(true, "BLANKINGD");
             Enable(true, "$buttonset");
         }
@@ -210,7 +210,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_E6E4C2A607B1DAB2E0C441C8320B8815E4105E5D__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGE");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGE");
             SetChanged(true, "BLANKINGE");
             Enable(true, "$buttonset");
         }
@@ -235,7 +235,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
         private void HK_28D45CA58835F47182973385982168983284E21F__OnGuiAction()
         {
-            Set(GetBool(CID) ? (Object)1 : (Object)0, "BLANKINGF");
+            Set(GetBool(CID) ? 1 : 0, "BLANKINGF");
             SetChanged(true, "BLANKINGF");
             Enable(true, "$buttonset");
         }

@@ -80,10 +80,9 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 		/// closing the box leaves the device untouched.
 		/// </summary>
 		private void HK_6ECF51047E5BDF7DC7BF3D63CCB343B91081578C__OnGuiAction() {
-			DialogResult tmp = (DialogResult)ShowDialog("MessageBox", tr("Do you really want to reboot the device?"), tr("Warning"), "YesNo", "Warning");
+			DialogResult result = ShowDialog("MessageBox", tr("Do you really want to reboot the device?"), tr("Warning"), "YesNo", "Warning");
 
-			// ShowDialog returns an object, so it is cast to DialogResult before the comparison.
-			if (tmp == DialogResult.Yes)
+			if (result == DialogResult.Yes)
 				ResetDevice(0);
 		}
         /// <summary>
@@ -91,8 +90,8 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
         /// when the user answers Yes.
         /// </summary>
         private void HK_28E4550827E1A40A9DEA8982466087530D97E222__OnGuiAction() {
-            DialogResult tmp = (DialogResult)ShowDialog("MessageBox", InfoText.SettingToDefaults, tr("Warning"), "YesNo", "Warning");
-            if (tmp == DialogResult.Yes)
+            DialogResult result = ShowDialog("MessageBox", InfoText.SettingToDefaults, tr("Warning"), "YesNo", "Warning");
+            if (result == DialogResult.Yes)
                 SetDeviceToDefaults();
         }
         /// <summary>
