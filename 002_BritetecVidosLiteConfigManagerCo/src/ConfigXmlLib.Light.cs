@@ -9,31 +9,22 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 	{
 	private void HK_88657119A5AF703436B99B766DE45F20E2387F2A__OnValuesReceived()
 	{
-		bool Data1 = GetBool("Enabled");
-		Visible(Data1, "Sensitivity", "VerificationTime");
-		bool Data2 = 
-			GetBool("Enabled") || GetBool("../Flames/Enabled");
-		Enable(Data2, "../FireDetection/Automask");
+		Visible(GetBool("Enabled"), "Sensitivity", "VerificationTime");
+		Enable(GetBool("Enabled") || GetBool("../Flames/Enabled"), "../FireDetection/Automask");
 	}
 
 	private void HK_5B2F0BCE1E572860DD11A50E5281CB38F948D2E8__OnValuesReceived()
 	{
-		bool Data1 = GetBool(CID);
-		Visible(Data1, "Sensitivity", "VerificationTime");
-		bool Data2 = GetBool(CID) || GetBool("../Flames/Enabled");
-		Enable(Data2, "../FireDetection/Automask");
+		Visible(GetBool(CID), "Sensitivity", "VerificationTime");
+		Enable(GetBool(CID) || GetBool("../Flames/Enabled"), "../FireDetection/Automask");
 	}
 
 	private void HK_732CB4ED6D7D78E245DAFBFD99D2FF90C65FAAD7__OnGuiAction()
 	{
-		bool Data1 = GetBool("../Flames/Enabled");
-		Visible(Data1, "../Flames/Sensitivity", "../Flames/VerificationTime");
-		bool Data2 = GetBool("../Smoke/Enabled");
-		Visible(Data2, "../Smoke/Sensitivity", "../Smoke/VerificationTime");
-		bool Data3 = GetBool("../Smoke/Enabled") || GetBool("../Flames/Enabled");
-		Enable(Data3, "../FireDetection/Automask");
-		bool Data4 = true;
-		Enable(Data4, "$buttonset");
+		Visible(GetBool("../Flames/Enabled"), "../Flames/Sensitivity", "../Flames/VerificationTime");
+		Visible(GetBool("../Smoke/Enabled"), "../Smoke/Sensitivity", "../Smoke/VerificationTime");
+		Enable(GetBool("../Smoke/Enabled") || GetBool("../Flames/Enabled"), "../FireDetection/Automask");
+		Enable(true, "$buttonset");
 	}
 
 	private void HK_9D5025A63797CC5FF90E9EFBE609D1B701943D0F__OnValuesReceived()
@@ -61,9 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 			GetSysValBool("$ExtendedConfigurationMode")
 		) return; 
 
-		bool Data1 = true;
-		string Data2 = tr("Enable \"Extended (Security) configuration mode\" to configure this settings");
-		Lock(Data1, Data2, "Authentication");
+		Lock(true, tr("Enable \"Extended (Security) configuration mode\" to configure this settings"), "Authentication");
 	}
 
 	private void HK_9088767829F51A22BBBCBD4977DEAB19A520522C__OnGuiAction()
@@ -73,19 +62,19 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 	private void HK_513D57B73D2CC222AA1A9B436D371B580925C0CA__OnValuesReceived()
 	{
-		byte Data1 = 0;
-		bool Data2 = false;
-		bool Data3 = false;
+		byte option = 0;
+		bool lineLock = false;
+		bool ntcip = false;
 		if (!ConvertToBool(GetSysVal("$fw_version_be(552)"))) return;
-		Data1 = GetByte("../CONF_APP_OPTION_VAL_CONT/CONF_APP_OPTION", 23);
-		Data2 = BitSet(Data1, 0);
+		option = GetByte("../CONF_APP_OPTION_VAL_CONT/CONF_APP_OPTION", 23);
+		lineLock = BitSet(option, 0);
 		if (GetSysValBool("$fw_version_be(590)")) {
-			Data3 = ConvertToBool(GetSysVal("$DevCap.NTCIP"));
+			ntcip = ConvertToBool(GetSysVal("$DevCap.NTCIP"));
 		}
 		if (ContainsDeviceTypeID(149)) {
-			Data3 = true;
+			ntcip = true;
 		}
-		if (Data2 || Data3) return;
+		if (lineLock || ntcip) return;
 		Enable(false, "Port", "Address");
 	}
 
@@ -315,12 +304,12 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 	private void HK_A8B6CA293CC07CCAA66854936774B639497BB2E3__OnGuiAction()
 	{
-		string Data1 = Get(CID);
-		if (Data1 == "2") {
+		string selection = Get(CID);
+		if (selection == "2") {
 			Set(1, "BANDING_MODE");
 		} else {
 			Set(0, "BANDING_MODE");
-			Set(Data1, "MAINS_FREQUENCY");
+			Set(selection, "MAINS_FREQUENCY");
 		}
 		Save("MAINS_FREQUENCY", "BANDING_MODE");
 		Reload("");
@@ -328,8 +317,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 	private void HK_7A2531E033C34B2974956868E12B5C2C890E5331__OnValuesReceived()
 	{
-		string ValueMap1 = GetValueMap("HighDynamicRange");
-		SetValueMap(ValueMap1, "HighDynamicRange");
+		SetValueMap(GetValueMap("HighDynamicRange"), "HighDynamicRange");
 
 		if (Exists("Defog/Mode") && 
 			ContainsProductID(89)) {
@@ -339,19 +327,19 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 	private void HK_20267BD27B987E36A5DAFBCDA00B7BABB31E5716__OnValuesReceived()
 	{
-		string Data1 = GetValueMap("BiComDeviceCapabilities.PictureProfiles");
-		if (string.IsNullOrEmpty(Data1)) {
+		string profileMap = GetValueMap("BiComDeviceCapabilities.PictureProfiles");
+		if (string.IsNullOrEmpty(profileMap)) {
 			if (ContainsDeviceTypeID(158, 153, 150, 156, 157)) {
-				Data1 = tr("1=General|2=Motion|3=Low light|4=Indoor|5=Vibrant|6=Illuminator");
+				profileMap = tr("1=General|2=Motion|3=Low light|4=Indoor|5=Vibrant|6=Illuminator");
 			} else {
-				Data1 = tr("1=Outdoor|2=Motion|3=Low light|4=Indoor|5=Vibrant");
+				profileMap = tr("1=Outdoor|2=Motion|3=Low light|4=Indoor|5=Vibrant");
 				if (IsFirmwareVersion(">=", "00000611") &&
 					! ContainsDeviceTypeID(72)) {
-					Data1 += "|" + tr("6=Illuminator");
+					profileMap += "|" + tr("6=Illuminator");
 				}
 			}
 		}
-		SetValueMap(Data1, "ActiveProfile");
+		SetValueMap(profileMap, "ActiveProfile");
 	}
 
 	private void HK_D0E0CA1B6BFD626337EBE8DCB51A508CC186ADFD__OnValuesReceived()
@@ -519,14 +507,12 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
 
 	private void HK_17F2C976210FA40954CC68700FA82FDB1B694317__OnValuesReceived()
 	{
-		string Data1 = GetValueMap("bicom:0004065101a", "ValueArray", "ItemLength", "2", "GUI_Suffix", "dB");
-		SetValueMap(Data1, "FixedGain");
+		SetValueMap(GetValueMap("bicom:0004065101a", "ValueArray", "ItemLength", "2", "GUI_Suffix", "dB"), "FixedGain");
 	}
 
 	private void HK_032D5DDD778ACF639AC69BEA7638BE4D05D79C7B__OnValuesReceived()
 	{
-		string Data1 = GetValueMap("bicom:0004065301a", "ValueArray", "ItemLength", "2", "GUI_Suffix", "dB");
-		SetValueMap(Data1, "MaxGain");
+		SetValueMap(GetValueMap("bicom:0004065301a", "ValueArray", "ItemLength", "2", "GUI_Suffix", "dB"), "MaxGain");
 	}
 
 	private void HK_7F89874127C0EF96F1ED5F461AFE7835E80E3DC7__OnValuesReceived()

@@ -6,8 +6,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
     {
         private void HK_28B90641769BB44AFE5F7D4FD8696CDB9652DE35__OnGuiAction ()
         {
-            bool bBroadcast = false;
-            SetChanged (bBroadcast, CID);
+            SetChanged (false, CID);
             var val = Math.Round (GetDecimal (CID) * 100);
             Set (val, "NearFocusLimit");
             Save ("NearFocusLimit");

@@ -6,8 +6,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib
     {
         private void HK_33B21BB40A85BF83F3AAD020239FF0BDE350C680__OnGuiAction ()
         {
-            bool bBroadcast = false;
-            SetChanged (bBroadcast, CID);
+            SetChanged (false, CID);
             var val = Math.Round (GetDecimal (CID) * 100);
             Set (val, "NightNearFocusLimit");
             Save ("NightNearFocusLimit");
