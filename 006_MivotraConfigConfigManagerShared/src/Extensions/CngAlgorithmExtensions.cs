@@ -55,7 +55,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
             return CngAlgorithmName.IsDSA(algorithm.Algorithm);
         }
 
-        public static bool IsE(this CngAlgorithm algorithm)
+        public static bool IsEC(this CngAlgorithm algorithm)
         {
             return CngAlgorithmName.IsEC(algorithm.Algorithm);
         }
