@@ -6,7 +6,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
   {
     public static string GetTarget(this StoreLocation location, StoreName name)
     {
-      return string.Format("{0}_{1}", (object) location, (object) name);
+      return string.Format("{0}_{1}", location, name);
     }
   }
 }

@@ -98,7 +98,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Tools
                     return "\"Connection not encrypted\"";
 
                 default:
-                    switch ((int)id)
+                    switch (id)
                     {
                         case 0xF000:
                         case 0xF001:
