@@ -6,8 +6,8 @@ namespace Mivotra.Config.ConfigManager.Shared.Converters
   {
     public static string ConvertCommand(string commandMask, int index)
     {
-      ushort num = System.Convert.ToUInt16(commandMask.Replace(".", "0").Substring(10, 4), 16);
-      ushort commandNumber = (ushort) ((uint) num + ((uint) index << 4));
+      ushort baseNumber = System.Convert.ToUInt16(commandMask.Replace(".", "0").Substring(10, 4), 16);
+      ushort commandNumber = (ushort) (baseNumber + (index << 4));
       return commandMask.Substring(0, 10) + commandNumber.ToString("X4") + commandMask.Substring(14);
     }
 

@@ -14,22 +14,22 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
     {
       Asn1Stream asn1Stream = new Asn1Stream(8192);
       asn1Stream.Write(GetRequestInfo(key, certName));
-      byte[] array = asn1Stream.ToArray();
+      byte[] requestInfo = asn1Stream.ToArray();
       asn1Stream.WriteRaw(GetSignatureAlgorithm(key, hashAlg).ToInnerArray());
-      byte[] hash = Sign(key, array, hashAlg);
-      if (hash != null)
+      byte[] signature = Sign(key, requestInfo, hashAlg);
+      if (signature != null)
       {
         if (key.Algorithm.IsRSA())
-          asn1Stream.WriteBitStream(hash);
+          asn1Stream.WriteBitStream(signature);
         else
-          asn1Stream.WriteECSignature(hash);
+          asn1Stream.WriteECSignature(signature);
       }
       return asn1Stream.ToArray();
     }
 
     public static byte[] GetPublicKeyInfoBytes(this CngKey key)
     {
-      byte[] array = null;
+      byte[] publicKey = null;
       Oid oid = Oid.FromFriendlyName(key.Algorithm.Algorithm, OidGroup.PublicKeyAlgorithm);
       uint pcbPublicKeyInfo = 0U;
       if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1U, 1U, oid.Value, 0U, IntPtr.Zero, IntPtr.Zero, ref pcbPublicKeyInfo))
@@ -38,13 +38,13 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
         if (Crypt32.CryptExportPublicKeyInfoEx(key.Handle.DangerousGetHandle(), 1U, 1U, oid.Value, 0U, IntPtr.Zero, ptr, ref pcbPublicKeyInfo))
         {
           CertPublicKeyInfo certPublicKeyInfo = (CertPublicKeyInfo) Marshal.PtrToStructure(ptr, typeof (CertPublicKeyInfo));
-          array = new byte[(int) certPublicKeyInfo.PublicKey.cbData];
-          Marshal.Copy(certPublicKeyInfo.PublicKey.pbData, array, 0, array.Length);
+          publicKey = new byte[(int) certPublicKeyInfo.PublicKey.cbData];
+          Marshal.Copy(certPublicKeyInfo.PublicKey.pbData, publicKey, 0, publicKey.Length);
         }
         if (ptr != IntPtr.Zero)
           Marshal.FreeHGlobal(ptr);
       }
-      return array;
+      return publicKey;
     }
 
     public static byte[] Sign(this CngKey privateKey, byte[] data, CngAlgorithm HashAlgorithm)
@@ -54,19 +54,19 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
 
     public static byte[] Sign(this CngKey privateKey, byte[] data, CngAlgorithm HashAlgorithm, IntPtr parentWindowHandle)
     {
-      byte[] numArray = null;
+      byte[] signature = null;
       privateKey.ParentWindowHandle = parentWindowHandle;
       if (privateKey.AlgorithmGroup == CngAlgorithmGroup.Rsa)
       {
         using (RSACng rsaCng = new RSACng(privateKey))
-          numArray = rsaCng.SignData(data, new HashAlgorithmName(HashAlgorithm.Algorithm), RSASignaturePadding.Pkcs1);
+          signature = rsaCng.SignData(data, new HashAlgorithmName(HashAlgorithm.Algorithm), RSASignaturePadding.Pkcs1);
       }
       else if (privateKey.AlgorithmGroup == CngAlgorithmGroup.ECDsa)
       {
         using (ECDsaCng ecDsaCng = new ECDsaCng(privateKey))
         {
           ecDsaCng.HashAlgorithm = HashAlgorithm;
-          numArray = ecDsaCng.SignData(data);
+          signature = ecDsaCng.SignData(data);
         }
       }
       else if (privateKey.AlgorithmGroup == CngAlgorithmGroup.ECDiffieHellman)
@@ -76,14 +76,14 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
           using (var ecDsaCng = new ECDsaCng(privateKey))
           {
             ecDsaCng.HashAlgorithm = HashAlgorithm;
-            numArray = ecDsaCng.SignData(data);
+            signature = ecDsaCng.SignData(data);
           }
         }
         catch
         {
         }
       }
-      return numArray;
+      return signature;
     }
 
     private static Asn1Stream GetPublicKeyInfo(this CngKey key)
@@ -124,9 +124,9 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
     private static Asn1Stream GetSignatureAlgorithm(this CngKey key, CngAlgorithm hashAlg)
     {
       Asn1Stream asn1Stream = new Asn1Stream();
-      bool flag = key.Algorithm.IsRSA();
-      string sigAlgOid = CngAlgorithmExtensions.GetSigAlgOID(hashAlg, flag);
-      if (flag)
+      bool isRsa = key.Algorithm.IsRSA();
+      string sigAlgOid = CngAlgorithmExtensions.GetSigAlgOID(hashAlg, isRsa);
+      if (isRsa)
         asn1Stream.WriteOid(sigAlgOid, true, true);
       else
         asn1Stream.WriteOid(sigAlgOid, false, true);

@@ -8,22 +8,22 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
   {
     private static readonly byte[] DEAD = new byte[16]
     {
-      (byte) 15,
-      (byte) 14,
-      (byte) 14,
-      (byte) 13,
-      (byte) 15,
-      (byte) 10,
-      (byte) 12,
-      (byte) 14,
-      (byte) 12,
-      (byte) 10,
-      (byte) 15,
-      (byte) 14,
-      (byte) 11,
-      (byte) 14,
-      (byte) 14,
-      (byte) 15
+      15,
+      14,
+      14,
+      13,
+      15,
+      10,
+      12,
+      14,
+      12,
+      10,
+      15,
+      14,
+      11,
+      14,
+      14,
+      15
     };
     private static readonly int DEAD_LENGTH = SecureStringExtensions.DEAD.Length;
 
@@ -57,13 +57,13 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
     {
       unsafe
       {
-        SecureString secureString = (SecureString) null;
-        GCHandle gcHandle = GCHandle.Alloc((object) value, GCHandleType.Pinned);
+        SecureString secureString = null;
+        GCHandle gcHandle = GCHandle.Alloc(value, GCHandleType.Pinned);
         try
         {
           IntPtr addrOfPinnedObject = gcHandle.AddrOfPinnedObject();
-          char* value1 = (char*) addrOfPinnedObject.ToPointer();
-          secureString = new SecureString(value1, value.Length);
+          char* chars = (char*) addrOfPinnedObject.ToPointer();
+          secureString = new SecureString(chars, value.Length);
           if (!overwrite)
             return secureString;
           for (int index = 0; index < value.Length * 2; ++index)

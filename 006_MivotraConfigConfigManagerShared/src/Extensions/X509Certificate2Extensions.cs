@@ -83,23 +83,23 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
       if (certificate == null)
         throw new ArgumentNullException("CERTIFICATE");
       AsnEncodedData encodedKeyValue = certificate.PublicKey.EncodedKeyValue;
-      IntPtr keyAddress = new IntPtr(72);
-      IntPtr num = Marshal.AllocHGlobal(4000);
-      IntPtr destination = Marshal.AllocHGlobal(encodedKeyValue.RawData.Length);
-      Marshal.Copy(encodedKeyValue.RawData, 0, destination, encodedKeyValue.RawData.Length);
+      IntPtr structType = new IntPtr(72);
+      IntPtr decoded = Marshal.AllocHGlobal(4000);
+      IntPtr encoded = Marshal.AllocHGlobal(encodedKeyValue.RawData.Length);
+      Marshal.Copy(encodedKeyValue.RawData, 0, encoded, encodedKeyValue.RawData.Length);
       uint pcbDecoded = 4000;
-      if (!Crypt32.CryptDecodeObject(1U, keyAddress, destination, encodedKeyValue.RawData.Length, 0U, num, ref pcbDecoded))
+      if (!Crypt32.CryptDecodeObject(1U, structType, encoded, encodedKeyValue.RawData.Length, 0U, decoded, ref pcbDecoded))
         return null;
-      byte[] destination1 = new byte[(int) pcbDecoded];
-      Marshal.Copy(num, destination1, 0, destination1.Length);
-      Marshal.FreeHGlobal(num);
-      Marshal.FreeHGlobal(destination);
-      return destination1;
+      byte[] blob = new byte[(int) pcbDecoded];
+      Marshal.Copy(decoded, blob, 0, blob.Length);
+      Marshal.FreeHGlobal(decoded);
+      Marshal.FreeHGlobal(encoded);
+      return blob;
     }
 
     private static List<byte> CreateECTypeLength(this X509Certificate2 cert, CngAlgorithmGroup algGroup)
     {
-      EllipticCurve ellipticCurve = (EllipticCurve) null;
+      EllipticCurve ellipticCurve = null;
       string oid = cert.PublicKey.Oid.Value;
       if (oid == "1.2.840.10045.2.1")
         oid = new Asn1Stream(cert.GetKeyAlgorithmParameters()).ReadOID();
@@ -112,27 +112,27 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
         }
       }
       if (ellipticCurve == null)
-        return (List<byte>) null;
+        return null;
       CertificateMagicNumberType certificateMagicNumberType = 0;
-      bool flag = algGroup == CngAlgorithmGroup.ECDsa;
+      bool isEcdsa = algGroup == CngAlgorithmGroup.ECDsa;
       if (!X509Certificate2Extensions.BCryptMagicPubKey.TryGetValue(cert.PublicKey.Oid.FriendlyName, out certificateMagicNumberType) && cert.PublicKey.Oid.FriendlyName == "ECC")
       {
-        if (flag)
+        if (isEcdsa)
           X509Certificate2Extensions.BCryptMagicPubKey.TryGetValue("ECDSA_P" + ellipticCurve.KeySize.ToString(), out certificateMagicNumberType);
         else
           X509Certificate2Extensions.BCryptMagicPubKey.TryGetValue("ECDH_P" + ellipticCurve.KeySize.ToString(), out certificateMagicNumberType);
       }
       if (certificateMagicNumberType == 0)
-        certificateMagicNumberType = flag ? CertificateMagicNumberType.EcdsaPublicGeneric : CertificateMagicNumberType.EcdhPublicGeneric;
-      byte[] bytes1 = BitConverter.GetBytes((uint) certificateMagicNumberType);
+        certificateMagicNumberType = isEcdsa ? CertificateMagicNumberType.EcdsaPublicGeneric : CertificateMagicNumberType.EcdhPublicGeneric;
+      byte[] magicBytes = BitConverter.GetBytes((uint) certificateMagicNumberType);
       if (!BitConverter.IsLittleEndian)
-        bytes1 = ((IEnumerable<byte>) bytes1).Reverse<byte>().ToArray<byte>();
-      byte[] data = BitConverter.GetBytes((cert.PublicKey.EncodedKeyValue.RawData.Length - 1) / 2);
+        magicBytes = ((IEnumerable<byte>) magicBytes).Reverse<byte>().ToArray<byte>();
+      byte[] lengthBytes = BitConverter.GetBytes((cert.PublicKey.EncodedKeyValue.RawData.Length - 1) / 2);
       if (!BitConverter.IsLittleEndian)
-        data = ((IEnumerable<byte>) data).Reverse<byte>().ToArray<byte>();
+        lengthBytes = ((IEnumerable<byte>) lengthBytes).Reverse<byte>().ToArray<byte>();
       List<byte> range = new List<byte>();
-      range.AddRange((IEnumerable<byte>) bytes1);
-      range.AddRange((IEnumerable<byte>) data);
+      range.AddRange(magicBytes);
+      range.AddRange(lengthBytes);
       return range;
     }
 
@@ -165,7 +165,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
       if (cert == null)
         return -1;
       Oid oid = Oid.FromOidValue(cert.GetKeyAlgorithm(), OidGroup.All);
-      int num = 0;
+      int keySize = 0;
       if (oid.Value == "1.2.840.10045.2.1")
       {
         algGroup = cert.GetAlgorithmGroup();
@@ -174,7 +174,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
         {
           if (eccCurve.OID == objectId)
           {
-            num = (int) eccCurve.KeySize;
+            keySize = (int) eccCurve.KeySize;
             break;
           }
         }
@@ -183,13 +183,13 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
       {
         try
         {
-          num = cert.PublicKey.Key.KeySize;
+          keySize = cert.PublicKey.Key.KeySize;
         }
         catch
         {
         }
       }
-      return num;
+      return keySize;
     }
 
     public static string GetCertificateAlgorithm(this X509Certificate2 cert)
@@ -233,7 +233,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Extensions
     public static CngKey GetCngPrivateKey(this X509Certificate2 certificate)
     {
       if (!certificate.HasPrivateKey || !certificate.HasCngKey())
-        return (CngKey) null;
+        return null;
       GC.KeepAlive(certificate);
       using (SafeCertContextHandle certContextHandle = Crypt32.CertDuplicateCertificateContext(certificate.Handle))
       {

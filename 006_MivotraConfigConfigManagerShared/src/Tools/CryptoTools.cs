@@ -29,11 +29,11 @@ namespace Mivotra.Config.ConfigManager.Shared.Tools
             get
             {
                 List<string> providers = new List<string>();
-                NCrypt.NCryptEnumStorageProviders(out int i, out IntPtr list, 0);
+                NCrypt.NCryptEnumStorageProviders(out int count, out IntPtr list, 0);
 
-                for (int y = 0; y < i; y++)
+                for (int index = 0; index < count; index++)
                 {
-                    IntPtr ptr = Marshal.ReadIntPtr(list, Marshal.SizeOf(typeof(IntPtr)) * 2 * y);
+                    IntPtr ptr = Marshal.ReadIntPtr(list, Marshal.SizeOf(typeof(IntPtr)) * 2 * index);
                     providers.Add(Marshal.PtrToStringUni(ptr));
                 }
 
