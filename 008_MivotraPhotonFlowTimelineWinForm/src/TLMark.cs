@@ -19,7 +19,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		/// Static and shared by every mark, so changing it moves the widened bounds of all
 		/// recording marks at once.
 		/// </summary>
-		private static ulong				s_preEventOffset = (ulong)0;
+		private static ulong				s_preEventOffset = 0;
 		/// <summary>
 		/// Set to 1 for the three recording types and 0 otherwise; the getters multiply by it, so
 		/// they need no branch.
@@ -40,9 +40,9 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 			this.interval = interval;
 			this.type = type;
 			if( this.type == MarkTypes.MotionRecording || this.type == MarkTypes.VideoLossRecording || this.type == MarkTypes.InputAlarmRecording )
-				m_useOffset = (ulong)1;
+				m_useOffset = 1;
 			else
-				m_useOffset = (ulong)0;
+				m_useOffset = 0;
 			text = additionInfo;
 		}
 		
@@ -95,9 +95,9 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 			{
 				// Recomputes the multiplier so the widening always follows the current type.
 				if(value==MarkTypes.MotionRecording || value==MarkTypes.VideoLossRecording || value==MarkTypes.InputAlarmRecording)
-					m_useOffset = (ulong)1;
+					m_useOffset = 1;
 				else
-					m_useOffset = (ulong)0;
+					m_useOffset = 0;
 				type = value;
 			}
 		}

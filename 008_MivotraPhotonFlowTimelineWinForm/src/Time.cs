@@ -33,7 +33,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 		{
 			// Reverses getms2000 for the values it produced; for example, 1500 gives 2000-01-01
 			// 00:00:01.5.
-			return offset.AddMilliseconds((Double)msSince2000);
+			return offset.AddMilliseconds(msSince2000);
 		}
 
 		/// <summary>

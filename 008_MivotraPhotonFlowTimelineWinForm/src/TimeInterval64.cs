@@ -70,7 +70,7 @@ namespace Mivotra.PhotonFlow.Timeline.WinForms
 			ulong ret = 0;
 			// Times before 2000 give a negative value and are clamped to 0, and fractions are
 			// dropped; for example, 2000-01-01 00:00:01.5 gives 1500.
-			Double work = ((Double)((t - offset).TotalMilliseconds));
+			Double work = (t - offset).TotalMilliseconds;
 			if (work > 0)
 				ret = (ulong)work;
 			return ret;
