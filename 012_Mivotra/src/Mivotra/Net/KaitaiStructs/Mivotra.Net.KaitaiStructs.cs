@@ -286,7 +286,7 @@ namespace Mivotra.Net.KaitaiStructs
             Span<Byte> valueToWrite = stackalloc byte[8];
             BinaryPrimitives.WriteUInt16BigEndian(valueToWrite, (UInt16)(8));
             BinaryPrimitives.WriteUInt16BigEndian(valueToWrite.Slice(2, valueToWrite.Length - 2), tag);
-            BinaryPrimitives.WriteUInt32BigEndian(valueToWrite.Slice(4, valueToWrite.Length - 4), (UInt32)value);
+            BinaryPrimitives.WriteUInt32BigEndian(valueToWrite.Slice(4, valueToWrite.Length - 4), value);
             stream.Write(valueToWrite.ToArray(), 0, 8);
         }
     }
