@@ -104,7 +104,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Tools
             string organizationUnitName = null,
             string localityName = null,
             string stateOrProvinceName = null,
-            string cityName = null)
+            string countryName = null)
         {
             return string.Join(" ", new[] {
                     "CN=" + commonName,
@@ -112,7 +112,7 @@ namespace Mivotra.Config.ConfigManager.Shared.Tools
                     organizationUnitName != null ? "OU=" + organizationUnitName : null,
                     localityName != null ? "L=" + localityName : null,
                     stateOrProvinceName != null ? "S=" + stateOrProvinceName : null,
-                    cityName != null ? "C=" + cityName : null
+                    countryName != null ? "C=" + countryName : null
                 }.Where(part => part != null));
         }
 
