@@ -93,7 +93,7 @@ public class CameraApiController : Mivotra.Config.Openface.Generated.Controllers
                 OperationResult? result = null;
                 try
                 {
-                    using (var cts = this.GetTimeoutCts(sync, 10000))
+                    using (var cts = this.GetTimeoutCts(sync, ControllerBaseExtensions.DefaultTimeoutMs))
                     {
                         var camera = await _host.CameraService.PingAsync(cameraId, cts.Token).ConfigureAwait(false);
                         result = camera == null ? OperationResultFactory.CreateCameraNotFound(cameraId) : OperationResultFactory.CreateJson(camera);
@@ -145,7 +145,7 @@ public class CameraApiController : Mivotra.Config.Openface.Generated.Controllers
                 OperationResult? result = null;
                 try
                 {
-                    using (var cts = this.GetTimeoutCts(sync, 10000))
+                    using (var cts = this.GetTimeoutCts(sync, ControllerBaseExtensions.DefaultTimeoutMs))
                     {
                         var image = await _host.CameraService.GetSnapshotAsync(cameraId, videoLine ?? 1, snapshotWidth, cts.Token).ConfigureAwait(false);
                         result = image == null ? OperationResultFactory.CreateCameraNotFound(cameraId) : OperationResultFactory.CreateImage(image);
@@ -193,7 +193,7 @@ public class CameraApiController : Mivotra.Config.Openface.Generated.Controllers
                 OperationResult? result = null;
                 try
                 {
-                    using (var cts = this.GetTimeoutCts(sync, 10000))
+                    using (var cts = this.GetTimeoutCts(sync, ControllerBaseExtensions.DefaultTimeoutMs))
                     {
                         var image = await _host.CameraService.GetDeviceImageAsync(cameraId, cts.Token).ConfigureAwait(false);
                         result = image == null ? OperationResultFactory.CreateCameraNotFound(cameraId) : OperationResultFactory.CreateImage(image);
@@ -409,7 +409,7 @@ public class CameraApiController : Mivotra.Config.Openface.Generated.Controllers
                 OperationResult? result = null;
                 try
                 {
-                    using (var cts = this.GetTimeoutCts(sync, 10000))
+                    using (var cts = this.GetTimeoutCts(sync, ControllerBaseExtensions.DefaultTimeoutMs))
                     {
                         var value = await _host.CameraService.RawCameraProtocolRequestAsync(cameraId, rcpOpcodeValue, rcpNum ?? 0, 0, true, data, cts.Token).ConfigureAwait(false);
                         result = value == null ? OperationResultFactory.CameraError(cameraId, 1, 29, ErrorSubject.RemoteProcedureCall, "HostService return a null response message.") : OperationResultFactory.Rcp(value);

@@ -45,7 +45,7 @@ public class HostApiController(IHostService host, ILogger<HostApiController> log
 
         var opTask = Task.Run(async () =>
         {
-            using var cts = this.GetTimeoutCts(sync, 10000);
+            using var cts = this.GetTimeoutCts(sync, ControllerBaseExtensions.DefaultTimeoutMs);
             return await host.NavigateAsync(cameraIds, url, cts.Token).ConfigureAwait(false);
         });
 

@@ -99,7 +99,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                                      }
                                      else
                                      {
-                                         using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                                         using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                                          var responseListUsers = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ADV_USER_SETTINGS_LIST, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts.Token).ConfigureAwait(continueOnCapturedContext: false);
                                          var (responseUserSettingsList, operationResultUserSettingsList) = ResponseHelper.ConvertResult<ConfAdvUserSettingsListResponse>(cameraId, responseListUsers, _Logger, "user list");
                                          if (operationResultUserSettingsList is not null)
@@ -157,7 +157,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
             await Task.WhenAll(cameraIds.Select(async cameraId =>
                                   {
                                       ConfAdvUserSettingsResponse? user = null;
-                                      using (var ctsInner = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000))
+                                      using (var ctsInner = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs))
                                       {
                                           var user_list = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ADV_USER_SETTINGS_LIST, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: ctsInner.Token).ConfigureAwait(continueOnCapturedContext: false);
                                           var (response, operationResult) = ResponseHelper.ConvertResult<ConfAdvUserSettingsListResponse>(cameraId, user_list, _Logger, "user list");
@@ -212,7 +212,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
         {
             await Task.WhenAll(cameraIds.Select(async cameraId =>
             {
-                using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                 var response = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ADV_USER_SETTINGS_LIST, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts.Token).ConfigureAwait(continueOnCapturedContext: false);
                 var (userList, operationResult) = ResponseHelper.ConvertResult<ConfAdvUserSettingsListResponse>(cameraId, response, _Logger, "user list");
                 if (operationResult is not null)
@@ -257,7 +257,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                                      }
                                      else
                                      {
-                                         using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                                         using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                                          var responseListUsers = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ADV_USER_SETTINGS_LIST, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts.Token).ConfigureAwait(continueOnCapturedContext: false);
                                          var (responseUserSettingsList, operationResultUserSettingsList) = ResponseHelper.ConvertResult<ConfAdvUserSettingsListResponse>(cameraId, responseListUsers, _Logger, "user list");
                                          if (operationResultUserSettingsList is not null)
@@ -328,7 +328,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                     return;
                 }
 
-                using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                 var responseUserOptions = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ADV_USER_OPTIONS, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts.Token).ConfigureAwait(continueOnCapturedContext: false);
 
                 var (responseAdvUserOptions, operationResultAdvUserOptions) = ResponseHelper.ConvertResult<ConfAdvUserOptionsResponse>(cameraId, responseUserOptions, _Logger, "user options");
@@ -338,7 +338,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                     return;
                 }
 
-                using var cts2 = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                using var cts2 = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                 var responseEnforcement = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_ACCESS_PROTECTION_ENFORCEMENT_r, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts2.Token).ConfigureAwait(continueOnCapturedContext: false);
 
                 var (responseAccessProtectionEnforcement, operationResultEnforcement) = ResponseHelper.ConvertResult<ConfAccessProtectionEnforcementResponse>(cameraId, responseEnforcement, _Logger, "access protection enforcement");
@@ -348,7 +348,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                     return;
                 }
 
-                using var cts3 = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+                using var cts3 = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
                 var responsePasswordPolicy = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_DISABLE_PASSWORD_POLICY_r, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts3.Token).ConfigureAwait(continueOnCapturedContext: false);
 
                 var (responseAccessPasswordPolicy, operationResultAccessPasswordPolicy) = ResponseHelper.ConvertResult<ConfAccessPasswordPolicyResponse>(cameraId, responsePasswordPolicy, _Logger, "disable password policy");
@@ -379,7 +379,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
 
     private async Task<(bool InForcePwdMode, OperationResult? Error)> GetForcePwdModeAsync(Guid cameraId, bool? sync)
     {
-        using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+        using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
         var response = await SendRcpCommandResultAsync(cameraService: _Host.CameraService, cameraId: cameraId, command: (uint)OpCode.CONF_DEVICE_CAPABILITIES, operation: (int)RcpOperation.Read, dataStore: default, cancellationToken: cts.Token).ConfigureAwait(false);
 
         if (response.Status == StatusCodes.Status423Locked)
@@ -454,7 +454,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
                 , userGroup: ConfAdvUserSettingsResponse.UserGroupEnum.Administrator
                 , userType: ConfAdvUserSettingsResponse.UserTypeEnum.Password);
 
-            using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+            using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
             var response = await SendRcpCommandResultAsync(
                 cameraService: _Host.CameraService,
                 cameraId: cameraId,
@@ -534,7 +534,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
 
     private async Task<OperationResult?> HandleEmptyPasswordAsync(Guid cameraId, Guid operationId, bool? sync)
     {
-        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000))
+        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs))
         {
             var (_, errorResultEnforcement) = ResponseHelper.ConvertResult<EmptyResponse>(cameraId, await SendRcpCommandResultAsync(
                 cameraService: _Host.CameraService,
@@ -549,7 +549,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
             }
         }
 
-        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000))
+        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs))
         {
             var (_, errorResultDisabled) = ResponseHelper.ConvertResult<EmptyResponse>(cameraId, await SendRcpCommandResultAsync(
                 cameraService: _Host.CameraService,
@@ -594,7 +594,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
 
     private async Task<OperationResult?> HandlePasswordPolicyAsync(Guid cameraId, string password, bool? sync)
     {
-        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000))
+        using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs))
         {
             var response = await SendRcpCommandResultAsync(
                 cameraService: _Host.CameraService,
@@ -617,7 +617,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
 
         if (!PasswordPolicyRegex.IsMatch(password))
         {
-            using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000))
+            using (var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs))
             {
                 var response = await SendRcpCommandResultAsync(
                     cameraService: _Host.CameraService,
@@ -640,7 +640,7 @@ public class UserManagementApiController : Mivotra.Config.Openface.Generated.Con
 
     private async Task<OperationResult?> ApplyUserSettingsAsync(Guid cameraId, string userName, string password, ConfAdvUserSettingsResponse.UserGroupEnum userGroup, ConfAdvUserSettingsResponse.UserTypeEnum userType, bool? sync, System.Net.HttpStatusCode successStatusCode)
     {
-        using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: 10000);
+        using var cts = GetTimeoutCts(sync: sync, timeoutMilliseconds: ControllerBaseExtensions.DefaultTimeoutMs);
         var request = new ConfAdvUserSettingsRequest(userName, password, userGroup, userType);
         var response = await SendRcpCommandResultAsync(
             cameraService: _Host.CameraService,
