@@ -342,7 +342,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
 
                     for (int i = 0; i < (commonNetworkConfiguration?.Dns?.Count ?? 0); i++)
                     {
-                        DnsType dnsType = (DnsType)(i == 0 ? DnsType.Primary : DnsType.Secondary);
+                        DnsType dnsType = i == 0 ? DnsType.Primary : DnsType.Secondary;
                         string dnsAddress = commonNetworkConfiguration.Dns[i];
                         error = (await this.WriteRcpAsync<EmptyResponse, OpCode>(HostService.CameraService, Logger, cameraId, OpCode.CONF_DNS_SERVER_IP_STRING, (int)dnsType, System.Text.Encoding.ASCII.GetBytes(dnsAddress), sync, callback).ConfigureAwait(false)).Error;
                         if (error is not null)
@@ -425,7 +425,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
                     }
                     for (int i = 0; i < (config.Dns?.Count ?? 0); i++)
                     {
-                        DnsType dnsType = (DnsType)(i == 0 ? DnsType.Primary : DnsType.Secondary);
+                        DnsType dnsType = i == 0 ? DnsType.Primary : DnsType.Secondary;
                         error = (await this.WriteRcpAsync<EmptyResponse, OpCode>(HostService.CameraService, Logger, cameraId, OpCode.CONF_DNS_SERVER_IP_STRING, (int)dnsType, System.Text.Encoding.ASCII.GetBytes(config.Dns[i]), sync, callback).ConfigureAwait(false)).Error;
                         if (error is not null)
                         {
@@ -511,16 +511,16 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
                     {
                         using var cts = this.GetTimeoutCts(sync, 30000);
 
-                        var cuurentInfo = await HostService.AccessManagementService.DetectCameraAsync(cameraId, cts.Token).ConfigureAwait(false);
-                        if (cuurentInfo == null)
+                        var currentInfo = await HostService.AccessManagementService.DetectCameraAsync(cameraId, cts.Token).ConfigureAwait(false);
+                        if (currentInfo == null)
                         {
                             Logger.LogWarning("Failed to detect camera {CameraId} after enabling DHCP. Manual action may be required to reconnect the camera.", cameraId);
                             result = OperationResultFactory.CreateInternalServerError($"Failed to detect camera {cameraId} after enabling DHCP. Manual action may be required to reconnect the camera.", null, null);
                         }
                         else
                         {
-                            addressIPv4 = cuurentInfo?.UnitIpAddress;
-                            addressIPv6 = cuurentInfo?.UnitIpv6Address;
+                            addressIPv4 = currentInfo?.UnitIpAddress;
+                            addressIPv6 = currentInfo?.UnitIpv6Address;
                             Logger.LogInformation("Successfully detected camera {CameraId} after enabling DHCP {IpV4}/{IpV6}.",
                                 cameraId, addressIPv4 ?? "unknown", addressIPv6 ?? "unknown");
                         }
