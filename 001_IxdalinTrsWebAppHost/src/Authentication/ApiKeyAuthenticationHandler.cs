@@ -139,7 +139,7 @@ internal sealed class ApiKeyAuthenticationHandler :
         {
             // A WebSocket handshake completes only if the server echoes one of the offered
             // subprotocols. The key's name is echoed here, never its value.
-            responseHeaders.Add("Sec-WebSocket-Protocol", (StringValues) Constants.ApiKeyHeader);
+            responseHeaders.Add("Sec-WebSocket-Protocol", Constants.ApiKeyHeader);
             value = apiKeyFromProtocol;
             return true;
         }

@@ -77,8 +77,7 @@ namespace Ixdalin.Trs.WebApp.Host.Controllers
             IActionResult rv;
             if (response is not null)
             {
-                IActionResult r = Ok(response);
-                rv = r;
+                rv = Ok(response);
             }
             else
             {

@@ -67,13 +67,12 @@ internal static class ProblemDetailsFactory
             throw new ArgumentNullException(nameof(exception));
         }
 
-        ProblemDetailsWithExtensions problem = exception switch
+        return exception switch
         {
             CameraNotFoundException => Create(StatusCodes.Status404NotFound, "Camera was not found", "The requested camera was not found.", context),
             RcpCommandException => Create(StatusCodes.Status500InternalServerError, "RCP command failed", "The camera command could not be completed.", context),
             _ => Create(StatusCodes.Status500InternalServerError, "Internal Server Error", "An unexpected error occurred.", context)
         };
-        return problem;
     }
 }
 

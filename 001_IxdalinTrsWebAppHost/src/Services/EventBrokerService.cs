@@ -198,11 +198,7 @@ public sealed class EventBrokerService : IEventBrokerService
 
         var subscriberChannels = subscribers.GetOrAdd(
             eventNamespace,
-            _ =>
-            {
-                var dict = new ConcurrentDictionary<Guid, Channel<EventStruct>>();
-                return dict;
-            });
+            _ => new ConcurrentDictionary<Guid, Channel<EventStruct>>());
 
         _ = subscriberChannels.TryAdd(subscriberId, channel);
 
