@@ -312,9 +312,9 @@ namespace Ixdalin.Trs.WebApp.Host
                 oAuth2Provider = new DefaultOAuth2Provider();
             }
 
-            var oAuth2SettingsBlob = oAuth2Provider?.GetOAuth2Provider(options.Value.Browser);
+            var oAuth2ProviderSettings = oAuth2Provider?.GetOAuth2Provider(options.Value.Browser);
 
-            serviceDefinitions = ServicesConfig.AddDefaultServices(serviceDefinitions, oAuth2SettingsBlob);
+            serviceDefinitions = ServicesConfig.AddDefaultServices(serviceDefinitions, oAuth2ProviderSettings);
 
             services.AddReverseProxy(
                 serviceDefinitions,

@@ -47,7 +47,7 @@ internal class Mime
                         /// </summary>
                         internal class Map
                         {
-                            internal const string Rpp = "application/vnd.mivotra.camera-rcp-map+json";
+                            internal const string Rcpp = "application/vnd.mivotra.camera-rcp-map+json";
                             internal const string NetworkConfiguration = "application/vnd.mivotra.camera-network-map+json";
 
                             internal class Result
