@@ -21,7 +21,7 @@ public interface IWebServer : IDisposable
     /// Gets a dictionary containing access to the various web apps
     /// </summary>
     /// <remarks>
-    /// Web apps are accessible via a HTTP endpoint /wapp/{APP_NAME} or an internal custom communication channel
+    /// Web apps are accessible via a HTTP endpoint /apps/{APP_ID}/ or an internal custom communication channel
     /// </remarks>
     IReadOnlyDictionary<string, SecureString> WebApps { get; }
 

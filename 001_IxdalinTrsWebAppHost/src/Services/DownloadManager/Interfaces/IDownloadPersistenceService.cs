@@ -6,14 +6,15 @@ namespace Ixdalin.Trs.WebApp.Host.Services.DownloadManager.Interfaces;
 internal interface IDownloadPersistenceService
 {
     /// <summary>
-    ///     Loads a json dump from /var/lib/downloadmanager/download_jobs.json. If file or
-    ///     parent directory doesn't exists, an empty ConcurrentDictionary is returned.
+    ///     Loads the download jobs from downloads.json under the downloads root, else from its
+    ///     .backup copy. If neither can be read, an empty ConcurrentDictionary is returned.
     /// </summary>
     Task<ConcurrentDictionary<Guid, DownloadJob>> LoadDownloadsFromFile(
         CancellationToken cancellationToken);
 
     /// <summary>
-    ///     Writes contents to /var/lib/downloadmanager/download_jobs.json.
+    ///     Writes contents to downloads.json under the downloads root, keeping the previous file
+    ///     as its .backup copy.
     /// </summary>
     Task WriteJsonToFile(
         byte[] jsonDump,
