@@ -51,7 +51,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost
                         await Task.Delay(5000, cancellationToken);
 
                         await device.Interop.Connect(cancellationToken);
-                        await device.Interop.DoRcppRequest(CONF_BOOT_STATE, 0, (byte[])null, cancellationToken);
+                        await device.Interop.DoRcppRequest(CONF_BOOT_STATE, 0, null, cancellationToken);
                         return null;
                     }
                     catch (OperationCanceledException)
