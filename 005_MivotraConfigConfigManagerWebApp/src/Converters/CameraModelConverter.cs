@@ -57,7 +57,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Converters
 
         public Camera.StateEnum ToApiState(DeviceState deviceState)
         {
-            // The device states as 011's DeviceState names them; it has no values for
+            // The device states as the abstractions' DeviceState names them; it has no values for
             // WrongTPTKSpecified and BadCert.
             switch (deviceState)
             {
