@@ -71,7 +71,7 @@ public class HostApiController(IHostService host, ILogger<HostApiController> log
                         .PublishEventAsync(new OperationEventStruct<HostActionsResult>(operationId, result)).ConfigureAwait(false);
             }, TaskScheduler.Default);
 
-            var accepted = Accepted((object?)new OperationAccepted { OperationId = operationId });
+            var accepted = Accepted(new OperationAccepted { OperationId = operationId });
             accepted.ContentTypes.Add("application/json"); // Ensure consistent response format for async operations
             return accepted;
         }
