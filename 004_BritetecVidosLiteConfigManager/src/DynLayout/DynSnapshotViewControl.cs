@@ -163,14 +163,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 					// video and buttons are still wired.
 					if (m_dialog != null)
 					{
-						//GS-2020-04-010
 						m_dialog.Close();
 						m_dialog = null;
 					}
-					// fix for DE7975:Dispose Exception during closing of form
+					// Detached here to avoid a Dispose exception while the form closes.
 					RemoveVideoEvents();
 
-					// fix DT-32956
 					LiveVideoCache.Instnace.OnOwnerDisposed(this, LiveVideo);
 				}
 			}
@@ -511,7 +509,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 				m_liveVideo.OverlayMode = lvc.OverlayMode;
 				m_liveVideo.ContextMenuEnabled = lvc.ContextMenuEnabled;
 
-				// fix  PALES-111
 				if (m_liveVideo is LiveVideo)
 					(m_liveVideo as LiveVideo).EnableInWinPTZ = true;
 			}
@@ -624,7 +621,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		#region Options 
 
 		/// <summary>
-		/// Implemented for R4UC-136 / US 12432, sets whether the entire metadata should be sent.
+		/// Sets whether the entire metadata should be sent.
 		/// </summary>
 		/// <param name="options"></param>
 		private void SetVideoOptions(Dictionary<string, string> options)
@@ -678,7 +675,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			ISubDevice camera = null;
 			if (target.SelectionMode == TargetMode.VideoInputs)
 			{
-				// de13972 
 				// take the 1st camera from the list of selected cameras, but not the current selected or focused camera
 				camera = target.Cameras.FirstOrDefault();
 			}
@@ -1122,7 +1118,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			m_snapshotView?.Cleanup();
 
 			//we might crash sometimes if we don't do an unregister here!
-			//see exceptions in open bugs DE7509
 			try
 			{
 				RemoveVideoEvents();
@@ -1339,7 +1334,6 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 		private void OnVideoStatusChanged(ILiveVideo source, _ICameoEvents_VideoStatusEvent e)
 		{
-			//FIX DT-241
 			if (source.VideoResolution.IsEmpty)
 			{
 				return;
