@@ -491,9 +491,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
 
 
-            var tmp = GetStatus();
+            var status = GetStatus();
 
-            if (m_liveVideo != null && tmp != null)
+            if (m_liveVideo != null && status != null)
             {
                 // Controls not handled below leave freeze true; Timeline and PlayPause freeze only
                 // on MouseUp, Recording never freezes, and LiveVideo restores the state remembered
@@ -511,15 +511,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                 // A playing status always overrides the choice, so the picture never freezes
                 // during playback.
-                freeze = freeze && !tmp.Play;
+                freeze = freeze && !status.Play;
                 if (beforeFreeze != null)
                 {
-                    beforeFreeze(freeze, tmp, controlEventArgs);
+                    beforeFreeze(freeze, status, controlEventArgs);
                 }
                 m_liveVideo.FreezeFrame = freeze;
                 if (afterFreeze != null)
                 {
-                    afterFreeze(freeze, tmp, controlEventArgs);
+                    afterFreeze(freeze, status, controlEventArgs);
                 }
             }
 
