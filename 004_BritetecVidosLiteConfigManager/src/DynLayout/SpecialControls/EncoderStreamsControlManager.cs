@@ -141,7 +141,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             public const string VCAOverlayVM = "vcaoverlayValueMap";
             public const string VCAOverlayDM = "vcaoverlayDisplayMap";
             public const string CoderValue = "coder";
-            public const string CoderyValueMap = "coderValueMap";
+            public const string CoderValueMap = "coderValueMap";
             public const string ProfileValueMap = "profileValueMap";
             public const string ActiveProfileValueMap = "activeProfileValueMap";
             public const string FrameRateValueMap = "frameRateValueMap";
@@ -179,7 +179,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             private Dictionary<StreamControl, string[]> m_controlsIDs = new Dictionary<StreamControl, string[]>
             {
                 { StreamControl.StreamLimits, new string[]{ "streamLimits", "StreamLimits", "StreamLimits"} },
-                { StreamControl.Coder, new string[]{ "Coder", CoderValue, CoderyValueMap } },
+                { StreamControl.Coder, new string[]{ "Coder", CoderValue, CoderValueMap } },
                 { StreamControl.MainProperty, new string[]{ "MainProperty", MainPropertyValue, MainPropertyValueMap } },
                 { StreamControl.Profile, new string[]{ "ProfileID", ProfileValue, ProfileValueMap } },
                 { StreamControl.ActiveProfile, new string[]{ "ActiveProfileID", ActiveProfileValue, ActiveProfileValueMap }},
@@ -422,7 +422,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         public static int S2 = 2;
         public static int S3 = 3;
         public static int S4 = 4;
-        private static string tbr = "targetBitRateForPlatform";
+        private static string targetBitRatePlaceholder = "targetBitRateForPlatform";
 
         private static string configByOnvif = tr("Configured by ONVIF");
         public static string profileN = tr("Profile {0}");
@@ -472,7 +472,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         };
 
         // byte offset of the base operation mode per stream index
-        public static Dictionary<int, int> bomo = new Dictionary<int, int>
+        public static Dictionary<int, int> BaseOperationModeOffset = new Dictionary<int, int>
         {
             { S1, 0 },
             { S2, 4 },
@@ -2468,17 +2468,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (m_streamControls[streamID].MaxBitrate == null || m_streamControls[streamID].TargetBitrate == null)
                 return;
 
-            int tbr = 0;
-            if (Int32.TryParse(m_streamControls[streamID].TargetBitrate.ValueString, out tbr))
+            int targetBitrate = 0;
+            if (Int32.TryParse(m_streamControls[streamID].TargetBitrate.ValueString, out targetBitrate))
             {
                 int maxR = 0;
                 object v = m_streamControls[streamID].MaxBitrate.Get("maxval");
 
                 if (v != null && Int32.TryParse(v.ToString(), out maxR))
                 {
-                    if (tbr < maxR)
+                    if (targetBitrate < maxR)
                     {
-                        m_streamControls[streamID].MaxBitrate.SetAttribute("minval", tbr.ToString());
+                        m_streamControls[streamID].MaxBitrate.SetAttribute("minval", targetBitrate.ToString());
                     }
                 }
             }
@@ -2595,7 +2595,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 case "targetBitRate":
                 case "maxBitRate":
-                    return DynLayoutTools.GetPlaceholderValue(Target.Devices.ToArrayList(), tbr);
+                    return DynLayoutTools.GetPlaceholderValue(Target.Devices.ToArrayList(), targetBitRatePlaceholder);
 
                 case "valueMap":
                     {
@@ -2759,7 +2759,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             int offset;
 
-            if (!bomo.TryGetValue(stream, out offset))
+            if (!BaseOperationModeOffset.TryGetValue(stream, out offset))
             {
                 invalid = true;
                 return 0;
@@ -2783,7 +2783,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         {
             foreach (var c in m_baseOperationMode)
             {
-                Buffer.BlockCopy(BitConverter.GetBytes(value).AsEnumerable().Reverse().ToArray(), 0, c.Value, bomo[stream], 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(value).AsEnumerable().Reverse().ToArray(), 0, c.Value, BaseOperationModeOffset[stream], 4);
             }
         }
 
@@ -3431,11 +3431,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             bool multiple;
             bool invalid;
 
-            uint baseMetaload = MainOperationMode(stream, out multiple, out invalid);
+            uint baseOpMode = MainOperationMode(stream, out multiple, out invalid);
 
             EncModeDesc desc;
 
-            return !multiple && !invalid && (baseMetaload == 0 || m_encModeDesc.TryGetValue(baseMetaload, out desc) && desc.Copy);
+            return !multiple && !invalid && (baseOpMode == 0 || m_encModeDesc.TryGetValue(baseOpMode, out desc) && desc.Copy);
         }
 
         private bool IsCopyStream(int stream, Camera camera)
@@ -3445,23 +3445,23 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             int offset;
 
-            if (!bomo.TryGetValue(stream, out offset))
+            if (!BaseOperationModeOffset.TryGetValue(stream, out offset))
             {
                 return false;
             }
 
-            uint baseMetaload = 0;
+            uint baseOpMode = 0;
             byte[] bmo;
             if(m_baseOperationMode.TryGetValue(camera, out bmo)){
                 if (offset + 4 <= bmo.Length)
                 {
-                    baseMetaload = ConvertArray.ToUInt32(bmo, offset);
+                    baseOpMode = ConvertArray.ToUInt32(bmo, offset);
                 }
             }
 
             EncModeDesc desc;
 
-            return (baseMetaload == 0 || m_encModeDesc.TryGetValue(baseMetaload, out desc) && desc.Copy);
+            return (baseOpMode == 0 || m_encModeDesc.TryGetValue(baseOpMode, out desc) && desc.Copy);
         }
 
         private static bool IsCopyStream(uint baseoperationMode, Dictionary<uint, EncModeDesc> desc)
@@ -3618,13 +3618,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     byte[] bomdata = kvp.Value;
                     int offset;
-                    if (bomo.TryGetValue(stream, out offset) && offset + 4 <= bomdata.Length)
+                    if (BaseOperationModeOffset.TryGetValue(stream, out offset) && offset + 4 <= bomdata.Length)
                     {
                         uint baseOpMode = ConvertArray.ToUInt32(bomdata, offset) & 0xFFFFFF;
 
                         if (IsCopyStream(baseOpMode, modeDesc))
                         {
-                            baseOpMode = ConvertArray.ToUInt32(bomdata, bomo[S1]) & 0xFFFFFF;
+                            baseOpMode = ConvertArray.ToUInt32(bomdata, BaseOperationModeOffset[S1]) & 0xFFFFFF;
                         }
 
                         if (!modes.Contains(baseOpMode))
@@ -3883,11 +3883,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             foreach (var bos in baseOperationMode.Where(x => target.Cameras.Contains(x.Key)))
                             {
                                 int offset;
-                                byte[] baseMetaload = bos.Value;
-                                if (bomo.TryGetValue(stream, out offset) && offset + 4 <= baseMetaload.Length)
+                                byte[] baseOpModeData = bos.Value;
+                                if (BaseOperationModeOffset.TryGetValue(stream, out offset) && offset + 4 <= baseOpModeData.Length)
                                 {
-                                    uint baseOperationMode_ = ConvertArray.ToUInt32(baseMetaload, offset) & 0xFFFFFF;
-                                    if (modes.TryGetValue(baseOperationMode_, out modeDesc))
+                                    uint baseOpMode = ConvertArray.ToUInt32(baseOpModeData, offset) & 0xFFFFFF;
+                                    if (modes.TryGetValue(baseOpMode, out modeDesc))
                                     {
                                         break;
                                     }
@@ -3984,9 +3984,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         ConfCapabilityList c;
                         if (!cam.Device.Capabilities.TryGetCommon(out c))
                         {
-                            var cain = from kvp in videoInputFormat where kvp.Key.Device == cam.Device select kvp;
+                            var deviceInputFormats = from kvp in videoInputFormat where kvp.Key.Device == cam.Device select kvp;
                             StringValueContainer temp = new StringValueContainer();
-                            foreach (var v in from kvp in cain select kvp.Value)
+                            foreach (var v in from kvp in deviceInputFormats select kvp.Value)
                             {
                                 if (v == 3)
                                 {
