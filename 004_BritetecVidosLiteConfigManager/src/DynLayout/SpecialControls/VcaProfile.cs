@@ -135,7 +135,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 				object vobj = IndexCtrl.Get(s_valueMap);
 				if (vobj != null)
 				{
-					if ((object)vobj is ValueMap)
+					if (vobj is ValueMap)
 					{
 						valueMap = vobj as ValueMap;
 					}
