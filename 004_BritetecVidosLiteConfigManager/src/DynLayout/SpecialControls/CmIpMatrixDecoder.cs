@@ -75,7 +75,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                 case "ShowTextOverlays":
                     // Written straight to the device instead of into the group model, so it does
                     // not wait for SaveValues.
-                    m_device.WriteDeviceValue((OpCode)0xE2190431u, 0, 3, GetValueOptions());
+                    m_device.WriteDeviceValue(RcppOpCodes.MW_SHOW_TEXT_OVERLAYS_w, 0, 3, GetValueOptions());
                     return;
                 case "SetMaster":
                     SetMaster();
@@ -147,9 +147,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
         public override void LoadValues() {
             // Each read is requested with parameter 0, and the base LoadValues performs them.
             List<KeyValuePair<OpCode, ushort>> loadParts = new List<KeyValuePair<OpCode, ushort>>();
-            loadParts.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xE21D0C30u, 0x0000));// Group
-            loadParts.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xD0520C30u, 0x0000));// Devices
-            loadParts.Add(new KeyValuePair<OpCode, ushort>((OpCode)0x00AF0130u, 0x0000));// DHCP
+            loadParts.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.CONF_DECODER_GROUP_r, 0x0000));// Group
+            loadParts.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.DEVICE_IP_ADDRESS_r, 0x0000));// Devices
+            loadParts.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.CONF_DHCP_VAL_r, 0x0000));// DHCP
             LoadValues(loadParts);
         }
         /// <summary>
@@ -181,7 +181,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
                 m_valueCollection.DecoderGroup.Items[0].SetMonitorStartKey(1, (ushort)1);
             }
             // The whole group, all four rows, goes out in one write.
-            rwValueContainer.Add(new RWValueContainer((OpCode)0xE21D0C31u, 0x0000, m_valueCollection.DecoderGroup.GetByteArray(), RcppDataType.None));
+            rwValueContainer.Add(new RWValueContainer(RcppOpCodes.CONF_DECODER_GROUP_w, 0x0000, m_valueCollection.DecoderGroup.GetByteArray(), RcppDataType.None));
             SaveValues(rwValueContainer);
         }
         /// <summary>

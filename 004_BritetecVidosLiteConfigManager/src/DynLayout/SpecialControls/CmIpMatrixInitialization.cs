@@ -166,12 +166,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_receiveValuesDone = false;
 
             List<KeyValuePair<OpCode, ushort>> vars = new List<KeyValuePair<OpCode, ushort>>();
-            vars.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xE21D0C30, 0x0000)); 
+            vars.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.CONF_DECODER_GROUP_r, 0x0000)); 
             // DecoderGroup
-            vars.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xE21A0C30, 0x0005)); 
-            vars.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xE2230430, 0x0000)); 
+            vars.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.CONF_KBD_CONFIG_r, 0x0005)); 
+            vars.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.CONF_KBD_LICENSED_CHANNELS_IN_DECODER_GROUP, 0x0000)); 
             // Reconnect
-            vars.Add(new KeyValuePair<OpCode, ushort>((OpCode)0xE20A0430, 0x0000)); 
+            vars.Add(new KeyValuePair<OpCode, ushort>(RcppOpCodes.RECONNECT_r, 0x0000)); 
 
             LoadValues(vars);
         }
@@ -187,8 +187,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             List<RWValueContainer> vars = new List<RWValueContainer>();
             for (ushort i = 1; i <= m_lineCount; ++i)
             {
-                vars.Add(new RWValueContainer((OpCode)0x09A10C30, i));
-                vars.Add(new RWValueContainer((OpCode)0x09A20C30, i));
+                vars.Add(new RWValueContainer(RcppOpCodes.DECODER_LAYOUT_LIST, i));
+                vars.Add(new RWValueContainer(RcppOpCodes.DECODER_LAYOUT_r, i));
             }
             LoadValues(vars);
         }
@@ -210,8 +210,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     // The monitor number is sent as a byte array key together with the line
                     // number.
                     byte[] monKey = ConvertArray.FromUInt16(m);
-                    vars.Add(new RWValueContainer((OpCode)0xE2110C30, l, monKey, RcppDataType.POctet)); // KbdConnectCamera
-                    vars.Add(new RWValueContainer((OpCode)0xE2120C30, l, monKey, RcppDataType.POctet)); // KbdConnectSalvo
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_CAMERA_r, l, monKey, RcppDataType.POctet)); // KbdConnectCamera
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_SALVO_r, l, monKey, RcppDataType.POctet)); // KbdConnectSalvo
                 }
             }
             // Set here, before the stage 3 request is sent, not when its reply arrives.
@@ -233,7 +233,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             foreach (ChangedControl cc in cControls.Where(d => d.ControlId == "Layout"))
             {
                 // DecoderLayout
-                vars.Add(new RWValueContainer((OpCode)0x09A20C31, (ushort)line, 
+                vars.Add(new RWValueContainer(RcppOpCodes.DECODER_LAYOUT_w, (ushort)line, 
                     ConvertArray.FromUInt16(GuardedConvert.ToUInt16(cc.Value, 10)), RcppDataType.None));
                 cControls.Remove(cc);
                 break;
@@ -260,16 +260,16 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (isSequence)
                 {
                     // KbdConnectCamera
-                    vars.Add(new RWValueContainer((OpCode)0xE2110C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx  + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_CAMERA_w, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx  + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
                     // KbdConnectSalvo
-                    vars.Add(new RWValueContainer((OpCode)0xE2120C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_SALVO_w, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
                 }
                 else
                 {
                     // KbdConnectSalvo
-                    vars.Add(new RWValueContainer((OpCode)0xE2120C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_SALVO_w, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(0)), RcppDataType.None));
                     // KbdConnectCamera
-                    vars.Add(new RWValueContainer((OpCode)0xE2110C31, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
+                    vars.Add(new RWValueContainer(RcppOpCodes.KBD_CONNECT_CAMERA_w, (ushort)line, ConvertArray.Concat(ConvertArray.FromUInt16((ushort)(idx + 1)), ConvertArray.FromUInt16(cameraSalvoKey)), RcppDataType.None));
                 }
             }
 
@@ -545,7 +545,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
         void SetReconnect()
         {
             ValueOptions vOpt = GetValueOptions(OnValueResponse);
-            m_device.WriteDeviceValue((OpCode)0xE20A0431, 0x0000, 1, vOpt);
+            m_device.WriteDeviceValue(RcppOpCodes.RECONNECT_w, 0x0000, 1, vOpt);
         }
 
         void OnValueResponse(string id, object val, ValueOptions vo)

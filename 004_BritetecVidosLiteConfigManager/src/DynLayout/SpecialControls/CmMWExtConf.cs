@@ -82,14 +82,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             m_statusLabelTestOnSave = tr("Device(s) rebooting...");
 
             string msg = "";
-            OpCode opCode = (OpCode)0x30u;
+            OpCode opCode = RcppOpCodes.NONE;
             bool val = GuardedConvert.ToBoolean(iDynControl.ValueString);
             string deviceRebootMsg = tr("Changing this setting requires device reboot.");
             switch (controlName)
             {
                 case CIDs.SSDWriteProtectionMode:
                     msg = tr("Do you want to change Extended (Security) configuration mode?") + "\n" + deviceRebootMsg;
-                    opCode = (OpCode)0xE2270831u;
+                    opCode = RcppOpCodes.SSD_WRITE_PROTECTION_MODE_w;
                     // The write-protection checkbox is shown inverted: a device mode of 0 displays
                     // "True". Unchecking it gives ValueString "False", so val is false, and the
                     // inversion writes true.
@@ -98,11 +98,11 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 case CIDs.SSDEncryptionMode:
                     msg = tr("Do you want to change storage encryption?\nDevice needs to reboot and applying of this setting will take several minutes.");
                     m_statusLabelTestOnSave = tr("Changin SSD encryption will take several minutes.\nPlease do not turn off the device.");
-                    opCode = (OpCode)0xE2280831u;
+                    opCode = RcppOpCodes.SSD_ENCRYPTION_MODE_w;
                     break;
                 case CIDs.USBMode:
                     msg = tr("Do you want to enable/disable USB?") + "\n" + deviceRebootMsg;
-                    opCode = (OpCode)0xE2290831u;
+                    opCode = RcppOpCodes.USB_MODE_w;
                     break;
             }
             // On Yes, all three controls are locked until the reload, so a second change cannot
@@ -135,15 +135,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
         public static IDynControl CreateDynControl(Attributes a)
         {
-            var combo = new CmMWExtConf();
-            return combo;
+            return new CmMWExtConf();
         }
 
         [ExcludeFromCodeCoverage]
         public static IDynControl CreateDynControlParams()
         {
-            var textbox = new CmMWExtConf();
-            return textbox;
+            return new CmMWExtConf();
         }
 
         /// <summary>
@@ -182,10 +180,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             var forwarderValues = new List<ForwarderValue>()
                 {
                     // SMW-- modes 
-                    new ForwarderValue((OpCode)0xE2260830u, 0, 1, 5000),
-                    new ForwarderValue((OpCode)0xE2270830u, 0, 1, 5000),
-                    new ForwarderValue((OpCode)0xE2280830u, 0, 1, 5000),
-                    new ForwarderValue((OpCode)0xE2290830u, 0, 1, 5000),
+                    new ForwarderValue(RcppOpCodes.SSD_CAPABILITIES, 0, 1, 5000),
+                    new ForwarderValue(RcppOpCodes.SSD_WRITE_PROTECTION_MODE_r, 0, 1, 5000),
+                    new ForwarderValue(RcppOpCodes.SSD_ENCRYPTION_MODE_r, 0, 1, 5000),
+                    new ForwarderValue(RcppOpCodes.USB_MODE_r, 0, 1, 5000),
                 };
 
             foreach (var device in m_devices)

@@ -626,9 +626,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					List<ForwarderValue> requestedValueList = new List<ForwarderValue>();
 					if (SharedSettings.IsRecordingSupported)
 					{
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A0B0C30, 1, numberOfPartitions));
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A0C0C30, 1, numberOfPartitions));
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A0D0C30, 1, numberOfPartitions));
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_HD_RECORD_SCHEDULE_r, 1, numberOfPartitions));
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_HD_RECORD_HOLIDAYS_r, 1, numberOfPartitions));
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_HD_RECORD_PROFILES_r, 1, numberOfPartitions));
 					}
 
 					if (SharedSettings.IsVCASupported && !SharedSettings.IsDome)
@@ -637,14 +637,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						// virtual lines are left out of the VCA request.
 						List<int> supportsVCALines = new List<int>(device.ConfVirtualLines == null ? SharedSettings.Target.Cameras.Select((c) => c.ID) : SharedSettings.Target.Cameras.Where((c) => !device.ConfVirtualLines.IsVirtualLine(c.ID)).Select((c) => c.ID));
 
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A660C30, supportsVCALines)); //reqest viproc mode
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A670C30, supportsVCALines));
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_VIPROC_WEEKLY_SCHEDULE_r, supportsVCALines)); //reqest viproc mode
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_VIPROC_HOLIDAYS_SCHEDULE_r, supportsVCALines));
 					}
 					if (SharedSettings.IsRecordingSupported && SharedSettings.IsVipXFamilyV400)
 					{
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A890130, 0, 1)); // wideRecordingMode
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A490C30, 1, numberOfPartitions)); // failover timer list Primary
-						requestedValueList.Add(new ForwarderValue((OpCode)0x0A910C30, 1, numberOfPartitions)); // failover timer list Secondary
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_REC_MGNT_r, 0, 1)); // wideRecordingMode
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_HD_RECORD_SCHEDULE_SECONDARY_r, 1, numberOfPartitions)); // failover timer list Primary
+						requestedValueList.Add(new ForwarderValue(RcppOpCodes.CONF_HD_RECORD_PROFILES_SECONDARY_r, 1, numberOfPartitions)); // failover timer list Secondary
 					}
 					// Each device gets its own load task; a device with nothing to request skips
 					// the round trip and goes straight to InitSettings.

@@ -475,15 +475,15 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 }
 
                 m_requestCount++;
-                dev.ReadDeviceValue((OpCode)0x024F1030, 0, GetValueOptions());
+                dev.ReadDeviceValue(RcppOpCodes.CONF_NTP_SERVER_IP_STR_r, 0, GetValueOptions());
                 if (m_isVipXFamilyV250 && !m_mixedDevices)
                 {
                     m_requestCount++;
-                    dev.ReadDeviceValue((OpCode)0x031F0430, 0, GetValueOptions());
+                    dev.ReadDeviceValue(RcppOpCodes.CONF_UTC_ZONEOFFSET_r, 0, GetValueOptions());
                     m_requestCount++;
-                    dev.ReadDeviceValue((OpCode)0x031E0830, 0, GetValueOptions());
+                    dev.ReadDeviceValue(RcppOpCodes.CONF_NTP_SYNC_MODE_r, 0, GetValueOptions());
                     m_requestCount++;
-                    dev.ReadDeviceValue((OpCode)0x09870C30, 0, GetValueOptions());
+                    dev.ReadDeviceValue(RcppOpCodes.CONF_DAY_LIGHT_SAVE_TIME_TABLE_r, 0, GetValueOptions());
                 }
                 //BVIP, FW >= 1584
                 if (m_fwVersionCountBe630 == m_devices.Count)
@@ -534,7 +534,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     if (m_isVipXFamilyV250)
                     {
                         m_requestCount++;
-                        dev.WriteDeviceValue((OpCode)0x031F0431, 0, timeValue, GetValueOptions());
+                        dev.WriteDeviceValue(RcppOpCodes.CONF_UTC_ZONEOFFSET_w, 0, timeValue, GetValueOptions());
                     }
                     else
                     {
@@ -555,14 +555,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     GetSlave("IpAddress").IsValueChanged)
                 {
                     m_requestCount++;
-                    dev.WriteDeviceValue((OpCode)0x024F1031, 0, GetSlave("IpAddress").ValueString, GetValueOptions());
+                    dev.WriteDeviceValue(RcppOpCodes.CONF_NTP_SERVER_IP_STR_w, 0, GetSlave("IpAddress").ValueString, GetValueOptions());
                 }
 
                 if (!GetSlave("NtpSyncMode").MultipleValue &&
                     GetSlave("NtpSyncMode").IsValueChanged)
                 {
                     m_requestCount++;
-                    dev.WriteDeviceValue((OpCode)0x031E0831, 0, Convert.ToUInt32(GetSlave("NtpSyncMode").ValueString), GetValueOptions());
+                    dev.WriteDeviceValue(RcppOpCodes.CONF_NTP_SYNC_MODE_w, 0, Convert.ToUInt32(GetSlave("NtpSyncMode").ValueString), GetValueOptions());
                 }
 
                 // Sends the table staged by WriteDayLightSaveTimeTable from each device's cached
@@ -571,12 +571,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 if (m_dayLightSaveTimeTableChanged)
                 {
                     m_requestCount++;
-                    RcpPlusValue rv = dev.GetDeviceValue((OpCode)0x09870C31);
+                    RcpPlusValue rv = dev.GetDeviceValue(RcppOpCodes.CONF_DAY_LIGHT_SAVE_TIME_TABLE_w);
                     if (rv != null)
                     {
                         Object obj = null;
                         if (rv.TryGetValue(0, out obj))
-                            dev.WriteDeviceValue((OpCode)0x09870C31, 0, obj, GetValueOptions());
+                            dev.WriteDeviceValue(RcppOpCodes.CONF_DAY_LIGHT_SAVE_TIME_TABLE_w, 0, obj, GetValueOptions());
                     }
                 }
                 //BVIP, FW >= 1584
