@@ -204,7 +204,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     foreach (int line in GetSelectedVideoInputs(device))
                     {
                         byte[] values = null;
-                        if (GetBytes(device.GetDeviceValue((OpCode)0x0B100C30u), line, ref values)
+                        if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), line, ref values)
                             && values.Length >= 8)
                         {
                             m_needReset |= values[7] != 0x00;
@@ -300,7 +300,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (m_fwVersionBe630)
             {
-                hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0BFB0C30u), new ForwarderValue((OpCode)0x0BFB0C30u, numDescriptors));
+                hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_VERBOSE), new ForwarderValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_VERBOSE, numDescriptors));
                 ConfDeviceCapabilities capabilities;
                 if (device.Capabilities.TryGetRcpp(out capabilities) && capabilities.ImuTag > 0)
                 {
@@ -313,27 +313,27 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     }
                     if (vewInputs.Count > 0)
                     {
-                        hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0C390C30u), new ForwarderValue((OpCode)0x0C390C30u, vewInputs));
+                        hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_SENSOR_ORIENTATION), new ForwarderValue(RcppOpCodes.CONF_SENSOR_ORIENTATION, vewInputs));
                     }
                 }
             }
             else
             {
-                hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0B9B0C30u), new ForwarderValue((OpCode)0x0B9B0C30u, numDescriptors));
+                hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_OPTIONS), new ForwarderValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_OPTIONS, numDescriptors));
             }
-            hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0B100C30u), new ForwarderValue((OpCode)0x0B100C30u, numDescriptors));
+            hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), new ForwarderValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r, numDescriptors));
 
             ConfDeviceCapabilities capab;
             if (device.Capabilities.TryGetRcpp(out capab) && capab.Vout)
             {
-                hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x07000130u), new ForwarderValue((OpCode)0x07000130u, numDescriptors));
+                hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_r), new ForwarderValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_r, numDescriptors));
                 switch (device.TypeInfo.Platform)
                 {
                     case DTPlatform.CPP14:
                     case DTPlatform.CPP16:
                     case DTPlatform.CPP15:
-                        hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x0D0E0C30u), new ForwarderValue((OpCode)0x0D0E0C30u, numDescriptors));
-                        hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x070C0130u), new ForwarderValue((OpCode)0x070C0130u, numDescriptors));
+                        hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_OPTIONS), new ForwarderValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_OPTIONS, numDescriptors));
+                        hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_OUT_CROPPING_r), new ForwarderValue(RcppOpCodes.CONF_VIDEO_OUT_CROPPING_r, numDescriptors));
                         m_cpp14DevicesCount++;
                         break;
                     case DTPlatform.CPP3:
@@ -342,7 +342,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     case DTPlatform.CPP6:
                     case DTPlatform.CPP7:
                     case DTPlatform.CPP7_3:
-                        hashtable.Add(RcpPlusValue.GetRcppTagCode((OpCode)0x070A0230u), new ForwarderValue((OpCode)0x070A0230u, numDescriptors));
+                        hashtable.Add(RcpPlusValue.GetRcppTagCode(RcppOpCodes.CONF_VIDEO_OUT_DISPLAY_FORMAT_r), new ForwarderValue(RcppOpCodes.CONF_VIDEO_OUT_DISPLAY_FORMAT_r, numDescriptors));
                         m_rtosDevicesCount++;
                         break;
                     
@@ -412,7 +412,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             byte[] values = null;
 
-            byte rotateting = 0;
+            byte rotation = 0;
             byte rotationMask = 0;
             int rotataionType = -1;
             int mirror = -1;
@@ -445,7 +445,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
 
                     ValueCollection lineValueCollection;
-                    if (GetBytes(device.GetDeviceValue((OpCode)0x0B100C30u), line, ref values)
+                    if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), line, ref values)
                         && frSet.Length > 0
                         && m_deviceValueCollection.GetValueCollection(device, out lineValueCollection))
                     {
@@ -471,20 +471,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             switch (tmpRotateImage)
                             {
                                 case 0:
-                                    rotateting = (byte)(mirror == 0x01 ? 1 : 0);
+                                    rotation = (byte)(mirror == 0x01 ? 1 : 0);
                                     rotationMask = 0x03;
 
                                     break;
                                 case 90:
-                                    rotateting = (byte)(mirror == 0x01 ? 3 : 2);
+                                    rotation = (byte)(mirror == 0x01 ? 3 : 2);
                                     rotationMask = 0x0C;
                                     break;
                                 case 180:
-                                    rotateting = (byte)(mirror == 0x01 ? 5 : 4);
+                                    rotation = (byte)(mirror == 0x01 ? 5 : 4);
                                     rotationMask = 0x30;
                                     break;
                                 case 270:
-                                    rotateting = (byte)(mirror == 0x01 ? 7 : 6);
+                                    rotation = (byte)(mirror == 0x01 ? 7 : 6);
                                     rotationMask = 0xC0;
                                     break;
 
@@ -521,8 +521,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             }
 
                             values[0] = 0x00;
-                            values[1] = (byte)frr;
-                            values[2] = rotateting;
+                            values[1] = frr;
+                            values[2] = rotation;
                             if (EISvalue >= 0)
                             {
                                 ByteTools.SetBit(0, EISvalue>0, ref values[3]);
@@ -538,7 +538,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                         ValueOptions writeOptions = GetValueOptions(null);
                         writeOptions.WriteTimeout = 17000;
-                        device.WriteDeviceValue((OpCode)0x0B100C31u, (ushort)line, values, writeOptions);
+                        device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_w, (ushort)line, values, writeOptions);
 
                         bool outputLineCrop = false;
 
@@ -559,21 +559,21 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 if(out_ == 0xFF || out_ == 0xFE)
                                 {
                                     m_requestCount++;
-                                    device.WriteDeviceValue((OpCode)0x07000131u, (ushort)line, out_, GetValueOptions());
+                                    device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_w, (ushort)line, out_, GetValueOptions());
                                     continue;
                                 }
                                 m_requestCount++;
-                                device.WriteDeviceValue((OpCode)0x07000131u, (ushort)line, 0, GetValueOptions());
+                                device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_w, (ushort)line, 0, GetValueOptions());
                                 m_requestCount++;
-                                device.WriteDeviceValue((OpCode)0x070A0231u, (ushort)line, out_, GetValueOptions());
+                                device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_DISPLAY_FORMAT_w, (ushort)line, out_, GetValueOptions());
                                 break;
                             case OutputFormatCommandSetEn.CPP14:
                                 m_requestCount++;
-                                device.WriteDeviceValue((OpCode)0x07000131u, (ushort)line, out_, GetValueOptions());
+                                device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_w, (ushort)line, out_, GetValueOptions());
                                 if (m_cropChanged)
                                 {
                                     m_requestCount++;
-                                    device.WriteDeviceValue((OpCode)0x070C0131u, (ushort)line, outputLineCrop, GetValueOptions());
+                                    device.WriteDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_CROPPING_w, (ushort)line, outputLineCrop, GetValueOptions());
                                 }
                                 break;
 
@@ -815,7 +815,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             format = 0;
             mirror = false;
             byte[] values = null;
-            if (!GetBytes(device.GetDeviceValue((OpCode)0x0B100C30u), line, ref values))
+            if (!GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), line, ref values))
             {
                 return false;
             }
@@ -930,7 +930,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 foreach (int line in GetSelectedVideoInputs(device))
                 {
-                    if (GetBytes(device.GetDeviceValue((OpCode)0x0B100C30u), line, ref values) && values != null && values.Length >= 4)
+                    if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), line, ref values) && values != null && values.Length >= 4)
                     {
                         int tmpRotation = 0;
 
@@ -957,7 +957,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         eis.Value = (values[3] & 1) > 0;
 
                         //roll Support
-                        if (GetBytes(device.GetDeviceValue((OpCode)0x0C390C30u), line, ref values))
+                        if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_SENSOR_ORIENTATION), line, ref values))
                         {
                             ConfSensorOrientation confSensorOrientation = new ConfSensorOrientation(values);
 
@@ -999,12 +999,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 foreach (int line in GetSelectedVideoInputs(device))
                 {
-                    if (GetBytes(device.GetDeviceValue((OpCode)0x0B100C30u), line, ref values))
+                    if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_r), line, ref values))
                     {
 
                         if (m_fwVersionBe630)
                         {
-                            if (GetBytes(device.GetDeviceValue((OpCode)0x0BFB0C30u), line, ref values))
+                            if (GetBytes(device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_INPUT_FORMAT_EX_VERBOSE), line, ref values))
                             {
 
                                 bool mirrorSupported = false;
@@ -1519,7 +1519,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 }
                             }
                         }
-                        value = device.GetDeviceValue((OpCode)0x070C0130u);
+                        value = device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_CROPPING_r);
                         if (value != null)
                         {
                             outputLineCrop.Value = value.GetByte(0x01) > 0;
@@ -1568,7 +1568,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     {
                         foreach (int line in GetSelectedVideoInputs(device))
                         {
-                            RcpPlusValue value = device.GetDeviceValue((OpCode)0x07000130u); //selection returns 0xFF Off or 0xFE No Output
+                            RcpPlusValue value = device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_STANDARD_r); //selection returns 0xFF Off or 0xFE No Output
                             if (value != null)
                             {
                                 byte rtoutput = value.GetByte((ushort)line);
@@ -1581,7 +1581,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                         }
                                         else
                                         {
-                                            value = device.GetDeviceValue((OpCode)0x070A0230u);
+                                            value = device.GetDeviceValue(RcppOpCodes.CONF_VIDEO_OUT_DISPLAY_FORMAT_r);
                                             if (value == null)
                                             {
                                                 continue;
