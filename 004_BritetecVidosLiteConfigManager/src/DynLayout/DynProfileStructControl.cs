@@ -50,8 +50,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         /// </summary>
         public static IDynControl CreateDynControl(Attributes a)
         {
-            var ctrl = new DynProfileStructControl();
-            return ctrl;
+            return new DynProfileStructControl();
         }
 
         /// <summary>

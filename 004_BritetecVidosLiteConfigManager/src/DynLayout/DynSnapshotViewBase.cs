@@ -51,16 +51,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		/// </summary>
 		public static IDynControl CreateDynControl(Attributes a)
 		{
-			FormsDynSnapshotView dynControl = new FormsDynSnapshotView();
-			return dynControl;
+			return new FormsDynSnapshotView();
 		}
 		/// <summary>
 		/// ClassInfo.CreateControlDelegate
 		/// </summary>
 		public static IDynControl CreateWebDynControl(Attributes a)
 		{
-			WebDynSnapshotView dynControl = new WebDynSnapshotView();
-			return dynControl;
+			return new WebDynSnapshotView();
 		}
 
 		public DynSnapshotViewBase()

@@ -268,8 +268,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                 return null;
             }
 
-            Driver drv = (iscsiDevice as IscsiDevice).Driver as Driver;
-            return drv;
+            return (iscsiDevice as IscsiDevice).Driver as Driver;
         }
 
         /// <summary>
