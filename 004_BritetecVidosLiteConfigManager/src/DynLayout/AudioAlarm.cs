@@ -188,7 +188,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 m_classInfo = new ClassInfo();
                 m_classInfo.SetName("audioalarm");
                 m_classInfo.SetProperties(DCProperties.UserPrivileges);
-                m_classInfo.createControl = (ClassInfo.CreateControlDelegate)CreateDynControl;
+                m_classInfo.createControl = CreateDynControl;
             }
             return m_classInfo;
         }

@@ -426,7 +426,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         // The merge starts from the device's uint at index; the same result is
                         // also written to the second target below.
-                        uint v = GetValue(RcppUtil.GetUInt32(rv, (ushort)index));
+                        uint v = GetValue(RcppUtil.GetUInt32(rv, index));
 
                         m_requestCount++;
                         idevice.WriteDeviceValue(

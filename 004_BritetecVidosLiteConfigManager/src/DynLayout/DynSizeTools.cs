@@ -94,7 +94,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 if (control is SpinBox sb)
                 {
                     width += sb.Style.PaddingContent.Left + sb.Style.PaddingContent.Right; //padding
-                    width += (int)(IxdalinStyle.IconSize + IxdalinStyle.IconOffset * 2) * sb.m_buttonStates.Length; //button width + offset
+                    width += (IxdalinStyle.IconSize + IxdalinStyle.IconOffset * 2) * sb.m_buttonStates.Length; //button width + offset
                 }
             }
             // AutoSize is switched off only when the width actually changes.

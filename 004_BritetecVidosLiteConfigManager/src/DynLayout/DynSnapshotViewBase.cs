@@ -74,7 +74,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		{
 			get
 			{
-				return m_control as T;
+				return m_control;
 			}
 		}
 

@@ -303,7 +303,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 				//really bad circular dependency ;-) but no other way to initially open it without raising exceptions
 				if (m_liveVideo is LiveVideo video)
-					(video as LiveVideo).SetPtz(value);
+					video.SetPtz(value);
 			}
 		}
 
@@ -856,7 +856,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			//really bad circular dependency ;-) but no other way to initially open it without raising exceptions
 			if (m_liveVideo is LiveVideo video)
-				(video as LiveVideo).SetPtz(m_ptz);
+				video.SetPtz(m_ptz);
 
 			m_liveVideo.Control.Dock = DockStyle.Top;
 

@@ -29,7 +29,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             {
                 m_classInfo = new ClassInfo();
                 m_classInfo.SetName("RemoteVideoDevice3");
-                m_classInfo.createControl = (ClassInfo.CreateControlDelegate)DynLayout.RemoteVideoDevice3.CreateDynControl;
+                m_classInfo.createControl = DynLayout.RemoteVideoDevice3.CreateDynControl;
             }
 
             return m_classInfo;

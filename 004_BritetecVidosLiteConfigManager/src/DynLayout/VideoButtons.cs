@@ -2166,7 +2166,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             ValueForwarderLoadTask task = new ValueForwarderLoadTask(device,
                 new List<ForwarderValue>
                 {
-                    new ForwarderValue(RcpPlusValue.GetOpCode(command), (int)RcpPlusValue.GetRcppNumDescr(command), 1, 5000)
+                    new ForwarderValue(RcpPlusValue.GetOpCode(command), RcpPlusValue.GetRcppNumDescr(command), 1, 5000)
                 });
         }
 

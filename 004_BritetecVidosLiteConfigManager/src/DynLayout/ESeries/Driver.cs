@@ -249,7 +249,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                 return null;
             }
 
-            Driver drv = (iscsiDevice as IscsiDevice).Driver as Driver;
+            Driver drv = (iscsiDevice as IscsiDevice).Driver;
             if (drv == null)
             {
                 return null;
@@ -268,7 +268,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.ESeries
                 return null;
             }
 
-            return (iscsiDevice as IscsiDevice).Driver as Driver;
+            return (iscsiDevice as IscsiDevice).Driver;
         }
 
         /// <summary>

@@ -366,7 +366,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 bannerID = m_valueCollection.Banners.FirstOrDefault().Key;
             }
 
-            m_valueCollection.Salvos.Items.Add(new ConfBannerSalvo((ushort)1, nextFreeVal, bannerID, 5));
+            m_valueCollection.Salvos.Items.Add(new ConfBannerSalvo(1, nextFreeVal, bannerID, 5));
             // Rebuilds the list ordered by ID so rows appear in ascending order. SortedList.Add
             // throws on a duplicate key, which the free-ID search rules out for the new entry.
             SortedList<ushort, ConfBannerSalvo> sortedList = new SortedList<ushort, ConfBannerSalvo>();

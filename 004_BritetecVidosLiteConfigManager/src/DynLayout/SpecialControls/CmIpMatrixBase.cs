@@ -450,7 +450,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
             Url url = camera.GetUrl();
             IDevice device = DeviceManager.GetDeviceByUrlID(url.ID);
-            string text = this.GetCameraName(device, (int)camera.Line);
+            string text = this.GetCameraName(device, camera.Line);
             if (string.IsNullOrEmpty(text) || text == "Camera 1")
             {
                 text = url.ID;
@@ -467,7 +467,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             if (device.Camera.Count > 1)
             {
                 Camera camera;
-                if (device.TryGetCamera((int)line, out camera))
+                if (device.TryGetCamera(line, out camera))
                 {
                     return device.Name + " / " + camera.Name;
                 }

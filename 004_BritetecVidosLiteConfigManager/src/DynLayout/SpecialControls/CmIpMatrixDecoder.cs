@@ -178,7 +178,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls {
             List<RWValueContainer> rwValueContainer = new List<RWValueContainer>();
             // group
             if(GuardedConvert.ToUInt16(GetSlave("0.MonitorStartkey1").ValueString)<1) { // make sure this value is at least one, it has no valmap!
-                m_valueCollection.DecoderGroup.Items[0].SetMonitorStartKey(1, (ushort)1);
+                m_valueCollection.DecoderGroup.Items[0].SetMonitorStartKey(1, 1);
             }
             // The whole group, all four rows, goes out in one write.
             rwValueContainer.Add(new RWValueContainer(RcppOpCodes.CONF_DECODER_GROUP_w, 0x0000, m_valueCollection.DecoderGroup.GetByteArray(), RcppDataType.None));

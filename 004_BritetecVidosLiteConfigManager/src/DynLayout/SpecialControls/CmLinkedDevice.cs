@@ -852,7 +852,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                             var xs = s_cgiResponseSerializer ?? (s_cgiResponseSerializer = new XmlSerializer(typeof(RcppCgiResponse), new XmlAttributeOverrides()));
                             RcppCgiResponse resp = (RcppCgiResponse)xs.Deserialize(XR);
 
-                            var data = (byte[])resp.GetContentAsBytes();
+                            var data = resp.GetContentAsBytes();
 
                             // The scan result is stored separately from LinkedDeviceInfo, so the
                             // loaded link data stays unchanged.

@@ -3710,9 +3710,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                         encoderProfile = (ushort)(encoderProfile | (ushort)(kvp.Key.Device.GetVideoCoderId((ushort)kvp.Key.ID, stream) << 8));
                     }
 
-                    if (kvp.Value.ContainsKey((ushort)encoderProfile))
+                    if (kvp.Value.ContainsKey(encoderProfile))
                     {
-                        kvp.Value[(ushort) encoderProfile] = value;
+                        kvp.Value[encoderProfile] = value;
                     }
                 }
             }
