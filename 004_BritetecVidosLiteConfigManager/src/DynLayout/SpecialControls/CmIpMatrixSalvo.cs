@@ -331,7 +331,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			ushort nextUnusedKey = 0;
 			// Looks for an unused key between 1 and 32. If the call returns false, no sequence is
 			// added and nothing is marked changed.
-			if (!Ut.GetFirstFreeValue(ref nextUnusedKey, usedSalvos, 1, 32))
+			if (!Ut.GetFirstFreeValue(ref nextUnusedKey, usedSalvos, 1, MaxSalvoKeys))
 				return;
 
 			ConfKbdConfigSalvo2 newSalvo = new ConfKbdConfigSalvo2(5, 1, 1, nextUnusedKey);

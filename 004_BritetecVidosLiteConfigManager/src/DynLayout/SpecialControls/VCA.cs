@@ -470,7 +470,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 {
                     case DeviceType.DEVICE_TYPE_MEGAPIXEL_PTZ_SPEED_DOME_SMART:
                     case DeviceType.DEVICE_TYPE_HD_PTZ_SPEED_DOME_SMART:
-                        opt.WriteTimeout = 30000;
+                        opt.WriteTimeout = extendedTimeout;
                         break;
                 }
 
