@@ -67,20 +67,20 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             }
             set
             {
-                uint value2 = 0;
+                uint newValue = 0;
                 // Empty or non-numeric text, and numbers beyond the uint range, leave 0 because
                 // the conversion exception is swallowed; so "abc" clears every checkbox.
                 if (value.Length > 0)
                 {
                     try
                     {
-                        value2 = Convert.ToUInt32(value);
+                        newValue = Convert.ToUInt32(value);
                     }
                     catch
                     {
                     }
                 }
-                ValueUInt32 = value2;
+                ValueUInt32 = newValue;
             }
         }
 
@@ -346,7 +346,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         protected IDynCheckBox[] m_checkBox = new IDynCheckBox[0];
 
         protected List<IDynControl> m_childControls = new List<IDynControl>();
-        private string m_id1 = "";
+        private string m_secondId = "";
 
         protected DynBitMaskEditorBase()
         {
@@ -392,17 +392,17 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
             InitValuesToRead();
 
             uint opCode = 0;
-            uint opCode1 = 0;
+            uint secondOpCode = 0;
 
             ushort tagCode = 0;
             ushort index = 0;
-            ushort index1 = 0;
+            ushort secondIndex = 0;
 
             // An id that cannot be parsed ends the save before any write.
             if (!RcpPlusValue.ParseControlId(Info.ID, ref opCode, ref index)) return;
-            if (m_id1.Length > 0)
+            if (m_secondId.Length > 0)
             {
-                if (!RcpPlusValue.ParseControlId(m_id1, ref opCode1, ref index1))
+                if (!RcpPlusValue.ParseControlId(m_secondId, ref secondOpCode, ref secondIndex))
                     return;
             }
 
@@ -435,12 +435,12 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                             v,
                             GetValueOptions(null));
 
-                        if (opCode1 != 0)
+                        if (secondOpCode != 0)
                         {
                             m_requestCount++;
                             idevice.WriteDeviceValue(
-                                RcppDevice.ConvertOpCodeToWrite(opCode1),
-                                index1, 
+                                RcppDevice.ConvertOpCodeToWrite(secondOpCode),
+                                secondIndex, 
                                 v,
                                 GetValueOptions(null));
                         }
