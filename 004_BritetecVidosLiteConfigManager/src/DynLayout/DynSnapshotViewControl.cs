@@ -921,7 +921,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
 			switch (targetAction)
 			{
-				//step 1 of 2 onLiveVideo_VideoStatusChanged handles step 2 
+				//step 1 of 2, OnVideoStatusChanged handles step 2
 				case VideoButtons.Actions.SwitchToFloating:
 					ShowAsForm();
 					break;
