@@ -171,7 +171,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     }
                     for (int i = 0; i < bo.Length; i++)
                     {
-                        strret = strret + string.Format("{0:X2}", (byte)bo[i]);
+                        strret = strret + string.Format("{0:X2}", bo[i]);
                     }
 
                     return strret;
@@ -433,10 +433,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         /// </summary>
         public static byte[] GetValueAsByteArray(object o, RcppDataType dataType)
         {
-            byte[] brslt = null;
+            byte[] result = null;
             if (o == null)
             {
-                return brslt;
+                return result;
             }
             switch (dataType)
             {
@@ -447,14 +447,14 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     {
                         o = Convert.ToBoolean(o);
                     }
-                    brslt = new byte[1];
+                    result = new byte[1];
                     if ((bool)o)
                     {
-                        brslt[0] = 1;
+                        result[0] = 1;
                     }
                     else
                     {
-                        brslt[0] = 0;
+                        result[0] = 0;
                     }
 
                     break;
@@ -463,8 +463,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     {
                         o = Convert.ToByte(o);
                     }
-                    brslt = new byte[1];
-                    brslt[0] = (byte)o;
+                    result = new byte[1];
+                    result[0] = (byte)o;
                     break;
                 // Example: 0x1234 becomes {0x12, 0x34}; a value outside the 16-bit range makes
                 // Convert throw.
@@ -473,10 +473,10 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     {
                         o = Convert.ToUInt16(o);
                     }
-                    brslt = new byte[2];
-                    UInt16 dtptr = Convert.ToUInt16(o);
-                    brslt[0] = (byte)((dtptr & 0xFF00) >> 8);
-                    brslt[1] = (byte)(dtptr & 0x00FF);
+                    result = new byte[2];
+                    UInt16 word = Convert.ToUInt16(o);
+                    result[0] = (byte)((word & 0xFF00) >> 8);
+                    result[1] = (byte)(word & 0x00FF);
 
                     break;
                 // Negative numbers keep their two's complement bytes; for example -2 becomes
@@ -486,24 +486,24 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     {
                         o = Convert.ToInt32(o);
                     }
-                    brslt = new byte[4];
-                    int dtpti = Convert.ToInt32(o);
-                    brslt[0] = (byte)((dtpti & 0xFF000000) >> 24);
-                    brslt[1] = (byte)((dtpti & 0x00FF0000) >> 16);
-                    brslt[2] = (byte)((dtpti & 0x0000FF00) >> 8);
-                    brslt[3] = (byte)(dtpti & 0x000000FF);
+                    result = new byte[4];
+                    int intValue = Convert.ToInt32(o);
+                    result[0] = (byte)((intValue & 0xFF000000) >> 24);
+                    result[1] = (byte)((intValue & 0x00FF0000) >> 16);
+                    result[2] = (byte)((intValue & 0x0000FF00) >> 8);
+                    result[3] = (byte)(intValue & 0x000000FF);
                     break;
                 case RcppDataType.TDWord:
                     if (o.GetType() == typeof(UInt32))
                     {
                         o = Convert.ToUInt32(o);
                     }
-                    brslt = new byte[4];
-                    UInt32 dtptui = Convert.ToUInt32(o);
-                    brslt[0] = (byte)((dtptui & 0xFF000000) >> 24);
-                    brslt[1] = (byte)((dtptui & 0x00FF0000) >> 16);
-                    brslt[2] = (byte)((dtptui & 0x0000FF00) >> 8);
-                    brslt[3] = (byte)(dtptui & 0x000000FF);
+                    result = new byte[4];
+                    UInt32 dword = Convert.ToUInt32(o);
+                    result[0] = (byte)((dword & 0xFF000000) >> 24);
+                    result[1] = (byte)((dword & 0x00FF0000) >> 16);
+                    result[2] = (byte)((dword & 0x0000FF00) >> 8);
+                    result[3] = (byte)(dword & 0x000000FF);
 
                     break;
                 // Strings are converted by ConvertArray.FromString with its flag set to true; any
@@ -512,23 +512,23 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     if (o.GetType() == typeof(string))
                     {
 
-                        brslt = ConvertArray.FromString(o.ToString(), true);
+                        result = ConvertArray.FromString(o.ToString(), true);
 
                     }
                     else
                     {
-                        brslt = (byte[])o;
+                        result = (byte[])o;
                     }
 
                     break;
                 case RcppDataType.PString:
-                    brslt = ConvertArray.FromString(o.ToString(), false);
+                    result = ConvertArray.FromString(o.ToString(), false);
                     break;
                 case RcppDataType.PUnicode:
-                    brslt = ConvertArray.FromUnicodeString(o.ToString(), false);
+                    result = ConvertArray.FromUnicodeString(o.ToString(), false);
                     break;
             }
-            return brslt;
+            return result;
         }
 
         /// <summary>
