@@ -43,7 +43,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         /// Plugin IDs that ReloadPlugin attaches when VcaConfig support is off or when the detector
         /// mode is tamper or ONVIF.
         /// </summary>
-        const uint dispayPlugin = 0x000F0001;
+        const uint displayPlugin = 0x000F0001;
         const uint tamperPlugin = 0x00050001;
         const uint onvifPlugin = 0xFA000001;
 
@@ -660,7 +660,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             {
                 try
                 {
-                    AttachPlugin(0, dispayPlugin, (uint)m_detectorMode, null, "Display");
+                    AttachPlugin(0, displayPlugin, (uint)m_detectorMode, null, "Display");
                 }
                 catch (COMException ex)
                 {
@@ -783,11 +783,11 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                 {
                     try
                     {
-                        var roc = vc.GetOperator().Buffer;
+                        var operatorBuffer = vc.GetOperator().Buffer;
                         
                         toSave++;
-                        camera.Device.WriteDeviceValue((OpCode)0x0A1B0C31,
-                                                        (ushort)camera.ID, roc,
+                        camera.Device.WriteDeviceValue(RcppTools.RcppOpCodes.CONF_VCD_OPERATOR_PARAMS_w,
+                                                        (ushort)camera.ID, operatorBuffer,
                                                         new ValueOptions(fun, null) { WriteTimeout = timeOut });
                     }
                     catch (Exception)  // container not available - OK
@@ -798,7 +798,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
                     }
                 }
 
-                camera.Device.WriteDeviceValue((OpCode)0x08020C31,                                  // Upload to camera & save
+                camera.Device.WriteDeviceValue(RcppTools.RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_w, // Upload to camera & save
                                                (ushort)camera.ID, viproc,                           //      "
                                                new ValueOptions(fun, null){WriteTimeout = timeOut});//      "
             }
@@ -897,9 +897,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             {
                 OnVcaStateChanged(Config, VcaConfigStateEnum.configSet);
             };
-            // Attaches with viproc 0 and the current PluginId, passing dispayPlugin as the mode
+            // Attaches with viproc 0 and the current PluginId, passing displayPlugin as the mode
             // argument.
-            AttachPlugin(0, PluginId, dispayPlugin, next);
+            AttachPlugin(0, PluginId, displayPlugin, next);
         }
 
         Action<VcaConfigStateEnum> m_onAttached;

@@ -29,7 +29,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         public void Download(Action<uint, byte[]> done, ConfigHelper owner)
         {
             int request = ++m_request;
-            m_camera.Device.ReadDeviceValue((OpCode)0x08020C30, (ushort)m_camera.ID, new ValueOptions(m_sync, (cmd, val, vo) =>
+            m_camera.Device.ReadDeviceValue(RcppTools.RcppOpCodes.CONF_VIPROC_CUSTOM_PARAMETERS_r, (ushort)m_camera.ID, new ValueOptions(m_sync, (cmd, val, vo) =>
             {
                 if (request != m_request)
                     return;
