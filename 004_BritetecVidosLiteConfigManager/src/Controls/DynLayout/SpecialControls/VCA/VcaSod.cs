@@ -483,9 +483,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             Log("VCASod: " + id + " loaded");
             if (RcppUtil.IsEqualTag(id, OpCode.VCA_CONFIG_GET))
             {
-                byte[] dYnDado = (byte[])val;
+                byte[] configuration = (byte[])val;
 
-                SetConfiguration(dYnDado);
+                SetConfiguration(configuration);
                 m_valuesLoaded++;
             }
             else if (RcppUtil.IsEqualTag(id, OpCode.VS_METRICS_GET))
@@ -1077,7 +1077,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 ", Play:" + controlEventArgs.Status.Play.ToString() +
                 ", BackFwStatus:" + controlEventArgs.Status.BackFwStatus.ToString());
 
-            bool ls = (m_timeline?.GetStatus()?.Play == false);
+            bool paused = (m_timeline?.GetStatus()?.Play == false);
 
             if (controlEventArgs.Control == ControlEn.Recording && controlEventArgs.Action == ControlActionEn.Change)
             {
@@ -1101,7 +1101,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             }
 
             // mouse down: samples get changed (ROI or others)
-            if (ls)
+            if (paused)
             {
                 if (controlEventArgs.Action == ControlActionEn.MouseDown)
                 {
@@ -1386,12 +1386,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         private void ExportSamples()
         {
             m_samples.Reset();
-            string itf = GetImagePath();
+            string imagePath = GetImagePath();
             DeleteTmp();
             try
             {
-                Directory.CreateDirectory(itf);
-                SetOption("export", itf);
+                Directory.CreateDirectory(imagePath);
+                SetOption("export", imagePath);
             }
             catch (Exception e)
             {
@@ -1402,10 +1402,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
         private void GetSamples()
         {
-            string itf = GetImagePath();
+            string imagePath = GetImagePath();
             if (m_samples != null)
             {
-                m_samples.Set("images", itf);
+                m_samples.Set("images", imagePath);
             }
         }
 
@@ -1424,13 +1424,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
             // copy from Config to tmp
             string from = GetOrigPath();
 
-            string itf = GetImagePath();
+            string imagePath = GetImagePath();
 
             try
             {
-                if (Directory.Exists(itf))
+                if (Directory.Exists(imagePath))
                 {
-                    Directory.Delete(itf, true);
+                    Directory.Delete(imagePath, true);
                 }
             }
             catch (Exception e)
@@ -1444,12 +1444,12 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 {
                     foreach (string adir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
                     {
-                        Directory.CreateDirectory(adir.Replace(from, itf));
+                        Directory.CreateDirectory(adir.Replace(from, imagePath));
                     }
 
                     foreach (string sFile in Directory.GetFiles(from, "*.*", SearchOption.AllDirectories))
                     {
-                        File.Copy(sFile, sFile.Replace(from, itf), true);
+                        File.Copy(sFile, sFile.Replace(from, imagePath), true);
                     }
                 }
             }
@@ -1463,7 +1463,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
         private void SaveSamples()
         {
-            string itf = GetImagePath();
+            string imagePath = GetImagePath();
             // copy from tmp to Config
             string to = GetOrigPath();
 
@@ -1481,16 +1481,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
             try
             {
-                if (Directory.Exists(itf))
+                if (Directory.Exists(imagePath))
                 {
-                    foreach (string adir in Directory.GetDirectories(itf, "*", SearchOption.AllDirectories))
+                    foreach (string adir in Directory.GetDirectories(imagePath, "*", SearchOption.AllDirectories))
                     {
-                        Directory.CreateDirectory(adir.Replace(itf, to));
+                        Directory.CreateDirectory(adir.Replace(imagePath, to));
                     }
 
-                    foreach (string sFile in Directory.GetFiles(itf, "*.*", SearchOption.AllDirectories))
+                    foreach (string sFile in Directory.GetFiles(imagePath, "*.*", SearchOption.AllDirectories))
                     {
-                        File.Copy(sFile, sFile.Replace(itf, to), true);
+                        File.Copy(sFile, sFile.Replace(imagePath, to), true);
                     }
                 }
             }
