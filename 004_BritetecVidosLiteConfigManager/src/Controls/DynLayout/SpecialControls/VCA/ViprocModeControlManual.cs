@@ -958,14 +958,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
                 m_comboBoxTrackingParameter.Visible = false;
             }
 
-            CheckEnaleConditionAnalysisType();
+            CheckEnableConditionAnalysisType();
 
             m_comboBoxViprocDllNameLocked = false;
         }
 
         /// <summary>
         /// Algorithm names common to all targets, built by InitDetectorType.
-        /// CheckEnaleConditionAnalysisType reads its Count, so InitDetectorType must have filled it
+        /// CheckEnableConditionAnalysisType reads its Count, so InitDetectorType must have filled it
         /// first.
         /// </summary>
         HashSet<string> dllnames;
@@ -974,7 +974,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
         /// name and no mixed values), when the type is hidden, or when pre-position '0' is
         /// selected.
         /// </summary>
-        void CheckEnaleConditionAnalysisType()
+        void CheckEnableConditionAnalysisType()
         {
             bool isPrePosition0 = m_comboBoxViprocScene.ValueString == "0";
             m_comboBoxAnalysisType.AlwaysDisabled = dllnames.Count <= 1 && !m_comboBoxAnalysisType.MultipleValue || !m_showAlgoType || isPrePosition0;
@@ -2028,7 +2028,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
             AlwaysDisabled(false);
 
-            CheckEnaleConditionAnalysisType();
+            CheckEnableConditionAnalysisType();
         }
 
         /// <summary>
