@@ -250,7 +250,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ce
         /// <summary>
         /// Filled once by the constructor and only read afterwards.
         /// </summary>
-        List<SmartCardEntry> SmardCards = new List<SmartCardEntry>();
+        List<SmartCardEntry> SmartCards = new List<SmartCardEntry>();
         List<Pkcs11Entry> Pkcs11Libs = new List<Pkcs11Entry>();
 
         private SmartCardDB(string path)
@@ -276,7 +276,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ce
                 XmlElement e = c as XmlElement;
                 if (e != null)
                 {
-                    SmardCards.Add(new SmartCardEntry(e));
+                    SmartCards.Add(new SmartCardEntry(e));
                 }
             }
 
@@ -299,7 +299,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.Ce
             ).ToArray());
 
             List<string> ret = new List<string>();
-            foreach (var x in SmardCards)
+            foreach (var x in SmartCards)
             {
                 if (!x.ATRMatches(hexCode)) { continue; }
 

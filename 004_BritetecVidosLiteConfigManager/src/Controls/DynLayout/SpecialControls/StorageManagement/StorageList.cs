@@ -679,7 +679,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 				/// <summary>
 				/// Value of the id attribute of the lun node itself.
 				/// </summary>
-				public string			lundId;
+				public string			lunId;
 				/// <summary>
 				/// Text of the lun's owner child, or null when there is none. WriteToVrmDb writes
 				/// the device IP here for remote storage.
@@ -1328,7 +1328,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 														idNode = targetNode.Attributes.GetNamedItem("id");
 														if (idNode != null)
 														{
-															string lundId = idNode.Value;
+															string lunId = idNode.Value;
 															string lunOwner = null;
 															string devType = null;
 															foreach (XmlNode control in targetNode)
@@ -1342,7 +1342,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 															// of the target later gets this same counter object.
 															lunsCounter.number++;
 															StorageInfo si = new StorageInfo();
-															si.lundId = lundId;
+															si.lunId = lunId;
 															si.iscsiId = iscsiId;
 															si.lunOwner = lunOwner;
 															si.targetId = targetId;
@@ -1427,7 +1427,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 										if (si.luns.number > 1) // remove the whole lun-node
 										{
 											id += "/target[@id='" + si.targetId + "']";
-											id += "/lun[@id='" + si.lundId + "']";
+											id += "/lun[@id='" + si.lunId + "']";
 											si.luns.number--;
 										}
 										else if (si.targets.number > 1) // remove the whole target-node
@@ -1505,13 +1505,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 					{
 						foreach (StorageInfo si in info)
 						{
-							if (si.iscsiId == iscsiId && si.targetId == targetIdx.ToString() && si.lundId == lun.ToString())
+							if (si.iscsiId == iscsiId && si.targetId == targetIdx.ToString() && si.lunId == lun.ToString())
 							{
 								id = @"/system/storage/iscsi[@id='" + si.iscsiId + @"']";
 								if (si.luns.number > 1) // remove the whole lun-node
 								{
 									id += @"/target[@id='" + si.targetId + @"']";
-									id += @"/lun[@id='" + si.lundId + @"']";
+									id += @"/lun[@id='" + si.lunId + @"']";
 								}
 								else if (si.targets.number > 1) // remove the whole target-node
 								{
@@ -1591,14 +1591,14 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.St
 				List<StorageInfo> info = StorageDescriptor.GetDbStorageInfo(false, systemConfig);
 
 				string id = desc.IpAddressString;
-				string lundId = desc.LunId.ToString();
+				string lunId = desc.LunId.ToString();
 				string targetId = desc.TargetIdx.ToString();
 
 				if (info != null && info.Count > 0)
 				{
 					foreach (StorageInfo si in info)
 					{
-						if (si.iscsiId == id  && lundId == si.lundId && targetId == si.targetId)
+						if (si.iscsiId == id  && lunId == si.lunId && targetId == si.targetId)
 						{
 							// An unmanaged lun with no owner, or owned by this device IP, gives
 							// true. A managed lun, or one owned by another address, gives false.
