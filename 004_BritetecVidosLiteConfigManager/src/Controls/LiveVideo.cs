@@ -954,18 +954,18 @@ namespace Britetec.VidosLite.ConfigManager.Controls
         // Create String Format
         StringFormat strFormat = new StringFormat(StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoClip);
 
-        Font fet = GalvoBex.IxdalinStyle.GetFontInfo(FontStyle.Regular, 72).Font;
+        Font font = GalvoBex.IxdalinStyle.GetFontInfo(FontStyle.Regular, 72).Font;
 
         using (SolidBrush brush = new SolidBrush(IxdalinColors2.IxdalinRed_Error))
         {
           SizeF size = SizeF.Empty;
           try
           {
-            size = g.MeasureString(text, fet, target.Width - GalvoBex.WinUtil.REM(6), strFormat);
+            size = g.MeasureString(text, font, target.Width - GalvoBex.WinUtil.REM(6), strFormat);
           }
           catch (Exception)
           { }
-          g.DrawString(text, fet, brush, (target.Width - size.Width) / 2, (target.Height - size.Height) / 2, strFormat);
+          g.DrawString(text, font, brush, (target.Width - size.Width) / 2, (target.Height - size.Height) / 2, strFormat);
         }
       }
 

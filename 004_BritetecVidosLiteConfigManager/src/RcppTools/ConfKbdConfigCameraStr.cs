@@ -88,16 +88,16 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
-                Dictionary<string, string> uo = GetUrlOptions();
+                Dictionary<string, string> urlOptions = GetUrlOptions();
                 if (value)
                 {
-                    uo["type"] = "ONVIF";
+                    urlOptions["type"] = "ONVIF";
                 }
                 else
                 {
-                    uo.Remove("type");
+                    urlOptions.Remove("type");
                 }
-                SetUrlOptions(uo);
+                SetUrlOptions(urlOptions);
             }
         }
 

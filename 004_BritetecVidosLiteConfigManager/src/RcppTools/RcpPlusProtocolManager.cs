@@ -447,9 +447,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 }
                 else
                 {
-                    string tempTetstStr = rv.GetString(RcpPlusValue.GetRcppNumDescr(command));
+                    string deviceStr = rv.GetString(RcpPlusValue.GetRcppNumDescr(command));
                     // One value that differs from the first device's value is enough to give "".
-                    if (strRet != tempTetstStr)
+                    if (strRet != deviceStr)
                     {
                         return "";
                     }

@@ -170,9 +170,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     // The reinit path uses only the cached values, with no round trip to the
                     // device.
                     RcpPlusValue rpt = m_device.GetDeviceValue((ushort)RcppTagCode.HDRecordType);
-                    RcpPlusValue sqa = m_device.GetDeviceValue(TrsOpCode.TrsOpCameraStateAsc);
+                    RcpPlusValue csa = m_device.GetDeviceValue(TrsOpCode.TrsOpCameraStateAsc);
 
-                    if (sqa != null && rpt != null)
+                    if (csa != null && rpt != null)
                     {
                         // The first byte of HDRecordType is compared against the XF40 HD record
                         // type.
@@ -180,9 +180,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
 
                         bool availableEhdr = false;
 
-                        if (sqa != null)
+                        if (csa != null)
                         {
-                            byte[] ehdrValue = sqa.GetByteArray((ushort)TrsCameraSubscribe.EHDRSequence);
+                            byte[] ehdrValue = csa.GetByteArray((ushort)TrsCameraSubscribe.EHDRSequence);
 
                             // EHDR counts as available only when the sequence has at least 8 bytes
                             // and its first byte is nonzero. For example, [1,0,0,0,0,0,0,0]

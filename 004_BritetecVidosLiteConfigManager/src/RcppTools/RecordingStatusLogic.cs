@@ -316,7 +316,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             // Whether the device's scheduler is running. A RUNNING entry counts as recording only
             // when this is true and its data rate is nonzero; otherwise it shows as scheduler
             // active.
-            bool rsr = rt.device.RecordingManager.RecordingRunning();
+            bool recordingRunning = rt.device.RecordingManager.RecordingRunning();
             int count = rt.device.Capabilities.RecordingStreamCount;
             foreach (RecordingStatus.RecStatus rs in rt.recStatus)
             {
@@ -351,7 +351,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                     switch (rs.status)
                     {
                         case RecordingStatus.RecStatus.Status.RUNNING:
-                            if(rsr && rs.datarate > 0)
+                            if(recordingRunning && rs.datarate > 0)
                             {
                                 targetInfo.Status = "Recording";
                             }
@@ -452,13 +452,13 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             if (m_toolTipEnabled)
             {
                 StringBuilder toolTipText = new StringBuilder();
-                bool rsr = rt.device.RecordingManager.RecordingRunning();
+                bool recordingRunning = rt.device.RecordingManager.RecordingRunning();
 
                 toolTipText.Append("\n");
                 toolTipText.Append(RecordingStatus.tr("Device:"));
                 toolTipText.Append(" ");
                 toolTipText.Append(rt.device.URL.ID);
-                if (rsr)
+                if (recordingRunning)
                 {
                     toolTipText.Append(" ");
                     toolTipText.Append(RecordingStatus.tr("(scheduler active)"));
@@ -507,7 +507,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                                     switch (rs.status)
                                     {
                                         case RecordingStatus.RecStatus.Status.RUNNING:
-                                            if (rsr && rs.datarate > 0)
+                                            if (recordingRunning && rs.datarate > 0)
                                             {
                                                 if (singleMultipathState == null)
                                                 {

@@ -132,19 +132,19 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 
             // Overall state across all cameras: any ERROR wins at once, else ON if any camera is
             // on, else OFF.
-            State su = State.OFF;
+            State overallState = State.OFF;
             foreach (var StateValue in m_alarmState.Values)
             {
                 if (StateValue == State.ERROR)
                 {
-                    su = StateValue;
+                    overallState = StateValue;
                     break;
                 }
                 if (StateValue == State.ON)
-                    su = StateValue;
+                    overallState = StateValue;
             }
             if (m_labelAlarm != null)
-                SetAlarmLabel(su);
+                SetAlarmLabel(overallState);
 
             // These images use only the value just received, not the overall state. Bit 0x4000
             // drives GlobalChange, 0x2000 ToBright, 0x1000 ToDark, 0x400 ToNoisy and 0x100
