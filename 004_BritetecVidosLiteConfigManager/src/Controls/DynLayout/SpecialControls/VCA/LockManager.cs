@@ -52,7 +52,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 		}
 
 		/// <summary>
-		/// Like LockCurrent, but reads the VCA mode and continues in OnVcaModeReponse, with the
+		/// Like LockCurrent, but reads the VCA mode and continues in OnVcaModeResponse, with the
 		/// camera as tag.
 		/// </summary>
 		public static void LockBasedOnVcaMode(object owner, IEnumerable<ISubDevice> cameras)
@@ -67,7 +67,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 						var rcppDevice = cam.Device.RcppDeviceClass;
 						if (rcppDevice != null)
 						{
-							rcppDevice.ReadDeviceValue(OpCode.COMMON_ACU_TO_VcaMode, (ushort)cam.ID, new ValueOptions(OnVcaModeReponse, cam));
+							rcppDevice.ReadDeviceValue(OpCode.COMMON_ACU_TO_VcaMode, (ushort)cam.ID, new ValueOptions(OnVcaModeResponse, cam));
 						}
 					}
 				}
@@ -79,7 +79,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 		/// the profile index. If no lock is then pending, the VCA mode is read again with this
 		/// method as callback.
 		/// </summary>
-		public static void OnVcaModeReponse(string id, object val, ValueOptions vo)
+		public static void OnVcaModeResponse(string id, object val, ValueOptions vo)
 		{
 			var cam = vo.Tag as Camera;
 			if (cam == null || vo.Error)
@@ -112,7 +112,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls.VC
 					var rcppDevice = cam.Device.RcppDeviceClass;
 					if (rcppDevice != null)
 					{
-						rcppDevice.ReadDeviceValue(OpCode.COMMON_ACU_TO_VcaMode, (ushort)cam.ID, new ValueOptions(OnVcaModeReponse, cam));
+						rcppDevice.ReadDeviceValue(OpCode.COMMON_ACU_TO_VcaMode, (ushort)cam.ID, new ValueOptions(OnVcaModeResponse, cam));
 					}
 				}
 			}
