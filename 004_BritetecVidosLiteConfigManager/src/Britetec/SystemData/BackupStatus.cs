@@ -171,12 +171,12 @@ namespace Britetec.SystemData
 
         private string GetIpAddressString(uint addr)
         {
-            uint b16 = (addr & 0xff000000) >> 24;
+            uint b4 = (addr & 0xff000000) >> 24;
             uint b3 = (addr & 0x00ff0000) >> 16;
             uint b2 = (addr & 0x0000ff00) >> 8;
             uint b1 = (addr & 0x000000ff);
 
-            String ip = b16.ToString() + "." + b3.ToString() + "." + b2.ToString() + "." + b1.ToString();
+            String ip = b4.ToString() + "." + b3.ToString() + "." + b2.ToString() + "." + b1.ToString();
             return ip;
         }
 
