@@ -177,10 +177,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 		/// </summary>
 		public void Run()
 		{
-			// flag marks that at least one device needs the Gen4 component path; it also adds
+			// anyGen4Device marks that at least one device needs the Gen4 component path; it also adds
 			// *.g4i to the file filter.
-			bool flag = m_devices.Any((IDevice d) => IsAutoDomeGen4(d));
-			if (flag)
+			bool anyGen4Device = m_devices.Any((IDevice d) => IsAutoDomeGen4(d));
+			if (anyGen4Device)
 			{
 				DownloadConfigJSDialog downloadConfigJSDialog = new DownloadConfigJSDialog(m_devices);
 				downloadConfigJSDialog.ShowDialog();
@@ -201,27 +201,27 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 			{
 				instance.Stop();
 			}
-			// flag2 keeps the monitor control's suspend state from before the run, so the end of
+			// monitorWasSuspended keeps the monitor control's suspend state from before the run, so the end of
 			// Run restores that state instead of forcing it off.
-			bool flag2 = false;
+			bool monitorWasSuspended = false;
 			IResourceView selectedIResourceView = GlobalState.Instance.MainViewResource.GetSelectedIResourceView();
 			if (selectedIResourceView != null && selectedIResourceView.IConfigView.DevSysMonitorControl != null)
 			{
-				flag2 = selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend;
+				monitorWasSuspended = selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend;
 				if (!selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend)
 				{
 					selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend = true;
 				}
 			}
-			// flag3 decides whether the picked files are taken for upload; the component path
+			// takeSelectedFiles decides whether the picked files are taken for upload; the component path
 			// clears it on cancel or when family 888 isn't checked.
-			bool flag3 = true;
+			bool takeSelectedFiles = true;
 			// Files passed to the constructor skip both the file dialog and the component step.
 			if (m_firmwareFiles.Count == 0)
 			{
 				OpenFileDialog openFileDialog = new OpenFileDialog();
 				openFileDialog.InitialDirectory = m_firmwareDirectory;
-				string filter = $"Firmware file (*.bin;*.32x;*.fw;*.img{(flag ? ";*.g4i" : string.Empty)}{(m_devices.Any((IDevice d) => IsPCSoftware(d)) ? ";*.exe" : string.Empty)})|*.bin;*.32x;*.fw;*img{(flag ? ";*.g4i" : string.Empty)}{(m_devices.Any((IDevice d) => IsPCSoftware(d)) ? ";*.exe" : string.Empty)}|(All files) + (*.*) | *.*";
+				string filter = $"Firmware file (*.bin;*.32x;*.fw;*.img{(anyGen4Device ? ";*.g4i" : string.Empty)}{(m_devices.Any((IDevice d) => IsPCSoftware(d)) ? ";*.exe" : string.Empty)})|*.bin;*.32x;*.fw;*img{(anyGen4Device ? ";*.g4i" : string.Empty)}{(m_devices.Any((IDevice d) => IsPCSoftware(d)) ? ";*.exe" : string.Empty)}|(All files) + (*.*) | *.*";
 				openFileDialog.Filter = filter;
 				openFileDialog.Multiselect = true;
 				openFileDialog.RestoreDirectory = true;
@@ -229,7 +229,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 				{
 					// Keeps the folder of the first selected file for the next run.
 					m_firmwareDirectory = PathFileTools.GetPath(openFileDialog.FileName, true, true);
-					if (flag)
+					if (anyGen4Device)
 					{
 						// Only the first selected file drives the component step, and its folder
 						// is the one scanned for .G4i files.
@@ -237,29 +237,29 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 						ShowComponentDialog();
 						if (m_componentDialogResult == DialogResult.Cancel || !IpPanelSelected)
 						{
-							flag3 = false;
+							takeSelectedFiles = false;
 						}
 						if (m_componentDialogResult == DialogResult.OK)
 						{
-							// flag4 is set if any checked component other than family 888 exists;
+							// otherComponentChecked is set if any checked component other than family 888 exists;
 							// only then does the separate component upload dialog open.
-							bool flag4 = false;
+							bool otherComponentChecked = false;
 							foreach (DictionaryEntry subComponent in m_subComponents)
 							{
 								SubComponent subComponent2 = (SubComponent)subComponent.Value;
 								if (subComponent2 != null && subComponent2.FamilyID != 888 && subComponent2.CheckState == CheckState.Checked)
 								{
-									flag4 = true;
+									otherComponentChecked = true;
 									break;
 								}
 							}
-							if (flag4)
+							if (otherComponentChecked)
 							{
 								ShowFirmwareComponentUploadDialog();
 							}
 						}
 					}
-					if (flag3)
+					if (takeSelectedFiles)
 					{
 						// FileNames takes every selected file, although only the first one took
 						// part in the component step.
@@ -267,7 +267,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 					}
 				}
 			}
-			// An empty list, from a cancelled dialog or a cleared flag3, skips the upload dialog
+			// An empty list, from a cancelled dialog or a cleared takeSelectedFiles, skips the upload dialog
 			// but still runs the restore steps below.
 			if (m_firmwareFiles.Count > 0)
 			{
@@ -283,9 +283,9 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 			// The selected view is read again so that the suspend state is restored on whichever
 			// view is selected now.
 			selectedIResourceView = GlobalState.Instance.MainViewResource.GetSelectedIResourceView();
-			if (selectedIResourceView != null && selectedIResourceView.IConfigView.DevSysMonitorControl != null && selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend != flag2)
+			if (selectedIResourceView != null && selectedIResourceView.IConfigView.DevSysMonitorControl != null && selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend != monitorWasSuspended)
 			{
-				selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend = flag2;
+				selectedIResourceView.IConfigView.DevSysMonitorControl.Suspend = monitorWasSuspended;
 			}
 		}
 
@@ -634,30 +634,30 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 		/// </summary>
 		private static char CompareVersion(string v1, string v2)
 		{
-			string[] array = v1.Split('.');
-			string[] array2 = v2.Split('.');
-			int num = 0;
-			int num2 = 0;
-			if (array.Length != array2.Length)
+			string[] parts1 = v1.Split('.');
+			string[] parts2 = v2.Split('.');
+			int part1 = 0;
+			int part2 = 0;
+			if (parts1.Length != parts2.Length)
 			{
 				return ' ';
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < parts1.Length; i++)
 			{
 				try
 				{
-					num = Convert.ToByte(array[i]);
-					num2 = Convert.ToByte(array2[i]);
+					part1 = Convert.ToByte(parts1[i]);
+					part2 = Convert.ToByte(parts2[i]);
 				}
 				catch
 				{
 					return ' ';
 				}
-				if (num > num2)
+				if (part1 > part2)
 				{
 					return '>';
 				}
-				if (num < num2)
+				if (part1 < part2)
 				{
 					return '<';
 				}
