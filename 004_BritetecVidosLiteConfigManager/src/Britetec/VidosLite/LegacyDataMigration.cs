@@ -176,11 +176,11 @@ namespace Britetec.VidosLite
     /// </summary>
     private static bool MigrateRegistry(RegistryKey root)
     {
-      bool flag = LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigurationManager", root);
-      flag &=LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigManager", root);
+      bool success = LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigurationManager", root);
+      success &=LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigManager", root);
       using (RegistryKey subKey = root.CreateSubKey("Appearance"))
-        flag &=LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigManager\\Appearance", subKey);
-      return flag;
+        success &=LegacyDataMigration.CopyFromLegacyKey("Software\\Ixdalin\\ConfigManager\\Appearance", subKey);
+      return success;
     }
 
     /// <summary>
@@ -201,23 +201,23 @@ namespace Britetec.VidosLite
     /// </summary>
     public static bool CopyRegistryValues(RegistryKey source, RegistryKey destination)
     {
-      bool flag = true;
+      bool success = true;
       foreach (string valueName in source.GetValueNames())
       {
         if (valueName.Length != 0 && destination.GetValue(valueName) == null)
         {
           try
           {
-            object obj = source.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
-            destination.SetValue(valueName, obj, source.GetValueKind(valueName));
+            object value = source.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            destination.SetValue(valueName, value, source.GetValueKind(valueName));
           }
           catch (Exception)
           {
-            flag = false;
+            success = false;
           }
         }
       }
-      return flag;
+      return success;
     }
 
     /// <summary>
@@ -226,7 +226,7 @@ namespace Britetec.VidosLite
     /// </summary>
     private static bool MigrateFiles(Action<string> status)
     {
-      bool flag = true;
+      bool success = true;
       List<KeyValuePair<string, string>> migratedRoots = LegacyDataMigration.GetMigratedRoots();
       LegacyDataMigration.CopyProgress copyProgress = new LegacyDataMigration.CopyProgress(status);
       foreach (KeyValuePair<string, string> pair in migratedRoots)
@@ -239,8 +239,8 @@ namespace Britetec.VidosLite
       if (copyProgress.TotalFiles > 0L)
         copyProgress.Report();
       foreach (KeyValuePair<string, string> pair2 in migratedRoots)
-        flag &= LegacyDataMigration.CopyDirectory(pair2.Key, pair2.Value, copyProgress);
-      return flag;
+        success &= LegacyDataMigration.CopyDirectory(pair2.Key, pair2.Value, copyProgress);
+      return success;
     }
 
     /// <summary>
@@ -262,19 +262,19 @@ namespace Britetec.VidosLite
     /// </summary>
     private static List<KeyValuePair<string, string>> GetMigratedRoots()
     {
-      string ixdalinToolStripColorTable = IxdalinToolStripColorTable.OemHomeDir;
-      List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
-      foreach (string text in new string[]
+      string oemHomeDir = IxdalinToolStripColorTable.OemHomeDir;
+      List<KeyValuePair<string, string>> roots = new List<KeyValuePair<string, string>>();
+      foreach (string folder in new string[]
       {
         Config.GetApplicationDataDir(),
         Config.GetPersonalPath()
       })
       {
-        string legacyHome = LegacyDataMigration.GetLegacyHome(text, ixdalinToolStripColorTable);
+        string legacyHome = LegacyDataMigration.GetLegacyHome(folder, oemHomeDir);
         if (legacyHome != null)
-          list.Add(new KeyValuePair<string, string>(legacyHome, text));
+          roots.Add(new KeyValuePair<string, string>(legacyHome, folder));
       }
-      return list;
+      return roots;
     }
 
     /// <summary>
@@ -314,19 +314,19 @@ namespace Britetec.VidosLite
     /// </summary>
     public static bool RebaseSavedPaths(Func<string, string> getValue, Action<string, string> setValue, IList<KeyValuePair<string, string>> roots)
     {
-      bool flag = false;
+      bool changed = false;
       if (roots.Count == 0)
-        return flag;
-      foreach (string text in LegacyDataMigration.PathSettings)
+        return changed;
+      foreach (string setting in LegacyDataMigration.PathSettings)
       {
-        string str = LegacyDataMigration.RebasePath(getValue(text), roots, text == "/config/ConfigManager/SystemConfig" ? "vdb.xml" : null);
-        if (str != null)
+        string rebasedPath = LegacyDataMigration.RebasePath(getValue(setting), roots, setting == "/config/ConfigManager/SystemConfig" ? "vdb.xml" : null);
+        if (rebasedPath != null)
         {
-          setValue(text, str);
-          flag = true;
+          setValue(setting, rebasedPath);
+          changed = true;
         }
       }
-      return flag;
+      return changed;
     }
 
     /// <summary>
@@ -340,28 +340,28 @@ namespace Britetec.VidosLite
         return null;
       foreach (KeyValuePair<string, string> pair in roots)
       {
-        string text = pair.Key.TrimEnd(new char[]
+        string root = pair.Key.TrimEnd(new char[]
         {
           '\\',
           '/'
         });
         // A match needs the root followed by a separator, or the exact root, compared without
         // case. So root "C:\Old" matches "C:\Old\conf" and "C:\Old" but not "C:\Older".
-        if (path.Length > text.Length ? path.StartsWith(text, StringComparison.OrdinalIgnoreCase) && (path[text.Length] == '\\' || path[text.Length] == '/') : path.Equals(text, StringComparison.OrdinalIgnoreCase))
+        if (path.Length > root.Length ? path.StartsWith(root, StringComparison.OrdinalIgnoreCase) && (path[root.Length] == '\\' || path[root.Length] == '/') : path.Equals(root, StringComparison.OrdinalIgnoreCase))
         {
           // Example: root "C:\Old\" paired with "C:\New" turns "C:\Old\conf\vdb.xml" into
           // "C:\New\conf\vdb.xml". The key's trailing separator was trimmed, so the remainder
           // keeps its leading one.
-          string path2 = pair.Value.TrimEnd(new char[]
+          string rebasedPath = pair.Value.TrimEnd(new char[]
           {
             '\\',
             '/'
-          }) + path.Substring(text.Length);
+          }) + path.Substring(root.Length);
           // With a probe file the folder must contain it; a path already ending in that file name
           // is checked as it is.
-          if (!LegacyDataMigration.PathExists(LegacyDataMigration.ProbePath(path2, probeFile)))
+          if (!LegacyDataMigration.PathExists(LegacyDataMigration.ProbePath(rebasedPath, probeFile)))
             return null;
-          return path2;
+          return rebasedPath;
         }
       }
       return null;
@@ -417,15 +417,15 @@ namespace Britetec.VidosLite
     {
       try
       {
-        foreach (string text in Directory.GetFiles(source))
+        foreach (string file in Directory.GetFiles(source))
         {
-          if (!LegacyDataMigration.IsReparsePoint(text) && !File.Exists(Path.Combine(destination, Path.GetFileName(text))))
-            progress.AddPending(new FileInfo(text).Length);
+          if (!LegacyDataMigration.IsReparsePoint(file) && !File.Exists(Path.Combine(destination, Path.GetFileName(file))))
+            progress.AddPending(new FileInfo(file).Length);
         }
-        foreach (string text2 in Directory.GetDirectories(source))
+        foreach (string directory in Directory.GetDirectories(source))
         {
-          if (!LegacyDataMigration.IsReparsePoint(text2) && !LegacyDataMigration.IsExcludedFolder(text2, isRoot))
-            LegacyDataMigration.CountTree(text2, Path.Combine(destination, Path.GetFileName(text2)), progress, false);
+          if (!LegacyDataMigration.IsReparsePoint(directory) && !LegacyDataMigration.IsExcludedFolder(directory, isRoot))
+            LegacyDataMigration.CountTree(directory, Path.Combine(destination, Path.GetFileName(directory)), progress, false);
         }
       }
       catch (Exception)
@@ -440,42 +440,42 @@ namespace Britetec.VidosLite
     /// </summary>
     private static bool CopyTree(string source, string destination, LegacyDataMigration.CopyProgress progress, bool isRoot = false)
     {
-      bool flag = true;
+      bool success = true;
       try
       {
         Directory.CreateDirectory(destination);
-        foreach (string text in Directory.GetFiles(source))
+        foreach (string file in Directory.GetFiles(source))
         {
-          if (!LegacyDataMigration.IsReparsePoint(text))
+          if (!LegacyDataMigration.IsReparsePoint(file))
           {
-            string path = Path.Combine(destination, Path.GetFileName(text));
+            string path = Path.Combine(destination, Path.GetFileName(file));
             if (!File.Exists(path))
             {
               // Copying to a temporary name and then renaming means an interrupted copy never
               // leaves a partial file under the final name. Otherwise the File.Exists check above
               // would treat that partial file as already migrated.
-              string text2 = path + ".migrating.tmp";
+              string tempPath = path + ".migrating.tmp";
               try
               {
                 if (progress != null)
                   progress.Report();
                 // A temporary file left by an earlier run may be read-only; clearing that flag
                 // lets File.Copy overwrite it.
-                if (File.Exists(text2))
-                  File.SetAttributes(text2, File.GetAttributes(text2) & ~FileAttributes.ReadOnly);
-                File.Copy(text, text2, true);
-                File.Move(text2, path);
+                if (File.Exists(tempPath))
+                  File.SetAttributes(tempPath, File.GetAttributes(tempPath) & ~FileAttributes.ReadOnly);
+                File.Copy(file, tempPath, true);
+                File.Move(tempPath, path);
                 if (progress != null)
                   progress.FileDone(new FileInfo(path).Length);
               }
               catch (Exception)
               {
-                flag = false;
+                success = false;
                 // Removes the temporary file so a failed copy leaves nothing behind; errors here
                 // are ignored.
                 try
                 {
-                  File.Delete(text2);
+                  File.Delete(tempPath);
                 }
                 catch
                 {
@@ -484,17 +484,17 @@ namespace Britetec.VidosLite
             }
           }
         }
-        foreach (string text3 in Directory.GetDirectories(source))
+        foreach (string directory in Directory.GetDirectories(source))
         {
-          if (!LegacyDataMigration.IsExcludedFolder(text3, isRoot) && !LegacyDataMigration.IsReparsePoint(text3))
-            flag &= LegacyDataMigration.CopyTree(text3, Path.Combine(destination, Path.GetFileName(text3)), progress, false);
+          if (!LegacyDataMigration.IsExcludedFolder(directory, isRoot) && !LegacyDataMigration.IsReparsePoint(directory))
+            success &= LegacyDataMigration.CopyTree(directory, Path.Combine(destination, Path.GetFileName(directory)), progress, false);
         }
       }
       catch (Exception)
       {
-        flag = false;
+        success = false;
       }
-      return flag;
+      return success;
     }
 
     private static bool IsReparsePoint(string path)
@@ -581,7 +581,7 @@ namespace Britetec.VidosLite
       /// </summary>
       private static string FormatBytes(long bytes)
       {
-        string[] array = new string[]
+        string[] units = new string[]
         {
           "B",
           "KB",
@@ -589,16 +589,16 @@ namespace Britetec.VidosLite
           "GB",
           "TB"
         };
-        double num = (double)bytes;
-        int num2 = 0;
-        while (num >= 1024.0 && num2 < array.Length - 1)
+        double size = bytes;
+        int unit = 0;
+        while (size >= 1024.0 && unit < units.Length - 1)
         {
-          num /= 1024.0;
-          num2++;
+          size /= 1024.0;
+          unit++;
         }
-        if (num2 != 0)
-          return num.ToString("0.0") + " " + array[num2];
-        return num.ToString("0") + " " + array[num2];
+        if (unit != 0)
+          return size.ToString("0.0") + " " + units[unit];
+        return size.ToString("0") + " " + units[unit];
       }
     }
   }
