@@ -57,32 +57,32 @@ public struct VersionInfo
     get
     {
       _ = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title;
-      string text = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
-      string text2 = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-      if (!string.IsNullOrEmpty(text2) && text2.Contains("-"))
+      string productVersion = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+      string informationalVersion = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
+      if (!string.IsNullOrEmpty(informationalVersion) && informationalVersion.Contains("-"))
       {
-        text = text2;
+        productVersion = informationalVersion;
       }
             
-      int num = text.IndexOfAny(new char[2] { '+', '-' });
+      int suffixStart = productVersion.IndexOfAny(new char[2] { '+', '-' });
       // A suffix of eight characters or fewer, counting the separator, is left untouched.
-      if (num != -1 && text.Length > num + 8)
+      if (suffixStart != -1 && productVersion.Length > suffixStart + 8)
       {
         try
         {
-          Version version = new Version(text.Substring(0, num));
-          text = ((version.Build != 0) ? text.Substring(0, num) : text.Substring(0, num + 8));
+          Version version = new Version(productVersion.Substring(0, suffixStart));
+          productVersion = ((version.Build != 0) ? productVersion.Substring(0, suffixStart) : productVersion.Substring(0, suffixStart + 8));
         }
         catch (Exception)
         {
-          text = text.Substring(0, num + 8);
+          productVersion = productVersion.Substring(0, suffixStart + 8);
         }
       }
 
-      if (string.IsNullOrEmpty(text)) 
-        text = "99.99.999";
+      if (string.IsNullOrEmpty(productVersion)) 
+        productVersion = "99.99.999";
 
-            return text;
+            return productVersion;
     }
   }
 
@@ -94,13 +94,13 @@ public struct VersionInfo
   {
     get
     {
-      string text = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
-      if (string.IsNullOrEmpty(text))
+      string version = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+      if (string.IsNullOrEmpty(version))
       {
-        text = "99.99.999";
+        version = "99.99.999";
       }
 
-      return text;
+      return version;
     }
   }
 }
@@ -164,9 +164,9 @@ internal class MainStartup
   {
     get
     {
-      int num = Application.ExecutablePath.LastIndexOf('\\');
-      string text = ((num > 0) ? Application.ExecutablePath.Substring(num + 1) : Application.ExecutablePath);
-      return text.Substring(0, text.Length - 4);
+      int lastBackslash = Application.ExecutablePath.LastIndexOf('\\');
+      string fileName = ((lastBackslash > 0) ? Application.ExecutablePath.Substring(lastBackslash + 1) : Application.ExecutablePath);
+      return fileName.Substring(0, fileName.Length - 4);
     }
   }
 
@@ -305,26 +305,26 @@ internal class MainStartup
         // The full url is then written to that pipe, and this process exits.
         if (!string.IsNullOrEmpty(Options.Url) && Options.Url.StartsWith(ConfigManagerMainWindow.paramUrl))
         {
-          string text2 = Uri.UnescapeDataString(Options.Url.Substring(ConfigManagerMainWindow.paramUrl.Length));
-          if (text2.StartsWith("openidc"))
+          string unescapedUrl = Uri.UnescapeDataString(Options.Url.Substring(ConfigManagerMainWindow.paramUrl.Length));
+          if (unescapedUrl.StartsWith("openidc"))
           {
-            string url = text2.Substring("openidc".Length);
+            string url = unescapedUrl.Substring("openidc".Length);
 
             string trimStart = url.TrimStart('/');
-            int num = trimStart.IndexOf("/");
+            int channelEnd = trimStart.IndexOf("/");
 
             // The channel segment must be non-empty and followed by '/'. Otherwise the openidc
             // text falls through to ParseExternalUrl.
-            if (num > 0)
+            if (channelEnd > 0)
             {
-              string channelName = trimStart.Substring(0, num);
+              string channelName = trimStart.Substring(0, channelEnd);
               NamedPipe namedPipe = new NamedPipe(channelName, AppPassword.DpapiUnprotect, default(CancellationToken));
               namedPipe.Write(url);
               WindowHelper.BringToFront();
               Environment.Exit(0);
             }
           }
-          Options.ParseExternalUrl("https://" + text2);
+          Options.ParseExternalUrl("https://" + unescapedUrl);
         }
 
       }
@@ -359,10 +359,10 @@ internal class MainStartup
         // Any other process with the same name counts as an existing instance. The first one that
         // has a main window is restored if minimized and brought forward, and this Main returns.
         // Instances without a window are ignored.
-        int[] array = new int[1] { Process.GetCurrentProcess().Id };
+        int[] ownProcessIds = new int[1] { Process.GetCurrentProcess().Id };
         foreach (Process process in processesByName)
         {
-          if (!array.Contains(process.Id))
+          if (!ownProcessIds.Contains(process.Id))
           {
             if (ExternalDevicesMode)
             {
@@ -520,10 +520,10 @@ internal class MainStartup
 
   private static void FindGroups(NTAccount account, ref List<SecurityIdentifier> sids)
   {
-    string[] array = account.ToString().Split('\\');
+    string[] accountParts = account.ToString().Split('\\');
     try
     {
-      using WindowsIdentity windowsIdentity = new WindowsIdentity(array[1] + "@" + array[0]);
+      using WindowsIdentity windowsIdentity = new WindowsIdentity(accountParts[1] + "@" + accountParts[0]);
       if (windowsIdentity != null && windowsIdentity.Groups != null)
       {
         IdentityReferenceCollection groups = windowsIdentity.Groups;
