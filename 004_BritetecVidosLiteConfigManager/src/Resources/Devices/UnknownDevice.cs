@@ -147,42 +147,42 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // configurations still holding the old ID are added, at most one entry per
             // configuration. Example: the old ID is A and the new one is B; a configuration
             // listing both is taken once, from the B lookup.
-            List<GenericContainer2<ISystemConfig, SCDevice>> list = SystemConfigCollection.GetSystemConfigAndSCDevice(device.URL.ID);
+            List<GenericContainer2<ISystemConfig, SCDevice>> configDevices = SystemConfigCollection.GetSystemConfigAndSCDevice(device.URL.ID);
             if (device.URL.ID != urlID)
             {
-                foreach (GenericContainer2<ISystemConfig, SCDevice> item2 in SystemConfigCollection.GetSystemConfigAndSCDevice(urlID))
+                foreach (GenericContainer2<ISystemConfig, SCDevice> oldIdEntry in SystemConfigCollection.GetSystemConfigAndSCDevice(urlID))
                 {
-                    if (!list.Any((GenericContainer2<ISystemConfig, SCDevice> x) => x.Value1 == item2.Value1))
+                    if (!configDevices.Any((GenericContainer2<ISystemConfig, SCDevice> x) => x.Value1 == oldIdEntry.Value1))
                     {
-                        list.Add(item2);
+                        configDevices.Add(oldIdEntry);
                     }
                 }
             }
-            foreach (GenericContainer2<ISystemConfig, SCDevice> item3 in list)
+            foreach (GenericContainer2<ISystemConfig, SCDevice> configDevice in configDevices)
             {
                 // A configuration without an SCDevice entry has no device node to update.
-                if (item3.Value2 == null)
+                if (configDevice.Value2 == null)
                 {
                     continue;
                 }
-                string iD = item3.Value2.ID;
-                string path = "/system/devices/device[@id='" + iD + "']/type";
-                item3.Value1.SetValue(path, typeString);
+                string deviceId = configDevice.Value2.ID;
+                string path = "/system/devices/device[@id='" + deviceId + "']/type";
+                configDevice.Value1.SetValue(path, typeString);
                 // Storage-manager devices whose stored URL has an empty user name get a fixed
                 // default user name, written back to the configuration before child servers are
                 // checked.
-                if (device.IsStorageManagerFamily && item3.Value2.URL != null && item3.Value2.URL.Username.Length == 0)
+                if (device.IsStorageManagerFamily && configDevice.Value2.URL != null && configDevice.Value2.URL.Username.Length == 0)
                 {
-                    item3.Value2.UpdatableURL.Username = "srvadmin";
-                    SCUtil.UpdateDeviceURL(item3.Value1, iD, item3.Value2.URL);
-                    item3.Value1.CheckOpenChildServer();
+                    configDevice.Value2.UpdatableURL.Username = "srvadmin";
+                    SCUtil.UpdateDeviceURL(configDevice.Value1, deviceId, configDevice.Value2.URL);
+                    configDevice.Value1.CheckOpenChildServer();
                 }
-                CmLog.Log(LoggingCategory.Database, $"UnknownDevice.Replace: Update device {iD} type in the database, Unknown -> {typeString}");
+                CmLog.Log(LoggingCategory.Database, $"UnknownDevice.Replace: Update device {deviceId} type in the database, Unknown -> {typeString}");
                 // The change notice is posted asynchronously on DeviceManager's synchronizing
                 // object, and every posted call shares the same changed dictionary.
                 DeviceManager.SynchronizingObject.BeginInvoke((Action)delegate
                 {
-                    SystemConfigCollection.OnDBCollectiveChanged(item3.Value1.ID, changed);
+                    SystemConfigCollection.OnDBCollectiveChanged(configDevice.Value1.ID, changed);
                 }, null);
             }
             // The replacement starts loading only after the configurations are updated, and the
