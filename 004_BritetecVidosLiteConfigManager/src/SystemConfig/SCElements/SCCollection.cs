@@ -323,11 +323,11 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
         {
           toRemove.Add(item.ID);
         }
-        else if (newCollection.m_elementsDict.TryGetValue(item.ID, out var item2))
+        else if (newCollection.m_elementsDict.TryGetValue(item.ID, out var newItem))
         {
           // Items present in both collections are compared by their full OuterXml text, so any
           // textual difference marks the item as modified.
-          if (item2 != null && item.CurrentXML.OuterXml != item2.CurrentXML.OuterXml)
+          if (newItem != null && item.CurrentXML.OuterXml != newItem.CurrentXML.OuterXml)
           {
             toModify.Add(item.ID);
           }
@@ -357,11 +357,11 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
       }
       foreach (var key in toModify)
       {
-        if (m_elementsDict.TryGetValue(key, out var item1) && newCollection.m_elementsDict.TryGetValue(key, out var item2))
+        if (m_elementsDict.TryGetValue(key, out var heldItem) && newCollection.m_elementsDict.TryGetValue(key, out var newItem))
         {
           // Pushes the new item's XML into the held item, which keeps its OrderID and event
           // subscription.
-          item1.Update((item2), fromDB);
+          heldItem.Update(newItem, fromDB);
 
           if (!toModify.Contains(key))
           {
