@@ -1278,12 +1278,12 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     case "vca:SMotionSens": // Motion Sensitivity
                         // Reads the 16-bit value at byte 5 of tag 8 and shows it as a percentage:
                         // a raw value of 1216 gives 52.
-                        object obj2 = getTagInfo(camera, profile, "vca:C0008s05", vo);
-                        if (obj2 != null)
+                        object rawSensitivity = getTagInfo(camera, profile, "vca:C0008s05", vo);
+                        if (rawSensitivity != null)
                         {
                             try
                             {
-                                int sensitivity = GetAlarmSensitivityPercent(Convert.ToUInt16(obj2));
+                                int sensitivity = GetAlarmSensitivityPercent(Convert.ToUInt16(rawSensitivity));
                                 value = sensitivity.ToString();
                             }
                             catch (Exception)
@@ -1383,12 +1383,12 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     case "vca:SOrient": // Camera orientation
                         // The 32-bit value in tag 0x5b is converted to degrees, so 2^30 gives
                         // "90".
-                        object obj = getTagInfo(camera, profile, "vca:C005bu00", vo);
-                        if (obj != null)
+                        object rawOrientation = getTagInfo(camera, profile, "vca:C005bu00", vo);
+                        if (rawOrientation != null)
                         {
                             try
                             {
-                                value = GetOrientationDegree(Convert.ToUInt32(obj));
+                                value = GetOrientationDegree(Convert.ToUInt32(rawOrientation));
                             }
                             catch (Exception)
                             {
