@@ -519,7 +519,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         {
             if (systemConfig != null && TopMostMessageBox.Show(CommonDefs.DefaultWarningRemoveDevice + "\n\n" + tr("Do you want to continue?"), tr("Warning"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, null) == DialogResult.Yes)
             {
-                System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<IDevice, SCDevice>> list2 = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<IDevice, SCDevice>>();
+                System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<IDevice, SCDevice>> poolDevices = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<IDevice, SCDevice>>();
                 foreach (SCDevice device in systemConfig.SCDeviceCollection.Devices)
                 {
                     if (device.PoolID == poolID)
@@ -534,7 +534,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                             deviceByUrlIDAndMacAddress = DeviceManager.GetDeviceByAllPossibleUrlID(device.URL);
                         }
 
-                        list2.Add(new System.Collections.Generic.KeyValuePair<IDevice, SCDevice>(deviceByUrlIDAndMacAddress, device));
+                        poolDevices.Add(new System.Collections.Generic.KeyValuePair<IDevice, SCDevice>(deviceByUrlIDAndMacAddress, device));
                     }
                 }
 
@@ -548,34 +548,34 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         dd.finished -= finishedDeviceDestroyers;
                     }
 
-                    List<SCAddRemoveItems> list3 = new System.Collections.Generic.List<SCAddRemoveItems>();
+                    List<SCAddRemoveItems> removeRequests = new System.Collections.Generic.List<SCAddRemoveItems>();
                     // Builds one removal request per iSCSI entry assigned to the pool, addressed
                     // by an XPath with its ID, and one more for the pool node. For example, pool 5
                     // with iSCSI 1 and 2 gives three requests, the last for
                     // /system/pools/pool[@id='5'].
                     foreach (SCiSCSI iSCSIByPoolID in systemConfig.SCStorageCollection.GetISCSIListByPoolID(poolID))
                     {
-                        list3.Add(new SCAddRemoveItems(scAddRemoveItems_reply, systemConfig, string.Format("/system/storage/iscsi[@id='{0}']", iSCSIByPoolID.ID)));
+                        removeRequests.Add(new SCAddRemoveItems(scAddRemoveItems_reply, systemConfig, string.Format("/system/storage/iscsi[@id='{0}']", iSCSIByPoolID.ID)));
                     }
 
-                    list3.Add(new SCAddRemoveItems(scAddRemoveItems_reply, systemConfig, string.Format("/system/pools/pool[@id='{0}']", poolID.ToString())));
+                    removeRequests.Add(new SCAddRemoveItems(scAddRemoveItems_reply, systemConfig, string.Format("/system/pools/pool[@id='{0}']", poolID.ToString())));
                     // Requests are registered under the lock before any of them starts, so that a
                     // fast reply always finds its entry to remove.
                     lock (m_scAddRemoveItems)
                     {
-                        m_scAddRemoveItems.AddRange(list3);
+                        m_scAddRemoveItems.AddRange(removeRequests);
                     }
 
-                    list3.ForEach(delegate (SCAddRemoveItems item)
+                    removeRequests.ForEach(delegate (SCAddRemoveItems item)
                     {
                         item.Start();
                     });
                 };
-                if (list2.Count > 0)
+                if (poolDevices.Count > 0)
                 {
                     // Delete with no onDestroyed callback starts the manager itself. The finished
                     // handler is attached to the returned manager.
-                    Delete(list2, systemConfig, false, false).finished += finishedDeviceDestroyers;
+                    Delete(poolDevices, systemConfig, false, false).finished += finishedDeviceDestroyers;
                 }
                 else
                 {
@@ -729,27 +729,27 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             string user = "";
             string password = "";
             bool checkChars = true;
-            List<IDevice> list = new System.Collections.Generic.List<IDevice>();
-            List<IDevice> list2 = new System.Collections.Generic.List<IDevice>();
+            List<IDevice> forcePwdDevices = new System.Collections.Generic.List<IDevice>();
+            List<IDevice> selectedDevices = new System.Collections.Generic.List<IDevice>();
             // Every item is cast to IDevice, so the ArrayList must hold only devices. Devices in
             // forced-password mode are also collected separately.
-            foreach (IDevice devices in devicesArray)
+            foreach (IDevice device in devicesArray)
             {
-                list2.Add(devices);
-                if (devices.Capabilities.IsInForcePwdMode)
+                selectedDevices.Add(device);
+                if (device.Capabilities.IsInForcePwdMode)
                 {
-                    list.Add(devices);
+                    forcePwdDevices.Add(device);
                 }
             }
 
-            if (list2 == null || list2.Count == 0)
+            if (selectedDevices == null || selectedDevices.Count == 0)
             {
                 return false;
             }
 
             // If any selected device still needs an initial password, only a list of those devices
             // is shown and the method returns false, even for devices that could be authenticated.
-            if (list.Count > 0)
+            if (forcePwdDevices.Count > 0)
             {
                 ListDialog listDialog = new ListDialog();
                 listDialog.Width = 400;
@@ -757,7 +757,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 listDialog.ButtonOK.Enabled = true;
                 listDialog.ButtonCancel.Visible = false;
                 listDialog.SelectionMode = SelectionMode.None;
-                foreach (IDevice item in list)
+                foreach (IDevice item in forcePwdDevices)
                 {
                     listDialog.Add(item.URL.ID, item.URL.ID);
                 }
@@ -767,17 +767,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return false;
             }
 
-            IDevice device2 = list2[0];
-            if (device2 != null)
+            IDevice firstDevice = selectedDevices[0];
+            if (firstDevice != null)
             {
                 // The dialog is pre-filled from the first device. Its URL user name is used, or
                 // the default admin user for its type when that name is empty; character checks
                 // are off for iSCSI devices.
-                user = device2.URL.Username;
-                checkChars = device2.DeviceClassType != DeviceClassType.Iscsi;
+                user = firstDevice.URL.Username;
+                checkChars = firstDevice.DeviceClassType != DeviceClassType.Iscsi;
                 if (string.IsNullOrEmpty(user))
                 {
-                    user = GetDefaultDeviceAdminUser(device2.Type);
+                    user = GetDefaultDeviceAdminUser(firstDevice.Type);
                 }
             }
 
@@ -805,7 +805,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // Counts the Rcpp devices that will be reconnected, using the same condition as the
             // loop below, so that the counter reaches zero only after each of them has replied
             // once.
-            int toBeLoaded = (from d in list2
+            int toBeLoaded = (from d in selectedDevices
                               where d.DeviceClassType == DeviceClassType.Rcpp && (!dlg.CheckBox.Checked || !(d.Status == DeviceStatus.Authenticated))
                               select d).Count();
             // Response handler for the value read after reconnecting. Each reply lowers the
@@ -813,26 +813,26 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // released.
             Device.ValueResponseEvent DateTimeReceived = delegate (string cmd, object obj, ValueOptions v)
             {
-                int num = toBeLoaded - 1;
-                toBeLoaded = num;
-                if (num == 0 && ss.CurrentCount == 0)
+                int remaining = toBeLoaded - 1;
+                toBeLoaded = remaining;
+                if (remaining == 0 && ss.CurrentCount == 0)
                 {
                     ss.Release();
                 }
             };
-            foreach (IDevice item2 in list2)
+            foreach (IDevice device in selectedDevices)
             {
-                if (!dlg.CheckBox.Checked || item2.Status != DeviceStatus.Authenticated)
+                if (!dlg.CheckBox.Checked || device.Status != DeviceStatus.Authenticated)
                 {
-                    item2.URL.Password = dlg.Password;
-                    item2.URL.Username = dlg.User;
-                    item2.Reconnect();
-                    if (item2.DeviceClassType == DeviceClassType.Rcpp)
+                    device.URL.Password = dlg.Password;
+                    device.URL.Username = dlg.User;
+                    device.Reconnect();
+                    if (device.DeviceClassType == DeviceClassType.Rcpp)
                     {
                         // Reads a value with the opcode shown only to get a response from the
                         // reconnected device. The reply is not used; it just counts down
                         // toBeLoaded.
-                        item2.ReadDeviceValue((OpCode)42668080u, 2, new ValueOptions(DateTimeReceived));
+                        device.ReadDeviceValue((OpCode)42668080u, 2, new ValueOptions(DateTimeReceived));
                     }
                 }
             }
@@ -844,7 +844,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 ss.Wait(5000);
             }
 
-            System.Collections.Generic.List<IDevice> list3 = null;
+            System.Collections.Generic.List<IDevice> authenticatedDevices = null;
             if (systemConfigID == null)
             {
                 systemConfigID = string.Empty;
@@ -852,17 +852,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             // The first call for a configuration key creates its list. Devices are added only
             // once, and they are added even if the reconnect failed.
-            if (!s_sessionAuthenticationSet.TryGetValue(systemConfigID, out list3))
+            if (!s_sessionAuthenticationSet.TryGetValue(systemConfigID, out authenticatedDevices))
             {
-                list3 = new System.Collections.Generic.List<IDevice>();
-                s_sessionAuthenticationSet.Add(systemConfigID, list3);
+                authenticatedDevices = new System.Collections.Generic.List<IDevice>();
+                s_sessionAuthenticationSet.Add(systemConfigID, authenticatedDevices);
             }
 
-            foreach (IDevice item3 in list2)
+            foreach (IDevice device in selectedDevices)
             {
-                if (item3 != null && !list3.Contains(item3))
+                if (device != null && !authenticatedDevices.Contains(device))
                 {
-                    list3.Add(item3);
+                    authenticatedDevices.Add(device);
                 }
             }
 
@@ -923,9 +923,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
 
             bool result = false;
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
+            int oldNumber = 0;
+            int dirNumber = 0;
+            int highestNumber = 0;
             try
             {
                 // The comparable number is the character at index 3 followed by the first two
@@ -939,7 +939,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
 
                 s += oldVersion.Substring(0, 2);
-                num = Convert.ToInt32(s);
+                oldNumber = Convert.ToInt32(s);
             }
             catch
             {
@@ -949,8 +949,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             try
             {
                 Regex regex = new Regex("[0-9]{1,2}");
-                System.IO.DirectoryInfo[] array = dirs;
-                foreach (DirectoryInfo directoryInfo in array)
+                foreach (DirectoryInfo directoryInfo in dirs)
                 {
                     // A directory is considered only if its first two characters contain a digit;
                     // its leading number then comes from StringTools.GetPrefixNumber.
@@ -967,7 +966,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                     try
                     {
-                        num2 = Convert.ToInt32(prefixNumber);
+                        dirNumber = Convert.ToInt32(prefixNumber);
                     }
                     catch
                     {
@@ -976,14 +975,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                     // Paths that contain "not" or "use" anywhere, the parent directories included,
                     // are never taken as update candidates.
-                    if (num2 > num && !directoryInfo.FullName.Contains("not") && !directoryInfo.FullName.Contains("use"))
+                    if (dirNumber > oldNumber && !directoryInfo.FullName.Contains("not") && !directoryInfo.FullName.Contains("use"))
                     {
                         result = true;
                         // newVersion and updatePath follow the highest number seen, with ties
                         // going to the later directory.
-                        if (num2 >= num3)
+                        if (dirNumber >= highestNumber)
                         {
-                            num3 = num2;
+                            highestNumber = dirNumber;
                             updatePath = directoryInfo.FullName;
                             newVersion = directoryInfo.Parent?.ToString() + "." + directoryInfo.Name;
                         }
@@ -1372,10 +1371,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public static void ShowLiveVideoDialog(System.Collections.Generic.IEnumerable<IDevice> devices, System.Collections.Generic.IEnumerable<ISubDevice> cameras, TargetMode targetMode)
         {
-            int num = devices.Count();
+            int deviceCount = devices.Count();
             // In expert mode, selecting more than 10 devices asks before opening; cancelling opens
             // nothing. Without expert mode there is no prompt.
-            if (Settings.Settings.ExpertMode && num > 10 && TopMostMessageBox.Show($"There are {num} selected devices. Do you really want to open so many dialogs?", "Show live video", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, null) != DialogResult.OK)
+            if (Settings.Settings.ExpertMode && deviceCount > 10 && TopMostMessageBox.Show($"There are {deviceCount} selected devices. Do you really want to open so many dialogs?", "Show live video", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, null) != DialogResult.OK)
             {
                 return;
             }
@@ -1386,12 +1385,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     // The counter is checked after each dialog opens, so at most 17 dialogs open:
                     // after the 17th the counter is 17, which is above 16.
-                    int num2 = 0;
+                    int opened = 0;
                     foreach (IDevice device in devices)
                     {
                         ShowLiveVideoDialog(device);
-                        num2++;
-                        if (num2 > 16)
+                        opened++;
+                        if (opened > 16)
                         {
                             break;
                         }
@@ -1515,17 +1514,17 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             }
 
-            string text = "*.jpg";
+            string filter = "*.jpg";
             // GIF is offered only for the "logo" target, compared case-sensitively, and only if
             // every device is an HW_EVA128 with SWVersionInt of 4368 or higher. Otherwise only
             // JPEG is offered.
             if (string.Equals(filename, "logo", StringComparison.Ordinal) && list.All((IDevice device) => device.SWVersionInt >= 4368 && device.TypeInfo.DeviceType == DeviceType.HW_EVA128))
             {
-                text += ";*.gif";
+                filter += ";*.gif";
             }
 
-            string text2 = FileTools.ShowOpenFileDialog(owner, tr("Choose a File to Upload"), tr("Image files") + "|" + text);
-            if (string.IsNullOrEmpty(text2))
+            string fileName = FileTools.ShowOpenFileDialog(owner, tr("Choose a File to Upload"), tr("Image files") + "|" + filter);
+            if (string.IsNullOrEmpty(fileName))
             {
                 return;
             }
@@ -1533,16 +1532,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // The upload name is the target name plus the extension of the chosen file; for
             // example "logo" and "x.gif" give "logo.gif". The using declaration disposes the
             // dialog when the method returns.
-            string filename2 = filename + Path.GetExtension(text2);
+            string uploadName = filename + Path.GetExtension(fileName);
             using NetworkDataTransferDialog networkDataTransferDialog = new NetworkDataTransferDialog();
             networkDataTransferDialog.Text = dlgText;
             networkDataTransferDialog.TransferOptions.Mode = NetworkDataTransferOptions.ModeEn.Upload;
             networkDataTransferDialog.TransferOptions.MimeInfo = new MimeInfo();
             networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("name", "file");
-            networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("filename", filename2);
+            networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("filename", uploadName);
             networkDataTransferDialog.TransferOptions.MimeInfo.AddContentType("application/octet-stream");
             networkDataTransferDialog.TransferOptions.UrlPath = "upload_ext.htm";
-            networkDataTransferDialog.TransferOptions.UploadFile = new TargetFile(text2);
+            networkDataTransferDialog.TransferOptions.UploadFile = new TargetFile(fileName);
             networkDataTransferDialog.SetDevices(list);
             networkDataTransferDialog.ShowDialog(owner);
         }
@@ -1574,8 +1573,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         public static void ShowUploadStampingBitmap(ArrayList devices, Control owner)
         {
-            string text = FileTools.ShowOpenFileDialog(owner, tr("Choose a File to Upload"), tr("Image files") + "|*.bmp;*.jpg;*.png;*.gif");
-            if (string.IsNullOrEmpty(text))
+            string fileName = FileTools.ShowOpenFileDialog(owner, tr("Choose a File to Upload"), tr("Image files") + "|*.bmp;*.jpg;*.png;*.gif");
+            if (string.IsNullOrEmpty(fileName))
             {
                 return;
             }
@@ -1586,9 +1585,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             Bitmap bitmap = null;
             try
             {
-                using FileStream stream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read);
-                using Bitmap bitmap2 = new Bitmap(stream);
-                bitmap = new Bitmap(bitmap2);
+                using FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                using Bitmap loaded = new Bitmap(stream);
+                bitmap = new Bitmap(loaded);
             }
             catch (Exception ex)
             {
@@ -1599,14 +1598,14 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             try
             {
-                // flag records that the file on disk cannot be uploaded as it is and a converted
+                // needsConversion records that the file on disk cannot be uploaded as it is and a converted
                 // BMP must be written. That is true for any input that is not .bmp, and also after
                 // resizing or a change of pixel format.
-                bool flag = !text.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase);
+                bool needsConversion = !fileName.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase);
                 DynLayoutTools.DSImageResolutionEn dSImageResolution = DynLayoutTools.GetDSImageResolution(devices);
                 // The devices' display resolution sets the largest edge: 300 or 1024 for the two
                 // named resolutions, 128 for anything else.
-                int num = dSImageResolution switch
+                int maxEdge = dSImageResolution switch
                 {
                     DynLayoutTools.DSImageResolutionEn._300x300 => 300,
                     DynLayoutTools.DSImageResolutionEn._1024x1024 => 1024,
@@ -1614,12 +1613,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 };
                 // Resizes only when one side exceeds the limit. For example, a 640x480 image with
                 // limit 300 is resized with 300 and 300, while a 100x80 image keeps its size.
-                if (bitmap.Width > num || bitmap.Height > num)
+                if (bitmap.Width > maxEdge || bitmap.Height > maxEdge)
                 {
-                    Bitmap bitmap3 = CMImageConverter.Resize(bitmap, num, num);
+                    Bitmap resized = CMImageConverter.Resize(bitmap, maxEdge, maxEdge);
                     bitmap.Dispose();
-                    bitmap = bitmap3;
-                    flag = true;
+                    bitmap = resized;
+                    needsConversion = true;
                 }
 
                 // Colour depth follows the devices: 24-bit RGB when they support the 16M colour
@@ -1632,16 +1631,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 if (bitmap.PixelFormat != pixelFormat)
                 {
-                    Bitmap bitmap4 = CMImageConverter.ConvertFormat(bitmap, pixelFormat);
+                    Bitmap converted = CMImageConverter.ConvertFormat(bitmap, pixelFormat);
                     bitmap.Dispose();
-                    bitmap = bitmap4;
-                    flag = true;
+                    bitmap = converted;
+                    needsConversion = true;
                 }
 
                 // The upload always uses the name logo_NxN.bmp for the chosen limit, for example
                 // logo_300x300.bmp, whatever the source was called.
-                string text2 = $"logo_{num}x{num}.bmp";
-                if (flag)
+                string uploadName = $"logo_{maxEdge}x{maxEdge}.bmp";
+                if (needsConversion)
                 {
                     string tmpPath = Config.GetTmpPath();
                     if (!Directory.Exists(tmpPath))
@@ -1651,8 +1650,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                     // A new GUID prefix keeps the converted temporary file from overwriting an
                     // earlier one in the temporary directory.
-                    text = Path.Combine(tmpPath, $"{Guid.NewGuid().ToString("N")}_{text2}");
-                    bitmap.Save(text, ImageFormat.Bmp);
+                    fileName = Path.Combine(tmpPath, $"{Guid.NewGuid().ToString("N")}_{uploadName}");
+                    bitmap.Save(fileName, ImageFormat.Bmp);
                 }
 
                 NetworkDataTransferDialog networkDataTransferDialog = new NetworkDataTransferDialog();
@@ -1660,10 +1659,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 networkDataTransferDialog.TransferOptions.Mode = NetworkDataTransferOptions.ModeEn.Upload;
                 networkDataTransferDialog.TransferOptions.MimeInfo = new MimeInfo();
                 networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("name", "stampingbitmap");
-                networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("filename", text2);
+                networkDataTransferDialog.TransferOptions.MimeInfo.AddContentDisposition("filename", uploadName);
                 networkDataTransferDialog.TransferOptions.MimeInfo.AddContentType("image/bmp");
                 networkDataTransferDialog.TransferOptions.UrlPath = "upload.htm";
-                networkDataTransferDialog.TransferOptions.UploadFile = new TargetFile(text);
+                networkDataTransferDialog.TransferOptions.UploadFile = new TargetFile(fileName);
                 networkDataTransferDialog.SetDevices(devices);
                 networkDataTransferDialog.ShowDialog(owner);
                 networkDataTransferDialog.Dispose();
@@ -2071,14 +2070,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 // and calling SendEventsDeviceAdded afterwards raises them together for the whole
                 // import.
                 DeviceManager.CollectDevicesInsteadOfSendDeviceAddedEvent = true;
-                string[] array = fileNames;
-                foreach (string text in array)
+                foreach (string fileName in fileNames)
                 {
-                    if (File.Exists(text))
+                    if (File.Exists(fileName))
                     {
                         try
                         {
-                            FileInfo fileInfo = new FileInfo(text);
+                            FileInfo fileInfo = new FileInfo(fileName);
                             // Reading Length skips files whose details cannot be read; any
                             // exception moves on to the next file.
                             _ = fileInfo.Length;
@@ -2088,16 +2086,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                             continue;
                         }
 
-                        TextReader textReader = new StreamReader(text);
-                        for (string text2 = textReader.ReadLine(); text2 != null; text2 = textReader.ReadLine())
+                        TextReader textReader = new StreamReader(fileName);
+                        for (string line = textReader.ReadLine(); line != null; line = textReader.ReadLine())
                         {
-                            string text3 = text2.Trim();
+                            string url = line.Trim();
                             // Blank lines and text that is not a valid URL are ignored. Each
                             // remaining line becomes an Rcpp device of unknown type that stays in
                             // the device manager even while it cannot be reached.
-                            if (text3.Length > 0 && NetUtil.IsValidURL(text3))
+                            if (url.Length > 0 && NetUtil.IsValidURL(url))
                             {
-                                IDevice device = new RcppDevice(DeviceType.Unknown, text3, new Url(text3));
+                                IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url));
                                 device.KeepDeviceInDeviceManagerWhileUnreachable = true;
                                 device.XmlDeviceDetails = new XmlDeviceDetails();
                                 device.XmlDeviceDetails.UnitIpAddress = device.URL.IpAddressV4;
@@ -2196,10 +2194,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return TopMostMessageBox.Show(tr("The settings file does not contain the hardware type. Transferring settings from a different hardware type will cause inconsistent configuration.\nDo you want to continue?"), tr("Warning"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, null) == DialogResult.Yes;
             }
 
-            bool flag = false;
-            bool flag2 = false;
-            string text = "";
-            string text2 = tr("Multiple device types. Transferring not possible.");
+            bool hasOnvif = false;
+            bool hasRcpp = false;
+            string error = "";
+            string multipleTypesError = tr("Multiple device types. Transferring not possible.");
             foreach (IDevice device in devices)
             {
                 // The first problem found stops the loop. Bvms, DiBos and the DIVAR classes are
@@ -2210,13 +2208,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     case DeviceClassType.DiBos:
                     case DeviceClassType.DivarAN3k5k:
                     case DeviceClassType.Divar:
-                        text = DeviceCreator.TranslatedMessages.DeviceNotSupported + " " + device.URL.ID;
+                        error = DeviceCreator.TranslatedMessages.DeviceNotSupported + " " + device.URL.ID;
                         break;
                     case DeviceClassType.Rcpp:
-                        flag2 = true;
-                        if (flag)
+                        hasRcpp = true;
+                        if (hasOnvif)
                         {
-                            text = text2;
+                            error = multipleTypesError;
                         }
 
                         // HWVersion is parsed as hex, mapped to an Rcpp hardware ID and formatted
@@ -2224,38 +2222,38 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                         // hardwareID. For example, an ID of 10 must appear as "0A".
                         if (hardwareID != $"{DeviceTypes.GetRcppHwId(Convert.ToUInt32(device.HWVersion, 16)):X2}")
                         {
-                            text = text2;
+                            error = multipleTypesError;
                         }
 
                         // CAM_TESTBED devices with firmware below the version string shown are
                         // refused, but only when no other problem was found for them.
-                        if (text.Length == 0 && device.Type == DeviceType.CAM_TESTBED && VersionTools.IsFirmwareVersion(device.SWVersion, "<", "08000592"))
+                        if (error.Length == 0 && device.Type == DeviceType.CAM_TESTBED && VersionTools.IsFirmwareVersion(device.SWVersion, "<", "08000592"))
                         {
-                            text = tr("Settings file has obsolete firmware version.");
+                            error = tr("Settings file has obsolete firmware version.");
                         }
 
                         break;
                     case DeviceClassType.Onvif:
-                        flag = true;
-                        if (flag2)
+                        hasOnvif = true;
+                        if (hasRcpp)
                         {
-                            text = text2;
+                            error = multipleTypesError;
                         }
 
                         break;
                 }
 
-                if (text.Length > 0)
+                if (error.Length > 0)
                 {
                     break;
                 }
             }
 
-            if (text.Length > 0)
+            if (error.Length > 0)
             {
                 if (showMessages)
                 {
-                    TopMostMessageBox.Show(text, tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
+                    TopMostMessageBox.Show(error, tr("Transfer Settings"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
                 }
                 return false;
             }
@@ -2378,10 +2376,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return false;
             }
 
-            System.Collections.Generic.List<System.Collections.Generic.List<string>> list = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
-            System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-            list2.Add(tr("Device"));
-            list2.Add(tr("Device Type"));
+            System.Collections.Generic.List<System.Collections.Generic.List<string>> rows = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
+            System.Collections.Generic.List<string> columns = new System.Collections.Generic.List<string>();
+            columns.Add(tr("Device"));
+            columns.Add(tr("Device Type"));
             foreach (IDevice device in devices)
             {
                 // StatusAvailable decides whether a device counts as online. Without showMessages
@@ -2394,21 +2392,21 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
                 if (showMessages)
                 {
-                    System.Collections.Generic.List<string> list3 = new System.Collections.Generic.List<string>();
-                    list3.Add(device.URL.ID);
-                    list3.Add(device.TypeInfo.Name);
-                    list.Add(list3);
+                    System.Collections.Generic.List<string> row = new System.Collections.Generic.List<string>();
+                    row.Add(device.URL.ID);
+                    row.Add(device.TypeInfo.Name);
+                    rows.Add(row);
                     continue;
                 }
 
                 return false;
             }
 
-            if (list.Count > 0)
+            if (rows.Count > 0)
             {
                 // A dialog whose two columns list each offline device by URL ID and type name.
                 // Showing it always ends in false.
-                MsgListDialog msgListDialog = new MsgListDialog(tr("The following devices are offline:"), "", list2, list, tr("Error"), MessageBoxButtons.OK);
+                MsgListDialog msgListDialog = new MsgListDialog(tr("The following devices are offline:"), "", columns, rows, tr("Error"), MessageBoxButtons.OK);
                 msgListDialog.Width = 600;
                 msgListDialog.ShowDialog();
                 msgListDialog.Dispose();
@@ -2430,10 +2428,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return false;
             }
 
-            System.Collections.Generic.List<System.Collections.Generic.List<string>> list = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
-            System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-            list2.Add(tr("Device"));
-            list2.Add(tr("Device Type"));
+            System.Collections.Generic.List<System.Collections.Generic.List<string>> rows = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
+            System.Collections.Generic.List<string> columns = new System.Collections.Generic.List<string>();
+            columns.Add(tr("Device"));
+            columns.Add(tr("Device Type"));
             foreach (IDevice device in devices)
             {
                 // Mirrors AllDevicesOnline for the Locked flag, with the same choice between
@@ -2442,10 +2440,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 {
                     if (showMessages)
                     {
-                        System.Collections.Generic.List<string> list3 = new System.Collections.Generic.List<string>();
-                        list3.Add(device.URL.ID);
-                        list3.Add(device.TypeInfo.Name);
-                        list.Add(list3);
+                        System.Collections.Generic.List<string> row = new System.Collections.Generic.List<string>();
+                        row.Add(device.URL.ID);
+                        row.Add(device.TypeInfo.Name);
+                        rows.Add(row);
                         continue;
                     }
 
@@ -2453,9 +2451,9 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            if (list.Count > 0)
+            if (rows.Count > 0)
             {
-                MsgListDialog msgListDialog = new MsgListDialog(tr("The following devices are locked:"), "", list2, list, tr("Error"), MessageBoxButtons.OK);
+                MsgListDialog msgListDialog = new MsgListDialog(tr("The following devices are locked:"), "", columns, rows, tr("Error"), MessageBoxButtons.OK);
                 msgListDialog.Width = 600;
                 msgListDialog.ShowDialog();
                 msgListDialog.Dispose();
