@@ -161,8 +161,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
       {
          State state = State.Normal;
 
-         //Id 2041778 62_TRY002 suppress warning "just assigning value" 
-         //CodeAnalyzer Parasoft 2.7.80100 [2023-09-14 18:48] 
          e.TextRectangle = new Rectangle(e.TextRectangle.X, e.TextRectangle.Y, e.TextRectangle.Width, e.TextRectangle.Height);
 
          // Only buttons get a state colour, so other items keep the text colour the base renderer
@@ -202,8 +200,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
          // the mode enumerated last decides.
          Color color = Background[(int)state];
 
-         //Id 2041778 62_TRY002 suppress warning "may be not initialized" 
-         //CodeAnalyzer Parasoft 2.7.80100 [2023-09-14 18:48] 
          foreach (KeyValuePair<HighlightMode, Color> kv in Highlight.HighlightColor)
          {
             if (Highlight.HighlightedGroups[kv.Key].Contains(e.Item.Name))

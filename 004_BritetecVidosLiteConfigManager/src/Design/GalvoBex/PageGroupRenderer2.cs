@@ -137,8 +137,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
             bool l_IsChecked = button.Checked;
          }
 
-         //Id 2041778 62_TRY002 suppress warning "just assigning value" 
-         //CodeAnalyzer Parasoft 2.7.80100 [2023-09-14 18:48] 
          e.TextRectangle = new Rectangle(e.TextRectangle.X,
             e.TextRectangle.Y,
             e.TextRectangle.Width,
@@ -170,8 +168,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
          e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 
 
-         //Id 2041778 62_TRY002 suppress warning "uninitialized variable" 
-         //CodeAnalyzer Parasoft 2.7.80100 [2023-09-14 18:48] 
          Color l_highlightColor = Color.Empty;
          // Searches each highlight mode's group list for this item's name. If several modes list
          // the same name, the mode enumerated last wins.
