@@ -295,25 +295,25 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 if (systemConfig.SCDeviceCollection.GetDeviceByUrlID(deviceURL.ID) != null || existsURLinDataServer)
                 {
                     // The duplicate message ends with the conflicting ID on its own line.
-                    string empty = tr("Device with the following ID already exists:") + "\n" + deviceURL.ID;
+                    string duplicateMessage = tr("Device with the following ID already exists:") + "\n" + deviceURL.ID;
                     if (showDialogs && deviceEditor != null)
                     {
                         // Non-server editors show a modal error. Server editors get a failed
                         // DCEventArgs so that they can show the error themselves and stay open.
                         if (createUnknownDevice)
                         {
-                            TopMostMessageBox.Show(empty, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand, null);
+                            TopMostMessageBox.Show(duplicateMessage, tr("Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand, null);
                         }
                         else
                         {
-                            deviceEditor.OnCreateDeviceFinished(null, new DCEventArgs(false, empty));
+                            deviceEditor.OnCreateDeviceFinished(null, new DCEventArgs(false, duplicateMessage));
                         }
                     }
                     else
                     {
                         // Without dialogs the duplicate is reported by throwing an exception,
                         // which reaches the caller of the public overload.
-                        Exception ex = new Exception(empty);
+                        Exception ex = new Exception(duplicateMessage);
                         throw ex;
                     }
                 }
@@ -391,7 +391,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         /// </summary>
         public static void NewPool(string systemConfigID, string group, bool showDialog = true, string poolName = "")
         {
-            string empty = "Remote DB error";
+            string remoteDbError = "Remote DB error";
             ISystemConfig systemConfig = SystemConfigCollection.Get(systemConfigID);
             // Pools exist only in server configurations; any other type, or a missing
             // configuration, is treated as a remote database error.
@@ -402,7 +402,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return;
                 }
 
-                Exception ex = new Exception(empty);
+                Exception ex = new Exception(remoteDbError);
                 throw ex;
             }
 
@@ -413,32 +413,32 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return;
                 }
 
-                Exception ex = new Exception(empty);
+                Exception ex = new Exception(remoteDbError);
                 throw ex;
             }
 
             SCPool sCPool = new SCPool();
             // Builds a pools element with one pool child, so the SCPool is created from XML shaped
             // like the stored configuration.
-            XmlElement xmlElement = SCFactory.Instance.Doc.CreateElement(SCUtils.NodeNamesByTypes[SCNodeType.pools]);
-            XmlElement xmlElement2 = SCFactory.Instance.Doc.CreateElement(SCUtils.NodeNamesByTypes[sCPool.NodeType]);
-            xmlElement.AppendChild(xmlElement2);
+            XmlElement poolsElement = SCFactory.Instance.Doc.CreateElement(SCUtils.NodeNamesByTypes[SCNodeType.pools]);
+            XmlElement poolElement = SCFactory.Instance.Doc.CreateElement(SCUtils.NodeNamesByTypes[sCPool.NodeType]);
+            poolsElement.AppendChild(poolElement);
             // GetFreeID returns a negative value when no ID is left. The pool is built before that
             // check, so the negative ID is written into the XML of a pool that is then thrown
             // away.
-            int num = systemConfig.SCPoolCollection.GetFreeID();
-            xmlElement2.SetAttribute("id", num.ToString());
-            sCPool.Create(xmlElement2, systemConfig, true);
-            if (num < 0)
+            int reservedID = systemConfig.SCPoolCollection.GetFreeID();
+            poolElement.SetAttribute("id", reservedID.ToString());
+            sCPool.Create(poolElement, systemConfig, true);
+            if (reservedID < 0)
             {
-                string empty2 = tr("Maximum number of pools has been reached.");
+                string maxPoolsMessage = tr("Maximum number of pools has been reached.");
                 if (showDialog)
                 {
-                    TopMostMessageBox.Show(empty2, tr("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
+                    TopMostMessageBox.Show(maxPoolsMessage, tr("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, null);
                     return;
                 }
 
-                Exception ex = new Exception(empty2);
+                Exception ex = new Exception(maxPoolsMessage);
                 throw ex;
             }
 
@@ -479,7 +479,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return;
                 }
 
-                Exception ex = new Exception(empty);
+                Exception ex = new Exception(remoteDbError);
                 throw ex;
             }
 
@@ -490,7 +490,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return;
                 }
 
-                Exception ex = new Exception(empty);
+                Exception ex = new Exception(remoteDbError);
                 throw ex;
             }
 
@@ -498,7 +498,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             // written into the pool's XML. For example, reserved 2, now taken, next free 4: the
             // pool is stored as 4 and its name keeps whatever was chosen.
             int freeID = systemConfig.SCPoolCollection.GetFreeID();
-            if (freeID != num)
+            if (freeID != reservedID)
             {
                 XmlElement currentXML = sCPool.CurrentXML;
                 currentXML.SetAttribute("id", freeID.ToString());
@@ -1831,16 +1831,16 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             // 100000 serves as the starting minimum. For counts 4, 1 and 2 the result is 1; for an
             // empty sequence it is 0, returned before the loop.
-            int num = 100000;
+            int minCount = 100000;
             foreach (IDevice device in devices)
             {
-                if (num > device.Capabilities.VideoInputCount)
+                if (minCount > device.Capabilities.VideoInputCount)
                 {
-                    num = device.Capabilities.VideoInputCount;
+                    minCount = device.Capabilities.VideoInputCount;
                 }
             }
 
-            return num;
+            return minCount;
         }
 
         public static string GetDefaultDeviceAdminUser(DeviceType deviceType, string manufacturer = "")
@@ -2681,12 +2681,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public static DTPlatform CommonPlatform(System.Collections.Generic.IEnumerable<IDevice> devices)
         {
             DTPlatform dTPlatform = DTPlatform.Unknown;
-            bool flag = true;
+            bool isFirst = true;
             // The first device sets the platform and every later one must match it; a mismatch
             // returns Unknown at once. An empty sequence also gives Unknown.
             foreach (IDevice device in devices)
             {
-                if (flag)
+                if (isFirst)
                 {
                     dTPlatform = device.TypeInfo.Platform;
                 }
@@ -2695,7 +2695,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     return DTPlatform.Unknown;
                 }
 
-                flag = false;
+                isFirst = false;
             }
 
             return dTPlatform;
@@ -2869,7 +2869,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 return;
             }
 
-            bool flag = false;
+            bool usedElsewhere = false;
             // The password is kept when any other configuration also references this device, so
             // removing the device from one configuration does not clear credentials another still
             // uses.
@@ -2877,12 +2877,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             {
                 if (item.Value1 != null && item.Value1.ID != systemConfig.ID)
                 {
-                    flag = true;
+                    usedElsewhere = true;
                     break;
                 }
             }
 
-            if (!flag)
+            if (!usedElsewhere)
             {
                 // Clears the password. For Rcpp devices, setDefaultUser also resets the user name:
                 // "srvadmin" for DSAE_2800, "service" for every other Rcpp type.
