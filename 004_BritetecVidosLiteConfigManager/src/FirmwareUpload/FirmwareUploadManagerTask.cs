@@ -244,10 +244,10 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 							// otherComponentChecked is set if any checked component other than family 888 exists;
 							// only then does the separate component upload dialog open.
 							bool otherComponentChecked = false;
-							foreach (DictionaryEntry subComponent in m_subComponents)
+							foreach (DictionaryEntry entry in m_subComponents)
 							{
-								SubComponent subComponent2 = (SubComponent)subComponent.Value;
-								if (subComponent2 != null && subComponent2.FamilyID != 888 && subComponent2.CheckState == CheckState.Checked)
+								SubComponent subComponent = (SubComponent)entry.Value;
+								if (subComponent != null && subComponent.FamilyID != 888 && subComponent.CheckState == CheckState.Checked)
 								{
 									otherComponentChecked = true;
 									break;
@@ -391,14 +391,14 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 			FirmwareUploadComponentDialog firmwareUploadComponentDialog = new FirmwareUploadComponentDialog();
 			SetDialogComponents(ref firmwareUploadComponentDialog);
 			firmwareUploadComponentDialog.ShowDialog();
-			foreach (DictionaryEntry subComponent2 in m_subComponents)
+			foreach (DictionaryEntry entry in m_subComponents)
 			{
-				SubComponent subComponent3 = (SubComponent)subComponent2.Value;
-				if (subComponent3 != null)
+				SubComponent subComponent = (SubComponent)entry.Value;
+				if (subComponent != null)
 				{
 					// Check states from the dialog replace the ones set in SetDialogComponents,
 					// matched by family ID.
-					subComponent3.CheckState = firmwareUploadComponentDialog.GetCheckState((int)subComponent2.Key);
+					subComponent.CheckState = firmwareUploadComponentDialog.GetCheckState((int)entry.Key);
 				}
 			}
 			m_componentDialogResult = firmwareUploadComponentDialog.DialogResult;
@@ -413,34 +413,34 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 		/// </summary>
 		private void ShowFirmwareComponentUploadDialog()
 		{
-			ArrayList arrayList = new ArrayList();
-			ArrayList arrayList2 = new ArrayList();
-			foreach (DictionaryEntry subComponent in m_subComponents)
+			ArrayList g4iFiles = new ArrayList();
+			ArrayList familyIDs = new ArrayList();
+			foreach (DictionaryEntry entry in m_subComponents)
 			{
-				SubComponent subComponent2 = (SubComponent)subComponent.Value;
-				if (subComponent2 == null || subComponent2.FamilyID == 888 || subComponent2.CheckState != CheckState.Checked)
+				SubComponent subComponent = (SubComponent)entry.Value;
+				if (subComponent == null || subComponent.FamilyID == 888 || subComponent.CheckState != CheckState.Checked)
 				{
 					continue;
 				}
-				IEnumerator enumerator2 = m_componentFirmwareFiles.GetEnumerator();
-				while (enumerator2.MoveNext())
+				IEnumerator enumerator = m_componentFirmwareFiles.GetEnumerator();
+				while (enumerator.MoveNext())
 				{
-					FirmwareFile firmwareFile = (FirmwareFile)enumerator2.Current;
+					FirmwareFile firmwareFile = (FirmwareFile)enumerator.Current;
 					if (firmwareFile != null && firmwareFile.Type == FirmwareFile.FFType.G4i)
 					{
 						for (int i = 0; i < firmwareFile.G4iSettings.Devicetypes.Length; i++)
 						{
-							if (firmwareFile.G4iSettings.Devicetypes[i] > 0 && firmwareFile.G4iSettings.Devicetypes[i] == subComponent2.FamilyID)
+							if (firmwareFile.G4iSettings.Devicetypes[i] > 0 && firmwareFile.G4iSettings.Devicetypes[i] == subComponent.FamilyID)
 							{
-								arrayList.Add(firmwareFile);
+								g4iFiles.Add(firmwareFile);
 								break;
 							}
 						}
 					}
 				}
-				arrayList2.Add(subComponent2.FamilyID);
+				familyIDs.Add(subComponent.FamilyID);
 			}
-			FirmwareComponentUploadDialog firmwareComponentUploadDialog = new FirmwareComponentUploadDialog(m_devices, FirmwareFile.GetUploadOrderG4i(arrayList), arrayList2);
+			FirmwareComponentUploadDialog firmwareComponentUploadDialog = new FirmwareComponentUploadDialog(m_devices, FirmwareFile.GetUploadOrderG4i(g4iFiles), familyIDs);
 			firmwareComponentUploadDialog.ShowDialog();
 			m_componentDialogResult = firmwareComponentUploadDialog.DialogResult;
 			firmwareComponentUploadDialog.Dispose();
@@ -575,28 +575,28 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
 		/// </summary>
 		private void SetDialogComponents(ref FirmwareUploadComponentDialog dlg)
 		{
-			foreach (DictionaryEntry subComponent in m_subComponents)
+			foreach (DictionaryEntry entry in m_subComponents)
 			{
-				SubComponent subComponent2 = (SubComponent)subComponent.Value;
-				if (subComponent2 != null)
+				SubComponent subComponent = (SubComponent)entry.Value;
+				if (subComponent != null)
 				{
-					if (subComponent2.DevVersion == Translations.Multiple && subComponent2.FileVersion.Length > 0)
+					if (subComponent.DevVersion == Translations.Multiple && subComponent.FileVersion.Length > 0)
 					{
-						subComponent2.CheckState = CheckState.Indeterminate;
+						subComponent.CheckState = CheckState.Indeterminate;
 					}
-					if (subComponent2.CheckState != CheckState.Indeterminate && CompareVersion(subComponent2.DevVersion, subComponent2.FileVersion) == '<')
+					if (subComponent.CheckState != CheckState.Indeterminate && CompareVersion(subComponent.DevVersion, subComponent.FileVersion) == '<')
 					{
-						subComponent2.CheckState = CheckState.Checked;
+						subComponent.CheckState = CheckState.Checked;
 					}
-					dlg.Add((int)subComponent.Key, subComponent2.ModuleName, $"0x{(int)subComponent.Key:X4}", subComponent2.DevVersion, subComponent2.FileVersion);
-					dlg.SetCheckState((int)subComponent.Key, subComponent2.CheckState);
-					if (subComponent2.FileVersion.Length > 0)
+					dlg.Add((int)entry.Key, subComponent.ModuleName, $"0x{(int)entry.Key:X4}", subComponent.DevVersion, subComponent.FileVersion);
+					dlg.SetCheckState((int)entry.Key, subComponent.CheckState);
+					if (subComponent.FileVersion.Length > 0)
 					{
-						dlg.SetEnabled((int)subComponent.Key, enabled: true);
+						dlg.SetEnabled((int)entry.Key, enabled: true);
 					}
 					else
 					{
-						dlg.SetEnabled((int)subComponent.Key, enabled: false);
+						dlg.SetEnabled((int)entry.Key, enabled: false);
 					}
 				}
 			}
