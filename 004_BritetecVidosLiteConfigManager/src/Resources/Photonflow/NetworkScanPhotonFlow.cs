@@ -233,8 +233,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Photonflow
             {
                 return "";
             }
-            IDeviceInfo4 devicInfo4 = deviceInfo as IDeviceInfo4;
-            if (devicInfo4 == null)
+            IDeviceInfo4 deviceInfo4 = deviceInfo as IDeviceInfo4;
+            if (deviceInfo4 == null)
             {
                 return "";
             }
@@ -242,7 +242,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Photonflow
             string swVersion = "";
             try
             {
-                swVersion = devicInfo4.SoftwareVersion;
+                swVersion = deviceInfo4.SoftwareVersion;
             }
             catch
             {
