@@ -74,104 +74,103 @@ namespace Britetec.VidosLite.ConfigManager.Net
 		{
 			lock (m_lock)
 			{
-				string text = "";
+				string hostName = "";
 				if (ar.AsyncState != null)
 				{
-					text = ar.AsyncState.ToString();
+					hostName = ar.AsyncState.ToString();
 				}
 				if (ar.IsCompleted)
 				{
-					IPAddress[] array = null;
+					IPAddress[] addresses = null;
 					try
 					{
-						array = Dns.EndGetHostAddresses(ar);
+						addresses = Dns.EndGetHostAddresses(ar);
 					}
 					catch (Exception ex)
 					{
-						CmLog.Log(Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Error, "DnsUpdate.BeginGetHostAddressesCallback: '" + text + "' " + ex.Message);
-						SendEvent(text, successful: false);
+						CmLog.Log(Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Error, "DnsUpdate.BeginGetHostAddressesCallback: '" + hostName + "' " + ex.Message);
+						SendEvent(hostName, successful: false);
 						return;
 					}
-					if (text.Length == 0 || array == null || array.Length == 0)
+					if (hostName.Length == 0 || addresses == null || addresses.Length == 0)
 					{
-						SendEvent(text, successful: false);
+						SendEvent(hostName, successful: false);
 						return;
 					}
-					IEnumerable<IDevice> deviceListByDomainName = DeviceManager.GetDeviceListByDomainName(text);
+					IEnumerable<IDevice> deviceListByDomainName = DeviceManager.GetDeviceListByDomainName(hostName);
 					if (deviceListByDomainName.Count() == 0)
 					{
-						SendEvent(text, successful: false);
+						SendEvent(hostName, successful: false);
 						return;
 					}
-					bool flag = false;
-					bool flag2 = false;
-					IPAddress[] array2 = array;
-					foreach (IPAddress iPAddress in array2)
+					bool hasIpV4 = false;
+					bool hasIpV6 = false;
+					foreach (IPAddress address in addresses)
 					{
-						string text2 = iPAddress.ToString();
-						if (text2 == null || text2.Length == 0)
+						string addressText = address.ToString();
+						if (addressText == null || addressText.Length == 0)
 						{
 							continue;
 						}
-						switch (iPAddress.AddressFamily)
+						switch (address.AddressFamily)
 						{
 						case AddressFamily.InterNetwork:
 							{
-								foreach (IDevice item in deviceListByDomainName)
+								foreach (IDevice device in deviceListByDomainName)
 								{
-									item.URL.IpAddressV4 = text2;
+									device.URL.IpAddressV4 = addressText;
 								}
-								flag = true;
+								hasIpV4 = true;
 								break;
 							}
 						case AddressFamily.InterNetworkV6:
 							{
-								foreach (IDevice item2 in deviceListByDomainName)
+								foreach (IDevice device in deviceListByDomainName)
 								{
-									item2.URL.IpAddressV6 = text2;
+									device.URL.IpAddressV6 = addressText;
 								}
-								flag2 = true;
+								hasIpV6 = true;
 								break;
 							}
 						}
 					}
-					if (flag || flag2)
+					if (hasIpV4 || hasIpV6)
 					{
-						foreach (IDevice item3 in deviceListByDomainName)
+						foreach (IDevice device in deviceListByDomainName)
 						{
-							switch (item3.URL.IPVersion)
+							switch (device.URL.IPVersion)
 							{
 							case Url.IPVersionEn.Unknown:
-								if (flag)
+								if (hasIpV4)
 								{
-									item3.URL.IPVersion = Url.IPVersionEn.IPv4;
+									device.URL.IPVersion = Url.IPVersionEn.IPv4;
 								}
 								else
 								{
-									item3.URL.IPVersion = Url.IPVersionEn.IPv6;
+									device.URL.IPVersion = Url.IPVersionEn.IPv6;
 								}
 								break;
 							case Url.IPVersionEn.IPv4:
-								if (!flag)
+								if (!hasIpV4)
 								{
-									item3.URL.IPVersion = Url.IPVersionEn.IPv6;
+									device.URL.IPVersion = Url.IPVersionEn.IPv6;
 								}
 								break;
 							case Url.IPVersionEn.IPv6:
-								if (!flag2)
+								if (!hasIpV6)
 								{
-									item3.URL.IPVersion = Url.IPVersionEn.IPv4;
+									device.URL.IPVersion = Url.IPVersionEn.IPv4;
 								}
 								break;
 							}
 						}
 					}
-					SendEvent(text, flag || flag2);
+					SendEvent(hostName, hasIpV4 || hasIpV6);
 				}
 				else
 				{
-					CmLog.Log(Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Error, "DnsUpdate.BeginGetHostAddressesCallback: Error resolve '" + text + "'");
-					SendEvent(text, successful: false);
+					CmLog.Log(Mivotra.Config.ConfigManager.Shared.Enumerators.Logging.LoggingType.Error, "DnsUpdate.BeginGetHostAddressesCallback: Error resolve '" + hostName + "'");
+					SendEvent(hostName, successful: false);
 				}
 			}
 		}
