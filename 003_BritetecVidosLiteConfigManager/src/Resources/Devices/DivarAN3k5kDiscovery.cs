@@ -42,34 +42,34 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
             return;
         }
 
-        int num = -1;
-        int num2 = -1;
+        int jsonStart = -1;
+        int jsonEnd = -1;
         for (int i = 0; i < data.Length; i++)
         {
-            if (num < 0 && data[i] == 123)
+            if (jsonStart < 0 && data[i] == 123)
             {
-                num = i;
+                jsonStart = i;
             }
             else if (data[i] == 125)
             {
-                num2 = i;
+                jsonEnd = i;
             }
         }
 
-        if (num < 0 || num2 < 0)
+        if (jsonStart < 0 || jsonEnd < 0)
         {
             return;
         }
 
-        byte[] sub = ConvertArray.GetSub(data, num, num2 - num + 1);
+        byte[] sub = ConvertArray.GetSub(data, jsonStart, jsonEnd - jsonStart + 1);
         XmlDocument xmlDocument = new XmlDocument();
-        string text = string.Empty;
+        string xmlText = string.Empty;
         try
         {
             using (XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(sub, XmlDictionaryReaderQuotas.Max))
             {
                 XElement xElement = XElement.Load(reader);
-                text = xElement.ToString();
+                xmlText = xElement.ToString();
                 xmlDocument.LoadXml(xElement.ToString());
             }
         }
@@ -78,14 +78,14 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
             return;
         }
 
-        if (text.Contains("DHDiscover.search"))
+        if (xmlText.Contains("DHDiscover.search"))
         {
             return;
         }
 
         if (CmLog.Active.HasFlag(LoggingCategory.ContentDiscoveryUDP))
         {
-            CmLog.Log(LoggingCategory.DiscoveryDivar, $"DivarAN3k5kDiscovery.ParseReceivedData, raw value: {text}");
+            CmLog.Log(LoggingCategory.DiscoveryDivar, $"DivarAN3k5kDiscovery.ParseReceivedData, raw value: {xmlText}");
         }
 
         if (xmlDocument?.FirstChild == null)
@@ -95,14 +95,14 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
 
         NsDevice nsDevice = new NsDevice();
         nsDevice.DeviceClassType = DeviceClassType.DivarAN3k5k;
-        nsDevice.XmlDevDet = new XmlDeviceDetails(text);
+        nsDevice.XmlDevDet = new XmlDeviceDetails(xmlText);
         nsDevice.XmlDevDet.ScanType = XmlDeviceDetails.ScanTypes.DivarAN3k5k;
-        foreach (XmlNode childNode in xmlDocument.FirstChild.ChildNodes)
+        foreach (XmlNode node in xmlDocument.FirstChild.ChildNodes)
         {
-            switch (childNode.LocalName)
+            switch (node.LocalName)
             {
                 case "mac":
-                    nsDevice.MacAddress = childNode.InnerText.Replace(':', '-');
+                    nsDevice.MacAddress = node.InnerText.Replace(':', '-');
                     continue;
                 default:
                     continue;
@@ -110,20 +110,20 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
                     break;
             }
 
-            foreach (XmlNode childNode2 in childNode.ChildNodes)
+            foreach (XmlNode paramNode in node.ChildNodes)
             {
-                if (!(childNode2.LocalName == "deviceInfo"))
+                if (!(paramNode.LocalName == "deviceInfo"))
                 {
                     continue;
                 }
 
-                foreach (XmlNode childNode3 in childNode2.ChildNodes)
+                foreach (XmlNode infoNode in paramNode.ChildNodes)
                 {
-                    switch (childNode3.LocalName)
+                    switch (infoNode.LocalName)
                     {
                         case "Version":
                             {
-                                string innerText = childNode3.InnerText;
+                                string innerText = infoNode.InnerText;
                                 if (!string.IsNullOrEmpty(innerText) && !innerText.Contains("0.0.0.0"))
                                 {
                                     nsDevice.SWVersion = innerText;
@@ -133,32 +133,32 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
                             }
                         case "HttpPort":
                             {
-                                ushort num4 = (ushort)GuardedConvert.ToInt16(childNode3.InnerText);
-                                if (num4 > 0)
+                                ushort httpPort = (ushort)GuardedConvert.ToInt16(infoNode.InnerText);
+                                if (httpPort > 0)
                                 {
-                                    nsDevice.XmlDevDet.HttpPort = num4;
+                                    nsDevice.XmlDevDet.HttpPort = httpPort;
                                 }
 
                                 break;
                             }
                         case "HttpsPort":
                             {
-                                ushort num3 = (ushort)GuardedConvert.ToInt16(childNode3.InnerText);
-                                if (num3 > 0)
+                                ushort httpsPort = (ushort)GuardedConvert.ToInt16(infoNode.InnerText);
+                                if (httpsPort > 0)
                                 {
-                                    nsDevice.XmlDevDet.HttpsPort = num3;
+                                    nsDevice.XmlDevDet.HttpsPort = httpsPort;
                                 }
 
                                 break;
                             }
                         case "DeviceType":
-                            if (childNode3.InnerText.StartsWith("DVR-5000"))
+                            if (infoNode.InnerText.StartsWith("DVR-5000"))
                             {
                                 nsDevice.DeviceType = DeviceType.DivarAN5000;
                                 break;
                             }
 
-                            if (childNode3.InnerText.StartsWith("DVR-3000"))
+                            if (infoNode.InnerText.StartsWith("DVR-3000"))
                             {
                                 nsDevice.DeviceType = DeviceType.DivarAN3000;
                             }
@@ -166,7 +166,7 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
                             break;
                         case "DeviceClass":
                             {
-                                DeviceType deviceTypeByInternalName = DivarAN3k5kDevice.GetDeviceTypeByInternalName(childNode3.InnerText);
+                                DeviceType deviceTypeByInternalName = DivarAN3k5kDevice.GetDeviceTypeByInternalName(infoNode.InnerText);
                                 if (deviceTypeByInternalName != 0)
                                 {
                                     nsDevice.DeviceType = deviceTypeByInternalName;
@@ -176,12 +176,12 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
                             }
                         case "IPv4Address":
                             {
-                                foreach (XmlNode current6 in childNode3.ChildNodes)
+                                foreach (XmlNode addressNode in infoNode.ChildNodes)
                                 {
-                                    if (current6.LocalName == "IPAddress")
+                                    if (addressNode.LocalName == "IPAddress")
                                     {
-                                        nsDevice.URL.IpAddress = current6.InnerText;
-                                        nsDevice.XmlDevDet.UnitIpAddress = current6.InnerText;
+                                        nsDevice.URL.IpAddress = addressNode.InnerText;
+                                        nsDevice.XmlDevDet.UnitIpAddress = addressNode.InnerText;
                                     }
                                 }
 
@@ -189,18 +189,18 @@ public class DivarAN3k5kDiscovery : UdpDeviceDiscovery
                             }
                         case "IPv6Address":
                             {
-                                foreach (XmlNode current5 in childNode3.ChildNodes)
+                                foreach (XmlNode addressNode in infoNode.ChildNodes)
                                 {
-                                    if (current5.LocalName == "IPAddress")
+                                    if (addressNode.LocalName == "IPAddress")
                                     {
-                                        nsDevice.XmlDevDet.UnitIpv6Address = current5.InnerText;
+                                        nsDevice.XmlDevDet.UnitIpv6Address = addressNode.InnerText;
                                     }
                                 }
 
                                 break;
                             }
                         case "MachineName":
-                            nsDevice.Name = childNode3.InnerText;
+                            nsDevice.Name = infoNode.InnerText;
                             break;
                     }
                 }
