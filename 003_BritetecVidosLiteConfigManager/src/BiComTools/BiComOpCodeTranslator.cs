@@ -30,17 +30,17 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
             {
                 using (StreamReader streamReader = new StreamReader(fileName))
                 {
-                    string text;
-                    while ((text = streamReader.ReadLine()) != null)
+                    string line;
+                    while ((line = streamReader.ReadLine()) != null)
                     {
-                        if (text.Length >= 15 && text.StartsWith("0"))
+                        if (line.Length >= 15 && line.StartsWith("0"))
                         {
-                            string text2 = text.Substring(0, 8);
-                            text2 = text2.ToUpper();
-                            string text3 = text.Substring(12);
-                            if (text2.Length != 0 && text3.Length != 0 && !m_command.ContainsKey(text2))
+                            string opCode = line.Substring(0, 8);
+                            opCode = opCode.ToUpper();
+                            string commandName = line.Substring(12);
+                            if (opCode.Length != 0 && commandName.Length != 0 && !m_command.ContainsKey(opCode))
                             {
-                                m_command.Add(text2, text3);
+                                m_command.Add(opCode, commandName);
                             }
                         }
                     }

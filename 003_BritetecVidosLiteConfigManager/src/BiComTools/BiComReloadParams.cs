@@ -24,13 +24,13 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
         public BiComReloadParams(string sParams)
         {
-            string[] array = sParams.Split(',');
-            if (array == null || array.Length == 0)
+            string[] parts = sParams.Split(',');
+            if (parts == null || parts.Length == 0)
             {
                 return;
             }
 
-            switch (array[0])
+            switch (parts[0])
             {
                 case "me":
                     RObject = ReloadObjectEn.Me;
@@ -40,9 +40,9 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
                     break;
             }
 
-            if (array.Length > 1)
+            if (parts.Length > 1)
             {
-                Timeout = GuardedConvert.ToInt32(array[1]);
+                Timeout = GuardedConvert.ToInt32(parts[1]);
             }
         }
     }

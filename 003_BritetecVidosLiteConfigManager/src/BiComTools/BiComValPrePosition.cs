@@ -21,29 +21,29 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
                 for (int i = 1; i <= m_bitsCount; i++)
                 {
-                    long num = 0L;
-                    int num2 = 0;
+                    long bit = 0L;
+                    int wordIndex = 0;
                     switch (m_bitsCount)
                     {
                         case 128:
-                            num2 = i / 32;
-                            if (num2 < m_prePosition.Length)
+                            wordIndex = i / 32;
+                            if (wordIndex < m_prePosition.Length)
                             {
-                                num = m_prePosition[num2] & (1 << i);
+                                bit = m_prePosition[wordIndex] & (1 << i);
                             }
 
                             break;
                         case 256:
-                            num2 = (i - 1) / 32;
-                            if (num2 < m_prePosition.Length)
+                            wordIndex = (i - 1) / 32;
+                            if (wordIndex < m_prePosition.Length)
                             {
-                                num = m_prePosition[num2] & (1 << i - 1);
+                                bit = m_prePosition[wordIndex] & (1 << i - 1);
                             }
 
                             break;
                     }
 
-                    if (num != 0L)
+                    if (bit != 0L)
                     {
                         list.Add(i - 1);
                     }
@@ -55,9 +55,9 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
 
         public BiComValPrePosition(int bitsCount)
         {
-            int num = bitsCount / 8 / 4;
+            int wordCount = bitsCount / 8 / 4;
             m_bitsCount = bitsCount;
-            m_prePosition = new uint[num];
+            m_prePosition = new uint[wordCount];
             for (int i = 0; i < m_prePosition.Length; i++)
             {
                 m_prePosition[i] = 0u;
