@@ -34,10 +34,10 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
         public void Load()
         {
             m_subComponentsToLoad.Clear();
-            m_subComponentsToLoad.Add((BiComSubComponentEn)1);
-            m_subComponentsToLoad.Add((BiComSubComponentEn)4);
-            m_subComponentsToLoad.Add((BiComSubComponentEn)9);
-            m_subComponentsToLoad.Add((BiComSubComponentEn)10);
+            m_subComponentsToLoad.Add(BiComSubComponentEn.SystemController);
+            m_subComponentsToLoad.Add(BiComSubComponentEn.FPGA);
+            m_subComponentsToLoad.Add(BiComSubComponentEn.CMCApp);
+            m_subComponentsToLoad.Add(BiComSubComponentEn.CMCBoot);
             Version.Clear();
             ProcessLoad();
         }
@@ -83,27 +83,27 @@ namespace Britetec.VidosLite.ConfigManager.BiComTools
         {
             switch (subComponent)
             {
-                case (BiComSubComponentEn)0:
+                case BiComSubComponentEn.CurrentActiveSubcomp:
                     return "Active Subcomponent";
-                case (BiComSubComponentEn)1:
+                case BiComSubComponentEn.SystemController:
                     return "System Controller";
-                case (BiComSubComponentEn)2:
+                case BiComSubComponentEn.SystemCBootloader:
                     return "System C. Bootloader";
-                case (BiComSubComponentEn)3:
+                case BiComSubComponentEn.Camera:
                     return "Camera";
-                case (BiComSubComponentEn)4:
+                case BiComSubComponentEn.FPGA:
                     return "FPGA";
-                case (BiComSubComponentEn)5:
+                case BiComSubComponentEn.ExtCommunication:
                     return "Ext. Communication";
-                case (BiComSubComponentEn)6:
+                case BiComSubComponentEn.LanguageLoader:
                     return "Language Loader";
-                case (BiComSubComponentEn)7:
+                case BiComSubComponentEn.VCA:
                     return "VCA";
-                case (BiComSubComponentEn)8:
+                case BiComSubComponentEn.VCABootloader:
                     return "VCA Bootloader";
-                case (BiComSubComponentEn)9:
+                case BiComSubComponentEn.CMCApp:
                     return "CMC App";
-                case (BiComSubComponentEn)10:
+                case BiComSubComponentEn.CMCBoot:
                     return "CMC Boot";
                 default:
                     return "";
