@@ -198,13 +198,13 @@ namespace Britetec.VidosLite.ConfigManager.Controls
 
         protected void UpdateStatusBar(DBTreeListView treeListView)
         {
-            int num = 0;
+            int deviceCount = 0;
             int processedDevices = 0;
             lock (treeListView)
             {
-                num = treeListView.GetNodesCount(null, 4u, ref processedDevices);
+                deviceCount = treeListView.GetNodesCount(null, 4u, ref processedDevices);
             }
-            SendStatusMessage(1, num.ToString() + " " + tr("device(s) total"));
+            SendStatusMessage(1, deviceCount.ToString() + " " + tr("device(s) total"));
             SendStatusMessage(2, processedDevices.ToString() + " " + tr("device(s) visible"));
             SendStatusMessage(
                 3, ((Targets != null && Targets.Devices != null) ? Targets.Devices.Count().ToString() : "0") + " " + tr("device(s) selected"));
@@ -367,16 +367,16 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             {
                 return;
             }
-            bool flag = false;
-            foreach (IDevice device2 in Targets.Devices)
+            bool isTarget = false;
+            foreach (IDevice target in Targets.Devices)
             {
-                if (device == device2)
+                if (device == target)
                 {
-                    flag = true;
+                    isTarget = true;
                     break;
                 }
             }
-            if (flag && deviceStatusChanged != null)
+            if (isTarget && deviceStatusChanged != null)
             {
                 Action method = delegate {
                     deviceStatusChanged(device, status);

@@ -278,18 +278,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 		{
 			if (State == ControlState.Freeze)
 				return;
-			int num = 0;
+			int index = 0;
 
 			try
 			{
-				num = Convert.ToInt32(id.Substring(14));
+				index = Convert.ToInt32(id.Substring(14));
 			}
 			catch
 			{
 				return;
 			}
 
-			if (IndexCtrl != null && IndexCtrl.IdIndex == num)
+			if (IndexCtrl != null && IndexCtrl.IdIndex == index)
 			{
 				if (RcpPlusValue.GetRcppNumDescr(id) != ID)
 					return;
@@ -817,18 +817,18 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 			if (State == ControlState.Freeze)
 				return;
 
-			int num = 0;
+			int index = 0;
 
 			try
 			{
-				num = Convert.ToInt32(id.Substring(14));
+				index = Convert.ToInt32(id.Substring(14));
 			}
 			catch
 			{
 				return;
 			}
 
-			if (IndexCtrl != null && IndexCtrl.IdIndex == num)
+			if (IndexCtrl != null && IndexCtrl.IdIndex == index)
 			{
 				if (RcpPlusValue.GetRcppNumDescr(id) != ID)
 					return;

@@ -13,11 +13,11 @@ public class ProgressManager
 
 	public static void SendProgressEvent(ProgressManagerEventType type, string message)
 	{
-		int num = 0;
+		int progress = 0;
 		if (type == ProgressManagerEventType.StartApp)
 		{
 			m_startAppProgress = m_startAppProgress + m_startAppProgressStep;
-			num = m_startAppProgress;
+			progress = m_startAppProgress;
 			if (message == null)
 			{
 				message = m_lastMessage;
@@ -30,7 +30,7 @@ public class ProgressManager
 		
 		if (progressChanged != null)
 		{
-			progressChanged(type, num, message);
+			progressChanged(type, progress, message);
 		}
 	}
 
@@ -54,15 +54,15 @@ public class ProgressManager
 	/// </summary>
 	public static void SendStatusMessage(ProgressManagerEventType type, string message)
 	{
-		int num = 0;
+		int progress = 0;
 		if (type == ProgressManagerEventType.StartApp)
 		{
-			num = m_startAppProgress;
+			progress = m_startAppProgress;
 			m_lastMessage = message;
 		}
 		if (progressChanged != null)
 		{
-			progressChanged(type, num, message);
+			progressChanged(type, progress, message);
 		}
 	}
 }
