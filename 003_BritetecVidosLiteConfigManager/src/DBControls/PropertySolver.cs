@@ -75,14 +75,14 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
                     PropertyItem i = null;
                     if (match.Groups[1].Value.Length >= 2)
                     {
-                        var text2 = match.Groups[1].Value;
-                        quoted = text2.Last() != '.';
+                        var propertyName = match.Groups[1].Value;
+                        quoted = propertyName.Last() != '.';
                         if (quoted)
                         {
-                            if (!CacheByPropertyName.TryGetValue(text2, out i))
+                            if (!CacheByPropertyName.TryGetValue(propertyName, out i))
                             {
-                                i = new PropertyItem(text2);
-                                CacheByPropertyName.Add(text2, i);
+                                i = new PropertyItem(propertyName);
+                                CacheByPropertyName.Add(propertyName, i);
                             }
                             result.Add(i);
                             i.Quoted = true;

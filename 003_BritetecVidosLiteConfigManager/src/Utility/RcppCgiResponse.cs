@@ -111,12 +111,12 @@ public sealed class RcppCgiResponse
 		{
 			throw new FormatException("Invalid hex string length.");
 		}
-		byte[] array = new byte[hexString.Length / 2];
-		for (int i = 0; i < array.Length; i++)
+		byte[] bytes = new byte[hexString.Length / 2];
+		for (int i = 0; i < bytes.Length; i++)
 		{
-			array[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
+			bytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
 		}
-		return array;
+		return bytes;
 	}
     
 	/// <summary>

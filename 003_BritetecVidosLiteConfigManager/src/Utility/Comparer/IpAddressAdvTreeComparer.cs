@@ -20,21 +20,21 @@ namespace Britetec.VidosLite.ConfigManager.Utility.Comparer
         string expandV4(string url)
         {
             var sb = new StringBuilder();
-            int num = 0;
+            int segment = 0;
             foreach (char c in url)
             {
                 if (char.IsDigit(c))
                 {
-                    num = num * 10 + (c - '0');
+                    segment = segment * 10 + (c - '0');
                 }
 
                 if (c == '.' || c == ':')
                 {
-                    sb.Append(num.ToString("D3"));
-                    num = 0;
+                    sb.Append(segment.ToString("D3"));
+                    segment = 0;
                 }
             }
-            sb.Append(num.ToString("D3"));
+            sb.Append(segment.ToString("D3"));
             return sb.ToString();
         }
         public int Compare(object x, object y)
