@@ -31,9 +31,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
 			while (true)
 			{
 				System.IO.Stream stream = await streamToReadFrom;
-				Task<int> readAsync = stream.ReadAsync(buffer, 0, buffer.Length, tp.GetCancellationToken());
-				int num = await readAsync;
-				int dataLength = num;
+				int dataLength = await stream.ReadAsync(buffer, 0, buffer.Length, tp.GetCancellationToken());
 				tp.ResetTimeout();
 				if (dataLength == 0)
 				{
@@ -130,8 +128,8 @@ namespace Britetec.VidosLite.ConfigManager.Net
 							httpResponseMessage.StatusCode = System.Net.HttpStatusCode.InternalServerError;
 							httpResponseMessage.ReasonPhrase = ex2.Message;
 						}
-						int num = (int)httpResponseMessage.StatusCode;
-						if (num < 200 || num >= 300)
+						int statusCode = (int)httpResponseMessage.StatusCode;
+						if (statusCode < 200 || statusCode >= 300)
 						{
 							resp.ErrorMessage = httpResponseMessage.ReasonPhrase;
 						}
