@@ -211,8 +211,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
         private void OnUpdateStateChanged(IFirmwareUpdate fwUpdate, FirmwareUpdateState old, FirmwareUpdateState current)
         {
             // Track completion states
-            bool wasFinished = (int)old >= 6;
-            bool isNowFinished = (int)current >= 6;
+            bool wasFinished = old >= FirmwareUpdateState.Done;
+            bool isNowFinished = current >= FirmwareUpdateState.Done;
             
             // One-time release when entering finished state
             if (isNowFinished && !wasFinished)
