@@ -1118,7 +1118,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			Log("Positioning: SaveValues() ");
 			if (Info.IDynParentControl.IResourceView != null)
 			{
-				Camera.Device.WriteDeviceValue((OpCode)0x0C340C31, (ushort)Camera.ID, m_vcaConfiguration.Buffer, GetValueOptions(OnValueResponseConfig, null));
+				Camera.Device.WriteDeviceValue(RcppOpCodes.CONF_CAMERA_CALIBRATION_w, (ushort)Camera.ID, m_vcaConfiguration.Buffer, GetValueOptions(OnValueResponseConfig, null));
 			}
 		}
 
@@ -1145,10 +1145,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 		{
 			string res = tabname.ToUpper();
 			int iseparator = res.IndexOfAny(new []{' ', '/'});
-			uint num;
-			if (uint.TryParse(res.Substring(iseparator + 1), out num) && num > 0)
+			uint number;
+			if (uint.TryParse(res.Substring(iseparator + 1), out number) && number > 0)
 			{
-				return num.ToString();
+				return number.ToString();
 			}
 			if (iseparator > 0)
 				res = new string(new char[] { res[0], res[iseparator + 1] });
@@ -1988,7 +1988,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 				if (Camera.Device.IsPTZCamera)
 					vo.ReadTimeout = extendedTimeout;
 
-				Camera.Device.ReadDeviceValue((OpCode)0x0C340C30, (ushort)Camera.ID, buffer, RcppDataType.POctet, vo);
+				Camera.Device.ReadDeviceValue(RcppOpCodes.CONF_CAMERA_CALIBRATION_r, (ushort)Camera.ID, buffer, RcppDataType.POctet, vo);
             }
         }
 
@@ -2030,7 +2030,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 			var vo = GetValueOptions(null);
 			if (Camera.Device.IsPTZCamera)
 				vo.ReadTimeout = extendedTimeout;
-			Camera.Device.ReadDeviceValue((OpCode)0x0C761030, (ushort)Camera.ID, vo);
+			Camera.Device.ReadDeviceValue(RcppOpCodes.CONF_PREDEFINED_MOUNTING_LIST, (ushort)Camera.ID, vo);
 
             // Dome offering VCA profiles
 			if (Camera.Device.IsPTZCamera)
@@ -2038,7 +2038,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 				m_loaded[GetProfileAlgoPresetNameList] = false;
 				var vo2 = GetValueOptions(null);
 				vo2.ReadTimeout = extendedTimeout;
-				Camera.Device.ReadDeviceValue((OpCode)0x0C6C0C30, (ushort)Camera.ID, vo2);
+				Camera.Device.ReadDeviceValue(RcppOpCodes.CONF_GETPROFILE_ALGO_PRESET_NAME_LIST, (ushort)Camera.ID, vo2);
 			}
             
 			if (Info.IDynParentControl.IResourceView.Targets.Cameras.Count() > 1)
