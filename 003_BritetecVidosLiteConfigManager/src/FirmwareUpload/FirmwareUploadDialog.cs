@@ -499,7 +499,7 @@ namespace Britetec.VidosLite.ConfigManager.FirmwareUpload
                 device.DeviceClassType == DeviceClassType.Rcpp)
             {
                 // Send dummy request, to grant access to device during upgrade.
-                device.ReadDeviceValue((MivoTra.VideoSystems.RcppNet.Abstractions.OpCode)0x09540230, 0, ValueOptions.ReadValueOptions());
+                device.ReadDeviceValue(RcppTools.RcppOpCodes.CONF_LOCAL_HTTP_PORT_r, 0, ValueOptions.ReadValueOptions());
             }
             else
             {

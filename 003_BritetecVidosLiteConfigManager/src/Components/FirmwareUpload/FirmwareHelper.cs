@@ -439,7 +439,7 @@ namespace Britetec.VidosLite.ConfigManager.Components.FirmwareUpload
             productID = (uint)0;
             variantID = (uint)0;
 
-            RcpPlusValue rcpPlusValue = device.GetDeviceValue((MivoTra.VideoSystems.RcppNet.Abstractions.OpCode)0x0b070c30);
+            RcpPlusValue rcpPlusValue = device.GetDeviceValue(RcppOpCodes.CONF_DEVICE_TYPE_IDS);
             if (rcpPlusValue != null)
             {
                 var bytes = rcpPlusValue.GetByteArray(0);

@@ -1460,12 +1460,12 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					// actual known device protocol, no brandnew or unlocked device
 					if (scDevice.VariantID >= 0)
 					{
-						device.RcppDeviceClass.AddRcppValue((OpCode)0x0B070C30, 0, scDevice.TypesIDs, null);
+						device.RcppDeviceClass.AddRcppValue(RcppTools.RcppOpCodes.CONF_DEVICE_TYPE_IDS, 0, scDevice.TypesIDs, null);
 					}
 					else
 					{
 						// unknown devices
-						device.RcppDeviceClass.AddRcppValue((OpCode)0xD03F0130, 0, variantId, null);
+						device.RcppDeviceClass.AddRcppValue(RcppTools.RcppOpCodes.VRM_SUBMODEL_TYPE, 0, variantId, null);
 						if (device.XmlDeviceDetails == null)
 						{
 							device.XmlDeviceDetails = new XmlDeviceDetails
