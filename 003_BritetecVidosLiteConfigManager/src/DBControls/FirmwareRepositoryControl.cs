@@ -269,7 +269,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             else
             {
                 // Normal state: middle icon has priority over label (only when no progress bar)
-                // SOFTWARE-39504: Ensure icon is shown when glyph exists
+                // Ensure icon is shown when glyph exists
                 bool hasIcon = !string.IsNullOrEmpty(m_iconMiddle.Icon);
                 int middleIconWidth = hasIcon ? iconTotalWidth : 0;
                 int labelTotalWidth = m_labelRight.Margin.Horizontal;

@@ -869,7 +869,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                 }
             }
 
-            // Load list of supported (en-US) projects as per VIDEO-8322
+            // Load list of supported (en-US) projects
             LoadSupportedProjectsList();
         }
 
@@ -1410,7 +1410,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 		#region SupportedProjects
 
 		/// <summary>
-		/// Must contain a list of en-US product names as per VIDEO-8322
+		/// Must contain a list of en-US product names
 		/// </summary>
 		public static HashSet<String> SupportedProjects { get; private set; } = new HashSet<String>();
 
