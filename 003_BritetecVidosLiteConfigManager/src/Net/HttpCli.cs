@@ -84,8 +84,8 @@ namespace Britetec.VidosLite.ConfigManager.Net
 							tp.ResetTimeout();
 							if (total > 0)
 							{
-								int percentDone2 = (int)(sent * 100 / total) - 1 + requestDone;
-								resp.PercentDone = percentDone2;
+								int percentDone = (int)(sent * 100 / total) - 1 + requestDone;
+								resp.PercentDone = percentDone;
 								callback?.Invoke(resp);
 							}
 						};
@@ -122,11 +122,11 @@ namespace Britetec.VidosLite.ConfigManager.Net
 						{
 							await Read(resp.Stream, httpResponseMessage, callback, resp, tp);
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							resp.LogError("Body reading error: " + ex2.Message);
+							resp.LogError("Body reading error: " + ex.Message);
 							httpResponseMessage.StatusCode = System.Net.HttpStatusCode.InternalServerError;
-							httpResponseMessage.ReasonPhrase = ex2.Message;
+							httpResponseMessage.ReasonPhrase = ex.Message;
 						}
 						int statusCode = (int)httpResponseMessage.StatusCode;
 						if (statusCode < 200 || statusCode >= 300)
@@ -136,14 +136,14 @@ namespace Britetec.VidosLite.ConfigManager.Net
 					}
 					requestDone = 1;
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					string text = ex3.Message;
-					if (ex3.InnerException != null)
+					string errorMessage = ex.Message;
+					if (ex.InnerException != null)
 					{
-						text = text + "\n" + ex3.InnerException.Message;
+						errorMessage = errorMessage + "\n" + ex.InnerException.Message;
 					}
-					resp.ErrorMessage = text;
+					resp.ErrorMessage = errorMessage;
 				}
 				resp.AdjustMemoryStream();
 				resp.Stream.Flush();

@@ -691,9 +691,9 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 
 								SetDisabledState(false);
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								Logger.LogError("Load Calibration: " + ex2.Message);
+								Logger.LogError("Load Calibration: " + ex.Message);
 							}
 						}
 						break;
@@ -717,10 +717,10 @@ namespace Britetec.VidosLite.ConfigManager.Controls.DynLayout.SpecialControls
 									filestream.Close();
 								}
 							}
-							catch (Exception ex8)
+							catch (Exception ex)
 							{
-								TopMostMessageBox.Show(tr("Saving of the calibration file failed.") + "\n" + ex8.Message + "\n" + tr("Click 'OK' to continue."), tr("Calibration File Cannot Be Saved"), MessageBoxButtons.OK, MessageBoxIcon.Error);
-								Logger.LogError("Save Calibration: " + ex8.Message);
+								TopMostMessageBox.Show(tr("Saving of the calibration file failed.") + "\n" + ex.Message + "\n" + tr("Click 'OK' to continue."), tr("Calibration File Cannot Be Saved"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+								Logger.LogError("Save Calibration: " + ex.Message);
 							}
 						}
 						return;
