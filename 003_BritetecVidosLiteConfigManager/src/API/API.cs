@@ -7,11 +7,11 @@ namespace Britetec.VidosLite.ConfigManager.API
     {
         public static readonly string AudioAI = "AudioAI.yaml";
 
-        private static Assembly ra = Assembly.GetAssembly(typeof(API));
+        private static Assembly resourceAssembly = Assembly.GetAssembly(typeof(API));
 
         public static bool TryGetApi(string apiName, out Stream stream)
         {
-            stream = ra.GetManifestResourceStream($"{nameof(Britetec)}.{nameof(VidosLite)}.{nameof(ConfigManager)}.{nameof(API)}.{apiName}");
+            stream = resourceAssembly.GetManifestResourceStream($"{nameof(Britetec)}.{nameof(VidosLite)}.{nameof(ConfigManager)}.{nameof(API)}.{apiName}");
             return stream != null;
         }
     }
