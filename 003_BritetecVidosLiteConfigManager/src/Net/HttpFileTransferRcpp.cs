@@ -421,7 +421,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
       {
         try
         {
-          bool doit = true;
+          bool startDownload = true;
 
           // check for existing file
           if (job.file != null && System.IO.File.Exists(job.file))
@@ -431,10 +431,10 @@ namespace Britetec.VidosLite.ConfigManager.Net
                                                   + "\n"
                                                   + tr("Do you want to overwrite the file?"),
                 tr("Warning"), MessageBoxButtons.YesNo);
-            doit = dirRes != DialogResult.No;
+            startDownload = dirRes != DialogResult.No;
           }
 
-          if (doit)
+          if (startDownload)
           {
             CreateHttpClient(new NetworkCredential(job.credential.UserName, job.credential.Password));
             if (job.file != null)
