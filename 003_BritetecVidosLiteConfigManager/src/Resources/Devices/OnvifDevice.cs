@@ -118,11 +118,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             }
             public string GetParam(DeviceValueRequest req)
             {
-                if(req.Path.Length <= ServiceOperationString.Length + (7 /* StrLect["onvif:/"] */) + 1)
+                if(req.Path.Length <= ServiceOperationString.Length + (7 /* "onvif:/".Length */) + 1)
                 {
                     return "";
                 }
-                return req.Path.Substring(ServiceOperationString.Length + (8 /* StrLect["onvif:/" + "/"] */));
+                return req.Path.Substring(ServiceOperationString.Length + (8 /* ("onvif:/" + "/").Length */));
             }
         }
         public class OnvifOperationAttachment : List<StringPairObject>, DeviceValueRequest.IAttachment
