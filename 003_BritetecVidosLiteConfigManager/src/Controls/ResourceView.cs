@@ -202,7 +202,7 @@ namespace Britetec.VidosLite.ConfigManager.Controls
             int processedDevices = 0;
             lock (treeListView)
             {
-                deviceCount = treeListView.GetNodesCount(null, 4u, ref processedDevices);
+                deviceCount = treeListView.GetNodesCount(null, (uint)SCTreeNodeType.Device, ref processedDevices);
             }
             SendStatusMessage(1, deviceCount.ToString() + " " + tr("device(s) total"));
             SendStatusMessage(2, processedDevices.ToString() + " " + tr("device(s) visible"));
