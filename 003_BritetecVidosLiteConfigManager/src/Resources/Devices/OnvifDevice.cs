@@ -2881,13 +2881,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     {
                         Log(e.Message);
                     }
-                    LogNet(onvifOperation.RequestStatus == 200 ? LoggingType.RESPONSE_SUCCESSFUL : LoggingType.RESPONSE_ERROR, url, onvifOperation, val, onvifOperation.ErrorMessage, req.ValueOptions);
+                    LogNet(onvifOperation.RequestStatus == RequestStatusEn.Successful ? LoggingType.RESPONSE_SUCCESSFUL : LoggingType.RESPONSE_ERROR, url, onvifOperation, val, onvifOperation.ErrorMessage, req.ValueOptions);
                 }
             }
         }
         private void SendValueResponseEvent(string path, string val, ValueOptions vo, OnvifOperation onvifOperation)
         {
-            vo.Status = onvifOperation.RequestStatus != 200 ? onvifOperation.RequestStatus : 0;
+            vo.Status = onvifOperation.RequestStatus != RequestStatusEn.Successful ? onvifOperation.RequestStatus : 0;
             vo.ErrorMessage = onvifOperation.ErrorMessage;
             if(IsNullOrEmpty(vo.CommandID))
             {
@@ -3023,7 +3023,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
             else
             {
                 LogXmlItem(onvifOperation.ServiceOperationString, userTag.XAddr, OnvifTools.GetFormattedXmlString(r.StringContent), false);
-                onvifOperation.RequestStatus = 200;
+                onvifOperation.RequestStatus = RequestStatusEn.Successful;
                 if(!IsNullOrEmpty(r.StringContent))
                 {
                     onvifOperation.XmlDocResponse = null;
