@@ -70,7 +70,7 @@ namespace Britetec.VidosLite.ConfigManager.Net
             Stream = responseStream;
             if (Stream == null)
             {
-                Stream = new MemoryStream(1024 * 100);
+                Stream = new MemoryStream(100 * KB);
             }
         }
 
