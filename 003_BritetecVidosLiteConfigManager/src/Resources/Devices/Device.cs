@@ -385,7 +385,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 					}
 
 					// try to read from device capability items (rcpp)
-					RcpPlusValue val = GetDeviceValue((ushort)0xD040);
+					RcpPlusValue val = GetDeviceValue((ushort)TagCode.Device_Type_Gui);
 					if (val != null && val.GetString(0).Length > 0)
 					{
 						return val.GetString(0);
