@@ -329,7 +329,7 @@ namespace MivoTra.VideoSystems.RcppNet.Abstractions
         VideoInputName = 0x00191430,
         WLANDateTimewRCP = 0x0BA81030,  // code
         WebFilesLanguages = 0xF20C1030,
-        WriteString = 0x09A50C31,  // code: the BiCom command the device replies to (RcppDevice.3)
+        WriteString = 0x09A50C31,  // code: the BiCom command the device replies to (RcppDevice.ReadWrite.cs)
         _SimpleDateTimeWithonding = 0x0AFD1030,  // code
         cam_in_vca_custom_setting_cfg = 0xF20E0C30,
         cam_in_vca_dyn_section_0_cfg = 0xF20F0C30,

@@ -27,7 +27,7 @@ public enum BiComOperation : int
     SpecOp83 = 0x83,
     SpecOp84 = 0x84,
 
-    // Names the program's BiCom reply handler (004 RcppDevice.3) uses. The 003 copy of that switch answers
+    // Names the program's BiCom reply handler (004 RcppDevice.ReadWrite.cs) uses. The 003 copy of that switch answers
     // 5 operations with an acknowledgement only and 9 with data, as the operations above do (a write alone
     // vs. a write or read that returns the value); the names are joined to them by those groups.
     CMDO_SENDMSG = Set,
