@@ -24,8 +24,10 @@ namespace Britetec.VidosLite.ConfigManager.Devices.Tests
                 {
                     NetworkScanRcpPlusDevices.Init();
                     NetworkScanRcpPlusDevices.Scan();
+                    // the relay's replies are handed over when its 5 s job ends, and the scan's pass starts 5 s after the
+                    // scan too: a pass that starts first leaves them to the next timer scan's pass, 30 s after Init
                     Assert.True(ProgramHost.WaitFor(() => view.Devices != null
-                        && view.Devices.Distinct().Count(d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2) == 2, 40000));
+                        && view.Devices.Distinct().Count(d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2) == 2, 75000));
                 }
                 finally
                 {

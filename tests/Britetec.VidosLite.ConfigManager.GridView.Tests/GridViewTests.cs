@@ -65,10 +65,11 @@ namespace Britetec.VidosLite.ConfigManager.GridView.Tests
             });
             NetworkScanRcpPlusDevices.Init();
             NetworkScanRcpPlusDevices.Scan();
+            // a pass that starts before the relay's job hands over its replies leaves them to the next timer scan's pass
             IDevice[] devices = null;
             Assert.True(ProgramHost.WaitFor(() => (devices = OnGui(() => DeviceManager.Devices
                 .Where(d => d.URL.Port == standIns.RcpPort1 || d.URL.Port == standIns.RcpPort2)
-                .Where(d => GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode(d) != null).Distinct().ToArray())).Length == 2 && !NetworkScanRcpPlusDevices.Running, 40000),
+                .Where(d => GlobalState.Instance.MainViewResource.GetFormsIResourceView().Tree.GetNode(d) != null).Distinct().ToArray())).Length == 2 && !NetworkScanRcpPlusDevices.Running, 75000),
                 "the scan's devices in the tree, the scan ended (a device whose type it learns is replaced)");
             return devices;
         }
