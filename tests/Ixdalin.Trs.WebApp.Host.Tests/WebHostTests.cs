@@ -182,6 +182,17 @@ namespace Ixdalin.Trs.WebApp.Host.Tests
         }
 
         [Fact]
+        public async Task BinaryResponseBodyIsProxiedUnchanged()
+        {
+            var pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n%").Concat(new byte[] { 0xE2, 0xE3, 0xCF, 0xD3, 0x0A, 0x00, 0xFF }).ToArray();
+            host.Remote.AddFile("/files/doc.pdf", pdf, "application/pdf");
+            using var response = await host.Client.GetAsync("/api/v1/services/echo/files/doc.pdf");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("application/pdf", response.Content.Headers.ContentType.MediaType);
+            Assert.Equal(pdf, await response.Content.ReadAsByteArrayAsync());
+        }
+
+        [Fact]
         public async Task ChunkedRequestBodyIsProxied()
         {
             using var request = new HttpRequestMessage(HttpMethod.Post, "/api/v1/services/echo/items/8") { Content = new StringContent("{\"b\":2}", Encoding.UTF8, "application/json") };

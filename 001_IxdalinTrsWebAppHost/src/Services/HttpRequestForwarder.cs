@@ -318,7 +318,7 @@ public sealed class HttpRequestForwarder
 	/// - 204 No Content actions
     /// Action: returns the status code only.
     /// 
-    /// CASE 3: Binary responses, usually with image/* or application/octet-stream Content-Type.
+    /// CASE 3: Binary responses, usually with image/* or application/octet-stream Content-Type, and any content that is not UTF-8 text.
     /// Action: returns the content as FileStreamResult with the original Content-Type.
     /// 
     /// CASE 4: Any other content.
@@ -358,15 +358,25 @@ public sealed class HttpRequestForwarder
             TaskScheduler.Default)
             .ConfigureAwait(false);
 
-        if (contentType != null)
+        string? text = null;
+        try
         {
-            // CASE 3: Binary responses.
-            if (contentType.StartsWith("application/octet-stream", StringComparison.Ordinal) ||
+            text = new System.Text.UTF8Encoding(false, true).GetString(content);
+        }
+        catch (System.Text.DecoderFallbackException)
+        {
+        }
+
+        if (contentType != null || text == null)
+        {
+            // CASE 3: Binary responses, and content that is not UTF-8 text.
+            if (text == null ||
+                contentType!.StartsWith("application/octet-stream", StringComparison.Ordinal) ||
                 contentType.StartsWith("image/", StringComparison.Ordinal))
             {
-                // Return the content as FileStreamResult with the original Content-Type.
+                // Return the content as FileStreamResult with the original Content-Type (application/octet-stream when it has none).
                 copy.StatusCode = statusCode;
-                return new FileStreamResult(new MemoryStream(content), contentType);
+                return new FileStreamResult(new MemoryStream(content), contentType ?? "application/octet-stream");
             }
         }
 
@@ -374,7 +384,7 @@ public sealed class HttpRequestForwarder
         return new ContentResult
         {
             StatusCode = statusCode,
-            Content = System.Text.Encoding.UTF8.GetString(content),
+            Content = text,
             ContentType = original.Content.Headers.ContentType?.ToString(),
         };
     }
