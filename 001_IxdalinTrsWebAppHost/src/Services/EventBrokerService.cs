@@ -147,8 +147,8 @@ public sealed class EventBrokerService : IEventBrokerService
                 }
                 catch (OperationCanceledException)
                 {
-                    // Cancellation requested, remove subscriber
-                    subscribersToRemove.Add(subscriberId);
+                    // The publisher cancelled: its cancellation reaches the caller and the subscribers stay
+                    throw;
                 }
             }
 
