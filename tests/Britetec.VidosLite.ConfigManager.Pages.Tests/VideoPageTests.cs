@@ -4,8 +4,10 @@ using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
@@ -43,6 +45,18 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             device.ReadDeviceValue(opcode, number, new ValueOptions((id, val, vo) => read = vo));
             Assert.True(ProgramHost.WaitFor(() => read != null));
             return read.Value;
+        }
+
+        /// <summary>A struct control's field without an ibyte follows the field before it.</summary>
+        [Fact]
+        public void StructControlPlacesAFieldWithoutAnOffsetAfterThePreviousField()
+        {
+            ProgramHost.Ensure();
+            var control = (DynStructControl)DynStructControl.CreateDynControl(null);
+            control.SetAttribute("structinfo", "cid:Resolution,dt:uint8;cid:FrameRate,dt:uint16");
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url("rcpp://127.0.0.1:1"));
+            control.AddValue("rcpp:0AD50C30n1", new byte[] { 2, 0x61, 0xA8 }, new ValueOptions { Device = device });
+            Assert.Equal(new[] { "2", "25000" }, new[] { (string)control.Get("Resolution"), (string)control.Get("FrameRate") });
         }
 
         [Fact]

@@ -179,6 +179,32 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             }
         }
 
+        /// <summary>The profile struct control with a target of its own (a page's load sets it from the page's targets).</summary>
+        private sealed class ProfileStructControl : DynProfileStructControl
+        {
+            public IoTarget Target { set => m_target = value; }
+        }
+
+        /// <summary>A profile struct control holding a profile's block (the reply's 8-byte head, then the mask and the
+        /// aggregation time) of a device that is not among its targets.</summary>
+        private static ProfileStructControl ProfileBlock()
+        {
+            ProgramHost.Ensure();
+            var control = new ProfileStructControl { Target = new IoTarget(new List<IDevice>()) };
+            control.SetAttribute("structinfo", "cid:Mask,dt:uint8,ibyte:0;cid:Time,dt:uint16");
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url("rcpp://127.0.0.1:1"));
+            control.AddValue("rcpp:0A420C30n1", new byte[] { 0, 0, 0, 1, 0x0A, 0x23, 0, 0, 0x20, 0, 5 }, new ValueOptions { Device = device });
+            return control;
+        }
+
+        /// <summary>A field without an ibyte follows the field before it.</summary>
+        [Fact]
+        public void ProfileStructControlPlacesAFieldWithoutAnOffsetAfterThePreviousField()
+        {
+            var control = ProfileBlock();
+            Assert.Equal(new[] { "32", "5" }, new[] { (string)control.Get("Mask"), (string)control.Get("Time") });
+        }
+
         [Fact]
         public void PositioningPageShowsTheCalibrationAndSavesAChangedHeight()
         {

@@ -497,13 +497,14 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         void CreateStructInfoItems()
         {
             string[] items = m_structInfo.Split(";".ToCharArray());
+            // a field without an ibyte follows the field before it
+            int IbyteNext = 0;
             foreach (string item in items)
             {
                 string[] subItems = item.Split(',');
                 if (subItems == null || subItems.Length == 0)
                     continue;
 
-                int IbyteNext = 0;
                 StructInfo si = new StructInfo();
                 foreach (string subItem in subItems)
                 {
@@ -642,7 +643,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
 
                 if (si.Ibyte > 0)
                     IbyteNext = si.Ibyte;
-                else
+                else if (si.Previous == null) // a field with prev counts its ibyte from the end of that field
                     si.Ibyte = IbyteNext;
                 IbyteNext += si.Lbyte;
 

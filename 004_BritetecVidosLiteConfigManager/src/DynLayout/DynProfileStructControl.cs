@@ -132,12 +132,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
         private void CreateStructInfoItems()
         {
             var items = m_structInfo.Split(";".ToCharArray());
+            // A field without an ibyte follows the field before it; the first one starts after the reply's 8-byte head.
+            var runningByte = 8;
             foreach (var item in items)
             {
                 var subItems = item.Split(",".ToCharArray());
                 if (subItems != null && subItems.Length > 0)
                 {
-                    var runningByte = 0;
                     var structInfo = new StructInfo();
                     foreach (var subItem in subItems)
                     {
@@ -279,7 +280,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     {
                         runningByte = structInfo.Ibyte;
                     }
-                    else
+                    else if (structInfo.Previous == null) // a field with prev counts its ibyte from the end of that field
                     {
                         structInfo.Ibyte = runningByte;
                     }
