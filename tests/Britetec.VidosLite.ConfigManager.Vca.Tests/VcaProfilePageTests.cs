@@ -205,6 +205,15 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Assert.Equal(new[] { "32", "5" }, new[] { (string)control.Get("Mask"), (string)control.Get("Time") });
         }
 
+        /// <summary>A save whose device is not among the targets sends it nothing and ends.</summary>
+        [Fact]
+        public void ProfileStructControlEndsASaveOfADeviceThatIsNotATarget()
+        {
+            var control = ProfileBlock();
+            control.SaveValues();
+            Assert.Equal(ControlState.Loaded, control.State);
+        }
+
         [Fact]
         public void PositioningPageShowsTheCalibrationAndSavesAChangedHeight()
         {

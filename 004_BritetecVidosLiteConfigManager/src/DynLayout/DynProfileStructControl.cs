@@ -306,8 +306,9 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                 {
                     IDevice device = null;
                     Camera camera = null;
+                    // A block whose device or camera is not among the targets is not sent.
                     if (!GetDeviceAndCamera(kvp.Key, ref device, ref camera))
-                        return;
+                        continue;
 
                     var val = kvp.Value;
                     // Targets with no stored block have nothing to patch and are skipped.
