@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -123,6 +125,53 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
             Assert.Equal(new[] { day.Day, day.Month, day.Year, 2 }, new[] { holiday.Day, holiday.Month, holiday.Year, holiday.NumberOfDays });
             Close(view, device);
             File.Delete(file);
+        }
+
+        /// <summary>
+        /// The holiday sheet's iCalendar import dialog closes on Cancel before any import; a Cancel during an import (from
+        /// a server that does not answer) stops it, and the next Cancel closes the dialog.
+        /// </summary>
+        [Fact]
+        public void ICalendarImportDialogCancelsAnImportAndCloses()
+        {
+            var (view, _, holidays) = OpenSchedule(m_standIn.RcpPort, out RcppDevice device);
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            bool returned = false;
+            CalImportForm form = null;
+            Control Child(string name) => OnGui(() => All(form).Single(c => c.Name == name));
+            void Open()
+            {
+                returned = false;
+                var closedForm = form;
+                Gui.BeginInvoke((Action)(() => { Click(All(holidays).Single(c => c.Name == "m_buttonClear")); returned = true; }));
+                Assert.True(ProgramHost.WaitFor(() => (form = OnGui(() => Application.OpenForms.OfType<CalImportForm>().FirstOrDefault(f => f != closedForm))) != null));
+            }
+            bool Closed()
+            {
+                bool closed = ProgramHost.WaitFor(() => returned, 5000);
+                if (!closed)
+                    Gui.Invoke((Action)form.Close);
+                return closed && OnGui(() => form.DialogResult) == DialogResult.Cancel;
+            }
+
+            Open();
+            Gui.Invoke((Action)((Button)Child("m_cancel")).PerformClick);
+            Assert.True(Closed());
+
+            Open();
+            Gui.Invoke((Action)(() =>
+            {
+                ((ComboBox)Child("m_importSource")).SelectedIndex = 2;
+                Child("m_url").Text = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/holidays.ics";
+            }));
+            Gui.Invoke((Action)((Button)Child("m_import")).PerformClick);
+            Gui.Invoke((Action)((Button)Child("m_cancel")).PerformClick);
+            Assert.Equal("Operations canceled.", OnGui(() => Child("m_status").Text));
+            Gui.Invoke((Action)((Button)Child("m_cancel")).PerformClick);
+            Assert.True(Closed());
+            silent.Stop();
+            Close(view, device);
         }
     }
 }

@@ -258,6 +258,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			}
 			this.m_browse.Click += this.m_browse_Click;
 			this.m_import.Click += this.OnImportClicked;
+			this.m_cancel.Click += this.m_cancel_Click;
 			this.m_fromDate.ValueChanged += this.m_fromDate_ValueChanged;
 			this.m_dateTo.ValueChanged += this.m_toDate_ValueChanged;
 			// The default end is 31 December of next year, so a dialog opened during year Y ends
@@ -843,6 +844,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 			this.m_cancel.Size = new Size(120, 23);
 			this.m_cancel.TabIndex = 12;
 			this.m_cancel.Text = "cancel";
+			this.m_cancel.DialogResult = DialogResult.Cancel;
 			this.m_cancel.UseVisualStyleBackColor = true;
 			this.m_errorProvider.ContainerControl = this;
 			base.AutoScaleDimensions = new SizeF(6f, 13f);
