@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -590,6 +591,27 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
                 Assert.False(OnGui(() => view.SelectedPage.ButtonSetEnabled || Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name.Contains("MessageBox"))));
                 Close(view, device);
             }
+        }
+
+        /// <summary>
+        /// A decoder whose display 1 offers no layouts: the IP matrix initialization page still reads the monitors of display
+        /// 2, which it shows once display 2 is chosen.
+        /// </summary>
+        [Fact]
+        public void IpMatrixInitializationPageShowsADisplayAfterOneWithoutLayouts()
+        {
+            const string Monitors = "/IpMatrixInitialization/Displays/Monitors/";
+            string data = StandIns.DataFileWith("decoder1.txt", "ConfDecoderLayoutList/1 = 00 01 00 02 00 03", "");
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), data))
+            {
+                var view = OpenPage(standIns.RcpPort1, "/IpMatrixInitialization", out RcppDevice device);
+                var display = (ComboBox)OnGui(() => Control(view, Monitors + "Display")?.Control);
+                Assert.True(ProgramHost.WaitFor(() => OnGui(() => display.Items.Count == 2)));
+                Gui.Invoke((Action)(() => display.SelectedIndex = 1));
+                Assert.True(ProgramHost.WaitFor(() => Value(view, Monitors + "Layout") == "1" && Value(view, Monitors + "Rows/Monitor0/Source") == "1"));
+                Close(view, device);
+            }
+            File.Delete(data);
         }
 
         /// <summary>The IP matrix decoders page of the stand-in's decoder with an empty group (and the given address of its own,

@@ -589,7 +589,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 case 2:
                     ConfDecoderLayoutList lLis = null;
-                    // Only lines that have a layout list add an entry to m_maxMonitorCount.
+                    // A line without a layout list counts 0 monitors, so each line keeps its own
+                    // entry in m_maxMonitorCount.
                     for (int i = 1; i <= m_lineCount; ++i)
                     {
                         if (m_valueCollection.DecoderLayoutList.TryGetValue(i, out lLis))
@@ -604,6 +605,10 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                                 }
                             }
                             m_maxMonitorCount.Add(maxMon);
+                        }
+                        else
+                        {
+                            m_maxMonitorCount.Add(0);
                         }
                     }
                     LoadValuesS3();
