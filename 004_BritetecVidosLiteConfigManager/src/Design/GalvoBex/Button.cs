@@ -568,6 +568,9 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 			// Check if we should show focus ring (only when Focused and theme allows it)
 			bool isFocused = this.Focused && ColorScheme.FocusRingWidth > 0;
 
+			// Fill background with parent color first (clear)
+			g.Clear(GetEffectiveParentBackground());
+
 			// Draw focus ring ONLY if theme allows it
 			if (isFocused)
 			{
@@ -589,9 +592,6 @@ namespace Britetec.VidosLite.ConfigManager.Design.GalvoBex
 					}
 				}
 			}
-
-			// Fill background with parent color first (clear)
-			g.Clear(GetEffectiveParentBackground());
 
 			// Draw rounded rectangle background
 			if (backGroundColor != Color.Transparent)
