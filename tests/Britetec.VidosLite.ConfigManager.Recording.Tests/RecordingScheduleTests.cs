@@ -12,6 +12,7 @@ using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
+using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
 using Xunit;
 using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
@@ -173,5 +174,52 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
             silent.Stop();
             Close(view, device);
         }
+
+        /// <summary>The schedule page for the camera3 stand-in of the fixture and a second one, both selected, its weekday
+        /// sheet's reset made; the second stand-in is left to the caller.</summary>
+        private (DevicesView, RecordingScheduler3<FormsRecordingScheduler>, RcppDevice[]) ResetScheduleOfTwo(StandIns second)
+        {
+            ProgramHost.Ensure();
+            RcppDevice[] devices = new[] { m_standIn.RcpPort, second.RcpPort1 }
+                .Select(port => new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{port}"))).ToArray();
+            foreach (RcppDevice device in devices)
+                DeviceManager.Add(device);
+            DevicesView view = Show(devices);
+            Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/RecordingSchedule")));
+            RecordingScheduler3<FormsRecordingScheduler> scheduler = null;
+            TabPageRecScheduler weekdays = null;
+            Assert.True(ProgramHost.WaitFor(() => OnGui(() =>
+            {
+                scheduler = view.SelectedPage?.GetControlByCID("/RecordingSchedule/Schedule/Scheduler") as RecordingScheduler3<FormsRecordingScheduler>;
+                weekdays = (scheduler?.Control is FormsRecordingScheduler forms)
+                    ? All(forms).OfType<TabPageRecScheduler>().SingleOrDefault(s => s.SheetMode == SheetModeEnum.Weekdays) : null;
+                return weekdays?.ProfileList.RecordingProfileNames.ContainsValue("Day") == true;
+            })));
+            Gui.Invoke((Action)(() => Click(All(weekdays).Single(c => c.Name == "m_buttonSelectAll"))));
+            return (view, scheduler, devices);
+        }
+
+        private static void CloseAll(DevicesView view, RcppDevice[] devices)
+        {
+            Gui.Invoke((Action)view.Shutdown);
+            foreach (RcppDevice device in devices)
+                DeviceManager.Remove(device);
+        }
+
+        /// <summary>With two devices selected the page reports the schedule saved once both devices' writes have answered.</summary>
+        [Fact]
+        public void ScheduleSavedToTwoDevicesIsReportedAfterBothAnswered()
+        {
+            using (var second = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "camera3.txt"))
+            {
+                var (view, scheduler, devices) = ResetScheduleOfTwo(second);
+                int answered = 0;
+                view.IConfigView.pageValuesSaved += (v, page, success, message) => answered = scheduler.ReceivedCount;
+                Assert.True(Save(view));
+                Assert.Equal(2, answered);
+                CloseAll(view, devices);
+            }
+        }
+
     }
 }

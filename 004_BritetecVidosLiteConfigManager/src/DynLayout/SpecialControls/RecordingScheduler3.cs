@@ -446,8 +446,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 						return;
 					}
 				}
+				SendEventValueSaved();
 			}
-			SendEventValueSaved();
 		}
 
 		public override void Reset()
