@@ -221,5 +221,15 @@ namespace Britetec.VidosLite.ConfigManager.Recording.Tests
             }
         }
 
+        /// <summary>With two devices selected, a save whose write to one of them fails (its stand-in has ended) is reported failed.</summary>
+        [Fact]
+        public void ScheduleSavedToTwoDevicesOfWhichOneIsGoneIsReportedFailed()
+        {
+            var second = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), "camera3.txt");
+            var (view, _, devices) = ResetScheduleOfTwo(second);
+            second.Dispose();
+            Assert.False(Save(view));
+            CloseAll(view, devices);
+        }
     }
 }

@@ -447,7 +447,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
           if (!args.Success)
           {
             ReadWriteError = true;
-            return;
+            break;
           }
         }
         SendEventValueSaved();

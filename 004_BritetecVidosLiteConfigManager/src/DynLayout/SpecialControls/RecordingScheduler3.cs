@@ -428,8 +428,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 		}
 
 		/// <summary>
-		/// On the last callback a failed result sets ReadWriteError and returns before the save is
-		/// reported.
+		/// On the last callback a failed result sets ReadWriteError before the save is reported.
 		/// </summary>
 		public void ValueForwarderDoneWrite(IDevice device, ValueForwarderEventArgs args)
 		{
@@ -443,7 +442,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 					if (!args.Success)
 					{
 						ReadWriteError = true;
-						return;
+						break;
 					}
 				}
 				SendEventValueSaved();
