@@ -1895,6 +1895,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                 return;
             }
 
+            m_pingSuccessfull = 0;
             foreach (IDevice device in m_devices)
             {
                 device.Ping(PingProtocolEn.Default, new ValueOptions(OnPingResponseResponse, null) { ReadTimeout = 1000 });
