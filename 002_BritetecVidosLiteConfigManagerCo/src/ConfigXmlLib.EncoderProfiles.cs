@@ -120,7 +120,7 @@ namespace Britetec.VidosLite.ConfigManager.ConfigXmlLib {
 				SetValueMap(resolutions,"Resolution");
 				Set(Get("CONF_MPEG4_RESOLUTION"),"Resolution");
 			}
-			SetValueMap(resolutions,GetIFrameDistnaceMap("","CONF_VIN_BASE_FRAMERATE","FrameRate",null,null,30));
+			SetValueMap(GetIFrameDistnaceMap("","CONF_VIN_BASE_FRAMERATE","FrameRate",null,null,30),"IFrameDistance");
 		}
 		
 		private void HK_F7637AEF93D3F08C256615F6B1A1521A922F8B3A__OnValuesReceivedCtrl() {
