@@ -103,7 +103,9 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
             }
             set
             {
+                Array.Resize(ref m_valArr, 4);
                 SetString(4, value, value.Length);
+                ConvertArray.FromUInt16(ref m_valArr, 2, (UInt16)(m_valArr.Length - 4));
             }
         }
 
@@ -251,7 +253,7 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
                 case ConfStampTagIDEn.FontSize:
                     if (len == 0)
                     {
-                        this.m_valArr = new byte[5];
+                        this.m_valArr = new byte[8];
                     }
                     else
                     {
