@@ -345,6 +345,28 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             DevicePages.Close(view, device);
         }
 
+        /// <summary>Reads of the analytics configuration (vca:) that the camera refuses (its reply: an error status, no
+        /// payload) are answered with the error, and each later read asks the camera again; for the active configuration
+        /// and for a numbered profile.</summary>
+        [Fact]
+        public void VcaReadsOfAConfigurationTheCameraRefusesAreAnsweredWithTheError()
+        {
+            ProgramHost.Ensure();
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{m_standIns.RcpPort1}"));
+            DeviceManager.Add(device);
+            device.LoadInitialValues(LoadInitialValuesMode.All, null);
+            Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
+            var vca = new VcaTools.VcaProtocolManager(null);
+            foreach (string id in new[] { "vca:C0008", "vca:C0008", "vca:C0008c0a/3p1" })
+            {
+                ValueOptions answer = null;
+                vca.LoadValue(id, new ValueOptions((i, v, vo) => answer = vo), new IoTarget(device));
+                Assert.True(ProgramHost.WaitFor(() => answer != null), id);
+                Assert.True(answer.Error);
+            }
+            DeviceManager.Remove(device);
+        }
+
         [Fact]
         public void ReferenceImagePageShowsTheImageTheDeviceServes()
         {

@@ -225,9 +225,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                                  RcppNet.Abstractions.IRcpHeader hdr,
                                  RcppNet.Wrapper.RcpInputStream payload)
         {
-            // A reply with no payload is ignored entirely: nothing is dequeued, cached or
-            // answered.
-            if (payload.available() > 0)
+            // A reply with no payload is ignored unless it carries an error status; such a reply
+            // still ends the load, and every queued read is answered with that error.
+            if (payload.available() > 0 || hdr.status != 0)
             {
                 // cfgid stays 0 for a direct CG reply, so such data is always cached under profile
                 // 0; only an unwrapped RW reply supplies its own profile number.
@@ -244,8 +244,8 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
 
                     if (vtc != null)
                     {
-                        // If the wrapper has no 0x802 item, the header stays RW, the check below
-                        // fails, and the reply is dropped.
+                        // If the wrapper has no 0x802 item, the header stays RW and the reply counts
+                        // as failed (status -1 unless it carries one), so the queue is still answered.
                         ViprocTaggedConfigItem item = vtc.GetItem(0x802);
 
                         if (item != null)
@@ -257,12 +257,14 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                             // Record the underlying profile number so the response 'CG' item is properly catagorised
                             cfgid = vtc.ConfigID;
                         }
+                        else if (hdr.status == 0)
+                            hdr.status = -1;
                     }
                 }
 
-                // Only CG replies (direct or unwrapped) whose context object is a Camera are
-                // processed; anything else falls through without touching the queue.
-                if (obj is Camera camera && hdr.opCode == RcppNet.Abstractions.OpCode.CG)
+                // CG replies (direct or unwrapped) and failed replies whose context object is a
+                // Camera are processed; anything else falls through without touching the queue.
+                if (obj is Camera camera && (hdr.opCode == RcppNet.Abstractions.OpCode.CG || hdr.status != 0))
                 {
                     List<ValueOptions> lvo = new List<ValueOptions>();
 
