@@ -90,11 +90,11 @@ namespace Britetec.VidosLite.ConfigManager.Net
         if (!m_pingItemByUrl.TryGetValue(url, out pingItem))
           return;
 
+        if(handler != null)
+          pingItem.Ping.PingCompleted -= handler;
         pingItem.UrlCount--;
         if (pingItem.UrlCount <= 0)
         {
-          if(handler != null)
-            pingItem.Ping.PingCompleted -= handler;
           pingItem.Ping.Dispose();
           m_pingItemByUrl.Remove(url);
         }
