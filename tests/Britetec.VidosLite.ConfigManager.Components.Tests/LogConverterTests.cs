@@ -22,7 +22,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             File.WriteAllText(file,
                 "2026-12-18 13:00:00.000 send 09a5.00.0000.0e01000400000000000000: 00000001\n" +
                 "2026-12-18 13:00:00.100 recv 09a5.01.0000.0e01000400000000000000: 0000002a\n" +
-                "device error text\n");
+                "device error text\n" +
+                "2026-12-18 13:00:00.200 send 090b.00.0000.0e01000400000000000000: 00000001\n");
 
             // on the GUI thread, as the log viewer's button and the device tree's menu open it (one X connection:
             // a window shown from a second thread waits for X events that the GUI thread's loop takes)
@@ -39,6 +40,8 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
             Assert.Matches("^2026-12-18 13:00:00\\.000  send  09A5n1  (BiComClassActiveH|WriteString)  Request  Value: 00000001$", lines[0]);
             Assert.Contains("Reply  Value: 0000002a", lines[1]);
             Assert.Equal("device error text", lines[2]);
+            // the partition properties (tag 0x090B) are named as such
+            Assert.Contains("090Bn1  CONF_HD_PARTITION_PROP_r  Request", lines[3]);
             File.Delete(file);
         }
 

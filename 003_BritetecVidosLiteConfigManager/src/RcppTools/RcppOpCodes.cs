@@ -85,8 +85,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public const OpCode CONF_RECORD_MODE_SPANS_w = (OpCode)0x9F60131;
         public const OpCode CONF_MANAGING_VRM_r = (OpCode)0xAEB0C30;
         public const OpCode CONF_MANAGING_VRM_w = (OpCode)0xAEB0C31;
-        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0xAEB0C30;
-        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0xAEB0C31;
+        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0x90B0C30;
+        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0x90B0C31;
         public const OpCode CONF_HD_PARTITION_RECORDING = (OpCode)0xA030830;
         public const OpCode CONF_HD_PARTITION_PROP_SECONDARY_r = (OpCode)0xA4E0C30;
         public const OpCode CONF_HD_PARTITION_PROP_SECONDARY_w = (OpCode)0xA4E0C31;

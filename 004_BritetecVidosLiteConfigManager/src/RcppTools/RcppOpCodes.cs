@@ -189,8 +189,8 @@ namespace Britetec.VidosLite.ConfigManager.RcppTools
         public const OpCode CONF_RECORD_MODE_SPANS_w = (OpCode)0x09F60131; // [w]
         public const OpCode CONF_MANAGING_VRM_r = (OpCode)0x0AEB0C30; // []
         public const OpCode CONF_MANAGING_VRM_w = (OpCode)0x0AEB0C31; // [w]
-        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0x0AEB0C30; // []
-        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0x0AEB0C31; // [w]
+        public const OpCode CONF_HD_PARTITION_PROP_r = (OpCode)0x090B0C30; // []
+        public const OpCode CONF_HD_PARTITION_PROP_w = (OpCode)0x090B0C31; // [w]
         /// <summary>
         /// This partition recording code is read-only and uses third byte 0x08. The partition
         /// property pairs around it use 0x0C.
