@@ -60,6 +60,17 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
         }
 
         [Fact]
+        public void FolderTakesANewName()
+        {
+            var config = StoreEnvironment.Open(Skeleton);
+            Assert.True(config.SetValue("/system/deviceGroups", Folders));
+            SCDeviceGroup folder = config.SCDeviceGroupCollection.GetGroup("g2");
+            folder.Name = "Floor 2";
+            Assert.Equal("Floor 2", folder.Name);
+            config.Disconnect();
+        }
+
+        [Fact]
         public void EncryptedStoreKeepsDeviceAndHidesIt()
         {
             SecureString password = new SecureString();

@@ -23,7 +23,7 @@ namespace Britetec.VidosLite.ConfigManager.SystemConfig.SCElements
       }
       set
       {
-        GetAttribute(value, "name");
+        TryUpdate("@name", value);
       }
     }
     public List<SCDeviceGroup> ChildGroups { get; set; } = new List<SCDeviceGroup>();
