@@ -119,6 +119,24 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
             }
         }
 
+        [Theory]
+        [InlineData("AES_192_CBC")]
+        [InlineData("AES_256_CBC")]
+        public void StoresAndReadsTheUrlUnderALongerKey(string cipher)
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                ProgramSettings.SetString(ColumnPassword, "first");
+                db.Connect().Disconnect();
+                using (var c = db.Open()) c.Execute(SetMetadata, new { name = "crypto_cipher", value = cipher });
+                db.Connect().SetElement(Device1, Device1Xml);
+
+                SystemDataSql reopened = db.Connect();
+                Assert.Equal("http://user:secret@127.0.0.1:8080", Get(reopened, Device1 + "/url"));
+                reopened.Disconnect();
+            }
+        }
+
         [Fact]
         public void AddsChangesAndRemovesADeviceWithCamerasTagsAndFolder()
         {

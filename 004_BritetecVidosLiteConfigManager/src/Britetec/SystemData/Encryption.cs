@@ -212,9 +212,9 @@ namespace Britetec.SystemData
 						if (bhdr[header.Length + 1] != (byte)this.Cipher)
 							throw new Exception("Invalid cipher");
 
-						var nonce = reader.ReadBytes(this.KeySize[this.Cipher]);
+						var nonce = reader.ReadBytes(aes.BlockSize / 8);
 						aes.BlockSize = nonce.Length * 8;
-						aes.KeySize = nonce.Length * 8;
+						aes.KeySize = key.Length * 8;
 
 						var offset = reader.BaseStream.Position;
 						var length = reader.BaseStream.Length;
@@ -249,7 +249,7 @@ namespace Britetec.SystemData
 					var aes = new AesManaged()
 					{
 						Mode = System.Security.Cryptography.CipherMode.CBC,
-						BlockSize = this.KeySize[this.Cipher] * 8,
+						BlockSize = 128,
 						KeySize = this.KeySize[this.Cipher] * 8,
 						Key = key
 					};
