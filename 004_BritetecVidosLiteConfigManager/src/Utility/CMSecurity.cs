@@ -949,10 +949,6 @@ namespace Britetec.VidosLite.ConfigManager.Utility
                 else
                 {
                     bool nameMismatch = sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch);
-                    // no-cost hotfix
-                    // if there's substitute root ca with matched common name, don't complain
-                    if (TrustedCACerts.Any(c => certs.Last().Thumbprint == c.Thumbprint))
-                        nameMismatch = false;
 
                     if (nameMismatch)
                     {
