@@ -384,6 +384,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 		/// It is simply cert.Subject = "CN=Product Root",  cert.Issuer = "CN=Product Root, ...".
 		/// Handled cases:
 		///  SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors && cert.Issuer is the product root issuer
+		///  && the certificate chains to a root CA the program bundles (CMSecurity.TrustedCACerts) with no other chain error
 		/// </summary>
 		/// <param name="url"></param>
 		/// <param name="cert"></param>
@@ -392,7 +393,10 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices {
 		/// <returns></returns>
 		private Utility.CMSecurity.HttpCertificateVaidationResult ValidateTLSCert(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 cert, IEnumerable<System.Security.Cryptography.X509Certificates.X509Certificate2> chain, System.Net.Security.SslPolicyErrors err) {
 			var o = new Utility.CMSecurity.HttpCertificateVaidationResult() { Applied = false };
-			if (cert != null && err == (System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch | System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) && cert.Issuer == "CN=Product Root, OU=ST-VS, O=Ixdalin Security Systems B.V., L=Eindhoven, S=The Netherlands, C=NL") {
+			var x509 = Utility.CMSecurity.TrustedChain(chain);
+			if (cert != null && err == (System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch | System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) && cert.Issuer == "CN=Product Root, OU=ST-VS, O=Ixdalin Security Systems B.V., L=Eindhoven, S=The Netherlands, C=NL"
+				&& (x509.Build(cert) || x509.ChainStatus.All(s => s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot || s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.RevocationStatusUnknown || s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.OfflineRevocation))
+				&& Utility.CMSecurity.TrustedCACerts.Any(c => Utility.CMSecurity.RootMatching(x509, c))) {
 				o.Applied = true;
 				o.SslPolicyErrors = System.Net.Security.SslPolicyErrors.None;
 				o.Error = null;
