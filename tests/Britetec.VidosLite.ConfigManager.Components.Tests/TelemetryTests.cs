@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using Britetec.VidosLite.ConfigManager.Components.Telemetry;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
@@ -91,6 +93,25 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
 
             Assert.True(watch.ElapsedMilliseconds < 5000, watch.ElapsedMilliseconds + " ms");
             Assert.Contains("done_ok", File.ReadAllText(TelemetryLogger.LogfilePathName));
+        }
+
+        /// <summary>The collector's certificate from the bundled root CA is accepted only when it names the collector's host.</summary>
+        [Fact]
+        public void CollectorCertificateFromTheBundledRootMustNameTheHost()
+        {
+            X509Certificate2 ca = CertificateTrustTests.Pem(CertificateTrustTests.CaCertificate);
+            X509Certificate2 server = CertificateTrustTests.Pem(CertificateTrustTests.ServerCertificate);
+            var chain = new X509Chain();
+            chain.ChainPolicy.ExtraStore.Add(ca);
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.Build(server);
+            CertificateTrustTests.WithBundledCa(ca, () =>
+            {
+                Assert.False(OpenTelemetryWrapper.CertificateCustomValidationCallbackGeneric(null, server, chain,
+                    SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors));
+                Assert.True(OpenTelemetryWrapper.CertificateCustomValidationCallbackGeneric(null, server, chain,
+                    SslPolicyErrors.RemoteCertificateChainErrors));
+            });
         }
     }
 }

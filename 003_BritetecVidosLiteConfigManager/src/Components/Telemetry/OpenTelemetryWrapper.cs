@@ -56,7 +56,9 @@ public class OpenTelemetryWrapper
             $" status {chain.ChainStatus.LastOrDefault().Status}" +
             $" thumprint {xchainElement.Certificate.Thumbprint}");
 
-        if (chain.ChainStatus.LastOrDefault().Status == X509ChainStatusFlags.UntrustedRoot)
+        if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors
+            && chain.ChainStatus.LastOrDefault().Status == X509ChainStatusFlags.UntrustedRoot
+            && chain.ChainStatus.All(s => s.Status == X509ChainStatusFlags.UntrustedRoot))
         {
             var isTrusted = CMSecurity.TrustedCACerts
                 .Any(c => c.Thumbprint.Equals(xchainElement.Certificate.Thumbprint));
