@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.DynLayout;
+using Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.Utility;
@@ -14,7 +17,7 @@ using static Britetec.VidosLite.ConfigManager.Pages.Tests.DevicePages;
 
 namespace Britetec.VidosLite.ConfigManager.Pages.Tests
 {
-    /// <summary>The video and encoder pages of the shipped layouts (Video.xml) for a device stand-in.</summary>
+    /// <summary>The video and encoder pages of the shipped layouts (Video.xml) for a device stand-in, and the encoder streams' control manager.</summary>
     public class VideoPageTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -57,6 +60,37 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url("rcpp://127.0.0.1:1"));
             control.AddValue("rcpp:0AD50C30n1", new byte[] { 2, 0x61, 0xA8 }, new ValueOptions { Device = device });
             Assert.Equal(new[] { "2", "25000" }, new[] { (string)control.Get("Resolution"), (string)control.Get("FrameRate") });
+        }
+
+        /// <summary>The encoder streams take a stream's mode chosen before the cameras' operation mode capabilities are in;
+        /// with them in, a stream limit whose last stream has mode 0 sets each stream's mode.</summary>
+        [Fact]
+        public void EncoderStreamsTakeAModeChosenBeforeTheCapabilitiesAndAStreamLimitEndingInMode0()
+        {
+            ProgramHost.Ensure();
+            var camera = new Camera(1, new RcppDevice(DeviceType.Unknown, "Camera", new Url("rcpp://127.0.0.1:1")));
+            byte[] modes = { 0, 0, 0, 6, 0, 0, 0, 6 };
+            Gui.Invoke((Action)(() =>
+            {
+                var manager = new EncoderStreamsControlManager();
+                Func<string, object> field = name => typeof(EncoderStreamsControlManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                var mainProperty = (DynComboBox)DynComboBox.CreateDynControl(null);
+                mainProperty.SetAttribute("id", "cm:1.MainProperty");
+                mainProperty.SetAttribute("valuemap", "5=1280 x 720|6=1920 x 1080");
+                // stream 1 in mode 5 and stream 2 in mode 0, or both in mode 6
+                var streamLimits = (DynComboBox)DynComboBox.CreateDynControl(null);
+                streamLimits.SetAttribute("id", "cm:StreamLimits");
+                streamLimits.SetAttribute("cid", "StreamLimits");
+                streamLimits.SetAttribute("valuemap", $"{new System.Numerics.BigInteger(new byte[] { 0, 0, 0, 5, 0, 0, 0, 0 })}=A|{new System.Numerics.BigInteger(modes)}=B");
+                manager.RegisterControl(mainProperty, null, "1.MainProperty");
+                manager.RegisterControl(streamLimits, null, "StreamLimits");
+                ((ComboBox)mainProperty.Control).SelectedIndex = 1;
+                Assert.True(manager.IsValueChanged);
+                ((Dictionary<Camera, H264OperationModeCaps>)field("m_h264OperationModeCaps"))[camera] = new H264OperationModeCaps(new byte[] { 0, 0, 0, 2, 0, 0, 0, 5, 0, 0, 0, 0, 0, 0, 0, 6, 0, 0, 0, 6 });
+                ((Dictionary<Camera, byte[]>)field("m_baseOperationMode"))[camera] = modes;
+                ((ComboBox)streamLimits.Control).SelectedIndex = 0;
+            }));
+            Assert.Equal(new byte[] { 0, 0, 0, 5, 0, 0, 0, 0 }, modes);
         }
 
         [Fact]

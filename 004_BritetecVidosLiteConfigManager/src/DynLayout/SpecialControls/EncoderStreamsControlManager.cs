@@ -2311,7 +2311,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
                 m_updatingMainProperties = true;
 
-                var maxStreamCount = m_h264OperationModeCaps.Max(x => x.Value.StreamCount);
+                var maxStreamCount = m_h264OperationModeCaps.Select(x => x.Value.StreamCount).DefaultIfEmpty(0).Max();
 
                 for (var i = streamID + 1; i <= maxStreamCount; i++)
                 {
@@ -2372,6 +2372,8 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
             }
 
             var encoderModes = val.ToByteArray();
+            // ToByteArray leaves out trailing zero bytes, as those of a last stream mode of 0
+            Array.Resize(ref encoderModes, Math.Max(encoderModes.Length, streams * 4));
 
             while (streams >= S1)
             {
