@@ -62,6 +62,20 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             Assert.Equal(new[] { "2", "25000" }, new[] { (string)control.Get("Resolution"), (string)control.Get("FrameRate") });
         }
 
+        /// <summary>The encoder streams' resolution list of a camera whose profile resolutions and input format are not in
+        /// is the one its capabilities give.</summary>
+        [Fact]
+        public void EncoderStreamsResolutionListOfACameraWithoutProfileResolutionsFollowsItsCapabilities()
+        {
+            ProgramHost.Ensure();
+            var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url("rcpp://127.0.0.1:1"));
+            device.SetDeviceCapability(new ConfCapabilityList(new[] { new SectionVideo(SectionVideo.TypeEncoder, 1, 0, 1, (ushort)(SectionVideo.ResolutionEnum.CIF | SectionVideo.ResolutionEnum._4CIF)) }, 0, 0, 0, 0, 0));
+            var target = new IoTarget(new Camera(1, device));
+            Assert.Equal("1=CIF|3=4CIF/D1", EncoderStreamsControlManager.GetResolutionValueMap(EncoderStreamsControlManager.S1, -1, target,
+                new Dictionary<Camera, Dictionary<ushort, uint>>(), new Dictionary<Camera, EncoderStreamsControlManager.Resolution[]>(), new Dictionary<Camera, uint>(),
+                new Dictionary<IDevice, EncoderStreamsControlManager.BaseOperationModeType>(), new Dictionary<IDevice, bool>()));
+        }
+
         /// <summary>The encoder streams take a stream's mode chosen before the cameras' operation mode capabilities are in;
         /// with them in, a stream limit whose last stream has mode 0 sets each stream's mode.</summary>
         [Fact]

@@ -4008,7 +4008,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
                     }
                     return container.Value;
                 }
-                DynLayoutTools.GetVideoResolutions(stream, true, target.Cameras);
+                return DynLayoutTools.GetVideoResolutions(stream, true, target.Cameras);
             }
 
             if (!mpeg4 && !disabled)
