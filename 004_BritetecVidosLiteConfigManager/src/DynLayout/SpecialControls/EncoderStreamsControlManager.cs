@@ -1013,7 +1013,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             if (m_streamControls.Any(sc => sc.Value.FrameRate != null))
             {
-                if (Target.Devices.Where(d => d.SWVersionInt < 0x710).Count() > 1)
+                if (Target.Devices.Where(d => d.SWVersionInt < 0x710).Count() > 0)
                 {
                     LoadVideoLineValue(OpCode.CMD_VIDOINPUTFORMAT);
                 }
