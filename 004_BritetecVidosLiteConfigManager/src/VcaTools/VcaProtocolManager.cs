@@ -2,7 +2,8 @@
  * Connects editor controls to the video content analysis (VCA) settings of each camera profile,
  * for paths that begin with "vca:". The first read for a camera sends one protocol request and
  * places every later read on the camera's VcaLoadQueue; onRcpValue then caches the reply and
- * answers the whole queue through respond. Edits are collected for 100 ms by SaveValue, applied to
+ * answers the whole queue through respond, loading again a read queued for another profile.
+ * Edits are collected for 100 ms by SaveValue, applied to
  * the cached tag bytes, and queued in saveQueue under a (camera, profile) key. SaveInternal then
  * rebuilds each profile's full tagged configuration and writes it back, switching the camera's
  * locked profile around the write when needed. The Conversions and Lin2Log regions map between GUI
@@ -168,7 +169,8 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         camera.VcaLoadQueue = new ConcurrentQueue<ValueOptions>();
                         // The queue belongs to the camera rather than to a profile. Any read that
                         // arrives while it is non-empty is only queued, and it relies on the
-                        // request already in flight.
+                        // request already in flight, which loads it again if it names another
+                        // profile.
                         bRequestLoad = true;
                     }
 
@@ -309,11 +311,14 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     }
 
                     // Every queued read receives either the cached answer for cfgid or the
-                    // header's status code as an error, never both.
+                    // header's status code as an error, never both. A read queued for another
+                    // profile is loaded again for its own profile.
                     foreach (ValueOptions lvv in lvo)
                     {
-                        if (hdr.status == 0)
+                        if (hdr.status == 0 && GetRequestedProfile(camera, lvv.CommandID) == cfgid)
                             respond(camera, cfgid, lvv);
+                        else if (hdr.status == 0)
+                            LoadValue(lvv.CommandID, lvv, new IoTarget(camera));
                         else
                             lvv.SendError(hdr.status, "");
                     }
