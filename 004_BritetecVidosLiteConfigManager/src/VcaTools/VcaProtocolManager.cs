@@ -473,10 +473,10 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     case 'n':
                         // Reset the mask and build a new one per bit
                         mask = 0;
-                        // Each character from index 13 onward is a bit number, so
-                        // "vca:C0012b02/05" builds mask 0x21. The result is true if any of those
+                        // Each character from index 13 up to a "p" profile suffix is a bit number,
+                        // so "vca:C0012b02/05" builds mask 0x21. The result is true if any of those
                         // bits is set.
-                        for (int i = 13; i < id.Length; i++)
+                        for (int i = 13; i < id.Length && id[i] != 'p'; i++)
                         {
                             bitNum = id[i] - '0';
                             mask |= (byte)(1 << bitNum);
@@ -1215,7 +1215,7 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                             // The same bit list as getTagInfo: every listed bit is set for "T…"
                             // and cleared otherwise.
                             mask = 0;
-                            for (int i = 13; i < id.Length; i++)
+                            for (int i = 13; i < id.Length && id[i] != 'p'; i++)
                             {
                                 bitNum = id[i] - '0';
                                 mask |= (byte)(1 << bitNum);
