@@ -1156,14 +1156,16 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                         break;
                     case 'c':
                         // The text is converted as a 16-bit signed number and then masked into the
-                        // byte.
-                        targ[index] = (byte)((targ[index] & ~mask) | ((Convert.ToInt16(sobj)) & mask));
+                        // byte; text that is no such number is reported as an error.
+                        if (!short.TryParse(sobj, out short cval)) { error = "Invalid value"; break; }
+                        targ[index] = (byte)((targ[index] & ~mask) | (cval & mask));
                         break;
                     case 's':
                         {
                             // Writes big-endian: the high byte is merged through the mask and the
-                            // low byte is written whole, so 300 gives 0x01, 0x2C.
-                            ushort val = Convert.ToUInt16(sobj);
+                            // low byte is written whole, so 300 gives 0x01, 0x2C. Text that is no
+                            // unsigned 16-bit number is reported as an error.
+                            if (!ushort.TryParse(sobj, out ushort val)) { error = "Invalid value"; break; }
                             targ[index] = (byte)((targ[index] & ~mask) | ((val >> 8) & mask));
                             targ[index + 1] = (byte)val;
                         }
@@ -1191,8 +1193,9 @@ namespace Britetec.VidosLite.ConfigManager.VcaTools
                     case 'u':
                         {
                             // Writes four big-endian bytes, each ANDed with the mask; unlike the
-                            // other cases, cached bits outside the mask are not kept.
-                            uint val = Convert.ToUInt32(sobj);
+                            // other cases, cached bits outside the mask are not kept. Text that is
+                            // no unsigned 32-bit number is reported as an error.
+                            if (!uint.TryParse(sobj, out uint val)) { error = "Invalid value"; break; }
                             targ[index] = (byte)((val >> 24) & mask);
                             targ[index + 1] = (byte)((val >> 16) & mask);
                             targ[index + 2] = (byte)((val >> 8) & mask);
