@@ -108,9 +108,13 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout
                     // If parsing fails, m_profile becomes 0, so the ID below is not rebuilt.
                     uint.TryParse(val, out m_profile);
                     // Either attribute order gives the composite ID: whichever of cmd and profile
-                    // arrives second finds the other already set.
-                    if (Info.ID != "" && m_profile > 0)
+                    // arrives second finds the other already set. The register info is taken
+                    // from the command here too.
+                    if (!string.IsNullOrEmpty(CmCMD) && m_profile > 0)
                     {
+                        l = CmCMD.LastIndexOf("p");
+                        if (l > 5)
+                            last = CmCMD.Substring(l + 1);
                         Info.ID = "rcpp:0A420C30n0p0000" + m_profile.ToString("X4") + CmCMD.Substring(5, 4) + last + "000000000000";
                     }                       
                     break;
