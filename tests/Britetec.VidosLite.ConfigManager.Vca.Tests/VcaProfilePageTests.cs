@@ -214,6 +214,22 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
             Assert.Equal(ControlState.Loaded, control.State);
         }
 
+        /// <summary>The composite ID (the profile's tagged config with the command's tag and register) is the same whether the
+        /// profile attribute comes after the command or before it.</summary>
+        [Fact]
+        public void ProfileStructControlBuildsTheSameIdInEitherAttributeOrder()
+        {
+            ProgramHost.Ensure();
+            var ids = new[] { new[] { "cmd", "profile" }, new[] { "profile", "cmd" } }.Select(order =>
+            {
+                var control = new ProfileStructControl();
+                foreach (string key in order)
+                    control.SetAttribute(key, key == "cmd" ? "rcpp:0A230C30n1p2" : "1");
+                return control.Info.ID;
+            }).ToArray();
+            Assert.Equal(new[] { "rcpp:0A420C30n0p000000010A232000000000000", "rcpp:0A420C30n0p000000010A232000000000000" }, ids);
+        }
+
         [Fact]
         public void PositioningPageShowsTheCalibrationAndSavesAChangedHeight()
         {
@@ -365,6 +381,77 @@ namespace Britetec.VidosLite.ConfigManager.Vca.Tests
                 Assert.True(answer.Error);
             }
             DeviceManager.Remove(device);
+        }
+
+        /// <summary>The line of camera1's data file after which a test's copy adds the analytics configuration of video input
+        /// 1 (CG: u32 plug-in id; tag 8 of 11 bytes: motion sensitivity 1216 at bytes 5 and 6, 22 cells across at byte 9,
+        /// 0x01 at byte 10; end) and a value for the configuration written (VC).</summary>
+        private const string VcaParametersLine = "0x08020C30/1 = 00 01 00 01 00 00 00 00";
+
+        /// <summary>Runs the job with a stand-in of its own that holds the analytics configuration above, on the device's first
+        /// camera (the device's initial values in) with a manager of the vca: paths.</summary>
+        private static void WithVcaConfiguration(Action<VcaTools.VcaProtocolManager, Camera, RcppDevice> job)
+        {
+            string file = StandIns.DataFileWith("camera1.txt", VcaParametersLine, VcaParametersLine
+                + "\n0xF1600C30/1 = 00 01 00 01 00 08 00 0B 00 00 00 00 00 04 C0 00 00 16 01 00 00 00 00\n0xF1FB0C30/1 = 00");
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), file))
+            {
+                ProgramHost.Ensure();
+                var device = new RcppDevice(DeviceType.Unknown, "Camera", new Url($"rcpp://{StandIns.User}:{StandIns.Password}@127.0.0.1:{standIns.RcpPort1}"));
+                DeviceManager.Add(device);
+                device.LoadInitialValues(LoadInitialValuesMode.All, null);
+                Assert.True(ProgramHost.WaitFor(() => device.InitialValuesState == InitialValuesState.Complete));
+                job(new VcaTools.VcaProtocolManager(null), (Camera)new IoTarget(device).FirstCamera(), device);
+                DeviceManager.Remove(device);
+            }
+            File.Delete(file);
+        }
+
+        /// <summary>A read of a profile that waits while the camera loads another one is answered from its own profile (profile
+        /// 1, which the camera refuses: the error), not with the values of the one loaded; a read of bits that names its
+        /// profile tests only the bits it lists.</summary>
+        [Fact]
+        public void VcaReadsAreAnsweredFromTheProfileTheyName()
+        {
+            WithVcaConfiguration((vca, camera, device) =>
+            {
+                ValueOptions active = null, profile1 = null, bits = null;
+                // both reads are asked before the camera's answer is taken in
+                lock (camera.VcaSyncRoot)
+                {
+                    vca.LoadValue("vca:C0008c09", new ValueOptions((i, v, vo) => active = vo), new IoTarget(camera));
+                    vca.LoadValue("vca:C0008c09/0p1", new ValueOptions((i, v, vo) => profile1 = vo), new IoTarget(camera));
+                }
+                Assert.True(ProgramHost.WaitFor(() => active != null && profile1 != null));
+                Assert.Equal("22", active.Value);
+                Assert.True(profile1.Error);
+                // byte 10 (0x01) of the active configuration, named as profile 0: bit 1 is clear
+                vca.LoadValue("vca:C0008b0a/1p0", new ValueOptions((i, v, vo) => bits = vo), new IoTarget(camera));
+                Assert.True(ProgramHost.WaitFor(() => bits != null));
+                Assert.Equal("False", bits.Value);
+            });
+        }
+
+        /// <summary>A save of bits that names its profile changes only the bits it lists; a 16-bit value whose text is no such
+        /// number is answered with an error and changes nothing.</summary>
+        [Fact]
+        public void VcaSavesChangeOnlyTheBitsTheyNameAndRefuseTextThatIsNoNumber()
+        {
+            WithVcaConfiguration((vca, camera, device) =>
+            {
+                ValueOptions loaded = null, sensitivity = null, bits = null;
+                vca.LoadValue("vca:C0008c09", new ValueOptions((i, v, vo) => loaded = vo), new IoTarget(camera));
+                Assert.True(ProgramHost.WaitFor(() => loaded != null));
+
+                vca.SaveValue("-5", "vca:C0008s05", new ValueOptions((i, v, vo) => sensitivity = vo), new IoTarget(camera));
+                vca.SaveValue("False", "vca:C0008b0a/2p0", new ValueOptions((i, v, vo) => bits = vo), new IoTarget(camera));
+                Assert.True(ProgramHost.WaitFor(() => sensitivity != null && bits != null));
+                Assert.True(sensitivity.Error);
+                Assert.False(bits.Error);
+                // the configuration written: the sensitivity as it was, bit 0 of byte 10 still set
+                var written = new VcaConfiguration((byte[])DevicePages.Read(device, (OpCode)0xF1FB0C30, 1));
+                Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0x04, 0xC0, 0, 0, 0x16, 0x01 }, written.TagList.First(t => t.ID == 8).Data);
+            });
         }
 
         [Fact]
