@@ -253,6 +253,20 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void AStoredUrlTheColumnKeyCannotDecryptFailsTheConnection()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                // stored as plain text by a client without a column password
+                db.Connect().SetElement(Device1, Device1Xml);
+
+                ProgramSettings.SetString(ColumnPassword, "first");
+                var e = Assert.Throws<AggregateException>(() => db.Connect());
+                Assert.StartsWith("ConnectionError", e.InnerException.Message);
+            }
+        }
+
+        [Fact]
         public void ExportsToTheFileStoreAndImportsItBack()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");

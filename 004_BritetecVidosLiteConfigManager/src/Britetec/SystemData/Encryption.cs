@@ -90,8 +90,7 @@ namespace Britetec.SystemData
 		public bool Encrypted => (null != this.m_key && 0 < this.m_key.Length);
 
 		/// <summary>
-		/// Any failure, such as bad Base64 or a wrong header, is caught, and its message is
-		/// returned as the result instead of being thrown.
+		/// Any failure, such as bad Base64 or a wrong header, is thrown to the caller.
 		/// </summary>
 		public string Decrypt(string data, Encoding encoding, bool gc = false)
 		{
@@ -109,7 +108,7 @@ namespace Britetec.SystemData
 				else
 					return result;
 			}
-			catch(Exception e) { return e.Message; }
+			catch(Exception) { throw; }
 			finally
 			{
 				if(gc)
