@@ -204,6 +204,31 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void PollingDropsTheCamerasAndTagsAnotherConnectionRemoved()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                SystemDataSql writer = db.Connect();
+                writer.SetElement(Device1, Device1Xml);
+                ProgramSettings.SetInt(DetectChanges, 1);
+                SystemDataSql reader = db.Connect();
+                Assert.Equal("Hall", Get(reader, Device1 + "/camera[@id='2']/name"));
+
+                // only the cameras and tags tables change, so the poll reuses the device rows
+                writer.RemoveElement(Device1 + "/camera[@id='1']");
+                writer.RemoveElement(Device1 + "/camera[@id='2']");
+                writer.RemoveElement(Device1 + "/tags");
+
+                for (int i = 0; i < 100 && (Get(reader, Device1 + "/camera[@id='2']/name") != null || Get(reader, Device1 + "/tags/room") != null); i++) Thread.Sleep(100);
+                Assert.Null(Get(reader, Device1 + "/camera[@id='2']/name"));
+                Assert.Null(Get(reader, Device1 + "/tags/room"));
+                Assert.Equal("Entrance", Get(reader, Device1 + "/name"));
+                reader.Disconnect();
+                writer.Disconnect();
+            }
+        }
+
+        [Fact]
         public void ADeviceAnotherClientAddsReachesTheProgramsDevices()
         {
             using (var db = new SqlTestDatabase())

@@ -916,10 +916,18 @@ namespace Britetec.SystemData.SQL
                         {
                             device.Tags = tagRecords;
                         }
+                        else
+                        {
+                            device.Tags = new List<Tag>();
+                        }
 
                         if(camerasByDeviceId.TryGetValue(device.id, out var camerasRecords))
                         {
                             device.Cameras = camerasRecords;
+                        }
+                        else
+                        {
+                            device.Cameras = new List<Camera>();
                         }
                     }
 

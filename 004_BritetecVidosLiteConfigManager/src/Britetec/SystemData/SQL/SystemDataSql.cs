@@ -819,13 +819,13 @@ namespace Britetec.SystemData.SQL
                     foreach (var device in m_version.Devices)
                     {
                         Folder folder;
-                        // A device without a matching entry keeps whatever Folder, Tags or Cameras
-                        // value it already had.
+                        // A device without a matching folder keeps the Folder it already had; one
+                        // without tags or cameras gets empty lists, also when it is a cached device.
                         if (links.TryGetValue(device.folder, out folder)) device.Folder = folder;
                         List<Tag> tagList;
-                        if (devicesTagsDictionary.TryGetValue(device.id, out tagList)) device.Tags = tagList;
+                        device.Tags = devicesTagsDictionary.TryGetValue(device.id, out tagList) ? tagList : new List<Tag>();
                         List<Camera> camerasList;
-                        if (devicesCamerasDictionary.TryGetValue(device.id, out camerasList)) device.Cameras = camerasList;
+                        device.Cameras = devicesCamerasDictionary.TryGetValue(device.id, out camerasList) ? camerasList : new List<Camera>();
                     }
                     // Committed before the XML is built, because only in-memory work follows.
                     transaction.Commit();
