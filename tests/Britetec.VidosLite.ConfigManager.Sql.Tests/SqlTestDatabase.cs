@@ -1,5 +1,5 @@
 // A database of its own for one test on the MariaDB server of CM_SQL_TEST_CONNECTION, opened through
-// SystemDataSql.Create like the program does, with the program's Yes/No questions answered Yes.
+// SystemDataSql.Create like the program does, with the program's Yes/No questions answered Yes (or No).
 using System;
 using System.Linq;
 using System.Security;
@@ -61,10 +61,10 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         /// <summary>Opens the store as the program does; fails the test on any status but success.</summary>
-        public SystemDataSql Connect(XmlDocument import = null, string connectionString = null)
+        public SystemDataSql Connect(XmlDocument import = null, string connectionString = null, DialogResult answer = DialogResult.Yes)
         {
             TaskCompletionSource<SystemDataSql> done = new TaskCompletionSource<SystemDataSql>();
-            using (new QuestionAnswerer())
+            using (new QuestionAnswerer(answer))
             {
                 SystemDataSql.Create(import, Database.MySql, connectionString ?? ConnectionString, new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion), (sql, status, message) =>
                 {
@@ -88,13 +88,13 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
             try { Execute(BaseConnectionString, "DROP DATABASE IF EXISTS `" + Name + "`"); } catch { }
         }
 
-        /// <summary>Answers every message box the program shows meanwhile with Yes (or OK).</summary>
+        /// <summary>Answers every message box the program shows meanwhile with the answer (or OK).</summary>
         private sealed class QuestionAnswerer : IDisposable
         {
             private volatile bool m_stop;
             private readonly Thread m_thread;
 
-            public QuestionAnswerer()
+            public QuestionAnswerer(DialogResult answer)
             {
                 m_thread = new Thread(() =>
                 {
@@ -110,7 +110,7 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
                                 {
                                     Button[] buttons = form.Controls.OfType<Button>().ToArray();
                                     if (buttons.Length == 0) return;  // not laid out yet: next round
-                                    form.DialogResult = buttons.Any(b => b.Text.Replace("&", "") == "Yes") ? DialogResult.Yes : DialogResult.OK;
+                                    form.DialogResult = buttons.Any(b => b.Text.Replace("&", "") == answer.ToString()) ? answer : DialogResult.OK;
                                 }));
                             }
                             catch { }

@@ -101,6 +101,20 @@ namespace Britetec.VidosLite.ConfigManager.Sql.Tests
         }
 
         [Fact]
+        public void DecliningTheSchemaUpgradeFailsTheConnection()
+        {
+            using (var db = new SqlTestDatabase())
+            {
+                using (var c = db.Open())
+                    foreach (string script in new Britetec.SystemData.SQL.MySql.MySqlQueries(db.Name).CreateQueries()[256]) c.Execute(script);
+
+                var e = Assert.Throws<AggregateException>(() => db.Connect(answer: DialogResult.No));
+                Assert.StartsWith("ConnectionError", e.InnerException.Message);
+                using (var c = db.Open()) Assert.Equal("256", c.QuerySingle<string>(MetadataValue, new { name = "version" }));
+            }
+        }
+
+        [Fact]
         public void AnUpgradeKeepsTheColumnKeyOfTheEncryptedUrls()
         {
             using (var db = new SqlTestDatabase())

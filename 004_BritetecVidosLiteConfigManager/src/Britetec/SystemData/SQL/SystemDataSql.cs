@@ -310,9 +310,9 @@ namespace Britetec.SystemData.SQL
             try
             {
                 // When the user refuses the upgrade or the database needs a newer application, the
-                // constructor returns with XmlDocument still null and polling not started. Create
-                // still passes the object on with ConnectionSuccess.
-                if (UpdateSchema(out empty, out m_properties) == false) return; // can not update schema, but will be used
+                // constructor throws, so Create reports an error instead of an object without a
+                // document.
+                if (UpdateSchema(out empty, out m_properties) == false) throw new OperationCanceledException(); // can not update schema
                 // After a successful UpdateSchema, properties stay null only when no metadata
                 // table existed and no upgrade script ran.
                 if (m_properties == null) throw new InvalidOperationException("Database properties must be known");
