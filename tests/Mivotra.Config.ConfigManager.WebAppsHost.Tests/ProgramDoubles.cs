@@ -1,5 +1,5 @@
 // Test doubles for what the program hands to the web host (011 interfaces): its device tree, one device and the
-// rest of its side. The device answers an RCP read with a value of its own.
+// rest of its side. The device answers an RCP read with a value of its own, or with the error it is given.
 using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,8 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         }
 
         public byte[] RcpValue { get; }
+        /// <summary>The error an RCP request fails with instead of answering the value (none: it answers).</summary>
+        public Exception RcpError { get; set; }
         public uint LastOpcode { get; private set; }
 
         public Guid Id { get; }
@@ -29,7 +31,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         public DeviceState State { get; set; }
         public IEnumerable<VideoLine> VideoLines { get; } = new[] { new VideoLine(1, "Line 1") };
         public Uri Uri => new Uri("http://127.0.0.1/");
-        public bool InitialPasswordMode => false;
+        public bool InitialPasswordMode { get; set; }
         public string ModelName => "Test camera";
         public INetworkScanIdentifiers NetworkScanIdentifiers => null;
         public IEnumerable<Guid> LinkedDevices { get; } = new List<Guid>();
@@ -42,7 +44,7 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         public Task<byte[]> DoRcppRequest(uint opcode, int numericDescriptor, byte[] body, CancellationToken cancellationToken)
         {
             LastOpcode = opcode;
-            return Task.FromResult(RcpValue);
+            return RcpError == null ? Task.FromResult(RcpValue) : Task.FromException<byte[]>(RcpError);
         }
 
         public Task Connect(CancellationToken cancellationToken) => Task.CompletedTask;

@@ -144,6 +144,24 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Tests
         }
 
         [Fact]
+        public async Task Ping_OfADeviceWantingItsInitialPassword_ShowsTheAuthLevelState()
+        {
+            var camera = new TestDevice("Camera 3", new byte[0])
+            {
+                InitialPasswordMode = true,
+                RcpError = new Exceptions.RcppException(Exceptions.RcppException.RcppErrorCode.InvalidAuthLevel)
+            };
+            m_host.Devices.Add(camera);
+
+            var response = await m_host.Client.GetAsync($"/api/v1/cameras/ping?cameraIds={camera.Id}&sync=true");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            string body = await response.Content.ReadAsStringAsync();
+            Assert.Contains(camera.Id.ToString(), body);
+            Assert.Contains("IncorrectAuthLevel", body, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
         public async Task PackageRepositoryProxy_ForwardsToTheRepository()
         {
             var response = await m_host.Client.GetAsync("/api/v1/services/package-repository/api/v1/packages/camfw");

@@ -438,6 +438,11 @@ namespace Mivotra.Config.ConfigManager.WebAppsHost.Services
                 // offline.
                 cameraState = RcppException.GetCameraState(rcppException.ErrorCode);
             }
+            catch (InitialPasswordRequiredException)
+            {
+                // The auth-level error of a device in initial password mode.
+                cameraState = RcppException.GetCameraState(RcppException.RcppErrorCode.InvalidAuthLevel);
+            }
             catch (Exception)
             {
                 // The error does not occur in the HTTP communication, which 
