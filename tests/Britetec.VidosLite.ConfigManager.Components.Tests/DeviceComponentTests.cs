@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Components.Repository;
+using Britetec.VidosLite.ConfigManager.Components.WebAppsHostInterop;
 using Britetec.VidosLite.ConfigManager.Devices.Tests;
 using Britetec.VidosLite.ConfigManager.RcppTools;
 using Britetec.VidosLite.ConfigManager.Resources.Devices;
 using Britetec.VidosLite.ConfigManager.SystemConfig;
 using Britetec.VidosLite.ConfigManager.Utility;
 using Mivotra.Config.ConfigManager.Shared.Enumerators.Devices;
+using Mivotra.Config.ConfigManager.WebAppsHost.Abstractions;
 using Mivotra.StoreManagerUI;
 using Mivotra.StoreManagerUI.Storage;
 using MivoTra.VideoSystems.RcppNet.Abstractions;
@@ -22,7 +25,8 @@ using Xunit;
 
 namespace Britetec.VidosLite.ConfigManager.Components.Tests
 {
-    /// <summary>Settings backups and iSCSI discovery of device stand-ins (stubs/RcppDeviceStandIn) on 127.0.0.1.</summary>
+    /// <summary>Settings backups and iSCSI discovery of device stand-ins (stubs/RcppDeviceStandIn) on 127.0.0.1, and the
+    /// devices as the web host's device provider hands them on.</summary>
     public class DeviceComponentTests : IClassFixture<StandIns>
     {
         private readonly StandIns m_standIns;
@@ -138,6 +142,22 @@ namespace Britetec.VidosLite.ConfigManager.Components.Tests
                 Assert.Equal(new[] { "0", "1" }, Assert.Single(found.TargetNodes).GetDisks().Select(d => d.Lun));
             }
             File.Delete(data);
+        }
+
+        /// <summary>A device added by its address (no details of a scan, so no GUID of its own) is found again in the
+        /// network scan by the MAC address and the Id that the device provider gives it.</summary>
+        [Fact]
+        public void ADeviceWithoutScanDetailsIsIdentifiedByItsMacAddressAndId()
+        {
+            string url = "rcpp://127.0.0.1:" + StandIns.FreePort(SocketType.Stream, ProtocolType.Tcp);
+            IDevice device = new RcppDevice(DeviceType.Unknown, url, new Url(url)) { MacAddress = "00-07-5F-00-00-01" };
+            var model = (IDeviceModel)Activator.CreateInstance(typeof(DeviceProvider).GetNestedType("Device", BindingFlags.NonPublic), device, Guid.Empty);
+
+            INetworkScanIdentifiers identifiers = model.NetworkScanIdentifiers;
+
+            Assert.Equal(new byte[] { 0x00, 0x07, 0x5F, 0x00, 0x00, 0x01 }, identifiers.MacAddress);
+            Assert.Equal(model.Id, identifiers.Guid);
+            Assert.NotEqual(Guid.Empty, identifiers.Guid);
         }
 
         /// <summary>A discovery without a system config ends with Error, so the queue goes on with the next one.</summary>

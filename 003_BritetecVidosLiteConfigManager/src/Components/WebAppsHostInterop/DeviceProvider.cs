@@ -449,7 +449,7 @@ internal class DeviceProvider : IDeviceProvider, IDisposable
                 else
                 {
                     identifiers.MacAddress = System.Net.NetworkInformation.PhysicalAddress.Parse(MacAddress).GetAddressBytes();
-                    identifiers.Guid = Guid.Parse(GUID);
+                    identifiers.Guid = Guid.TryParse(GUID, out var guid) ? guid : Id;
                     if (m_device is RcppDevice rcppDevice)
                     {
                         identifiers.ClusterID = (int)rcppDevice.ClusterID;
