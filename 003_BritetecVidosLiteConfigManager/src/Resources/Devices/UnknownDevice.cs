@@ -116,6 +116,12 @@ public class UnknownDevice : VsdkDevice
                 base.LoadInitialValues(LoadInitialValuesMode.All);
             }
         }
+        // Unknown and MOBOTIX are not replaced here; the inherited VSDK load runs, as after a failed discovery.
+        else
+        {
+            this.initialValuesReceived += UnknownDevice_initialValuesReceived;
+            base.LoadInitialValues(LoadInitialValuesMode.All);
+        }
     }
 
     /// <summary>

@@ -104,7 +104,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
         private void TryCreateDevice()
         {
-            // Zero and ONVIFStand are not replaced here; for them the method does nothing further.
+            // Zero and ONVIFStand are not replaced here; for them the inherited VSDK load runs, as
+            // after a failed discovery.
             if (m_detectedType != 0 && m_detectedType != DeviceType.ONVIFStand)
             {
                 IDevice obj = Replace(m_detectedType);
@@ -118,6 +119,11 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     initialValuesReceived += UnknownDevice_initialValuesReceived;
                     base.LoadInitialValues(LoadInitialValuesMode.All);
                 }
+            }
+            else
+            {
+                initialValuesReceived += UnknownDevice_initialValuesReceived;
+                base.LoadInitialValues(LoadInitialValuesMode.All);
             }
         }
 
