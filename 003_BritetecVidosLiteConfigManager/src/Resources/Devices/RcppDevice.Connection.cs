@@ -430,10 +430,8 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
 
             if (header.opCode == OpCode.ConnectionLost || header.opCode == OpCode.ConnectionSerialNumber ||
                 header.opCode == OpCode.RebootRequired)
-            {   // tell VDP to drop this client
-                m_rcpClient = null;
-                TLS.Clear();
-                TrustLevel = CMSecurity.TrustLevel.Unknown;
+            {   // tell VDP to drop this client: unsubscribed and disconnected
+                DisconnectLocal(true);
             }
             IMessageConsumer[] subscribers;
             if (m_messageSubscriptions.TryGetValue(header.opCode, out subscribers))

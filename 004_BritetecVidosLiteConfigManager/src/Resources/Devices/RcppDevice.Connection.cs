@@ -118,7 +118,7 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
         public override void Disconnect()
         {
             // Keeps the message subscription registered on the client while disconnecting; only
-            // the reconnect paths pass true.
+            // the reconnect paths and the connection-state messages pass true.
             DisconnectLocal(false);
         }
 
@@ -953,15 +953,13 @@ namespace Britetec.VidosLite.ConfigManager.Resources.Devices
                     break;
             } //end switch
 
-            // After these three connection messages the client reference and TLS state are
-            // dropped, so the next CheckCreateRcppClient builds a new connection.
+            // After these three connection messages the client is unsubscribed, disconnected and
+            // dropped with its TLS state, so the next CheckCreateRcppClient builds a new connection.
             if (header.opCode == (OpCode)0x00130020 
                 || header.opCode == (OpCode)0x00120020 
                 || header.opCode == (OpCode)0x00110020)
             {
-                m_rcpClient = null;
-                TLS.Clear();
-                TrustLevel = CMSecurity.TrustLevel.Unknown;
+                DisconnectLocal(true);
             }
 
             if (m_messageSubscriptions.TryGetValue(header.opCode, out var subscriptions))
