@@ -294,7 +294,9 @@ namespace Britetec.VidosLite.ConfigManager {
 
         private float GetLetterHeight(Font f, out float offset) {
             offset = -1;
-            using (Bitmap bm = new Bitmap(120, 120)) {
+            // the glyph is drawn at 0,0: twice the font's line height holds it at any size
+            int side = Math.Max(120, (int)Math.Ceiling(f.GetHeight()) * 2);
+            using (Bitmap bm = new Bitmap(side, side)) {
                 using (Graphics g = Graphics.FromImage(bm)) {
 
                     using (var sb = new SolidBrush(Color.Black)) {
