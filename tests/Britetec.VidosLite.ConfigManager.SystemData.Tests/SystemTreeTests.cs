@@ -64,6 +64,41 @@ namespace Britetec.VidosLite.ConfigManager.SystemData.Tests
             }
         }
 
+        /// <summary>A device name with the separator, quotes and a line break is exported as one cell that the program's
+        /// CSV reader reads back (the line break as a space); other cells are written as they are.</summary>
+        [Fact]
+        public void DeviceListExportKeepsEachNameInItsCell()
+        {
+            StoreEnvironment.Ensure();
+            using (var view = StoreEnvironment.View())
+            {
+                var config = StoreEnvironment.Open("<system><devices><device id='1'><url>rcpp://127.0.0.1:2341</url><name>Door \"A\"; east&#10;side</name></device>"
+                    + "<device id='2'><url>rcpp://127.0.0.1:2342</url><name>Hall B</name></device></devices></system>");
+                StoreEnvironment.WaitFor(() => view.Tree.GetNodes(null, (uint)SCTreeNodeType.Device).Count == 2);
+
+                string file = Path.Combine(StoreEnvironment.Root, "export.csv");
+                File.Delete(file);
+                new DeviceTreeCSV(view, CancellationToken.None, Encoding.UTF8, ";", ".").ExportDevices(file);
+                string[] lines = null;
+                StoreEnvironment.WaitFor(() => { try { lines = File.Exists(file) ? File.ReadAllLines(file) : null; return lines?.Length >= 3; } catch (IOException) { return false; } });
+                Assert.Equal(3, lines.Length);
+                Assert.Contains(lines, l => l.StartsWith("Hall B;rcpp://127.0.0.1:2342;"));
+
+                // each line as the program's CSV import reads it
+                var rows = lines.Select(l =>
+                {
+                    using (var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new StringReader(l)) { HasFieldsEnclosedInQuotes = true })
+                    {
+                        parser.SetDelimiters(";");
+                        return parser.ReadFields();
+                    }
+                }).ToList();
+                Assert.All(rows, r => Assert.Equal(rows[0].Length, r.Length));
+                Assert.Contains(rows, r => r[0] == "Door \"A\"; east side" && r[1] == "rcpp://127.0.0.1:2341");
+                config.Disconnect();
+            }
+        }
+
         [Fact]
         public void SystemTabShowsStoreDevicesTheCheckDidNotFind()
         {

@@ -180,7 +180,7 @@ namespace Britetec.VidosLite.ConfigManager.DBControls
             return advHeader != null ? advHeader.Property : DBProperty.Undefined;
         }
 
-        /// <summary>The values of a device for the columns that show a known property (as the CSV export writes them).</summary>
+        /// <summary>The values of a device for the columns that show a known property (the CSV export writes them escaped).</summary>
         public string[] GetCellValues(IDevice device)
         {
             List<string> values = new List<string>();

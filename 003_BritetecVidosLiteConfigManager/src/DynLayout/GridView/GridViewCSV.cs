@@ -592,7 +592,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.GridView
                 if (dev != null)
                 {
                     string[] values = m_resourceView.Tree.GetCellValues(dev);
-                    str.Append(string.Join(Separator, values));
+                    str.Append(string.Join(Separator, values.Select(v => EscapeCSV(v, false))));
                     str.Append(NewLine);
                 }
             }
