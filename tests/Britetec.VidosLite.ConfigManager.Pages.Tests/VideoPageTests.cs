@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Britetec.VidosLite.ConfigManager.Controls;
@@ -198,6 +200,26 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             view = Open(m_standIns.RcpPort1, "Camera One", out device, camerasKnown: true);
             Show(view, "/VideoInputFormat", baseFramerate, "12");
             Close(view, device);
+        }
+
+        /// <summary>The video input format page of a device on firmware 6.30 or later whose only line is virtual (camera5.txt
+        /// with line 1 among its virtual lines) loads with no rotation to offer, so its rotation choice is hidden.</summary>
+        [Fact]
+        public void VideoInputFormatPageOfADeviceWithOnlyAVirtualLineHidesTheRotation()
+        {
+            const string rotateImage = "/VideoInputFormat/Format/Input/RotateImage", format = "0x0B100C30/1 = 00 0B 00 00 00 00 00 00";
+            string data = StandIns.DataFileWith("camera5.txt", format, format + "\n0x0BF40C30 = 00 01");
+            using (var standIns = new StandIns(StandIns.FreePort(SocketType.Dgram, ProtocolType.Udp), data))
+            {
+                var view = Open(standIns.RcpPort1, "Camera Five", out RcppDevice device);
+                // the device's virtual lines, read, mark its camera 1 as virtual
+                Read(device, RcppOpCodes.CONF_VIRTUAL_LINES, 0);
+                Gui.Invoke((Action)(() => ((DeviceConfigView)view.IConfigView).TryNavigateToPage("/VideoInputFormat")));
+                Func<IDynControl> rotation = () => (IDynControl)Gui.Invoke((Func<IDynControl>)(() => view.SelectedPage.GetControlByCID(rotateImage)));
+                Assert.True(ProgramHost.WaitFor(() => rotation().State == ControlState.Loaded && !rotation().Visible));
+                Close(view, device);
+            }
+            File.Delete(data);
         }
     }
 }

@@ -860,7 +860,7 @@ namespace Britetec.VidosLite.ConfigManager.DynLayout.SpecialControls
 
             StringBuilder result = new StringBuilder();
 
-            foreach (uint item in intersectRotations)
+            foreach (uint item in intersectRotations ?? new List<uint>())
             {
                 if (result.Length > 0)
                 {
