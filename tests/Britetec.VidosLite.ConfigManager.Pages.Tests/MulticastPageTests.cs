@@ -56,7 +56,9 @@ namespace Britetec.VidosLite.ConfigManager.Pages.Tests
             EditAndSave(view, () => ((TextBox)view.SelectedPage.GetControlByCID(Video + "Address1.1").Control).Text = "239.2.2.2");
             Assert.Equal("239.2.2.2", Read(device, OpCode.SC_NET_MC_ADDR, 1));
 
-            // read again: the row made anew shows the value saved; the labels of the row taken out went with it
+            // read again once the Save's own reload has ended (a load over another mixes their stages): the row made anew
+            // shows the value saved; the labels of the row taken out went with it
+            Assert.True(ProgramHost.WaitFor(() => (PageState)Gui.Invoke((Func<PageState>)(() => view.SelectedPage.State)) == PageState.Loaded));
             bool loaded = false;
             Gui.Invoke((Action)(() => view.SelectedPage.LoadValues(p => loaded = true)));
             Assert.True(ProgramHost.WaitFor(() => loaded));
