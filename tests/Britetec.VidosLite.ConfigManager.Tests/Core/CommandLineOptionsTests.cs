@@ -37,6 +37,18 @@ namespace Britetec.VidosLite.ConfigManager.Tests
         }
 
         [Fact]
+        public void LaunchLinkAddsItsDeviceAfterTheGivenOnesAndSelectsItsPage()
+        {
+            CommandLineOptions o = Parse("--device", "rcpp://127.0.0.1:1756");
+            o.ParseExternalUrl("https://127.0.0.1:8090/?btcmPage=Video&btcmInsecure=true&btcmLine=2&mac=00-07-5f-00-00-01");
+            Assert.Equal("Video", o.Page);
+            Assert.True(o.DontCheckConcurrentApp);
+            Assert.Equal(2, o.Devices.Count());
+            Assert.Equal("rcpp://127.0.0.1:1756", o.Devices.First());
+            Assert.Equal("http://127.0.0.1:8090?line=2", o.Devices.Last());
+        }
+
+        [Fact]
         public void UnknownOptionGivesNoOptions()
         {
             Assert.Null(Parse("--no-such-option"));
